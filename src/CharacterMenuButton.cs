@@ -1,0 +1,11 @@
+using UnityEngine;
+using DG.Tweening;
+using UnitySDK;
+
+
+/// <summary>
+/// Marker subclass, so the menu page can compare which button was pressed by reference.
+/// </summary>
+public class CharacterMenuButton : MenuButton {
+	
+}

@@ -1,0 +1,661 @@
+using LuaInterface;
+using System.Collections.Generic;
+
+using UnityEngine;
+using UnityEngine.UI;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Enhance;
+using GameEngine_Pet.Skill;
+using Spine.Unity;
+
+using Random = UnityEngine.Random;
+
+public partial class CoreGameSystem : MonoBehaviour {
+
+	private int PP_WhereR( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectRunes.Count <= i ) ? @default : pp.AffectRunes[i].ID;
+	}
+
+	private int PP_WhereS( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectBuffs.Count <= i ) ? @default : pp.AffectBuffs[i].ID;
+	}
+
+	private int PP_WhereB( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectAbilityValues.Count <= i ) ? @default : pp.AffectAbilityValues[i].ID;
+	}
+
+	private int PP_WhereL( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectAttackType.Count <= i ) ? @default : pp.AffectAttackType[i].ID;
+	}
+
+	/// <summary>
+	/// Unit 3 uses v as a flat amount. Unit 1 treats v as a percent of the stat, unit 2 as a
+	/// multiplier, and any other unit returns the raw stat. For example, 200 attack with v=150 and
+	/// u=1 gives 300. The result is floored.
+	/// </summary>
+	private float SDC_Damage( Pet pet, float v, int u, GameEngine_Pet.Skill.BuffAbility.Which which = GameEngine_Pet.Skill.BuffAbility.Which.Attack ) {
+		float num = 0f;
+		if ( u == 3 ) {
+			num = v;
+		} else {
+			num = SC_PetAbility( pet, (int)which, true );
+			if ( u == 1 ) {
+				num *= v / 100f;
+			} else if ( u == 2 ) {
+				num *= v;
+			}
+		}
+		return Mathf.Floor( num );
+	}
+
+    protected int SC_Devote( Pet pet, int r, int v ) {
+        List<Block> list = this.SC_RunesInBoard( r, false );
+        List<Block> list2 = new List<Block>();
+        // When at least as many runes are asked for as lie on the board, every one of them is
+        // taken and no selection is needed.
+        if ( v >= list.Count ) {
+            list2.AddRange( list );
+        } else {
+            // The picks are deterministic rather than random. The seed is roundTotal + moveRound,
+            // and each pick takes seed % remaining count, then the seed steps by 7. For example,
+            // with 10 runes and a seed of 12, index 2 is taken first; the seed becomes 19 and 19 %
+            // 9 takes index 1 next.
+            int num = (int)Mode.roundTotal + (int)Mode.moveRound;
+            // The loop also stops when the list runs out, so the result never holds more than v
+            // blocks and never holds the same block twice.
+            for ( int i = 0; i < v && list.Count > 0; i++ ) {
+                int num2 = num % list.Count;
+                list2.Add( list[num2] );
+                list.RemoveAt( num2 );
+                num += 7;
+            }
+        }
+        return SC_Devote( pet, list2 );
+    }
+
+    protected int SC_Devote( Pet pet, List<Block> list ) {
+        List<int> list2 = new List<int>();
+        // Rune types rejected by any active BuffBlockReject are gathered first. Blocks of those
+        // types are left on the board and not counted.
+        foreach (BuffBlockReject current in this.GetAllBuffs<BuffBlockReject>( true, true, true, true, true, true )) {
+            foreach (BlockType current2 in current.RejectsDevote( true )) {
+                list2.AddUnqiue( (int)current2 );
+            }
+        }
+        int num = 0;
+        foreach (Block current3 in list) {
+            if (current3 != null && !list2.Contains( current3._type )) {
+                BlockLock locker = this.blocks.appendage.GetLocker( current3 );
+                // A locked block is consumed only if its lock allows devotion, and that breaks the
+                // lock. Otherwise the block is skipped and does not add to the count.
+                if (locker != null) {
+                    if (locker.AbleDevote()) {
+                        locker.LockBreak();
+                    } else {
+                        continue;
+                    }
+                }
+                // Effects and particles are spawned, and the godball branch is checked, before
+                // RecycleBlock, while the block still holds its type and place.
+                this.destroyBlockEffect( current3 );
+                this.destroyBlockAttackParticle( current3, current3._type, true, pet, true );
+                if (this.godball.primaryBranch.Block( current3 )) {
+                    this.godball.SetPrimarySkillActive( true );
+                }
+                this.RecycleBlock( current3 );
+                num++;
+            }
+        }
+        // This is the number of blocks actually consumed. It can be lower than the list size, and
+        // it is 0 for an empty list.
+        return num;
+    }
+
+    protected List<Pet> SDC1_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected int SDC1( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int aBID = pp.AffectAbilityValues[0].ID;
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id = pp.AffectUnits[0].ID;
+        float num = this.SC_PetAbility( pet, aBID, true );
+        if (id == 1) {
+            num *= (float)value / 100f;
+        } else if (id == 2) {
+            num *= (float)value;
+        }
+        return Mathf.FloorToInt( num );
+    }
+
+    protected List<Pet> SDC3_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected int SDC3_Devote( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int r = pp.AffectRunes[0].ID;
+        int v = (int)(float)pp.AffectValues[0].Value;
+        return this.SC_Devote( pet, r, v );
+    }
+
+    protected float SDC3_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
+        float num = this.SC_PetAbility( pet, 1, true );
+        int num2 = 2;
+        float num3 = 1f;
+        // The second entry applies when runes were consumed and the third when none were. This
+        // result is not floored.
+        if (devote > 0) {
+            num3 = (float)pp.AffectValues[1].Value;
+            num2 = pp.AffectUnits[1].ID;
+        } else {
+            num3 = (float)pp.AffectValues[2].Value;
+            num2 = pp.AffectUnits[2].ID;
+        }
+        if (num2 == 1) {
+            num *= num3 / 100f;
+        } else if (num2 == 2) {
+            num *= num3;
+        }
+        return num;
+    }
+
+    protected List<Pet> SDC4_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected float SDC4_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
+        int id = pp.AffectFactions[0].ID;
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id2 = pp.AffectUnits[0].ID;
+        // The default cap is about int.MaxValue, so the damage is in effect uncapped unless a
+        // second value is given.
+        float num = 2.14748365E+09f;
+        if (pp.AffectValues.Count > 1) {
+            num = (float)pp.AffectValues[1].Value;
+        }
+        float num2 = 0f;
+        // Faction 1 scales from the player's current HP. Otherwise PVP uses the enemy side's HP
+        // and PVE uses the target's own HP.
+        if (id == 1) {
+            num2 = this.currentMode.GetPlayerHP( false );
+        } else if (this.IsPVP) {
+            num2 = this.currentMode.GetEnemyHP();
+        } else {
+            num2 = (float)target.GetHP();
+        }
+        if (id2 == 1) {
+            num2 *= (float)value / 100f;
+        } else if (id2 == 2) {
+            num2 *= (float)value;
+        }
+        if (( num2 ).CompareTo( num ) > 0) {
+            num2 = num;
+        }
+        return num2;
+    }
+
+    protected List<Pet> SDC5_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected float SDC5_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[1].ID;
+        int which2 = pp.AffectCharacteristics[1].ID;
+        int which3 = pp.AffectPropertys[0].ID;
+        int aBID = pp.AffectAbilityValues[0].ID;
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id = pp.AffectUnits[0].ID;
+        List<Pet> list = this.SC_FindTargets( pet, which, which2, which3, 0, false, false, false, false, null );
+        float num = 0f;
+        // Sums the chosen stat over every pet that matches the second faction/characteristic pair.
+        // If no pet matches, the damage is 0.
+        foreach (Pet current in list) {
+            num += (float)this.SC_PetAbility( current, aBID, true );
+        }
+        if (id == 1) {
+            num *= (float)value / 100f;
+        } else if (id == 2) {
+            num *= (float)value;
+        }
+        return num;
+    }
+
+    protected BlockType SDC_Rune( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int index = 0 ) {
+        BlockType blockType = BlockType.NONE;
+        if (pp.AffectPropertys != null && pp.AffectPropertys.Count > 0) {
+            blockType = this.SC_RuneSP( this.PP_WhereP( pp, index, 0 ) );
+        }
+        // When there is no property entry, or the rune resolves to NONE or ANY_COLOR, the pet's
+        // own property is used.
+        if (blockType == BlockType.NONE || blockType == BlockType.ANY_COLOR) {
+            blockType = pet.GetProperty( true );
+        }
+        return blockType;
+    }
+
+    protected List<Pet> SDC15_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        return this.SC_FindTargets( pet, which, 1, 0, 0, true, false, false, false, null );
+    }
+
+    protected float SDC15_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id = pp.AffectUnits[0].ID;
+        float num = 2.14748365E+09f;
+        if (pp.AffectValues.Count > 1) {
+            num = (float)pp.AffectValues[1].Value;
+        }
+        float num2 = 0f;
+        // Like SDC4_Damage, but this scales from max HP, and the optional second value caps the
+        // result.
+        if (target.IsPlayer) {
+            num2 = this.currentMode.GetPlayerHPMax( true );
+        } else if (this.IsPVP) {
+            num2 = this.currentMode.GetEnemyHPMax( true );
+        } else {
+            num2 = target.GetMaxHP( true );
+        }
+        if (id == 1) {
+            num2 *= (float)value / 100f;
+        } else if (id == 2) {
+            num2 *= (float)value;
+        }
+        if (( num2 ).CompareTo( num ) > 0) {
+            num2 = num;
+        }
+        return num2;
+    }
+
+    protected List<Pet> SDC150_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        List<Pet> source = this.SC_FindTargets( pet, this.PP_WhereF( pp, 0, 3 ), this.PP_WhereM( pp, 0, 2 ), 0, 0, true, false, false, false, null );
+        int count = (int)this.PP_WhereV( pp, 0, 3f );
+        // The matching targets are shuffled and at most count of them are kept (3 by default).
+        // Fewer matches return fewer targets.
+        return this.ShuffleList<Pet>( source, string.Empty, 0 ).Take( count ).ToList<Pet>();
+    }
+
+    protected float SDC150_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
+        // The damage is the flat third value, 5 by default. It does not depend on any stat.
+        return this.PP_WhereV( pp, 2, 5f );
+    }
+
+    protected void SDC150_Heal( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
+        float num = this.PP_WhereV( pp, 1, 5f );
+        int num1, num2;
+        this.GetHP( target, out num1, out num2 );
+        // The heal is a percent of the second value returned by GetHP. For example, 1000 with
+        // num=5 heals 50, floored.
+        int v = Mathf.FloorToInt( (float)num2 * num / 100f );
+        if (target.IsPlayer) {
+            healOnPlayer( v, target );
+        } else {
+            healOnPet( v, target, true, true );
+        }
+        // Remove140 runs only after the heal has been applied.
+        this.Remove140( target );
+    }
+
+    protected List<Pet> SDC200_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected int SDC200_Devote( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int r = pp.AffectRunes[0].ID;
+        // Up to 35 runes of the given type are consumed.
+        int v = 35;
+        return this.SC_Devote( pet, r, v );
+    }
+
+    /// <summary>
+    /// Integer division: only whole groups of num consumed runes count. For example, num=5 and
+    /// devote=12 give 2 groups, so the damage is 2 × value.
+    /// </summary>
+    protected float SDC200_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
+        int num = Mathf.FloorToInt( (float)pp.AffectValues[0].Value );
+        SecretFloat value = pp.AffectValues[1].Value;
+        float num2 = (float)value;
+        devote /= num;
+        num2 *= (float)devote;
+        return Mathf.FloorToInt( num2 );
+    }
+
+    protected List<Pet> SDC201_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected int SDC201( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[1].ID;
+        int which2 = pp.AffectCharacteristics[1].ID;
+        int aBID = pp.AffectAbilityValues[0].ID;
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id = pp.AffectUnits[0].ID;
+        float num = 0f;
+        foreach (Pet current in this.SC_FindTargets( pet, which, which2, 0, 0, false, false, false, false, null )) {
+            num += (float)this.SC_PetAbility( current, aBID, true );
+        }
+        if (id == 1) {
+            num *= (float)value / 100f;
+        } else if (id == 2) {
+            num *= (float)value;
+        }
+        return Mathf.FloorToInt( num );
+    }
+
+    protected List<Pet> SDC203_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected int SDC203_Devote( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int r = pp.AffectRunes[0].ID;
+        int v = 35;
+        return this.SC_Devote( pet, r, v );
+    }
+
+    protected int SDC203_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
+        int num = Mathf.FloorToInt( (float)pp.AffectValues[0].Value );
+        SecretFloat value = pp.AffectValues[1].Value;
+        SecretFloat value2 = pp.AffectValues[2].Value;
+
+        // The damage cap (value2) is raised by the pet's kizuna DamageLimit boost when kizuna is
+        // open.
+        if (pet.kizunaOpen) value2 = (SecretFloat)((float)value2 + KizunaAffect.AffectSkill.GetBoost<KizunaAffect.AffectSkill.DamageLimit>(pet, (float)value2));
+
+        float num2 = (float)value;
+        // A divisor of zero or less counts as a single group instead of dividing by it.
+        if (num > 0) {
+            devote /= num;
+        } else {
+            devote = 1;
+        }
+        num2 *= (float)devote;
+        // The grouped damage is capped at value2. For example, devote=9 with num=3 and value=100
+        // gives 300, and a cap of 250 returns 250.
+        if (num2.CompareTo( (float)value2 ) > 0) {
+            num2 = (float)value2;
+        }
+        return Mathf.FloorToInt( num2 );
+    }
+
+    protected List<Pet> SDC204_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected int SDC204_Devote( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int r = pp.AffectRunes[0].ID;
+        int v = 35;
+        return this.SC_Devote( pet, r, v );
+    }
+
+    protected int SDC204_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
+        int aBID = pp.AffectAbilityValues[0].ID;
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id = pp.AffectUnits[0].ID;
+        SecretFloat value2 = pp.AffectValues[1].Value;
+        int id2 = pp.AffectUnits[1].ID;
+        SecretFloat value3 = pp.AffectValues[2].Value;
+        int id3 = pp.AffectUnits[2].ID;
+
+        if (pet.kizunaOpen) value3 = (SecretFloat)((float)value3 + KizunaAffect.AffectSkill.GetBoost<KizunaAffect.AffectSkill.DamageLimit>(pet, (float)value3));
+
+        float num = this.SC_PetAbility( pet, aBID, true );
+        // The multiplier starts at value, is scaled by devote × value2 when any runes were
+        // consumed, is capped at value3, and then multiplies the stat. For example, value=1,
+        // devote=4 and value2=0.5 give 2, and a cap of 1.5 makes the damage stat × 1.5. The unit
+        // ids read above do not change the result.
+        float num2 = (float)value;
+        if (devote > 0) {
+            num2 *= devote * (float)value2;
+        }
+        if (num2.CompareTo( (float)value3 ) > 0) {
+            num2 = (float)value3;
+        }
+        num *= num2;
+        return Mathf.FloorToInt( num );
+    }
+
+    protected List<Pet> SDC217_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    protected float SDC217_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[1].ID;
+        int which2 = pp.AffectCharacteristics[1].ID;
+        int aBID = pp.AffectAbilityValues[0].ID;
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id = pp.AffectUnits[0].ID;
+        float num = 0f;
+        foreach (Pet current in this.SC_FindTargets( pet, which, which2, 0, 0, false, false, false, false, null )) {
+            num += this.SC_PetAbility( current, aBID, true );
+        }
+        if (id == 1) {
+            num *= (float)value / 100f;
+        } else if (id == 2) {
+            num *= (float)value;
+        }
+        return Mathf.FloorToInt( num );
+    }
+
+    protected List<Pet> SDC71_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int num = this.PP_WhereM( pp, 0, 1 );
+        int iD = this.PP_WhereP( pp, 0, 0 );
+        int iD2 = this.PP_WhereC( pp, 0, 0 );
+        List<Pet> list = this.SC_FindTargets( pet, 2, num, iD, iD2, true, true, true, false, null );
+        // Falls back to an unfiltered search when the filtered one finds nothing, and always when
+        // num is 2.
+        if (list.Count <= 0 || num == 2) {
+            return this.SC_FindTargets( pet, 2, num, 0, 0, true, false, false, false, null );
+        }
+        List<Pet> list2 = new List<Pet>();
+        // Only num values 1, 3 and 4 add targets. Any other num returns an empty list.
+        if (num == 1) {
+            list2.Add( list[0] );
+        } else if (num == 3) {
+            list2.AddRange( list, 2, 0 );
+        } else if (num == 4) {
+            list2.AddRange( list, 3, 0 );
+        }
+        return list2;
+    }
+
+    protected float SDC71_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int aBID = this.PP_WhereB( pp, 1, 1 );
+        float v = this.PP_WhereV( pp, 0, 1f );
+        int u = this.PP_WhereU( pp, 0, 2 );
+        float num = this.SC_PetAbility( pet, aBID, true );
+        if (u == 1) {
+            num *= v / 100f;
+        } else if (u == 2) {
+            num *= v;
+        }
+        return Mathf.FloorToInt( num );
+    }
+
+    protected List<Pet> SDC123_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int num = this.PP_WhereM( pp, 0, 1 );
+        int iD = this.PP_WhereP( pp, 0, 0 );
+        int iD2 = this.PP_WhereC( pp, 0, 0 );
+        return this.SC_FindTargets( pet, 2, num, iD, iD2, true, false, false, false, null );
+    }
+
+    protected float SDC123_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        float v = this.PP_WhereV( pp, 0, 1f );
+        int u = this.PP_WhereU( pp, 0, 2 );
+        return this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
+    }
+
+    protected List<Pet> SDC124_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        return this.SC_FindTargets( pet, 2, 2, 0, 0, true, false, false, false, null ).GetRange( (int)this.PP_WhereV( pp, 0, 1f ) );
+    }
+
+    protected float SDC124_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        float v = this.PP_WhereV( pp, 1, 1f );
+        int u = this.PP_WhereU( pp, 0, 2 );
+        int iD = this.PP_WhereP( pp, 0, 0 );
+        return this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
+    }
+
+    protected float SDC124_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
+        float num = 0f;
+        int iD = this.PP_WhereP( pp, 1, 0 );
+        int iD2 = this.PP_WhereC( pp, 0, 0 );
+        // The bonus applies only when the target matches the type and clan filters, where an id of
+        // 0 means no filter. Otherwise the bonus is 0.
+        if (iD == 0 || this.SC_FindTypePet( target, iD )) {
+            if (iD2 == 0 || this.SC_FindClanPet( target, iD2 )) {
+                float v = this.PP_WhereV( pp, 2, 1f );
+                int u = this.PP_WhereU( pp, 1, 2 );
+                int iD3 = this.PP_WhereP( pp, 2, 0 );
+                num += this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
+            }
+        }
+        return num;
+    }
+
+    protected float SDC128_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        float v = this.PP_WhereV( pp, 0, 1f );
+        int u = this.PP_WhereU( pp, 0, 2 );
+        int iD = this.PP_WhereP( pp, 0, 0 );
+        return this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
+    }
+
+    protected void SDC152_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, out List<Pet> targets, out float damage ) {
+        targets = this.SC_FindTargets( pet, pp, true, false, false );
+        damage = 0f;
+        int num = 0;
+        int num2 = 0;
+        // Lost HP is summed as a long so that adding several sides' missing HP cannot overflow an
+        // int.
+        long num3 = 0L;
+        int num4 = this.PP_WhereF( pp, 1, 1 );
+        int num5 = this.PP_WhereM( pp, 1, 2 );
+        float v = this.PP_WhereV( pp, 0, 25f );
+        int u = this.PP_WhereU( pp, 0, 1 );
+        // Faction 1 counts the acting pet's own side, 2 the opposing side, and 3 both. Faction 4
+        // counts only the acting pet's own lost HP.
+        bool flag = num4 == 1 || num4 == 3;
+        bool flag2 = num4 == 2 || num4 == 3;
+        if (num4 == 4) {
+            this.GetHP( pet, out num, out num2 );
+            num3 += (long)( num2 - num );
+        } else if (this.IsPVP) {
+            if (pet.IsPlayer) {
+                if (flag) {
+                    num3 += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
+                }
+                if (flag2) {
+                    num3 += (long)( this.Mode.GetEnemyHPMax( true ) - this.Mode.GetEnemyHP() );
+                }
+            } else {
+                if (flag2) {
+                    num3 += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
+                }
+                if (flag) {
+                    num3 += (long)( this.Mode.GetEnemyHPMax( true ) - this.Mode.GetEnemyHP() );
+                }
+            }
+        } else {
+            if ((pet.IsPlayer && flag) || (!pet.IsPlayer && flag2)) {
+                num3 += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
+            }
+            // In PVE the opposing side is summed per pet found with the num4/num5 filter.
+            if ((pet.IsPlayer && flag2) || (!pet.IsPlayer && flag)) {
+                foreach (Pet current in this.SC_FindTargets( pet, num4, num5, 0, 0, true, false, false, false, null )) {
+                    this.GetHP( current, out num, out num2 );
+                    num3 += (long)( num2 - num );
+                }
+            }
+        }
+        // Any unit other than 1–3 leaves the damage at 0. For example, 400 lost HP with v=25 and
+        // u=1 gives 100.
+        if (u == 1) {
+            damage = (float)num3 * v / 100f;
+        } else if (u == 2) {
+            damage = (float)num3 * v;
+        } else if (u == 3) {
+            damage = (float)num3;
+        }
+    }
+
+    protected void SDC164_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, out List<Pet> targets, out float damage ) {
+        targets = this.SC_FindTargets( pet, 2, 1, 0, 0, true, false, false, true, null );
+        float v = this.PP_WhereV( pp, 0, 10f );
+        int u = this.PP_WhereU( pp, 0, 1 );
+        damage = this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
+    }
+
+    protected void SDC166_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, out List<Pet> targets, out float damage ) {
+        targets = this.SC_FindTargets( pet, pp, true, false, false );
+        float v = this.PP_WhereV( pp, 0, 10f );
+        int u = this.PP_WhereU( pp, 0, 1 );
+        damage = this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
+    }
+
+    protected float SDC169_ExtraDamage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
+        List<float> list = new List<float>();
+        // Entries 1 to 4 form the candidate pool. A missing entry reads as 0 and still joins the
+        // pool; negative values are left out.
+        for (int i = 1; i < 5; i++) {
+            float num = this.PP_WhereV( pp, i, 0f );
+            if (num >= 0f) {
+                list.Add( num );
+            }
+        }
+        // _arcR picks one candidate under the "SDC168_Extra" key, and the pick is then scaled like
+        // any other damage value.
+        float v = this._arcR.Next( list, "SDC168_Extra", 0f );
+        return this.SDC_Damage( pet, v, this.PP_WhereU( pp, 1, 2 ), BuffAbility.Which.Attack );
+    }
+
+    protected int SDC433_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int aBID = pp.AffectAbilityValues[0].ID;
+        SecretFloat value = pp.AffectValues[0].Value;
+        int id = pp.AffectUnits[0].ID;
+        float num = this.SC_PetAbility( pet, aBID, true );
+        if (id == 1) {
+            num *= (float)value / 100f;
+        } else if (id == 2) {
+            num *= (float)value;
+        }
+        // The silence effect is built after the damage is computed, using value entries 1 and 2.
+        SDC433_Effect( pet, pp );
+        return Mathf.FloorToInt( num );
+    }
+
+    protected GameEngine_Pet.Skill.StatusLimit SDC433_Effect( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        SecretFloat value = pp.AffectValues[1].Value;
+        SecretFloat value2 = pp.AffectValues[2].Value;
+        // Value 2 is passed as the first constructor argument and value 1 as the second, both
+        // floored.
+        SlienceAttack slienceAttack = new SlienceAttack( Mathf.FloorToInt( (float)value2 ), Mathf.FloorToInt( (float)value ) );
+        // The effect is set with a remaining count of 1.
+        slienceAttack.SetRemain( 1 );
+        return slienceAttack;
+    }
+
+    protected List<Pet> SDC433_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
+        int which = pp.AffectFactions[0].ID;
+        int which2 = pp.AffectCharacteristics[0].ID;
+        return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+}

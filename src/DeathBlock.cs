@@ -1,0 +1,9 @@
+using UnityEngine;
+using GameEngine_Pet;
+
+/// <summary>
+/// Same as Destropyable Block
+/// </summary>
+public class DeathBlock : EnemyBlock
+{
+}

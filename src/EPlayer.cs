@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty class with no members; it holds no state.
+/// </summary>
+public class EPlayer {
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to SevenDayMissionPage.
+/// </summary>
+public class NewbieQuestPage : SevenDayMissionPage
+{
+}

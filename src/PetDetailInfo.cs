@@ -1,0 +1,232 @@
+using System.Collections.Generic;
+using GameEngine_Pet;
+using Kizuna;
+using SimpleJSON;
+using UniRx;
+using UnityEngine;
+
+/// <summary>
+/// Info page: level, the stats including guild building and bond bonuses, clan, stars, and fragment
+/// progress toward the next star.
+/// </summary>
+public class PetDetailInfo : MonoBehaviour
+{
+	public PetDetailPage_v2 detail;
+
+	public UIWidget pet;
+
+	public UIWidget icon;
+
+	public UILabel levelCur;
+
+	public UILabel levelMax;
+
+	public UISprite raceIcon;
+
+	public UILabel raceLabel;
+
+	public UILabel atk;
+
+	public UILabel hp;
+
+	public UILabel rhp;
+
+	public UIGrid starsGrid;
+
+	public List<UISprite> stars;
+
+	public UILabel fragmentCount;
+
+	public UIProgressBar fragmentBar;
+
+	public UIButton btnStarUp;
+
+	private CharacterBaseInfo_v2 _pet;
+
+	public void Set(CharacterBaseInfo_v2 pet)
+	{
+		PetSerializedData_v2 serialPetData = pet.SerialPetData;
+		_pet = pet;
+		// A starData ID below 0 counts the same as a pet that is not owned.
+		bool owned = serialPetData != null && serialPetData.starData.ID >= 0;
+		int starLimit = ServerSettingManager.Instance.pet_star_limit;
+		PetStarData starData = null;
+		bool flag2 = false;
+		if (owned)
+		{
+			levelCur.text = serialPetData.currentLv.ToString();
+			levelMax.text = serialPetData.maxLv.ToString();
+			float num = (int)serialPetData.Attack;
+			float num2 = (int)serialPetData.FullHP;
+			float num3 = (int)serialPetData.RecoveryHP;
+			// Guild building keys "3", "4" and "5" add a percentage of the base HP, recovery and
+			// attack; for example, 1000 HP with Addition 10 adds 100.
+			foreach (KeyValuePair<string, GuildBuildingItem> item in ServerSettingManager.Instance.dict_GuildBuildingsInfo)
+			{
+				switch (item.Key)
+				{
+				case "3":
+					num2 += (float)(int)serialPetData.FullHP * (float)item.Value.Addition / 100f;
+					break;
+				case "4":
+					num3 += (float)(int)serialPetData.RecoveryHP * (float)item.Value.Addition / 100f;
+					break;
+				case "5":
+					num += (float)(int)serialPetData.Attack * (float)item.Value.Addition / 100f;
+					break;
+				}
+			}
+			if (KizunaManager.Opened && KizunaManager.Has(serialPetData.pet_id))
+			{
+				// Bond bonuses are all worked out from the base stats, never from values that
+				// already include the guild bonuses, so they do not compound.
+				foreach (Battle item2 in KizunaManager.GetActive(serialPetData.pet_id))
+				{
+					if (item2.affect is KizunaAffect.AffectATK)
+					{
+						num += KizunaAffect.AffectATK.GetAffect((int)serialPetData.Attack, item2.value);
+					}
+					else if (item2.affect is KizunaAffect.AffectHP)
+					{
+						num2 += KizunaAffect.AffectHP.GetAffect((int)serialPetData.FullHP, item2.value);
+					}
+					else if (item2.affect is KizunaAffect.AffectRHP)
+					{
+						num3 += KizunaAffect.AffectRHP.GetAffect((int)serialPetData.RecoveryHP, item2.value);
+					}
+					else if (item2.affect is KizunaAffect.Affect3Wei)
+					{
+						num2 += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.FullHP, item2.value);
+						num += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.Attack, item2.value);
+						num3 += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.RecoveryHP, item2.value);
+					}
+				}
+			}
+			// Stats are rounded down only for display.
+			atk.text = Mathf.FloorToInt(num).ToString();
+			hp.text = Mathf.FloorToInt(num2).ToString();
+			rhp.text = Mathf.FloorToInt(num3).ToString();
+			starData = serialPetData.starData;
+			if (starData.ID >= starLimit)
+			{
+				fragmentCount.text = Localization.Get("pet_starmax_tips");
+				fragmentBar.value = 1f;
+				flag2 = false;
+			}
+			else
+			{
+				// The fragments needed are looked up by rarity and by the current star ID.
+				int num4 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][starData.ID].PetSpiritNeeded;
+				// During a multi draw the counts show as 0, so the ratio is 0/needed.
+				int num5 = ((!detail.isMultiDraw) ? pet.starSoul : 0);
+				int num6 = ((!detail.isMultiDraw) ? detail._addedFragments : 0);
+				string text = $"{num5}/{num4}";
+				if (num6 > 0)
+				{
+					text += $"(+[AEFF00]{num6}[-])";
+				}
+				fragmentCount.text = text;
+				fragmentBar.value = Mathf.Clamp01((float)num5 / (float)num4);
+				flag2 = true;
+			}
+		}
+		else
+		{
+			levelCur.text = "??";
+			levelMax.text = "??";
+			atk.text = "???";
+			hp.text = "???";
+			rhp.text = "???";
+			// An unowned pet reads its requirement from the entry keyed -1.
+			int num7 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][-1].PetSpiritNeeded;
+			int starSoul = pet.starSoul;
+			string text2 = $"{starSoul}/{num7}";
+			fragmentCount.text = text2;
+			fragmentBar.value = Mathf.Clamp01((float)starSoul / (float)num7);
+		}
+		// Refreshes only the fragment text when pet info changes; the bar and stars are not
+		// updated. The subscription is tied to this component's lifetime.
+		ObservableExtensions.Subscribe(CharacterBaseInfo_v2.petInfoChange, delegate
+		{
+			if (owned)
+			{
+				if (starData.ID >= starLimit)
+				{
+					fragmentCount.text = Localization.Get("pet_starmax_tips");
+				}
+				else
+				{
+					int num8 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][starData.ID].PetSpiritNeeded;
+					int num9 = ((!detail.isMultiDraw) ? pet.starSoul : 0);
+					int num10 = ((!detail.isMultiDraw) ? detail._addedFragments : 0);
+					string text3 = $"{num9}/{num8}";
+					if (num10 > 0)
+					{
+						text3 += $"(+[AEFF00]{num10}[-])";
+					}
+					fragmentCount.text = text3;
+				}
+			}
+			else
+			{
+				int num11 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][-1].PetSpiritNeeded;
+				int starSoul2 = pet.starSoul;
+				string text4 = $"{starSoul2}/{num11}";
+				fragmentCount.text = text4;
+			}
+		}).AddTo(this);
+		// A pet without a clan falls back to clan 0.
+		PetClan petClan = pet.ClanList.At(0, PetClan.Get(0));
+		raceIcon.spriteName = Utility.getClanSpriteName(petClan.ID);
+		raceLabel.text = petClan.Clan;
+		for (int i = 0; i < stars.Count; i++)
+		{
+			UISprite uISprite = stars[i];
+			if (uISprite != null)
+			{
+				// Stars 0 to starLimit are shown, which is starLimit + 1 in total, and those up to
+				// the current star ID are lit.
+				uISprite.gameObject.SetActive(i < starLimit + 1);
+				uISprite.spriteName = ((starData != null && i <= starData.ID) ? "Star" : "Star_Off");
+			}
+		}
+		starsGrid.Reposition();
+		starsGrid.repositionNow = true;
+		// Star up is offered only for an owned pet below the limit that is also in the player's
+		// own pet list.
+		btnStarUp.gameObject.SetActive(owned && flag2 && MainGameController.RunningGame.playerInfo.PetList.ContainsKey(pet.SerialPetData.SerialId));
+		Utility.DestroyChildren(icon.transform);
+		// The icon is rebuilt on every call, and its rarity, in-use, prompt, level and star parts
+		// are hidden.
+		GameObject gameObject = Object.Instantiate(detail.prefabIcon);
+		gameObject.transform.parent = icon.transform;
+		gameObject.transform.Reset();
+		PetIconController_v2 component = gameObject.GetComponent<PetIconController_v2>();
+		component.setupIcon(pet, PetIconController_v2.Mode.Normal, false, true, false);
+		component.rarity.gameObject.SetActive(false);
+		component._isInUseLabel.gameObject.SetActive(false);
+		component.promptRoot.gameObject.SetActive(false);
+		component.lb_level.gameObject.SetActive(false);
+		foreach (UISprite star in component.starList)
+		{
+			star.gameObject.SetActive(false);
+		}
+		Utility.AddRenderOrder(gameObject, 20);
+	}
+
+	public void OnClick_StarUp()
+	{
+	}
+
+	public void ShowPetAllSkillLevel()
+	{
+		GameObject gameObject = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/common/SkillDetailPopup") as GameObject);
+		SkillDetailPopupPage component = gameObject.GetComponent<SkillDetailPopupPage>();
+		component.SetPetData(_pet.SerialPetData, _pet.pet_id);
+	}
+
+	public void ShowStarUpInstruction()
+	{
+		Utility.ShowScrollAlertMessageBox(Localization.Get("limitBreak"), Localization.Get("limitBreakInstruction"), Localization.Get("cancel"));
+	}
+}
