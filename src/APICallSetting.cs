@@ -1,6 +1,5 @@
 using UnityEngine;
 using SimpleJSON;
-using Pangaea_Common_CSharp;
 
 public class APICallSetting {
 	public APIRequest apiRequest;

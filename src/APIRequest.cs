@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using SimpleJSON;
-using Pangaea_Common_CSharp;
 
 public struct APIError {
 	public APIErrorCode code;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using Pathfinding.Serialization.JsonFx;
 using GameEngine_Pet;
 using GameEngine_Pet.DuckSerializerEncoding;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using GameEngine_Pet.Skill;
 using GameEngine_Pet.Item;
 using GameEngine_Pet;
 using GameEngine;
-using Ivy.Mobile;
 
 
 public class BattleMode_Guide993 : BattleMode_Guide

@@ -1,7 +1,4 @@
-using GameEngine_Effect;
 using GameEngine_Pet;
-using GameEngine_Skill;
-using Ionic.Zip;
 using Newtonsoft.Json;
 using SimpleJSON;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using SimpleJSON;
-using PRepository;
-using Persistence;
 
 using UnityEngine;
 

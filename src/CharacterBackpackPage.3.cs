@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using GameEngine_Battle;
 using GameEngine_Pet;
-using GameEngine_Character;
 using LitJson;
 using SimpleJSON;
 

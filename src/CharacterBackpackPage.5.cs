@@ -1,14 +1,9 @@
-using Coffee.UIExtensions;
-using GameDataEditor;
-using GameDataRestAPI;
 using GameEngine_Pet;
 using SimpleJSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UI_StateMachine;
-using UI_StateMachine.States;
 using UniRx;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-using WelraTia.APIData;
 //
 // the controller class manager UI, animation 
 // of characters in story page

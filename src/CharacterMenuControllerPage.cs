@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Paraffin;
-using DG.Tweening;
 using GameEngine_Pet;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using BestHTTP.SocketIO;
 
 /// <summary>
 /// Chat page hosting the global, guild and private rooms, with tab switching and unread markers per

@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Calsalio;
 
-using ObjectExtension;
 
 
 public class ChatRoomPage : PageControllerBase

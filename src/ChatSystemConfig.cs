@@ -1,5 +1,4 @@
 using UnityEngine;
-using Calsalio;
 
 public class ChatSystemConfig
 {

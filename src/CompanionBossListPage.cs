@@ -1,4 +1,3 @@
-using GameStruct;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,13 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using LinqTools;
 using UnityEngine.UI;
 using System.Linq;
 using UniRx;
 using SkillLevel = System.Collections.Generic.KeyValuePair<int, CompanionSkillValueSetting>;
 using EventType = UniRx.Diagnostics.EventType;
-using JetBrains.Annotations;
 
 /// <summary>
 /// Popup for giving several of one gift item to a companion; the slider position picks how many,

@@ -1,4 +1,3 @@
-using RenleVia;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;

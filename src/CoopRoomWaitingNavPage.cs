@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using GameEngine_Battle;
 using GameEngine_Pet;
-using GameSyncCommand;
 using LitJson;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using LinqTools;
 using Newtonsoft.Json.Linq;
 using SocketIO;
 using SimpleJSON;

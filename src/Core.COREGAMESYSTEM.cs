@@ -7,7 +7,6 @@ using GameEngine_Pet;
 using GameEngine_Battle;
 using GameEngine_Pet.Skill;
 using LitJson;
-using Ioc;
 using Spine;
 using SimpleJSON;
 

@@ -5,8 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using GameEngine_Pet;
 using GameEngine_Pet.Skill;
-using KONUT_COBA_BLOCK;
-using KizunaAffect;
+using static KizunaAffect;
 
 public partial class CoreGameSystem : MonoBehaviour
 {

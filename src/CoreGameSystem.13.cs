@@ -6,7 +6,6 @@ using GameEngine_Pet.Skill;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Ionic.Zip;
 using UnityEngine.Video;
 
 public partial class CoreGameSystem

@@ -1,4 +1,3 @@
-using LuaInterface;
 using System.Collections.Generic;
 
 using UnityEngine;
@@ -7,7 +6,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Enhance;
 using GameEngine_Pet.Skill;
 using Spine.Unity;
 

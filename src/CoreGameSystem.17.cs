@@ -6,10 +6,7 @@ using UnityEngine;
 
 using SimpleJSON;
 using GameEngine_Battle;
-using GameEngine_PetTower;
-using GameEngine_PetTower.Battle;
 using GameEngine_Pet;
-using GameEngine_Item;
 using LitJson;
 using JalleVel.NGUI_Editor.Interaction;
 

@@ -1,4 +1,3 @@
-using FenvoVan.Game;
 using LitJson;
 using NGUI;
 using JalleVel.NGUI_Editor.Interaction;

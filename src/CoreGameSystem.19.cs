@@ -1,25 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using ObviLia;
-using ObviLia.Asset_Management;
-using GameEngine_Lumi;
-using GameEngine_Lumi.Skill;
 using GameEngine_Pet;
 using GameEngine_Pet.Skill;
-using Lumi_DBManager;
-using Lumi_GameContext;
-using Lumi_GameCore.Battle_System;
-using Lumi_GameEngine.Pet;
-using Lumi_GameMode.DailyQuest;
-using Lumi_GameMode.EventQuest;
-using Lumi_GameMode.Guild_Creature_Invasion;
-using Lumi_GameMode.Guild_Raid;
-using Lumi_GameMode.MultiPVP;
-using LumiBestHTTP;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Lumi_GameContext.Daily_Quest;
 
 public partial class CoreGameSystem : MonoBehaviour
 {

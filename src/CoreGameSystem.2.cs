@@ -2,13 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GameEngine_Common;
 using GameEngine_Battle;
 using Newtonsoft.Json;
-using Schema;
-using Ninja;
 using GameEngine_Pet;
-using GameEngine_Item;
 using GameEngine_Pet.Skill;
 #if UNIFIED_ANALYTIC
 using UnifiedAnalytcsHelper;

@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using SimpleJSON;
 using GameEngine_Pet;
 using GameEngine_Battle;
-using SwarmUtil.SocketIO;
 
 using UniRx;
 

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.CodeDom;
 using System.CodeDom.Compiler;
-using CodeStage.AntiCheat.ObscuredTypes;
 using SimpleJSON;
 using Spine;
 using GameEngine_Battle;

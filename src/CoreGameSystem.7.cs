@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 
 using UnityEngine;
 
-using ExitGames.Client.Photon;
 
 using UniRx;
 
@@ -14,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using GameEngine_Battle;
 
 using LitJson;
-using BriveNor;
 using Spine;
 
 public partial class CoreGameSystem : MonoBehaviour {

@@ -1,13 +1,11 @@
 using UnityEngine;
 using GameEngine_Battle;
-using GameEngine_Block.ObjectModel;
 using GameEngine_Pet;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
-using GameEngine_Login;
 
 public partial class CoreGameSystem : MonoBehaviour {
     #region Constants

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using EPOOutline;
 using System.Collections.Generic;
 using Spine;
 

@@ -1,7 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using TapDamageSystem;
-using PathologicalGames;
 
 /// <summary>
 /// Popup that lists one milestone's rewards and sends the claim request.

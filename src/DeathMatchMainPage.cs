@@ -3,11 +3,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using GameDataEditor;
 
-using GameResource;
 
-using ixnorel.net;
 
 /// <summary>
 /// Page hosting three tab panels (stage, leaderboard, exchange); exactly one panel is active at a

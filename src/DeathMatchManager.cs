@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using GameStatic;
-using Ionic.Zlib;
 using Newtonsoft.Json.Linq;
 using Spine.Unity;
 using SimpleJSON;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SpineAsset;
 using GameEngine_Pet;
 
 /// <summary>

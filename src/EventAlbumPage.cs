@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using GameEngine_Pet;
-using LoomNetwork;
 using SimpleJSON;
-using LoomNetwork.CBOP;
 
 public class EventAlbumPage : PageControllerBase {
 

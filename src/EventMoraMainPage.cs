@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
-using DG.Tweening;
 using Spine.Unity;
 using Spine;
 using Animation = Spine.Animation;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PlayerData;
+using static PlayerData;
 using SimpleJSON;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using LoomNetwork.CBOP;
 using SimpleJSON;
 
 /// <summary>

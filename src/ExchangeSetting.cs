@@ -1,7 +1,6 @@
 using System;
 using SimpleJSON;
 using GameEngine;
-using ChartUtility;
 
 /// <summary>
 /// Header of an exchange event: id, event id, banner and timeslot.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using SimpleJSON;
 using GameEngine_Pet;
-using GameEngine_Power;
 
 
 public class ExploreTeamArrangementPage : PageControllerBase

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SkillAndEffect;
 
 /// <summary>
 /// Floating damage or heal number that fades in while rising, waits, then fades out and destroys

@@ -1,10 +1,8 @@
-using Defines.ServerEnums;
 using SimpleJSON;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using GameDataEncryption;
 
 public class GachaEventManager
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using GameEngine_Pet.Skill;
-using DigitalRuby.ThunderAndLightning;
 
 public partial class GameSystem_LinkMatch : CoreGameSystem {
     public enum PlayMode {

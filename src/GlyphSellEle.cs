@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using IxnelixGameParserUtilityLib.Events;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using IxnelixGameParserUtilityLib.Events;
 
 public class GlyphSellingPage : MonoBehaviour
 {

@@ -5,8 +5,6 @@ using GameEngine_Battle;
 using GameEngine_Pet;
 using Newtonsoft.Json.Linq;
 using System.IO;
-using CyvaLin.SimpleCSV;
-using DG.Tweening;
 using SimpleJSON;
 
 /// <summary>

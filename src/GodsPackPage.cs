@@ -3,11 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Prime31;
-using SRF;
-using mixpanel;
 using SimpleJSON;
-using Pathfinding.Serialization.JsonFx;
 
 public class GodsPackPage : CharacterBackpackPage
 {

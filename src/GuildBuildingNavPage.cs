@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Holoville.HOTween;
 using Beebyte.Obfuscator;
 using SimpleJSON;
 

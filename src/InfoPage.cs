@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Assertions;
 using GameEngine_Pet;
-using Ansca.Solar;
 
 /// <summary>
 /// Detail page for one character or one monster; which Setup ran decides the board, background and

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ChartUtility;
 
 /// <summary>
 /// Popup for choosing filter categories and sort keys for the item storage list.

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using LitJson;
-using FullSerializer;
-using ProBuilder2.Common;
 
 public class BundleOfBattle : BundleOfTex {
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using SimpleJSON;
 using System;
 using cn.sharesdk.unity3d;
-using TinyJSON;
 using Facebook.MiniJSON;
 
 /// <summary>

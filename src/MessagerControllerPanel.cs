@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using SimpleJSON;
-using ProtocolCloneSystemInfo;
 
 /// <summary>
 /// Drives the chat input, the preset-phrase and emoji panel, and the in-battle speech bubbles for

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Blade;
 using UniRx;
 
 public class MultiPurchasePopup : PopupPageContainer{

@@ -1,4 +1,3 @@
-using GameStruct;
 using UnityEngine;
 
 public class NormalShopPage : PageControllerBase

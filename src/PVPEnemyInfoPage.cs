@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using GameEngine_Pet;
-using GameEngine_Player;
 using JalleVel.NGUI_Editor.Interaction;
 
 /// <summary>

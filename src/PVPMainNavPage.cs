@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using GameEngine_Pet;
-using GameStructure;
 
 /// <summary>
 /// Tabbed PVP hub: battle, leaderboard and reward exchange panels, with only the selected one

@@ -1,4 +1,3 @@
-using GameStruct;
 using SimpleJSON;
 using System;
 using System.Collections;

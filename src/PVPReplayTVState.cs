@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using GameEngine_Battle;
-using UI_Main;
 using System.Linq;
 
 #region Base State Stuffs

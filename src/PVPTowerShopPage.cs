@@ -1,4 +1,3 @@
-using Door;
 using SimpleJSON;
 using System;
 using System.Collections;

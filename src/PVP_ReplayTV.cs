@@ -8,8 +8,6 @@ using System.Linq;
 using SimpleJSON;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine.SceneManagement;
-using Ionic.Zip;
-using UnityToolbag;
 using Newtonsoft.Json.Linq;
 using GameEngine_Battle;
 

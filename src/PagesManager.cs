@@ -1,5 +1,4 @@
 using System;
-using SinglePageView;
 using UnityEngine;
 using Example;
 using Nutaku.Unity;

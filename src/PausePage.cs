@@ -4,7 +4,6 @@ using GameEngine_Battle;
 using GameEngine_Pet.Skill;
 using SimpleJSON;
 using UnityEngine;
-using GameEngine_Util;
 using Newtonsoft.Json.Linq;
 
 public class PausePage : MonoBehaviour {

@@ -9,7 +9,7 @@ using Beebyte.Obfuscator;
 using GameEngine_Battle;
 using GameEngine_Pet;
 using GameEngine_Pet.Skill;
-using Kizuna;
+using static Kizuna;
 
 public partial class Pet : MonoBehaviour {
 	#region Typedefs

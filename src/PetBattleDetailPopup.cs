@@ -1,10 +1,7 @@
 using UnityEngine;
 using GameEngine_Battle;
-using JsonFx.Json;
-using TableTool;
 using GameEngine_Pet;
 using GameEngine_Pet.Skill;
-using GameEngine_Util;
 
 public class PetBattleDetailPopup : MonoBehaviour
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GameEngine_Pet;
-using Kizuna;
+using static Kizuna;
 using SimpleJSON;
 using UniRx;
 using UnityEngine;

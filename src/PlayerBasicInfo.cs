@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ext;
 
 public class PlayerBasicInfo
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GameStructure;
 using GameEngine_Pet;
 using UnityEngine;
 

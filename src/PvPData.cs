@@ -1,4 +1,3 @@
-using Ext;
 
 /// <summary>
 /// Ranked-battle state for the player.

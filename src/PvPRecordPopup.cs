@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SimpleJSON;
-using PRepository;
-using Persistence;
 
 /// <summary>
 /// Popup listing past PvP matches, split into attack and defence tabs that share one scroll pool.

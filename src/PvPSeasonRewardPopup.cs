@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine;
-using Persistence;
 
 /// <summary>
 /// Reward preview popup with a season tab filled from the server and a personal tab filled from

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using GameEngine_Battle;
-using TYDW_Config;
 using Beebyte.Obfuscator;
 using System.Collections;
 using SimpleJSON;

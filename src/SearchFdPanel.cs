@@ -4,7 +4,6 @@ using System;
 using SimpleJSON;
 using System.Collections.Generic;
 using System.Linq;
-using Utage;
 
 /// <summary>
 /// Searches by name when the input has text. Otherwise it shows server suggestions.

@@ -5,7 +5,6 @@ using LitJson;
 using Beebyte.Obfuscator;
 using SimpleJSON;
 using System;
-using RedBlueGames.Example;
 using System.Linq;
 
 [Skip]

@@ -1,6 +1,5 @@
 using System;
 using GameEngine_Pet;
-using CustomLitJson;
 using UnityEngine;
 
 public class SkillElement : MonoBehaviour

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using GameEngine_Battle;
-using Config;
+using static Config;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimpleJSON;

@@ -5,9 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using GameDataEditor;
 
-using FullInspector;
 using SimpleJSON;
 
 public class ShopItemData {

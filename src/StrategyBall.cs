@@ -1,5 +1,4 @@
 using UnityEngine;
-using CoreGameSystemNamespace;
 using GameEngine_Pet.Skill;
 using Spine;
 

@@ -1,9 +1,4 @@
-using HedgehogTeam.EasyTouch;
 using LitJson;
-using MergeJSON;
-using Mp.Pvp;
-using OneHit;
-using RSG;
 using SimpleJSON;
 using System;
 using System.Collections;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
-using Sys;
 
 /// <summary>
 /// Results page for a multi-draw: reveals cards in order, pausing on detail pages for creatures,

@@ -6,7 +6,6 @@ using System.IO;
 using System.Security.Cryptography;
 using UnityEngine;
 using LitJson;
-using BrariRix;
 using System.Linq;
 using SimpleJSON;
 using Newtonsoft.Json;

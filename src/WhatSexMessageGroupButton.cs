@@ -1,4 +1,3 @@
-using NutakuLib;
 using System;
 using System.Collections.Generic;
 using UniRx;

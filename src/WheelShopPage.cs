@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
-using Ext;
-using GameStructure;
 
 public class WheelShopPage : PageControllerBase
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using SimpleJSON;
 using UnityEngine;
-using GameEngine_Effect;
 using GameEngine_Pet;
-using GameEngine_Skill;
 
 namespace GameEngine_Battle
 {

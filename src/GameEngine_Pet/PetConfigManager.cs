@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using GameEngine_Pet.Skill;
 using SimpleJSON;
-using Ionic.Zip;
 using GameEngine_Pet;
 
 namespace GameEngine_Pet

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameEngine_Skill;
 
 namespace GameEngine_Pet.Skill
 {
