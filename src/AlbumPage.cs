@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Linq;
 using GameEngine_Pet;
-using GameEngine_Pet.DuckSerializerEncoding;
 using System.Collections.Generic;
 using System;
 

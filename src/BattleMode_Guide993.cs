@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
 using GameEngine_Pet.Skill;
-using GameEngine_Pet.Item;
 using GameEngine_Pet;
-using GameEngine;
 
 
 public class BattleMode_Guide993 : BattleMode_Guide

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using SimpleJSON;
 using GameEngine_Battle;
-using Game;
 
 /// <summary>
 /// This is one round record: both teams' HP and pets, the round counters, and every action writer.

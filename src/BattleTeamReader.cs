@@ -107,7 +107,8 @@ public class BattleTeamReader : BattleReader
         {
             var p = new BattlePetReader
             {
-                isPlayer = this.isPlayer
+                isPlayer = this.isPlayer,
+                serial = key
             };
 
             p.Read(node[key]);

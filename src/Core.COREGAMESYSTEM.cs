@@ -800,6 +800,47 @@ public partial class CoreGameSystem : MonoBehaviour
     }
 
     /// <summary>
+    /// Ends the entry once: with move-in on, the player holder (parked off screen by
+    /// createPlayerPets) walks the team in.
+    /// </summary>
+    protected virtual void MoveInPetsOnFinished()
+    {
+        if (alreadyEntry)
+        {
+            return;
+        }
+        alreadyEntry = true;
+        if (Config.battlePetMoveIn && _PetHoldPlayers != null)
+        {
+            PlayWalkingAnimation(_playerPets, true);
+            TweenPosition tween = TweenPosition.Begin(_PetHoldPlayers, Config.battlePetMoveInTime, Vector3.zero);
+            tween.SetOnFinished(() =>
+            {
+                Destroy(tween);
+            });
+        }
+    }
+
+    protected void PlayWalkingAnimation(List<Pet> pets, bool isEntry)
+    {
+        foreach (Pet pet in pets)
+        {
+            if (pet != null)
+            {
+                pet.WalkingPlay(isEntry);
+            }
+        }
+    }
+
+    protected virtual void SetPetIdleForm(Pet pet)
+    {
+        if (pet != null)
+        {
+            pet.IdlePlay();
+        }
+    }
+
+    /// <summary>
     /// Shuffle list with InstanceRandom.Next(key)
     /// 透過 InstanceRandom.Next(key)來打亂list的順序
     /// </summary>
@@ -1458,6 +1499,8 @@ public partial class CoreGameSystem : MonoBehaviour
         }
     }
 
+    // Repeat kept out of the build: the kept copy of AttackTurnPlayer is in CoreGameSystem_BattleFlow.cs.
+#if REPEAT_KEPT_OUT
     /// <summary>
     /// 模擬玩家攻擊一次流程
     /// </summary>
@@ -1483,4 +1526,5 @@ public partial class CoreGameSystem : MonoBehaviour
             i++;
         }
     }
+#endif
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
-using GameEngine;
 using GameEngine_Pet;
 using GameEngine_Pet.Skill;
 

@@ -2,6 +2,8 @@ using UnityEngine;
 using System;
 using Debug = UnityEngine.Debug;
 using System.Security.Cryptography;
+using GameEngine_Pet.Skill;
+using static GameEngine_Pet.Skill.BuffNegative;
 using UnityEngine.UI;
 public partial class CoreGameSystem : MonoBehaviour {
 

@@ -16,7 +16,8 @@ using SimpleJSON;
 
 public partial class CoreGameSystem : MonoBehaviour {
 
-    IEnumerator CoreGameWork()
+    // The engine's Start: the core start work. Subclasses extend it and wait on base.Start().
+    protected virtual IEnumerator Start()
 	{
 
         if (!m_IsQuickPVPMode)

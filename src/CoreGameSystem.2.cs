@@ -175,12 +175,15 @@ public partial class CoreGameSystem : MonoBehaviour
 		Utility.Trace(" Init persent timeCost = "+ (Time.realtimeSinceStartup - startTime));
     }
 
+	// Repeat kept out of the build: the kept copy of WaitNormalFPS is in CoreGameSystem.16.cs.
+#if REPEAT_KEPT_OUT
 	protected IEnumerator WaitNormalFPS()
 	{
 		while(FPSController.Instance.DoSlide)
 			yield return new WaitForFixedUpdate();
 		yield return new WaitForFixedUpdate();
 	}
+#endif
 
 	protected IEnumerator StartBattle2() //setting before StartBattle but for synchronized PVP session
     {

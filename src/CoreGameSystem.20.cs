@@ -63,7 +63,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	/// 攻击结束后--对蛋进行重生
 	/// </summary>
 	/// <returns>The end revive.</returns>
-	IEnumerator AttackEndRevive()
+	public IEnumerator AttackEndRevive()
 	{
 		WaitForSeconds wait3 = new WaitForSeconds (.1f);
 		WaitForSeconds delayBigJesus = new WaitForSeconds(1);

@@ -122,7 +122,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 		// an empty string.
 		yield return StartCoroutine (Mode.GameOver (str));
 		
-		if (_currentBattle.SType == BattleType.Normal) {
+		if (_currentBattle.SType == StageType.Story) {
 			PlayerPrefs.SetString ("LastBattleChapter", _currentBattle.groupId.ToString ());
 			if (_currentBattle.difficulty == ChapterDifficulty.Normal) {
 				PlayerPrefs.SetInt ("LastBattleDifficulty", 0);		
@@ -163,7 +163,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 	/// gems. After a shop visit the balance is checked again. On success the server is told, then
 	/// the team is restored, either through the co-op room or through the mode's Easter routine.
 	/// </summary>
-	private IEnumerator AskEaster (float limitTime) {
+	protected virtual IEnumerator AskEaster (float limitTime) {
 		bool reborn = false;
 		int cost = GetReviveCost();
 		

@@ -6,6 +6,7 @@ using UnityEngine;
 using System.Security.Cryptography;
 using SimpleJSON;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 using GameEngine_Battle;
 
 using UniRx;
@@ -177,6 +178,8 @@ public partial class CoreGameSystem : MonoBehaviour {
 
     }
 
+    // Repeat kept out of the build: the kept copy of battleEnd is in CoreGameSystem.7.cs.
+#if REPEAT_KEPT_OUT
     void battleEnd( System.Action<JSONNode> callback, string reason ){
 
         JSONNode request = new JSONData( JSONData.DataType.Object );
@@ -348,6 +351,7 @@ public partial class CoreGameSystem : MonoBehaviour {
             Debug.Log( log.ToJSONString() );
         }
     }
+#endif
     IEnumerator onBattleEnd( System.Action onReady ) {
 
         // The tutorial callback is held back until GameSettingManager reports ready, polling every

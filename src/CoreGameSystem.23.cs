@@ -14,7 +14,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	/// unused enemy assets, spawns the new wave and plays entry banners. Clears coNextWave when it
 	/// finishes.
 	/// </summary>
-	private IEnumerator NextWave()
+	protected virtual IEnumerator NextWave()
 	{
 		if (autoSkillCastWaitCorountine != null)
 		{
@@ -322,10 +322,13 @@ public partial class CoreGameSystem : MonoBehaviour
 		}
 	}
 
+	// Repeat kept out of the build: the kept copy of WaitNormalFPS is in CoreGameSystem.16.cs.
+#if REPEAT_KEPT_OUT
 	private IEnumerator WaitNormalFPS()
 	{
 		yield return null;
 	}
+#endif
 
 	/// <summary>
 	/// Purifies each non-null block in the list, optionally framed by 0.5s pauses, then hands

@@ -267,6 +267,8 @@ public partial class CoreGameSystem : MonoBehaviour {
 	}
 
 	// pvp both player & enemy
+	// Repeat kept out of the build: the kept copy of AttackTurnPvp is in CoreGameSystem_BattleFlow.cs.
+#if REPEAT_KEPT_OUT
 	IEnumerator AttackTurnPvp(Pet pet) {
 		// log
 		JSONNode battleTurn = AttackTurnLogStart(pet);
@@ -293,6 +295,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 		AttackTurnLogEnd(battleTurn);
 		yield return null;
 	}
+#endif
 
 	void AttackTurnEnemySkillNoWait() {
 		Pet pet = null;
@@ -322,6 +325,8 @@ public partial class CoreGameSystem : MonoBehaviour {
 	}
 
 	// only enemy team
+	// Repeat kept out of the build: the kept copy of AttackTurnEnemySkill is in CoreGameSystem_BattleFlow.cs.
+#if REPEAT_KEPT_OUT
 	IEnumerator AttackTurnEnemySkill() {
 		Pet pet = null;
 
@@ -348,6 +353,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 			yield return null;
 		}
 	}
+#endif
 
 	void AttackTurnNormalNoWait(Pet pet) {
 		waitAttackNormal = false;
@@ -454,6 +460,8 @@ public partial class CoreGameSystem : MonoBehaviour {
 		}
 	}
 
+	// Repeat kept out of the build: the kept copy of AttackTurnNormal is in CoreGameSystem_BattleFlow.cs.
+#if REPEAT_KEPT_OUT
 	IEnumerator AttackTurnNormal(Pet pet) {
 		waitAttackNormal = false;
 		pet.PerpareAttack = true;
@@ -550,6 +558,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
 		}
 	}
+#endif
 
 	void AttackTurnSkillNoWait(Pet pet) {
 		AttackEndReviveNoWait();
@@ -647,6 +656,8 @@ public partial class CoreGameSystem : MonoBehaviour {
 		}
 	}
 
+	// Repeat kept out of the build: the kept copy of AttackEndRevive is in CoreGameSystem.20.cs.
+#if REPEAT_KEPT_OUT
 	public IEnumerator AttackEndRevive() {
 		// revive check
 		float playerHeal = 0f;
@@ -710,6 +721,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
 		yield return null;
 	}
+#endif
 
 	#endregion
 

@@ -117,6 +117,36 @@ public partial class CoreGameSystem : MonoBehaviour
     }
 
     /// <summary>
+    /// Deals reflected damage to pet. The reflect hooks of every buff run before (and may change
+    /// the amount) and after; the damage is applied, shown, logged and kept on the hit record.
+    /// </summary>
+    protected virtual void ReflectDamage(Pet pet, int reflect, BattleHitWriter.Attack hit = null)
+    {
+        List<Status_Buff> buffs = GetAllBuffs<Status_Buff>(true, true, true, true, true, true);
+        foreach (Status_Buff buff in buffs)
+        {
+            buff.BeforeReflect(pet, ref reflect);
+        }
+        if (reflect > 0)
+        {
+            damageOnPet(null, pet, reflect);
+            damageOnPetDisplay(reflect, pet);
+            if (reflexLog != null)
+            {
+                reflexLog.Add(new JSONData(reflect));
+            }
+            if (hit != null)
+            {
+                hit.reflect += reflect;
+            }
+        }
+        foreach (Status_Buff buff in buffs)
+        {
+            buff.AfterReflect(pet, reflect);
+        }
+    }
+
+    /// <summary>
     /// Heals a pet. Under Corruption, when buffs apply, the heal is turned into self-damage and the
     /// method returns early. No heal buffs or heal logs run in that case.
     /// </summary>

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using GameEngine_Pet.Skill;
 using Transform = UnityEngine.Transform;
 using Math = System.Math;
 using Mathf = UnityEngine.Mathf;
@@ -1294,6 +1295,8 @@ public partial class CoreGameSystem : MonoBehaviour
         return ServerSettingManager.Instance.battleReviveCost[reviveIndex];
     }
 
+    // Repeat kept out of the build: the kept copy of AskEaster is in CoreGameSystem.21.cs.
+#if REPEAT_KEPT_OUT
     /// <summary>
     /// Waits for input to select Okay or Cancel in Easter Modal.
     /// If asking is still valid and Okay is selected, turns on Easter mode.
@@ -1334,6 +1337,7 @@ public partial class CoreGameSystem : MonoBehaviour
             }
         }
     }
+#endif
 
     public virtual IEnumerator IamAlive(GameState beforeState)
     {

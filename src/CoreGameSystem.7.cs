@@ -408,7 +408,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
                 // Difficulty is stored as 0 for Normal, 1 for Hard and 2 for Expert; other values
                 // leave the old key.
-                if (_currentBattle.SType == BattleType.PVE) {
+                if (_currentBattle.SType == StageType.Story) {
                     PlayerPrefs.SetString("LastBattleChapter", _currentBattle.groupId.ToString());
                     if (_currentBattle.difficulty == ChapterDifficulty.Normal) {
                         PlayerPrefs.SetInt("LastBattleDifficulty", 0);

@@ -170,6 +170,8 @@ public partial class CoreGameSystem : MonoBehaviour
     /// refill runs at a time and none runs in PVP. A zombie count on NORMAL blocks adds a 2.7
     /// second hold after the reassign is queued.
     /// </summary>
+    // Repeat kept out of the build: the kept copy of updateEmptyFill is in CoreGameSystem.22.cs.
+#if REPEAT_KEPT_OUT
     protected virtual IEnumerator updateEmptyFill(bool willEndMove = true) {
         if (blocks.appendage.counterZombie.ContainsKey(BlockAttribute.NORMAL)) {
             ReassignTiles();
@@ -180,6 +182,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
         yield break;
     }
+#endif
 
     /// <summary>
     /// Combo tiers: a combo of 0 or 1 uses Lv1, 2 to 4 uses Lv2, and 5 or more uses Lv3.
@@ -217,7 +220,10 @@ public partial class CoreGameSystem : MonoBehaviour
         }
     }
 
+    // Repeat kept out of the build: the kept copy of NextWave is in CoreGameSystem.23.cs.
+#if REPEAT_KEPT_OUT
     protected virtual IEnumerator NextWave() { yield break; }
+#endif
 
     private IEnumerator onBackgroundTransitionFinished() {
         ui.SecondBackground.bf_BackTexture.CrossFadeAlpha(0.0f, ui.SecondBackground.BgTransformationAlphaSpeed, false);
@@ -1000,6 +1006,17 @@ public partial class CoreGameSystem : MonoBehaviour
 
     protected void OnBossDamageResponse(SocketIOEvent e) {
         // Do nothing now.
+    }
+
+    /// <summary>
+    /// Applies a game state sent by the server; the co-op core also restores lost packages and
+    /// handles each state.
+    /// </summary>
+    public virtual IEnumerator OnGameState(JSONObject json, bool shouldRestore = true) {
+        if (json["gameState"] != null) {
+            changeGameState((GameState)(int)json["gameState"].f);
+        }
+        yield break;
     }
 
     protected void OnBossDamageBroadcast(SocketIOEvent e) {

@@ -6,13 +6,17 @@ using Newtonsoft.Json.Linq;
 using System;
 using Newtonsoft.Json;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 using GameEngine_Pet.Skill;
 using ssprop = GameEngine_Pet.Skill.EffectProperty_v2.SubSkillProperty;
 
 // HELP FUNCTIONS
 partial class CoreGameSystem : MonoBehaviour
 {
+	// Repeat kept out of the build: the kept copy of _tiles is in CoreGameSystem.cs.
+#if REPEAT_KEPT_OUT
 	public Block[,] _tiles;
+#endif
 
 	/// <summary>
 	/// Maps a buff ID from skill data to a new status instance; unknown IDs return null. Two

@@ -1,6 +1,7 @@
 using UnityEngine;
 using GameEngine_Battle;
 using GameEngine_Pet;
+using GameEngine_Pet.Skill;
 using System;
 using System.Collections;
 using System.Collections.Generic;

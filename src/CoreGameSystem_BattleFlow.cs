@@ -273,6 +273,8 @@ public partial class CoreGameSystem : MonoBehaviour
 
     #region 敵方攻擊邏輯
 
+    // Repeat kept out of the build: the kept copy of AttackTurnEnemy is in CoreGameSystem.4.cs.
+#if REPEAT_KEPT_OUT
     // 等待敵方受擊動畫結束
     public IEnumerator AttackTurnEnemy()
     {
@@ -307,6 +309,7 @@ public partial class CoreGameSystem : MonoBehaviour
             }
         }
     }
+#endif
 
     // enemy 一般攻擊
     public IEnumerator AttackTurnEnemyAuto()

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using GameEngine_Battle;
 using GameEngine_Pet;
-using GameEngine;
 
 public class DeathMatchBattlePage : MonoBehaviour
 {

@@ -27,7 +27,7 @@ public class EventQuestSetting
 	/// </summary>
 	public QuestStatus Status {
 		get {
-			PlayerData.PlayerData info = MainGameController.RunningGame.playerInfo;
+			PlayerData info = MainGameController.RunningGame.playerInfo;
 			EventQuestData data = Data;
 			if (data != null) {
 				if (data.status == 1) {

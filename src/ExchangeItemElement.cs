@@ -40,7 +40,7 @@ public class ExchangeItemElement : MonoBehaviour
 	/// refetching the player.
 	/// </summary>
 	public void ReducePlayerAssetCount(RewardData exchangeData, int cnt){
-		GameEngine.PlayerData _tmpPlayerData = MainGameController.RunningGame.playerInfo;
+		PlayerData _tmpPlayerData = MainGameController.RunningGame.playerInfo;
 		_tmpPlayerData.ReduceAsset(exchangeData.RewardType, exchangeData.AssetId, cnt);
 	}
 
@@ -140,12 +140,12 @@ public class ExchangeItemElement : MonoBehaviour
 			}
 			break;
 		case RewardType.AccExp:
-			GameEngine.PlayerData _tmpPlayerData = MainGameController.RunningGame.playerInfo;
+			PlayerData _tmpPlayerData = MainGameController.RunningGame.playerInfo;
 			float dropExpRatio = Mathf.InverseLerp ((float)_tmpPlayerData.CurrentLevelBaseExp, (float)_tmpPlayerData.NextLevelBaseExp, (float)_tmpPlayerData.ExpAmount);
 			rewardItemName = Localization.Get(rewardData.RewardType.ToString () + "_title");
 			break;
 		case RewardType.Item:
-			GameEngine.ItemData _tmpItemInfo = RewardData.FindItemDataByRewardData(rewardData);
+			ItemData _tmpItemInfo = RewardData.FindItemDataByRewardData(rewardData);
 			rewardItemName = _tmpItemInfo.ItemName;
 			break;
 		case RewardType.Glyph:
@@ -180,7 +180,7 @@ public class ExchangeItemElement : MonoBehaviour
 	/// that covers its Value; owning exactly the cost counts as enough.
 	/// </summary>
 	bool CheckExchangeitemAvailable(int item, ref int playerItemCnt){
-		GameEngine.PlayerData _tmpPlayerData = MainGameController.RunningGame.playerInfo;
+		PlayerData _tmpPlayerData = MainGameController.RunningGame.playerInfo;
 		playerItemCnt = _tmpPlayerData.GetAssetCount(m_exchangeItemData.ExchangeDataList[item].RewardType, 
 			m_exchangeItemData.ExchangeDataList[item].AssetId);
 		bool available = playerItemCnt >= m_exchangeItemData.ExchangeDataList[item].Value;

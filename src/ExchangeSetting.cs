@@ -1,6 +1,5 @@
 using System;
 using SimpleJSON;
-using GameEngine;
 
 /// <summary>
 /// Header of an exchange event: id, event id, banner and timeslot.

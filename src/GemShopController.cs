@@ -132,6 +132,6 @@ public class GemShopController : PageControllerBase {
 
     public void OnBtnPrevillageClicked()
     {
-        PopupAlert.ShowAlertMessage(Localization.Get("functionInactivate"), 2f, "FFFFFFFF", PageSignature.GemShopController, false);
+        PopupAlert.ShowAlertMessage(Localization.Get("functionInactivate"), 2f, "FFFFFFFF", (int)PageSignature.GemShopController, false);
     }
 }

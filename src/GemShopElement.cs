@@ -94,7 +94,7 @@ public class GemShopElement : ListEleBase {
     #region event function
     public void OnElementClicked()
     {
-        PopupAlert.ShowAlertMessage(Localization.Get("functionInactivate"), 2f, "FFFFFFFF", PageSignature.GemShopController, false);
+        PopupAlert.ShowAlertMessage(Localization.Get("functionInactivate"), 2f, "FFFFFFFF", (int)PageSignature.GemShopController, false);
     }
     #endregion
 }

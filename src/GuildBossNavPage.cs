@@ -67,7 +67,7 @@ public class GuildBossNavPage : PageControllerBase
         return openingHour;
     }
 
-    protected override void Start()
+    public override void Start()
     {
         base.Start();
 
@@ -75,7 +75,7 @@ public class GuildBossNavPage : PageControllerBase
     }
 
     // Update is called once per frame
-    protected override void Update()
+    public override void Update()
     {
         base.Update();
     }

@@ -138,7 +138,7 @@ public class InfoPage : PageControllerBase {
         backGround.sortingOrder = -1;
     }
 
-	public void Setup(GameEngine_Pet.UserCompanionRecord companion)
+	public void Setup(UserCompanionRecord companion)
 	{
 		Title = Localization.Get("MONSTER_INFO");
 		backgroundImage.Unload ();

@@ -618,8 +618,8 @@ public class ItemBackpackPage : PageControllerBase
 				}
 				data.Sort( (x,y) =>
 				{
-					UserGlyph glyphX = x as UserGlyph;
-					UserGlyph glyphY = y as UserGlyph;
+					UserGlyph glyphX = (UserGlyph)x;
+					UserGlyph glyphY = (UserGlyph)y;
 					// The weights keep the keys in priority order: shape ascending first, then
 					// grade, star and level descending. The weights add up correctly because
 					// CompareTo returns -1, 0 or 1 for these fields.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SimpleJSON;
-using GameEngine_Pet.Animation;
 
 public class KizunaPopupDetail : MonoBehaviour
 {

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
 using System;
-using cn.sharesdk.unity3d;
-using Facebook.MiniJSON;
 
 /// <summary>
 /// Leaderboard page with two tabs, a PvP ranking and a general ranking, each with its own scroll

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using GameEngine;
 using SimpleJSON;
 using GameEngine_Pet;
 

@@ -95,7 +95,7 @@ public class LocalSetting
 
     }
 
-    public void setTutorialID(GameSystemBlocker.BlockedSystemType key, bool _value)
+    public void setTutorialID(GameSystemBlocker.BlockedSystemType key, bool _value = true)
     {
         
         // Key is TutorialID_ + player id + system name, the same key isSystemTutorialFinished

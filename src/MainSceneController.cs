@@ -18,43 +18,6 @@ public class MainSceneController : MonoBehaviour {
 	/// </summary>
 	private static float REFRESH_MAIL_COUNTER = 0;
 
-	// Quest 10003 Enum與ID mapping用的
-	public enum GameSystem
-	{	
-		SYSTEM = 0,
-		BATTLE,//1
-		Story,//2
-		Chapter,//3
-		GM,//4
-
-		GUILD,//5
-		MAIL,//6
-		PvP,//7
-		Friend,//8
-		SignInReward,//9
-
-		Summon,//10
-		CMS,//11
-		Auth,//12
-		Mall,//13
-		Pet,//14
-
-		God,//15
-		PushNotification,//16
-		Achievement,//17
-		Coop,//18
-		User,//19
-
-		VIP,//20
-		Stage,//21
-		ClockTower,//22
-		Explore,//23
-		Store,//24
-
-		GameItem,//25
-        COMPANION,//26
-	}
-
 	public enum EventCode
 	{
 		None, //0

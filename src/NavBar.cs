@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Facebook.Unity;
 using UnityEngine;
 
 public class NavBar : MonoBehaviour

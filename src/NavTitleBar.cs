@@ -53,7 +53,7 @@ public class NavTitleBar : NavTween
     public TitleButton informationBtn;
     public SortFilterMenuButton sortFilter;
 
-    public override void Visible(bool show, bool withTween = true)
+    public override void Visible(bool show = true, bool withTween = true)
     {
         // Endpoints are recomputed from the stored dock setting before every show so they follow
         // the current anchor.

@@ -446,7 +446,7 @@ public class PVPRewardExchangePage : MonoBehaviour
 		int expiry = _nodeData["expiry_time"].AsInt;
 		// An expiry earlier than the current server Unix time blocks the purchase, unless it
 		// equals the no-expiry sentinel.
-		if (expiry != PvPRewardExchangePage.HARD_CODED_NO_EXPIRY_TIME && expiry < GameTime.Instance.ServerUnixForCountDown)
+		if (expiry != PVPRewardExchangePage.HARD_CODED_NO_EXPIRY_TIME && expiry < GameTime.Instance.ServerUnixForCountDown)
 		{
 			return PvPExchangeError.PEE_Expired;
 		}

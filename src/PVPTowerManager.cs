@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using GameEngine;
 using GameEngine_Battle;
 using GameEngine_Pet;
 using SimpleJSON;

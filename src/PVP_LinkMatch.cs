@@ -2,10 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Custom;
 using Spine;
-using Skill;
-using Skill.Effect;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

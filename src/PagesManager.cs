@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Example;
 using Nutaku.Unity;
 using System.Collections.Generic;
 using System.Collections;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 using SimpleJSON;
 using UnityEngine;
 

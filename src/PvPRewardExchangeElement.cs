@@ -134,7 +134,7 @@ public class PvPRewardExchangeElement : ListEleBase{
 			}
 
 			int expiry = node["expiry_time"].AsInt;
-			if(expiry == PvPRewardExchangePage.HARD_CODED_NO_EXPIRY_TIME)
+			if(expiry == PVPRewardExchangePage.HARD_CODED_NO_EXPIRY_TIME)
 			{
 				m_LabExpiryTitle.text = string.Empty;
 				m_LabExpiry.text = string.Empty;
@@ -168,7 +168,7 @@ public class PvPRewardExchangeElement : ListEleBase{
 		}
 
 		int expiry = _nodeData["expiry_time"].AsInt;
-		if (expiry != PvPRewardExchangePage.HARD_CODED_NO_EXPIRY_TIME && expiry < GameTime.Instance.ServerUnixForCountDown)
+		if (expiry != PVPRewardExchangePage.HARD_CODED_NO_EXPIRY_TIME && expiry < GameTime.Instance.ServerUnixForCountDown)
 		{
 			return PvPExchangeError.PEE_Expired;
 		}

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using SimpleJSON;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 
 /// <summary>
 /// One panel of the skill popup, filled for a single star level. `index` is 1-based, and the skill

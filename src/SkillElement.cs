@@ -1,5 +1,6 @@
 using System;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 using UnityEngine;
 
 public class SkillElement : MonoBehaviour

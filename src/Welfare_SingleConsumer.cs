@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
-using Facebook.MiniJSON;
 
 /// <summary> 門市單筆儲值 </summary>
 public class Welfare_SingleConsumer : WelfareSub {

@@ -90,6 +90,14 @@ namespace GameEngine_Battle
 		private static List<TeamateData> teamates = new List<TeamateData>();
 		
 		private static Hashtable _restoreInfo = null;
+
+		/// <summary>
+		/// Rule set of a death match game; below 5 a game is won by HP, from 5 on by damage dealt.
+		/// </summary>
+		public enum DeathMatchType
+		{
+			SludgeMatch = 4,
+		}
 	}
 	
 }

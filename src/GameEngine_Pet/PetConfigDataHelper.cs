@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SimpleJSON;
+using GameEngine_Pet.Skill;
 
 namespace GameEngine_Pet
 {

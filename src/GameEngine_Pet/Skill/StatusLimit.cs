@@ -19,6 +19,11 @@ namespace GameEngine_Pet.Skill
          */
         public SecretInt remain = 1;
 
+        /// <summary>
+        /// Extra remaining time that a bond (Kizuna) timing boost gave this buff.
+        /// </summary>
+        public SecretInt addition = 0;
+
         protected StatusLimit()
         {
         }
@@ -61,6 +66,14 @@ namespace GameEngine_Pet.Skill
         {
             when = u;
             SetRemain(v);
+        }
+
+        /// <summary>
+        /// Whether this is a buff (a positive status) rather than a debuff.
+        /// </summary>
+        public bool IsBuff()
+        {
+            return isPositive;
         }
 
         public virtual int GetRemain()

@@ -1,0 +1,43 @@
+using System.Collections;
+
+/// <summary>
+/// A PvP battle: two teams with HP pools, played from a seed so that the same seed and teams give
+/// the same result (genResultSeed and genRoundLimit when a result is generated).
+/// </summary>
+public class BattleMode_PVP : BattleMode_LinkGame
+{
+	/// <summary>
+	/// Key of the seed in a PvP record's pvp_data.
+	/// </summary>
+	public static string SeedKey { get { return PVP_LinkMatch.SeedKey; } }
+
+	public string genResultSeed = string.Empty;
+	public int genRoundLimit = 0;
+
+	public BattleMode_PVP() { }
+
+	public BattleMode_PVP(CoreGameSystem core)
+	{
+		this.core = core;
+	}
+
+	public override bool HasEaster { get { return false; } }
+	public override string BGM { get { return "bgm_pvp.mp3"; } }
+
+	public override IEnumerator StartSystem()
+	{
+		yield return StartCoroutine(base.StartSystem());
+		if (!string.IsNullOrEmpty(genResultSeed))
+		{
+			core._arcR.RenewTable(genResultSeed, 0);
+		}
+		if (genRoundLimit > 0)
+		{
+			roundLimit.Value = genRoundLimit;
+		}
+		else if (battle != null && battle.Meta != null)
+		{
+			roundLimit.Value = battle.Meta.roundLimit;
+		}
+	}
+}

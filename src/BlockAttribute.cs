@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of block that the board counts for appendage effects (BlockAppendage.counterZombie).
+/// </summary>
+public enum BlockAttribute
+{
+	NORMAL,
+}

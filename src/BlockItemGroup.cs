@@ -1,0 +1,9 @@
+public enum BlockItemGroup
+{
+	SBG_UNKNOWN,
+	SBG_LINE,
+	SBG_BOMB,
+	SBG_HEAL,
+	SBG_THUNDER,
+	SBG_COLORSWITCHER,
+}

@@ -1,0 +1,5 @@
+public enum DestructionType
+{
+	Normal,
+	ReachBottom,
+}

@@ -1,0 +1,24 @@
+namespace GameEngine_Pet.Skill
+{
+	/// <summary>
+	/// Lets the timed buffs of the pet's skills reach enemies: each one the pet gives an enemy is
+	/// copied through it, shown with iconId.
+	/// </summary>
+	public class BuffEffectEnemyDebuff : StatusLimit
+	{
+		public string iconId = string.Empty;
+
+		public override void Setup(CoreGameSystem core, Pet pet, bool passive)
+		{
+			base.Setup(core, pet, passive);
+			isPositive = true;
+			isNegative = false;
+			defaultIcon = "s1";
+		}
+
+		public override string GetIcon()
+		{
+			return string.IsNullOrEmpty(iconId) ? base.GetIcon() : iconId;
+		}
+	}
+}

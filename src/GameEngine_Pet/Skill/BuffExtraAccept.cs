@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using SimpleJSON;
+
+namespace GameEngine_Pet.Skill
+{
+	/// <summary>
+	/// Lets the pet also attack with the runes in accept, besides its own colour.
+	/// </summary>
+	public class BuffExtraAccept : StatusLimit
+	{
+		public List<BlockType> accept = new List<BlockType>();
+		public string runeDesc = string.Empty;
+
+		public override void Setup(CoreGameSystem core, Pet pet, bool passive)
+		{
+			base.Setup(core, pet, passive);
+			isPositive = true;
+			isNegative = false;
+			defaultIcon = "s3";
+		}
+
+		public void SetAccept(List<BlockType> types)
+		{
+			accept = new List<BlockType>(types);
+		}
+
+		public override string GetDescription()
+		{
+			return runeDesc;
+		}
+
+		public override void WriteFull(BattleBuffWriter writer)
+		{
+			base.WriteFull(writer);
+			var list = new JSONArray();
+			foreach (var t in accept)
+			{
+				list.Add(new JSONData((int)t));
+			}
+			writer["accept"] = list;
+		}
+	}
+}

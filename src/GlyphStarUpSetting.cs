@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using SimpleJSON;
+
+/// <summary>
+/// What raising a glyph of one grade from one star costs: assets and glyphs.
+/// </summary>
+public struct GlyphStarUpSetting : IStructWithKey
+{
+	public GlyphGrade grade;
+	public int star;
+	public GlyphUpgradeCost[] costs;
+	public GlyphCost[] glyphCosts;
+
+	public GlyphStarUpSetting(JSONNode node)
+	{
+		grade = (GlyphGrade)node["grade"].AsInt;
+		star = node["star"].AsInt;
+		List<GlyphUpgradeCost> costList = new List<GlyphUpgradeCost>();
+		foreach (JSONNode costNode in node["cost"].AsArray)
+		{
+			costList.Add(new GlyphUpgradeCost(costNode));
+		}
+		costs = costList.ToArray();
+		List<GlyphCost> glyphCostList = new List<GlyphCost>();
+		foreach (JSONNode costNode in node["glyph_cost"].AsArray)
+		{
+			glyphCostList.Add(new GlyphCost(costNode));
+		}
+		glyphCosts = glyphCostList.ToArray();
+	}
+
+	public string GenKey()
+	{
+		return GenKey(grade, star);
+	}
+
+	public static string GenKey(GlyphGrade grade, int star)
+	{
+		return (int)grade + "_" + star;
+	}
+}

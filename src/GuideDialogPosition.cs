@@ -1,0 +1,9 @@
+/// <summary>
+/// Where the guide dialog is placed on screen.
+/// </summary>
+public enum GuideDialogPosition
+{
+	Center,
+	Top,
+	Bottom,
+}

@@ -1,0 +1,7 @@
+public enum ShakeDirection
+{
+	Anywhere,
+	All,
+	Horisonal,
+	Vertical,
+}

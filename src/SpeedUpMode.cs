@@ -1,0 +1,5 @@
+public enum SpeedUpMode
+{
+	Normal,
+	Double,
+}

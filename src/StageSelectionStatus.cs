@@ -1,0 +1,11 @@
+/// <summary>
+/// State of a stage icon on a chapter map.
+/// </summary>
+public enum StageSelectionStatus
+{
+	StatusDisabled,
+	StatusLocked,
+	StatusAvailable,
+	StatusCurrent,
+	StatusCleared,
+}

@@ -1,0 +1,5 @@
+public enum TeamPropertyType
+{
+	BattlePower,
+	Speed,
+}

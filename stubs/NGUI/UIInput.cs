@@ -1,0 +1,70 @@
+// Stand-in for the NGUI library: UIInput, a text field: keeps its value, shows it on its label and runs onChange and onSubmit
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIInput : MonoBehaviour
+{
+	public enum InputType { Standard, AutoCorrect, Password }
+
+	public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+
+	public UILabel label;
+	public InputType inputType = InputType.Standard;
+	public KeyboardType keyboardType = KeyboardType.Default;
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+
+	[SerializeField] string mValue = "";
+	string mDefaultText = "";
+
+	public bool isSelected { get; set; }
+
+	/// <summary>The prefab would name the label; without one, the label under the field, else a new one.</summary>
+	void Awake()
+	{
+		if (label == null) label = GetComponentInChildren<UILabel>();
+		if (label == null) label = NGUITools.AddChild<UILabel>(gameObject);
+	}
+
+	/// <summary>The text shown while the value is empty.</summary>
+	public string defaultText
+	{
+		get { return mDefaultText; }
+		set
+		{
+			mDefaultText = value ?? "";
+			UpdateLabel();
+		}
+	}
+
+	public string value
+	{
+		get { return mValue; }
+		set
+		{
+			string v = value ?? "";
+			if (v == mValue) return;
+			mValue = v;
+			UpdateLabel();
+			Run(onChange);
+		}
+	}
+
+	public void UpdateLabel()
+	{
+		if (label == null) return;
+		if (string.IsNullOrEmpty(mValue)) label.text = mDefaultText;
+		else label.text = inputType == InputType.Password ? new string('*', mValue.Length) : mValue;
+	}
+
+	/// <summary>Submits the value as the Return key does: runs onSubmit.</summary>
+	public void Submit()
+	{
+		Run(onSubmit);
+	}
+
+	void Run(List<EventDelegate> list)
+	{
+		EventDelegate.Execute(list);
+	}
+}

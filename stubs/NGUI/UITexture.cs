@@ -1,0 +1,40 @@
+// Stand-in for the NGUI library: UITexture, a widget showing a texture with a material or shader
+using UnityEngine;
+
+public class UITexture : UIBasicSprite
+{
+	[SerializeField] Texture mTexture;
+	[SerializeField] Material mMat;
+	[SerializeField] Shader mShader;
+	[SerializeField] Rect mRect = new Rect(0f, 0f, 1f, 1f);
+
+	public override Texture mainTexture
+	{
+		get { return mTexture != null ? mTexture : (mMat != null ? mMat.mainTexture : null); }
+		set { mTexture = value; }
+	}
+
+	public override Material material
+	{
+		get { return mMat; }
+		set { mMat = value; }
+	}
+
+	public Shader shader
+	{
+		get { return mMat != null ? mMat.shader : mShader; }
+		set { mShader = value; }
+	}
+
+	public Rect uvRect
+	{
+		get { return mRect; }
+		set { mRect = value; }
+	}
+
+	public override void MakePixelPerfect()
+	{
+		Texture tex = mainTexture;
+		if (tex != null) SetDimensions(Mathf.RoundToInt(tex.width * mRect.width), Mathf.RoundToInt(tex.height * mRect.height));
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for the Spine runtime: Timeline, a keyed track of an animation.
+namespace Spine
+{
+	public interface Timeline
+	{
+	}
+}

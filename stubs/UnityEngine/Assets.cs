@@ -1,0 +1,133 @@
+// Stand-in for the Unity engine: blank asset types (textures, sprites, materials, shaders, fonts, scriptable objects)
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+
+	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+
+	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+	public class Texture : Object
+	{
+		public virtual int width { get; set; } = 2;
+		public virtual int height { get; set; } = 2;
+		public TextureWrapMode wrapMode { get; set; }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public int anisoLevel { get; set; } = 1;
+	}
+
+	public class Texture2D : Texture
+	{
+		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+
+		public Texture2D(int width, int height)
+		{
+			this.width = width;
+			this.height = height;
+		}
+
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height)
+		{
+			format = textureFormat;
+		}
+
+		// No pixels are kept; a PNG's size is read from its header.
+		public bool LoadImage(byte[] data)
+		{
+			if (data == null || data.Length == 0) return false;
+			if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+			{
+				width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+				height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+			}
+			return true;
+		}
+
+		public void Apply() { }
+	}
+
+	public class Sprite : Object
+	{
+		Vector2 normalizedPivot;
+		float pixelsPerUnit = 100f;
+
+		public Texture2D texture { get; private set; }
+		public Rect rect { get; private set; }
+		public Rect textureRect { get { return rect; } }
+
+		// In pixels from the rect's corner, as Unity gives it.
+		public Vector2 pivot { get { return Vector2.Scale(normalizedPivot, rect.size); } }
+
+		public Bounds bounds
+		{
+			get
+			{
+				Vector3 size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f);
+				return new Bounds(new Vector3((0.5f - normalizedPivot.x) * size.x, (0.5f - normalizedPivot.y) * size.y, 0f), size);
+			}
+		}
+
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
+
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+		{
+			return new Sprite { texture = texture, rect = rect, normalizedPivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+		}
+	}
+
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+
+		public Shader shader { get; set; }
+		public Texture mainTexture { get; set; }
+		public Color color { get; set; } = Color.white;
+		public Vector2 mainTextureOffset { get; set; }
+
+		// Without shaders, a material has the properties that were set on it.
+		public bool HasProperty(string name) { return properties.ContainsKey(name); }
+
+		public void SetFloat(string name, float value) { properties[name] = value; }
+
+		public void SetTexture(string name, Texture value) { properties[name] = value; }
+
+		public Material(Shader shader)
+		{
+			this.shader = shader;
+			name = shader != null ? shader.name : "";
+		}
+
+		public Material(Material source)
+		{
+			shader = source.shader;
+			mainTexture = source.mainTexture;
+			color = source.color;
+			mainTextureOffset = source.mainTextureOffset;
+			foreach (KeyValuePair<string, object> p in source.properties) properties[p.Key] = p.Value;
+			name = source.name;
+		}
+	}
+
+	public class Font : Object { }
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			Lifecycle.Message(type, "Awake")?.Invoke(so, null);
+			Lifecycle.Message(type, "OnEnable")?.Invoke(so, null);
+			return so;
+		}
+	}
+}

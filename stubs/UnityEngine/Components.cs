@@ -1,0 +1,87 @@
+// Stand-in for the Unity engine: the rendering, physics and effect components that keep plain state only
+namespace UnityEngine
+{
+	public class Collider : Component
+	{
+		public bool enabled { get; set; } = true;
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+	}
+
+	public class Collider2D : Behaviour { }
+
+	public class Renderer : Component
+	{
+		Material[] materials = new Material[0];
+
+		public bool enabled { get; set; } = true;
+		public int sortingOrder { get; set; }
+		public string sortingLayerName { get; set; } = "Default";
+
+		public Material sharedMaterial
+		{
+			get { return materials.Length > 0 ? materials[0] : null; }
+			set { materials = value == null ? new Material[0] : new[] { value }; }
+		}
+
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])materials.Clone(); }
+			set { materials = (Material[])(value ?? new Material[0]).Clone(); }
+		}
+
+		// As in Unity, reading material gives this renderer its own copy of the shared one.
+		public Material material
+		{
+			get
+			{
+				if (materials.Length == 0) return null;
+				if (!ownMaterial)
+				{
+					materials[0] = new Material(materials[0]);
+					ownMaterial = true;
+				}
+				return materials[0];
+			}
+			set
+			{
+				sharedMaterial = value;
+				ownMaterial = true;
+			}
+		}
+
+		bool ownMaterial;
+	}
+
+	public class MeshRenderer : Renderer { }
+
+	public class SpriteRenderer : Renderer { }
+
+	public class TrailRenderer : Renderer
+	{
+		public float time { get; set; } = 5f;
+	}
+
+	// Anchors are not modelled: the anchored position is the local position.
+	public sealed class RectTransform : Transform
+	{
+		public Vector2 offsetMin { get; set; }
+		public Vector2 offsetMax { get; set; }
+
+		public Vector3 anchoredPosition3D
+		{
+			get { return localPosition; }
+			set { localPosition = value; }
+		}
+
+		public Vector2 anchoredPosition
+		{
+			get { return localPosition; }
+			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+		}
+	}
+}

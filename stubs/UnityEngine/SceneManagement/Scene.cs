@@ -1,0 +1,23 @@
+// Stand-in for the Unity engine: Scene, a handle on a loaded scene
+namespace UnityEngine.SceneManagement
+{
+	public struct Scene
+	{
+		public string name { get; }
+		public int buildIndex { get; }
+
+		internal Scene(string name, int buildIndex)
+		{
+			this.name = name;
+			this.buildIndex = buildIndex;
+		}
+
+		public bool IsValid() { return name != null; }
+
+		public bool isLoaded { get { return name != null; } }
+
+		public override string ToString() { return name; }
+	}
+
+	public enum LoadSceneMode { Single = 0, Additive = 1 }
+}

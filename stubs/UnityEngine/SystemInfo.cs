@@ -1,0 +1,16 @@
+// Stand-in for the Unity engine: SystemInfo (plain values of the machine)
+using System;
+
+namespace UnityEngine
+{
+	public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+
+	public static class SystemInfo
+	{
+		public static string deviceModel { get { return "StandIn"; } }
+		public static string deviceName { get { return Environment.MachineName; } }
+		public static DeviceType deviceType { get { return DeviceType.Handheld; } }
+		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
+	}
+}
