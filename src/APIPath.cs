@@ -53,6 +53,7 @@ public static class APIPath
 	public const string GetBattleBanner = "system/get_battle_banner";
 	public const string purchaseItemSetting = "system/purchase_item_setting";
 	public const string GetPurchaseGoldSetting = "system/get_purchase_gold_setting";
+	public const string GetPurchaseAPSetting = "system/get_purchase_ap_setting";
 
 	// User
 	public const string UserLogin = "user/user_login";
@@ -293,6 +294,8 @@ public static class APIPath
 	public const string ClaimSingleConsumerEventReward = "event/claim_single_consumer_event_reward";
 	public const string GetGlobalRewardCount = "event/get_global_reward_count";
 	public const string ClaimGlobalReward = "event/claim_global_reward";
+	public const string GetOnlineRewardStatus = "event/get_online_reward_status";
+	public const string ClaimOnlineReward = "event/claim_online_reward";
 	public const string GetWhatSexSetting = "event/get_what_sex_setting";
 	public const string WhatSexRecords = "event/what_sex_records";
 	public const string WhatSexRecordMessage = "event/what_sex_record_message";

@@ -279,7 +279,7 @@ public partial class CharacterBackpackPage : PageControllerBase {
     {
         Dictionary<string, CharacterBaseInfo_v2> result = new Dictionary<string, CharacterBaseInfo_v2>();
 
-        if (mode == CharacterBackpackMode.PetBackpack || mode == CharacterBackpackMode.PetSelectOne)
+        if (mode == CharacterBackpackMode.PetBackpack_summoned || mode == CharacterBackpackMode.PetSelectOne)
         {
             Dictionary<string, CharacterBaseInfo_v2> dict_godSelfPet_canComposite = new Dictionary<string, CharacterBaseInfo_v2>();
             Dictionary<string, CharacterBaseInfo_v2> dict_sacrifice_self_inUse = new Dictionary<string, CharacterBaseInfo_v2>();

@@ -400,7 +400,7 @@ public partial class CharacterBackpackPage : PageControllerBase
                 }
             }
         }
-        else if (mode == CharacterBackpackMode.PetBackpack)
+        else if (mode == CharacterBackpackMode.PetBackpack_summoned)
         {
             if (sender.SerializedPetData != null)
             {

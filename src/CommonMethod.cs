@@ -12,11 +12,11 @@ public static class CommonMethod
 	private static List<GameObject> popUpStack = new List<GameObject>();
 
 	/// <summary>
-	/// Creates the popup from its prefab under the UI root. With addToPageManager (and a page
-	/// manager and a PopupPageContainer present) the page manager orders it and closes it on back;
-	/// otherwise it goes on this class's back stack.
+	/// Creates the popup from its prefab under the UI root. The page manager orders it and closes it
+	/// on back when it is a PopupPageContainer (which plays its own opening); any other popup goes on
+	/// this class's back stack and, with animation, fades in.
 	/// </summary>
-	public static GameObject ShowPopUpPage(GameObject prefab, bool addToPageManager = true)
+	public static GameObject ShowPopUpPage(this GameObject prefab, bool animation = true)
 	{
 		if (prefab == null)
 		{
@@ -35,13 +35,22 @@ public static class CommonMethod
 
 		PopupPageContainer container = popup.GetComponent<PopupPageContainer>();
 		PagesManager pageManager = MainGameController.RunningGame.pageManager;
-		if (addToPageManager && container != null && pageManager != null)
+		if (container != null && pageManager != null)
 		{
 			pageManager.addPopUpPage(container);
 		}
 		else
 		{
 			popUpStack.Add(popup);
+			if (animation)
+			{
+				UIWidget widget = popup.GetComponent<UIWidget>();
+				if (widget != null)
+				{
+					widget.alpha = 0f;
+				}
+				faldInOut(popup, 1f, 0.15f);
+			}
 		}
 		return popup;
 	}

@@ -294,12 +294,7 @@ public class CompanionManager
             // only through their error handler.
             promise.OnError(new Exception("Fail to unlock episode animation"));
             promise.OnCompleted(); 
-        }, responseTimeout: 10f, forceUpdateLastKnownServerTime: false, ignoreTokenExpired: false, ignoreRateLimit: false, onCancel: () =>
-        {
-            // A cancelled request reports true, the same as success, without touching the record.
-            promise.OnNext(true);
-            promise.OnCompleted();
-        });
+        }, timeout: 10f);
 
         return promise.AsObservable();
     }
@@ -337,13 +332,7 @@ public class CompanionManager
 
 
 
-         }, responseTimeout: 10f, forceUpdateLastKnownServerTime: false, ignoreTokenExpired: false, ignoreRateLimit: false, onCancel: () =>
-         {
-             // As in UnlockEpisodeAnimation, cancellation reports true and leaves the record
-             // unchanged.
-             promise.OnNext(true);
-             promise.OnCompleted();
-         });
+         }, timeout: 10f);
 
         return promise.AsObservable();
     }
@@ -374,7 +363,7 @@ public class CompanionManager
         }, () =>
         {
             promise.OnError(new Exception("Fail to train companion")); promise.OnCompleted();
-        }, responseTimeout: 10f, forceUpdateLastKnownServerTime: false, ignoreTokenExpired: false, ignoreRateLimit: true);
+        }, timeout: 10f);
 
         return promise.AsObservable();
     }

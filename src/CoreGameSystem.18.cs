@@ -1,5 +1,4 @@
 using LitJson;
-using NGUI;
 using JalleVel.NGUI_Editor.Interaction;
 using SimpleJSON;
 using System;

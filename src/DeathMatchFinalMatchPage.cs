@@ -1,5 +1,4 @@
 using GameEngine_Battle;
-using NGUI.UI_Combat;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

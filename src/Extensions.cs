@@ -17,6 +17,11 @@ public static partial class Extensions
         trans.localRotation = Quaternion.identity;
     }
 
+    public static void Set(this List<EventDelegate> list, EventDelegate.Callback callback)
+    {
+        EventDelegate.Set(list, callback);
+    }
+
     #region list隔絕使用
     /// <summary>
     /// Each element is cloned through ICloneable, so the new list does not share element instances

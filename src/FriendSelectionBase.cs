@@ -38,6 +38,37 @@ public class FriendSelectionBase : MonoBehaviour
 	{ 
 		get{ return _teamateData; }
 	}
+
+	private FriendSelectionPage _mainPage;
+
+	/// <summary>
+	/// The page a teammate row belongs to; a tap on the row selects the teammate on that page.
+	/// </summary>
+	public FriendSelectionPage mainPage
+	{
+		get { return _mainPage; }
+		set
+		{
+			_mainPage = value;
+			_FDClicked = (value != null) ? new FDClickedDelegate(value.teamateSelected) : null;
+		}
+	}
+
+	/// <summary>
+	/// Puts the row into the list table and gives sprites without an atlas the shared atlas.
+	/// </summary>
+	public void init(GameObject atlasPrefab, GameObject table)
+	{
+		transform.parent = table.transform;
+		UIAtlas atlas = (atlasPrefab != null) ? atlasPrefab.GetComponent<UIAtlas>() : null;
+		if (atlas == null)
+			return;
+		foreach (UISprite sprite in GetComponentsInChildren<UISprite>(true))
+		{
+			if (sprite.atlas == null)
+				sprite.atlas = atlas;
+		}
+	}
 	
 	[SerializeField] protected GameObject _teamateInfoObj;
 	[SerializeField] protected GameObject _friendInfoObj;
@@ -638,7 +669,7 @@ public class FriendSelectionBase : MonoBehaviour
     {
         if (PlayerSelectionType.TeamateSelection == SelectionType)
         {
-			if(mode == FriendSelectionPage.DisplayMode.TeamMateInfo)
+			if(mode == FriendSelectionPage.DisplayMode.Normal)
             {
                 lb_petName.gameObject.SetActive(true);
                 _rankSprite.gameObject.SetActive(true);

@@ -546,7 +546,7 @@ public class FriendSelectionPage : PageControllerBase
                     }
                 }
             }
-            fd.setTeammateData(teammate);
+            fd.importTeamateData(teammate);
 
             (pykDex.transform as RectTransform).localPosition = new Vector3(0f, 0f, 0f);
             (pykDex.transform as RectTransform).localScale = new Vector3(1f, 1f, 1f);

@@ -283,7 +283,7 @@ public class GachaResultPage : PageControllerBase
         bSkipAnimation = true;
     }
 
-    public UniRx.IObservable<bool> ShowRewardsFuture(List<RewardData> rewards)
+    public IObservable<bool> ShowRewardsFuture(List<RewardData> rewards)
     {
         // A new subject is made per call, so each caller is notified only about its own close.
         this.onPageClose = new Subject<bool>();

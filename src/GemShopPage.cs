@@ -78,7 +78,7 @@ public class GemShopPage : MonoBehaviour
 				// returns false.
 				APIRequest request = new APIRequest(APIPath.GetUserPackageRecord, NetworkHandler.HTTP_METHOD_GET);
 				request.isBackground = true;
-				APIRequester.Instance.SendAPIRequestWithResponse(request);
+				APIRequester.Instance.SendAPIRequestWithResponse(request, delegate { }, null);
 			}
 			ShopController.instance.UpdateProgressBar();
 		}, delegate

@@ -24,9 +24,9 @@ public class GlyphService
 		{
 			if (responseJSONNode["user_glyph_list"] != null)
 			{
-				onUpdate(from x in responseJSONNode["user_glyph_list"].JSONDict
+				onUpdate((from x in responseJSONNode["user_glyph_list"].JSONDict
 				select new UserGlyph(x.Value) into x
-				select x).ToList();
+				select x).ToList());
 			}
 			else
 			{

@@ -107,8 +107,8 @@ public class GodBannerController : MonoBehaviour {
 		if (godData.PropertyList != null && godData.PropertyList.Count > 0)
 			property.spriteName = selectPetPropertySpriteName(godData.PropertyList[0].ID);
 
-		for (int i = 0; i < qualityList.Count; i++)
-			qualityList[i].gameObject.SetActive(i == (int)godData.rarity);
+		// The same rarity sprites as the pet icons, e.g. "CharacterIcon_SSR+".
+		raritySprite.spriteName = "CharacterIcon_" + (godData.rarity == GameEngine_Pet.Rarity.SSR_Plus ? "SSR+" : godData.rarity.ToString());
 
 		// Owned gods show their level and stars; the others show no stars and their star soul.
 		GameEngine_Pet.GodSerializedData serialGod = godData.SerialGodData;

@@ -221,7 +221,7 @@ public class GuildShopNavPage : GuildSubPage {
             APIRequest.APICall(APIPath.GuildShopData, NetworkHandler.HTTP_METHOD_GET, null, SetupGuildShop, delegate()
             {
                 Utility.hideHalfLoadingIndicator();
-            }, timeOutDuration: 10);
+            }, timeout: 10);
         }
         else
         {
@@ -342,7 +342,7 @@ public class GuildShopNavPage : GuildSubPage {
                     Utility.hideHalfLoadingIndicator();
                     NavBar.Instance.DisableBlocker();
                 },
-                timeOutDuration: 10);
+                timeout: 10);
         }
         else
         {

@@ -151,7 +151,7 @@ public class JoinGuildPage : MonoBehaviour
                 Utility.hideHalfLoadingIndicator();
                 NoSearchResult();
             },
-            timeOutDuration: 10
+            timeout: 10
         );
     }
 

@@ -50,8 +50,8 @@ public class KizunaPopupDetail : MonoBehaviour
         icon.transform.localRotation = Quaternion.identity;
 
         var iconctrl = icon.GetComponent<PetIconController_v2>();
-        // Uses BUDDY_SELECT mode when the pet has no serialized data or no valid star data.
-        iconctrl.setupIcon(info, info.SerialPetData == null || info.SerialPetData.starData.ID < 0 ? PetIconController_v2.Mode.BUDDY_SELECT : 0, false, false, false);
+        // Uses the PetKizunaNonSummon mode when the pet has no serialized data or no valid star data.
+        iconctrl.setupIcon(info, info.SerialPetData == null || info.SerialPetData.starData.ID < 0 ? PetIconController_v2.Mode.PetKizunaNonSummon : 0, false, false, false);
         iconctrl.nonSummonModeContainer.gameObject.SetActive(false);
         iconctrl._isInUseLabel.gameObject.SetActive(false);
 

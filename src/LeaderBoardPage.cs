@@ -368,7 +368,7 @@ public class LeaderBoardPage : PageControllerBase {
                 playerData = ((LeaderBoardRankingEle)sender).GetPlayerData;
             }
 
-            playerData.playerType = MainGameController.RunningGame.playerInfo.FriendIDList.Contains(playerData.UserID) ? PlayerData.PlayerDataType.IsFriend : PlayerData.PlayerDataType.Stranger;
+            playerData.playerType = MainGameController.RunningGame.playerInfo.FriendIDList.Contains(playerData.UserID) ? PlayerData.PlayerDataType.Friend : PlayerData.PlayerDataType.NotFriend;
             FdDetailPage fdDetailPage = fdDetailPanelObj.GetComponent<FdDetailPage>();
             fdDetailPage.importTeamateData(playerData, FdDetailPage.DetailPageMode.Friend);
         }

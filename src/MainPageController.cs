@@ -455,7 +455,7 @@ public class MainPageController : PageControllerBase
         if (firstPurchasePackageRemainTimeLabel != null && firstPurchasePackage != null)
         {
             var period = firstPurchasePackage.GetNext();
-            if (period == null || (period !=null && (period.type == PlayerData.Timeslot.PeriodType.FOREVER || period.type == PlayerData.Timeslot.PeriodType.TRIGGER)))
+            if (period == null || (period !=null && (period.type == PlayerData.Timeslot.PeriodType.ALWAYS_OPEN || period.type == PlayerData.Timeslot.PeriodType.TRIGGER)))
             {
                 firstPurchasePackageRemainTimeLabel.text = Localization.Get("FirstPurchasePackage");
             }

@@ -166,9 +166,8 @@ public class NavBar : MonoBehaviour
 		bool error = false;
 		SimpleJSON.JSONNode node = null;
 		
-		// One request object is reused on every loop. The connection id comes from this object's
-		// name hash, so requests from the same object share a connection.
-		APIRequest request = new APIRequest(APIPath.FdRequestList, NetworkHandler.HTTP_METHOD_GET, connectionID: gameObject.name.GetHashCode());
+		// One request object is reused on every loop.
+		APIRequest request = new APIRequest(APIPath.FdRequestList, NetworkHandler.HTTP_METHOD_GET);
 		request.isBackground = true;
 
 		PlayerData playerInfo = MainGameController.RunningGame.playerInfo;
@@ -188,9 +187,7 @@ public class NavBar : MonoBehaviour
 																 (www, apiError) => {
 					   error = true;
 					   wait = false;
-				},
-																 connectionID: gameObject.name.GetHashCode(),
-																 retrySec: FAIL_RETRY_CD);
+				});
 			}
 
 			// Waits a frame at a time until one of the two callbacks clears the flag.
@@ -319,8 +316,7 @@ public class NavBar : MonoBehaviour
 																 (www, apiError) => {
 					   error = true;
 					   wait = false;
-				},
-																 retrySec: FAIL_RETRY_CD);
+				});
 			}
 			while (wait)
 			{
@@ -339,8 +335,7 @@ public class NavBar : MonoBehaviour
 																 (www, apiError) => {
 					   error = true;
 					   wait = false;
-				},
-																 retrySec: FAIL_RETRY_CD);
+				});
 			}
 			while (wait)
 			{

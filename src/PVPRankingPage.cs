@@ -200,7 +200,7 @@ public partial class PVPRankingPage : MonoBehaviour
 			TeamateData playerData = ((PvPRankingElement)sender).GetPlayerData;
 			// The friend or stranger flag is worked out again on every tap, so it follows the
 			// current friend list rather than the list at load time.
-			playerData.playerType = (MainGameController.RunningGame.playerInfo.FriendIDList.Contains(playerData.UserID) ? PlayerData.PlayerDataType.Friend : PlayerData.PlayerDataType.Stranger);
+			playerData.playerType = (MainGameController.RunningGame.playerInfo.FriendIDList.Contains(playerData.UserID) ? PlayerData.PlayerDataType.Friend : PlayerData.PlayerDataType.NotFriend);
 			FdDetailPage component = gameObject.GetComponent<FdDetailPage>();
 			component.importTeamateData(playerData);
 		}

@@ -7,7 +7,6 @@ using Transform = UnityEngine.Transform;
 using Coroutine = UnityEngine.Coroutine;
 using WaitForEndOfFrame = UnityEngine.WaitForEndOfFrame;
 using Time = UnityEngine.Time;
-using PetConfigData = global::PetConfigData;
 using PetConfigManager = GameEngine_Pet.PetConfigManager;
 
 // 寵物故事

@@ -30,6 +30,14 @@ public struct SecretInt : IEquatable<SecretInt>, IComparable<SecretInt>
 		return new SecretInt(value);
 	}
 
+	/// <summary>
+	/// A float is truncated toward zero, as an int cast does.
+	/// </summary>
+	public static implicit operator SecretInt(float value)
+	{
+		return new SecretInt((int)value);
+	}
+
 	public static implicit operator int(SecretInt value)
 	{
 		return value.Value;

@@ -99,7 +99,7 @@ public class SpiritRecycleResultPopup : PopupPageContainer {
 		}
 		
 		APIRequest request = new APIRequest(path, NetworkHandler.HTTP_METHOD_POST,
-		                                    hash:hash
+		                                    hash
 		                                    );
 		
 		// Both the success and the modified-data callbacks close the popup; on error it stays open
@@ -127,7 +127,7 @@ public class SpiritRecycleResultPopup : PopupPageContainer {
 			
 			this.OnClose();
 		},
-		timeOut:10
+		timeout:10
 			);
 	}
 

@@ -201,7 +201,7 @@ public class StorePage : PageControllerBase {
             if(apiError.code == APIErrorCode._OPENING_TIME_EXPIRED){
                 MainGameController.RunningGame.pageManager.OnBackButtonTapped();
             }
-        }, null, 10, retryOnTimeOut: false);
+        }, null, 10, shouldRetry: false);
         
         // Only the regular store records the entry time (see SaveLastInTime).
         SaveLastInTime();
@@ -370,7 +370,7 @@ public class StorePage : PageControllerBase {
         }, (modifiedDataNode) => {
             Utility.hideHalfLoadingIndicator();
             SetupShop( modifiedDataNode );
-		}, 10, retryOnTimeOut: false);
+		}, 10, shouldRetry: false);
     }
 
 	void SuccessPurchase(int amount) {
@@ -436,7 +436,7 @@ public class StorePage : PageControllerBase {
                 if(apiError.code == APIErrorCode._OPENING_TIME_EXPIRED){
                     Start();
                 }
-            }, null, 10, retryOnTimeOut: false);
+            }, null, 10, shouldRetry: false);
         } else {
             Utility.ShowAlertMessageBox( Localization.Get("guild_shop_refreshfail"), Localization.Get( "popup_no_gem" ), string.Empty);
         }

@@ -24,9 +24,24 @@ public class TeamateData : PlayerData
 	public bool CanGiveAP;
 
 	/// <summary>
+	/// When the friendship was made.
+	/// </summary>
+	public DateTime createTime;
+
+	/// <summary>
 	/// True once the friendship is older than a day; a newer friend cannot receive stamina yet.
 	/// </summary>
 	public bool isCreateOver24Hr;
+
+	/// <summary>
+	/// The number of a bot teammate, matched against the bot list of the friend selection page.
+	/// </summary>
+	public int playerID;
+
+	/// <summary>
+	/// The team a bot teammate brings, from the bot list.
+	/// </summary>
+	public JSONClass teamSelectorData;
 
 	/// <summary>
 	/// Pinned to the top of the chat list.
@@ -81,8 +96,14 @@ public class TeamateData : PlayerData
 		{
 			DateTime created;
 			if (DateTime.TryParse(dataNode["fd_create_time"].Value, out created))
+			{
+				createTime = created;
 				isCreateOver24Hr = (GameTime.Instance.ServerTime - created).TotalHours >= 24;
+			}
 		}
+
+		if (dataNode["player_id"] != null)
+			playerID = dataNode["player_id"].AsInt;
 
 		if (dataNode["chat_top"] != null)
 			chatSortTop = dataNode["chat_top"].AsBool;

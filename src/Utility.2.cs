@@ -219,7 +219,7 @@ public class PackageDetailPopup : PopupPageContainer
 			val2.Add("item", (SimpleJSON.JSONNode)"firstCharge&click");
 			val.Add("param", val2);
 			((System.Collections.IDictionary)hashtable).Add((object)"data", (object)val);
-			APIRequest.APICall(APIPath.GuideLog, NetworkHandler.HTTP_METHOD_POST, hashtable, (System.Action<SimpleJSON.JSONNode>)null, (System.Action)null, 10f, true, false, false, (System.Action<SimpleJSON.JSONNode>)null);
+			APIRequest.APICall(APIPath.GuideLog, NetworkHandler.HTTP_METHOD_POST, hashtable, (System.Action<SimpleJSON.JSONNode>)null, (System.Action)null, 10f, true, false, false, (System.Action)null);
 			UserActivityStream.Instance.CloseFirstPurchasePopup("Go to Shop");
 			MainSceneController.Instance.OnClick_PageShop();
 		}

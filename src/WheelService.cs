@@ -139,7 +139,7 @@ public class WheelService
 				promise.OnError(new Exception("Spin Error"));
 			    promise.OnCompleted();
 
-			},10f, false, false, false, null, ()=>{
+			},10f, false, false, false, ()=>{
 				promise.OnError(new Exception("Data Update"));
 				         promise.OnCompleted();
 			}

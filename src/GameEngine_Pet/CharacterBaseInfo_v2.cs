@@ -97,6 +97,16 @@ namespace GameEngine_Pet
             }
         }
 
+        public PetSerializedData_v2 PetData
+        {
+            get { return this as PetSerializedData_v2; }
+        }
+
+        public string PetID
+        {
+            get { return pet_id; }
+        }
+
         public GodSerializedData SerialGodData
         {
             get

@@ -68,6 +68,11 @@ namespace GameEngine_Pet
         public bool IsGiant;
 
         /// <summary>
+        /// A friend's helper pet taken into this player's battle.
+        /// </summary>
+        public bool isFriendPet;
+
+        /// <summary>
         /// Level cap shown for another player's pet (a friend's helper or a PVP opponent).
         /// </summary>
         public int friendMaxLv;
@@ -266,13 +271,12 @@ namespace GameEngine_Pet
             if (petDataNode["last_update_time"] != null && petDataNode["last_update_time"].Value != "0000-00-00 00:00:00")
                 this.last_update_time = Convert.ToDateTime(petDataNode["last_update_time"].Value);
 
-            // Skills: the active skill level follows the quality, the others the star.
-            int activeSkillLv = this.QualityData != null ? this.QualityData.ActiveSkillLevel : this.starId;
+            // Skills are read at the star level, as PetConfigDataHelper.WithDefaultSkills does.
             this.ActiveSkills.Clear();
             this.PvpSkills.Clear();
             this.PassiveSkills.Clear();
             this.SolidSkill.Clear();
-            AddSkillsFromSetting(activeSkillLv);
+            AddSkillsFromSetting(this.starId);
 
             // Stats come from the level, star and quality, unless the serial carries them.
             ResetInitialStat();

@@ -5,9 +5,7 @@ namespace UnityEngine
 {
 	public class AndroidJavaObject : IDisposable
 	{
-		public string className { get; }
-
-		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+		public AndroidJavaObject(string className, params object[] args) { }
 
 		// A Java object answer is a blank object; other answers are the type's default.
 		protected static T Blank<T>(string member)

@@ -21,6 +21,8 @@ namespace UnityEngine
 		// A bundle's asset list is in its data, which is not read here.
 		public string[] GetAllAssetNames() { return new string[0]; }
 
+		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+
 		public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
 		public Object LoadAsset(string name, Type type)

@@ -34,17 +34,24 @@ namespace UnityEngine
 			format = textureFormat;
 		}
 
-		// No pixels are kept; a PNG's size is read from its header.
+		byte[] png;
+
+		// Pixels are not decoded; a PNG's size is read from its header and its bytes are kept.
 		public bool LoadImage(byte[] data)
 		{
 			if (data == null || data.Length == 0) return false;
+			png = null;
 			if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
 			{
 				width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
 				height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+				png = (byte[])data.Clone();
 			}
 			return true;
 		}
+
+		// The PNG loaded, else a transparent PNG of this size.
+		public byte[] EncodeToPNG() { return png != null ? (byte[])png.Clone() : BlankPng.Encode(width, height); }
 
 		public void Apply() { }
 	}
@@ -59,7 +66,7 @@ namespace UnityEngine
 		public Rect textureRect { get { return rect; } }
 
 		// In pixels from the rect's corner, as Unity gives it.
-		public Vector2 pivot { get { return Vector2.Scale(normalizedPivot, rect.size); } }
+		public Vector2 pivot { get { return new Vector2(normalizedPivot.x * rect.width, normalizedPivot.y * rect.height); } }
 
 		public Bounds bounds
 		{
@@ -98,6 +105,8 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { properties[name] = value; }
 
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
+
+		public void SetColor(string name, Color value) { properties[name] = value; }
 
 		public Material(Shader shader)
 		{

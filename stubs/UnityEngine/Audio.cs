@@ -15,11 +15,7 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
-
 		// A clip plays for its length (forever when looping), on the player loop's clock.
 		public bool isPlaying
 		{

@@ -15,7 +15,7 @@ namespace UnityEngine
 				{
 					case "red": color = Color.red; return true;
 					case "cyan": color = Color.cyan; return true;
-					case "blue": color = Color.blue; return true;
+					case "blue": color = new Color(0f, 0f, 1f); return true;
 					case "darkblue": color = new Color(0f, 0f, 160f / 255f); return true;
 					case "lightblue": color = new Color(173f / 255f, 216f / 255f, 230f / 255f); return true;
 					case "purple": color = new Color(128f / 255f, 0f, 128f / 255f); return true;

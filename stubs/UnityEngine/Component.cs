@@ -24,8 +24,6 @@ namespace UnityEngine
 			set { owner.tag = value; }
 		}
 
-		public bool CompareTag(string value) { return owner.CompareTag(value); }
-
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
@@ -33,8 +31,6 @@ namespace UnityEngine
 		public Component GetComponent(string type) { return owner.GetComponent(type); }
 
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-
-		public void GetComponents<T>(List<T> results) { owner.GetComponents(results); }
 
 		public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
 
@@ -47,10 +43,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { owner.GetComponentsInChildren(includeInactive, results); }
-
-		public void GetComponentsInChildren<T>(List<T> results) { owner.GetComponentsInChildren(results); }
 
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return owner.GetComponentsInChildren(type, includeInactive); }
 
@@ -66,11 +58,7 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
 
-		public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
-
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { owner.SendMessageUpwards(methodName, value, options); }
 
 		public void BroadcastMessage(string methodName) { owner.BroadcastMessage(methodName); }
 

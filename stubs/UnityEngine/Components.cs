@@ -14,6 +14,8 @@ namespace UnityEngine
 
 	public class Collider2D : Behaviour { }
 
+	public class PolygonCollider2D : Collider2D { }
+
 	public class Renderer : Component
 	{
 		Material[] materials = new Material[0];
@@ -58,6 +60,8 @@ namespace UnityEngine
 	}
 
 	public class MeshRenderer : Renderer { }
+
+	public class ParticleSystemRenderer : Renderer { }
 
 	public class SpriteRenderer : Renderer { }
 

@@ -53,12 +53,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
-
 		public void SetActive(bool value)
 		{
 			if (selfActive == value || destroyed) return;
@@ -74,8 +68,6 @@ namespace UnityEngine
 		internal bool IsAsset { get { return ownTransform.root.gameObject.asset; } }
 
 		internal void SetActiveSilently(bool value) { selfActive = value; }
-
-		public bool CompareTag(string value) { return tag == value; }
 
 		internal void AttachComponent(Component c)
 		{
@@ -108,8 +100,6 @@ namespace UnityEngine
 
 		public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-
 		public Component[] GetComponents(Type type)
 		{
 			return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
@@ -132,14 +122,6 @@ namespace UnityEngine
 		{
 			return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
 		}
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponentsInChildren<T>(includeInactive));
-		}
-
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
 
 		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 
@@ -186,22 +168,9 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = Messages.Send(this, methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			for (Transform t = ownTransform; t != null; t = t.parent)
-				received |= Messages.Send(t.gameObject, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
@@ -243,15 +212,6 @@ namespace UnityEngine
 				if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return all.Where(go => !go.destroyed && go.activeInHierarchy && go.tag == tag).ToArray();
 		}
 
 		internal override void DestroyNow()

@@ -27,7 +27,5 @@ namespace UnityEngine
 				m10 * p.x + m11 * p.y + m12 * p.z + m13,
 				m20 * p.x + m21 * p.y + m22 * p.z + m23);
 		}
-
-		public Vector3 MultiplyPoint(Vector3 p) { return MultiplyPoint3x4(p); }
 	}
 }

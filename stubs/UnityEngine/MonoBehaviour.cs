@@ -11,8 +11,6 @@ namespace UnityEngine
 		internal bool started;
 		internal bool enableCalled;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
@@ -36,8 +34,6 @@ namespace UnityEngine
 			return EngineLoop.StartCoroutine(this, routine, methodName);
 		}
 
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
 		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.Root == routine); }
 
 		public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
@@ -53,8 +49,6 @@ namespace UnityEngine
 		public void CancelInvoke() { EngineLoop.CancelInvokes(this, null); }
 
 		public void CancelInvoke(string methodName) { EngineLoop.CancelInvokes(this, methodName); }
-
-		public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
 
 		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
 

@@ -5,16 +5,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
 	public class Object
 	{
 		static int nextId;
 		readonly int instanceId = System.Threading.Interlocked.Increment(ref nextId);
 		string objName = "";
 		internal bool destroyed;
-
-		public HideFlags hideFlags { get; set; }
 
 		public virtual string name
 		{

@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
 	}
 
 	public static class SleepTimeout
@@ -18,7 +17,7 @@ namespace UnityEngine
 	{
 		public static int width { get { return 720; } }
 		public static int height { get { return 1280; } }
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 }

@@ -11,8 +11,6 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-
 		static float levelLoadTime;
 
 		internal static void Advance(float dt)

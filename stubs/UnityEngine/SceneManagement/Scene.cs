@@ -12,10 +12,6 @@ namespace UnityEngine.SceneManagement
 			this.buildIndex = buildIndex;
 		}
 
-		public bool IsValid() { return name != null; }
-
-		public bool isLoaded { get { return name != null; } }
-
 		public override string ToString() { return name; }
 	}
 
