@@ -1096,7 +1096,7 @@ public class APIRequester : NetworkHandler
                     {
                         if (playerData.itemDict[item_id].ItemQTY > val)
                         {
-                            if (playerData.itemDict[item_id].Item_Type == ItemData.ItemType.ItemType_Pet_Level_Up || playerData.itemDict[item_id].Item_Type == ItemData.ItemType.god_level_up_item)
+                            if (playerData.itemDict[item_id].Item_Type == ItemData.ItemType.evolute_item || playerData.itemDict[item_id].Item_Type == ItemData.ItemType.god_level_up_item)
                             {
                                 if (MainSceneController.Instance != null && MainSceneController.Instance.charPromptRoot.transform.childCount == 1)
                                 {
@@ -1107,7 +1107,7 @@ public class APIRequester : NetworkHandler
 
                         if (playerData.itemDict[item_id].ItemQTY < val)
                         {
-                            if (playerData.itemDict[item_id].Item_Type == ItemData.ItemType.ItemType_Pet_Level_Up || playerData.itemDict[item_id].Item_Type == ItemData.ItemType.god_level_up_item)
+                            if (playerData.itemDict[item_id].Item_Type == ItemData.ItemType.evolute_item || playerData.itemDict[item_id].Item_Type == ItemData.ItemType.god_level_up_item)
                             {
                                 if (MainSceneController.Instance != null && MainSceneController.Instance.charPromptRoot.transform.childCount != 1)
                                 {
@@ -1119,7 +1119,7 @@ public class APIRequester : NetworkHandler
                     }
                     else
                     {
-                        if (itemData.Item_Type == ItemData.ItemType.ItemType_Pet_Level_Up || itemData.Item_Type == ItemData.ItemType.god_level_up_item)
+                        if (itemData.Item_Type == ItemData.ItemType.evolute_item || itemData.Item_Type == ItemData.ItemType.god_level_up_item)
                         {
                             if (MainSceneController.Instance != null && MainSceneController.Instance.charPromptRoot.transform.childCount != 1)
                             {

@@ -24,7 +24,7 @@ public static class AssetsManager
 	static readonly Dictionary<string, Texture2D> teamIcons = new Dictionary<string, Texture2D>();
 	static readonly Dictionary<string, Texture2D> bigIcons = new Dictionary<string, Texture2D>();
 	static readonly Dictionary<string, Texture2D> godTextures = new Dictionary<string, Texture2D>();
-	static readonly Dictionary<string, Texture2D> maps = new Dictionary<string, Texture2D>();
+	static readonly List<Texture2D> maps = new List<Texture2D>();
 	static readonly Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>();
 	static readonly Dictionary<string, Font> fonts = new Dictionary<string, Font>();
 
@@ -110,20 +110,21 @@ public static class AssetsManager
 		return texture;
 	}
 
-	/// <summary>Background and map images: kept by path until UnloadMap.</summary>
+	/// <summary>
+	/// A new texture of an image of the asset folder, owned by the caller; the chapter and world
+	/// map images ("/map/") are also listed so that UnloadMap frees them.
+	/// </summary>
 	public static Texture2D CreateTextureFromDocumentPath(string path, TextureWrapMode wrap = TextureWrapMode.Clamp, FilterMode filter = FilterMode.Bilinear, int aniso = 4)
 	{
 		if (string.IsNullOrEmpty(path))
 			return null;
-		Texture2D texture;
-		if (maps.TryGetValue(path, out texture) && texture)
-			return texture;
 		string file = DocumentFile(path);
-		texture = File.Exists(file) ? CreateTextureFromMemory(File.ReadAllBytes(file), wrap, filter, aniso) : null;
+		Texture2D texture = File.Exists(file) ? CreateTextureFromMemory(File.ReadAllBytes(file), wrap, filter, aniso) : null;
 		if (texture != null)
 		{
 			texture.name = Path.GetFileNameWithoutExtension(file);
-			maps[path] = texture;
+			if (path.StartsWith("/map/"))
+				maps.Add(texture);
 		}
 		return texture;
 	}
@@ -353,7 +354,7 @@ public static class AssetsManager
 
 	/// <summary>
 	/// Adds a copy of the NGUI prefab named after T under parent for each entry of idList, passing
-	/// it with getData's value to update; with perFrame one copy is added a frame.
+	/// it with getData's value for that position to update; with perFrame one copy is added a frame.
 	/// </summary>
 	public static IEnumerator DistributeAddAssets<T>(GameObject parent, List<int> idList, Func<List<int>, int, object> getData, Action<GameObject, object> update, bool perFrame) where T : Component
 	{
@@ -362,7 +363,7 @@ public static class AssetsManager
 		{
 			GameObject go = NGUITools.AddChild(parent, prefab);
 			go.AddMissingComponent<T>();
-			update(go, getData(idList, idList[i]));
+			update(go, getData(idList, i));
 			if (perFrame)
 				yield return null;
 		}
@@ -535,7 +536,10 @@ public static class AssetsManager
 
 	public static void UnloadMap()
 	{
-		Unload(maps);
+		foreach (Texture2D texture in maps)
+			if (texture)
+				UnityEngine.Object.Destroy(texture);
+		maps.Clear();
 	}
 
 	#endregion

@@ -329,7 +329,7 @@ public class BattleMode_Guide993 : BattleMode_Guide
 		deathBuff.SetTiming(1, 11);
 		deathBuff.showOnDetail = false;
 		deathBuff.isEffect = true;
-		boss2.AddBuff(deathBuff, mute: false, forceEffect: true);
+		boss2.AddBuff(deathBuff, showBuff: true, couldCancel: false);
 
 		// Lock player
 		core._canPlay = false;

@@ -40,6 +40,27 @@ public class Block : MonoBehaviour
 	
 	public bool isTriggerred;
 	public BlockItemGroup _specialBlockGroup;
+
+	/// <summary>
+	/// Size of a board cell; every block on the board is sized to it (SetSize(86, 86)).
+	/// </summary>
+	public const int Width = 86;
+	public const int Height = 86;
+
+	/// <summary>
+	/// The object that takes this block's events (the board).
+	/// </summary>
+	public GameObject EventOwner;
+
+	/// <summary>
+	/// How the block last started moving into its cell.
+	/// </summary>
+	public BlockState State;
+
+	/// <summary>
+	/// Set while something holds the block in its cell, so it is not dropped.
+	/// </summary>
+	public bool DownHold;
 	private Vector2 _scale;
 	protected int[,] _lineFlipArray = new int[,]{
 		{ 1,  1, -1, -1, -1},
@@ -359,6 +380,18 @@ public class Block : MonoBehaviour
 		canCheckBlockFlip = true;
 	}
 	
+	/// <summary>
+	/// Marks the block as moving until the TweenPosition that carries it into its cell finishes.
+	/// </summary>
+	public void StartDrop()
+	{
+		_isAnimation = true;
+		EventDelegate.Set(GetComponent<TweenPosition>().onFinished, new EventDelegate(() => {
+			_isAnimation = false;
+			firstDrop = false;
+		}));
+	}
+
 	public void moveToX(float x, float dropMulti = 1f)
 	{
 		moveTo(new Vector2(x, transform.localPosition.y), dropMulti);

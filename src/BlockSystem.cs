@@ -78,6 +78,82 @@ public class BlockSystem : MonoBehaviour
         return position[x,y];
     }
 
+    public int Cols {
+        get { return blocks.GetLength(0); }
+    }
+
+    public int Rows {
+        get { return blocks.GetLength(1); }
+    }
+
+    /// <summary>
+    /// GetPosition as a local position in the board.
+    /// </summary>
+    public Vector3 getPosition(int x, int y) {
+        return GetPosition(x, y);
+    }
+
+    /// <summary>
+    /// Blocks stand at their own size in the board, as the core sets them up.
+    /// </summary>
+    public Vector3 scale() {
+        return Vector3.one;
+    }
+
+    /// <summary>
+    /// A new colour block for cell (x, y): colour type 1 to 4, or for -1 the colour the balancer
+    /// draws next. It stands in its cell once startBlock puts it there.
+    /// </summary>
+    public Block createBlock(int x, int y, int type) {
+        if (type < 0) {
+            type = core.blockBalancer.NextBase() + 1;
+        }
+        Block block = core.pushNewColorBlock(type).GetComponent<Block>();
+        block.SetPosition(x, y);
+        return block;
+    }
+
+    /// <summary>
+    /// Puts block into cell (x, y) of the board and enables it.
+    /// </summary>
+    public Block startBlock(Block block, int x, int y) {
+        block.SetPosition(x, y);
+        block.onBoard = true;
+        block.setEnabled(true);
+        blocks[x, y] = block;
+        return block;
+    }
+
+    /// <summary>
+    /// Every cell of the board, column by column; empty cells give null.
+    /// </summary>
+    public IEnumerable<Block> Tiles() {
+        for (int x = 0; x < Cols; ++x) {
+            for (int y = 0; y < Rows; ++y) {
+                yield return blocks[x, y];
+            }
+        }
+    }
+
+    /// <summary>
+    /// Puts every block back into the cell of its own grid position. A block whose cell is
+    /// already taken drops out of the board.
+    /// </summary>
+    public void ReassignTiles() {
+        List<Block> list = new List<Block>();
+        foreach (Block b in Tiles()) {
+            if (b != null) {
+                list.Add(b);
+            }
+        }
+        Array.Clear(blocks, 0, blocks.Length);
+        foreach (Block b in list) {
+            if (b.posGrid != null && blocks[b.posGrid.x, b.posGrid.y] == null) {
+                blocks[b.posGrid.x, b.posGrid.y] = b;
+            }
+        }
+    }
+
     public Vector2 GetStartPosition(int x) {
         if (x >= 7 || x < 0) return Vector2.zero;
 

@@ -54,12 +54,12 @@ public class BundleManager : MonoBehaviour {
         string ip = string.Empty;
         if (Debug.isDebugBuild) {
             if (string.IsNullOrEmpty(Network.player.ipAddress) || Network.player.ipAddress.StartsWith("192.168.10")) {
-                ip = "http://192.168.10.100/user/builder";
+                ip = APIPath.SERVER_URL + "user/builder";
             } else {
-                ip = "http://203.0.113.10/user/builder";
+                ip = APIPath.SERVER_URL + "user/builder";
             }
         } else {
-            ip = "http://203.0.113.10/user/builder";
+            ip = APIPath.SERVER_URL + "user/builder";
         }
 
         if (Application.platform == RuntimePlatform.Android) {
@@ -112,15 +112,15 @@ public class BundleManager : MonoBehaviour {
 
     public IEnumerator DownloadJson()
     {
-        WWW www_ip = new WWW("http://203.0.113.10/user/builder/getip.php");
+        WWW www_ip = new WWW(APIPath.SERVER_URL + "user/builder/getip.php");
         yield return www_ip;
         if (string.IsNullOrEmpty(www_ip.error)) {
             string ip = www_ip.text.Trim();
             if (ip == "203.0.113.75") {
                 if (Application.platform == RuntimePlatform.Android) {
-                    BundleManager.instance.url = "http://192.168.10.100/user/builder/ab03_android";
+                    BundleManager.instance.url = APIPath.SERVER_URL + "user/builder/ab03_android";
                 } else if (Application.platform == RuntimePlatform.IPhonePlayer) {
-                    BundleManager.instance.url = "http://192.168.10.100/user/builder/ab03_ios";
+                    BundleManager.instance.url = APIPath.SERVER_URL + "user/builder/ab03_ios";
                 }
             }
         }

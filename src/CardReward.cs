@@ -206,7 +206,7 @@ public class CardReward : MonoBehaviour
 			gameObject.transform.parent = rewardIcon.transform;
 			gameObject.transform.localScale = new Vector3(1.7f, 1.7f, 1.1f);
 			gameObject.transform.localPosition = Vector3.zero;
-			Utility.ResetRenderOrder(gameObject, 110, flag: true);
+			Utility.ResetRenderOrder(gameObject, 110, true);
 			SkeletonAnimation componentInChildren = gameObject.GetComponentInChildren<SkeletonAnimation>();
 			if (componentInChildren != null)
 			{

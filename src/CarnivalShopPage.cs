@@ -149,7 +149,7 @@ public class CarnivalShopPage : PageControllerBase
                     var itemdata = ServerSettingManager.Instance.dict_AllItemBaseInfo[data.assetID];
                     if (itemdata == null)
                         show = true;
-                    else if (itemdata.Item_Type == ItemData.ItemType.enhance_item || itemdata.Item_Type == ItemData.ItemType.god_level_up_item)
+                    else if (itemdata.Item_Type == ItemData.ItemType.evolute_item || itemdata.Item_Type == ItemData.ItemType.god_level_up_item)
                     {
                         show = current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);
                     }

@@ -61,7 +61,7 @@ public class CarouselSlider : MonoBehaviour
                 go = Instantiate(Resources.Load("Prefabs/Common/AnimationContainer")) as GameObject;
                 m_AddonReady[go] = false;
                 go.GetComponent<PetAnimationBox>().OnLoadedCallback = OnAddonLoadedCallback;
-                go.GetComponent<PetAnimationBox>().LoadAnimation((string)data);
+                go.GetComponent<PetAnimationBox>().LoadAnimation((string)data, false);
                 break;
         }
 

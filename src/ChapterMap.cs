@@ -512,7 +512,7 @@ public class ChapterMap : PageControllerBase
                 
                 break;
             case TutorialStepID.CompanionAnimationUnlocked:
-                pagesManager.TutorialControl.ShowFingerOnTarget(_stageIcons[1].GetComponent<UIWidget>(), TutorialManager.TutorialMode.ForciblyFinger, delegate ()
+                pagesManager.TutorialControl.ShowFingerOnTarget(_stageIcons[1].GetComponent<UIWidget>(), TutorialManager.TutorialMode.Forcibly, delegate ()
                 {
                     
                 }, false,

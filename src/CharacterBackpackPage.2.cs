@@ -246,7 +246,7 @@ public partial class CharacterBackpackPage : PageControllerBase {
         yield break;
     }
     protected IEnumerator setupElenemts(Dictionary<string, CharacterBaseInfo_v2> tempDict) {
-        Utility.showHalfLoadingIndicator();
+        Utility.showLoadingIndicator();
 
         Utility.Trace("================== before =================");
         Utility.Trace("dict_data count: " + tempDict.Count);
@@ -391,13 +391,13 @@ public partial class CharacterBackpackPage : PageControllerBase {
         importCharacterData(new Dictionary<string, CharacterBaseInfo_v2>());
         
         loadBg(MainTempPropController.SelectedId.ToString());
-        while (bgLoader.texture == null) {
+        while (bgLoader.tex == null) {
             yield return null;
         }
         
         ((SharedPreloadPageLayer)pageManager.pagesStack[pageManager.pagesStack.Count - 1]).OutLock();
 
-        Utility.showHalfLoadingIndicator();
+        Utility.showLoadingIndicator();
     }
     public void BackFromPagesBackButton() {
         if (!hadCoopRoom)
@@ -593,7 +593,7 @@ public partial class CharacterBackpackPage : PageControllerBase {
             mode == CharacterBackpackMode.PVPTowerPetPoolSelection
             ) {
            
-            component.unlockSelectMode();
+            component.unlockSelectMode(true);
 
             if (selectedPetList == null)
                 selectedPetList = new List<PetIconController_v2>();

@@ -201,7 +201,7 @@ public partial class CharacterBackpackPage : PageControllerBase
 
                 GameObject petDetail = MainSceneController.Instance.GetPetDetail(true);
                 PetDetailPage_v2 thePage = petDetail.GetComponent<PetDetailPage_v2>();
-                thePage.changeMode(isPetExploreReserved ? PetDetailPage_v2.DisplayMode.Explore : PetDetailPage_v2.DisplayMode.Normal);
+                thePage.changeMode(isPetExploreReserved ? PetDetailPage_v2.DisplayMode.Explore : PetDetailPage_v2.DisplayMode.SummonedPet);
                 thePage.importData(sender.PetData, true, true,0);
                 thePage.onPetDetailClose = delegate (GameEngine_Pet.CharacterBaseInfo_v2 petDetailData, bool HadUpdate)
                 {
@@ -412,7 +412,7 @@ public partial class CharacterBackpackPage : PageControllerBase
 
                     GameObject petDetail = MainSceneController.Instance.GetPetDetail(true);
                     PetDetailPage_v2 thePage = petDetail.GetComponent<PetDetailPage_v2>();
-                    thePage.changeMode(isPetExploreReserved ? PetDetailPage_v2.DisplayMode.Explore : PetDetailPage_v2.DisplayMode.Normal);
+                    thePage.changeMode(isPetExploreReserved ? PetDetailPage_v2.DisplayMode.Explore : PetDetailPage_v2.DisplayMode.SummonedPet);
                     thePage.importData(sender.PetData, true, true,0);
                     thePage.onPetDetailClose = delegate (GameEngine_Pet.CharacterBaseInfo_v2 petData, bool hadUpdate)
                     {

@@ -67,6 +67,19 @@ public class ChatBubble_Room : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The text shown: the chat message, or the notice of a system entry; empty when neither was set.
+	/// </summary>
+	public string text {
+		get{
+			if(lb_msg != null && !string.IsNullOrEmpty(lb_msg.text))
+				return lb_msg.text;
+			if(lb_systemMsg != null && lb_systemMsg.text != null)
+				return lb_systemMsg.text;
+			return string.Empty;
+		}
+	}
+
 	protected DateTime 		logDate;
 
 	private void Awake ()
@@ -121,11 +134,11 @@ public class ChatBubble_Room : MonoBehaviour
 				string msg 	= 	node["message"].Value;
 
 				string position = string.Empty;
-				if(node["sender_position"].AsInt == (int)GuildData.Position.PRESIDENT)
+				if(node["sender_position"].AsInt == (int)GuildMemberData.GuildPos.Leader)
 				{
 					position = string.Format(" [9DE308FF]({0})[-]", Localization.Get("president"));
 				}
-				else if(node["sender_position"].AsInt == (int)GuildData.Position.VICEPRESIDENT)
+				else if(node["sender_position"].AsInt == (int)GuildMemberData.GuildPos.CoLeader)
 				{
 					position = string.Format(" [9DE308FF]({0})[-]", Localization.Get("vicePresident"));
 				}
@@ -215,6 +228,17 @@ public class ChatBubble_Room : MonoBehaviour
 		}
 
 
+	}
+
+	/// <summary>
+	/// Guild history entry. Entries logged before the player joined the guild (joinGuildTime in
+	/// unix seconds, 0 for no limit) are left empty.
+	/// </summary>
+	public void SetupWithNode(JSONNode node, int joinGuildTime = 0)
+	{
+		if(joinGuildTime > 0 && node["log_date"].AsLong < joinGuildTime)
+			return;
+		setupBubble(node);
 	}
 
 	/// <summary>

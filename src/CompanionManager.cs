@@ -116,7 +116,7 @@ public class CompanionManager
             {
                 var animSetting = eachAnimSetting;
 
-                CompanionAnimationSetting.AnimationStatus animStatus = CompanionAnimationSetting.AnimationStatus.Locked;
+                global::CompanionAnimationSetting.AnimationStatus animStatus = global::CompanionAnimationSetting.AnimationStatus.Locked;
                 int episodeId = animSetting.episodeId;
                 // The record keys episodes by int but sub-episodes by string, so the sub id is
                 // converted to match.
@@ -124,10 +124,10 @@ public class CompanionManager
                 if (record.animationStatus.Value.ContainsKey(animSetting.episodeId) && record.animationStatus.Value[animSetting.episodeId].ContainsKey(episodeSubIdInRecord))
                 {
                     // Stored statuses are ints cast back to the enum; no entry means Locked.
-                    animStatus = (CompanionAnimationSetting.AnimationStatus)record.animationStatus.Value[episodeId][episodeSubIdInRecord];
+                    animStatus = (global::CompanionAnimationSetting.AnimationStatus)record.animationStatus.Value[episodeId][episodeSubIdInRecord];
                 }
 
-                if (animStatus == CompanionAnimationSetting.AnimationStatus.Locked)
+                if (animStatus == global::CompanionAnimationSetting.AnimationStatus.Locked)
                 {
                     var critearia = CompanionSettingHelper.GetCriteria(animSetting);
                     // TrueForAll is true for an empty list, so a locked animation with no criteria
@@ -226,7 +226,7 @@ public class CompanionManager
         {
             // Only the Unlocked status counts. A missing companion, episode or sub-episode entry
             // reads as not unlocked.
-            if (companionRecord.animationStatus.Value.ContainsKey(episodeId) && companionRecord.animationStatus.Value[episodeId].ContainsKey(subEpisodeId.ToString()) && companionRecord.animationStatus.Value[episodeId][subEpisodeId.ToString()] == (int)CompanionAnimationSetting.AnimationStatus.Unlocked)
+            if (companionRecord.animationStatus.Value.ContainsKey(episodeId) && companionRecord.animationStatus.Value[episodeId].ContainsKey(subEpisodeId.ToString()) && companionRecord.animationStatus.Value[episodeId][subEpisodeId.ToString()] == (int)global::CompanionAnimationSetting.AnimationStatus.Unlocked)
             {
                 return true;
             } else

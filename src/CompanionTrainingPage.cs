@@ -492,7 +492,7 @@ public class CompanionTrainingPage : PageControllerBase
             .SelectMany(r1 => ShowEnergyGuide(), (r1, r2) => { return new {r1, r2}; })
             .SelectMany(a => ShowUseItemGuide(), (a, r3) => { return new {a, r3}; })
             .SelectMany(a => ShowLevelUpGuide(), (a, r4) => { return new {a, r4}; })
-            .SelectMany(a => ShowBackBtnGuide(), (a, r5) => { return new {a.a.r1, a.a.r2}; });
+            .SelectMany(a => ShowBackBtnGuide(), (a, r5) => { return new {a.a.a.r1, a.a.a.r2}; });
         tutorialFlow.Subscribe().AddTo(disposables);
     }
 

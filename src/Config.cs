@@ -213,6 +213,8 @@ public class Config
     public static float FlyParticleTail = Data.FlyParticleTail;         // 到達時閃爍的時間
     // battle: BattleBlock MorphBlock, Settings
     public static bool poolBlocks = Data.poolBlocks;                    // 把已移動的精靈利用池子好回收再利用
+    public static bool poolParticle = Data.poolParticle;                // 消除特效用池子回收再利用
+    public const float SPEED_ATTACK_MOVE_BASE = 1f;                     // held attack particles start with the acceleration a new particle has
     public static bool balanceBlocks = Data.balanceBlocks;              // 關閉寶石平均分布機率
     public static int bonusBlocks = Data.bonusBlocks;                   // 額外的方塊配置次數
     public static int bonusBlocksIfNoMoreMove = Data.bonusBlocksIfNoMoreMove;  // 方塊配置時如果牽引不到連線可以額外嘗試幾次

@@ -105,6 +105,7 @@ public class ConfigData : ScriptableObject
 	public float FlyParticleTime = 0.3f;
 	public float FlyParticleTail = 0f;
 	public bool poolBlocks = true;
+	public bool poolParticle = true;
 	public bool balanceBlocks = true;
 	public int bonusBlocks = 0;
 	public float blockDamageOver3 = 1f;

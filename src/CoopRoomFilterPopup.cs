@@ -122,6 +122,6 @@ public class CoopRoomFilterPopup : PopupPageContainer
 
         // Filters are handed over as their enum integers, which must match the button positions in
         // filterButtonList.
-        sortingFilterController.importData(indexList);
+        sortingFilterController.importData(indexList, null);
     }
 }

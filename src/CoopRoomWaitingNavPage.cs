@@ -429,7 +429,7 @@ public class CoopRoomWaitingNavPage : PageControllerBase
                 btnStart.GetComponent<UIWidget>(),
                 TutorialManager.TutorialMode.Forcibly);
         }
-        NavBar.Instance.ShowChatButton();
+        NavBar.Instance.ShowChatButton(true);
         loadList();
     }
 

@@ -235,6 +235,28 @@ public partial class CoreGameSystem : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The teams as GetTeam gives them, followed by each chosen side's god when withGod is set.
+    /// </summary>
+    public IEnumerable<Pet> GetTeam(bool player, bool enemy, bool aliveOnly, bool withGod)
+    {
+        foreach (Pet pet in GetTeam(player, enemy, aliveOnly))
+        {
+            yield return pet;
+        }
+        if (withGod)
+        {
+            if (player && _godPet != null)
+            {
+                yield return _godPet;
+            }
+            if (enemy && _enemyGodPet != null)
+            {
+                yield return _enemyGodPet;
+            }
+        }
+    }
+
     public List<T> GetAllBuffs<T>(bool player = true, bool enemy = true, bool aliveOnly = true, bool withPassive = true, bool withActive = true, bool effectingOnly = true) where T : Status_Buff
     {
         List<T> buffs = new List<T>();
@@ -1208,7 +1230,7 @@ public partial class CoreGameSystem : MonoBehaviour
         {
             // preBlocksRan is keyed on the sprite, so a block whose sprite was already changed
             // this pass is skipped and gets only one random type.
-            if (b == null || !b._enabled || preBlocksRan.Contains(b._sprite)) continue;
+            if (b == null || !b.IsEnabled || preBlocksRan.Contains(b._sprite)) continue;
             preBlocks.Add(b);
             preBlocksRan.Add(b._sprite);
             // Next(12)+1 gives a value in 1..12 for BlockTypeForInt. This draw uses _arcR with no
@@ -1372,7 +1394,7 @@ public partial class CoreGameSystem : MonoBehaviour
         HashSet<UISprite> preBlocksRan = new HashSet<UISprite>();
         foreach (Block b in blocks.Tiles())
         {
-            if (b == null || !b._enabled || preBlocksRan.Contains(b._sprite)) continue;
+            if (b == null || !b.IsEnabled || preBlocksRan.Contains(b._sprite)) continue;
             preBlocks.Add(b);
             preBlocksRan.Add(b._sprite);
             int ran = _arcR.Next(12) + 1;
@@ -1476,6 +1498,226 @@ public partial class CoreGameSystem : MonoBehaviour
 
     public virtual void AttackStartUI() { }
     public virtual void AttackEndUI() { }
+
+    // Whether each side's round buffs have been given this round; a new attack flow clears both.
+    protected bool isPlayersBuffed;
+    protected bool isEnemyBuffed;
+
+    // A counter attack queued during the attacks (order 04), run before the recovery step.
+    protected IEnumerator _T1;
+
+    /// <summary>
+    /// A pet asks whether it may go back to idle after a hit or a move: only while it is alive and
+    /// not casting its skill.
+    /// </summary>
+    protected bool PetShouldResumeIdlePlay(Pet sender)
+    {
+        return sender != null && sender.IsAlive() && !sender.IsSkillPlaying;
+    }
+
+    /// <summary>
+    /// A pet's death animation is over. Once every enemy is gone this is noted for the move.
+    /// </summary>
+    protected void WillDie(Pet sender)
+    {
+        if (sender != null && sender.IsEnemy && !checkAllEnemyDead && isAllEnemyDead(true))
+        {
+            checkAllEnemyDead = true;
+            allEnemyDead = true;
+        }
+    }
+
+    /// <summary>
+    /// Before the next wave plays: the living enemies are shown and pick their targets.
+    /// </summary>
+    protected virtual void PrepareEnemyPetsOnFinishedWorking()
+    {
+        foreach (Pet pet in _enemyPets)
+        {
+            if (pet == null || !pet.IsAlive())
+            {
+                continue;
+            }
+            pet.gameObject.SetActive(true);
+            pet.RenewTargets(8);
+        }
+    }
+
+    /// <summary>
+    /// The player cannot act while the enemy attacks first.
+    /// </summary>
+    protected void DisableAttackButton()
+    {
+        if (ui == null)
+        {
+            return;
+        }
+        if (ui.btnAuto != null) ui.btnAuto.Disable(true);
+        if (ui.btnSemiAuto != null) ui.btnSemiAuto.Disable(true);
+        if (ui.btnPass != null) ui.btnPass.Disable(true);
+    }
+
+    /// <summary>
+    /// The enemy moves first: after the delay the attack flow starts with the enemy's charge.
+    /// </summary>
+    protected IEnumerator CollectingEnemyPetsAttack(float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        GoAttack();
+    }
+
+    /// <summary>
+    /// The share of an enemy's team-hit damage that gets through: its damage times the chance
+    /// that the enemy's hit is not blocked (no random draw, so the attack order stays the same).
+    /// </summary>
+    protected float GetTakeDamageChance(Pet enemy)
+    {
+        float blockRate = Mathf.Clamp(enemy.Ability.blockRate, 0f, 100f);
+        return enemy.DamageReportOnTeamHit * (100f - blockRate) / 100f;
+    }
+
+    /// <summary>
+    /// The refreshed board is shown again with its playable blocks marked.
+    /// </summary>
+    protected void SwapUp()
+    {
+        displayAvailableBlocks();
+    }
+
+    /// <summary>
+    /// Checks after one side's attacks whether the battle is decided. One side down ends it here
+    /// (PVP result, loss or clear) and returns true. Both sides down only marks the end and returns
+    /// false: the attack flow then ends it itself.
+    /// </summary>
+    protected bool checkVerdict()
+    {
+        if (_gameEnd)
+        {
+            return true;
+        }
+        bool enemyDead = isAllEnemyDead(true);
+        bool playerDead = currentMode.IsPlayerDead || isAllPlayerDead(true);
+        if (!enemyDead && !playerDead)
+        {
+            return false;
+        }
+        _gameEnd = true;
+        if (enemyDead && playerDead)
+        {
+            return false;
+        }
+        AttackEndUI();
+        if (IsPVPBattle)
+        {
+            StartCoroutine(GameOverAtPVP());
+        }
+        else if (playerDead)
+        {
+            StartCoroutine(GameOver(SocketReason.LoseDeath, currentMode.HasEaster));
+        }
+        else
+        {
+            if (_battlePanel != null)
+            {
+                _battlePanel.DisableClickEvent();
+            }
+            StartCoroutine(GameClear());
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// A PVP battle is over: after a second the result is reported, a win when the player is
+    /// alive with more HP than the enemy within the round limit.
+    /// </summary>
+    protected IEnumerator GameOverAtPVP()
+    {
+        _gameEnd = true;
+        if (!m_IsQuickPVPMode)
+        {
+            yield return new WaitForSeconds(1f);
+        }
+        _gameWin = currentMode.GetPlayerHP() > 0 && currentMode.GetPlayerHP() > currentMode.GetEnemyHP() && !currentMode.IsOverRoundLimit();
+        if (_gameWin)
+        {
+            battleEnd(afterBattleWin);
+        }
+        else
+        {
+            battleEnd(afterGameLost);
+        }
+    }
+
+    /// <summary>
+    /// Recovery step (order 05): each pet in battle, one after another, runs its passive skills.
+    /// </summary>
+    protected IEnumerator PerformPassiveSkillAfterEachPet()
+    {
+        foreach (Pet pet in new List<Pet>(GetTeam(true, true, true)))
+        {
+            CheckPassiveSkills(new List<Pet> { pet });
+            if (!m_IsQuickPVPMode)
+            {
+                yield return null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The team-wide end of the round: a fallen team may be brought back by its revive buffs.
+    /// </summary>
+    protected IEnumerator PerformTeamTypeRoundEnd()
+    {
+        if (m_IsQuickPVPMode)
+        {
+            AttackEndReviveNoWait();
+        }
+        else
+        {
+            yield return StartCoroutine(AttackEndRevive());
+        }
+    }
+
+    /// <summary>
+    /// In PVP the next round may open with the enemy: then the player's buttons stay off and the
+    /// enemy attacks first.
+    /// </summary>
+    protected void checkEnemyFirstPlay()
+    {
+        if (_gameEnd || IsPlayerAttackFirstAtPVP())
+        {
+            return;
+        }
+        DisableAttackButton();
+        StartCoroutine(CollectingEnemyPetsAttack(0.5f));
+    }
+
+    /// <summary>
+    /// Starts the next charge of the player's pets. With fireEnemyBlocks the enemy's turret blocks
+    /// fire first (they charge themselves once none is ready); quick play charges at once.
+    /// </summary>
+    protected void executeChargingPlayerPetsAttack(bool fireEnemyBlocks = true)
+    {
+        if (fireEnemyBlocks)
+        {
+            checkEnemyBlocks();
+        }
+        else
+        {
+            chargePlayerPetsAttack();
+            StartCoroutine(OnFinishedChargingPlayerPetsAttack(0f, (int)Mode.round));
+        }
+    }
+
+    /// <summary>
+    /// One more round is used up, counted against the round limit and shown.
+    /// </summary>
+    protected void decreaseRoundLimitTurn()
+    {
+        Mode.round++;
+        Mode.roundTotal++;
+        Mode.StepRound();
+    }
 
     private void AttackTurnPlayerNoWait()
     {

@@ -20,6 +20,11 @@ public class ECoreGameComp
     public static readonly float TWEEN_POSITION_DURATION_NORMAL = 0.85f;
 
     /// <summary>
+    /// Resources path of the particle played where a block is destroyed.
+    /// </summary>
+    public static readonly string BLOCK_DESTROY_PARTICLE = "Prefabs/PuzzleGame/particle/NGUI Pro/BlockDestroyParticle";
+
+    /// <summary>
     /// Group Name of pet grid on the left side.
     /// </summary>
     public static readonly string PET_ENEMY_HOLDER_NAME = "Enemy Side";

@@ -103,7 +103,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		int id2 = pp.AffectAbilityValues[0].ID;
 		float v = pp.AffectValues[0].Value;
 		int id3 = pp.AffectUnits[0].ID;
-		DOT dot = this.BuffFromID(pet, target, id, v, id3) as DOT;
+		DOT dot = BuffFromID(pet, target, id, v, id3) as DOT;
 		if (dot != null)
 		{
 			dot.whichAbility = (BuffAbility.Which)id2;
@@ -131,7 +131,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		int id2 = pp.AffectAbilityValues[0].ID;
 		float v = pp.AffectValues[0].Value;
 		int id3 = pp.AffectUnits[0].ID;
-		DOT dot = this.BuffFromID(pet, target, id, v, id3) as DOT;
+		DOT dot = BuffFromID(pet, target, id, v, id3) as DOT;
 		if (dot != null)
 		{
 			dot.whichAbility = (BuffAbility.Which)id2;
@@ -512,6 +512,78 @@ public partial class CoreGameSystem : MonoBehaviour
 			everyU = (SkillConditionUnit)pp.AffectUnits[1].ID,
 			isEffect = true
 		};
+	}
+
+	protected Buff808 SAC808(Pet pet, EffectProperty_v2 pp)
+	{
+		var buff = new Buff808
+		{
+			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
+			v = this.PP_WhereV(pp, 0, 10f),
+			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
+		};
+		buff.SetTiming(1, SkillConditionUnit.Battle);
+		return buff;
+	}
+
+	protected Buff809 SAC809(Pet pet, EffectProperty_v2 pp)
+	{
+		var buff = new Buff809
+		{
+			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
+			v = this.PP_WhereV(pp, 0, 10f),
+			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
+		};
+		buff.SetTiming(1, SkillConditionUnit.Battle);
+		return buff;
+	}
+
+	protected Buff810 SAC810(Pet pet, EffectProperty_v2 pp)
+	{
+		var buff = new Buff810
+		{
+			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
+			v = this.PP_WhereV(pp, 0, 10f),
+			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
+		};
+		buff.SetTiming(1, SkillConditionUnit.Battle);
+		return buff;
+	}
+
+	protected Buff813 SAC813(Pet pet, EffectProperty_v2 pp)
+	{
+		var buff = new Buff813
+		{
+			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
+			v = this.PP_WhereV(pp, 0, 10f),
+			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
+		};
+		buff.SetTiming(1, SkillConditionUnit.Battle);
+		return buff;
+	}
+
+	protected Buff814 SAC814(Pet pet, EffectProperty_v2 pp)
+	{
+		var buff = new Buff814
+		{
+			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
+			v = this.PP_WhereV(pp, 0, 10f),
+			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
+		};
+		buff.SetTiming(1, SkillConditionUnit.Battle);
+		return buff;
+	}
+
+	protected Buff816 SAC816(Pet pet, EffectProperty_v2 pp)
+	{
+		var buff = new Buff816
+		{
+			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
+			v = this.PP_WhereV(pp, 0, 10f),
+			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
+		};
+		buff.SetTiming(1, SkillConditionUnit.Battle);
+		return buff;
 	}
 
 	protected BuffBlockExchange.Round SAC815(Pet pet, EffectProperty_v2 pp)

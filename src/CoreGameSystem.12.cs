@@ -69,6 +69,436 @@ public partial class CoreGameSystem : MonoBehaviour
         buff.SetTiming((int)PP_WhereV(pp, 0, 1f), SkillConditionUnit.Round);
         return buff;
     }
+
+    /// <summary>
+    /// A buff the skill data names, laid out as SAC10 reads it: buff slot s, value vi in unit ui,
+    /// lasting value ti in unit tui (1 round when absent). Null when BuffFromID makes none.
+    /// </summary>
+    private StatusLimit SAC_DataBuff(Pet pet, Pet target, EffectProperty_v2 pp, int s, int vi, int ui, int ti, int tui)
+    {
+        int id = PP_WhereS(pp, s, 0);
+        var buff = BuffFromID(pet, target, id, PP_WhereV(pp, vi, 0f), PP_WhereU(pp, ui, 1));
+        if (buff != null)
+        {
+            buff.SetTiming((int)PP_WhereV(pp, ti, 1f), PP_WhereU(pp, tui, 4));
+            buff.affectId = id;
+            buff.isEffect = true;
+        }
+        return buff;
+    }
+
+    protected StatusLimit SAC62(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    /// <summary>
+    /// Removes up to the first value (at least one) of the target's removable positive buffs, as
+    /// SAC51 does with negative ones.
+    /// </summary>
+    protected int SAC63(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        int num = (int)PP_WhereV(pp, 0, 1f);
+        int removed = 0;
+        foreach (Status_Buff buff in target.GetAllBuffs<Status_Buff>(false, true, false))
+        {
+            if (buff.isPositive && !buff.couldNotRemoveBySkill)
+            {
+                buff.isEnd = true;
+                if (++removed >= num)
+                {
+                    break;
+                }
+            }
+        }
+        if (removed > 0)
+        {
+            target.RemoveEndedBuffs();
+        }
+        return removed;
+    }
+
+    // The first value is the HP threshold checked by case 64; A is the buff when it passes, B when
+    // it does not, split as in SAC162.
+    protected StatusLimit SAC64A(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 0, 2, 1);
+    }
+
+    protected StatusLimit SAC64B(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 1, 3, 2, 4, 3);
+    }
+
+    /// <summary>
+    /// Self damage of the first value percent of the pool of the second faction entry (Buff66
+    /// codes), every second value rounds, for the third value in the first unit.
+    /// </summary>
+    protected Buff66 SAC66(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new Buff66
+        {
+            f = PP_WhereF(pp, 1, 4),
+            percent = PP_WhereV(pp, 0, 10f),
+            everyV = (int)PP_WhereV(pp, 1, 1f)
+        };
+        buff.SetTiming((int)PP_WhereV(pp, 2, 1f), PP_WhereU(pp, 0, 4));
+        return buff;
+    }
+
+    /// <summary>
+    /// Absorb v1/u1 of each hit (at most limit), heal v2/u2 of it, for times attackers; limit and
+    /// times default to those of buff 123 in BuffFromID.
+    /// </summary>
+    protected Buff67 SAC67(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new Buff67
+        {
+            v1 = (int)PP_WhereV(pp, 0, 50f),
+            u1 = PP_WhereU(pp, 0, 1),
+            v2 = (int)PP_WhereV(pp, 1, 100f),
+            u2 = PP_WhereU(pp, 1, 1),
+            limit = (int)PP_WhereV(pp, 2, 5000f),
+            times = (int)PP_WhereV(pp, 3, 2f)
+        };
+        buff.SetTiming((int)PP_WhereV(pp, 4, 1f), PP_WhereU(pp, 2, 4));
+        return buff;
+    }
+
+    protected StatusLimit SAC68(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    protected StatusLimit SAC69(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    protected StatusLimit SAC70(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    /// <summary>
+    /// Attack rising by the second value each unit of the first entry, up to the third value.
+    /// </summary>
+    protected Buff72 SAC72(Pet pet, EffectProperty_v2 pp)
+    {
+        return new Buff72
+        {
+            v1 = (int)PP_WhereV(pp, 0, 1f),
+            u1 = PP_WhereU(pp, 0, 4),
+            v2 = (int)PP_WhereV(pp, 1, 10f),
+            v3 = (int)PP_WhereV(pp, 2, 100f)
+        };
+    }
+
+    /// <summary>
+    /// Lifesteal of the first value percent, healing at most the second value between resets.
+    /// </summary>
+    protected Buff73 SAC73(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff73
+        {
+            percent = PP_WhereV(pp, 0, 10f) / 100f,
+            limit = (int)PP_WhereV(pp, 1, 0f)
+        };
+        buff.SetTiming((int)PP_WhereV(pp, 2, 1f), PP_WhereU(pp, 0, 4));
+        return buff;
+    }
+
+    protected Buff74 SAC74(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff74
+        {
+            percent = PP_WhereV(pp, 0, 10f) / 100f,
+            limit = (int)PP_WhereV(pp, 1, 0f)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// One side of the pair of case 75: pet is restricted together with target.
+    /// </summary>
+    protected BuffNegative.Restrict SAC75(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new BuffNegative.Restrict { A = pet, B = target };
+        buff.SetTiming((int)PP_WhereV(pp, 0, 1f), PP_WhereU(pp, 0, 4));
+        return buff;
+    }
+
+    protected StatusLimit SAC76(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    /// <summary>
+    /// One revive healing the first value percent; on it the pets of the faction, characteristic,
+    /// property and clan entries get attack +second value for the battle.
+    /// </summary>
+    protected Buff77 SAC77(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff77
+        {
+            heal = PP_WhereV(pp, 0, 100f) / 100f,
+            atk = PP_WhereV(pp, 1, 0f),
+            f = PP_WhereF(pp, 0, 1),
+            m = PP_WhereM(pp, 0, 2),
+            p = PP_WhereP(pp, 0, 0),
+            c = PP_WhereC(pp, 0, 0)
+        };
+        buff.times = 1;
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// Shield storing the first value percent of the target's HP.
+    /// </summary>
+    protected Buff78 SAC78(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new Buff78
+        {
+            percent = PP_WhereV(pp, 0, 50f),
+            v = PP_WhereV(pp, 0, 50f),
+            u = PP_WhereU(pp, 0, 1)
+        };
+        buff.SetTiming((int)PP_WhereV(pp, 1, 1f), PP_WhereU(pp, 1, 4));
+        return buff;
+    }
+
+    protected Buff79 SAC79(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff79
+        {
+            p = PP_WhereP(pp, 0, 0),
+            c = PP_WhereC(pp, 0, 0),
+            v = PP_WhereV(pp, 0, 10f),
+            u = PP_WhereU(pp, 0, 1)
+        };
+        return buff;
+    }
+
+    protected Buff80 SAC80(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff80
+        {
+            whichAbility = (BuffAbility.Which)PP_WhereB(pp, 0, 1),
+            v = PP_WhereV(pp, 0, 10f),
+            u = PP_WhereU(pp, 0, 1)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// HP threshold v1/u1; buff s2 of v2/u2 for v3 in unit u3 (the field numbers are the value
+    /// and unit entries plus one).
+    /// </summary>
+    protected Buff81 SAC81(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff81
+        {
+            v1 = (int)PP_WhereV(pp, 0, 50f),
+            u1 = PP_WhereU(pp, 0, 1),
+            s2 = PP_WhereS(pp, 0, 0),
+            v2 = (int)PP_WhereV(pp, 1, 1f),
+            u2 = PP_WhereU(pp, 1, 1),
+            v3 = (int)PP_WhereV(pp, 2, 1f),
+            u3 = PP_WhereU(pp, 2, 4)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    protected Buff82 SAC82(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff82
+        {
+            v1 = (int)PP_WhereV(pp, 0, 1f),
+            r1 = PP_WhereR(pp, 0, 1)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    protected Buff83 SAC83(Pet pet, EffectProperty_v2 pp)
+    {
+        return new Buff83
+        {
+            when = SkillConditionUnit.Battle,
+            howMany = (int)PP_WhereV(pp, 0, 1f),
+            blockFrom = PP_WhereR(pp, 0, 0),
+            blockTo = PP_WhereR(pp, 1, 0)
+        };
+    }
+
+    /// <summary>
+    /// Every first value rounds, a shield of the third value attacks lasting the second value
+    /// rounds (the order of the description).
+    /// </summary>
+    protected Buff84 SAC84(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff84
+        {
+            every = (int)PP_WhereV(pp, 0, 1f),
+            round = (int)PP_WhereV(pp, 1, 1f),
+            times = (int)PP_WhereV(pp, 2, 1f)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    protected Buff85 SAC85(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff85
+        {
+            v1 = (int)PP_WhereV(pp, 0, 1f),
+            r1 = PP_WhereR(pp, 0, 1),
+            v2 = (int)PP_WhereV(pp, 1, 1f),
+            r2 = PP_WhereR(pp, 1, 1)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    protected Buff86 SAC86(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff86
+        {
+            every = (int)PP_WhereV(pp, 0, 1f),
+            v = PP_WhereV(pp, 1, 10f),
+            u = PP_WhereU(pp, 1, 1)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// As SAC706: the first value in rounds, or the whole battle without values.
+    /// </summary>
+    protected Buff87 SAC87(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff87();
+        if (pp.AffectValues.Count > 0)
+        {
+            buff.SetTiming(Mathf.FloorToInt((float)pp.AffectValues[0].Value), SkillConditionUnit.Round);
+        }
+        else
+        {
+            buff.SetTiming(1, SkillConditionUnit.Battle);
+        }
+        return buff;
+    }
+
+    protected Buff88 SAC88(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff88
+        {
+            v1 = (int)PP_WhereV(pp, 0, 1f),
+            r1 = PP_WhereR(pp, 0, 1),
+            v2 = PP_WhereV(pp, 1, 1f),
+            u2 = PP_WhereU(pp, 1, 1)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// As SAC705: the first value in rounds, or the whole battle without values.
+    /// </summary>
+    protected Buff92 SAC92(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff92();
+        if (pp.AffectValues.Count > 0)
+        {
+            buff.SetTiming(Mathf.FloorToInt((float)pp.AffectValues[0].Value), SkillConditionUnit.Round);
+        }
+        else
+        {
+            buff.SetTiming(1, SkillConditionUnit.Battle);
+        }
+        return buff;
+    }
+
+    protected Buff93 SAC93(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff93
+        {
+            v1 = (int)PP_WhereV(pp, 0, 1f),
+            r1 = PP_WhereR(pp, 0, 1),
+            v2 = PP_WhereV(pp, 1, 10f),
+            u2 = PP_WhereU(pp, 1, 1)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// Each round the first value blocks become bombs that go off after the second value moves
+    /// for the third value in the first unit.
+    /// </summary>
+    protected Buff95 SAC95(Pet pet, EffectProperty_v2 pp)
+    {
+        return new Buff95
+        {
+            when = SkillConditionUnit.Battle,
+            howMany = (int)PP_WhereV(pp, 0, 1f),
+            isSpecial = true,
+            addBomb = true,
+            bombTime = (int)PP_WhereV(pp, 1, 1f),
+            v = PP_WhereV(pp, 2, 1f),
+            u = PP_WhereU(pp, 0, 1)
+        };
+    }
+
+    protected Buff96 SAC96(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff96
+        {
+            v = PP_WhereV(pp, 0, 10f),
+            u = PP_WhereU(pp, 0, 1),
+            every = (int)PP_WhereV(pp, 1, 1f),
+            unit = SkillConditionUnit.Round
+        };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// Links target to the caster: the buff ends when the caster dies.
+    /// </summary>
+    protected Buff97 SAC97(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new Buff97 { who = pet };
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// Reflects the first value in the first unit of damage from the rune of the second property
+    /// entry (the first one filters the targets).
+    /// </summary>
+    protected Buff98 SAC98(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new Buff98
+        {
+            rune = PP_WhereP(pp, 1, 0),
+            v = PP_WhereV(pp, 0, 10f),
+            u = PP_WhereU(pp, 0, 1)
+        };
+        buff.SetTiming((int)PP_WhereV(pp, 1, 1f), PP_WhereU(pp, 1, 4));
+        return buff;
+    }
+
+    protected Buff99 SAC99(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff99();
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
     public GameEngine_Pet.Skill.Status_Buff SAC700(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
         // Only one Buff700 may exist on the pet; a second application returns null instead of
@@ -213,6 +643,36 @@ public partial class CoreGameSystem : MonoBehaviour
         };
         buff.SetTiming(1, SkillConditionUnit.Round);
         return buff;
+    }
+    public GameEngine_Pet.Skill.BuffPositive.BurnReduce SAC709(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
+    {
+        var buff = new GameEngine_Pet.Skill.BuffPositive.BurnReduce
+        {
+            percent = PP_WhereV(pp, 0, 0.1f)
+        };
+        buff.SetTiming(1, SkillConditionUnit.Round);
+        return buff;
+    }
+    /// <summary>
+    /// Follows the poison (708) and burn (709) reductions: cures the burn and poison of the
+    /// caster's team at once. Returns how many were removed.
+    /// </summary>
+    public int SAC710(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
+    {
+        int removed = 0;
+        foreach (Pet member in GetTeam(pet.IsPlayer, pet.IsEnemy, true))
+        {
+            foreach (DOT dot in member.GetAllBuffs<DOT>(false, true, false))
+            {
+                if ((dot is DOT.Burn || dot is DOT.Poison) && !dot.couldNotRemoveBySkill)
+                {
+                    dot.isEnd = true;
+                    removed++;
+                }
+            }
+            member.RemoveEndedBuffs();
+        }
+        return removed;
     }
     /// <summary>
     /// Index contract: AffectValues[0] is the timer, AffectUnits[0] the timing unit and

@@ -10,6 +10,97 @@ using UnityEngine.Video;
 
 public partial class CoreGameSystem
 {
+    #region 122-131
+    public List<Pet> SAC122(Pet pet, EffectProperty_v2 pp)
+    {
+        return SC_FindTargets(pet, pp);
+    }
+
+    /// <summary>
+    /// Attack +first value in the first unit for this round.
+    /// </summary>
+    public Buff122 SAC122(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new Buff122();
+        buff.whichAbility = BuffAbility.Which.Attack;
+        buff.v = PP_WhereV(pp, 0, 10f);
+        buff.u = PP_WhereU(pp, 0, 1);
+        buff.SetTiming(1, SkillConditionUnit.Round);
+        return buff;
+    }
+
+    public List<Pet> SAC123(Pet pet, EffectProperty_v2 pp)
+    {
+        return SC_FindTargets(pet, pp);
+    }
+
+    public StatusLimit SAC123(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    public StatusLimit SAC126(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    /// <summary>
+    /// Ice seal for the first value in the first unit.
+    /// </summary>
+    public BuffNegative.IceSeal SAC127(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new BuffNegative.IceSeal();
+        buff.SetTiming((int)PP_WhereV(pp, 0, 1f), PP_WhereU(pp, 0, 4));
+        return buff;
+    }
+
+    /// <summary>
+    /// Heals the first value in the first unit every second value rounds, for the third value in
+    /// the second unit.
+    /// </summary>
+    public Buff128 SAC128(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        var buff = new Buff128();
+        buff.v = PP_WhereV(pp, 0, 10f);
+        buff.u = PP_WhereU(pp, 0, 1);
+        buff.every = (int)PP_WhereV(pp, 1, 2f);
+        buff.unit = SkillConditionUnit.Round;
+        buff.SetTiming((int)PP_WhereV(pp, 2, 1f), PP_WhereU(pp, 1, (int)SkillConditionUnit.Battle));
+        return buff;
+    }
+
+    public StatusLimit SAC129(Pet pet, EffectProperty_v2 pp, Pet target)
+    {
+        return SAC_DataBuff(pet, target, pp, 0, 1, 1, 2, 2);
+    }
+
+    /// <summary>
+    /// Every round the second value extra flame attacks of the first value in the first unit.
+    /// </summary>
+    public Buff130 SAC130(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff130();
+        buff.v = PP_WhereV(pp, 0, 100f);
+        buff.u = PP_WhereU(pp, 0, 1);
+        buff.round = (int)PP_WhereV(pp, 1, 1f);
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+
+    /// <summary>
+    /// After each attack the second value chained hits of the first value in the first unit.
+    /// </summary>
+    public Buff131 SAC131(Pet pet, EffectProperty_v2 pp)
+    {
+        var buff = new Buff131();
+        buff.v = PP_WhereV(pp, 0, 100f);
+        buff.u = PP_WhereU(pp, 0, 1);
+        buff.times = (int)PP_WhereV(pp, 1, 1f);
+        buff.SetTiming(1, SkillConditionUnit.Battle);
+        return buff;
+    }
+    #endregion
+
     #region 132 本回合内攻击命中后获得x倍行动力 
     public Status_Buff SAC132(Pet pet, EffectProperty_v2 pp)
     {

@@ -983,5 +983,74 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
     return false;
   }
+
+  /// <summary>
+  /// As SCC111 with four rune codes (AffectRunes 0 to 3): every one of them needs the shared
+  /// amount over the last `before` entries of the counter of unit `when`.
+  /// </summary>
+  public bool SCC112(EffectProperty_v2 codi, SkillConditionUnit when) {
+    if (codi == null)
+      return false;
+
+    var before = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var tm = codi.AffectUnits[0].ID;
+    var amount = Mathf.FloorToInt((float)codi.AffectValues[1].Value);
+
+    if ((int)when != tm)
+      return false;
+    BlockCounter counter = null;
+    if (when == SkillConditionUnit.Move)
+      counter = (Mode as BattleMode_LinkGame).blocksThisMove;
+    else if (when == SkillConditionUnit.Round)
+      counter = (Mode as BattleMode_LinkGame).blocksThisRound;
+    else if (when == SkillConditionUnit.Wave)
+      counter = (Mode as BattleMode_LinkGame).blocksThisWave;
+    else if (when == SkillConditionUnit.Battle)
+      counter = (Mode as BattleMode_LinkGame).blocksThisBattle;
+    if (counter == null)
+      return false;
+
+    BlockCounter.CountSet s = counter.SumLast(before);
+    for (int i = 0; i < 4; i++) {
+      if (SCC_RuneCount(s, codi.AffectRunes[i].ID) < amount)
+        return false;
+    }
+    return true;
+  }
+
+  /// <summary>
+  /// The count of rune code `code` in s, with the codes of SCC111; an unknown code counts -1 so
+  /// it never meets an amount.
+  /// </summary>
+  private int SCC_RuneCount(BlockCounter.CountSet s, int code) {
+    if (code == 55)
+      code = this.SC_RandomBaseRune();
+    switch (code) {
+    case 1: case 51: return s.r;
+    case 2: case 52: return s.b;
+    case 3: case 53: return s.g;
+    case 4: case 54: return s.y;
+    case 5: return s.r + s.b + s.g + s.y;
+    case 7: return s.r + s.b + s.g + s.y + s.line1 + s.line2 + s.line3 + s.bomb1 + s.bomb2 + s.bomb3 + s.thunder1 + s.thunder2 + s.thunder3 + s.heal1 + s.heal2 + s.heal3;
+    case 9: return s.heal1;
+    case 10: return s.heal2;
+    case 11: return s.heal3;
+    case 12: return s.line1;
+    case 13: return s.line2;
+    case 14: return s.line3;
+    case 15: return s.thunder1;
+    case 16: return s.thunder2;
+    case 17: return s.thunder3;
+    case 21: return s.bomb1;
+    case 32: return s.bomb2;
+    case 22: return s.bomb3;
+    case 37: return s.r + s.g + s.y;
+    case 38: return s.b + s.g + s.y;
+    case 39: return s.r + s.b + s.y;
+    case 40: return s.r + s.b + s.g;
+    case 41: return s.line1 + s.bomb1 + s.thunder1 + s.heal1;
+    }
+    return -1;
+  }
   #endregion
 }

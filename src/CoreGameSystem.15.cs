@@ -29,6 +29,36 @@ public partial class CoreGameSystem : MonoBehaviour {
 		return ( pp.AffectAttackType.Count <= i ) ? @default : pp.AffectAttackType[i].ID;
 	}
 
+	// The readers below follow PP_WhereR: entry i of one affect list, or the default when the
+	// list is shorter.
+	private float PP_WhereV( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, float @default = 0f ) {
+		return ( pp.AffectValues.Count <= i ) ? @default : pp.AffectValues[i].Value;
+	}
+
+	private int PP_WhereU( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectUnits.Count <= i ) ? @default : pp.AffectUnits[i].ID;
+	}
+
+	private int PP_WhereF( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectFactions.Count <= i ) ? @default : pp.AffectFactions[i].ID;
+	}
+
+	private int PP_WhereM( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectCharacteristics.Count <= i ) ? @default : pp.AffectCharacteristics[i].ID;
+	}
+
+	private int PP_WhereP( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectPropertys.Count <= i ) ? @default : pp.AffectPropertys[i].ID;
+	}
+
+	private int PP_WhereC( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectClans.Count <= i ) ? @default : pp.AffectClans[i].ID;
+	}
+
+	private int PP_WhereA( GameEngine_Pet.Skill.EffectProperty_v2 pp, int i = 0, int @default = 0 ) {
+		return ( pp.AffectPlayerActions.Count <= i ) ? @default : pp.AffectPlayerActions[i].ID;
+	}
+
 	/// <summary>
 	/// Unit 3 uses v as a flat amount. Unit 1 treats v as a percent of the stat, unit 2 as a
 	/// multiplier, and any other unit returns the raw stat. For example, 200 attack with v=150 and
@@ -655,5 +685,32 @@ public partial class CoreGameSystem : MonoBehaviour {
         int which = pp.AffectFactions[0].ID;
         int which2 = pp.AffectCharacteristics[0].ID;
         return this.SC_FindTargets( pet, which, which2, 0, 0, true, false, false, false, null );
+    }
+
+    /// <summary>
+    /// Whether the player's side has fallen; if so the loss flow (GameOver) is started, which
+    /// ignores a second start while _gameEnd is set.
+    /// </summary>
+    public bool CheckLose() {
+        if (!Mode.IsPlayerDead) {
+            return false;
+        }
+        StartCoroutine( GameOver( SocketReason.LoseZero ) );
+        return true;
+    }
+
+    /// <summary>
+    /// Whether no enemy pet is alive on stage; withHidden also counts the hidden ones that wait to
+    /// come on stage.
+    /// </summary>
+    public bool isAllEnemyDead( bool withHidden = false ) {
+        return !_enemyPets.Any( p => p != null && p.IsAlive() && ( withHidden || !p.IsHidden ) );
+    }
+
+    /// <summary>
+    /// As isAllEnemyDead, for the player's pets.
+    /// </summary>
+    public bool isAllPlayerDead( bool withHidden = false ) {
+        return !_playerPets.Any( p => p != null && p.IsAlive() && ( withHidden || !p.IsHidden ) );
     }
 }

@@ -130,7 +130,7 @@ public partial class CoreGameSystem : MonoBehaviour {
             _tiles = new Block[0, 0];
         }
 
-		// A co-op battle enters the game state later, after lobby admission in CoreGameStart. Only
+		// A co-op battle enters the game state later, after lobby admission in StartBattle. Only
 		// solo play, or co-op switched to single, enters it here.
 		if ( ! IsCoopBattle || switchToSingle )
 			changeGameState(GameState.GAME_ENTRY);
@@ -209,7 +209,9 @@ public partial class CoreGameSystem : MonoBehaviour {
         yield return 0;
     }
 
-    IEnumerator CoreGameStart(float delay = 1.0f)
+    // Starts the battle once its data is loaded (co-op admission, pools, the player's pets, the
+    // opening story).
+    protected virtual IEnumerator StartBattle(float delay = 1.0f)
     {
         // The guard makes the start sequence run only once, even if this coroutine is started more
         // than once.
@@ -466,6 +468,15 @@ public partial class CoreGameSystem : MonoBehaviour {
         {
             yield return wfeof;
         }
+    }
+
+    // The fight begins once the opening story is over: the stage's reward list starts empty, the
+    // pets move in over a filled board, and the first wave comes on.
+    protected IEnumerator StartBattle2()
+    {
+        ui.StageRewards.Clear();
+        yield return StartCoroutine(MovePetsInAndFillBlocks());
+        coNextWave = StartCoroutine(NextWave());
     }
 
     IEnumerator MovePetsInAndFillBlocks()

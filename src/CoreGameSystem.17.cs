@@ -17,7 +17,7 @@ public partial class CoreGameSystem : MonoBehaviour
     /// records their stats in the battle log and sets the enemy health bar. It returns early, with
     /// no enemies built, when checkWaveEnemyAlive rejects the wave.
     /// </summary>
-    private IEnumerator InitEnemyPets()
+    protected virtual IEnumerator createEnemyPets()
     {
         _isBossWave = false;
         clearEnemyPets();

@@ -9,7 +9,7 @@ using UnityEngine;
 
 public partial class CoreGameSystem : MonoBehaviour
 {
-    private IEnumerator initPlayerParty()
+    protected virtual IEnumerator createPlayerPets()
     {
         initPetHolder();
         if (_playerPetsGrid != null)

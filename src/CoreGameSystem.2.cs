@@ -87,6 +87,8 @@ public partial class CoreGameSystem : MonoBehaviour
     }
 
 	#region coop commands
+    // Older version kept out of the build: the kept StartBattle is in CoreGameSystem.16.cs.
+#if REPEAT_KEPT_OUT
     protected virtual IEnumerator StartBattle(float delay = 0)
     {
         //Initialize the Object Pool.
@@ -157,6 +159,7 @@ public partial class CoreGameSystem : MonoBehaviour
             }
         }
     }
+#endif
 
     public virtual void JoinBattle()
     {
@@ -185,6 +188,10 @@ public partial class CoreGameSystem : MonoBehaviour
 	}
 #endif
 
+	// Older version kept out of the build: it picks the battle mode by constructing new mode
+	// objects, which SetGameMode (CoreGameSystem.cs) now does at Start with the scene's modes; the
+	// kept StartBattle2 is in CoreGameSystem.16.cs.
+#if REPEAT_KEPT_OUT
 	protected IEnumerator StartBattle2() //setting before StartBattle but for synchronized PVP session
     {
         if (isGuide || CheckIfNeedPlayPVPResultTutorial())
@@ -234,6 +241,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		//should create the battle data first
 		yield return StartCoroutine(createBattleData());
 	}
+#endif
 
     protected void CheckAllEntered()
     {
@@ -579,9 +587,23 @@ public partial class CoreGameSystem : MonoBehaviour
                     par._scaleTo = Vector2.one * 0.005f;
                     par.IsPaused = !immediate;
                     par.play();
+                    if (par.IsPaused)
+                        _createdParticle.Add(par);
                 }
             }
         }
+    }
+
+    // Attack particles held on the board until OnAttackParticleArrived sends them on.
+    protected List<ParticleDot> _createdParticle = new List<ParticleDot>();
+
+    // Specials won during the move; fillSpecialItems queues them for the next refill.
+    protected List<BlockType> _specialBlockToPush = new List<BlockType>();
+
+    protected void fillSpecialItems(List<BlockType> items)
+    {
+        _pushingNewSpeialBlocks.AddRange(items);
+        items.Clear();
     }
 
     protected IEnumerator OnAttackParticleArrived()
@@ -773,6 +795,9 @@ public partial class CoreGameSystem : MonoBehaviour
         return true;
     }
 
+    // Older versions kept out of the build: the kept createEnemyPets is in CoreGameSystem.17.cs,
+    // the kept createPlayerPets in CoreGameSystem.18.cs.
+#if REPEAT_KEPT_OUT
     protected virtual IEnumerator createEnemyPets()
     {
         initEnemyPetHolder();
@@ -824,9 +849,9 @@ public partial class CoreGameSystem : MonoBehaviour
         _PetHoldPlayers.SetActive(false);
 		yield return null;
         Pet firstPet = null;
-        for (int i = 0; i < _myTeam.petList.Count; i++)
+        for (int i = 0; i < _myTeam.PetList.Count; i++)
         {
-            var petData = _myTeam.petList[i];   
+            var petData = _myTeam.PetList[i];   
             if (petData == null || !checkPetAlive(petData))
             {
                 continue;
@@ -876,6 +901,7 @@ public partial class CoreGameSystem : MonoBehaviour
         else
             _PetHoldPlayers.SetActive(true);
     }
+#endif
 
     protected virtual void SetPetIconMode(PetIconController_v2 iconController, PetSerializedData_v2 petData)
     {

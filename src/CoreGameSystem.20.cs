@@ -200,7 +200,8 @@ public partial class CoreGameSystem : MonoBehaviour
 		displayHealingPoints (Mathf.FloorToInt (heal), pet.transform.position , startPos, Vector3.one, null);
 	}
 
-	IEnumerator PetAttack(Pet pet)
+	// Runs after a skill cast ends (its callers name it AfterSkillCast).
+	IEnumerator AfterSkillCast(Pet pet)
 	{
 		pet.AttackOnTarget.Clear ();
 		pet.GetAllBuffs<Status_Buff> (true, true, true).ForEach (buff => buff.AfterSkill ());

@@ -16,9 +16,9 @@ public partial class CoreGameSystem : MonoBehaviour {
 	/// <summary>
 	/// Ends the round after the player's team falls, runs death animations, offers a paid revive
 	/// where allowed, then reports the loss. A second call is ignored once _gameEnd is set, unless
-	/// force is true.
+	/// force is true. couldReborn false (a quit, a disconnect) offers no revive.
 	/// </summary>
-	private IEnumerator GoResetIfNotAlive(SocketReason reason, bool force) {
+	public virtual IEnumerator GameOver(SocketReason reason, bool couldReborn = true, bool force = false) {
 		if (_gameEnd && !force)
 			yield break;
 		_gameEnd = true;
@@ -78,7 +78,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 		
 		// PVP never allows a revive; co-op allows one only when coopCanRevive is set; every other
 		// mode always allows one.
-		bool couldReborn = IsPVPBattle ? false : (IsCoopBattle ? coopCanRevive : true);
+		couldReborn = couldReborn && (IsPVPBattle ? false : (IsCoopBattle ? coopCanRevive : true));
 		
 		if (IsPVPBattle && IsPVPReplay || IsDeathMatch) {
 			//Arenamatch replay or Deathmatch Attack case, don't Revive.
@@ -155,7 +155,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 			}
 			battleEnd(this.afterGameLost, str);
 		}
-	} // GoResetIfNotAlive.
+	} // GameOver.
 
 
 	/// <summary>
@@ -418,12 +418,20 @@ public partial class CoreGameSystem : MonoBehaviour {
 		}
 	} // AskEaster
 	
+	// A revive is offered in co-op only where the co-op settings allow it.
+	protected bool coopCanRevive {
+		get { return Config.coopHasEaster; }
+	}
+
+	// One end-of-frame wait, kept to be yielded again.
+	protected readonly WaitForEndOfFrame WFT_WaitEnd = new WaitForEndOfFrame();
+
 	/// <summary>
 	/// Resumes play after a revive: clears negative buffs, walks the pets back in, and restores the
 	/// state from before death.
 	/// </summary>
 	private IEnumerator OnMoveEnd (bool force = false) {
-		GameState beforeState = currentState;
+		GameState beforeState = stateBeforeDead;
 		isRevive = true;
 		
 		yield return WFT_WaitEnd;

@@ -15,7 +15,14 @@ using LitJson;
 
 public partial class CoreGameSystem : MonoBehaviour {
 
-	IEnumerator map_END( bool force ) {
+	// In PVP the enemy side lives on while its shared HP is above zero.
+	bool StillHaveEnemy() {
+		return !currentMode.IsEnemyDead;
+	}
+
+	// The battle is cleared: enemies die out, the co-op host reports the end, the story plays and
+	// the win is reported. force runs it again even after _gameEnd was set.
+	internal virtual IEnumerator GameClear( bool force = false ) {
 
         GlobalSocket.Reason = SocketReason.GameWin;
 

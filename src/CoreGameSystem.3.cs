@@ -496,7 +496,7 @@ public partial class CoreGameSystem : MonoBehaviour
                 {
                     foreach (BuffMirrorBuff buff in mirrorBuffs)
                     {
-                        Pet mirrorSender = _battle.FindPetData(buff.sender.IsPlayer, buff.sender.GetUniqueId());
+                        Pet mirrorSender = _battle.FindPetData(buff.buffCaster.IsPlayer, buff.buffCaster.GetUniqueId());
                         if (mirrorSender.IsAlive())
                         {
                             Dictionary<string, Pet> mirrorPets = new Dictionary<string, Pet>();
@@ -528,7 +528,7 @@ public partial class CoreGameSystem : MonoBehaviour
                             {
                                 StatusLimit statusLimit = buff as StatusLimit;
                                 statusLimit.remain = 0;
-                                reciever.AddBuffForTime(statusLimit);
+                                reciever.AddBuff(statusLimit);
                                 foreach (Pet p in mirrorPets.Values)
                                 {
                                     AddBuff(mirrorSender, p, statusLimit, false);
@@ -593,7 +593,7 @@ public partial class CoreGameSystem : MonoBehaviour
 						}
                         // Affect 9 with u 1 and remain 99 is cut to one round when applied this
                         // way.
-                        if (buff.affectId == 9 && ((StatusBuffWrapper.StatusBuffHp)buff).u == 1 && ((StatusBuffWrapper.StatusBuffHp)buff).GetRemain() == 99)
+                        if (buff.affectId == 9 && ((BuffAbility)buff).u == 1 && ((BuffAbility)buff).GetRemain() == 99)
                         {
                             buff.SetTiming(1, SkillConditionUnit.Round);
                         }
@@ -640,15 +640,18 @@ public partial class CoreGameSystem : MonoBehaviour
                             foreach (var skillEff in skillProperty.Affects)
                             {
                                 var attr = JSONNodeExtent.FromDictionary(skillEff.Attribute);
-                                if(skillEff.Type.ID == clanBuff.skillId)
+                                if(skillEff.Type.ID == clanBuff.affectId.ToString())
                                 {
                                     // The self-damage value is taken from the clan buff's remain,
                                     // not its v.
-                                    var affBuff = new BuffSelfDamage() { u = 1, v =(int)( (StatusLimit)newBuff).remain};
+                                    // A clan buff that lowers damage gives the Down kind, else the Up kind.
+                                    BuffSelfDamage affBuff = clanBuff is BuffSelfDamageFromClan.Down ? (BuffSelfDamage)new BuffSelfDamage.Down() : new BuffSelfDamage.Up();
+                                    affBuff.u = 1;
+                                    affBuff.v = (int)((StatusLimit)newBuff).remain;
                                     if(attr["active"].AsInt>0 && (sender.GetClanId()==attr["clan"].AsInt || attr["cilan"].AsInt == 1))
                                         AddBuff(sender , p , affBuff);
                                     else
-                                        p.AddBuffForTime(affBuff);
+                                        p.AddBuff(affBuff);
                                 }
                             }
                         }
@@ -727,5 +730,72 @@ public partial class CoreGameSystem : MonoBehaviour
 			if(!IsCoopBattle || coopIsMyTurn)
 				changeGameState (GameState.GAME_PLAYING);
 		}
+	}
+
+	// Staging of buff effects within a move: the delay (seconds) before the next effect shows,
+	// and how many buffs were staged; both start again when the move ends.
+	protected float peopleInTurn = 0f;
+	protected int checkBuffCount = 0;
+
+	// The running battle as the skill code sees it.
+	protected CoreGameSystem _battle {
+		get { return this; }
+	}
+
+	/// <summary>
+	/// The boss among the enemies in battle, or null.
+	/// </summary>
+	public Pet boss {
+		get { return _enemyPets.Find(p => p != null && p.PetData != null && p.PetData.IsBoss); }
+	}
+
+	/// <summary>
+	/// The pet of the given side with this unique id, or null.
+	/// </summary>
+	public Pet FindPetData(bool isPlayer, string uniqueId) {
+		List<Pet> team = isPlayer ? _playerPets : _enemyPets;
+		return team.Find(p => p != null && p.GetUniqueId() == uniqueId);
+	}
+
+	/// <summary>
+	/// Runs action after delay seconds.
+	/// </summary>
+	protected void After(float delay, Action action) {
+		StartCoroutine(AfterDelay(delay, action));
+	}
+
+	IEnumerator AfterDelay(float delay, Action action) {
+		if (delay > 0f)
+			yield return new WaitForSeconds(delay);
+		action();
+	}
+
+	/// <summary>
+	/// Adds the icon id, in parentheses, to the texts shown for a buff.
+	/// </summary>
+	protected void joinStringToParentheses(ref List<string> list, string iconId) {
+		if (list == null)
+			list = new List<string>();
+		if (!string.IsNullOrEmpty(iconId))
+			list.Add("(" + iconId + ")");
+	}
+
+	/// <summary>
+	/// Queues the sound of a buff by its icon id; the sounds play once the skill's affects are done.
+	/// </summary>
+	protected void AddSoundEffect(string iconId, List<string> buffSound) {
+		buffSound.Add(iconId);
+	}
+
+	/// <summary>
+	/// Shows the effect of buff on receiver with its texts after delay seconds, then runs onShown.
+	/// </summary>
+	protected void ActiveBuff(Status_Buff buff, Pet receiver, List<string> texts, double delay, Action onShown) {
+		After((float)delay, () => {
+			if (receiver != null && texts != null && texts.Count > 0)
+				displayBuffText(string.Join(string.Empty, texts.ToArray()), receiver);
+			if (onShown != null)
+				onShown();
+		});
 	}
 }

@@ -76,7 +76,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
 	bool AttackTurnIsUndead(bool isPlayer) {
 		bool result = false;
-		List<Pet> team = GetTeam(isPlayer, !isPlayer);
+		List<Pet> team = GetTeam(isPlayer, !isPlayer).ToList();
 		foreach(Pet pet in team) {
 			List<BuffPositive.Death> deaths = pet.GetAllBuffs<BuffPositive.Death>();
 			foreach(BuffPositive.Death d in deaths) {
@@ -137,6 +137,14 @@ public partial class CoreGameSystem : MonoBehaviour {
             yield return null;
         }
     }
+
+    // The enemy's normal attacks, followed by its ready skills when withSkill is set.
+    void AttackTurnEnemyNoWait(bool withSkill) {
+		AttackTurnEnemyNoWait();
+		if(withSkill && !_gameEnd && !currentMode.IsPlayerDead) {
+			AttackTurnEnemySkillNoWait();
+		}
+	}
 
     void AttackTurnEnemyNoWait() {
 		Pet pet = null;
@@ -787,6 +795,8 @@ public partial class CoreGameSystem : MonoBehaviour {
 		}
 
 		Mode.damageInMove.Value = 0;
+		peopleInTurn = 0f;
+		checkBuffCount = 0;
 
 		BuffMoveEnd();
 
@@ -997,7 +1007,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 			for(int h_count = 0; h_count < h; h_count++) {
 				b = _grids[w_count, h_count];
 				if(b != null) {
-					if(b._type == BlockType.E_Ice) {
+					if(b._type == (int)BlockType.E_Ice) {
 						++count;
 						// Six ice blocks on the board lose the game. The scan stops as soon as six
 						// are found.
@@ -1079,7 +1089,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 		}
 	}
 
-	public void healOnPlayer(float healf, Pet pet) {
+	public void healOnPlayer(float healf, Pet pet = null) {
 		int heal = Mathf.FloorToInt(healf);
 		// Heals below 1 after rounding down, or on a dead player, do nothing at all, not even a
 		// log entry.

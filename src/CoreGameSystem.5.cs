@@ -1208,4 +1208,106 @@ public partial class CoreGameSystem : MonoBehaviour
             KillEnemey(sender);
         }
     }
+
+    /// <summary>
+    /// Lets a Death buff keep a killing blow from taking the last HP. The HP that counts is the
+    /// team's shared HP for player pets and in PVP, else the victim's own HP; only the victim's
+    /// own Death buffs that accept this hit are asked.
+    /// </summary>
+    protected void DamageOnUndead(Pet attacker, Pet victim, bool isSkill, ref int damage)
+    {
+        if (victim == null)
+        {
+            return;
+        }
+        int remainHp;
+        if (victim.IsEnemy && !IsPVPBattle)
+        {
+            remainHp = Mathf.CeilToInt(victim.GetHP());
+        }
+        else
+        {
+            remainHp = Mathf.CeilToInt(victim.IsEnemy ? currentMode.GetEnemyHP() : currentMode.GetPlayerHP());
+        }
+        foreach (BuffPositive.Death death in victim.GetAllBuffs<BuffPositive.Death>())
+        {
+            if (death.IsUndead(attacker, victim, damage, isSkill))
+            {
+                death.ReduceDamage(remainHp, ref damage);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Works out what one attack of attacker does to target, keeping whether it is a skill on the
+    /// attack so that the flat bonus of normal attacks applies only to them.
+    /// </summary>
+    protected DamageContainer PetAttack(Pet attacker, Pet target, CurrentRoundAttack attack, bool isSkill = true)
+    {
+        if (attack == null)
+        {
+            return DamageContainer.Empty();
+        }
+        attack.isSkillAttack = isSkill;
+        return calculateFinalDamage(attack, target, attacker);
+    }
+
+    /// <summary>
+    /// One Hit event of an attack animation: every living target plays its hit, and shows the
+    /// share of its damage that this hit stands for (the event's Float; 0 shows no number). The HP
+    /// is taken once, in HitFinish.
+    /// </summary>
+    protected void HitPet(Pet sender, Spine.Event e, float ratio)
+    {
+        CurrentRoundAttack attack = sender.IsSkillPlaying ? sender.CurrentSkillAttack : sender.CurrentNormalAttack;
+        BlockType rune = attack != null ? attack.rune : sender.GetProperty();
+        foreach (var hit in sender.AttackOnTarget)
+        {
+            Pet target = hit.Key;
+            if (target == null || !target.IsAlive())
+            {
+                continue;
+            }
+            target.AttackedPlay(e, rune, hit.Value.isCrit);
+            if (ratio > 0f)
+            {
+                displayDamage(target, Mathf.CeilToInt(hit.Value.damage * ratio), false, false, hit.Value.isCrit, hit.Value.isBlock);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The end of an attack (or its skipped animation): each target takes the damage stored for
+    /// it, once, and the attack counts as finished. A guild raid sends the damage to the server.
+    /// </summary>
+    protected void HitFinish(Pet sender)
+    {
+        if (sender.AttackFinished)
+        {
+            return;
+        }
+        foreach (var hit in new List<KeyValuePair<Pet, DamageContainer>>(sender.AttackOnTarget))
+        {
+            Pet target = hit.Key;
+            if (target == null || target.IsDead())
+            {
+                continue;
+            }
+            float dealt = damageOnPet(sender, target, hit.Value.damage);
+            displayDamage(target, Mathf.CeilToInt(dealt), true, false, hit.Value.isCrit, hit.Value.isBlock);
+        }
+        GuildRaidSendDamage(sender);
+        sender.AttackFinished = true;
+    }
+
+    /// <summary>
+    /// The death fade of an enemy is over: its panel leaves the field (the pet destroys it later).
+    /// </summary>
+    protected void KillEnemey(Pet sender)
+    {
+        if (sender != null && sender.IsEnemy && sender.transform.parent != null)
+        {
+            sender.transform.parent.gameObject.SetActive(false);
+        }
+    }
 }

@@ -1011,6 +1011,26 @@ public partial class CoreGameSystem : MonoBehaviour
         return msg;
     }
 
+    /// <summary>
+    /// Shows a battle notice; its event name is also the key of its text. With asyncHide the
+    /// caller goes on at once and the notice closes by itself when tapped; without it the caller
+    /// waits until the notice is closed.
+    /// </summary>
+    protected IEnumerator popNotice(GlobalEvent gameEvent, bool asyncHide = true)
+    {
+        bool closed = false;
+        Utility.ShowAlertMessageBox(string.Empty, Localization.Get(gameEvent.eventName), string.Empty, () => closed = true);
+        while (!asyncHide && !closed)
+        {
+            yield return null;
+        }
+    }
+
+    protected IEnumerator popNotice(string eventName, bool asyncHide = true)
+    {
+        return popNotice(new GlobalEvent(eventName), asyncHide);
+    }
+
     public void TimeoutQuitGame()
     {
         StartCoroutine(TimeoutGameOver());
@@ -1025,6 +1045,10 @@ public partial class CoreGameSystem : MonoBehaviour
         StartCoroutine(GameOver(SocketReason.BossNotKilled));
     }
 
+    // Older version kept out of the build: the kept GameOver is in CoreGameSystem.21.cs. This one
+    // talks to a result protocol and scenes the game no longer has (Server, CATracking,
+    // DungeonData2, GameEngine and UILockScreen are named nowhere else).
+#if REPEAT_KEPT_OUT
     /// <description>
     /// Sequence of actions after a player dies
     /// </description>
@@ -1286,6 +1310,7 @@ public partial class CoreGameSystem : MonoBehaviour
             battleInfo.playEaster = Mode.IsEaster && Mode.CouldEaster;
         }
     }
+#endif
 
     private int GetReviveCost()
     {
@@ -1339,6 +1364,9 @@ public partial class CoreGameSystem : MonoBehaviour
     }
 #endif
 
+    // Older version kept out of the build: the revive step of the GameOver above; the kept revive
+    // is AskEaster in CoreGameSystem.21.cs with the mode's Easter routine.
+#if REPEAT_KEPT_OUT
     public virtual IEnumerator IamAlive(GameState beforeState)
     {
         GameObject deadEffect = Instantiate(UnityEngine.Resources.Load("Prefabs/Effects/Effect_revive_die") as GameObject, SummonPositionPlayer.position, SummonPositionPlayer.rotation) as GameObject;
@@ -1359,6 +1387,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
         yield return new WaitForSeconds(1f);
     }
+#endif
 
     public virtual void PopAll(bool withTriggerred = false)
     {
@@ -1369,6 +1398,8 @@ public partial class CoreGameSystem : MonoBehaviour
 
     }
 
+    // Older version kept out of the build: the kept GameClear is in CoreGameSystem.22.cs.
+#if REPEAT_KEPT_OUT
     /// <description>
     /// Sequence of actions after the game is cleared
     /// </description>
@@ -1449,6 +1480,7 @@ public partial class CoreGameSystem : MonoBehaviour
             MoveToNextThing();
         }
     }
+#endif
 
     bool isDeathMatchWin()
     {

@@ -157,9 +157,9 @@ public partial class CoreGameSystem : MonoBehaviour {
                     // round limit; equal HP is a loss.
                     bool win = (modePVP.GetPlayerHP() > 0 && modePVP.GetPlayerHP() > modePVP.GetEnemyHP() && !currentMode.IsOverRoundLimit());
 
-                    SimpleJSON.JSONNode postNode = SimpleJSON.JSON.Parse("{}");
-                    postNode["battle_log_id"] = _currentBattle.Meta.BattleLogId; // Battle ID
-                    postNode.Add("win", new SimpleJSON.JSONData(win));
+                    SimpleJSON.JSONNode pvpNode = SimpleJSON.JSON.Parse("{}");
+                    pvpNode["battle_log_id"] = _currentBattle.Meta.BattleLogId; // Battle ID
+                    pvpNode.Add("win", new SimpleJSON.JSONData(win));
                     SimpleJSON.JSONArray innerGameLog = new SimpleJSON.JSONArray();
                     // Only the first five log entries go into the generated result.
                     foreach (var l in battleLog.Childs.Take(5)) {
@@ -167,12 +167,12 @@ public partial class CoreGameSystem : MonoBehaviour {
                     }
 
                     gameLog["log"] = innerGameLog;
-                    postNode["action_log"] = gameLog;
-                    postNode.Add("pvp_data", new SimpleJSON.JSONData(_actionSheet.ToString()));
+                    pvpNode["action_log"] = gameLog;
+                    pvpNode.Add("pvp_data", new SimpleJSON.JSONData(_actionSheet.ToString()));
 
                     // The payload is passed to the result as the string returned by
                     // ThreadSave.SetValue.
-                    var resultJson = ThreadSave.SetValue(postNode.ToString());
+                    var resultJson = ThreadSave.SetValue(pvpNode.ToString());
 
                     PVPResult.OnNext(new PVPMatchResult(win, Mode.GetPlayerHP(), Mode.GetPlayerHPMax(true),
                     Mode.GetEnemyHP(), Mode.GetEnemyHPMax(true), (int)Mode.roundTotal, playerDamageDeal.Value, enemyDamageDeal.Value, resultJson));
@@ -541,7 +541,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     /// <summary>
     /// Waits for the win or lose effect before showing the result page.
     /// </summary>
-    IEnumerator showResultPageAfterDelay(SimpleJSON.JSONNode responseObject, GameObject obj, bool isWin) {
+    IEnumerator showResultPageAfterDelay(SimpleJSON.JSONNode responseObject, GameObject obj, bool isWin = false) {
         yield return new WaitForSeconds(1.5f); // Delay for the dust effect
 
         showResultPage(responseObject, obj, isWin);

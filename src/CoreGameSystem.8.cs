@@ -69,6 +69,11 @@ public partial class CoreGameSystem : MonoBehaviour
         }
     }
 
+    // Where a new block of a column starts its drop: one block above the column's top cell.
+    protected Vector3 getDropStartPosByX(List<Pet> pets, Vector3 topCellPos) {
+        return new Vector3(topCellPos.x, topCellPos.y + Block.Height, topCellPos.z);
+    }
+
     protected IEnumerator FillBlocksCoroutine(bool willEndMove = true) {
         Block newBlock = null;
 
@@ -108,7 +113,7 @@ public partial class CoreGameSystem : MonoBehaviour
                     var block = blocks.startBlock(newBlock, x, y);
                     // The cell position is its corner, so half a block is added on each axis to
                     // aim at the centre.
-                    var dest = blocks.getPosition(block.Xpos, block.Ypos) + new Vector3(Block.Width / 2, Block.Height / 2, 0);
+                    var dest = blocks.getPosition(block.x, block.y) + new Vector3(Block.Width / 2, Block.Height / 2, 0);
                     dest.z = 0;
                     // A held block stays where startBlock placed it and gets no tween or drop.
                     if (block.DownHold) {
@@ -673,7 +678,7 @@ public partial class CoreGameSystem : MonoBehaviour
         protected virtual void Coop_SelectEnemy() {}
     #endregion        
 
-        protected virtual void Coop_SkillNotice(int seat, bool isGod) {}
+        protected virtual void Coop_SkillNotice(int seat, bool isGod = false) {}
 
         protected virtual void Coop_SkillCancel(string who) {}
 

@@ -316,6 +316,143 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     /// <summary>
+    /// Maps a pet property code (the Pet.GetRuneName codes) to its color: 1-5 are red, blue,
+    /// green, yellow and dark, 0, 6, 8 and 9 any color, and other codes NONE.
+    /// </summary>
+    internal BlockType SC_RuneSP(int p) {
+        switch (p) {
+            case 1: return BlockType.COLOR_RED;
+            case 2: return BlockType.COLOR_BLUE;
+            case 3: return BlockType.COLOR_GREEN;
+            case 4: return BlockType.COLOR_YELLOW;
+            case 5: return BlockType.COLOR_DARK;
+            case 0:
+            case 6:
+            case 8:
+            case 9: return BlockType.ANY_COLOR;
+            default: return BlockType.NONE;
+        }
+    }
+
+    /// <summary>
+    /// Whether pet's property matches property code p; 0 matches any.
+    /// </summary>
+    public bool SC_FindTypePet(Pet pet, int p) {
+        return Pet.IsTargetProperty(pet.GetProperty(), p);
+    }
+
+    /// <summary>
+    /// Whether pet's clan matches clan code c; 0 matches any.
+    /// </summary>
+    public bool SC_FindClanPet(Pet pet, int c) {
+        return Pet.IsTargetClan(pet.GetClan().ID, c);
+    }
+
+    /// <summary>
+    /// Targets from the first faction, characteristic, property and clan entries of pp (faction
+    /// 2 and characteristic 1 when absent, as the damage skills read them).
+    /// </summary>
+    public List<Pet> SC_FindTargets(Pet pet, EffectProperty_v2 pp, bool couldSelf = true, bool couldOpposite = false, bool couldTargetNonEnemy = false) {
+        return SC_FindTargets(pet, PP_WhereF(pp, 0, 2), PP_WhereM(pp, 0, 1), PP_WhereP(pp, 0, 0), PP_WhereC(pp, 0, 0), couldSelf, couldOpposite, couldTargetNonEnemy, false, null);
+    }
+
+    /// <summary>
+    /// The targets pet reaches. faction: 1 pet's own side, 2 the opposing side, 3 both, 4 pet
+    /// alone. characteristic: 2 every pet found, 3 two of them, 4 three, 5 pet alone, any other
+    /// (0, 1) a single one. Only pets in battle count; property and clan filter them (0 matches
+    /// any). Each side is taken in pet's target order (mySide / enSide, then list order). When a
+    /// count is picked, taunting pets of the opposing side and the player's marked targets come
+    /// first unless couldOpposite; byRandom draws the count at random instead. couldSelf lets pet
+    /// itself be among them, couldTargetNonEnemy lets stealthed pets be taken, and pets in except
+    /// are left out.
+    /// </summary>
+    public List<Pet> SC_FindTargets(Pet pet, int faction, int characteristic, int property = 0, int clan = 0, bool couldSelf = true, bool couldOpposite = false, bool couldTargetNonEnemy = false, bool byRandom = false, List<Pet> except = null) {
+        var found = new List<Pet>();
+        if (pet == null) {
+            return found;
+        }
+        if (faction == 4 || characteristic == 5) {
+            found.Add(pet);
+            return found;
+        }
+        List<Pet> own = pet.IsPlayer ? _playerPets : _enemyPets;
+        List<Pet> other = pet.IsPlayer ? _enemyPets : _playerPets;
+        var candidates = new List<Pet>();
+        if (faction == 1 || faction == 3) {
+            candidates.AddRange(SC_SideInOrder(own, pet.mySide));
+        }
+        if (faction == 2 || faction == 3) {
+            candidates.AddRange(SC_SideInOrder(other, pet.enSide));
+        }
+        foreach (Pet p in candidates) {
+            if (!p.InBattle() || (!couldSelf && p == pet) || (except != null && except.Contains(p))) {
+                continue;
+            }
+            if (!SC_FindTypePet(p, property) || !SC_FindClanPet(p, clan)) {
+                continue;
+            }
+            if (!couldTargetNonEnemy && other.Contains(p) && SC_IsStealthed(p, other)) {
+                continue;
+            }
+            found.Add(p);
+        }
+
+        int count = characteristic == 2 ? found.Count : characteristic == 3 ? 2 : characteristic == 4 ? 3 : 1;
+        if (found.Count <= count) {
+            return found;
+        }
+        if (byRandom) {
+            return RandomFromList(found, RandomTable.RT_KEY_TARGET, count);
+        }
+        if (!couldOpposite) {
+            // Stable: taunting pets first, then the marked targets, then the rest in order.
+            var first = new List<Pet>();
+            first.AddRange(found.Where(p => other.Contains(p) && p.negative.Taunt));
+            if (pet.IsPlayer) {
+                first.AddUnqiue(targetedPets.Where(p => found.Contains(p)));
+            }
+            first.AddUnqiue(found);
+            found = first;
+        }
+        found.RemoveRange(count, found.Count - count);
+        return found;
+    }
+
+    /// <summary>
+    /// The pets of one side (null slots left out), those named by order first.
+    /// </summary>
+    private List<Pet> SC_SideInOrder(List<Pet> side, List<int> order) {
+        var list = new List<Pet>();
+        foreach (int i in order) {
+            if (i >= 0 && i < side.Count && side[i] != null) {
+                list.AddUnqiue(side[i]);
+            }
+        }
+        foreach (Pet p in side) {
+            if (p != null) {
+                list.AddUnqiue(p);
+            }
+        }
+        return list;
+    }
+
+    /// <summary>
+    /// Whether a stealth buff hides p from the other side. A stealth without lastStand stops
+    /// hiding its pet once that pet is the last of its side in battle.
+    /// </summary>
+    private bool SC_IsStealthed(Pet p, List<Pet> side) {
+        bool last = side.Count(x => x != null && x.InBattle()) <= 1;
+        return p.AnyBuff<BuffStealth>(true, true, true, s => s.lastStand || !last);
+    }
+
+    /// <summary>
+    /// The pets of the side opposing pet among SC_FindTargets(pet, faction, characteristic).
+    /// </summary>
+    public List<Pet> SC_FindEnemies(Pet pet, int faction, int characteristic) {
+        return SC_FindTargets(pet, faction, characteristic).Where(p => p.IsPlayer != pet.IsPlayer).ToList();
+    }
+
+    /// <summary>
     /// Returns the board blocks that match rune code r. With withLevel false, the leveled special
     /// codes match any level of that kind.
     /// </summary>
@@ -641,11 +778,11 @@ public partial class CoreGameSystem : MonoBehaviour {
             var m = modeGuildBoss;
             foreach (var buff in m.GetRaidBuffs<RaidAbility>()) {
                 if (buff is RaidAbility.Attack) {
-                    boostA += buff.GetAddon(a, pet.GetClan(true).ID);
+                    boostA += buff.GetAddon(a, pet.GetClan(true).ID, (int)pet.GetProperty(true));
                 }
 
                 if (buff is RaidAbility.RHP) {
-                    boostRHP += buff.GetAddon(r, pet.GetClan(true).ID);
+                    boostRHP += buff.GetAddon(r, pet.GetClan(true).ID, (int)pet.GetProperty(true));
                 }
             }
         }
@@ -839,6 +976,36 @@ public partial class CoreGameSystem : MonoBehaviour {
         }
 
         return false;
+    }
+
+    /// <summary>
+    /// Plays the player's part of an armed swap for auto battle and co-op bots: picks the blocks
+    /// and turns them into type one by one.
+    /// </summary>
+    System.Collections.IEnumerator SC_RuneSwapSim(Pet pet, List<Block> able, int count, BlockType type) {
+        swapToBlockType = type;
+        return SwapSimReplace(able, count);
+    }
+
+    /// <summary>
+    /// As SC_RuneSwapSim for an armed purify: the picked blocks are purified.
+    /// </summary>
+    System.Collections.IEnumerator SC_RuneRemoveNegativeSim(Pet pet, List<Block> able, int count, int blockType1, int blockType2) {
+        return SwapSimPurify(able, count, blockType1, blockType2);
+    }
+
+    /// <summary>
+    /// The board part of SC_RuneRemoveNegativeAuto: purifies the chosen blocks.
+    /// </summary>
+    System.Collections.IEnumerator SC_RuneRemoveNegativeAuto(Pet pet, List<Block> selected, bool shouldWait, int blockType1, int blockType2) {
+        return PurifyBlocks(selected, blockType1, blockType2, shouldWait);
+    }
+
+    /// <summary>
+    /// The board part of SC_RuneSwapAuto: turns the chosen blocks into type.
+    /// </summary>
+    System.Collections.IEnumerator SC_RuneSwapAuto(Pet pet, List<Block> selected, BlockType type, bool shouldWait) {
+        return ReplaceBlocksWithType(selected, type, shouldWait);
     }
 
     public bool SC_RuneSwapAuto(Pet pet, List<Block> able, int count, BlockType type, bool shouldWait = true) {

@@ -577,7 +577,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 			var targets = SC_FindTargets(pet, i.ID, c.ID, p.ID, 0, true, false, false, false);
 			foreach(var target in targets)
-			if(!target.IsDied)
+			if(!target.IsDead())
 			{
 				yield return target;
 			}
@@ -606,7 +606,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 			var targets = SC_FindTargets(pet, i.ID, c.ID, p.ID, 0, true, false, false, false);
 			foreach(var target in targets)
-			if(!target.IsDied)
+			if(!target.IsDead())
 			{
 				yield return target;
 			}

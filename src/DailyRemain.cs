@@ -68,7 +68,7 @@ public class DailyRemain : MonoBehaviour {
 
             
 
-            Utility.ShowConfirmPurchaseDialog(title, desc, rewardType, rewardAmount, detailText, callBack, additionalText: additionalText);
+            Utility.ShowConfirmPurchaseDialog(title, desc, rewardType, rewardAmount, detailText, callBack, chances: additionalText);
         }else{
             // At the last progression level there is no higher tier to offer, so only a notice is
             // shown instead of the VIP prompt.
@@ -76,7 +76,7 @@ public class DailyRemain : MonoBehaviour {
             {
                 Utility.ShowConfirmDialog(Localization.Get("notice"), Localization.Get("outOfResetChances_VIPMax"), null, null);
             }else{
-                Utility.ShowConfirmVIPDialog(Localization.Get("notice"), Localization.Get("outOfResetChances"), onPurchaseCallback: delegate(){
+                Utility.ShowConfirmVIPDialog(Localization.Get("notice"), Localization.Get("outOfResetChances"), confirmCallback: delegate(){
                     NavBar.Instance.navTopBar.OnVIPButtonClick();
                 });
             }

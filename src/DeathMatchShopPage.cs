@@ -149,7 +149,7 @@ public class DeathMatchShopPage :MonoBehaviour
 						
 						// Normal and god level-up items are grouped under Material; every other
 						// item type falls under Item.
-						if(itemData_.Item_Type == ItemData.ItemType.normal || itemData_.Item_Type == ItemData.ItemType.god_level_up_item)
+						if(itemData_.Item_Type == ItemData.ItemType.evolute_item || itemData_.Item_Type == ItemData.ItemType.god_level_up_item)
 						{
 							add_ = current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);
 						}

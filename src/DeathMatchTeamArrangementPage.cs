@@ -87,7 +87,7 @@ public class DeathMatchTeamArrangementPage : PageControllerBase {
 		
 	internal static DeathMatchTeamArrangementPage PushPage(DeathMatchPlayer opponent = null){
 		MainSceneController Controller = MainSceneController.Instance;
-		PageControllerBase obj = Controller.GetDeathMatchTeamEditor (false);
+		GameObject obj = Controller.GetDeathMatchTeamEditor (false);
 		DeathMatchTeamArrangementPage page = obj.GetComponent<DeathMatchTeamArrangementPage>();
 		instance = page;
 		page.enabled = true;

@@ -37,7 +37,7 @@ public class DifficultButtonBar : MonoBehaviour
             btns[0].normalSprite = "Map_stage_difficulties01B";
             btns[1].isEnabled = true;
             btns[1].normalSprite = "Map_stage_difficulties02";
-            btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert();
+            btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert(1);
         }
         else if (currentDifficulty == ChapterDifficulty.Hard)
         {
@@ -45,7 +45,7 @@ public class DifficultButtonBar : MonoBehaviour
             btns[0].normalSprite = "Map_stage_difficulties01";
             btns[1].isEnabled = false;
             btns[1].normalSprite = "Map_stage_difficulties02B";
-            btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert();
+            btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert(1);
         }
         else if (currentDifficulty == ChapterDifficulty.Expert)
         {
@@ -76,9 +76,9 @@ public class DifficultButtonBar : MonoBehaviour
         currentDifficulty = ChapterDifficulty.Normal;
         btns[0].isEnabled = false;
         btns[0].normalSprite = "Map_stage_difficulties01B";
-        btns[1].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedHard();
+        btns[1].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedHard(1);
         btns[1].normalSprite = "Map_stage_difficulties02";
-        btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert();
+        btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert(1);
         // Normal opens the chapter after the last completed one, capped at finalGroup; with no
         // completed_chapter entry nothing is loaded.
         JToken chapId = 1;
@@ -101,7 +101,7 @@ public class DifficultButtonBar : MonoBehaviour
 
     public void HardButtonClick()
     {
-        if (!MainGameController.RunningGame.playerInfo.IsUnlockedHard())
+        if (!MainGameController.RunningGame.playerInfo.IsUnlockedHard(1))
         {
             PopupAlert.ShowAlertMessage(Localization.Get("unlockStoryHardCriteria"), 2, "ff0000");
             return;
@@ -113,7 +113,7 @@ public class DifficultButtonBar : MonoBehaviour
         btns[0].normalSprite = "Map_stage_difficulties01";
         btns[1].isEnabled = false;
         btns[1].normalSprite = "Map_stage_difficulties02B";
-        btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert();
+        btns[2].isEnabled = MainGameController.RunningGame.playerInfo.IsUnlockedExpert(1);
 
         // Walks down from finalGroup to 1 and opens the highest chapter unlocked on Hard; break
         // stops the walk after the first match.

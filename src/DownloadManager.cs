@@ -84,7 +84,7 @@ public static class DLM
 		}
 	}
     
-    public static Downloader Queue(string url, UnityAction<WWW> action)
+    public static Downloader Queue(string url, UnityAction<WWW> action = null)
     {
         return Global.Queue(url, action);
     }

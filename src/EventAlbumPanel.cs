@@ -367,7 +367,7 @@ public class EventAlbumPanel : PageControllerBase
 
             //change nav top bar
             NavBar nav = NavBar.Instance;
-            nav.SetUIMode(NavBar.NavBarMode.FullScreen, !skipAnimation);
+            nav.SetUIMode(NavBar.NavBarMode._6FullScreen, !skipAnimation);
 
             // skipAnimation is passed to the layout coroutine as false, so the bars hide with
             // animation and the UI slides out even when the nav bar mode switch skips its
@@ -386,7 +386,7 @@ public class EventAlbumPanel : PageControllerBase
             isFullView = false;
             cardViewBack.SetActive(false);
             //change top bar
-            NavBar.Instance.UIMode = NavBar.NavBarMode.FullScreen;
+            NavBar.Instance.UIMode = NavBar.NavBarMode._6FullScreen;
             // Leaving full view replays the slide-in through DetailEnter.
             StartCoroutine(DetailEnter());
 

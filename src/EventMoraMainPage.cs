@@ -1103,12 +1103,12 @@ public class EventMoraMainPage : PageControllerBase
 		// set to zero.
 		if (energy + ShowValue < maximumEnergyThreshold)
 		{
-			willPowerTimer.text = Utility.GetNutakuTimerFormat(timeAfterTicks);
+			willPowerTimer.text = Utility.GetLansaviaTimerFormat(timeAfterTicks);
 			willPowerTimer.gameObject.SetActive(true);
 		}
 		else
 		{
-			willPowerTimer.text = Utility.GetNutakuTimerFormat(0L);
+			willPowerTimer.text = Utility.GetLansaviaTimerFormat(0L);
 			willPowerTimer.gameObject.SetActive(false);
 		}
 	}
@@ -1183,7 +1183,7 @@ public class EventMoraMainPage : PageControllerBase
 
 			// noGem stays true unless some gem package with a purchase limit still has purchases
 			// left and rewards the event item.
-			foreach (var package in EventMoraManager.GetGemPackage())
+			foreach (MallPackageSetting package in EventMoraManager.GetGemPackage())
 			{
 				if (package.purchaseLimit != 0)
 				{

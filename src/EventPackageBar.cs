@@ -220,7 +220,7 @@ public class EventPackageBar : MonoBehaviour {
             isPurchase = false;
         }, () => {
             isPurchase = false;
-        }, isPayCash: false);
+        }, showPopup: true);
     }
 
     public void PurchasePackageAfter()

@@ -150,7 +150,7 @@ public class EventRewardPopup : PopupPageContainer
             SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
             GameObject popupObj = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Pages UI/Event/EventAlbum/EventAlbumPanel") as GameObject);
             EventAlbumPanel popupPage = popupObj.GetComponent<EventAlbumPanel>();
-			EventAlbumBox.AlbumItemType itemType = (index == scenesLockBlock.Length - 1) ? EventAlbumBox.AlbumItemType.End : EventAlbumBox.AlbumItemType.Normal;
+			EventAlbumBox.AlbumItemType itemType = (index == scenesLockBlock.Length - 1) ? EventAlbumBox.AlbumItemType.Spine : EventAlbumBox.AlbumItemType.CG;
 			popupPage.importData(petId.ToString(),(index + 1).ToString(),itemType);
             MainGameController.RunningGame.pageManager.PushNewNavPageLayer(popupPage, transform);
         } else {

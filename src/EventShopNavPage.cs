@@ -70,7 +70,7 @@ public class EventShopNavPage : MonoBehaviour{
 				} else {
 					// misc and god_level_up_item count as Material; every other item type counts
 					// as Item.
-					if (itemData.Item_Type == ItemData.ItemType.misc || itemData.Item_Type == ItemData.ItemType.god_level_up_item) {
+					if (itemData.Item_Type == ItemData.ItemType.evolute_item || itemData.Item_Type == ItemData.ItemType.god_level_up_item) {
 						isAllow = current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);
 					} else {
 						isAllow = current_filterList.Contains(ItemFilterPopup.FilterEnum.Item);

@@ -421,7 +421,7 @@ public class ExploreTeamArrangementPage : PageControllerBase
             }
             else
             {
-                PopupAlert.ShowAlertMessage(Localization.Get("popup_no_ap"), duration: 2.0f, color: "ff0000");
+                PopupAlert.ShowAlertMessage(Localization.Get("popup_no_ap"), 2.0f, "ff0000");
             }
         }
     }
@@ -756,7 +756,7 @@ public class ExploreTeamArrangementPage : PageControllerBase
 
         foreach (ExploreQuestData questData in questList)
         {
-            if (questData.questSetting != null && questData.status != ExploreQuestCell.Status.NoExplore)
+            if (questData.questSetting != null && questData.status != (int)ExploreQuestCell.Status.NoExplore)
                 inTeamNum++;
         }
         // The number of quests not in NoExplore is the count of teams out. Once it reaches the

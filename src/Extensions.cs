@@ -8,6 +8,17 @@ using UnityEngine;
 public static partial class Extensions
 {
     /// <summary>
+    /// Keys of an event setting node from the server.
+    /// </summary>
+    public const string DATA_KEY_ID = "id";
+    public const string DATA_KEY_EVENT_ID = "event_id";
+    public const string DATA_KEY_BANNER_URL = "banner_path";
+    public const string DATA_KEY_MAIN_IMAGE = "main_image";
+    public const string DATA_KEY_BANNER_IMAGE = "banner_image";
+    public const string DATA_KEY_TIMESLOT_DETAIL = "timeslot_detail";
+    public const string DATA_KEY_TIMESLOT_TYPE = "timeslot_type";
+
+    /// <summary>
     /// Position,rotation 與 localScale 恢復預設值
     /// </summary>
     public static void Reset(this Transform trans)
@@ -15,6 +26,16 @@ public static partial class Extensions
         trans.localPosition = Vector3.zero;
         trans.localScale = Vector3.one;
         trans.localRotation = Quaternion.identity;
+    }
+
+    public static T GetOrAddComponent<T>(this GameObject obj) where T : Component
+    {
+        return NGUITools.AddMissingComponent<T>(obj);
+    }
+
+    public static void ResetRenderOrder(this GameObject obj, int order, bool withChildren = true)
+    {
+        Utility.ResetRenderOrder(obj, order, withChildren);
     }
 
     public static void Set(this List<EventDelegate> list, EventDelegate.Callback callback)

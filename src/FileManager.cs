@@ -14,7 +14,7 @@ public class FileManager : MonoBehaviour
     private Dictionary<string, AudioClip> bgmDict = new Dictionary<string, AudioClip>();
     private Dictionary<string, AudioClip> sfxDict = new Dictionary<string, AudioClip>();
 
-    private string domain = "http://203.0.113.10";
+    private string domain = APIPath.SERVER_URL.TrimEnd('/');
 
     private static FileManager _instance;
 

@@ -297,7 +297,7 @@ public class GachaEventPage : PageControllerBase
                 // is closed.
                 if (apiError.code == APIErrorCode._OPENING_TIME_EXPIRED)
                 {
-                    Utility.ShowAlertMessageBox(Localization.Get("notice"), Localization.Get("11024_OPENING_TIME_EXPIRED"), onCloseCallback: () =>
+                    Utility.ShowAlertMessageBox(Localization.Get("notice"), Localization.Get("11024_OPENING_TIME_EXPIRED"), callback: () =>
                     {
                         MainSceneController.Instance.SwitchRootView(() =>
                         {
@@ -405,7 +405,7 @@ public class GachaEventPage : PageControllerBase
                 //show simple pop up instead of retrying request (otherwise ok to user won't be too meaningful)
                 if (apiError.code == APIErrorCode._OPENING_TIME_EXPIRED)
                 {
-                    Utility.ShowAlertMessageBox(Localization.Get("notice"), Localization.Get("11024_OPENING_TIME_EXPIRED"), onCloseCallback:() =>
+                    Utility.ShowAlertMessageBox(Localization.Get("notice"), Localization.Get("11024_OPENING_TIME_EXPIRED"), callback:() =>
                     {
                         MainSceneController.Instance.SwitchRootView( ()=>
                         {

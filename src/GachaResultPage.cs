@@ -366,7 +366,7 @@ public class GachaResultPage : PageControllerBase
         {
             // Single and free draws center the grid at a fixed height. Other draw types lay out
             // from the top left.
-            if (currentGachaBanner.drawType == GachaBanner.DrawType.DrawTypeOne ||
+            if (currentGachaBanner.drawType == GachaBanner.DrawType.DrawTypeSingle ||
                 currentGachaBanner.drawType == GachaBanner.DrawType.DrawTypeFree)
             {
                 rewardIconGrid.pivot = UIWidget.Pivot.Center;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using GameEngine_Pet.Skill;
+using DigitalRuby.ThunderAndLightning;
 
 public partial class GameSystem_LinkMatch : CoreGameSystem {
     public enum PlayMode {
@@ -36,6 +37,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     const Single AI_Delay = 1.5f;
     protected UnityEngine.Coroutine coAutoBattle, coAutoBattleResult;
     protected UnityEngine.Coroutine coAutoConnectBlocks;
+    public LightningBoltScript lightningBoltPrefab;                 // The bolt drawn from a thunder block to each block it hits
     public Stack<GameObject> poolLineEffs = new Stack<GameObject>();
 
     [UnityEngine.Header("Block Prefab Links")]
@@ -1342,6 +1344,29 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                 coopIsBotTurn = false;
             }
         }
+    }
+
+    // Auto battle: links the chosen blocks one by one as a finger would, then destroys them. The
+    // link is dropped when the board leaves play or auto mode is turned off meanwhile.
+    IEnumerator blocksAutoConnect(List<Block> blockList) {
+        WaitForSeconds step = new WaitForSeconds(0.1f);
+        _stackBlock.Clear();
+        foreach (Block b in blockList) {
+            if (_gameState != GameState.GAME_PLAYING || !isAutoBattleMode) {
+                _stackBlock.Clear();
+                groupDots.Reset();
+                groupConnects.Reset();
+                displayAvailableBlocks();
+                break;
+            }
+            pushToStack(b);
+            yield return step;
+        }
+        if (_stackBlock.Count >= 3) {
+            DestroySelectedBlocks();
+        }
+        isAutoPlaying = false;
+        coAutoConnectBlocks = null;
     }
 
     IEnumerator autoBattleResult(List<Block> blockList) {

@@ -395,7 +395,7 @@ public class GodDetailPage_v2 : PageControllerBase
                 // navigation.
                 NavBar.Instance.UIMode = mode == DisplayMode.Summoning
                     ? NavBar.NavBarMode._6FullScreen
-                    : NavBar.NavBarMode._1Back;
+                    : NavBar.NavBarMode._1HiddenBottomBar;
                 StartCoroutine(DetailEnter());
 
                 backButtonHandler = null;

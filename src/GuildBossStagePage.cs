@@ -306,7 +306,7 @@ public class GuildBossStagePage : MonoBehaviour
     /// </summary>
     public IEnumerator Setup()
     {
-        Utility.showLoadingIndicator(animate: false);
+        Utility.showLoadingIndicator(false);
 
         // currentDifficulty is used as a string key into coop_battle_list, so a difficulty without
         // an entry gives a battle object built from a missing node.
@@ -359,7 +359,7 @@ public class GuildBossStagePage : MonoBehaviour
 
         APIRequest request = new APIRequest(APIPath.GetGuildBossWaveDetail, NetworkHandler.HTTP_METHOD_POST, postData);
 
-        Utility.showLoadingIndicator(animate: false);
+        Utility.showLoadingIndicator(false);
 
         APIRequester.Instance.SendAPIRequestWithResponse(request, (responseJSONNode) =>
             {
@@ -416,7 +416,7 @@ public class GuildBossStagePage : MonoBehaviour
 
         APIRequest getSkillRequest = new APIRequest(APIPath.GetGuildRaidCurrentBuffs, NetworkHandler.HTTP_METHOD_GET, postData);
 
-        Utility.showLoadingIndicator(animate: false, stayTime: 0.5f);
+        Utility.showLoadingIndicator(false, 0.5f);
 
         APIRequester.Instance.SendAPIRequestWithResponse(getSkillRequest, (responseJSONNode) =>
         {
@@ -932,7 +932,7 @@ public class GuildBossStagePage : MonoBehaviour
         _petBattleDetailPopup.transform.localPosition = new Vector3(0, showSkill ? 170 : 0, 0);
         _petBattleDetailPopup.transform.localScale = Vector3.one;
         infoPopupTouched = true;
-        _petBattleDetailPopup.ImportPet(pet, detailOnly: true);
+        _petBattleDetailPopup.ImportPet(pet, -1);
     }
 
     /// <summary>

@@ -237,18 +237,18 @@ public class GuildBuildingCell : MonoBehaviour
                 // Shows the bar at the base of the current level, which reads as empty, instead of
                 // the previewed overflow.
                 updateEXPUI(Converter.GetGuildBuildingBaseExp(_guildBuildingItem.MaxEXP, lv-1, _guildBuildingItem.MaxLevel), lv);
-                PopupAlert.ShowAlertMessage(Localization.Get("popup_build_max"), popupSetting: 10002);
+                PopupAlert.ShowAlertMessage(Localization.Get("popup_build_max"), renderOrder: 10002);
                 return false;
             }
             else if (lv == ServerSettingManager.Instance.dict_GuildBuildingsInfo[GuildBuildingItem.GUILD_BUILDING_LOBBY_ID].Level)
             {
                 updateEXPUI(Converter.GetGuildBuildingBaseExp(_guildBuildingItem.MaxEXP, lv-1, _guildBuildingItem.MaxLevel), lv);
-                PopupAlert.ShowAlertMessage(Localization.Get("popup_build_over"), popupSetting: 10002);
+                PopupAlert.ShowAlertMessage(Localization.Get("popup_build_over"), renderOrder: 10002);
                 
                 return false;
             }
             
-            PopupAlert.ShowAlertMessage(Localization.Get("popup_build_over"), popupSetting: 10002);
+            PopupAlert.ShowAlertMessage(Localization.Get("popup_build_over"), renderOrder: 10002);
             
             return false;
         }

@@ -119,7 +119,7 @@ public class GuildBuildingLevelUpPage : PopupPageContainer
             // The current level is sent with the request, which lets the server reject an upgrade
             // based on stale data.
             post.Add("level", _buildingData.Level);
-            Utility.showLoadingIndicator(isProgressBar: false, progressTime: 0f);
+            Utility.showLoadingIndicator(false, 0f);
             isApi = true;
             APIRequest request = new APIRequest(APIPath.GuildBuildingLevelUp, NetworkHandler.HTTP_METHOD_POST, post);
             APIRequester.Instance.SendAPIRequestWithResponse(request, (responseObject) =>
@@ -160,7 +160,7 @@ public class GuildBuildingLevelUpPage : PopupPageContainer
             post.Add("building_id", _buildingData.ID);
             post.Add("amount", ticketAmount);
             post.Add("level", _buildingData.Level);
-            Utility.showLoadingIndicator(isProgressBar: false, progressTime: 0f);
+            Utility.showLoadingIndicator(false, 0f);
       
             isApi = true;
             APIRequest request = new APIRequest(APIPath.GuildBuildingDonateTicket, NetworkHandler.HTTP_METHOD_POST, post);

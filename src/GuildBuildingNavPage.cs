@@ -79,7 +79,7 @@ public class GuildBuildingNavPage : GuildSubPage
     
     public void getDetail()
     {
-        Utility.showLoadingIndicator(isProgressBar: false, progressTime: 0.5f);
+        Utility.showLoadingIndicator(false, 0.5f);
         
         APIRequest apiRequest = new APIRequest(APIPath.GuildBuildingDetail, NetworkHandler.HTTP_METHOD_GET);
         APIRequester.Instance.SendAPIRequestWithResponse(apiRequest, (responseJSONNode) =>

@@ -136,9 +136,9 @@ public class GuildChatRoomPage : PageControllerBase
 
 		if(playerNode["message"]!=null && playerNode["message"]["user"]!=null)
 		{
-			player.Id = DataChecker.GetStringFromJSONNode(playerNode["message"]["user"],PlayerConstants.KEY_USER_ID);
+			player.UserID = DataChecker.GetStringFromJSONNode(playerNode["message"]["user"],PlayerConstants.KEY_USER_ID);
 			player.Defense = DataChecker.GetIntFromJSONNode(playerNode["message"]["user"],PlayerConstants.KEY_USER_DEFENSE);
-			player.Nickname = DataChecker.GetStringFromJSONNode(playerNode["message"]["user"],PlayerConstants.KEY_USER_NICKNAME);
+			player.PlayerName = DataChecker.GetStringFromJSONNode(playerNode["message"]["user"],PlayerConstants.KEY_USER_NICKNAME);
 			player.Character = DataChecker.GetStringFromJSONNode(playerNode["message"]["user"],PlayerConstants.KEY_USER_CHARACTER);
 			player.Level = DataChecker.GetIntFromJSONNode(playerNode["message"]["user"],PlayerConstants.KEY_USER_LEVEL);
 		}

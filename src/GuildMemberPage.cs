@@ -210,7 +210,7 @@ public class GuildMemberPage : GuildSubPage {
 	    if (popupGO.GetComponent<FdDetailPage>() != null)
 	    {
 	        FdDetailPage detailPage = popupGO.GetComponent<FdDetailPage>();
-            var mode = GuildHelper.HasGuildControl(MainGameController.RunningGame.playerInfo.DataGuildMember.Position) ? FdDetailPage.DetailPageMode.GuildView : FdDetailPage.DetailPageMode.DefaultView;
+            var mode = GuildHelper.HasGuildControl(MainGameController.RunningGame.playerInfo.DataGuildMember.Position) ? FdDetailPage.DetailPageMode.GuildControl : FdDetailPage.DetailPageMode.GuildMember;
 			detailPage.importTeamateData(sender.teamateData, mode);
 
             detailPage.OnTeamdateChanged = OnGuildActionDelegate;

@@ -111,7 +111,7 @@ public class GuildShopNavPage : GuildSubPage {
                 ItemData itemMaster = ServerSettingManager.Instance.dict_AllItemBaseInfo[(string)node["asset_id"]];
 				if(itemMaster == null)
 					filter = true;
-				else if(itemMaster.Item_Type == ItemData.ItemType.material || itemMaster.Item_Type == ItemData.ItemType.god_level_up_item)
+				else if(itemMaster.Item_Type == ItemData.ItemType.evolute_item || itemMaster.Item_Type == ItemData.ItemType.god_level_up_item)
 					filter = current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);
 				else
 					filter = current_filterList.Contains(ItemFilterPopup.FilterEnum.Item);

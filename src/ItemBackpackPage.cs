@@ -207,6 +207,30 @@ public class ItemBackpackPage : PageControllerBase
 		StartCoroutine(setupUI());
 	}
 	
+	/// <summary>
+	/// Fills the three lists (items, materials and glyphs, five icons a row) from the player's data
+	/// and opens on the item tab.
+	/// </summary>
+	protected IEnumerator LoadSubRoutine()
+	{
+		setupItemBackPack();
+
+		yield return StartCoroutine(_accItemScrollModule.initPool(itemCellDisplatLimit, scrollingUpdate_ItemCell, 5, 2));
+		yield return StartCoroutine(_materialItemScrollModule.initPool(itemCellDisplatLimit, scrollingUpdate_ItemCell, 5, 2));
+		yield return StartCoroutine(_glyphScrollModule.initPool(itemCellDisplatLimit, scrollingUpdate_GlyphCell, 5, 2));
+
+		_accItemScrollModule.SetDataList(new List<System.Object>(dict_accItems.Values));
+		_materialItemScrollModule.SetDataList(new List<System.Object>(dict_materialItems.Values));
+		List<System.Object> glyphs = new List<System.Object>();
+		foreach (KeyValuePair<string, UserGlyph> item in ServerSettingManager.Instance.userGlyphManager.InfoMap)
+		{
+			glyphs.Add(item.Value);
+		}
+		_glyphScrollModule.SetDataList(glyphs);
+
+		Mode = ItemBackpackMode.AccItemBackPack;
+	}
+
 	protected IEnumerator setupUI()
 	{
 		accItemScrollView.GetComponent<UIPanel>().alpha = 0;
@@ -359,9 +383,9 @@ public class ItemBackpackPage : PageControllerBase
 
                 // Materials and god level up items go to the material tab; event items go to
                 // neither tab.
-                if (tempDictionary.Value.Item_Type == ItemData.ItemType.material || tempDictionary.Value.Item_Type == ItemData.ItemType.god_level_up_item)
+                if (tempDictionary.Value.Item_Type == ItemData.ItemType.evolute_item || tempDictionary.Value.Item_Type == ItemData.ItemType.god_level_up_item)
                     dict_materialItems[tempDictionary.Key] = tempDictionary.Value;
-                else if (tempDictionary.Value.Item_Type != ItemData.ItemType.material && tempDictionary.Value.Item_Type != ItemData.ItemType.god_level_up_item && tempDictionary.Value.Item_Type != ItemData.ItemType.event_item)
+                else if (tempDictionary.Value.Item_Type != ItemData.ItemType.evolute_item && tempDictionary.Value.Item_Type != ItemData.ItemType.god_level_up_item && tempDictionary.Value.Item_Type != ItemData.ItemType.event_item)
                     dict_accItems[tempDictionary.Key] = tempDictionary.Value;
             }
         }

@@ -11,8 +11,8 @@ public class ItemLocationPopup : PopupPageContainer {
 
 	protected void Start() {
 		base.Start();
-		// Pool of 4 cells, laid out one row by two columns per page.
-		StartCoroutine (m_ScrollModule.initPool (4, LocationCellUpdate, rowsPerPage: 1, colsPerPage: 2));
+		// Pool of 4 cells, two columns per row.
+		StartCoroutine (m_ScrollModule.initPool (4, LocationCellUpdate, columnLimit: 2));
 	}
 
 	private void LocationCellUpdate(GameObject go, object data) {

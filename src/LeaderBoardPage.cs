@@ -113,7 +113,7 @@ public class LeaderBoardPage : PageControllerBase {
                         PVPDataList.Add(battleData);
                         yield return new WaitForEndOfFrame();
                     }
-                    PVPScrollModule.CreateScrollList(PVPDataList);
+                    PVPScrollModule.SetDataList(PVPDataList);
 
                     // With no "my_rank" the previous value is kept; 0 is shown as "-".
                     if (userListNode["my_rank"] != null)
@@ -134,7 +134,7 @@ public class LeaderBoardPage : PageControllerBase {
                         RankDataList.Add(battleData);
                         yield return new WaitForEndOfFrame();
                     }
-                    RankScrollModule.CreateScrollList(RankDataList);
+                    RankScrollModule.SetDataList(RankDataList);
 
                     if(userListNode["my_rank"] != null)
                     {

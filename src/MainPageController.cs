@@ -1305,7 +1305,7 @@ public class MainPageController : PageControllerBase
                                     long timeDiff = endTime - GameTime.Instance.ServerUnixForCountDown;
                                     if (timeDiff > 0)
                                     {
-                                        eventTimeLeft.text = Utility.GetNutakuTimerFormat(timeDiff);
+                                        eventTimeLeft.text = Utility.GetLansaviaTimerFormat(timeDiff);
                                     }
                                     else
                                     {
@@ -1399,7 +1399,7 @@ public class MainPageController : PageControllerBase
                                 long timeDiff = (long)(endTime - GameTime.Instance.ServerTime).TotalSeconds;
                                 if (timeDiff > 0)
                                 {
-                                    eventTimeLeft.text = Utility.GetNutakuTimerFormat(timeDiff);
+                                    eventTimeLeft.text = Utility.GetLansaviaTimerFormat(timeDiff);
                                 }
                                 else
                                 {
@@ -1472,7 +1472,7 @@ public class MainPageController : PageControllerBase
                                 long timeDiff =  endTime - GameTime.Instance.ServerUnixForCountDown;
                                 if (timeDiff > 0)
                                 {
-                                    eventTimeLeft.text = Utility.GetNutakuTimerFormat(timeDiff);
+                                    eventTimeLeft.text = Utility.GetLansaviaTimerFormat(timeDiff);
                                 }
                                 else
                                 {
@@ -1535,7 +1535,7 @@ public class MainPageController : PageControllerBase
                         long timeDiff = endTime - GameTime.Instance.ServerUnixForCountDown;
                         if (timeDiff > 0)
                         {
-                            subspaceTimeLeft.text = Utility.GetNutakuTimerFormat(timeDiff);
+                            subspaceTimeLeft.text = Utility.GetLansaviaTimerFormat(timeDiff);
                         }
                         else
                         {

@@ -2277,4 +2277,12 @@ if (needTutorialFinger && MainGameController.postBattleStory == null)
     {
         yield return null;
     }
+
+    /// <summary>
+    /// The signed-in account as the web (community) side knows it, read from the saved login data.
+    /// </summary>
+    public WebUserInfoData GetUserInfo()
+    {
+        return new WebUserInfoData(Config.CurrentUserData);
+    }
 }

@@ -399,7 +399,7 @@ public class ManagerQuest
 
 		// Goes through every type below Count; types with no list or no response key keep their
 		// old flag.
-		for (QuestSetting.QuestType type = QuestSetting.QuestType.Daily; type < QuestSetting.QuestType.Count; type ++) {
+		for (QuestSetting.QuestType type = QuestSetting.QuestType.Daily; type < QuestSetting.QuestType.MAX; type ++) {
 			string responseKey = GetServerDataKey (type);
 			Dictionary<int, QuestData> questList = GetQuestList (type);
 			bool ifcompletedReward = false;

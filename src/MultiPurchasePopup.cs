@@ -75,7 +75,7 @@ public class MultiPurchasePopup : PopupPageContainer{
             cal = MonthlyCost(_monthlyCount + _amount) - MonthlyCost(_monthlyCount);
         }
 
-        lastAssetAmount = MainGameController.RunningGame.playerInfo.GetAssetCount(_costType);
+        lastAssetAmount = MainGameController.RunningGame.playerInfo.GetAssetCount(_costType, "");
         // _currentPoint of -1 means the price is checked against the player's asset of _costType;
         // any other value is a point balance that was passed in and is compared directly.
         if ((_currentPoint == -1 && MainGameController.RunningGame.playerInfo.HasEnoughAsset(_costType, "", cal))|| _currentPoint>=cal)
@@ -142,9 +142,9 @@ public class MultiPurchasePopup : PopupPageContainer{
 
         // Recompute only when the owned count of the cost asset has really changed, so unrelated
         // player updates do not reset the amount.
-        if (lastAssetAmount != MainGameController.RunningGame.playerInfo.GetAssetCount(_costType))
+        if (lastAssetAmount != MainGameController.RunningGame.playerInfo.GetAssetCount(_costType, ""))
         {
-            lastAssetAmount = MainGameController.RunningGame.playerInfo.GetAssetCount(_costType);
+            lastAssetAmount = MainGameController.RunningGame.playerInfo.GetAssetCount(_costType, "");
             RefreshSum();
         }
     }

@@ -48,6 +48,22 @@ public class NavBackButton : NavTweenSlide
 	}
 
 	/// <summary>
+	/// Shows the button at once, without the slide.
+	/// </summary>
+	public void DirectMoveIn()
+	{
+		Visible(true, false);
+	}
+
+	/// <summary>
+	/// Hides the button at once, without the slide.
+	/// </summary>
+	public void DirectMoveOut()
+	{
+		Visible(false, false);
+	}
+
+	/// <summary>
 	/// Turning this off disables the collider, so the button takes no touches while it stays
 	/// visible.
 	/// </summary>

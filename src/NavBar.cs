@@ -603,7 +603,7 @@ public class NavBar : MonoBehaviour
 	/// Works out which parts are visible for the mode, applies them to each bar, then re-docks the
 	/// back and chat buttons.
 	/// </summary>
-	public void SetUIMode(NavBarMode value, bool withAnimation)
+	public void SetUIMode(NavBarMode value, bool withAnimation = true)
 	{
 		_uiMode = value;
 

@@ -375,7 +375,7 @@ public class StoryPlayer : MonoBehaviour
                 // The literal string "null" in message_audio means no voice for this line.
                 if (voice_clip != "null")
                 {
-                    SoundManger.Instance.PlayVoice(voice_clip, endless: false);
+                    SoundManger.Instance.PlayVoice(voice_clip, false);
                 }
             }
         }
@@ -478,7 +478,7 @@ public class StoryPlayer : MonoBehaviour
                 target.LeaveEffect();
                 if (target.gameObject.activeInHierarchy)
                 {
-                    target.StartCoroutine(target.NextStep(enter: true, canClearInEffect: false));
+                    target.StartCoroutine(target.NextStep(true, false));
                 }
                 target.inEffect.Clear();
                 target.outEffect.Clear();

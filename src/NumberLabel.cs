@@ -30,7 +30,7 @@ public class NumberLabel : MonoBehaviour {
 		int newNum = Mathf.FloorToInt (Mathf.Lerp (from, to, diff));
 		Assign (newNum);
 
-        if (soundEffectKey!= SoundManger.SoundEffectType.Null)
+        if (soundEffectKey!= SoundManger.SoundEffectType.None)
         {
             if ((Time.time - soundTime).CompareTo(0.07f) > 0)
             {

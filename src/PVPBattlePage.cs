@@ -330,7 +330,7 @@ public class PVPBattlePage : MonoBehaviour
 			// re-enables every opponent's challenge button and hides the cooldown skip button.
 			var t2 = lastChallengeTime + ServerSettingManager.Instance.pvp_challenge_cooldown + 5;
 			if (t < t2) {
-				challengeStatusLabel.text = Localization.Get ("challengeCoolDown") + ":  [FF2B00]" + Utility.TimeString (t2, t, timeFormat: true) + "[-]";
+				challengeStatusLabel.text = Localization.Get ("challengeCoolDown") + ":  [FF2B00]" + Utility.TimeString (t2, t, true) + "[-]";
 			} else {
 				canChallenge = true;
 				challengeStatusLabel.text = Localization.Get ("canChallenge");

@@ -60,6 +60,15 @@ public partial class PVPRankingPage : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Waits to the end of the frame, then builds the rankings from the response.
+	/// </summary>
+	private IEnumerator GenerateList(JSONNode userListNode)
+	{
+		yield return new WaitForEndOfFrame();
+		onUserListLoaded(userListNode);
+	}
+
+	/// <summary>
 	/// Every load rebuilds both lists from the same response and then refreshes the visible list,
 	/// so a partial response empties any ranking it leaves out.
 	/// </summary>

@@ -181,7 +181,7 @@ public class PVPRewardExchangePage : MonoBehaviour
 				{
 					// Materials and god level-up items go under the Material filter; every other
 					// item goes under Item.
-					if (_itemdata.Item_Type == ItemData.ItemType.material ||
+					if (_itemdata.Item_Type == ItemData.ItemType.evolute_item ||
 						_itemdata.Item_Type == ItemData.ItemType.god_level_up_item) 
 					{
 						isCurrentShow = this.current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);

@@ -332,7 +332,7 @@ public class PVPTowerManager {
         hashtable.Add("difficulty", (int)PVPTowerManager.instance.difficulty);
         hashtable.Add("pet_serial_id_list", tempJSONNode);
 
-        Utility.showLoadingIndicator(isHalfLoad: false, 0f);
+        Utility.showLoadingIndicator(false, 0f);
         APIRequest request = new APIRequest(APIPath.PVPTower_InitTower, NetworkHandler.HTTP_METHOD_POST, hashtable);
         APIRequester.Instance.SendAPIRequestWithResponse(request, delegate (JSONNode responseJSONNode) {
             Utility.hideHalfLoadingIndicator();
@@ -349,7 +349,7 @@ public class PVPTowerManager {
         Hashtable hashtable = new Hashtable();
 
         APIRequest request = new APIRequest(APIPath.PVPTower_GetDetail, NetworkHandler.HTTP_METHOD_GET, hashtable);
-        Utility.showLoadingIndicator(isHalfLoad: false, 0f);
+        Utility.showLoadingIndicator(false, 0f);
         APIRequester.Instance.SendAPIRequestWithResponse(request, delegate (JSONNode responseJSONNode) {
             Utility.hideHalfLoadingIndicator();
             SetUp(responseJSONNode);
@@ -369,7 +369,7 @@ public class PVPTowerManager {
         hashtable.Add("gem_cost", cost);
 
         APIRequest request = new APIRequest(APIPath.PVPTower_ResetBattle, NetworkHandler.HTTP_METHOD_POST, hashtable);
-        Utility.showLoadingIndicator(isHalfLoad: false, 0f);
+        Utility.showLoadingIndicator(false, 0f);
         // A reset is not reapplied locally; difficulty selection opens, and its back button
         // returns to the main page.
         APIRequester.Instance.SendAPIRequestWithResponse(request, delegate (JSONNode responseJSONNode) {
@@ -391,7 +391,7 @@ public class PVPTowerManager {
         hashtable.Add("draw_count", count);
 
         APIRequest request = new APIRequest(APIPath.PVPTower_CardDraw, NetworkHandler.HTTP_METHOD_POST, hashtable);
-        Utility.showLoadingIndicator(isHalfLoad: false, 0f);
+        Utility.showLoadingIndicator(false, 0f);
         APIRequester.Instance.SendAPIRequestWithResponse(request, delegate (JSONNode responseJSONNode) {
             Utility.hideHalfLoadingIndicator();
             RewardData rewardData = new RewardData(responseJSONNode["reward"]);

@@ -16,7 +16,7 @@ public class PVPTowerMemberSelectionPage : PageControllerBase {
     }
 
     public void OpenTeamEdit() {
-        Utility.showLoadingIndicator(isHalfLoad: false, 0f);
+        Utility.showLoadingIndicator(false, 0f);
         PVPTowerManager.instance.SwtichToSelectPetPoolPage();
         Utility.hideHalfLoadingIndicator();
     }
@@ -59,7 +59,7 @@ public class PVPTowerMemberSelectionPage : PageControllerBase {
             }
         }
 
-        NavBar.Instance.navBackButton.Visible(state: true, active: true);
+        NavBar.Instance.navBackButton.Visible(true, true);
     }
 
     public override IEnumerator willAppear() {

@@ -119,7 +119,7 @@ public class PVPTowerShopPage : PageControllerBase {
                             // Items with no base info are shown under every filter, so they are
                             // never hidden.
                             isInGiftDictionary = true; //force include if itemData not exist
-                        } else if (itemData.Item_Type == ItemData.ItemType.fodder || itemData.Item_Type == ItemData.ItemType.god_level_up_item) {
+                        } else if (itemData.Item_Type == ItemData.ItemType.evolute_item || itemData.Item_Type == ItemData.ItemType.god_level_up_item) {
                             isInGiftDictionary = current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);
                         } else {
                             isInGiftDictionary = current_filterList.Contains(ItemFilterPopup.FilterEnum.Item);

@@ -169,7 +169,7 @@ public abstract class PageControllerBase : MonoBehaviour
 	{
 		// Root pages hide the back button; every other page shows it using its own
 		// BackButtonUIMode.
-		NavBar.Instance.SetNavigateMode(this.IsRootPage ? NavBar.NavigateMode.hideBackButton : NavBar.NavigateMode.showBackButton,this.BackButtonUIMode);
+		NavBar.Instance.SetNavigateMode(this.IsRootPage ? NavBar.NavigateMode.RootPage : NavBar.NavigateMode.NavigationPage,this.BackButtonUIMode);
 		NavBar.Instance.SetUIMode(startupUIMode,true);
 	}
 

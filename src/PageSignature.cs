@@ -65,4 +65,5 @@ public enum PageSignature
 	WhatSexPage,
 	WheelPage,
 	WorldMap,
+	ExploreMainPage,
 }

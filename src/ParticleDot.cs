@@ -100,6 +100,15 @@ public class ParticleDot : MonoBehaviour {
         _accelerationFactor++;
     }
 
+    /// <summary>
+    /// Sends a held (paused) particle on to its target, starting with the given acceleration.
+    /// </summary>
+    public void MoveToTarget(float acceleration)
+    {
+        _accelerationFactor = acceleration;
+        IsPaused = false;
+    }
+
     public void setColor(Color c)
     {
         _sprite.color = c;

@@ -1020,7 +1020,7 @@ public class PetDetailPage_v2 : PageControllerBase
         battlePower.gameObject.SetActive(false);
 
         // Only summoning uses the full-screen nav bar. Every other mode uses the detail nav.
-        startupUIMode = mode == DisplayMode.Summoning ? NavBar.NavBarMode._6FullScreen : NavBar.NavBarMode._4DetailNav;
+        startupUIMode = mode == DisplayMode.Summoning ? NavBar.NavBarMode._6FullScreen : NavBar.NavBarMode._4HiddenChatWithButtomBar;
         if(right_btn_group != null)
         {
             right_btn_group.Reposition();
@@ -1754,7 +1754,7 @@ public class PetDetailPage_v2 : PageControllerBase
                 isFullView = false;
                 // Closing full view during summoning keeps the full-screen nav. Other modes go
                 // back to the default nav.
-                NavBar.Instance.UIMode = mode != DisplayMode.Summoning ? NavBar.NavBarMode._1DefaultNav : NavBar.NavBarMode._6FullScreen;
+                NavBar.Instance.UIMode = mode != DisplayMode.Summoning ? NavBar.NavBarMode._1HiddenBottomBar : NavBar.NavBarMode._6FullScreen;
 
                 StartCoroutine(NameEnter());
                 StartCoroutine(DetailEnter());

@@ -671,7 +671,7 @@ public class PetIconController_v2 : MonoBehaviour
                     if (mode == Mode.DeathMatchMode)
                     {
                         int teamNum = 0;
-                        isDeathMatchTeamPet = DeathMatchManager.instance.IsPetInTeam(PetData.SerialPetData, out teamNum);
+                        isDeathMatchTeamPet = DeathMatchManager.instance.IsPetInTeam(PetData.SerialPetData, ref teamNum);
                         if (lb_DeathMatchTeam != null)
                         {
                             lb_DeathMatchTeam.gameObject.SetActive(isDeathMatchTeamPet);
@@ -1094,7 +1094,7 @@ public class PetIconController_v2 : MonoBehaviour
         rightArrow.SetActive(right);
     }
 
-    public void SetAttackChargeValue(int value, bool animation)
+    public void SetAttackChargeValue(int value, bool animation = false)
     {
         if (animation)
         {

@@ -450,6 +450,29 @@ public class PlayerData : PlayerBasicInfo
 
     #endregion
 
+    #region Character upgrade and items
+
+    public int Defense;
+    public string Character;
+    public string LevelupAttributeName;
+    public EnhanceCharacterItem.CharacterAttribute levelupAttributeType;
+    public int Cns;
+    public int normalSkillEffect;
+    public int earthQuakeAmount;
+    public int earthQuakeEffect;
+    public int fireAmount;
+    public int fireEffect;
+    public int iceAmount;
+    public int iceEffect;
+    public int poisonAmount;
+    public int poisonEffect;
+    public int vulcanAmount;
+    public int vulcanEffect;
+    public int skillAmount;
+    public int skillEffect;
+
+    #endregion
+
     private JSONNodeHash petJsonHash = new JSONNodeHash(petDataNode => (string)petDataNode["pet_id"]);
 
     public PlayerData(JSONNode dataNode = null)
@@ -493,6 +516,7 @@ public class PlayerData : PlayerBasicInfo
     /// The leader pet data (deserialized)
     /// </summary>
     public TeamateData selectedTeamateData;
+    public List<TeamateData> challengeProfileDataList = new List<TeamateData>();
 
     /// <summary>
     /// The leader pet's serial id (for querying from the pet list)

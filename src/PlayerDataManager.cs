@@ -21,6 +21,11 @@ public class PlayerDataManager
 		}
 	}
 
+	/// <summary>
+	/// The signed-in player's own data node (message.user, purchase.user_upgrade, purchase.user_item).
+	/// </summary>
+	public static JSONNode PlayerDataNode = new JSONClass();
+
 	public Dictionary<string, TeamateData> dataPlayerList = new Dictionary<string, TeamateData>();
 
 	public TeamateData AddPlayer(JSONNode dataNode)

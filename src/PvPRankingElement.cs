@@ -136,7 +136,7 @@ public class PvPRankingElement : ListEleBase
 			Utility.GetDeathMatchTitle(_playerData.UserID, m_DeathMatchTitle);
 		}
 		// The score is floored for display, so 1234.9 shows as 1234.
-		m_RankPoints.text = Mathf.FloorToInt(_playerData.PvPInfo.ELOScore).ToString();
+		m_RankPoints.text = Mathf.FloorToInt((float)_playerData.PvPInfo.ELOScore).ToString();
 		m_RankIcon.Rank = Converter.EloScoreToRank(_playerData.PvPInfo.ELOScore);
 		setPosition(Position);
 		godicon.gameObject.SetActive(playerData.GodPetList.Count > 0);

@@ -14,7 +14,8 @@ public class QuestSetting
         Daily = 0,
         Event,
         Achievement,
-        MAX
+        MAX,
+        Newbie
     }
     private List<RewardData> m_RewardList;                //任务的奖励（三日签到会用到）
     private int m_ID;                            //任务ID

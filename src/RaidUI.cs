@@ -88,7 +88,7 @@ public class RaidUI : MonoBehaviour
         }
 
         // - Create needed group -
-        List<RaidBuff> buffs = mode.GetRaidBuffs<RaidBuff>();
+        IEnumerable<RaidBuff> buffs = mode.GetRaidBuffs<RaidBuff>();
         foreach (var buff in buffs)
         {
             // Buff ids must be numeric strings; a non-numeric id throws here.

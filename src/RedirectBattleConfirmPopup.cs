@@ -12,8 +12,8 @@ Utility.showLoadingIndicator(false,0.5f);APIRequester.Instance.SendAPIRequestWit
 // The status page is shown only for an expedition record that is not finished.
 GameObject prefab=(GameObject)Resources.Load("Prefabs/Pages UI/Expedition/ExpeditionStatusPopupPage");GameObject obj=CommonMethod.ShowPopUpPage(prefab,false);if(obj.GetComponent<ExpeditionStatusPopupPage>()!=null){ExpeditionStatusPopupPage expeditionPage=obj.GetComponent<ExpeditionStatusPopupPage>();
 // The failure handler only hides the indicator, so the popup stays open with nothing new shown.
-expeditionPage.SetupExpedition(expeditionData);}}},(www,apiError)=>{Utility.hideHalfLoadingIndicator();
-}));}else{enterBattle(battle);}}}public void setupBattle(BattleObject battleData,System.Collections.Hashtable info=null){this.info=info;if((battleData.ChapterId=="997"||battleData.ChapterId=="998")&&!battleData.IsCoopBattle){battleCell=Object.Instantiate(eventBattleCellPrefab).GetComponent<BattleSelectionCell>();battleCell.transform.parent=ContentContainer.
+expeditionPage.SetupExpedition(expeditionData);}}}),(www,apiError)=>{Utility.hideHalfLoadingIndicator();
+});}else{enterBattle(battle);}}}public void setupBattle(BattleObject battleData,System.Collections.Hashtable info=null){this.info=info;if((battleData.ChapterId=="997"||battleData.ChapterId=="998")&&!battleData.IsCoopBattle){battleCell=Object.Instantiate(eventBattleCellPrefab).GetComponent<BattleSelectionCell>();battleCell.transform.parent=ContentContainer.
 transform;battleCell.transform.localPosition=new Vector3(0,70,0);
 }else if(battleData.IsCoopBattle&&Config.coopEnable){battleCell=Object.Instantiate(coopBattleCellPrefab).GetComponent<BattleSelectionCell>();battleCell.transform.parent=ContentContainer.transform;battleCell.transform.localPosition=new Vector3(0,250,0);battleCell.battleButton.gameObject.SetActive(false);
 // Coop mode tracks this cell as its selection bar.

@@ -159,7 +159,7 @@ public class RedirectCell : MonoBehaviour {
             // An explore battle opens the material stage page directly, with no server request.
             if (battleRedirectedData.battle_type == "explore")
             {
-                MainPageController.instance.onMaterialStageClicked();
+                MainPageController.instance.onMaterialStageClicked(null);
             }
             else if (battleRedirectedData.stage_type == "gift" ||
                 battleRedirectedData.stage_type == "coins" ||
@@ -306,7 +306,7 @@ public class RedirectCell : MonoBehaviour {
                         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_blocked);
                         BlockSysGuide blockData = MainGameController.RunningGame.dict_blockSysGuide[GameSystemBlocker.BlockedSystemType.Guild];
                         string tips = blockData.Tips;
-                        PopupAlert.ShowAlertMessage(tips, time: 2f);
+                        PopupAlert.ShowAlertMessage(tips, 2f);
                     }
                     else if (MainGameController.RunningGame.playerInfo.GuildId == string.Empty)
                     {
@@ -355,7 +355,7 @@ public class RedirectCell : MonoBehaviour {
                                 else
                                 {
                                     SoundManger.PlaySound(SoundManger.SoundEffectType.btn_blocked);
-                                    PopupAlert.ShowAlertMessage(Localization.Get("popup_haha"), time: 2f);
+                                    PopupAlert.ShowAlertMessage(Localization.Get("popup_haha"), 2f);
                                 }
                                 break;
                             default:
@@ -373,13 +373,13 @@ public class RedirectCell : MonoBehaviour {
                         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_blocked);
                         BlockSysGuide blockdata = MainGameController.RunningGame.dict_blockSysGuide[GameSystemBlocker.BlockedSystemType.PVP];
                         string tips = blockdata.Tips;
-                        PopupAlert.ShowAlertMessage(tips, time: 2f);
+                        PopupAlert.ShowAlertMessage(tips, 2f);
                     }
                     else if (MainGameController.RunningGame.playerInfo.PvPInfo.ELOScore <= 0.1 ||
                         !TutorialManager.CurrentTutorial.GetTutorialStep(TutorialStepID.PVPBattle1).AsBool())
                     {
                         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_blocked);
-                        PopupAlert.ShowAlertMessage(Localization.Get("pvp_shop_block"), time: 2f);
+                        PopupAlert.ShowAlertMessage(Localization.Get("pvp_shop_block"), 2f);
                     }
                     else
                     {
@@ -406,7 +406,7 @@ public class RedirectCell : MonoBehaviour {
                         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_blocked);
                         BlockSysGuide blockData = MainGameController.RunningGame.dict_blockSysGuide[GameSystemBlocker.BlockedSystemType.Summon];
                         string tips = blockData.Tips;
-                        PopupAlert.ShowAlertMessage(tips, time: 2f);
+                        PopupAlert.ShowAlertMessage(tips, 2f);
                     }
                     else
                     {
@@ -417,7 +417,7 @@ public class RedirectCell : MonoBehaviour {
                     }
                     break;
                 case GameSystem.Explore:
-                    MainPageController.instance.onMaterialStageClicked();
+                    MainPageController.instance.onMaterialStageClicked(null);
                     break;
                 case GameSystem.EventShop:
                     MainSceneController m = MainSceneController.Instance;
@@ -427,7 +427,7 @@ public class RedirectCell : MonoBehaviour {
                     if (dict.ContainsKey(GameSystemBlocker.BlockedSystemType.ClockTower))
                     {
                         BlockSysGuide blockSysGuide = dict[GameSystemBlocker.BlockedSystemType.ClockTower];
-                        PopupAlert.ShowAlertMessage(blockSysGuide.Tips, time: 2f);
+                        PopupAlert.ShowAlertMessage(blockSysGuide.Tips, 2f);
                     }
                     else if (m)
                     {
@@ -557,7 +557,7 @@ public class RedirectCell : MonoBehaviour {
                             }
                             break;
                         default:
-                            MainPageController.instance.OnRewardClick();
+                            MainPageController.instance.OnRewardClick(null);
                             break;
                     }
                     break;

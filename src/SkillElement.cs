@@ -41,7 +41,7 @@ public class SkillElement : MonoBehaviour
     {
         ClearList ();
         
-        m_SkillIcon.SetupIcon (skillInfo.IconId);
+        m_SkillIcon.SetupIcon (skillInfo.IconId, skillInfo.lv);
          
         bool isAcitveSkill = skillInfo.PetSkillType == Skill.SkillType.Active;
         if (title == null)
@@ -89,7 +89,7 @@ public class SkillElement : MonoBehaviour
 
     public void ClearList ()
     {
-        m_SkillIcon.SetupIcon (string.Empty);
+        m_SkillIcon.SetupIcon (string.Empty, 0);
         
         m_LabelSkillName.text = string.Empty;
         

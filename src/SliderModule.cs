@@ -105,6 +105,19 @@ public class SliderModule : MonoBehaviour
     }
 
     /// <summary>
+    /// Sets up one banner per entry; entry i shows imagePaths[i] where one is given.
+    /// </summary>
+    public void Init(int count, OnSliderModuleSelectedDelegate onSelected)
+    {
+        List<string> paths = new List<string>();
+        for (int i = 0; i < count; i++)
+        {
+            paths.Add(i < imagePaths.Count ? imagePaths[i] : string.Empty);
+        }
+        SetUpBanner(paths, 160, 100, onSelected);
+    }
+
+    /// <summary>
     /// Centring is not settled at once, so this retries each frame until a centred object exists.
     /// </summary>
     public IEnumerator FirstLoad()

@@ -967,6 +967,9 @@ public class SoundManger : MonoBehaviour
         btn_battle, //系統功能-開始戰鬥-72554110
         btn_guild_editor, //系統功能-公會編輯按鈕-72571564
         story_shake, //敘事專用-震盪音效-610460370
+        block_refill,
+        longPress_addfragment,
+        longPress_stop,
     }
     #endregion
 

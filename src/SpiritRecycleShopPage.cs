@@ -165,7 +165,7 @@ public class SpiritRecycleShopPage : MonoBehaviour
 					isSelcetFilter = false;
 				}else
 				{
-					if(itemData.Item_Type == ItemData.ItemType.Material || itemData.Item_Type == ItemData.ItemType.god_level_up_item)
+					if(itemData.Item_Type == ItemData.ItemType.evolute_item || itemData.Item_Type == ItemData.ItemType.god_level_up_item)
 					{
 						isSelcetFilter = current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);
 					}else
@@ -198,7 +198,7 @@ public class SpiritRecycleShopPage : MonoBehaviour
 			
 			string itemName = Converter.GetAssetName(rewardData.RewardType, rewardData.AssetId);
 			
-			dataList.Add(new ShopItemData(itemNode, rewardData, (shopType == SpiritRecyclePage.SpiritShopType.Pet)?ShopItemData.ItemPayment.SpiritPoint:ShopItemData.ItemPayment.GodSpiritPoint, price, amount, dailyLimit:playerDailyLimit, itemName:itemName ));
+			dataList.Add(new ShopItemData(itemNode, rewardData, (shopType == SpiritRecyclePage.SpiritShopType.Pet)?ShopItemData.ItemPayment.SpiritPoint:ShopItemData.ItemPayment.GodSpiritPoint, price, amount, limit:playerDailyLimit, name:itemName ));
 		}		
 		
 	

@@ -174,7 +174,7 @@ public class StageDetailPopup: PopupPageContainer {
 		// needs at least three missions.
 		if (battleObj.Meta.Missions.Count != 0) {
 			for (int i = 0; i < targetLabels.Length; i ++) {
-				targetLabels[i].text = Localization.Get(Config.Config.CurrentSetting[ConfigKey.kSysConfig]["battle_mission_setting"][Localization.Get(battleObj.Meta.Missions[i].MissionId)]["description"].Value);
+				targetLabels[i].text = Localization.Get(Config.CurrentSetting[ConfigKey.kSysConfig]["battle_mission_setting"][Localization.Get(battleObj.Meta.Missions[i].MissionId)]["description"].Value);
 			}
 		}
 

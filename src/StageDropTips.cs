@@ -52,7 +52,7 @@ public class StageDropTips : MonoBehaviour {
 					// A pet fragment whose key is missing from the pet info leaves the icon
 					// visible with its previous content.
 					if (dict.ContainsKey (rewards.key)) {
-						icon.SetPetIcon (dict [rewards.key]);
+						icon.SetPetIcon (dict [rewards.key], true);
 					}
 					break;
 				

@@ -322,13 +322,13 @@ public class StorePage : PageControllerBase {
             // Every payment other than Gold is charged in gems.
             default:
                  Utility.ShowMultiPurchaseDialog(RewardType.Gem, costPrice, data.rewardData , amount, OnConfirmPurchaseClicked, 
-                 onClosePopup: () => {
+                 onClose: () => {
                      shopCellGroup.scrollModule.RefreshDisplayData();
                  } );
                 break;
             case ShopItemData.ItemPayment.Gold:
                  Utility.ShowMultiPurchaseDialog(RewardType.Gold , costPrice, data.rewardData , amount, OnConfirmPurchaseClicked,
-                 onClosePopup: () => {
+                 onClose: () => {
                      shopCellGroup.scrollModule.RefreshDisplayData();
                  } );
                 break;
@@ -395,12 +395,12 @@ public class StorePage : PageControllerBase {
                                                true, "(" + Localization.Get("purchaseChances") + " " + (_maxRefreshCount - _refreshCount) + "/" + _maxRefreshCount + ")" );
         } else {
             if( !isSecretShop ) {
-                Utility.ShowConfirmDialog(Localization.Get("notice"), Localization.Get("outOfRefreshChances"), null, null, true, jiraBug: true);
+                Utility.ShowConfirmDialog(Localization.Get("notice"), Localization.Get("outOfRefreshChances"), null, null, true, showChancesResetTime: true);
             } else {
                 // A player already at the highest progression level cannot get more refreshes, so
                 // no VIP upgrade prompt is shown.
                 if( MainGameController.RunningGame.playerInfo.progressionLevel >= ServerSettingManager.Instance.dict_ProgressionSetting.Count ) {
-                    Utility.ShowConfirmDialog(Localization.Get("notice"), Localization.Get("outOfRefreshChances_VIPMax"), null, null, true, jiraBug: true);
+                    Utility.ShowConfirmDialog(Localization.Get("notice"), Localization.Get("outOfRefreshChances_VIPMax"), null, null, true, showChancesResetTime: true);
                 } else {
                     Utility.ShowConfirmVIPDialog(Localization.Get("notice"), Localization.Get("outOfRefreshChances"), () => {
                         NavBar.Instance.navTopBar.OnVIPButtonClick();

@@ -75,7 +75,7 @@ public class SubspaceMainPage : PageControllerBase
         // endTime 1000 and server time 940 pass 60 to the formatter. willDisappear disposes it.
         endTimeCountDown = Observable.Timer(System.TimeSpan.FromSeconds(0), System.TimeSpan.FromSeconds(1)).Subscribe(s =>
         {
-            endTimeLabel.text = Localization.Get("battleBeforeEndTime") + Utility.GetNutakuTimerFormat(SubspaceManager.CurrentSubspaceSetting().endTime - GameTime.Instance.ServerUnixForCountDown);
+            endTimeLabel.text = Localization.Get("battleBeforeEndTime") + Utility.GetLansaviaTimerFormat(SubspaceManager.CurrentSubspaceSetting().endTime - GameTime.Instance.ServerUnixForCountDown);
         });
         SetData();
 
@@ -134,7 +134,7 @@ public class SubspaceMainPage : PageControllerBase
         ticketQtyLabel.text = SubspaceManager.UserBossTicketQty().ToString();
         endTimeCountDown = Observable.Timer(System.TimeSpan.FromSeconds(0), System.TimeSpan.FromSeconds(1)).Subscribe(s =>
         {
-            endTimeLabel.text = Localization.Get("battleBeforeEndTime") + Utility.GetNutakuTimerFormat(SubspaceManager.CurrentSubspaceSetting().endTime - GameTime.Instance.ServerUnixForCountDown);
+            endTimeLabel.text = Localization.Get("battleBeforeEndTime") + Utility.GetLansaviaTimerFormat(SubspaceManager.CurrentSubspaceSetting().endTime - GameTime.Instance.ServerUnixForCountDown);
         });
 
         normalBossCell.SetData(SubspaceDifficulty.Normal);
@@ -168,7 +168,7 @@ public class SubspaceMainPage : PageControllerBase
 
                 var petIcon = tempObj.GetComponent<PetIconController_v2>();
 
-                petIcon.setupIcon(ServerSettingManager.Instance.dict_AllPetBaseInfo[pet.Key], PetIconController_v2.Mode.IconOnly, showBattlePower: false, showRarity: true);
+                petIcon.setupIcon(ServerSettingManager.Instance.dict_AllPetBaseInfo[pet.Key], PetIconController_v2.Mode.IconOnly, false, true);
                 // First flag is bonus type 0 (attack), second is type 1 (token), each true if any
                 // star tier has a value above 0.
                 petIcon.SetArrowOn(SubspaceManager.IsPetHaveBonus(pet.Key, 0), SubspaceManager.IsPetHaveBonus(pet.Key, 1));

@@ -18,7 +18,7 @@ public class SummonMultiResultIcon : SummonResultIcon {
     {
         // The sprite name is the prefix plus the rarity name, so an atlas sprite must exist for
         // every rarity returned.
-        m_RarityCover.spriteName = RARITY_COVER_SPRITENAME + Converter.GetRarityName(Rarity);
+        m_RarityCover.spriteName = RARITY_COVER_SPRITENAME + Converter.GetRarityName((GameEngine_Pet.Rarity)Rarity);
     }
 
     public void SetResultData(RewardData data)

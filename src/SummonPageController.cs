@@ -297,7 +297,7 @@ public class SummonPageController : PageControllerBase
         {
             startupUIMode = NavBar.NavBarMode._0Normal;
         }
-        m_CarouselSlider.ActivateAddons(enable: false);
+        m_CarouselSlider.ActivateAddons(false);
         stopCountDown();
         // The handle is dropped so that WillBeBack or SetupMachine starts a fresh coroutine.
         ICountdown = null;
@@ -465,7 +465,7 @@ public class SummonPageController : PageControllerBase
         {
             return;
         }
-        Utility.ShowConfirmPurchaseDialog(Localization.Get("popup_summon_confirm"), Localization.Get("summon"), m_BtnSingle.AssetType, m_BtnSingle.Value, m_BtnSingle.AssetID, OnConfirmSummonClick, null, enableLargeIcon: true);
+        Utility.ShowConfirmPurchaseDialog(Localization.Get("popup_summon_confirm"), Localization.Get("summon"), m_BtnSingle.AssetType, m_BtnSingle.Value, m_BtnSingle.AssetID, OnConfirmSummonClick, null);
     }
 
     public void OnBtnMultiDrawClicked()
@@ -476,7 +476,7 @@ public class SummonPageController : PageControllerBase
             {
                 return;
             }
-            Utility.ShowConfirmPurchaseDialog(Localization.Get("popup_summon_confirm"), Localization.Get("summon"), _currentMachineData.MultiCost.RewardType, _currentMachineData.MultiCost.Value, string.Empty, OnConfirmSummonClick, null, enableLargeIcon: true);
+            Utility.ShowConfirmPurchaseDialog(Localization.Get("popup_summon_confirm"), Localization.Get("summon"), _currentMachineData.MultiCost.RewardType, _currentMachineData.MultiCost.Value, string.Empty, OnConfirmSummonClick, null);
             // _drawType is set after the dialog is shown. It is read only when the confirm
             // callback runs.
             _drawType = DRAW_TYPE_MULTI;
@@ -519,7 +519,7 @@ public class SummonPageController : PageControllerBase
         // Disables back handling while the request and the result animation are in flight.
         backButtonHandler = null;
         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_confirm);
-        Utility.showLoadingIndicator(dontDelayShow: false, 0.5f);
+        Utility.showLoadingIndicator(false, 0.5f);
         int num = 0;
         if (MainGameController.RunningGame.playerInfo.MetaNode["gachapon_10_draw_count"] != null)
         {
@@ -567,13 +567,13 @@ public class SummonPageController : PageControllerBase
 
     private void onSuccessDrawCallback(JSONNode node)
     {
-        Utility.showLoadingIndicator(dontDelayShow: false, 0.5f);
+        Utility.showLoadingIndicator(false, 0.5f);
         UpdateDrawTips();
         if (MainSceneController.Instance != null)
         {
             MainSceneController.Instance.CountDownFreeDraw();
         }
-        m_CarouselSlider.ActivateAddons(enable: false);
+        m_CarouselSlider.ActivateAddons(false);
         int value = 0;
         int value2 = 0;
         // Only the first cost entry is read. Gems are just recorded, while tickets are also
@@ -618,7 +618,7 @@ public class SummonPageController : PageControllerBase
             }
         }
         startupUIMode = NavBar.NavBarMode._6FullScreen;
-        NavBar.Instance.SetUIMode(NavBar.NavBarMode._6FullScreen, slide: false);
+        NavBar.Instance.SetUIMode(NavBar.NavBarMode._6FullScreen, false);
         GameObject gameObject = UnityEngine.Object.Instantiate(_summonResultPrefab);
         // The overlay is parented two levels up so it covers this page rather than sitting inside
         // it.
@@ -658,7 +658,7 @@ public class SummonPageController : PageControllerBase
 
     private SummonResultPageController setupResultController(bool hasCallback = true)
     {
-        NavBar.Instance.SetUIMode(NavBar.NavBarMode._6FullScreen, slide: false);
+        NavBar.Instance.SetUIMode(NavBar.NavBarMode._6FullScreen, false);
         GameObject gameObject = UnityEngine.Object.Instantiate(_summonResultPrefab);
         gameObject.transform.parent = base.gameObject.transform.parent.parent;
         gameObject.transform.localPosition = Vector3.zero;
@@ -673,14 +673,14 @@ public class SummonPageController : PageControllerBase
 
     private void ShowPopup()
     {
-        m_CarouselSlider.ActivateAddons(enable: true);
+        m_CarouselSlider.ActivateAddons(true);
         GameObject gameObject = CommonMethod.ShowPopUpPage(_summonResultPopup, animation: false);
         // The popup only receives the response if its prefab carries SummonResultPopup.
         if (gameObject.GetComponent<SummonResultPopup>() != null)
         {
             gameObject.GetComponent<SummonResultPopup>().SetupSummonResult(_nodeData);
         }
-        MainSceneController.ActivateMainScene(visible: true);
+        MainSceneController.ActivateMainScene(true);
     }
 
     public override void TitleBarAfterIn()
@@ -696,6 +696,6 @@ public class SummonPageController : PageControllerBase
 
     public void ShowSummonPool()
     {
-        Utility.ShowScrollAlertMessageBox(Localization.Get("summonContent"), _currentMachineData.Description, string.Empty, null, NGUIText.Alignment.Left, enableLargeText: true);
+        Utility.ShowScrollAlertMessageBox(Localization.Get("summonContent"), _currentMachineData.Description, string.Empty, null, NGUIText.Alignment.Left, true);
     }
 }

@@ -139,6 +139,41 @@ public class SummonedPetFilterPopup : PopupPageContainer
     }
 
     /// <summary>
+    /// The pets whose first property and first clan are both in filterList (mapped as
+    /// CharacterBackpackPage.getFilterEnumByPeopertyID and getFilterEnumByClanID do), ordered by
+    /// PetComparer over sortList, and at most maxAmount of them.
+    /// </summary>
+    public static List<KeyValuePair<string, GameEngine_Pet.CharacterBaseInfo_v2>> SortByFilterAndSorting(CharacterBackpackPage.CharacterBackpackMode mode, Dictionary<string, GameEngine_Pet.CharacterBaseInfo_v2> petDict, List<FilterEnum> filterList, List<SortingEnum> sortList, Dictionary<string, List<string>> specialEffectList, int maxAmount)
+    {
+        List<KeyValuePair<string, GameEngine_Pet.CharacterBaseInfo_v2>> result = new List<KeyValuePair<string, GameEngine_Pet.CharacterBaseInfo_v2>>();
+        foreach (KeyValuePair<string, GameEngine_Pet.CharacterBaseInfo_v2> element in petDict)
+        {
+            int propertyID = element.Value.PropertyList[0].ID;
+            FilterEnum property = (propertyID >= 1 && propertyID <= 5) ? (FilterEnum)(propertyID - 1) : FilterEnum.fire;
+            FilterEnum clan;
+            switch (element.Value.ClanList[0].ID)
+            {
+                case 1: clan = FilterEnum.human; break;
+                case 2: clan = FilterEnum.nature; break;
+                case 3: clan = FilterEnum.god; break;
+                case 4: clan = FilterEnum.machine; break;
+                default: clan = FilterEnum.unknown; break;
+            }
+            if (filterList.Contains(property) && filterList.Contains(clan))
+            {
+                result.Add(element);
+            }
+        }
+        PetComparer comparer = new PetComparer(sortList);
+        result.Sort((x, y) => comparer.Compare(x.Value, y.Value));
+        if (result.Count > maxAmount)
+        {
+            result.RemoveRange(maxAmount, result.Count - maxAmount);
+        }
+        return result;
+    }
+
+    /// <summary>
     /// Returns a localized label; PetID and any unlisted value give an empty string.
     /// </summary>
     public static string StringBySortingEnum(SortingEnum enumValue)

@@ -50,7 +50,7 @@ public class TopPlayerListEle : MonoBehaviour
 			}
 			m_PlayerName.text = player.PlayerName;
 			// The score is rounded for display here, while the main ranking list floors it.
-			m_EloPoint.text = Mathf.RoundToInt(player.PvPInfo.ELOScore).ToString("0");
+			m_EloPoint.text = Mathf.RoundToInt((float)player.PvPInfo.ELOScore).ToString("0");
 		}
 	}
 

@@ -30,6 +30,14 @@ public class UIScrollModule : MonoBehaviour
 		}
 	}
 	
+	/// <summary>
+	/// Visible cell counts for initPool by list size.
+	/// </summary>
+	public static class ColumnType
+	{
+		public const int Size_Xs = 4;
+	}
+
 	public delegate void OnCellUpdate( GameObject go, object data );
 	public OnCellUpdate CellUpdateFunction;
 

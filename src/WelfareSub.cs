@@ -90,6 +90,25 @@ public abstract class WelfareSub : MonoBehaviour
 
         yield return StartCoroutine(Utility.Timer(0.2f, delegate(float t) { page.bannerMask.alpha = 1 - t; }));
     }
+    /// <summary>
+    /// The catalog buttons shown for this tab: its own catalog while the tab is available, none
+    /// otherwise. Filled by updateButtons.
+    /// </summary>
+    public List<WelfareCatalog> displayButtons = new List<WelfareCatalog>();
+
+    /// <summary>
+    /// Checks availability again, then rebuilds displayButtons.
+    /// </summary>
+    public IEnumerator updateButtons()
+    {
+        yield return StartCoroutine(CheckAvail());
+        displayButtons.Clear();
+        if (IsAvailable())
+        {
+            displayButtons.Add(catalog);
+        }
+    }
+
     public virtual bool HadNewNotification() { return false; }
     /// <summary>
     /// Slider banners can repeat catalog entries, so bannerIndex is wrapped into range of

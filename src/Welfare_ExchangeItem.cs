@@ -238,7 +238,7 @@ public class Welfare_ExchangeItem : WelfareSub
 
         UpdateNotification();
 
-        Utility.ShowRewardListPopup(rewardDataArray, allGet: false, rewardType: RewardType.NONE, overrideRewardType: 0, mailInfo: string.Empty);
+        Utility.ShowRewardListPopup(rewardDataArray, false, RewardType.NONE, 0, string.Empty);
     }
 
     /// <summary>

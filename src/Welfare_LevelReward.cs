@@ -150,7 +150,7 @@ public class Welfare_LevelReward : WelfareSub
                 {
                     data.UpdateByLevelReward();
                 }
-                if (data.Status == LevelMissionData.MissionStatus.Complete)
+                if (data.Status == LevelMissionData.MissionStatus.Completed)
                 {
                     return true;
                 }

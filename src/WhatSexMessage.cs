@@ -115,7 +115,7 @@ public class WhatSexMessage : MonoBehaviour
                 npcName.text = GameEngine_Pet.PetConfigManager.instance.GetPetConfigData(messageJson.sender).Name;
                 // Show the clip length from voice_size. ResetVoice writes the same text back after
                 // playback.
-                voiceTimeLable.text = Utility.GetNutakuTimerOnlyMinuteSecond(messageJson.voice_setting.voice_size);
+                voiceTimeLable.text = Utility.GetLansaviaTimerOnlyMinuteSecond(messageJson.voice_setting.voice_size);
                 break;
             default:
                 break;
@@ -197,6 +197,6 @@ public class WhatSexMessage : MonoBehaviour
     {
         voicePlayButton.gameObject.SetActive(true);
         voicePauseButton.gameObject.SetActive(false);
-        voiceTimeLable.text = Utility.GetNutakuTimerOnlyMinuteSecond(_messageJson.voice_setting.voice_size);
+        voiceTimeLable.text = Utility.GetLansaviaTimerOnlyMinuteSecond(_messageJson.voice_setting.voice_size);
     }
 }

@@ -65,7 +65,7 @@ public class WhatSexMessageGroupButton : MonoBehaviour
                      // the end, the gray icon shows and there is no time text.
                      if (toEndTime > 0 && startTime <= GameTime.Instance.ServerUnixForCountDown)
                      {
-                         timeLable.text = Utility.GetNutakuTimerFormat(toEndTime);
+                         timeLable.text = Utility.GetLansaviaTimerFormat(toEndTime);
                          iconImage.gameObject.SetActive(true);
                          icon2Image.gameObject.SetActive(false);
                      }

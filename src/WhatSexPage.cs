@@ -221,12 +221,12 @@ public class WhatSexPage : PageControllerBase
 
         if(current_energy + display_energy < cost_energy)
         {
-            energyTimePeriod.text = Utility.GetNutakuTimerFormat(timer);
+            energyTimePeriod.text = Utility.GetLansaviaTimerFormat(timer);
             energyTimePeriod.gameObject.SetActive(true);
         }
         else
         {
-            energyTimePeriod.text = Utility.GetNutakuTimerFormat(0);
+            energyTimePeriod.text = Utility.GetLansaviaTimerFormat(0);
             energyTimePeriod.gameObject.SetActive(false);
         }
     }
@@ -382,7 +382,7 @@ public class WhatSexPage : PageControllerBase
         while (curPlayAudioSec < sec)
         {
             curPlayAudioSec++;
-            message.voiceTimeLable.text = Utility.GetNutakuTimerOnlyMinuteSecond(sec - curPlayAudioSec);
+            message.voiceTimeLable.text = Utility.GetLansaviaTimerOnlyMinuteSecond(sec - curPlayAudioSec);
             yield return new WaitForSeconds(1.0f);
         }
 
@@ -695,7 +695,7 @@ public class WhatSexPage : PageControllerBase
                     };
                     // The callback can arrive after the player has switched threads. The reference
                     // comparison ensures bubbles are only added to the thread currently on screen.
-                    whatSexChoses[i]._OnClickApiDone = (node) =>
+                    whatSexChoses[i]._OnClickApiDone = () =>
                     {
                         // only update current thread
                         if (curWhatSexSubThread == whatSexSubThreadSetting)

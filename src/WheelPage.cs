@@ -231,8 +231,8 @@ public class WheelPage : PageControllerBase
 		// instead of spinning.
 		if (playerRecord.chip.Value < multiSpinCost)
 		{
-			Utility.showHalfLoadingIndicatorNow(start: false);
-			PopupAlert.ShowAlertMessage(Localization.Get("InsufficientToken"), 2f, "ff0000", 10002, isTitle: false);
+			Utility.showHalfLoadingIndicatorNow(false);
+			PopupAlert.ShowAlertMessage(Localization.Get("InsufficientToken"), 2f, "ff0000", 10002, false);
 			Observable.Timer(TimeSpan.FromSeconds(1.0)).Subscribe(delegate
 			{
 				OnTopupTokenClicked();
@@ -241,7 +241,7 @@ public class WheelPage : PageControllerBase
 			return;
 		}
 		SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
-		Utility.showHalfLoadingIndicatorNow(start: false);
+		Utility.showHalfLoadingIndicatorNow(false);
 		// Stays set until the result popup shows, and is reset only on success; the error path
 		// leaves it set.
 		MainGameController.RunningGame.playerInfo.delayUpdate = true;
@@ -278,7 +278,7 @@ public class WheelPage : PageControllerBase
 				Observable.Timer(TimeSpan.FromSeconds(1.0)).Subscribe(delegate
 				{
 					Utility.hideHalfLoadingIndicator();
-					Utility.ShowRewardListPopup(resultList, overQuonta: true, RewardType.Wheel_Coin, WheelEventHelper.GetWheelSetting(showingEvent.wheelType).coin_refund * 10);
+					Utility.ShowRewardListPopup(resultList, true, RewardType.Wheel_Coin, WheelEventHelper.GetWheelSetting(showingEvent.wheelType).coin_refund * 10);
 					MainGameController.RunningGame.playerInfo.delayUpdate = false;
 				});
 				// Ends this spin's per-frame subscription once it has completed.
@@ -310,8 +310,8 @@ public class WheelPage : PageControllerBase
 	{
 		if (playerRecord.chip.Value < spinCost)
 		{
-			Utility.showHalfLoadingIndicatorNow(start: false);
-			PopupAlert.ShowAlertMessage(Localization.Get("InsufficientToken"), 2f, "ff0000", 10002, isTitle: false);
+			Utility.showHalfLoadingIndicatorNow(false);
+			PopupAlert.ShowAlertMessage(Localization.Get("InsufficientToken"), 2f, "ff0000", 10002, false);
 			Observable.Timer(TimeSpan.FromSeconds(1.0)).Subscribe(delegate
 			{
 				OnTopupTokenClicked();
@@ -320,7 +320,7 @@ public class WheelPage : PageControllerBase
 			return;
 		}
 		SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
-		Utility.showHalfLoadingIndicatorNow(start: false);
+		Utility.showHalfLoadingIndicatorNow(false);
 		MainGameController.RunningGame.playerInfo.delayUpdate = true;
 		// Captured before the request, because the record update can change spinCost before the
 		// popup shows.
@@ -353,14 +353,14 @@ public class WheelPage : PageControllerBase
 						Utility.ShowRewardListPopup(new RewardData[1]
 						{
 							rewardSetting.reward
-						}, overQuonta: false, RewardType.NONE, 0);
+						}, false, RewardType.NONE, 0);
 					}
 					else
 					{
 						Utility.ShowRewardListPopup(new RewardData[1]
 						{
 							rewardSetting.reward
-						}, overQuonta: false, RewardType.Wheel_Coin, WheelEventHelper.GetWheelSetting(showingEvent.wheelType).coin_refund);
+						}, false, RewardType.Wheel_Coin, WheelEventHelper.GetWheelSetting(showingEvent.wheelType).coin_refund);
 					}
 					MainGameController.RunningGame.playerInfo.delayUpdate = false;
 				});
@@ -416,7 +416,7 @@ public class WheelPage : PageControllerBase
 
 	public override IEnumerator willAppear()
 	{
-		NavBar.Instance.navChatButton.Visible(isVisible: false);
+		NavBar.Instance.navChatButton.Visible(false);
         NavBar.Instance.SetUIMode(NavBar.NavBarMode._11ShowTopBarOtherHide);
         // Hides the bottom bar before the base appearance runs.
         yield return StartCoroutine(NavBar.Instance.navBottomBar.MoveOut());

@@ -103,7 +103,7 @@ public class WheelShopPage : PageControllerBase
 					{
 						tmpIsContain = true;
 					}
-					else if(itemData.Item_Type == ItemData.ItemType.event_exchange
+					else if(itemData.Item_Type == ItemData.ItemType.evolute_item
 						 || itemData.Item_Type == ItemData.ItemType.god_level_up_item)
 					{
 						tmpIsContain = current_filterList.Contains(ItemFilterPopup.FilterEnum.Material);
@@ -211,14 +211,14 @@ public class WheelShopPage : PageControllerBase
 
 	public override void pageSignature()
 	{
-		signature = RestorePoint.PageSignature.WheelPage;
+		signature = PageSignature.WheelPage;
 	}
 
 	public override void didAppear()
 	{
 		base.didAppear();
 
-		if (MainGameController.RunningGame.RestorePageAction.PageId == RestorePoint.RestorePageId.SpinBoard)
+		if (MainGameController.RunningGame.RestorePageAction.PageId == RestorePageId.SpinBoard)
 		{
 			MainGameController.RunningGame.RestorePageActionEnd();
 		}

@@ -11,4 +11,12 @@ public class TweenHeight : UITweener
 		UIWidget w = GetComponent<UIWidget>();
 		if (w != null) w.height = Mathf.RoundToInt(from * (1f - factor) + to * factor);
 	}
+
+	public static TweenHeight Begin(UIWidget widget, float duration, int height)
+	{
+		TweenHeight comp = Begin<TweenHeight>(widget.gameObject, duration);
+		comp.from = widget.height;
+		comp.to = height;
+		return comp;
+	}
 }

@@ -10,4 +10,12 @@ public class TweenRotation : UITweener
 	{
 		transform.localRotation = Quaternion.Euler(from * (1f - factor) + to * factor);
 	}
+
+	public static TweenRotation Begin(GameObject go, float duration, Quaternion rot)
+	{
+		TweenRotation comp = Begin<TweenRotation>(go, duration);
+		comp.from = comp.transform.localRotation.eulerAngles;
+		comp.to = rot.eulerAngles;
+		return comp;
+	}
 }

@@ -13,6 +13,7 @@ namespace UnityEngine
 		{
 			string text = message == null ? "Null" : message.ToString();
 			if (type == LogType.Log) Console.WriteLine(text);
+			else if (type == LogType.Exception) Console.Error.WriteLine(type + ": " + text + Environment.NewLine + stackTrace);
 			else Console.Error.WriteLine(type + ": " + text);
 			Application.RaiseLog(text, stackTrace ?? "", type);
 		}

@@ -24,16 +24,13 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 
-		public GameObject(string name) : this(name, null) { }
-
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
 			all.Add(this);
 			ownTransform = new Transform();
 			AttachComponent(ownTransform);
-			if (components != null)
-				foreach (Type t in components) AddComponent(t);
+			foreach (Type t in components) AddComponent(t);
 		}
 
 		public Transform transform { get { return ownTransform; } }

@@ -22,7 +22,7 @@ namespace UnityEngine
 			protected override System.Collections.Generic.List<MemberInfo> GetSerializableMembers(Type objectType)
 			{
 				return objectType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-					.Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly && Serializable(f.FieldType))
+					.Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && Serializable(f.FieldType))
 					.Cast<MemberInfo>().ToList();
 			}
 

@@ -85,7 +85,7 @@ namespace GameEngine_Pet.Skill
 			writer["times"] = times.Value;
 			writer["absorb"] = absorb.Value.ToString("0.0##");
 			writer["count"] = count.Value;
-			writer["who"] = this.who.GetJSON();
+			writer["who"] = BattleWriter.GetJSON(this.who);
 		}
 	}
 }

@@ -15,6 +15,10 @@ namespace GameEngine_Pet.Skill
 		public abstract class Self : BuffDamage
 		{
 			public SecretInt everyV = 1;
+			/// <summary>
+			/// The unit everyV counts in; WhenRoundEnd counts rounds.
+			/// </summary>
+			public SkillConditionUnit everyU = SkillConditionUnit.Round;
 			public bool includeFirst = false;
 			protected int roundsPassed = 0;
 
@@ -42,6 +46,7 @@ namespace GameEngine_Pet.Skill
 			{
 				base.WriteFull(writer);
 				writer["everyV"] = new JSONData(everyV.Value);
+				writer["everyU"] = new JSONData((int)everyU);
 				writer["first"] = new JSONData(includeFirst);
 				writer["passed"] = new JSONData(roundsPassed);
 			}

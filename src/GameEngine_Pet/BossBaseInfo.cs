@@ -7,11 +7,54 @@ using GameEngine_Pet.Skill;
 
 namespace GameEngine_Pet
 {
-    /// <summary>
-    /// A god the player (or an opponent) owns: its level, star, stats and skills, read from the
-    /// server's pet_god_serial JSON over the god's settings.
-    /// </summary>
-    public class GodSerializedData : GodBaseInfo
+    public class BossBaseInfo : CharacterBaseInfo_v2
+    {
+        public string levelMaterialType;
+
+        public Dictionary<int, SkillConsum> skillConsum = new Dictionary<int, SkillConsum>();
+
+        public class SkillConsum
+        {
+            public SecretInt runeR;
+            public SecretInt runeB;
+            public SecretInt runeG;
+            public SecretInt runeY;
+        }
+
+        public BossBaseInfo(string petID)
+            : base(null)
+        {
+            this.pet_id = petID;
+        }
+
+        public BossBaseInfo(JSONNode dataNode) : base(dataNode) { }
+
+        public override void setupData(JSONNode bossDataNode = null)
+        {
+            if (bossDataNode != null)
+            {
+                base.setupData(bossDataNode);
+
+                // The pet_god_id value takes the place of the pet_id read by the base class,
+                // unless it is missing or the text "null".
+                if (bossDataNode["pet_god_id"] != null && !bossDataNode["pet_god_id"].Value.Equals("null"))
+                {
+                    this.pet_id = bossDataNode["pet_god_id"].Value;
+                }
+                if (bossDataNode["level_material_type"] != null && !bossDataNode["level_material_type"].Value.Equals("null"))
+                {
+                    levelMaterialType = bossDataNode["level_material_type"] != null ? bossDataNode["level_material_type"].Value : string.Empty;
+                }
+
+                if (bossDataNode["default_star"] != null)
+                {
+                    this.defaultStar = bossDataNode["default_star"].AsInt;
+                }
+            }
+        }
+    }
+
+    public class BossSerializedData : BossBaseInfo
     {
         /// <summary>
         /// Defaults of 1 leave these stats non-zero until a level table is applied.
@@ -38,9 +81,9 @@ namespace GameEngine_Pet
 
         public SkillInfo_v2 PassiveSkill;
 
-        public GodSerializedData(JSONNode dataNode) : base(dataNode){}
+        public BossSerializedData(JSONNode dataNode) : base(dataNode){}
 
-        public GodSerializedData(GodBaseInfo info)
+        public BossSerializedData(GodBaseInfo info)
             : base(info.pet_id)
         {
             importBaseInfo(info);
@@ -51,28 +94,14 @@ namespace GameEngine_Pet
         /// </summary>
         public int maxLv { get { return starData == null ? 20 : starData.LevelLimited.Value; } }
 
-        /// <summary>
-        /// The level area (ten levels) holding the next level, or null when the god has no area
-        /// data for it.
-        /// </summary>
         public GodLevelUpAreaData AreaData
         {
-            get
-            {
-                List<GodLevelUpAreaData> areaDatas = GodLevelAreaDataGenerator.SharedGenerator.getAreaData(pet_id);
-                int areaIndex = this.currentLv / 10;
-                if (areaDatas != null && areaIndex < areaDatas.Count)
-                    return areaDatas[areaIndex];
-                return null;
-            }
+            get { return null; }
         }
 
-        /// <summary>
-        /// The level-up materials of this god's material type.
-        /// </summary>
         public GodLevelUpMaterialTypeSetting LevelUpMaterialTypeSetting
         {
-            get { return GodLevelAreaDataGenerator.SharedGenerator.getMaterialTypeSetting(levelMaterialType); }
+            get { return null; }
         }
 
         public bool IsExploreGod
@@ -102,7 +131,7 @@ namespace GameEngine_Pet
             try
             {
                 base.setupData(petDataNode);
-                // GodBaseInfo.setupData skips a null node by itself, so this return keeps the
+                // BossBaseInfo.setupData skips a null node by itself, so this return keeps the
                 // lookups below from reading a null node.
                 if (petDataNode == null)
                     return;

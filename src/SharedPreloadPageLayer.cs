@@ -1,0 +1,6 @@
+/// <summary>
+/// A preload page layer that several pages share.
+/// </summary>
+public abstract class SharedPreloadPageLayer : PreloadPageLayer
+{
+}

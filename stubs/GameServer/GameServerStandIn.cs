@@ -1,0 +1,156 @@
+// Stand-in for the game's server: on 127.0.0.1 it answers each API path with the JSON kept for it in a data folder and logs each request.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+public static class GameServerStandIn
+{
+	// One request as the server saw it: method, path and parameters (query and form fields; a JSON
+	// body is kept under "json").
+	public class Request
+	{
+		public string Method;
+		public string Path;
+		public Dictionary<string, string> Parameters = new Dictionary<string, string>();
+		public int Status;
+
+		public override string ToString()
+		{
+			return Method + " " + Path + " " + Status + " {" + string.Join(", ", Parameters.Select(p => p.Key + "=" + p.Value)) + "}";
+		}
+	}
+
+	// The requests so far, oldest first; lock it while reading.
+	public static readonly List<Request> Requests = new List<Request>();
+
+	static HttpListener listener;
+	static string dataFolder;
+	static string host;
+
+	// Starts the server on 127.0.0.1 at the port (0 takes a free one) and returns its base URL,
+	// e.g. "http://127.0.0.1:8080/". A path is answered by dataFolder/<path>.json (or .txt, sent as
+	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port and "{NOW}" by the UTC time of
+	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time); else 404.
+	public static string Start(string dataFolder, int port)
+	{
+		Stop();
+		if (port == 0)
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+		}
+		GameServerStandIn.dataFolder = Path.GetFullPath(dataFolder);
+		host = "127.0.0.1:" + port;
+		listener = new HttpListener();
+		listener.Prefixes.Add("http://" + host + "/");
+		listener.Start();
+		HttpListener current = listener;
+		Task.Run(() => Serve(current));
+		return "http://" + host + "/";
+	}
+
+	public static void Stop()
+	{
+		if (listener != null)
+		{
+			listener.Close();
+			listener = null;
+		}
+	}
+
+	static async Task Serve(HttpListener server)
+	{
+		while (server.IsListening)
+		{
+			HttpListenerContext context;
+			try
+			{
+				context = await server.GetContextAsync();
+			}
+			catch (Exception)
+			{
+				return;
+			}
+			try
+			{
+				Answer(context);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("[GameServer] " + e.Message);
+				context.Response.Abort();
+			}
+		}
+	}
+
+	static void Answer(HttpListenerContext context)
+	{
+		HttpListenerRequest http = context.Request;
+		var request = new Request { Method = http.HttpMethod, Path = http.Url.AbsolutePath };
+		foreach (string key in http.QueryString.AllKeys)
+		{
+			request.Parameters[key ?? ""] = http.QueryString[key];
+		}
+		if (http.HasEntityBody)
+		{
+			string body;
+			using (var reader = new StreamReader(http.InputStream, Encoding.UTF8))
+			{
+				body = reader.ReadToEnd();
+			}
+			if ((http.ContentType ?? "").Contains("json"))
+			{
+				request.Parameters["json"] = body;
+			}
+			else
+			{
+				foreach (string field in body.Split('&'))
+				{
+					if (field.Length == 0) continue;
+					int eq = field.IndexOf('=');
+					string key = WebUtility.UrlDecode(eq < 0 ? field : field.Substring(0, eq));
+					request.Parameters[key] = eq < 0 ? "" : WebUtility.UrlDecode(field.Substring(eq + 1));
+				}
+			}
+		}
+
+		string name = Uri.UnescapeDataString(request.Path).Trim('/');
+		string file = null;
+		if (name.Length > 0 && !name.Split('/').Any(part => part == ".." || part == "."))
+		{
+			file = new[] { ".json", ".txt" }.Select(ext => Path.Combine(dataFolder, name + ext)).FirstOrDefault(File.Exists);
+		}
+
+		HttpListenerResponse response = context.Response;
+		byte[] bytes;
+		if (file != null)
+		{
+			response.StatusCode = 200;
+			response.ContentType = file.EndsWith(".json") ? "application/json; charset=utf-8" : "text/plain; charset=utf-8";
+			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+			bytes = Encoding.UTF8.GetBytes(File.ReadAllText(file).Replace("{HOST}", host).Replace("{NOW}", now));
+		}
+		else
+		{
+			response.StatusCode = 404;
+			response.ContentType = "text/plain; charset=utf-8";
+			bytes = Encoding.UTF8.GetBytes("no data for " + request.Path);
+		}
+		request.Status = response.StatusCode;
+		lock (Requests)
+		{
+			Requests.Add(request);
+		}
+		Console.WriteLine("[GameServer] " + request);
+		response.ContentLength64 = bytes.Length;
+		response.OutputStream.Write(bytes, 0, bytes.Length);
+		response.Close();
+	}
+}
