@@ -190,7 +190,7 @@ public class BattleMode_GuildBoss : BattleMode_LinkGame
 		raidUi.gameObject.SetActive(true);
 
 		// ranking score는 주지 않고 player join 으로만 해결, 기존 길드 멤버들도 player_join으로 받아서 처리한다.
-		yield return eof;
+		yield return new WaitForEndOfFrame();
 
 		// A join message that arrived before the handler was attached is handled once and then
 		// cleared so it is not applied twice.

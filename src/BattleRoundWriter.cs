@@ -41,7 +41,7 @@ public class BattleRoundWriter : BattleWriter
 		player.next.MarkHP( core, player.pets );
 		enemy.next.MarkHP( core, enemy.pets );
 
-		this[ "build" ] 			= new JSONData( GameEngine_Battle.Config.BuildVersion );
+		this[ "build" ] 			= new JSONData( Config.BuildVersion );
 		//--[battle]-------------------
 		this[ "user" ] 				= new JSONData( id );
 		this[ "battle" ] 			= new JSONData( battle );

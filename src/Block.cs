@@ -255,6 +255,32 @@ public class Block : MonoBehaviour
 		_editingIndicator = editing_indicator.GetComponent<UISprite>();
 	}
 	
+	/// <summary>
+	/// The block takes type t and the sprite of that type; a special block (line, bomb, heal,
+	/// thunder, levels 1-3) is named as the board names it. The sprite shows at RefreshContents.
+	/// </summary>
+	public void SetSpriteAsBlock(BlockType t)
+	{
+		_type = (int)t;
+		int n = (int)t;
+		if (n > 210 && n < 250)
+		{
+			_specialBlockGroup = (BlockItemGroup)(n / 10 % 10);
+			spriteName = new string[] { "scratch_", "bomb_", "heal_", "bolt_" }[n / 10 % 10 - 1] + (n % 10);
+		}
+	}
+
+	/// <summary>
+	/// Shows the block's current sprite on its sprite and glow.
+	/// </summary>
+	public void RefreshContents()
+	{
+		_sprite.spriteName = spriteName;
+		if (grow != null) {
+			grow.spriteName = spriteName;
+		}
+	}
+
 	public void SetPosition(int x, int y)
 	{
 		_posInBoard = new Vector2(x, y);

@@ -58,7 +58,7 @@ public class BossBannerController : MonoBehaviour {
 	public ImageFromFile skillIcon = null;
 	public UISprite magnifier = null;
 	
-	protected CompanionSetting bossData = null;
+	protected CompanionSetting bossData;
 	public DisplayMode displayMode = DisplayMode.NonSummoned;
 
 	public GameObject exploringUI = null;

@@ -385,7 +385,7 @@ public partial class CharacterBackpackPage : PageControllerBase {
     /// shown without one.
     /// </summary>
     public override IEnumerator willAppear() {
-        ((PreloadPageLayer)pageManager.pagesStack[pageManager.pagesStack.Count-1]).inLock();
+        ((PreloadPageLayer)pageManager.navPagesList[pageManager.navPagesList.Count-1]).inLock();
 
         //UI Setup
         importCharacterData(new Dictionary<string, CharacterBaseInfo_v2>());
@@ -395,7 +395,7 @@ public partial class CharacterBackpackPage : PageControllerBase {
             yield return null;
         }
         
-        ((SharedPreloadPageLayer)pageManager.pagesStack[pageManager.pagesStack.Count - 1]).OutLock();
+        ((SharedPreloadPageLayer)pageManager.navPagesList[pageManager.navPagesList.Count - 1]).OutLock();
 
         Utility.showLoadingIndicator();
     }

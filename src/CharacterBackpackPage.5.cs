@@ -152,4 +152,78 @@ public partial class CharacterBackpackPage : PageControllerBase
 		selectedGrid.Reposition();
 		yield return new WaitForEndOfFrame();
 	}
+
+	/// <summary>
+	/// Fills the list for the page's mode (unsummoned pets, gods, or the player's pets) and lays it
+	/// out. After a rune setting change only the pet data is renewed, not the icons shown.
+	/// </summary>
+	private IEnumerator SetPetSelectionMode(bool isUpdateRuneSetting)
+	{
+		switch (mode)
+		{
+		case CharacterBackpackMode.PetBackpack_nonSummoned:
+			setupNonSummonedPetList();
+			break;
+		case CharacterBackpackMode.AllGodBackpack:
+		case CharacterBackpackMode.GodOneShootSelection:
+			setupPlayerGodList();
+			break;
+		default:
+			setupPlayerPetList(isUpdateRuneSetting);
+			break;
+		}
+		yield return StartCoroutine(setupPetListAppearance(dict_originData));
+	}
+
+	/// <summary>
+	/// Replaces the selected icons with one icon for each pet of the team, one a frame, and lays
+	/// the grid out again.
+	/// </summary>
+	private IEnumerator switchSelectedPetIcon(List<PetSerializedData_v2> teamData, UIGrid grid)
+	{
+		foreach (PetIconController_v2 icon in selectedPetList)
+		{
+			Destroy(icon.gameObject);
+		}
+		selectedPetList.Clear();
+		foreach (PetSerializedData_v2 pet in new List<PetSerializedData_v2>(teamData))
+		{
+			addSelectedIcon(pet, true);
+			yield return null;
+		}
+		grid.repositionNow = true;
+	}
+
+	/// <summary>
+	/// Puts the table's pet icons in the order of the current sort, ahead of the blank icons, and
+	/// lays the table out again.
+	/// </summary>
+	private void SortingUpdate()
+	{
+		PetComparer comparer = new PetComparer(current_sortList);
+		List<Transform> cells = new List<Transform>();
+		foreach (Transform child in petTable.transform)
+		{
+			cells.Add(child);
+		}
+		List<PetIconController_v2> icons = dict_tableIcons.Values.Where(x => x.transform.parent == petTable.transform).ToList();
+		icons.Sort((x, y) => comparer.Compare(x.PetData, y.PetData));
+		List<Transform> ordered = icons.Select(x => x.transform).ToList();
+		ordered.AddRange(cells.Except(ordered));
+		// Taking each cell out and back in moves it to the end, so the table ends up in this order.
+		foreach (Transform cell in ordered)
+		{
+			cell.SetParent(null, false);
+			cell.SetParent(petTable.transform, false);
+		}
+		petTable.repositionNow = true;
+	}
+
+	/// <summary>
+	/// Loads the page background of the main page decoration (prop) with the given id.
+	/// </summary>
+	private void loadBg(string propId)
+	{
+		bgLoader.LoadTex(string.Format("/menu/main_bg_{0}.png", propId));
+	}
 }

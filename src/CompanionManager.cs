@@ -148,7 +148,7 @@ public class CompanionManager
     public static bool CheckAnyAnimationUnlockAndShowPopup(string companionId = null)
     {
         // Relies on tutorial steps being ordered; no popups appear before the TalkWithKinako step.
-        if (TutorialManager.CurrentTutorial.CurrentTutorialStep() < Tutorial.TutorialStep.TalkWithKinako)
+        if (TutorialManager.CurrentTutorial.CurrentTutorialStep() < TutorialStepID.TalkWithKinako)
         {
             return false;
         }

@@ -257,12 +257,12 @@ public partial class CoreGameSystem : MonoBehaviour
         }
     }
 
-    public List<T> GetAllBuffs<T>(bool player = true, bool enemy = true, bool aliveOnly = true, bool withPassive = true, bool withActive = true, bool effectingOnly = true) where T : Status_Buff
+    public List<T> GetAllBuffs<T>(bool player = true, bool enemy = true, bool aliveOnly = true, bool withPassive = true, bool withActive = true, bool effectingOnly = true, bool ignoreFaintingBuff = false) where T : Status_Buff
     {
         List<T> buffs = new List<T>();
         foreach (Pet pet in GetTeam(player, enemy, aliveOnly))
         {
-            foreach (T buff in pet.GetAllBuffs<T>(withPassive, withActive, effectingOnly))
+            foreach (T buff in pet.GetAllBuffs<T>(withPassive, withActive, effectingOnly, ignoreFaintingBuff: ignoreFaintingBuff))
             {
                 buffs.Add(buff);
             }
@@ -1100,14 +1100,14 @@ public partial class CoreGameSystem : MonoBehaviour
     {
         if (currentMode.IsPlayerDead)
         {
-            yield return new WaitForSeconds(delay * AppSettings.battleSpeed);
+            yield return new WaitForSeconds(delay * _current_game_speed);
             StartCoroutine(GameOver(SocketReason.OwnTeamInvinsible));
             yield break;
         }
 
 		// Only the PVP scene can give the enemy the first move; every other scene has the player
 		// attack right away.
-		if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Consts.Get("SCENE_PVP")
+		if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == GameSceneLevel.Game_PVP.ToString()
 		){
 			if (IsPlayerAttackFirstAtPVP()) {
 				GoAttack();

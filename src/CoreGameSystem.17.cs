@@ -173,6 +173,11 @@ public partial class CoreGameSystem : MonoBehaviour
                 pet.AttackCD.Value = pet.PetData.AttackCD.Value;
 
                 _enemyPets.Add(pet);
+                // The first enemy placed while there is no living main enemy becomes the new one.
+                if (_currentBattle != null && (_currentBattle.mainEnemy == null || !_currentBattle.mainEnemy.IsAlive()))
+                {
+                    _currentBattle.mainEnemy = pet;
+                }
 
                 if (IsPVP)
                 {//Quick change PVP max HP, to damage testing

@@ -135,7 +135,7 @@ public partial class CoreGameSystem : MonoBehaviour {
                 battleClearCloseAutoBattle();
                 // The story end callback sends the result. The coroutine keeps polling bEnd so
                 // that GameClear only runs after the story has closed.
-                ui.Story.Show( postStoryNode, replay:true, endCB:( ()=>{
+                ui.Story.Show( postStoryNode, inBattle:true, fn:( ()=>{
                     bEnd = true;
                     battleEnd( afterBattleWin, string.Empty );
                 } ) );

@@ -988,7 +988,7 @@ public partial class CoreGameSystem : MonoBehaviour {
             if(IsPVPReplay)
             {
                 SetupRestorePageID();
-                Utility.showLoadingIndicator(showIcon: false, wait: 0);
+                Utility.showHalfLoadingIndicatorNow(withFairy: false);
                 // Waits 1.5 seconds behind a loading indicator before returning to the main scene.
                 // AddTo(this) cancels the timer if this object is destroyed first.
                 Observable.Timer(System.TimeSpan.FromSeconds(1.5))
@@ -1009,7 +1009,7 @@ public partial class CoreGameSystem : MonoBehaviour {
             else
             {
                 SetupRestorePageID();
-                Utility.showLoadingIndicator(showIcon: false, wait: 0);
+                Utility.showHalfLoadingIndicatorNow(withFairy: false);
                 Observable.Timer(System.TimeSpan.FromSeconds(1.5))
                 .Subscribe(x => {
                     Utility.hideHalfLoadingIndicator();

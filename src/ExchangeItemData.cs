@@ -9,6 +9,12 @@ public class ExchangeItemData
 	private int m_buyLimit;
 	private ExchangeItemElement.StatusType m_status;
 	private int m_boughtCnt;
+
+	// A player's record of a collect-and-exchange event (PlayerData.exchangeItemRecord).
+	public string event_id;
+	public string community_id;
+	public int completed_step_count;
+	public bool second_step_has_reward;
 	public ExchangeItemData()
 	{
 		
@@ -20,6 +26,11 @@ public class ExchangeItemData
 		{
 			m_settingId = node["setting_id"].AsInt;
 			m_buyLimit = node["buy_limit"].AsInt;
+			m_status = (ExchangeItemElement.StatusType)node["status"].AsInt;
+			event_id = node["event_id"].Value;
+			community_id = node["community_id"].Value;
+			completed_step_count = node["completed_step_count"].AsInt;
+			second_step_has_reward = node["second_step_has_reward"].AsBool;
 		    JSONNode n1 = node["cost_list"];
 		    if (n1 != null)
 		    {
@@ -116,6 +127,11 @@ public class ExchangeItemData
 	{
 		get{ return m_status;}
 		set{ m_status = value;}
+	}
+	/// <summary>The status number, as ExchangeItemStatus compares it.</summary>
+	public int status
+	{
+		get{ return (int)m_status;}
 	}
 	public List<RewardData> ExchangeDataList
 	{

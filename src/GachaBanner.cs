@@ -449,7 +449,7 @@ public class GachaBanner : MonoBehaviour
                 var period = _currentMachineData.timeslot.GetNext();
                 // The label is shown only when the next period has a non-default type and
                 // inTime(0) holds.
-                if (period.type != default(PlayerData.Timeslot.Period.Type) && period.inTime(0))
+                if (period.type != default(PlayerData.Timeslot.PeriodType) && period.inTime(0))
                 {
                     timePeriodLabel.text = Utility.TimeSlotString(period.from) + " - " + Utility.TimeSlotString(period.to);
                 }

@@ -2840,7 +2840,9 @@ public class MainGameController {
             SimpleJSON.JSONNode records = response ["user_record"];
             if (records != null) {
                 SimpleJSON.JSONArray recordArray = records.AsArray;
+                RunningGame.playerInfo.exchangeItemRecord.Clear();
                 foreach (SimpleJSON.JSONNode exchangeItemRecord in recordArray) {
+                    RunningGame.playerInfo.exchangeItemRecord.Add(new ExchangeItemData(exchangeItemRecord));
                     AssignItemStatusWithSettingId (exchangeItemRecord);
                 }
             }

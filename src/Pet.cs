@@ -300,7 +300,7 @@ public partial class Pet : MonoBehaviour {
 	/// couldOver is passed through to BattleSkill. The label shows whatever value comes back, so it
 	/// follows any clamping done there.
 	/// </summary>
-	public int IncSkillCD(int inc, bool couldOver = false){
+	public int IncSkillCD(int inc = 1, bool couldOver = false){
 		int cd = runtimeSkill.IncSkillCD(inc, couldOver);
 		if(this._skillTurnLabel != null){
 			this._skillTurnLabel.text = cd.ToString();
@@ -1703,10 +1703,10 @@ public partial class Pet : MonoBehaviour {
 	/// Returns true at the first match. With effectingOnly set, buffs that are not currently taking
 	/// effect are skipped.
 	/// </summary>
-	public bool AnyBuff<T>(bool withPassive = true, bool withActive = true, bool effectingOnly = true, Func<T, bool> func = null) where T : Status_Buff {
+	public bool AnyBuff<T>(bool withPassive = true, bool withActive = true, bool effectingOnly = true, Func<T, bool> func = null, bool ignoreSilent = false, bool ignoreWillRemove = false, bool ignoreLimited = false) where T : Status_Buff {
 		if (withPassive) {
 			foreach (var buff in this.buffPassive) {
-				if (buff is T) {
+				if (buff is T && !IsIgnoredBuff(buff, ignoreSilent, false, ignoreWillRemove, ignoreLimited)) {
 					if (!effectingOnly || buff.isEffect) {
 						if (func == null || func(buff as T)) {
 							return true;
@@ -1717,7 +1717,7 @@ public partial class Pet : MonoBehaviour {
 		}
 		if (withActive) {
 			foreach (var buff in this.buffActives) {
-				if (buff is T) {
+				if (buff is T && !IsIgnoredBuff(buff, ignoreSilent, false, ignoreWillRemove, ignoreLimited)) {
 					if (!effectingOnly || buff.isEffect) {
 						if (func == null || func(buff as T)) {
 							return true;
@@ -1731,14 +1731,15 @@ public partial class Pet : MonoBehaviour {
 	
 	/// <summary>
 	/// Also expands any active ConditionActivateBuff into its inner buffs of type T. Null entries
-	/// are skipped, and a new list is returned each call.
+	/// are skipped, and a new list is returned each call. ignoreBuff takes buffs whether or not they
+	/// are in effect; the other ignore flags leave buffs out (see IsIgnoredBuff).
 	/// </summary>
-	public List<T> GetAllBuffs<T>(bool withPassive = true, bool withActive = true, bool effectingOnly = true) where T : Status_Buff {
+	public List<T> GetAllBuffs<T>(bool withPassive = true, bool withActive = true, bool effectingOnly = true, bool ignoreBuff = false, bool ignoreFaintingBuff = false, bool ignoreWillRemove = false, bool ignoreLimited = false) where T : Status_Buff {
 		List<T> result = new List<T>();
 		if (withPassive) {
 			foreach (Status_Buff buff in this.buffPassive) {
-				if (buff != null) {
-					if (!effectingOnly || buff.isEffect) {
+				if (buff != null && !IsIgnoredBuff(buff, false, ignoreFaintingBuff, ignoreWillRemove, ignoreLimited)) {
+					if (!effectingOnly || ignoreBuff || buff.isEffect) {
 						if (buff is T) {
 							result.Add(buff as T);
 						}
@@ -1754,8 +1755,8 @@ public partial class Pet : MonoBehaviour {
 		}
 		if (withActive) {
 			foreach (Status_Buff buff in this.buffActives) {
-				if (buff != null) {
-					if (!effectingOnly || buff.isEffect) {
+				if (buff != null && !IsIgnoredBuff(buff, false, ignoreFaintingBuff, ignoreWillRemove, ignoreLimited)) {
+					if (!effectingOnly || ignoreBuff || buff.isEffect) {
 						if (buff is T) {
 							result.Add(buff as T);
 						}
@@ -1770,6 +1771,15 @@ public partial class Pet : MonoBehaviour {
 			}
 		}
 		return result.ToList();
+	}
+
+	/// <summary>
+	/// The buffs the ignore flags leave out: silence, faint (sleep), buffs already ended and waiting
+	/// for removal, and limited-use passives.
+	/// </summary>
+	private static bool IsIgnoredBuff(Status_Buff buff, bool ignoreSilent, bool ignoreFaintingBuff, bool ignoreWillRemove, bool ignoreLimited) {
+		return (ignoreSilent && buff is BuffNegative.Silence) || (ignoreFaintingBuff && buff is BuffNegative.Sleep)
+			|| (ignoreWillRemove && buff.isEnd) || (ignoreLimited && buff.isLimitedPassive);
 	}
 
 	/// <summary>

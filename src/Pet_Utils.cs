@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using GameEngine_Pet;
 using GameEngine_Pet.Skill;
 
 public partial class Pet {
@@ -90,5 +91,48 @@ public partial class Pet {
 	public bool IsBoss(bool battleHasBoss)
 	{
 		return battleHasBoss && PetData != null && PetData.IsBoss;
+	}
+
+	/// <summary>
+	/// Where effects placed on this pet as the enemy side's main monster stand: the pet itself.
+	/// </summary>
+	public UnityEngine.Transform MonsterMainPosition {
+		get { return transform; }
+	}
+
+	/// <summary>
+	/// The team-hit (resonance) step of the attack flow: the damage this pet deals in it, to which
+	/// the flow then adds the damage that reaches the pet; and how many team hits it made.
+	/// </summary>
+	public float DamageReportOnTeamHit;
+	public int PreDamageCounterOnTeamHit;
+
+	/// <summary>
+	/// The attack flow starts (first-strike step): the pet's buffs get their attack-flow start.
+	/// </summary>
+	public void OnTeamStartAttack()
+	{
+		foreach (Status_Buff buff in GetAllBuffs<Status_Buff>())
+			buff.BeforeAttackFlow();
+	}
+
+	/// <summary>
+	/// One team hit: a pet in battle and alive deals the attack it charged this round.
+	/// </summary>
+	public void OnTeamAttackHit()
+	{
+		if (!InBattle() || !IsAlive())
+			return;
+		PreDamageCounterOnTeamHit++;
+		DamageReportOnTeamHit += charger;
+	}
+
+	/// <summary>
+	/// A character that exists only in battles: its base settings mark it as an enemy.
+	/// </summary>
+	public static bool IsBattlePet(string petId)
+	{
+		CharacterBaseInfo_v2 info;
+		return petId != null && ServerSettingManager.Instance.dict_AllPetBaseInfo.TryGetValue(petId, out info) && info.is_enemy;
 	}
 }

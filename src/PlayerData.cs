@@ -567,6 +567,11 @@ public class PlayerData : PlayerBasicInfo
     public ExpeditionData ExpeditionRecord;
     #endregion
 
+    #region Exchange
+    /// <summary>The player's collect-and-exchange records, from exchange/getUserRecord.</summary>
+    public List<ExchangeItemData> exchangeItemRecord = new List<ExchangeItemData>();
+    #endregion
+
     #region 重启关卡
     //reset stage
     public QuestEventSetting newbieQuestEvent;

@@ -163,6 +163,19 @@ public partial class RandomTable
         }
     }
 
+    //翻译信号 X1
+    IEnumerable<byte> S1(IEnumerable<byte> bin)
+    {
+        // Each byte is mixed with the rotated byte before it, so the count stays the same and a
+        // change early in the signal carries through the rest.
+        byte prev = 0;
+        foreach (byte b in bin)
+        {
+            prev = (byte)(b ^ ((prev << 1) | (prev >> 7)));
+            yield return prev;
+        }
+    }
+
     //逆序指定 X2
     IEnumerable<byte> S2(IEnumerable<byte> bin)
     {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using GameEngine_Pet;
 using SimpleJSON;
 
@@ -17,6 +18,22 @@ public class RewardData
     public bool isExtra;
 
     public JSONNode rawData;
+
+    /// <summary>An online reward step's item category (an ItemCategory number).</summary>
+    public int kind;
+
+    /// <summary>The items of an online reward step.</summary>
+    public List<RewardItem> Items;
+
+    public class RewardItem
+    {
+        public long itemId;
+
+        public RewardItem(JSONNode node)
+        {
+            itemId = node["item_id"].AsLong;
+        }
+    }
 
     /// <summary>
     /// Only Item and GameCurrency rewards resolve a setting; for other types it stays null.
@@ -68,6 +85,29 @@ public class RewardData
         this.AssetId = assetID;
         this.Value = value;
         this._setting = RewardData.FindDataByRewardTypeID(this.RewardType, this.AssetId);
+    }
+
+    /// <summary>
+    /// An online reward step's reward. details is the step's reward_details JSON: one item
+    /// ({"item_id"...}) when kind is countKind, an array of them when kind is listKind.
+    /// </summary>
+    public RewardData(int kind, ItemCategory countKind, string details, ItemCategory listKind)
+    {
+        this.kind = kind;
+        this.RewardType = RewardType.Item;
+        this.Items = new List<RewardItem>();
+        JSONNode node = JSON.Parse(details);
+        if (kind == (int)listKind)
+        {
+            foreach (JSONNode itemNode in node.AsArray)
+            {
+                this.Items.Add(new RewardItem(itemNode));
+            }
+        }
+        else if (kind == (int)countKind)
+        {
+            this.Items.Add(new RewardItem(node));
+        }
     }
 
     public static CharacterBaseInfo_v2 FindPetDataByRewardData(RewardData rewardData)

@@ -689,6 +689,30 @@ public class RewardIconController : MonoBehaviour {
 		return spriteName;
 	}
 
+	int kindOfReward;
+	bool showKindQty = true;
+
+	/// <summary>
+	/// Starts an online reward icon: its reward is of the given kind (an ItemCategory) and shows
+	/// the amount label only with showQty. SetupIconByItemId then draws the item.
+	/// </summary>
+	public void SetupIconByKind(int kind, bool showQty)
+	{
+		kindOfReward = kind;
+		showKindQty = showQty;
+	}
+
+	/// <summary>
+	/// Shows the item of the given id as an Item reward of the kind set by SetupIconByKind.
+	/// </summary>
+	public void SetupIconByItemId(int itemId)
+	{
+		RewardData data = new RewardData(RewardType.Item, itemId.ToString());
+		data.kind = kindOfReward;
+		SetupRewardData(data);
+		CommonAmountLabel.gameObject.SetActive(showKindQty);
+	}
+
 	public void showQty()
 	{
 		lb_QTY.alpha = 1;

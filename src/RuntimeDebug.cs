@@ -211,21 +211,21 @@ public class RuntimeDebug : MonoBehaviour
             switch(blockSelect)
             {
                 case BlockSelect.Fire:
-                    obj = sys.pushNewColorBlock((int)(tile_color.fire), true);
+                    obj = sys.pushNewColorBlock((int)(BlockType.COLOR_RED), true);
                     sys.replaceWithBlock(obj, tile, false, 0f, false);
                     break;
 
                 case BlockSelect.Water:
-                    obj = sys.pushNewColorBlock((int)(tile_color.water), true);
+                    obj = sys.pushNewColorBlock((int)(BlockType.COLOR_BLUE), true);
                     sys.replaceWithBlock(obj, tile, false, 0f, false);
                     break;
 
                 case BlockSelect.Wood:
-                    obj = sys.pushNewColorBlock((int)(tile_color.wood), true);
+                    obj = sys.pushNewColorBlock((int)(BlockType.COLOR_GREEN), true);
                     sys.replaceWithBlock(obj, tile, false, 0f, false);
                     break;
                 case BlockSelect.Light:
-                    obj = sys.pushNewColorBlock((int)(tile_color.light), true);
+                    obj = sys.pushNewColorBlock((int)(BlockType.COLOR_YELLOW), true);
                     sys.replaceWithBlock(obj, tile, false, 0f, false);
                     break;
                 case BlockSelect.Line1:

@@ -28,6 +28,7 @@ public enum TutorialStepID
 	LeaveGodPetAddTeam,
 	AchievementReard,
 	ProStageBattle1,
+	TalkWithKinako,
 	CompanionStart,
 	CompanionUnlocked,
 	CompanionAnimationCriteriaView,

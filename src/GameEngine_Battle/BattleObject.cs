@@ -390,6 +390,11 @@ namespace GameEngine_Battle
 		
 		public PlayerData playerData;
 		
+		/// <summary>
+		/// The enemy that stands for the enemy side on the board; effects aimed at that side are placed on it.
+		/// </summary>
+		public Pet mainEnemy;
+		
 		public JSONArray BotList;
 		
 		public bool IsNormalBattle;

@@ -85,6 +85,18 @@ namespace GameEngine_Pet
             setupData(petDataNode);
         }
 
+        /// <summary>The icon mode a pet of the list is shown in (the backpack's unsummoned pets).</summary>
+        public PetIconController_v2.Mode iconMode = PetIconController_v2.Mode.Normal;
+
+        /// <summary>
+        /// A pet known only by its id, as the backpack lists a pet the player has not summoned.
+        /// </summary>
+        public CharacterBaseInfo_v2(string petId, PetIconController_v2.Mode iconMode) : this((JSONNode)null)
+        {
+            this.pet_id = petId;
+            this.iconMode = iconMode;
+        }
+
         public PetSerializedData_v2 SerialPetData
         {
             get

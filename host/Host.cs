@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The engine's part: starts the game's server stand-in, gives the scene table, opens the first
+/// scene and steps the player loop, driven by typed commands (click, type, wait, show, quit).
+/// </summary>
+public static class Host
+{
+	public const float FrameTime = 1f / 30f;
+	const int FramesBetweenCommands = 3;
+
+	public static bool Quitting { get; private set; }
+
+	public static void Main()
+	{
+		Start();
+		Console.WriteLine("ready: click NAME | type NAME TEXT | wait SECONDS | show | quit");
+		string line;
+		while (!Quitting && (line = Console.ReadLine()) != null)
+		{
+			string output = Run(line);
+			if (output.Length > 0) Console.Write(output);
+		}
+		GameServerStandIn.Stop();
+	}
+
+	/// <summary>Starts the server, points the game at it, gives the scene table and opens scene 0.</summary>
+	public static string Start()
+	{
+		string data = Path.Combine(AppContext.BaseDirectory, "GameServer", "data");
+		string url = GameServerStandIn.Start(data, 0);
+		// Before any game type is touched: APIPath reads it once.
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+		Application.quitting += () => Quitting = true;
+		Scenes.Register();
+		SceneManager.LoadScene(0);
+		Step(FramesBetweenCommands);
+		return url;
+	}
+
+	/// <summary>Runs one command line and returns what it prints.</summary>
+	public static string Run(string line)
+	{
+		string[] parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+		if (parts.Length == 0) return "";
+		string arg = parts.Length > 1 ? parts[1].Trim() : "";
+		string output = "";
+		switch (parts[0])
+		{
+			case "click":
+				output = Click(arg);
+				break;
+			case "type":
+				string[] nameText = arg.Split(new[] { ' ' }, 2);
+				output = Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
+				break;
+			case "wait":
+				float seconds;
+				if (!float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+					return "wait needs seconds\n";
+				Wait(seconds);
+				return "";
+			case "show":
+				return Show();
+			case "quit":
+				Quitting = true;
+				return "";
+			default:
+				return "unknown command: " + parts[0] + "\n";
+		}
+		Step(FramesBetweenCommands);
+		return output;
+	}
+
+	/// <summary>A click on the active object of that name or path, as NGUI's camera sends it.</summary>
+	public static string Click(string name)
+	{
+		GameObject go = GameObject.Find(name);
+		if (go == null) return "no active object " + name + "\n";
+		UICamera.currentTouch = new UICamera.MouseOrTouch { current = go, pressed = go, last = go };
+		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		return "";
+	}
+
+	public static string Type(string name, string text)
+	{
+		GameObject go = GameObject.Find(name);
+		UIInput input = go != null ? go.GetComponent<UIInput>() : null;
+		if (input == null) return "no active input " + name + "\n";
+		input.value = text;
+		return "";
+	}
+
+	public static void Wait(float seconds)
+	{
+		Step(Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime)));
+	}
+
+	// Frames of game time; a short real pause each frame lets the HTTP answers arrive.
+	static void Step(int frames)
+	{
+		for (int i = 0; i < frames && !Quitting; i++)
+		{
+			EngineLoop.Step(FrameTime);
+			Thread.Sleep(1);
+		}
+	}
+
+	/// <summary>The active screen as text: its scene, then the labels, buttons and inputs shown.</summary>
+	public static string Show()
+	{
+		var text = new StringBuilder("scene " + SceneManager.GetActiveScene().name + "\n");
+		foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+			Describe(root.gameObject, text);
+		return text.ToString();
+	}
+
+	static void Describe(GameObject go, StringBuilder text)
+	{
+		if (!go.activeInHierarchy) return;
+		UIInput input = go.GetComponent<UIInput>();
+		if (input != null && input.enabled)
+		{
+			text.Append("input " + go.name + ": " + input.value + "\n");
+			return;
+		}
+		UILabel label = go.GetComponent<UILabel>();
+		if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+			text.Append("label " + go.name + ": " + label.text + "\n");
+		UIButton button = go.GetComponent<UIButton>();
+		UIEventListener listener = go.GetComponent<UIEventListener>();
+		if ((button != null && button.enabled) || (listener != null && listener.onClick != null))
+			text.Append("button " + go.name + "\n");
+		foreach (Transform child in go.transform)
+			Describe(child.gameObject, text);
+	}
+}

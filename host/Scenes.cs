@@ -1,0 +1,88 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The scene table (the build's scene list): each scene the game loads by build index or name,
+/// with the root objects and components its code needs. Fields a scene file would fill are left
+/// to the engine stand-in, which gives them blank children.
+/// </summary>
+public static class Scenes
+{
+	public static void Register()
+	{
+		SceneTable.Clear();
+		SceneTable.Add("Splash", Splash);                   // 0: SplashScreenHelper loads build index 1
+		SceneTable.Add("Game_Login", Login);                // 1: ReloginUser loads build index 1
+		SceneTable.Add("Intro", Intro);
+		SceneTable.Add("MainGame_UserGuideScene", Main);
+		SceneTable.Add("MainGameScene", Main);
+		SceneTable.Add("Game_LinkMatch", Battle);
+		SceneTable.Add("Game_PVP", Battle);
+		SceneTable.Add("Game_GuildRaid", Battle);
+		SceneTable.Add("PVP_ReplayMatch", Battle);
+		SceneTable.Add("RegisterScene", RegisterScene);         // BattleMode_Guide loads it after the guide battle
+	}
+
+	// "UI Root" (UIRoot and its panel) with its "Camera", under which the game puts its pages.
+	static Transform UIRoot()
+	{
+		var root = new GameObject("UI Root");
+		root.AddComponent<UIRoot>();
+		root.AddComponent<UIPanel>();
+		var camera = new GameObject("Camera");
+		camera.transform.SetParent(root.transform, false);
+		camera.AddComponent<Camera>();
+		camera.AddComponent<UICamera>();
+		return camera.transform;
+	}
+
+	static T Add<T>(Transform parent, string name) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go.AddComponent<T>();
+	}
+
+	static void Splash()
+	{
+		Add<SplashScreenHelper>(UIRoot(), "Splash");
+	}
+
+	// The login layer: LoginManager (found by name by the registration pages) with its login
+	// buttons; a new player picks a first pet there (PetPickingLayer.OnPetPicked on a pet's click).
+	static void Login()
+	{
+		Transform camera = UIRoot();
+		LoginManager login = Add<LoginManager>(camera, "LoginManager");
+		PetPickingLayer picking = Add<PetPickingLayer>(login.LoginButtons.transform, "PetPicking");
+		picking.gameObject.AddComponent<UIPanel>();
+		GameObject pet = new GameObject("1");
+		pet.transform.SetParent(picking.transform, false);
+		UIEventListener.Get(pet).onClick = picking.OnPetPicked;
+	}
+
+	static void Intro()
+	{
+		Add<IntroLoader>(UIRoot(), "Intro");
+	}
+
+	// The main menu: the navigation bar first (its Instance is read by the scene controller's Start).
+	static void Main()
+	{
+		Transform camera = UIRoot();
+		Add<NavBar>(camera, "NavBar");
+		Add<MainSceneController>(camera, "MainSceneController");
+	}
+
+	// A battle: the game system is found by name ("GameSystem").
+	static void Battle()
+	{
+		new GameObject("drawAfter").transform.SetParent(UIRoot(), false);  // damage labels go under it
+		Add<GameSystem_LinkMatch>(null, "GameSystem");
+	}
+
+	static void RegisterScene()
+	{
+		Add<Registration_v2>(UIRoot(), "Registration");
+	}
+}
