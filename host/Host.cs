@@ -103,13 +103,14 @@ public static class Host
 		Step(Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime)));
 	}
 
-	// Frames of game time; a short real pause each frame lets the HTTP answers arrive.
+	// Frames of game time, each followed by a real pause (game time runs about three times faster
+	// than real time), so the server's answers arrive within the game's time-outs.
 	static void Step(int frames)
 	{
 		for (int i = 0; i < frames && !Quitting; i++)
 		{
 			EngineLoop.Step(FrameTime);
-			Thread.Sleep(1);
+			Thread.Sleep(10);
 		}
 	}
 

@@ -3,24 +3,36 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The scene table (the build's scene list): each scene the game loads by build index or name,
-/// with the root objects and components its code needs. Fields a scene file would fill are left
-/// to the engine stand-in, which gives them blank children.
+/// with the root objects and components its code needs, and the few prefabs whose components
+/// the flow needs. Fields a scene file would fill are left to the engine stand-in, which gives
+/// them blank children.
 /// </summary>
 public static class Scenes
 {
 	public static void Register()
 	{
+		Prefab<FullScreenLoading>("Prefabs/Pages UI/NowLoadingPanel");
+		Prefab<SceneLoading>("Prefabs/Pages UI/Scene Loading");
+		Prefab<UIPanel>("Prefabs/Pages UI/Navigation/PagesManager");
+
 		SceneTable.Clear();
 		SceneTable.Add("Splash", Splash);                   // 0: SplashScreenHelper loads build index 1
 		SceneTable.Add("Game_Login", Login);                // 1: ReloginUser loads build index 1
 		SceneTable.Add("Intro", Intro);
-		SceneTable.Add("MainGame_UserGuideScene", Main);
-		SceneTable.Add("MainGameScene", Main);
+		SceneTable.Add("MainGame_UserGuideScene", MainMenu);
+		SceneTable.Add("MainGameScene", MainMenu);
 		SceneTable.Add("Game_LinkMatch", Battle);
 		SceneTable.Add("Game_PVP", Battle);
 		SceneTable.Add("Game_GuildRaid", Battle);
 		SceneTable.Add("PVP_ReplayMatch", Battle);
-		SceneTable.Add("RegisterScene", RegisterScene);         // BattleMode_Guide loads it after the guide battle
+		SceneTable.Add("RegisterScene", RegisterScene);     // BattleMode_Guide loads it after the guide battle
+	}
+
+	// A prefab the flow loads whose component the engine stand-in cannot tell from its name gets it
+	// (Resources keeps the loaded prefab).
+	static void Prefab<T>(string path) where T : Component
+	{
+		((GameObject)Resources.Load(path)).AddComponent<T>();
 	}
 
 	// "UI Root" (UIRoot and its panel) with its "Camera", under which the game puts its pages.
@@ -49,13 +61,14 @@ public static class Scenes
 	}
 
 	// The login layer: LoginManager (found by name by the registration pages) with its login
-	// buttons; a new player picks a first pet there (PetPickingLayer.OnPetPicked on a pet's click).
+	// buttons; a new player picks a first pet there (a click on a pet runs PetPickingLayer.OnPetPicked,
+	// which registers with the object's name as the pet id).
 	static void Login()
 	{
 		Transform camera = UIRoot();
 		LoginManager login = Add<LoginManager>(camera, "LoginManager");
-		PetPickingLayer picking = Add<PetPickingLayer>(login.LoginButtons.transform, "PetPicking");
-		picking.gameObject.AddComponent<UIPanel>();
+		UIPanel page = Add<UIPanel>(login.LoginButtons.transform, "PetPicking");
+		PetPickingLayer picking = page.gameObject.AddComponent<PetPickingLayer>();
 		GameObject pet = new GameObject("1");
 		pet.transform.SetParent(picking.transform, false);
 		UIEventListener.Get(pet).onClick = picking.OnPetPicked;
@@ -67,11 +80,12 @@ public static class Scenes
 	}
 
 	// The main menu: the navigation bar first (its Instance is read by the scene controller's Start).
-	static void Main()
+	static void MainMenu()
 	{
 		Transform camera = UIRoot();
 		Add<NavBar>(camera, "NavBar");
-		Add<MainSceneController>(camera, "MainSceneController");
+		MainSceneController main = Add<MainSceneController>(camera, "MainSceneController");
+		main.pageMain.AddComponent<MainPageController>().IsRootPage = true;  // the main page, opened by the scene's Start
 	}
 
 	// A battle: the game system is found by name ("GameSystem").

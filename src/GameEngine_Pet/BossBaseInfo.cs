@@ -54,7 +54,7 @@ namespace GameEngine_Pet
         }
     }
 
-    public class BossSerializedData : BossBaseInfo
+    public class BossSerializedData : GodBaseInfo
     {
         /// <summary>
         /// Defaults of 1 leave these stats non-zero until a level table is applied.
@@ -94,12 +94,12 @@ namespace GameEngine_Pet
         /// </summary>
         public int maxLv { get { return starData == null ? 20 : starData.LevelLimited.Value; } }
 
-        public GodLevelUpAreaData AreaData
+        public virtual GodLevelUpAreaData AreaData
         {
             get { return null; }
         }
 
-        public GodLevelUpMaterialTypeSetting LevelUpMaterialTypeSetting
+        public virtual GodLevelUpMaterialTypeSetting LevelUpMaterialTypeSetting
         {
             get { return null; }
         }

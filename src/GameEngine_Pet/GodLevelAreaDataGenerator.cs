@@ -79,7 +79,7 @@ namespace GameEngine_Pet
             {
                 typeNode = setting["pet_god_level_material"][materialType];
             }
-            return new GodLevelUpMaterialTypeSetting(materialType, typeNode);
+            return new GodLevelUpMaterialTypeSetting(typeNode);
         }
     }
 }

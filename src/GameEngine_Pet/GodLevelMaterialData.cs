@@ -9,13 +9,10 @@ namespace GameEngine_Pet
     /// </summary>
     public class GodLevelMaterialData
     {
-        public int Level { get; private set; }
-
         public List<ItemData> RequestItemDataList { get; private set; }
 
         public GodLevelMaterialData(int level, JSONNode itemsNode)
         {
-            Level = level;
             RequestItemDataList = new List<ItemData>();
             foreach (JSONNode itemNode in itemsNode.AsArray)
             {

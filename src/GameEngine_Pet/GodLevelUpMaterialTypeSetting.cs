@@ -8,17 +8,14 @@ namespace GameEngine_Pet
     /// </summary>
     public class GodLevelUpMaterialTypeSetting
     {
-        public string MaterialType { get; private set; }
-
         private Dictionary<int, GodLevelMaterialData> materialDatas = new Dictionary<int, GodLevelMaterialData>();
 
         /// <summary>
         /// The node maps each level to its list of items ({"item_id", "value"}); a null node gives
         /// no levels.
         /// </summary>
-        public GodLevelUpMaterialTypeSetting(string materialType, JSONNode node)
+        public GodLevelUpMaterialTypeSetting(JSONNode node)
         {
-            MaterialType = materialType;
             if (node != null)
             {
                 foreach (KeyValuePair<string, JSONNode> pair in node.JSONDict)

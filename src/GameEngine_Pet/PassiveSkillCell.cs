@@ -13,15 +13,8 @@ namespace GameEngine_Pet
         public UILabel DescriptionLabel;
         public UIButton RefreshBtn;
 
-        public SkillInfo_v2 Skill;
-        public string PetSerialId;
-        public int SlotIndex;
-
         public void ImportSkillInfo(SkillInfo_v2 skill, string petSerialId, int slotIndex)
         {
-            this.Skill = skill;
-            this.PetSerialId = petSerialId;
-            this.SlotIndex = slotIndex;
             NameLabel.text = skill.Name;
             DescriptionLabel.text = skill.Description;
         }

@@ -21,8 +21,6 @@ public class EventDelegate
 	MethodInfo mMethod;
 	Parameter[] mParameters;
 
-	public EventDelegate() { }
-
 	public EventDelegate(Callback call) { mCallback = call; }
 
 	public EventDelegate(MonoBehaviour target, string methodName)

@@ -78,20 +78,6 @@ public static class NGUITools
 		return depth + 1;
 	}
 
-	/// <summary>Renumbers the widgets under the object from the start depth on, keeping their order.</summary>
-	public static void NormalizeDepths(GameObject go, int start)
-	{
-		UIWidget[] widgets = go.GetComponentsInChildren<UIWidget>(true);
-		System.Array.Sort(widgets, (a, b) => a.depth.CompareTo(b.depth));
-		int depth = start, last = int.MinValue;
-		for (int i = 0; i < widgets.Length; ++i)
-		{
-			if (i > 0 && widgets[i].depth != last) ++depth;
-			last = widgets[i].depth;
-			widgets[i].depth = depth;
-		}
-	}
-
 	/// <summary>Destroys the object, taking a GameObject out of its parent at once.</summary>
 	public static void Destroy(Object obj)
 	{
@@ -122,11 +108,6 @@ public static class NGUITools
 		return null;
 	}
 
-	public static bool GetActive(GameObject go)
-	{
-		return go != null && go.activeInHierarchy;
-	}
-
 	public static void SetActive(GameObject go, bool state)
 	{
 		if (go != null) go.SetActive(state);
@@ -149,9 +130,6 @@ public static class NGUITools
 			SetChildLayer(child, layer);
 		}
 	}
-
-	/// <summary>Plays a UI sound; the stand-in has no sound output.</summary>
-	public static void PlaySound(AudioClip clip, float volume) { }
 
 	/// <summary>Marks an asset changed for the editor; there is no editor here.</summary>
 	public static void SetDirty(Object obj) { }

@@ -14,7 +14,7 @@ public class UI2DSprite : UIBasicSprite
 		set { mSprite = value; }
 	}
 
-	public override Texture mainTexture
+	public Texture mainTexture
 	{
 		get { return mSprite != null ? mSprite.texture : null; }
 	}

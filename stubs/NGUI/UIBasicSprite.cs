@@ -3,7 +3,7 @@ using UnityEngine;
 
 public abstract class UIBasicSprite : UIWidget
 {
-	public enum Flip { Nothing, Horizontally, Vertically, Both }
+	public enum Flip { Nothing, Horizontally }
 
 	[SerializeField] protected Flip mFlip = Flip.Nothing;
 	[SerializeField] protected float mFillAmount = 1f;

@@ -12,7 +12,7 @@ public class UIButton : UIButtonColor
 
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
-	/// <summary>Objects shown while the button is held down (the press-drop sprites).</summary>
+	/// <summary>Objects shown while the button is held down (the press-drop sprites); no press input exists here.</summary>
 	public GameObject[] onWhenPress;
 
 	[SerializeField] string mNormalSprite;
@@ -57,15 +57,6 @@ public class UIButton : UIButtonColor
 	public void ResetLastClickTime()
 	{
 		mLastClickTime = float.MinValue;
-	}
-
-	void OnPress(bool isPressed)
-	{
-		if (!isEnabled) return;
-		if (onWhenPress != null)
-			foreach (GameObject go in onWhenPress)
-				if (go != null) go.SetActive(isPressed);
-		SetState(isPressed ? State.Pressed : State.Normal, false);
 	}
 
 	void OnClick()

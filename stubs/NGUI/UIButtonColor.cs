@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class UIButtonColor : MonoBehaviour
 {
-	public enum State { Normal, Hover, Pressed, Disabled }
+	public enum State { Normal, Disabled }
 
 	public Color hover = Color.white;
 	public Color pressed = new Color(0.7f, 0.7f, 0.7f, 1f);
@@ -55,8 +55,6 @@ public class UIButtonColor : MonoBehaviour
 		if (w == null) return;
 		switch (mState)
 		{
-			case State.Hover: w.color = hover; break;
-			case State.Pressed: w.color = pressed; break;
 			case State.Disabled: w.color = disabledColor; break;
 			default: w.color = defaultColor; break;
 		}

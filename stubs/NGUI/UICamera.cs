@@ -16,7 +16,6 @@ public class UICamera : MonoBehaviour
 	public static Camera currentCamera;
 	public static MouseOrTouch currentTouch;
 	public static Vector2 lastTouchPosition = Vector2.zero;
-	public static GameObject selectedObject;
 
 	/// <summary>Until an event names one, the camera of the UI carrying this component is the current one.</summary>
 	void Awake()

@@ -1,5 +1,5 @@
 // Stand-in for the NGUI library: UIDrawCall, here only its clipping modes (nothing is drawn)
 public class UIDrawCall
 {
-	public enum Clipping { None, TextureMask, SoftClip, ConstrainButDontClip }
+	public enum Clipping { None, ConstrainButDontClip }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the NGUI library: UIEventTrigger, lists of delegates run on the OnClick and OnPress messages of its object
+// Stand-in for the NGUI library: UIEventTrigger, lists of delegates: onClick runs on the OnClick message of its object (the game's subclass runs onPress and onRelease)
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,11 +10,6 @@ public class UIEventTrigger : MonoBehaviour
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 	public List<EventDelegate> onPress = new List<EventDelegate>();
 	public List<EventDelegate> onRelease = new List<EventDelegate>();
-
-	void OnPress(bool pressed)
-	{
-		Run(pressed ? onPress : onRelease);
-	}
 
 	void OnClick()
 	{

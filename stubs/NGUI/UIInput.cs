@@ -4,9 +4,9 @@ using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
-	public enum InputType { Standard, AutoCorrect, Password }
+	public enum InputType { Standard }
 
-	public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+	public enum KeyboardType { Default }
 
 	public UILabel label;
 	public InputType inputType = InputType.Standard;
@@ -54,13 +54,7 @@ public class UIInput : MonoBehaviour
 	{
 		if (label == null) return;
 		if (string.IsNullOrEmpty(mValue)) label.text = mDefaultText;
-		else label.text = inputType == InputType.Password ? new string('*', mValue.Length) : mValue;
-	}
-
-	/// <summary>Submits the value as the Return key does: runs onSubmit.</summary>
-	public void Submit()
-	{
-		Run(onSubmit);
+		else label.text = mValue;
 	}
 
 	void Run(List<EventDelegate> list)

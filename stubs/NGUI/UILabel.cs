@@ -4,9 +4,9 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
-	public enum Effect { None, Shadow, Outline, Outline8 }
+	public enum Effect { None, Outline }
 
-	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
+	public enum Overflow { ShrinkContent, ResizeFreely, ResizeHeight }
 
 	[SerializeField] string mText = "";
 
@@ -89,7 +89,8 @@ public class UILabel : UIWidget
 		if (onFinished != null) onFinished();
 	}
 
-	public override void MakePixelPerfect()
+	/// <summary>Sizes a label that grows with its text to the text.</summary>
+	public void MakePixelPerfect()
 	{
 		Vector2 size = printedSize;
 		if (overflowMethod == Overflow.ResizeFreely) width = Mathf.CeilToInt(size.x);

@@ -27,7 +27,7 @@ public class UIPanel : UIRect
 		set { mDepth = value; }
 	}
 
-	public override bool canBeAnchored { get { return clipping != UIDrawCall.Clipping.None; } }
+	public bool canBeAnchored { get { return clipping != UIDrawCall.Clipping.None; } }
 
 	/// <summary>Centre x, y and size of the clip region before the offset.</summary>
 	public Vector4 baseClipRegion

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
-	public enum AnchorUpdate { OnEnable, OnUpdate, OnStart }
+	public enum AnchorUpdate { OnEnable, OnUpdate }
 
 	/// <summary>One side's anchor: a target and a relative point on it plus a pixel offset.</summary>
 	public class AnchorPoint
@@ -36,8 +36,6 @@ public abstract class UIRect : MonoBehaviour
 	public AnchorUpdate updateAnchors = AnchorUpdate.OnUpdate;
 
 	public abstract float alpha { get; set; }
-
-	public virtual bool canBeAnchored { get { return true; } }
 
 	/// <summary>Anchors the four sides to the target (left and bottom at 0, right and top at 1), or clears them.</summary>
 	public void SetAnchor(Transform t)

@@ -29,7 +29,8 @@ public class UISprite : UIBasicSprite
 		NGUIGameLink.Call("KeepAtlas", "MapAtlas", new[] { typeof(UISprite) }, this);
 	}
 
-	public override void MakePixelPerfect()
+	/// <summary>Sizes the sprite to its atlas sprite.</summary>
+	public void MakePixelPerfect()
 	{
 		UISpriteData sd = GetAtlasSprite();
 		if (sd != null) SetDimensions(sd.width, sd.height);

@@ -8,13 +8,13 @@ public class UITexture : UIBasicSprite
 	[SerializeField] Shader mShader;
 	[SerializeField] Rect mRect = new Rect(0f, 0f, 1f, 1f);
 
-	public override Texture mainTexture
+	public Texture mainTexture
 	{
 		get { return mTexture != null ? mTexture : (mMat != null ? mMat.mainTexture : null); }
 		set { mTexture = value; }
 	}
 
-	public override Material material
+	public Material material
 	{
 		get { return mMat; }
 		set { mMat = value; }
@@ -30,11 +30,5 @@ public class UITexture : UIBasicSprite
 	{
 		get { return mRect; }
 		set { mRect = value; }
-	}
-
-	public override void MakePixelPerfect()
-	{
-		Texture tex = mainTexture;
-		if (tex != null) SetDimensions(Mathf.RoundToInt(tex.width * mRect.width), Mathf.RoundToInt(tex.height * mRect.height));
 	}
 }

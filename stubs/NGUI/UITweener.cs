@@ -4,9 +4,9 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
+	public enum Method { Linear, EaseIn, EaseOut }
 
-	public enum Style { Once, Loop, PingPong }
+	public enum Style { Once, PingPong }
 
 	public Method method = Method.Linear;
 	public Style style = Style.Once;
@@ -48,11 +48,7 @@ public abstract class UITweener : MonoBehaviour
 		}
 
 		mFactor += AmountPerDelta * delta;
-		if (style == Style.Loop)
-		{
-			if (mFactor > 1f) mFactor -= Mathf.Floor(mFactor);
-		}
-		else if (style == Style.PingPong)
+		if (style == Style.PingPong)
 		{
 			if (mFactor > 1f)
 			{
@@ -84,21 +80,8 @@ public abstract class UITweener : MonoBehaviour
 		{
 			case Method.EaseIn: val = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - val)); break;
 			case Method.EaseOut: val = Mathf.Sin(0.5f * Mathf.PI * val); break;
-			case Method.EaseInOut: val = val - Mathf.Sin(2f * Mathf.PI * val) / (2f * Mathf.PI); break;
-			case Method.BounceIn: val = 1f - Bounce(1f - val); break;
-			case Method.BounceOut: val = Bounce(val); break;
 		}
 		OnUpdate(val, isFinished);
-	}
-
-	/// <summary>Falls from 0 to 1 and bounces back up three times, each lower.</summary>
-	static float Bounce(float t)
-	{
-		if (t < 1f / 2.75f) return 7.5625f * t * t;
-		if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
-		if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
-		t -= 2.625f / 2.75f;
-		return 7.5625f * t * t + 0.984375f;
 	}
 
 	/// <summary>Applies the eased factor to the tweened property.</summary>
@@ -123,8 +106,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
-
-	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
 
 	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
 

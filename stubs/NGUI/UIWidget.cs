@@ -103,10 +103,6 @@ public class UIWidget : UIRect
 
 	public bool isVisible { get { return enabled && gameObject.activeInHierarchy && mColor.a > 0.001f; } }
 
-	public virtual Texture mainTexture { get; set; }
-
-	public virtual Material material { get; set; }
-
 	public void SetDimensions(int w, int h)
 	{
 		mWidth = Mathf.Max(2, w);
@@ -136,9 +132,6 @@ public class UIWidget : UIRect
 
 	/// <summary>Widgets find their panel as they are drawn; nothing is drawn here, so a new parent needs nothing.</summary>
 	public void ParentHasChanged() { }
-
-	/// <summary>Sizes the widget to its content where the content has a size.</summary>
-	public virtual void MakePixelPerfect() { }
 
 	/// <summary>Sizes a BoxCollider on the widget to the widget's rect.</summary>
 	public void ResizeCollider()

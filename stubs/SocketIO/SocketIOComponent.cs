@@ -64,12 +64,6 @@ namespace SocketIO
 			list.Add(callback);
 		}
 
-		public void Off(string ev, Action<SocketIOEvent> callback)
-		{
-			List<Action<SocketIOEvent>> list;
-			if (handlers.TryGetValue(ev, out list)) list.Remove(callback);
-		}
-
 		public void ClearCallback()
 		{
 			handlers.Clear();

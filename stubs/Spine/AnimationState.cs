@@ -1,4 +1,4 @@
-// Stand-in for the Spine runtime: AnimationState plays animations on tracks by time on the player loop and raises their Event, Complete and End.
+// Stand-in for the Spine runtime: AnimationState plays animations on tracks by time on the player loop and raises their Complete and End.
 using System;
 using System.Collections.Generic;
 
@@ -105,28 +105,12 @@ namespace Spine
 			}
 		}
 
+		// Keyed events (Event) come from skeleton files, which are not read here: only Complete is raised.
 		void RaiseEvents(TrackEntry entry, int index)
 		{
 			float endTime = entry.EndTime;
 			float lastTime = entry.LastTime, time = entry.Time;
 			if (time <= 0 && lastTime <= 0) return;
-			if (entry.Animation != null)
-			{
-				foreach (Timeline t in entry.Animation.Timelines)
-				{
-					var et = t as EventTimeline;
-					if (et == null) continue;
-					for (int f = 0; f < et.FrameCount; f++)
-					{
-						float at = et.Frames[f];
-						bool hit = entry.Loop && endTime > 0
-							? CrossedInLoop(lastTime, time, at, endTime)
-							: lastTime < at && at <= time || (lastTime <= 0 && at == 0 && time > 0);
-						if (!hit) continue;
-						if (Event != null) Event(this, index, et.Events[f]);
-					}
-				}
-			}
 			bool complete = entry.Loop && endTime > 0
 				? (int)(lastTime / endTime) < (int)(time / endTime)
 				: lastTime < endTime && time >= endTime;
@@ -136,16 +120,6 @@ namespace Spine
 				entry.OnComplete(this, index, count);
 				if (Complete != null) Complete(this, index, count);
 			}
-		}
-
-		static bool CrossedInLoop(float lastTime, float time, float at, float endTime)
-		{
-			for (int loop = Math.Max(0, (int)(lastTime / endTime)); loop <= (int)(time / endTime); loop++)
-			{
-				float t = loop * endTime + at;
-				if (lastTime < t && t <= time) return true;
-			}
-			return false;
 		}
 
 		void ClearQueue(int trackIndex)

@@ -1,16 +1,9 @@
-// Stand-in for the Spine runtime: EventTimeline, the events an animation fires and at what times.
+// Stand-in for the Spine runtime: EventTimeline, the events an animation fires (none here: no skeleton files are read, so no animation has one).
 namespace Spine
 {
 	public class EventTimeline : Timeline
 	{
-		internal float[] Frames { get; private set; }
-		public Event[] Events { get; private set; }
-		public int FrameCount { get { return Frames.Length; } }
-
-		internal EventTimeline(int frameCount)
-		{
-			Frames = new float[frameCount];
-			Events = new Event[frameCount];
-		}
+		public Event[] Events { get; } = new Event[0];
+		public int FrameCount { get { return Events.Length; } }
 	}
 }

@@ -22,15 +22,5 @@ namespace UniRx
 		{
 			return source.Subscribe(new AnonymousObserver<T>(onNext, onError, Nop));
 		}
-
-		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted)
-		{
-			return source.Subscribe(new AnonymousObserver<T>(onNext, Throw, onCompleted));
-		}
-
-		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted)
-		{
-			return source.Subscribe(new AnonymousObserver<T>(onNext, onError, onCompleted));
-		}
 	}
 }

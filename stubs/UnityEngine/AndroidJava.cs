@@ -14,15 +14,11 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public void Call(string methodName, params object[] args) { }
-
 		public T Call<T>(string methodName, params object[] args) { return Blank<T>(methodName); }
 
 		public void CallStatic(string methodName, params object[] args) { }
 
 		public T CallStatic<T>(string methodName, params object[] args) { return Blank<T>(methodName); }
-
-		public T Get<T>(string fieldName) { return Blank<T>(fieldName); }
 
 		public T GetStatic<T>(string fieldName) { return Blank<T>(fieldName); }
 

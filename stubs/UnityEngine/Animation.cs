@@ -12,9 +12,9 @@ namespace UnityEngine
 		public void Play(string stateName) { playingState = stateName; }
 	}
 
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+	public enum WrapMode { Loop }
 
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum PlayMode { StopAll }
 
 	public class Animation : Behaviour
 	{

@@ -11,8 +11,6 @@ namespace UnityEngine
 		public float inTangent;
 		public float outTangent;
 
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
 			this.time = time;
@@ -32,16 +30,6 @@ namespace UnityEngine
 			points = (Keyframe[])(keys ?? new Keyframe[0]).Clone();
 			Array.Sort(points, (a, b) => a.time.CompareTo(b.time));
 		}
-
-		public Keyframe[] keys
-		{
-			get { return (Keyframe[])points.Clone(); }
-			set { points = (Keyframe[])value.Clone(); Array.Sort(points, (a, b) => a.time.CompareTo(b.time)); }
-		}
-
-		public int length { get { return points.Length; } }
-
-		public Keyframe this[int index] { get { return points[index]; } }
 
 		// Clamped outside the first and last key.
 		public float Evaluate(float time)

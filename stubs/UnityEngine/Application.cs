@@ -5,9 +5,9 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+	public enum RuntimePlatform { WindowsEditor, IPhonePlayer, Android }
 
-	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
@@ -60,11 +60,7 @@ namespace UnityEngine
 
 		public static int loadedLevel { get { return SceneManager.GetActiveScene().buildIndex; } }
 
-		public static void LoadLevel(int index) { SceneManager.LoadScene(index); }
-
 		public static void LoadLevel(string name) { SceneManager.LoadScene(name); }
-
-		public static AsyncOperation LoadLevelAsync(int index) { return SceneManager.LoadSceneAsync(index); }
 
 		public static AsyncOperation LoadLevelAsync(string levelName) { return SceneManager.LoadSceneAsync(levelName); }
 	}

@@ -4,11 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+	public enum TextureWrapMode { Repeat, Clamp }
 
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+	public enum FilterMode { Bilinear, Trilinear }
 
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGBA32, ARGB32 }
 
 	public class Texture : Object
 	{
@@ -16,7 +16,6 @@ namespace UnityEngine
 		public virtual int height { get; set; } = 2;
 		public TextureWrapMode wrapMode { get; set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class Texture2D : Texture
@@ -52,8 +51,6 @@ namespace UnityEngine
 
 		// The PNG loaded, else a transparent PNG of this size.
 		public byte[] EncodeToPNG() { return png != null ? (byte[])png.Clone() : BlankPng.Encode(width, height); }
-
-		public void Apply() { }
 	}
 
 	public class Sprite : Object
@@ -64,9 +61,6 @@ namespace UnityEngine
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
 		public Rect textureRect { get { return rect; } }
-
-		// In pixels from the rect's corner, as Unity gives it.
-		public Vector2 pivot { get { return new Vector2(normalizedPivot.x * rect.width, normalizedPivot.y * rect.height); } }
 
 		public Bounds bounds
 		{

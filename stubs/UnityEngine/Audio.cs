@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: AudioClip and AudioSource (no sound output; play state and time are kept)
 namespace UnityEngine
 {
-	public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
+	public enum AudioType { UNKNOWN, MPEG, OGGVORBIS, WAV }
 
 	public class AudioClip : Object
 	{
@@ -59,7 +59,5 @@ namespace UnityEngine
 		}
 
 		public void PlayOneShot(AudioClip clip) { }
-
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 }

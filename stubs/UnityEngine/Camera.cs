@@ -3,8 +3,6 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public static Camera main { get { return FindObjectOfType<Camera>(); } }
-
 		public float orthographicSize { get; set; } = 5f;
 
 		// The part of the screen drawn to, in 0..1 screen units.

@@ -70,22 +70,5 @@ namespace UnityEngine
 		public float time { get; set; } = 5f;
 	}
 
-	// Anchors are not modelled: the anchored position is the local position.
-	public sealed class RectTransform : Transform
-	{
-		public Vector2 offsetMin { get; set; }
-		public Vector2 offsetMax { get; set; }
-
-		public Vector3 anchoredPosition3D
-		{
-			get { return localPosition; }
-			set { localPosition = value; }
-		}
-
-		public Vector2 anchoredPosition
-		{
-			get { return localPosition; }
-			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		}
-	}
+	public sealed class RectTransform : Transform { }
 }

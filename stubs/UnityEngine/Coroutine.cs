@@ -11,18 +11,16 @@ namespace UnityEngine
 	{
 		internal readonly MonoBehaviour Owner;
 		internal readonly IEnumerator Root;
-		internal readonly string MethodName;
 		internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
 		internal object Waiting;
 		internal float WaitUntil;
 		internal int YieldFrame;
 		internal bool Done;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator root, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator root)
 		{
 			Owner = owner;
 			Root = root;
-			MethodName = methodName;
 			Stack.Push(root);
 		}
 	}
@@ -35,6 +33,4 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 }

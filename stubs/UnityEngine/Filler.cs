@@ -41,7 +41,7 @@ namespace UnityEngine
 		static object Blank(Component c, Type ft, string name, int depth, int nesting)
 		{
 			if (ft == typeof(string)) return "";
-			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
+			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), new int[ft.GetArrayRank()]);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
 				return Activator.CreateInstance(ft);
 			if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false)

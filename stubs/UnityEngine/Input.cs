@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Input, with no input devices (nothing pressed, no touches)
 namespace UnityEngine
 {
-	public enum KeyCode { None = 0, Escape = 27 }
+	public enum KeyCode { Escape }
 
 	public static class Input
 	{

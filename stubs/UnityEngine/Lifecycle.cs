@@ -29,7 +29,7 @@ namespace UnityEngine
 			try { result = m.Invoke(mb, null); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return; }
 			if (result is IEnumerator routine && !mb.destroyed && mb.gameObject.activeInHierarchy)
-				EngineLoop.StartCoroutine(mb, routine, name);
+				EngineLoop.StartCoroutine(mb, routine);
 		}
 
 		internal static Component Add(GameObject go, Type type, int fillDepth)
@@ -41,8 +41,7 @@ namespace UnityEngine
 			}
 			if (type == typeof(Transform)) return go.transform;
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && go.GetComponent(t) == null) Add(go, t, fillDepth);
+				if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null) Add(go, req.m_Type0, fillDepth);
 			var c = (Component)Activator.CreateInstance(type, true);
 			go.AttachComponent(c);
 			Filler.Fill(c, fillDepth);

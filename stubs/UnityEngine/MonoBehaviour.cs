@@ -19,7 +19,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
-			return EngineLoop.StartCoroutine(this, routine, null);
+			return EngineLoop.StartCoroutine(this, routine);
 		}
 
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -31,14 +31,12 @@ namespace UnityEngine
 			object result = m.Invoke(this, value == null && m.GetParameters().Length == 0 ? null : new[] { value });
 			if (!(result is IEnumerator routine)) return null;
 			if (!owner.activeInHierarchy) return null;
-			return EngineLoop.StartCoroutine(this, routine, methodName);
+			return EngineLoop.StartCoroutine(this, routine);
 		}
 
 		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.Root == routine); }
 
 		public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
-
-		public void StopCoroutine(string methodName) { EngineLoop.StopCoroutines(this, c => c.MethodName == methodName); }
 
 		public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
 

@@ -62,8 +62,6 @@ namespace UnityEngine
 
 		public static void DestroyObject(Object obj) { Destroy(obj); }
 
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
-
 		internal virtual void DestroyNow() { destroyed = true; }
 
 		public static void DontDestroyOnLoad(Object target)
@@ -77,11 +75,7 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent, false); }
 
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
 		public static Object Instantiate(Object original) { return Instantiate(original, null, false); }
 

@@ -21,9 +21,6 @@ namespace UnityEngine
 			this.bottom = bottom;
 		}
 
-		public int horizontal { get { return left + right; } }
-		public int vertical { get { return top + bottom; } }
-
 		public override string ToString() { return string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom); }
 	}
 }

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+	public enum DeviceType { Handheld }
 
 	public static class SystemInfo
 	{

@@ -7,10 +7,6 @@ namespace UnityEngine
 	{
 		readonly byte[] data;
 
-		public TextAsset() : this("") { }
-
-		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
-
 		internal TextAsset(byte[] bytes) { data = bytes; }
 
 		public string text { get { return Encoding.UTF8.GetString(data); } }

@@ -1,39 +1,12 @@
 namespace GameEngine_Pet.Classes
 {
 	/// <summary>
-	/// Ability value () named by a skill row. The id is the skill JSON's value; the text comes with it when the caller has one,
-	/// else the id itself is the text put into the template.
+	/// Ability value ($b) named by a skill row.
 	/// </summary>
-	public class SkillAffectAbilityValue : SkillTypeParameter
+	public class SkillAffectAbilityValue : SkillAffectParameter<int>
 	{
-		protected int id;
-		protected string description;
-
-		public SkillAffectAbilityValue(int id, string description = null)
+		public SkillAffectAbilityValue(int id) : base(id)
 		{
-			this.id = id;
-			this.description = description;
-		}
-
-		public int ID
-		{
-			get
-			{
-				return this.id;
-			}
-		}
-
-		public override string Description
-		{
-			get
-			{
-				return this.description ?? (string.Empty + this.id);
-			}
-		}
-
-		public override string ToString()
-		{
-			return string.Empty + this.ID + ". " + this.Description;
 		}
 	}
 }

@@ -1,47 +1,17 @@
 namespace GameEngine_Pet.Classes
 {
 	/// <summary>
-	/// Buff ($s) named by a skill row, tagged with whether it is a buff or a debuff.
+	/// Buff ($s) named by a skill row; the buff/debuff tag it comes with is read by nothing.
 	/// </summary>
-	public class SkillAffectBuff : SkillTypeParameter
+	public class SkillAffectBuff : SkillAffectParameter<int>
 	{
 		public enum StatusEffect
 		{
 			buff,
-			debuff,
 		}
 
-		protected int id;
-		protected string description;
-
-		public StatusEffect Effect { get; protected set; }
-
-		public SkillAffectBuff(int id, StatusEffect effect, string description = null)
+		public SkillAffectBuff(int id, StatusEffect effect) : base(id)
 		{
-			this.id = id;
-			this.Effect = effect;
-			this.description = description;
-		}
-
-		public int ID
-		{
-			get
-			{
-				return this.id;
-			}
-		}
-
-		public override string Description
-		{
-			get
-			{
-				return this.description ?? (string.Empty + this.id);
-			}
-		}
-
-		public override string ToString()
-		{
-			return string.Empty + this.ID + ". " + this.Description;
 		}
 	}
 }

@@ -1,39 +1,12 @@
 namespace GameEngine_Pet.Classes
 {
 	/// <summary>
-	/// Rune () named by a skill row. The id is the skill JSON's value; the text comes with it when the caller has one,
-	/// else the id itself is the text put into the template.
+	/// Rune ($r) named by a skill row.
 	/// </summary>
-	public class SkillAffectRune : SkillTypeParameter
+	public class SkillAffectRune : SkillAffectParameter<string>
 	{
-		protected string id;
-		protected string description;
-
-		public SkillAffectRune(string id, string description = null)
+		public SkillAffectRune(string id) : base(id)
 		{
-			this.id = id;
-			this.description = description;
-		}
-
-		public string ID
-		{
-			get
-			{
-				return this.id;
-			}
-		}
-
-		public override string Description
-		{
-			get
-			{
-				return this.description ?? (string.Empty + this.id);
-			}
-		}
-
-		public override string ToString()
-		{
-			return string.Empty + this.ID + ". " + this.Description;
 		}
 	}
 }

@@ -1,48 +1,16 @@
-using SimpleJSON;
-using UnityEngine;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
 	/// With a percentActive chance, the pet's attacks on targets of clan clan1 or clan2 deal v in unit u more.
 	/// </summary>
-	public class Buff405 : StatusLimit
+	public class Buff405 : BuffChanceDamage
 	{
 		public int clan1;
 		public int clan2;
-		public SecretFloat percentActive = 0f;
-		public SecretFloat v = 0f;
-		public SecretInt u = 1;
 
-		public override void Setup(CoreGameSystem core, Pet pet, bool passive)
+		protected override bool Applies(Pet attacker, Pet hitter)
 		{
-			base.Setup(core, pet, passive);
-			isPositive = true;
-			isNegative = false;
-			defaultIcon = "s1";
-		}
-
-		public override int BeforeAttack(Pet attacker, Pet hitter, int damage, bool isSkill)
-		{
-			base.BeforeAttack(attacker, hitter, damage, isSkill);
-			if (damage <= 0 || !(attacker == pet && (Pet.IsTargetClan(hitter.GetClan().ID, clan1) || Pet.IsTargetClan(hitter.GetClan().ID, clan2))))
-				return 0;
-			if (!core._arcR.NextSuccess("Buff405", 100, percentActive))
-				return 0;
-			return Mathf.FloorToInt(CalcVU(v, u, damage));
-		}
-
-		public override string GetDescription()
-		{
-			return Localization.Format("buff_405_desc", percentActive.Value, DescVU(v, u));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["pc"] = new JSONData(percentActive.Value.ToString("0.0##"));
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
+			return attacker == pet && (Pet.IsTargetClan(hitter.GetClan().ID, clan1) || Pet.IsTargetClan(hitter.GetClan().ID, clan2));
 		}
 	}
 }

@@ -1,48 +1,21 @@
-using SimpleJSON;
-using UnityEngine;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
 	/// With a percentActive chance, attacks on the pet from attackers of clan clan1 or clan2 deal v in unit u less.
 	/// </summary>
-	public class Buff407 : StatusLimit
+	public class Buff407 : BuffChanceDamage
 	{
 		public int clan1;
 		public int clan2;
-		public SecretFloat percentActive = 0f;
-		public SecretFloat v = 0f;
-		public SecretInt u = 1;
 
-		public override void Setup(CoreGameSystem core, Pet pet, bool passive)
+		protected override bool Applies(Pet attacker, Pet hitter)
 		{
-			base.Setup(core, pet, passive);
-			isPositive = true;
-			isNegative = false;
-			defaultIcon = "s1";
+			return hitter == pet && (Pet.IsTargetClan(attacker.GetClan().ID, clan1) || Pet.IsTargetClan(attacker.GetClan().ID, clan2));
 		}
 
-		public override int BeforeAttack(Pet attacker, Pet hitter, int damage, bool isSkill)
+		protected override bool Lowers
 		{
-			base.BeforeAttack(attacker, hitter, damage, isSkill);
-			if (damage <= 0 || !(hitter == pet && (Pet.IsTargetClan(attacker.GetClan().ID, clan1) || Pet.IsTargetClan(attacker.GetClan().ID, clan2))))
-				return 0;
-			if (!core._arcR.NextSuccess("Buff407", 100, percentActive))
-				return 0;
-			return -Mathf.FloorToInt(CalcVU(v, u, damage));
-		}
-
-		public override string GetDescription()
-		{
-			return Localization.Format("buff_407_desc", percentActive.Value, DescVU(v, u));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["pc"] = new JSONData(percentActive.Value.ToString("0.0##"));
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
+			get { return true; }
 		}
 	}
 }

@@ -1,47 +1,13 @@
-using SimpleJSON;
-using UnityEngine;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
 	/// With a percentActive chance, the pet's attacks deal v in unit u more, beyond the usual damage cap.
 	/// </summary>
-	public class Buff420 : StatusLimit
+	public class Buff420 : BuffChanceDamage
 	{
-
-		public SecretFloat percentActive = 0f;
-		public SecretFloat v = 0f;
-		public SecretInt u = 1;
-
-		public override void Setup(CoreGameSystem core, Pet pet, bool passive)
+		protected override bool Applies(Pet attacker, Pet hitter)
 		{
-			base.Setup(core, pet, passive);
-			isPositive = true;
-			isNegative = false;
-			defaultIcon = "s1";
-		}
-
-		public override int BeforeAttack(Pet attacker, Pet hitter, int damage, bool isSkill)
-		{
-			base.BeforeAttack(attacker, hitter, damage, isSkill);
-			if (damage <= 0 || !(attacker == pet))
-				return 0;
-			if (!core._arcR.NextSuccess("Buff420", 100, percentActive))
-				return 0;
-			return Mathf.FloorToInt(CalcVU(v, u, damage));
-		}
-
-		public override string GetDescription()
-		{
-			return Localization.Format("buff_420_desc", percentActive.Value, DescVU(v, u));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["pc"] = new JSONData(percentActive.Value.ToString("0.0##"));
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
+			return attacker == pet;
 		}
 	}
 }

@@ -15,5 +15,5 @@ namespace UnityEngine.SceneManagement
 		public override string ToString() { return name; }
 	}
 
-	public enum LoadSceneMode { Single = 0, Additive = 1 }
+	public enum LoadSceneMode { Single }
 }

@@ -6,7 +6,5 @@ namespace UnityEngine.Video
 		public bool isPlaying { get; private set; }
 
 		public void Play() { isPlaying = true; }
-
-		public void Stop() { isPlaying = false; }
 	}
 }
