@@ -16,12 +16,10 @@ public class AnimatedNumberText : MonoBehaviour
 	public float duration = 0.5f;
 
 	private int _shown;
-	private int _target;
 	private Coroutine _running;
 
 	public void SetTargetNumber(int number)
 	{
-		_target = number;
 		if (_running != null)
 		{
 			StopCoroutine(_running);

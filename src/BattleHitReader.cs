@@ -30,7 +30,7 @@ public class BattleHitReader : BattleReader
 		public List<float> baseExtra = new List<float>();
 		public List<float> buffExtra = new List<float>();
 		public List<Hit> hits = new List<Hit>();
-		public int vampire, reflect;
+		public int reflect;
 		public int isSkill;
 
 		public override void Read(JSONNode node)
@@ -48,8 +48,7 @@ public class BattleHitReader : BattleReader
 				hit.Read(n);
 				hits.Add(hit);
 			}
-			// Missing vampire and reflect mean none, as the writer leaves them out when 0.
-			vampire = ReadInt(node["vampire"], 0);
+			// A missing reflect means none, as the writer leaves it out when 0.
 			reflect = ReadInt(node["reflect"], 0);
 			isSkill = ReadInt(node["isSkill"], 0);
 		}

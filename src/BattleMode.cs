@@ -10,26 +10,6 @@ using GameEngine_Battle;
 /// </summary>
 public abstract class BattleMode : MonoBehaviour
 {
-	public static readonly BattleMode Idle = null;
-	private static BattleMode current;
-
-	/// <summary>
-	/// The mode being set up for a battle (Idle when none): setting one makes it its core's mode.
-	/// </summary>
-	public static BattleMode Current
-	{
-		get
-		{
-			return current;
-		}
-		set
-		{
-			current = value;
-			if (value != null && value.core != null)
-				value.core.currentMode = value;
-		}
-	}
-
 	public CoreGameSystem core;
 	public BattleObject battle;
 	public PlayerData me;
@@ -287,13 +267,6 @@ public abstract class BattleMode : MonoBehaviour
 	//
 	// End of battle
 	//
-	public bool IsEaster { get { return HasEaster && IsPlayerDead; } }
-
-	/// <summary>
-	/// Whether another revive can still be bought.
-	/// </summary>
-	public bool CouldEaster { get { return (int)reborn < ServerSettingManager.Instance.battleReviveCost.Length; } }
-
 	/// <summary>
 	/// The revive: the player's side comes back with full HP and play goes on.
 	/// </summary>

@@ -43,10 +43,8 @@ public class BattlePetReader : BattleReader
 
 	public bool isPlayer;
 	public string serial = string.Empty;
-	public string id = string.Empty;
 	public int p;
 	public int c;
-	public int lv;
 	public List<Element> accept = new List<Element>();
 
 	public AbilityReader god = new AbilityReader();
@@ -71,10 +69,8 @@ public class BattlePetReader : BattleReader
 			return;
 
 		if (node["serial"] != null) { serial = node["serial"].Value; }
-		if (node["id"] != null) { id = node["id"].Value; }
 		p = ReadInt(node["p"], 0);
 		c = ReadInt(node["c"], 0);
-		lv = ReadInt(node["lv"], 0);
 
 		accept.Clear();
 		foreach (int rune in ReadInt(node["accept"].AsArray))

@@ -90,17 +90,4 @@ public class BattleUI : MonoBehaviour
 	public AdmissionUI AdmissionUI;
 	public CutScene cutScene;
 	public StoryPlayer Story;
-
-	/// <summary>
-	/// Shows or hides the parts of the screen that belong to the fight itself (HP bars and wave).
-	/// </summary>
-	public void SetBattleComponent(bool show)
-	{
-		if (playerHpBar != null)
-			playerHpBar.gameObject.SetActive(show);
-		if (enemyHpBar != null)
-			enemyHpBar.gameObject.SetActive(show);
-		if (battleWave != null && battleWave.ui != null)
-			battleWave.ui.gameObject.SetActive(show);
-	}
 }

@@ -7,7 +7,6 @@ using UnityEngine;
 /// </summary>
 public class BlockPageController : MonoBehaviour
 {
-	public GameObject ContentWrapper;
 	public FingerController finger;
 
 	/// <summary>

@@ -63,11 +63,6 @@ public class ChatSocket : MonoSocket
 			listeners.Add(listener);
 		}
 
-		public void RemoveListener(Action<ChatMessage> listener)
-		{
-			listeners.Remove(listener);
-		}
-
 		public void Invoke(ChatMessage message)
 		{
 			foreach (var listener in listeners.ToArray())
@@ -184,7 +179,6 @@ public class ChatSocket : MonoSocket
 	public int mySeat;
 	public Action onFriendAccept;
 	public Action onFriendRemove;
-	public ChatType currentType = ChatType.GlobalChat;
 
 	private Dictionary<ChatType, ChatChannel> channels = new Dictionary<ChatType, ChatChannel>();
 	// Answers waited for by event name (the PvP and death match starts).
@@ -232,7 +226,6 @@ public class ChatSocket : MonoSocket
 
 	public ChatChannel SwitchChannel(ChatType type)
 	{
-		currentType = type;
 		return this[type];
 	}
 

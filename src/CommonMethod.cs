@@ -64,31 +64,6 @@ public static class CommonMethod
 		return popUpStack.Count > 0;
 	}
 
-	public static void CloseTopPopUpOnStack()
-	{
-		if (!BackStackIsOpen())
-		{
-			return;
-		}
-
-		GameObject popup = popUpStack[popUpStack.Count - 1];
-		popUpStack.RemoveAt(popUpStack.Count - 1);
-		PopupPageContainer container = popup.GetComponent<PopupPageContainer>();
-		if (container != null)
-		{
-			container.OnClose();
-		}
-		else
-		{
-			Object.Destroy(popup);
-		}
-	}
-
-	public static AudioClip GetAudioClip(string path)
-	{
-		return Resources.Load(path) as AudioClip;
-	}
-
 	/// <summary>
 	/// Adds offset to the depth of every widget under root, root included.
 	/// </summary>

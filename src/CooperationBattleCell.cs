@@ -16,11 +16,6 @@ public class CooperationBattleCell : MonoBehaviour
 
 	private CooperationBattleInfo _battleInfo;
 
-	public CooperationBattleInfo BattleInfo
-	{
-		get { return _battleInfo; }
-	}
-
 	public void importBattleData(CooperationBattleInfo battleInfo)
 	{
 		_battleInfo = battleInfo;

@@ -7,7 +7,6 @@ using UnityEngine;
 /// </summary>
 public class DeathMatchFinalsSchedulePage : MonoBehaviour
 {
-	public const int TAB_BRACKET = 0;
 	public const int TAB_FINALS = 1;
 
 	public TabBar tabBar;

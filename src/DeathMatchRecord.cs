@@ -11,8 +11,6 @@ public class DeathMatchRecord
 	public int recordID;
 	public DeathMatchPlayer player;
 	public bool isWin;
-	public int point;
-	public long createTime;
 	public DeathMatchBattle[] battles = new DeathMatchBattle[BATTLE_COUNT];
 	public DeathMatchFinal32Record finalRecord;
 	/// <summary>
@@ -25,8 +23,6 @@ public class DeathMatchRecord
 		recordID = node["replay_id"].AsInt;
 		player = new DeathMatchPlayer(node["opponent"]);
 		isWin = node["is_win"].AsBool;
-		point = node["point"].AsInt;
-		createTime = node["create_time"].AsLong;
 	}
 
 	public DeathMatchRecord(string ownId, DeathMatchFinal32Record finalRecord)

@@ -41,9 +41,7 @@ public class GodBannerController : MonoBehaviour {
 	[SerializeField]protected UISprite property = null; //地水火圖示
 	[SerializeField]protected UISprite canSommon = null; //可否放入隊伍
 	[SerializeField]protected UISprite levelIcon = null;
-	[SerializeField]protected UISprite btn_detail = null;//進入寵物詳細
 	[SerializeField]protected List<UISprite> starList = null;//寵物星數
-	[SerializeField]protected List<UISprite> qualityList = null;//寵物稀有度列表
 	[SerializeField]protected UIProgressBar starSoulProgressBar = null; //寵物星魂條
 	//Wrapper
 	[SerializeField]protected UIWidget nonSummonContainer = null;
@@ -63,8 +61,6 @@ public class GodBannerController : MonoBehaviour {
 
 	public GameObject exploringUI = null;
 	public TeamPropertyIcon propertyIcon1 = null;
-	public UILabel spiritAmountLabel = null;
-	public UILabel spiritPriceLabel = null;
 	public PVPTowerActionBar pvpTowerActionBar = null;
 	public GameObject pvpTowerBlockObj = null;
 	
@@ -105,7 +101,7 @@ public class GodBannerController : MonoBehaviour {
 		lb_name.text = godData.Name;
 		godBanner.sprite2D = AssetsManager.CreateGodBannerSpriteWithPetId(godData.pet_id);
 		if (godData.PropertyList != null && godData.PropertyList.Count > 0)
-			property.spriteName = selectPetPropertySpriteName(godData.PropertyList[0].ID);
+			property.spriteName = Utility.getPropertySpriteName((BlockType)godData.PropertyList[0].ID);
 
 		// The same rarity sprites as the pet icons, e.g. "CharacterIcon_SSR+".
 		raritySprite.spriteName = "CharacterIcon_" + (godData.rarity == GameEngine_Pet.Rarity.SSR_Plus ? "SSR+" : godData.rarity.ToString());
@@ -427,33 +423,5 @@ public class GodBannerController : MonoBehaviour {
 		{
 			longPressed(this);
 		}
-	}
-
-	/// <summary>
-	/// Maps property id 1 to 5 to an icon sprite name; any other id gives an empty string.
-	/// </summary>
-	public string selectPetPropertySpriteName(int propertyID)
-	{
-		
-		string result = string.Empty;
-		
-		switch (propertyID) {
-		case 1:
-			result = "PetDetail_FireIcon";
-			break;
-		case 2:
-			result = "PetDetail_WaterIcon";
-			break;
-		case 3:
-			result = "PetDetail_WoodIcon";
-			break;
-		case 4:
-			result = "PetDetail_ThunderIcon";
-			break;
-		case 5:
-			result = "PetDetail_DarkIcon";
-			break;
-		}
-		return result;
 	}
 }

@@ -19,8 +19,6 @@ public class KizunaPopup : PopupPageContainer
     /// </summary>
     public float detailHeight = 300f;
 
-    public string petID = string.Empty;
-
     public List<KizunaPopupDetail> details = new List<KizunaPopupDetail>();
 
     /// <summary>
@@ -28,8 +26,6 @@ public class KizunaPopup : PopupPageContainer
     /// </summary>
     public void SetMe(string petID)
     {
-        this.petID = petID;
-
         Utility.DestroyChildren(group);
         details.Clear();
 

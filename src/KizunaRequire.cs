@@ -15,8 +15,6 @@ public abstract class KizunaRequire
         Quality = 3
     }
 
-    public ID id { get; protected set; }
-
     protected KizunaRequire() { }
 
     public abstract bool IsPass(PetSerializedData_v2 pet, int require);
@@ -85,10 +83,10 @@ public abstract class KizunaRequire
     {
         switch (id)
         {
-            case ID.None: return new RequireNone() { id = id };
-            case ID.Level: return new RequireLevel() { id = id };
-            case ID.Star: return new RequireStar() { id = id };
-            case ID.Quality: return new RequireQuality() { id = id };
+            case ID.None: return new RequireNone();
+            case ID.Level: return new RequireLevel();
+            case ID.Star: return new RequireStar();
+            case ID.Quality: return new RequireQuality();
         }
         return null;
     }

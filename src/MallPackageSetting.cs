@@ -157,11 +157,12 @@ public class MallPackageSetting : ProductSetting
 	}
 
 	/// <summary>
-	/// Time left in the period that ends soonest; zero without periods.
+	/// Time left in the period that ends soonest; TimeSpan.MaxValue without periods (no end), which
+	/// the shop's sorts put last.
 	/// </summary>
 	public TimeSpan GetRemainTime(bool forDisplayIcon = false)
 	{
 		PlayerData.Timeslot.Period period = GetNext(forDisplayIcon);
-		return period == null ? TimeSpan.Zero : period.GetRemain(forDisplayIcon);
+		return period == null ? TimeSpan.MaxValue : period.GetRemain(forDisplayIcon);
 	}
 }

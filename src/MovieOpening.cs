@@ -5,32 +5,13 @@ using UnityEngine;
 /// The opening manga of the registration scene: its skeleton plays once; PlayManga waits for the
 /// end or for SkipToEnd.
 /// </summary>
-public class MovieOpening : MonoBehaviour
+public class MovieOpening : MovieBackground
 {
-	public SkeletonAnimation spine;
 	public UISprite cover;
-
-	private bool isEnd;
 
 	public IEnumerator PlayManga()
 	{
-		isEnd = false;
-		if (spine == null)
-		{
-			yield break;
-		}
-		spine.state.End += OnEnd;
-		spine.state.SetAnimation(0, spine.AnimationName, false);
-		while (!isEnd)
-		{
-			yield return null;
-		}
-		spine.state.End -= OnEnd;
-	}
-
-	private void OnEnd(Spine.AnimationState state, int trackIndex)
-	{
-		isEnd = true;
+		return Play();
 	}
 
 	/// <summary>

@@ -1734,11 +1734,11 @@ public partial class Pet : MonoBehaviour {
 	/// are skipped, and a new list is returned each call. ignoreBuff takes buffs whether or not they
 	/// are in effect; the other ignore flags leave buffs out (see IsIgnoredBuff).
 	/// </summary>
-	public List<T> GetAllBuffs<T>(bool withPassive = true, bool withActive = true, bool effectingOnly = true, bool ignoreBuff = false, bool ignoreFaintingBuff = false, bool ignoreWillRemove = false, bool ignoreLimited = false) where T : Status_Buff {
+	public List<T> GetAllBuffs<T>(bool withPassive = true, bool withActive = true, bool effectingOnly = true, bool ignoreBuff = false, bool ignoreFaintingBuff = false) where T : Status_Buff {
 		List<T> result = new List<T>();
 		if (withPassive) {
 			foreach (Status_Buff buff in this.buffPassive) {
-				if (buff != null && !IsIgnoredBuff(buff, false, ignoreFaintingBuff, ignoreWillRemove, ignoreLimited)) {
+				if (buff != null && !IsIgnoredBuff(buff, false, ignoreFaintingBuff, false, false)) {
 					if (!effectingOnly || ignoreBuff || buff.isEffect) {
 						if (buff is T) {
 							result.Add(buff as T);
@@ -1755,7 +1755,7 @@ public partial class Pet : MonoBehaviour {
 		}
 		if (withActive) {
 			foreach (Status_Buff buff in this.buffActives) {
-				if (buff != null && !IsIgnoredBuff(buff, false, ignoreFaintingBuff, ignoreWillRemove, ignoreLimited)) {
+				if (buff != null && !IsIgnoredBuff(buff, false, ignoreFaintingBuff, false, false)) {
 					if (!effectingOnly || ignoreBuff || buff.isEffect) {
 						if (buff is T) {
 							result.Add(buff as T);

@@ -7,7 +7,6 @@ using SimpleJSON;
 public struct QuestEventSetting : IStructWithKey
 {
 	public int id;
-	public string name;
 	public QuestEventType eventType;
 	public PlayerData.Timeslot timeSlot;
 	public string bannerUrl;
@@ -20,7 +19,6 @@ public struct QuestEventSetting : IStructWithKey
 	public QuestEventSetting(JSONNode node)
 	{
 		id = node["id"].AsInt;
-		name = node["name"].Value;
 		eventType = (QuestEventType)node["event_type"].AsInt;
 		timeSlot = new PlayerData.Timeslot(node["timeslot_detail"]);
 		bannerUrl = node["banner_path"].Value;

@@ -205,20 +205,6 @@ public class ServerSettingManager
 	}
 
 	/// <summary>
-	/// The support pet id the server gives for filling squad slots past the fifth; -1 when it
-	/// gives none, which stops the filling.
-	/// </summary>
-	public int GetSupportId()
-	{
-		JSONNode node = SysConfig("supportId");
-		if (node == null || string.IsNullOrEmpty(node.Value))
-		{
-			return -1;
-		}
-		return node.AsInt;
-	}
-
-	/// <summary>
 	/// Builds the guild buildings and the creation price from the guild setting, and keeps the
 	/// node so a failed disband can restore the buildings as they were defined.
 	/// </summary>

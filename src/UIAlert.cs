@@ -31,7 +31,6 @@ public class UIAlert : MonoBehaviour
 	public UILabel countDownLabel;
 	public UIGrid table;
 
-	public UIWidget blackBG;
 	public UISprite border;
 	public UIButton buttonConfirm;
 	public UIButton buttonCancel;
@@ -274,7 +273,6 @@ public class UIAlert : MonoBehaviour
 		{
 			alert = obj.AddComponent<UIAlert>();
 		}
-		alert.blackBG = blackBG;
 		alert.panelBox = blackBG != null ? blackBG.GetComponent<BoxCollider>() : null;
 		return alert;
 	}

@@ -1,14 +1,10 @@
-// Stand-in for the DeltaDNA analytics SDK: records events in memory; nothing is sent.
-using System.Collections.Generic;
-
+// Stand-in for the DeltaDNA analytics SDK: events are taken and dropped; nothing is sent.
 namespace DeltaDNA
 {
 	public class DDNA
 	{
 		public static readonly DDNA Instance = new DDNA();
 
-		readonly List<GameEvent> recorded = new List<GameEvent>();
-
-		public void RecordEvent(GameEvent gameEvent) { recorded.Add(gameEvent); }
+		public void RecordEvent(GameEvent gameEvent) { }
 	}
 }

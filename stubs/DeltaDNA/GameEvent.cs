@@ -1,19 +1,11 @@
-// Stand-in for the DeltaDNA analytics SDK: GameEvent, a named event with its parameters.
-using System.Collections.Generic;
-
+// Stand-in for the DeltaDNA analytics SDK: GameEvent, a named event with its parameters (nothing reads them here, as nothing is sent).
 namespace DeltaDNA
 {
 	public class GameEvent
 	{
-		readonly string name;
-		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+		public GameEvent(string name) { }
 
-		public GameEvent(string name) { this.name = name; }
-
-		public GameEvent AddParam(string key, object value)
-		{
-			parameters[key] = value;
-			return this;
-		}
+		// Returns the event itself, so that calls chain.
+		public GameEvent AddParam(string key, object value) { return this; }
 	}
 }

@@ -7,7 +7,7 @@ public class UIButton : UIButtonColor
 	/// <summary>The button whose onClick list is running.</summary>
 	public static UIButton current;
 
-	/// <summary>A second click within this many seconds of game time after a click is ignored.</summary>
+	/// <summary>A second click within this many seconds of game time after a click is ignored (PausePage lifts it with ResetLastClickTime).</summary>
 	const float ClickInterval = 0.3f;
 
 	public List<EventDelegate> onClick = new List<EventDelegate>();

@@ -1,4 +1,4 @@
-// Stand-in for the NGUI library: UIInput, a text field: keeps its value, shows it on its label and runs onChange and onSubmit
+// Stand-in for the NGUI library: UIInput, a text field: keeps its value, shows it on its label and runs onChange (onSubmit waits for a Return key, which no input here sends)
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,11 +1,8 @@
-// Stand-in for the NGUI library: UIPopupList, a drop-down list of text items and the chosen one
-using System.Collections.Generic;
+// Stand-in for the NGUI library: UIPopupList, a drop-down list of text items and the chosen one (the list is never shown here, so its items are not kept)
 using UnityEngine;
 
 public class UIPopupList : MonoBehaviour
 {
-	readonly List<string> items = new List<string>();
-
 	[SerializeField] string mSelectedItem;
 
 	public string value
@@ -14,13 +11,7 @@ public class UIPopupList : MonoBehaviour
 		set { mSelectedItem = value; }
 	}
 
-	public void AddItem(string text)
-	{
-		items.Add(text);
-	}
+	public void AddItem(string text) { }
 
-	public void Clear()
-	{
-		items.Clear();
-	}
+	public void Clear() { }
 }

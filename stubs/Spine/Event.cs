@@ -8,12 +8,6 @@ namespace Spine
 		public float Float { get; set; }
 		public string String { get; set; }
 
-		public Event(EventData data)
-		{
-			Data = data;
-			Int = data.Int;
-			Float = data.Float;
-			String = data.String;
-		}
+		public Event(EventData data) { Data = data; }
 	}
 }

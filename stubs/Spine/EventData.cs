@@ -1,4 +1,4 @@
-// Stand-in for the Spine runtime: EventData, a kind of animation event and its default values.
+// Stand-in for the Spine runtime: EventData, a kind of animation event (by name).
 namespace Spine
 {
 	public class EventData
@@ -6,9 +6,6 @@ namespace Spine
 		public string name;
 
 		public string Name { get { return name; } }
-		internal int Int { get; set; }
-		internal float Float { get; set; }
-		internal string String { get; set; }
 
 		public EventData(string name) { this.name = name; }
 	}

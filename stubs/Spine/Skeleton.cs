@@ -1,21 +1,19 @@
-// Stand-in for the Spine runtime: Skeleton, the posed instance of a skeleton with its tint and skin.
+// Stand-in for the Spine runtime: Skeleton, the posed instance of a skeleton with its tint (skins are not drawn).
 namespace Spine
 {
 	public class Skeleton
 	{
-		internal SkeletonData Data { get; private set; }
 		internal float R { get; set; }
 		internal float G { get; set; }
 		internal float B { get; set; }
 		internal float A { get; set; }
-		internal string SkinName { get; private set; }
 
-		internal Skeleton(SkeletonData data)
+		internal Skeleton()
 		{
-			Data = data;
 			R = G = B = A = 1f;
 		}
 
-		public void SetSkin(string skinName) { SkinName = skinName; }
+		// Nothing is drawn, so the skin changes nothing.
+		public void SetSkin(string skinName) { }
 	}
 }

@@ -51,7 +51,7 @@ public class SkeletonAnimation : MonoBehaviour
 	void Initialize()
 	{
 		Spine.SkeletonData data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : new Spine.SkeletonData();
-		skeletonInstance = new Spine.Skeleton(data);
+		skeletonInstance = new Spine.Skeleton();
 		animationState = new Spine.AnimationState(new Spine.AnimationStateData(data));
 		initializedFor = this;
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator, Animation and the controller asset (no animation is played; the state asked for is kept)
+// Stand-in for the Unity engine: Animator, Animation and the controller asset (no animation is played)
 namespace UnityEngine
 {
 	public class RuntimeAnimatorController : Object { }
@@ -7,9 +7,7 @@ namespace UnityEngine
 	{
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
-		public string playingState { get; private set; }
-
-		public void Play(string stateName) { playingState = stateName; }
+		public void Play(string stateName) { }
 	}
 
 	public enum WrapMode { Loop }
@@ -20,13 +18,7 @@ namespace UnityEngine
 	{
 		public WrapMode wrapMode { get; set; }
 
-		public bool isPlaying { get; private set; }
-
-		public bool Play(PlayMode mode)
-		{
-			isPlaying = true;
-			return true;
-		}
+		public void Play(PlayMode mode) { }
 
 		public void Rewind() { }
 	}

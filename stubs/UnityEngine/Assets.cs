@@ -8,7 +8,7 @@ namespace UnityEngine
 
 	public enum FilterMode { Bilinear, Trilinear }
 
-	public enum TextureFormat { RGBA32, ARGB32 }
+	public enum TextureFormat { ARGB32 }
 
 	public class Texture : Object
 	{
@@ -20,18 +20,14 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-
 		public Texture2D(int width, int height)
 		{
 			this.width = width;
 			this.height = height;
 		}
 
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height)
-		{
-			format = textureFormat;
-		}
+		// Pixels are not kept, so the format does not matter.
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
 		byte[] png;
 
@@ -55,7 +51,6 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		Vector2 normalizedPivot;
 		float pixelsPerUnit = 100f;
 
 		public Texture2D texture { get; private set; }
@@ -66,8 +61,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Vector3 size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f);
-				return new Bounds(new Vector3((0.5f - normalizedPivot.x) * size.x, (0.5f - normalizedPivot.y) * size.y, 0f), size);
+				return new Bounds { size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f) };
 			}
 		}
 
@@ -75,7 +69,7 @@ namespace UnityEngine
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
 		{
-			return new Sprite { texture = texture, rect = rect, normalizedPivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+			return new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
 		}
 	}
 

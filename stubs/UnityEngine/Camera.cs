@@ -41,7 +41,7 @@ namespace UnityEngine
 
 		public Ray ScreenPointToRay(Vector3 p)
 		{
-			return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0f)), transform.rotation * Vector3.forward);
+			return new Ray { origin = ScreenToWorldPoint(new Vector3(p.x, p.y, 0f)) };
 		}
 	}
 }

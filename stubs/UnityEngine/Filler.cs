@@ -68,7 +68,8 @@ namespace UnityEngine
 			return go;
 		}
 
-		// A game class that keeps its own static instance stands for one scene object: reuse a live one.
+		// A game class that keeps its own static instance stands for one scene object: reuse a live one
+		// (LandingPopup.login must be the scene's LoginManager, whose state the popup reads and sets).
 		static Component Singleton(Type ft)
 		{
 			bool keepsInstance = ft.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy)

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public struct Resolution
 	{
-		public int width { get; set; }
 		public int height { get; set; }
 	}
 
@@ -17,7 +16,7 @@ namespace UnityEngine
 	{
 		public static int width { get { return 720; } }
 		public static int height { get { return 1280; } }
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
+		public static Resolution currentResolution { get { return new Resolution { height = height }; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 }

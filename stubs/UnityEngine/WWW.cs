@@ -16,7 +16,6 @@ namespace UnityEngine
 	{
 		static readonly HttpClient client = new HttpClient();
 
-		readonly Task task;
 		byte[] body = new byte[0];
 		Dictionary<string, string> headersIn = new Dictionary<string, string>();
 		string failure;
@@ -31,7 +30,7 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			task = Task.Run(() => Fetch(postData, headers));
+			Task.Run(() => Fetch(postData, headers));
 		}
 
 		async Task Fetch(byte[] postData, Dictionary<string, string> headers)

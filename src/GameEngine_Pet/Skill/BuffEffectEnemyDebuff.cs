@@ -7,18 +7,5 @@ namespace GameEngine_Pet.Skill
 	public class BuffEffectEnemyDebuff : StatusLimit
 	{
 		public string iconId = string.Empty;
-
-		public override void Setup(CoreGameSystem core, Pet pet, bool passive)
-		{
-			base.Setup(core, pet, passive);
-			isPositive = true;
-			isNegative = false;
-			defaultIcon = "s1";
-		}
-
-		public override string GetIcon()
-		{
-			return string.IsNullOrEmpty(iconId) ? base.GetIcon() : iconId;
-		}
 	}
 }

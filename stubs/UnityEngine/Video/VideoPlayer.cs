@@ -1,10 +1,8 @@
-// Stand-in for the Unity engine: VideoPlayer (no video output; play state is kept)
+// Stand-in for the Unity engine: VideoPlayer (no video output)
 namespace UnityEngine.Video
 {
 	public class VideoPlayer : Behaviour
 	{
-		public bool isPlaying { get; private set; }
-
-		public void Play() { isPlaying = true; }
+		public void Play() { }
 	}
 }
