@@ -514,9 +514,10 @@ public partial class CoreGameSystem : MonoBehaviour
 		};
 	}
 
-	protected Buff808 SAC808(Pet pet, EffectProperty_v2 pp)
+	// Buffs 808 to 816: ability, value and unit of the first entries, for the whole battle.
+	private T SAC_BattleAbilityUp<T>(EffectProperty_v2 pp) where T : BuffAbility.Up, new()
 	{
-		var buff = new Buff808
+		var buff = new T
 		{
 			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
 			v = this.PP_WhereV(pp, 0, 10f),
@@ -524,66 +525,36 @@ public partial class CoreGameSystem : MonoBehaviour
 		};
 		buff.SetTiming(1, SkillConditionUnit.Battle);
 		return buff;
+	}
+
+	protected Buff808 SAC808(Pet pet, EffectProperty_v2 pp)
+	{
+		return SAC_BattleAbilityUp<Buff808>(pp);
 	}
 
 	protected Buff809 SAC809(Pet pet, EffectProperty_v2 pp)
 	{
-		var buff = new Buff809
-		{
-			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
-			v = this.PP_WhereV(pp, 0, 10f),
-			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
-		};
-		buff.SetTiming(1, SkillConditionUnit.Battle);
-		return buff;
+		return SAC_BattleAbilityUp<Buff809>(pp);
 	}
 
 	protected Buff810 SAC810(Pet pet, EffectProperty_v2 pp)
 	{
-		var buff = new Buff810
-		{
-			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
-			v = this.PP_WhereV(pp, 0, 10f),
-			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
-		};
-		buff.SetTiming(1, SkillConditionUnit.Battle);
-		return buff;
+		return SAC_BattleAbilityUp<Buff810>(pp);
 	}
 
 	protected Buff813 SAC813(Pet pet, EffectProperty_v2 pp)
 	{
-		var buff = new Buff813
-		{
-			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
-			v = this.PP_WhereV(pp, 0, 10f),
-			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
-		};
-		buff.SetTiming(1, SkillConditionUnit.Battle);
-		return buff;
+		return SAC_BattleAbilityUp<Buff813>(pp);
 	}
 
 	protected Buff814 SAC814(Pet pet, EffectProperty_v2 pp)
 	{
-		var buff = new Buff814
-		{
-			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
-			v = this.PP_WhereV(pp, 0, 10f),
-			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
-		};
-		buff.SetTiming(1, SkillConditionUnit.Battle);
-		return buff;
+		return SAC_BattleAbilityUp<Buff814>(pp);
 	}
 
 	protected Buff816 SAC816(Pet pet, EffectProperty_v2 pp)
 	{
-		var buff = new Buff816
-		{
-			whichAbility = (BuffAbility.Which)this.PP_WhereB(pp, 0, 1),
-			v = this.PP_WhereV(pp, 0, 10f),
-			u = (SecretInt)this.PP_WhereU(pp, 0, 1)
-		};
-		buff.SetTiming(1, SkillConditionUnit.Battle);
-		return buff;
+		return SAC_BattleAbilityUp<Buff816>(pp);
 	}
 
 	protected BuffBlockExchange.Round SAC815(Pet pet, EffectProperty_v2 pp)

@@ -353,7 +353,6 @@ namespace GameEngine_Pet
             {
                 SkillInfo_v2 skill = new SkillInfo_v2(skillNode, skillLv);
                 skill.PetSkillType = type;
-                skill.LoadProperty(skillNode);
                 list.Add(skill);
             }
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -51,15 +50,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_98009201_desc", combo, Block.GetRuneName(r), bonus);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["combo"] = new JSONData(combo);
-			writer["bonus"] = new JSONData(bonus);
-			writer["r"] = new JSONData(r);
-			writer["once"] = new JSONData(once);
 		}
 	}
 }

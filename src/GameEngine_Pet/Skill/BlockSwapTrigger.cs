@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -67,17 +66,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format(localization, acceptCount, Block.GetRuneName(acceptRune), changeCount, Block.GetRuneName(changeFrom), Block.GetRuneName(changeTo));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["accept"] = new JSONData(acceptCount);
-			writer["acceptRune"] = new JSONData(acceptRune);
-			writer["change"] = new JSONData(changeCount);
-			writer["from"] = new JSONData(changeFrom);
-			writer["to"] = new JSONData(changeTo);
-			writer["once"] = new JSONData(once);
 		}
 	}
 }

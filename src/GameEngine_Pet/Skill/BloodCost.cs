@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -47,14 +46,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_121_desc", damageValue);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["damage"] = new JSONData(damageValue);
-			writer["runes"] = new JSONData(runeNum);
-			writer["rune"] = new JSONData(targetRune);
 		}
 	}
 }

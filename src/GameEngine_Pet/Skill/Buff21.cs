@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -17,12 +15,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_21_desc", hitTimes.Value, chaseDamage.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["chase"] = new JSONData(chaseDamage.Value.ToString("0.0##"));
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -30,14 +29,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_214_desc", needCombo.Value, needTimes.Value, DescVU(v, u));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["times"] = new JSONData(times);
-			writer["needTimes"] = new JSONData(needTimes.Value);
-			writer["needCombo"] = new JSONData(needCombo.Value);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -56,16 +55,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_215_desc", need.Value, Block.GetRuneName(r), DescVU(extra, u), extraLimit.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["need"] = new JSONData(need.Value);
-			writer["r"] = new JSONData(r);
-			writer["extra"] = new JSONData(extra.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
-			writer["limit"] = new JSONData(extraLimit.Value.ToString("0.0##"));
 		}
 	}
 }

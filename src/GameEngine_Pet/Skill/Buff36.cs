@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -22,12 +20,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_36_desc", delay.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["delay"] = new JSONData(delay.Value);
 		}
 	}
 }

@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -39,12 +37,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_37_desc", round.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["round"] = new JSONData(round.Value);
 		}
 	}
 }

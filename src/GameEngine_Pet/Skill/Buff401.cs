@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -35,15 +34,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_401_desc", activePercent.Value, DescVU(v, u));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["normal"] = new JSONData(effectNormal);
-			writer["pc"] = new JSONData(activePercent.Value.ToString("0.0##"));
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -26,12 +25,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_408_desc", BuffAbility.AbilityName(whichAbility), DescVU(v, u), hits.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["hits"] = new JSONData(hits.Value);
 		}
 	}
 }

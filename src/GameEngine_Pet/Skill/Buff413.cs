@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -32,13 +30,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_413_desc", DescVU(v, u), GetRemain());
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
 		}
 	}
 }

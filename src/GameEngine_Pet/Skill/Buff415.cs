@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -38,13 +36,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_415_desc", critPercentWhenActivate, affectCount);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["crit"] = new JSONData(critPercentWhenActivate);
-			writer["count"] = new JSONData(affectCount);
 		}
 	}
 }

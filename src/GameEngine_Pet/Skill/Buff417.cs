@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -33,12 +32,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_417_desc", lifeStealPercent);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["steal"] = new JSONData(lifeStealPercent);
 		}
 	}
 }

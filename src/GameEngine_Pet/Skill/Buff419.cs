@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -35,13 +34,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_419_desc", percentActive.Value, HpPercent.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["pc"] = new JSONData(percentActive.Value.ToString("0.0##"));
-			writer["hp"] = new JSONData(HpPercent.Value.ToString("0.0##"));
 		}
 	}
 }

@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -37,13 +35,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_422_desc", activePercent.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["target"] = new JSONData(targetAffectId);
-			writer["pc"] = new JSONData(activePercent.Value.ToString("0.0##"));
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -30,13 +29,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_427_desc", DescVU(v, u));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
 		}
 	}
 }

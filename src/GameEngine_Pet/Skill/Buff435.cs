@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -35,16 +34,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_435_desc", DescVU(v, u), DescVU(v2, u2));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
-			writer["v2"] = new JSONData(v2.Value.ToString("0.0##"));
-			writer["u2"] = new JSONData(u2.Value);
-			writer["point"] = new JSONData(point.Value);
 		}
 	}
 }

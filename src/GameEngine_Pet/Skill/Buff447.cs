@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -35,13 +33,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_447_desc", activePercent.Value, immuneBuffName);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["immune"] = new JSONData(immuneBuffId);
-			writer["pc"] = new JSONData(activePercent.Value.ToString("0.0##"));
 		}
 	}
 }

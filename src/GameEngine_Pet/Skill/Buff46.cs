@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -42,17 +40,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return AbilityName(b1) + Localization.Get("buff_inc") + DescVU(v1, u1) + " " + AbilityName(b2) + Localization.Get("buff_inc") + DescVU(v2, u2);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["b1"] = new JSONData((int)b1);
-			writer["b2"] = new JSONData((int)b2);
-			writer["v1"] = new JSONData(v1.Value.ToString("0.0##"));
-			writer["v2"] = new JSONData(v2.Value.ToString("0.0##"));
-			writer["u1"] = new JSONData(u1.Value);
-			writer["u2"] = new JSONData(u2.Value);
 		}
 	}
 }

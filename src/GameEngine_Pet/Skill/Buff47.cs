@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -39,14 +38,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_47_desc", howmany.Value, Block.GetRuneName(which), DescVU(v, u));
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["howmany"] = new JSONData(howmany.Value);
-			writer["rune"] = new JSONData(which.Value);
-			writer["destroyed"] = new JSONData(destroyed);
 		}
 	}
 }

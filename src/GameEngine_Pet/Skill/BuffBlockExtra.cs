@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -25,14 +23,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_22_desc", Block.GetRuneName(r1), Block.GetRuneName(r2), percent.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["r1"] = new JSONData(r1.Value);
-			writer["r2"] = new JSONData(r2.Value);
-			writer["pc"] = new JSONData(percent.Value.ToString("0.0##"));
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -41,15 +40,6 @@ namespace GameEngine_Pet.Skill
 			}
 
 			public abstract void Round();
-
-			public override void WriteFull(BattleBuffWriter writer)
-			{
-				base.WriteFull(writer);
-				writer["everyV"] = new JSONData(everyV.Value);
-				writer["everyU"] = new JSONData((int)everyU);
-				writer["first"] = new JSONData(includeFirst);
-				writer["passed"] = new JSONData(roundsPassed);
-			}
 		}
 
 		public virtual int CalcDamage(float v, int u)

@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -37,14 +35,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_dodge_desc", activePercent.Value);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["pc"] = new JSONData(activePercent.Value.ToString("0.0##"));
-			writer["type"] = new JSONData(activeType);
-			writer["atk"] = new JSONData(dodgeAttack);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -27,17 +26,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return runeDesc;
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			var list = new JSONArray();
-			foreach (var t in accept)
-			{
-				list.Add(new JSONData((int)t));
-			}
-			writer["accept"] = list;
 		}
 	}
 }

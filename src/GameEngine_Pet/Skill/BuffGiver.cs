@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -44,16 +42,6 @@ namespace GameEngine_Pet.Skill
 				core.AddBuff(pet, target, buff);
 			}
 			return buff;
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["pc"] = new JSONData(percentActive.Value.ToString("0.0##"));
-			writer["buff"] = new JSONData(buffId);
-			writer["bv"] = new JSONData(buffV.Value.ToString("0.0##"));
-			writer["bu"] = new JSONData(buffU.Value);
-			writer["bt"] = new JSONData(buffDuration.Value);
 		}
 	}
 }

@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -37,13 +35,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format("buff_reborn_desc", times.Value, heal.Value * 100f);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["times"] = new JSONData(times.Value);
-			writer["heal"] = new JSONData(heal.Value.ToString("0.0##"));
 		}
 	}
 }

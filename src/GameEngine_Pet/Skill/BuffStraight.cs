@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
@@ -65,15 +64,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format(firstOnly ? "buff_823_desc" : "buff_822_desc", howlong);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["long"] = new JSONData(howlong);
-			writer["same"] = new JSONData(sameLong);
-			writer["first"] = new JSONData(firstOnly);
-			writer["basic"] = new JSONData(basicOnly);
 		}
 	}
 }

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using SimpleJSON;
 
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
 	/// Changes which enemies the pet attacks first: WhenRenewTargets moves the indexes of the
 	/// enemies the buff prefers to the front of the pet's target order, keeping the rest in order.
-	/// withNormal applies it to normal attacks, withSkill to skills.
+	/// The skill data sets withNormal (normal attacks) and withSkill (skills).
 	/// </summary>
 	public abstract class BuffTargeting : StatusLimit
 	{
@@ -29,15 +28,6 @@ namespace GameEngine_Pet.Skill
 			public override string GetDescription()
 			{
 				return Localization.Format("buff_force_target", Pet.GetRuneName(p), Pet.GetClanName(c));
-			}
-
-			public override void WriteFull(BattleBuffWriter writer)
-			{
-				base.WriteFull(writer);
-				writer["f"] = new JSONData(f);
-				writer["m"] = new JSONData(m);
-				writer["p"] = new JSONData(p);
-				writer["c"] = new JSONData(c);
 			}
 		}
 
@@ -62,15 +52,6 @@ namespace GameEngine_Pet.Skill
 			{
 				return Localization.Format("buff_new_target", Pet.GetRuneName(p1), Pet.GetRuneName(p2));
 			}
-
-			public override void WriteFull(BattleBuffWriter writer)
-			{
-				base.WriteFull(writer);
-				writer["f"] = new JSONData(f);
-				writer["m"] = new JSONData(m);
-				writer["p1"] = new JSONData(p1);
-				writer["p2"] = new JSONData(p2);
-			}
 		}
 
 		/// <summary>
@@ -80,11 +61,6 @@ namespace GameEngine_Pet.Skill
 		{
 			public int p = 0, c = 0;
 
-			public SelectTargets()
-			{
-				withSkill = true;
-			}
-
 			protected override int Preference(Pet target)
 			{
 				return Pet.IsTargetProperty(target.GetProperty(), p) && Pet.IsTargetClan(target.GetClan().ID, c) ? 1 : 0;
@@ -93,13 +69,6 @@ namespace GameEngine_Pet.Skill
 			public override string GetDescription()
 			{
 				return Localization.Format("buff_select_target", Pet.GetRuneName(p), Pet.GetClanName(c));
-			}
-
-			public override void WriteFull(BattleBuffWriter writer)
-			{
-				base.WriteFull(writer);
-				writer["p"] = new JSONData(p);
-				writer["c"] = new JSONData(c);
 			}
 		}
 
@@ -144,13 +113,6 @@ namespace GameEngine_Pet.Skill
 			if (target == null || target.IsDead())
 				return 0;
 			return Preference(target);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["normal"] = new JSONData(withNormal);
-			writer["skill"] = new JSONData(withSkill);
 		}
 	}
 }

@@ -39,9 +39,6 @@ namespace GameEngine_Pet.Skill
 			}
 		}
 
-		public EffectProperty_v2()
-		{ }
-
 		public EffectProperty_v2(JSONNode dataNode)
 		{
 			if (dataNode["skill_type_id"].Value != "null") Type = new Classes.SkillType(dataNode["skill_type_id"].Value);

@@ -1,5 +1,3 @@
-using SimpleJSON;
-
 namespace GameEngine_Pet.Skill
 {
 	/// <summary>
@@ -46,14 +44,6 @@ namespace GameEngine_Pet.Skill
 		public override string GetDescription()
 		{
 			return Localization.Format(higher ? "buff_403_desc" : "buff_402_desc", hpPercent);
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["hp"] = new JSONData(hpPercent);
-			writer["buff"] = new JSONData(buffId);
-			writer["higher"] = new JSONData(higher);
 		}
 	}
 }

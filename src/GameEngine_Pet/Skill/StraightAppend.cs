@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimpleJSON;
 using UnityEngine;
 
 namespace GameEngine_Pet.Skill
@@ -28,12 +27,6 @@ namespace GameEngine_Pet.Skill
 					Append(CalcVU(v, u, pet.GetAttack(true, BlockType.ANY_COLOR)));
 				}
 			}
-
-			public override void WriteFull(BattleBuffWriter writer)
-			{
-				base.WriteFull(writer);
-				writer["round"] = new JSONData(round.Value);
-			}
 		}
 
 		/// <summary>
@@ -51,12 +44,6 @@ namespace GameEngine_Pet.Skill
 					Append(CalcVU(v, u, pet.GetAttack(true, BlockType.ANY_COLOR)));
 				}
 			}
-
-			public override void WriteFull(BattleBuffWriter writer)
-			{
-				base.WriteFull(writer);
-				writer["times"] = new JSONData(times.Value);
-			}
 		}
 
 		/// <summary>
@@ -70,12 +57,6 @@ namespace GameEngine_Pet.Skill
 			{
 				base.AfterAttackFlow();
 				Append(pet.GetAttack(true, BlockType.ANY_COLOR) * percent);
-			}
-
-			public override void WriteFull(BattleBuffWriter writer)
-			{
-				base.WriteFull(writer);
-				writer["pc"] = new JSONData(percent.Value.ToString("0.0##"));
 			}
 		}
 
@@ -100,14 +81,6 @@ namespace GameEngine_Pet.Skill
 			{
 				GiveDamage(targets[i], dmg);
 			}
-		}
-
-		public override void WriteFull(BattleBuffWriter writer)
-		{
-			base.WriteFull(writer);
-			writer["line"] = new JSONData(line);
-			writer["v"] = new JSONData(v.Value.ToString("0.0##"));
-			writer["u"] = new JSONData(u.Value);
 		}
 	}
 }
