@@ -68,7 +68,7 @@ public static class AssetsManager
 
 	public static string LoadJson(string path)
 	{
-		return File.Exists(path) ? File.ReadAllText(path) : null;
+		return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
 	}
 
 	public static string LoadEncryptedJsonFile(string path, string key, string iv)
