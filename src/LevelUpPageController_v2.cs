@@ -501,7 +501,7 @@ public class LevelUpPageController_v2 : PopupPageContainer
 			this.lb_cost.color = Converter.hexToColor(EColor.REGULAR_TEXT_BLACK);
 		}
 
-		this.lb_cost.text = costText + this.cost + "[-]";
+		this.lb_cost.text = "[" + costText + "]" + this.cost + "[-]";
 		
 		int pet_atk = this.calFinalPetValueByLevel(targetLevel, ServerSettingManager.Instance.pet_level_limit, petData.base_atk, petData.max_atk, petData.ATK_growth);
 		int pet_hp = this.calFinalPetValueByLevel(targetLevel, ServerSettingManager.Instance.pet_level_limit, petData.base_hp, petData.max_hp, petData.HP_growth);
