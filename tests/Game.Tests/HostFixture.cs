@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using Xunit;
+
+// The one start of the game that every test making server calls shares (APIPath reads the server's
+// address once a process): the host, from the splash to the main page, with the screens it saw.
+public class HostFixture : IDisposable
+{
+	public readonly string Splash, Login, LoginButtons, Click, Main;
+
+	public HostFixture()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "host-test-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(folder, "persistent"));
+		Environment.SetEnvironmentVariable("UNITY_TEMPORARY_CACHE_PATH", Path.Combine(folder, "cache"));
+		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", Path.Combine(folder, "playerprefs.json"));
+		Host.Start();
+		Splash = Host.Show();
+		// The splash loads the login scene, which checks the server and shows the login buttons.
+		Login = WaitFor("scene Game_Login", 10f);
+		LoginButtons = WaitFor("button 1", 10f);
+		// A new player signs in by picking a first pet; the game logs in and loads the main page.
+		Click = Host.Run("click 1");
+		Main = WaitFor("scene MainGameScene", 30f);
+	}
+
+	// Waits in game time, half a second at a time, until the shown screen holds the text.
+	static string WaitFor(string text, float seconds)
+	{
+		string screen = Host.Show();
+		for (float waited = 0f; !screen.Contains(text) && waited < seconds; waited += 0.5f)
+		{
+			Host.Run("wait 0.5");
+			screen = Host.Show();
+		}
+		return screen;
+	}
+
+	public void Dispose()
+	{
+		GameServerStandIn.Stop();
+	}
+}
+
+[CollectionDefinition("Host")]
+public class HostCollection : ICollectionFixture<HostFixture>
+{
+}
