@@ -24,8 +24,8 @@ public class BossBannerController : MonoBehaviour {
 	/// </summary>
 	public void CheckPrompt (bool isForceUpdate = false)
 	{
-		if (promptRoot != null) {
-			promptRoot.setupProperty (bossData.id, PromptInspector.PromptType.None);
+		if (promptRoot != null && hasData) {
+			promptRoot.setupProperty (bannerId, PromptInspector.PromptType.None);
 			promptRoot.checkPrompt (isForceUpdate);
 		}
 	}
@@ -37,7 +37,7 @@ public class BossBannerController : MonoBehaviour {
 	[SerializeField]protected UILabel lb_level = null; //寵物等級
 	[SerializeField]protected UILabel lb_levelMax = null; //寵物最大等級
 	[SerializeField]protected UILabel lb_DeathMatchTeam = null; //隊伍標示用Label
-	[SerializeField]protected UITexture godBanner = null; //寵物頭像
+	[SerializeField]protected UIWidget godBanner = null; //寵物頭像
 	[SerializeField]protected UISprite property = null; //地水火圖示
 	[SerializeField]protected UISprite canSommon = null; //可否放入隊伍
 	[SerializeField]protected UISprite levelIcon = null;
@@ -82,6 +82,9 @@ public class BossBannerController : MonoBehaviour {
 
 	#endregion
 	// Logic
+	/// <summary>The id and presence of the shown data, which setupMode and CheckPrompt read.</summary>
+	protected virtual string bannerId { get { return bossData.id; } }
+	protected virtual bool hasData { get { return true; } }
 	public CompanionSetting BossData
 	{
 		get
@@ -174,7 +177,7 @@ public class BossBannerController : MonoBehaviour {
 
 		// PVP tower parts are made on first use from Resources and kept as children, so later
 		// calls only turn them back on.
-		if (isPVPTowerTeam && mode != DisplayMode.Remove) {
+		if (isPVPTowerTeam && mode != DisplayMode.Remove && hasData) {
 			if (pvpTowerActionBar == null) {
 				GameObject actionBarObj = Instantiate (Resources.Load ("Prefabs/PVPTower/PVPTowerActionBar"), transform) as GameObject;
 				pvpTowerActionBar = actionBarObj.GetComponent<PVPTowerActionBar> ();
@@ -185,14 +188,14 @@ public class BossBannerController : MonoBehaviour {
 
 			// Reads bossData.id, so a PVP tower banner needs data even though Remove mode is
 			// excluded here.
-			int godActionPoint = PVPTowerManager.instance.GetTargetGodActionPoint (bossData.id);
+			int godActionPoint = PVPTowerManager.instance.GetTargetGodActionPoint (bannerId);
 			pvpTowerActionBar.Setup (godActionPoint, PVPTowerManager.instance.petMaxActionPoint);
 			if (pvpTowerBlockObj == null) {
 				pvpTowerBlockObj = Instantiate (Resources.Load ("Prefabs/PVPTower/PVPTowerGodBlockLayer"), transform) as GameObject;
 			}
 			pvpTowerBlockObj.transform.localPosition = new Vector3 (0f, -50f, 0f);
 			// The block layer covers the banner while the companion cannot join the team.
-			pvpTowerBlockObj.SetActive (!PVPTowerManager.instance.GodCanJoinTeam (bossData.id));
+			pvpTowerBlockObj.SetActive (!PVPTowerManager.instance.GodCanJoinTeam (bannerId));
 		}
 
 		if (propertyIcon1 != null) {
@@ -271,7 +274,7 @@ public class BossBannerController : MonoBehaviour {
 				{
 					foreach(GameEngine_Pet.GodSerializedData godData in expTeam.GodList)
 					{
-						if(godData.pet_id == bossData.id)
+						if(godData.pet_id == bannerId)
 						{
 							isOnTeam = true;
 							break;

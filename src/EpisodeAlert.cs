@@ -63,8 +63,8 @@ public class EpisodeAlert : MonoBehaviour
 	public ImageFromFile itemIcon;
 	public BoxCollider panelBox;
 
-    private EventDelegate.Callback _onPopupFinished;
-	private float autoConfirmTime = 0;
+    protected EventDelegate.Callback _onPopupFinished;
+	protected float autoConfirmTime = 0;
 
 	public void TouchBlocker (bool enable)
 	{

@@ -29,9 +29,9 @@ public class EventMoraShopPopup : PopupPageContainer
 	public UITable table;
 	public UIPanel packageViewPanel;
 	public UIScrollView scrollView;
-	private List<GameObject> shopPool = new List<GameObject>();
+	protected List<GameObject> shopPool = new List<GameObject>();
 
-	private List<GameObject> packagePool = new List<GameObject>();
+	protected List<GameObject> packagePool = new List<GameObject>();
 
 	protected override void Start ()
 	{
@@ -47,6 +47,22 @@ public class EventMoraShopPopup : PopupPageContainer
 		if (eventId == -1) {
 			return;
 		}
+		BuildPackages ();
+	}
+
+	/// <summary>
+	/// The popup's own start alone, for a shop without an event item.
+	/// </summary>
+	protected void StartPopup ()
+	{
+		base.Start ();
+	}
+
+	/// <summary>
+	/// Fills the cell and bar pools from gemPackages and goldPackages.
+	/// </summary>
+	protected void BuildPackages ()
+	{
 
 		this.shopItemCell = Resources.Load ("Prefabs/Event/EventShopCell") as GameObject;
 		// The caller must fill gemPackages, goldPackages, the event item fields and playerGiftQty
@@ -79,19 +95,19 @@ public class EventMoraShopPopup : PopupPageContainer
 		MainGameController.RunningGame.playerInfo.OnUpdateInfo -= SetPlayerInfoLabel;
 	}
 
-	public void SetPlayerInfoLabel () {
+	public virtual void SetPlayerInfoLabel () {
 		PlayerData playerData = MainGameController.RunningGame.playerInfo;
 		this.gemQtyLabel.text = playerData.GemsAmount.ToString ();
 		// Shows the string the caller supplied. It is not recomputed on player updates.
 		this.giftQtyLabel.text = playerGiftQty;
 	}
 
-	private void UpdateShopCell(GameObject go, object data){
+	protected void UpdateShopCell(GameObject go, object data){
 		EventShopItemCell cell = go.GetComponent<EventShopItemCell> ();
 		cell.SetData ((MallPackageSetting)data, AfterPurchase);
 	}
 
-	private void UpdatePackageBar(GameObject go, object data){
+	protected void UpdatePackageBar(GameObject go, object data){
 		EventPackageBar packageBar= go.GetComponent<EventPackageBar> ();
 		packageBar.SetData ((MallPackageSetting)data, AfterPurchase, this.packageViewPanel);
 	}
@@ -109,7 +125,7 @@ public class EventMoraShopPopup : PopupPageContainer
 	/// Rebinds the existing cells by index without resizing the pools. The refreshed lists need at
 	/// least as many entries as the pools, and extra entries are not shown.
 	/// </summary>
-	public void AfterPurchase (){
+	public virtual void AfterPurchase (){
 		gemPackages = EventMoraManager.GetGemPackage ();
 		goldPackages = EventMoraManager.GetNutakuGoldPackage ();
 		this.SetPlayerInfoLabel ();

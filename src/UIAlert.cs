@@ -7,65 +7,28 @@ using UnityEngine;
 /// The create functions return it hidden and blocking; buttons are added from templates with Add,
 /// and Show opens it.
 /// </summary>
-public class UIAlert : MonoBehaviour
+public class UIAlert : EpisodeAlert
 {
-	public static string ConfirmButtonTemplate = "UIAlert-Button-Confirm";
-	public static string CancelButtonTemplate = "UIAlert-Button-Cancel";
+	public new static string ConfirmButtonTemplate = "UIAlert-Button-Confirm";
+	public new static string CancelButtonTemplate = "UIAlert-Button-Cancel";
 	public static string VIPButtonTemplate = "UIAlert-Button-VIP";
 
-	public enum Layout { HORIZONTAL, VERTICAL }
-
-	public static GameObject uiPanelObj;
-	public static UIPanel uiPanel;
-	public static UIPanel uiAPIPanel;
+	public new static GameObject uiPanelObj;
+	public new static UIPanel uiPanel;
+	public new static UIPanel uiAPIPanel;
 
 	private static string panelName = "UIAlert-Panel";
 
 	// scene layout
-	public UISprite titleBadge;
-	public UILabel titleLabel;
-	public UILabel messageLabel;
-	public UILabel costLabel;
 	public UILabel chancesLabel;
 	public UILabel chancesResetTimeLabel;
 	public UILabel countDownLabel;
-	public UIGrid table;
-
-	public UISprite border;
-	public UIButton buttonConfirm;
-	public UIButton buttonCancel;
-	public UIScrollModule scrollModule;
-
-	[SerializeField]
-	protected UIWidget pageBoard;
-	public BoxCollider touchBlocker;
 
 	// general
-	public Layout layout = Layout.HORIZONTAL;
-	public int startDepth = 800;
-	public Vector2 padding = new Vector2(0f, 0f);
-	public Vector2 lastScreenSize;
-	public string title;
-	public string message;
 	public string chances = string.Empty;
 	public bool showChancesResetTime;
-	public UIPanel panel;
-	public int width = 0;
-	public int height = 0;
 
-	public AssetIconModule m_AssetIcon;
-	public string consume;
-	public int cost;
-	public string before;
-	public string after;
-	public RewardIconController rewardIcon;
-	public ImageFromFile itemIcon;
-	public BoxCollider panelBox;
-
-	private EventDelegate.Callback _onPopupFinished;
-	private float autoConfirmTime = 0;
-
-	public void TouchBlocker(bool on = true)
+	public new void TouchBlocker(bool on = true)
 	{
 		if (touchBlocker == null)
 		{
@@ -184,7 +147,7 @@ public class UIAlert : MonoBehaviour
 		return alert;
 	}
 
-	public static UIAlert createUnlock(string title, RewardData costData, string message, int before, int after)
+	public new static UIAlert createUnlock(string title, RewardData costData, string message, int before, int after)
 	{
 		UIAlert alert = create(title, message, Layout.HORIZONTAL, 562, 426, "UIAlert-Unlock-Template");
 		if (alert != null)
@@ -199,16 +162,6 @@ public class UIAlert : MonoBehaviour
 			alert.after = Converter.ColorString((after >= 0 ? after.ToString() : "0"), after <= 0 ? EColor.LIGHT_RED : EColor.LIGHT_GREEN);
 		}
 		return alert;
-	}
-
-	/// <summary>
-	/// The main scene's root, else any UIRoot of the scene.
-	/// </summary>
-	public static UIRoot GetUIRoot()
-	{
-		if (MainSceneController.Instance != null)
-			return MainSceneController.Instance.uiRoot;
-		return GameObject.FindObjectOfType(typeof(UIRoot)) as UIRoot;
 	}
 
 	// -----
@@ -247,7 +200,7 @@ public class UIAlert : MonoBehaviour
 		return component;
 	}
 
-	public void Block()
+	public new void Block()
 	{
 		// Touches outside the dialog are swallowed instead of reaching the page below.
 		BoxCollider box = GetComponent<BoxCollider>();
@@ -255,11 +208,6 @@ public class UIAlert : MonoBehaviour
 		{
 			box.size = new Vector3(4096f, 4096f, -1f);
 		}
-	}
-
-	public void Hide()
-	{
-		NGUITools.SetActive(gameObject, false);
 	}
 
 	private static UIAlert Instantiate(string alertTemplate, UIPanel panel)
@@ -305,7 +253,7 @@ public class UIAlert : MonoBehaviour
 	/// <summary>
 	/// Sets the alert's size; vertical rows stretch to the container minus the padding.
 	/// </summary>
-	public virtual void Resize()
+	public override void Resize()
 	{
 		GetComponent<UIWidget>().width = width;
 		GetComponent<UIWidget>().height = height;
@@ -337,7 +285,7 @@ public class UIAlert : MonoBehaviour
 		}
 	}
 
-	public void Start()
+	public new void Start()
 	{
 		if (titleLabel != null)
 		{
@@ -371,22 +319,7 @@ public class UIAlert : MonoBehaviour
 		}
 	}
 
-	public void Close(bool destroyOnClose = false, bool manulClose = false)
-	{
-		// A destroyed alert cannot start the closing coroutine.
-		if (this)
-		{
-			StartCoroutine(closePopup(destroyOnClose, manulClose));
-		}
-	}
-
-	public virtual void Reorder()
-	{
-		// Shifts every widget so the root widget's depth becomes startDepth.
-		Utility.AddRenderOrder(gameObject, startDepth - GetComponent<UIWidget>().depth);
-	}
-
-	public void Show(Vector2 position = new Vector2(), EventDelegate.Callback onPopupFinished = null)
+	public new void Show(Vector2 position = new Vector2(), EventDelegate.Callback onPopupFinished = null)
 	{
 		transform.localPosition = new Vector3(position.x, position.y, 0f);
 		NGUITools.SetActive(gameObject, true);
@@ -399,7 +332,7 @@ public class UIAlert : MonoBehaviour
 	/// <summary>
 	/// Shows the unlock alert above the other alerts of the panel.
 	/// </summary>
-	public void ShowUnlock(Vector2 position = new Vector2(), EventDelegate.Callback onPopupFinished = null)
+	public new void ShowUnlock(Vector2 position = new Vector2(), EventDelegate.Callback onPopupFinished = null)
 	{
 		transform.localPosition = new Vector3(position.x, position.y, 0f);
 		NGUITools.SetActive(gameObject, true);
@@ -421,7 +354,7 @@ public class UIAlert : MonoBehaviour
 		StartCoroutine(openPopup());
 	}
 
-	public virtual IEnumerator openPopup()
+	public override IEnumerator openPopup()
 	{
 		panel.enabled = true;
 		if (panelBox != null)
@@ -446,7 +379,7 @@ public class UIAlert : MonoBehaviour
 			_onPopupFinished();
 	}
 
-	protected virtual IEnumerator closePopup(bool destroyOnClose = false, bool manulClose = false)
+	protected override IEnumerator closePopup(bool destroyOnClose = false, bool manulClose = false)
 	{
 		SoundManger.PlaySound(SoundManger.SoundEffectType.popup_close);
 		if (pageBoard != null)
@@ -475,13 +408,8 @@ public class UIAlert : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Confirms by itself after the given seconds, counting down in the message.
+	/// After AddAutoConfirm, confirms by itself, counting down in the message.
 	/// </summary>
-	public void AddAutoConfirm(int time)
-	{
-		autoConfirmTime = Time.time + time;
-	}
-
 	IEnumerator ConfirmCountDown()
 	{
 		while (autoConfirmTime > 0)

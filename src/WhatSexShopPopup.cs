@@ -1,93 +1,30 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// WhatSex shop popup: one cell per gem package and one bar per gold package, with the player's gem count.
+/// WhatSex shop popup: the event mora shop without its event item, with one cell per gem package
+/// and one bar per gold package, and the player's gem count.
 /// </summary>
-public class WhatSexShopPopup : PopupPageContainer
+public class WhatSexShopPopup : EventMoraShopPopup
 {
-	public List<object> gemPackages;
-	public List<object> goldPackages;
-
-	public UILabel gemQtyLabel;
-	public UILabel packageTitle;
-
-	public GameObject shopItemCell;
-	public GameObject packageBar;
-
-	public UIGrid shopPoolGrid;
-	public UIGrid packageGrid;
-	public UISprite packageBG;
-
-	public UITable table;
-	public UIPanel packageViewPanel;
-	public UIScrollView scrollView;
-	private List<GameObject> shopPool = new List<GameObject>();
-	private List<GameObject> packagePool = new List<GameObject>();
-
 	protected override void Start()
 	{
-		base.Start();
+		StartPopup();
 		TitleLabel.text = Localization.Get("shop");
 		packageTitle.text = Localization.Get("EventPackageShop");
 		this.SetPlayerInfoLabel();
 		// OnClose removes this handler.
 		MainGameController.RunningGame.playerInfo.OnUpdateInfo += SetPlayerInfoLabel;
-
 		// The caller fills gemPackages and goldPackages before Start runs.
-		this.shopItemCell = Resources.Load("Prefabs/Event/EventShopCell") as GameObject;
-		foreach (object setting in gemPackages) {
-			GameObject go = Instantiate(this.shopItemCell, this.shopPoolGrid.transform) as GameObject;
-			this.UpdateShopCell(go, setting);
-			shopPoolGrid.Reposition();
-			shopPool.Add(go);
-		}
-
-		this.packageBar = Resources.Load("Prefabs/Event/EventPackageBar") as GameObject;
-		foreach (object setting in goldPackages) {
-			GameObject go = Instantiate(this.packageBar, this.packageGrid.transform) as GameObject;
-			this.UpdatePackageBar(go, setting);
-			packageGrid.Reposition();
-			packagePool.Add(go);
-		}
-
-		// Each bar is 120 high plus a 40 margin.
-		packageBG.height = packagePool.Count * 120 + 40;
-
-		table.Reposition();
-		scrollView.ResetPosition();
+		BuildPackages();
 	}
 
-	public override void OnClose()
-	{
-		base.OnClose();
-		MainGameController.RunningGame.playerInfo.OnUpdateInfo -= SetPlayerInfoLabel;
-	}
-
-	public void SetPlayerInfoLabel()
+	public override void SetPlayerInfoLabel()
 	{
 		this.gemQtyLabel.text = MainGameController.RunningGame.playerInfo.GemsAmount.ToString();
 	}
 
-	private void UpdateShopCell(GameObject go, object data)
-	{
-		go.GetComponent<EventShopItemCell>().SetData((MallPackageSetting)data, AfterPurchase);
-	}
-
-	private void UpdatePackageBar(GameObject go, object data)
-	{
-		go.GetComponent<EventPackageBar>().SetData((MallPackageSetting)data, AfterPurchase, this.packageViewPanel);
-	}
-
-	#region Buttons
-
-	public void OnAddGemButtonClick()
-	{
-		NavBar.Instance.navTopBar.OnClick_BuyGems();
-	}
-
 	/// <summary>Rebinds the existing cells by index to the refreshed package lists.</summary>
-	public void AfterPurchase()
+	public override void AfterPurchase()
 	{
 		gemPackages = WhatSexManager.GetGemPackage();
 		goldPackages = WhatSexManager.GetNutakuGoldPackage();
@@ -99,5 +36,4 @@ public class WhatSexShopPopup : PopupPageContainer
 			this.UpdatePackageBar(this.packagePool[i], goldPackages[i]);
 		}
 	}
-	#endregion
 }
