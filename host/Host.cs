@@ -21,7 +21,7 @@ public static class Host
 	public static void Main()
 	{
 		Start();
-		Console.WriteLine("ready: click NAME | type NAME TEXT | wait SECONDS | show | quit");
+		Console.WriteLine("ready: click NAME | call NAME METHOD [SENDER] | type NAME TEXT | wait SECONDS | show | quit");
 		string line;
 		while (!Quitting && (line = Console.ReadLine()) != null)
 		{
@@ -57,6 +57,11 @@ public static class Host
 			case "click":
 				output = Click(arg);
 				break;
+			case "call":
+				string[] call = arg.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+				if (call.Length < 2) return "call needs OBJECT METHOD [SENDER]\n";
+				output = Call(call[0], call[1], call.Length > 2 ? call[2] : null);
+				break;
 			case "type":
 				string[] nameText = arg.Split(new[] { ' ' }, 2);
 				output = Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
@@ -87,6 +92,37 @@ public static class Host
 		UICamera.currentTouch = new UICamera.MouseOrTouch { current = go, pressed = go, last = go };
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		return "";
+	}
+
+	/// <summary>
+	/// What a button that a scene wires does: calls that public method of a component on the active
+	/// object; a GameObject parameter gets the sender (the named object, else the object itself), a
+	/// component parameter the sender's component of that type.
+	/// </summary>
+	public static string Call(string name, string method, string senderName)
+	{
+		GameObject go = GameObject.Find(name);
+		if (go == null) return "no active object " + name + "\n";
+		GameObject sender = senderName == null ? go : GameObject.Find(senderName);
+		if (sender == null) return "no active object " + senderName + "\n";
+		foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
+		{
+			System.Reflection.MethodInfo m = component.GetType().GetMethods()
+				.FirstOrDefault(info => info.Name == method && info.GetParameters().All(p => typeof(GameObject) == p.ParameterType || typeof(Component).IsAssignableFrom(p.ParameterType)));
+			if (m == null) continue;
+			object[] args = m.GetParameters()
+				.Select(p => p.ParameterType == typeof(GameObject) ? (object)sender : sender.GetComponent(p.ParameterType)).ToArray();
+			try
+			{
+				if (m.Invoke(component, args) is System.Collections.IEnumerator routine) component.StartCoroutine(routine);
+			}
+			catch (System.Reflection.TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException ?? e);
+			}
+			return "";
+		}
+		return "no public method " + method + " on " + name + "\n";
 	}
 
 	public static string Type(string name, string text)

@@ -7,13 +7,44 @@ using UnityEngine.SceneManagement;
 /// the flow needs. Fields a scene file would fill are left to the engine stand-in, which gives
 /// them blank children.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
+	// Each area of the game registers the prefabs its jobs load by path (once), and fills the
+	// main menu's page fields with the controllers its pages carry (each time the scene opens), in
+	// its own file (Scenes.<Area>.cs).
+	static partial void HostPrefabs();
+	static partial void StoryPrefabs();
+	static partial void TutorialPrefabs();
+	static partial void PetsPrefabs();
+	static partial void ShopPrefabs();
+	static partial void SocialPrefabs();
+	static partial void GuildPrefabs();
+	static partial void PvpPrefabs();
+	static partial void ExplorePrefabs();
+	static partial void HostPages(MainSceneController main);
+	static partial void StoryPages(MainSceneController main);
+	static partial void TutorialPages(MainSceneController main);
+	static partial void PetsPages(MainSceneController main);
+	static partial void ShopPages(MainSceneController main);
+	static partial void SocialPages(MainSceneController main);
+	static partial void GuildPages(MainSceneController main);
+	static partial void PvpPages(MainSceneController main);
+	static partial void ExplorePages(MainSceneController main);
+
 	public static void Register()
 	{
 		Prefab<FullScreenLoading>("Prefabs/Pages UI/NowLoadingPanel");
 		Prefab<SceneLoading>("Prefabs/Pages UI/Scene Loading");
 		Prefab<UIPanel>("Prefabs/Pages UI/Navigation/PagesManager");
+		HostPrefabs();
+		StoryPrefabs();
+		TutorialPrefabs();
+		PetsPrefabs();
+		ShopPrefabs();
+		SocialPrefabs();
+		GuildPrefabs();
+		PvpPrefabs();
+		ExplorePrefabs();
 
 		SceneTable.Clear();
 		SceneTable.Add("Splash", Splash);                   // 0: SplashScreenHelper loads build index 1
@@ -86,6 +117,15 @@ public static class Scenes
 		Add<NavBar>(camera, "NavBar");
 		MainSceneController main = Add<MainSceneController>(camera, "MainSceneController");
 		main.pageMain.AddComponent<MainPageController>().IsRootPage = true;  // the main page, opened by the scene's Start
+		HostPages(main);
+		StoryPages(main);
+		TutorialPages(main);
+		PetsPages(main);
+		ShopPages(main);
+		SocialPages(main);
+		GuildPages(main);
+		PvpPages(main);
+		ExplorePages(main);
 	}
 
 	// A battle: the game system is found by name ("GameSystem").

@@ -24,8 +24,16 @@ public class HostFixture : IDisposable
 		Main = WaitFor("scene MainGameScene", 30f);
 	}
 
+	// Each job's test starts from the main page: the game's own way back to it (init_game, then the
+	// main scene anew), as after a battle.
+	public string MainPage()
+	{
+		MainGameController.initMainGameScene(true);
+		return WaitFor("label playerName:", 30f);
+	}
+
 	// Waits in game time, half a second at a time, until the shown screen holds the text.
-	static string WaitFor(string text, float seconds)
+	public static string WaitFor(string text, float seconds)
 	{
 		string screen = Host.Show();
 		for (float waited = 0f; !screen.Contains(text) && waited < seconds; waited += 0.5f)
