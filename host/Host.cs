@@ -97,7 +97,7 @@ public static class Host
 	/// <summary>
 	/// What a button that a scene wires does: calls that public method of a component on the active
 	/// object; a GameObject parameter gets the sender (the named object, else the object itself), a
-	/// component parameter the sender's component of that type.
+	/// component parameter the sender's component of that type, an optional parameter its default.
 	/// </summary>
 	public static string Call(string name, string method, string senderName)
 	{
@@ -108,10 +108,10 @@ public static class Host
 		foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
 		{
 			System.Reflection.MethodInfo m = component.GetType().GetMethods()
-				.FirstOrDefault(info => info.Name == method && info.GetParameters().All(p => typeof(GameObject) == p.ParameterType || typeof(Component).IsAssignableFrom(p.ParameterType)));
+				.FirstOrDefault(info => info.Name == method && info.GetParameters().All(p => p.IsOptional || typeof(GameObject) == p.ParameterType || typeof(Component).IsAssignableFrom(p.ParameterType)));
 			if (m == null) continue;
 			object[] args = m.GetParameters()
-				.Select(p => p.ParameterType == typeof(GameObject) ? (object)sender : sender.GetComponent(p.ParameterType)).ToArray();
+				.Select(p => p.IsOptional ? p.DefaultValue : p.ParameterType == typeof(GameObject) ? (object)sender : sender.GetComponent(p.ParameterType)).ToArray();
 			try
 			{
 				if (m.Invoke(component, args) is System.Collections.IEnumerator routine) component.StartCoroutine(routine);

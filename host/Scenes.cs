@@ -63,7 +63,17 @@ public static partial class Scenes
 	// (Resources keeps the loaded prefab).
 	static void Prefab<T>(string path) where T : Component
 	{
-		((GameObject)Resources.Load(path)).AddComponent<T>();
+		var prefab = (GameObject)Resources.Load(path);
+		if (typeof(PageControllerBase).IsAssignableFrom(typeof(T))) prefab.AddComponent<UIPanel>();
+		prefab.AddComponent<T>();
+	}
+
+	// A page (scene object or prefab) carries its UIPanel beside its controller, as PageControllerBase.Awake
+	// and PagesManager read it.
+	static T Page<T>(GameObject page) where T : PageControllerBase
+	{
+		page.AddComponent<UIPanel>();
+		return page.AddComponent<T>();
 	}
 
 	// "UI Root" (UIRoot and its panel) with its "Camera", under which the game puts its pages.
@@ -116,7 +126,7 @@ public static partial class Scenes
 		Transform camera = UIRoot();
 		Add<NavBar>(camera, "NavBar");
 		MainSceneController main = Add<MainSceneController>(camera, "MainSceneController");
-		main.pageMain.AddComponent<MainPageController>().IsRootPage = true;  // the main page, opened by the scene's Start
+		Page<MainPageController>(main.pageMain).IsRootPage = true;  // the main page, opened by the scene's Start
 		HostPages(main);
 		StoryPages(main);
 		TutorialPages(main);

@@ -68,12 +68,13 @@ namespace UnityEngine
 			return go;
 		}
 
-		// A game class that keeps its own static instance stands for one scene object: reuse a live one
-		// (LandingPopup.login must be the scene's LoginManager, whose state the popup reads and sets).
+		// A game class that keeps its own static instance (field or property) stands for one scene object:
+		// reuse a live one (LandingPopup.login must be the scene's LoginManager, whose state the popup
+		// reads and sets; a page's pageManager is the running game's PagesManager).
 		static Component Singleton(Type ft)
 		{
-			bool keepsInstance = ft.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy)
-				.Any(sf => sf.FieldType == ft);
+			const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+			bool keepsInstance = ft.GetFields(statics).Any(sf => sf.FieldType == ft) || ft.GetProperties(statics).Any(sp => sp.PropertyType == ft);
 			if (!keepsInstance) return null;
 			foreach (GameObject go in GameObject.all)
 				if (!go.destroyed && !go.IsAsset && go.GetComponent(ft) is Component found) return found;

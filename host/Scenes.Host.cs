@@ -1,0 +1,43 @@
+using UnityEngine;
+
+// The host's part of the scene table: the bottom bar's pages (team, summon, shop, bag, guild,
+// friends) and the alert templates.
+public static partial class Scenes
+{
+	static partial void HostPrefabs()
+	{
+		Prefab<ItemBackpackPage>("Prefabs/PageControllers/PetTablePage/ItemBackpackPanel");  // the bag (MainPageController.OnClick_ItemBackpack)
+	}
+
+	// The bottom bar's pages wait in the scene's page store (inactive) until the bar opens them.
+	static partial void HostPages(MainSceneController main)
+	{
+		main.pageStore.gameObject.SetActive(false);
+		foreach (GameObject page in new[] { main.pageTeam, main.pageSummon, main.pageShop, main.pageFriend })
+			page.transform.SetParent(main.pageStore, false);
+		Buttons(Page<CharacterMenuControllerPage>(main.pageTeam), "_teamBtn", "_godButton", "_summonedPet", "_nonSummonedPet", "_spiritShop");
+		Page<SummonPageController>(main.pageSummon);
+		Page<ShopController>(main.pageShop);
+		FriendPagePanel friends = Page<FriendPagePanel>(main.pageFriend);
+		Buttons(friends, "FdListBtnObj", "SearchFdBtnObj", "FdRequestBtnObj");
+		Child<UIScrollModule>(friends, "_fdListPanelObj").gameObject.AddComponent<FdListPanel>();
+		Child<UIScrollModule>(friends, "_searchFdPanelObj").gameObject.AddComponent<SearchFdPanel>();
+		Child<UIScrollModule>(friends, "_fdRequestPanelObj").gameObject.AddComponent<FdReuestPanel>();
+		Page<GuildPageCotorller>(main.prefabGuild);
+		Page<CreateGuildPanel>(main.prefabCreateGuild);
+		// The scene leaves the guild pages empty: the first visit makes them from their prefabs.
+		main.pageGuild = main.pageCreateGuild = null;
+	}
+
+	// The page's buttons (blank children named after its fields) carry the UIButton the page reads.
+	static void Buttons(Component page, params string[] names)
+	{
+		foreach (string name in names) page.transform.Find(name).gameObject.AddComponent<UIButton>();
+	}
+
+	// A blank child (named after the page's field) carries the controller the page reads from it.
+	static T Child<T>(Component page, string name) where T : Component
+	{
+		return page.transform.Find(name).gameObject.AddComponent<T>();
+	}
+}
