@@ -7,6 +7,42 @@ public static partial class Scenes
 	static partial void HostPrefabs()
 	{
 		Prefab<ItemBackpackPage>("Prefabs/PageControllers/PetTablePage/ItemBackpackPanel");  // the bag (MainPageController.OnClick_ItemBackpack)
+
+		// The alerts (UIAlert, and EpisodeAlert in battle): the shared panel with its dimming sprite,
+		// whose collider the open alert enables; each dialog template a sprite with a collider that
+		// blocks touches behind it; each button template a button with its label.
+		foreach (string kind in new[] { "UIAlert", "EpisodeAlert" })
+		{
+			GameObject panel = Template<UIPanel>(kind + "-Panel");
+			var dim = new GameObject("blackBG");
+			dim.transform.SetParent(panel.transform, false);
+			dim.AddComponent<UISprite>();
+			dim.AddComponent<BoxCollider>();
+			foreach (string dialog in new[] { kind == "UIAlert" ? kind : "Prefabs/Pages UI/Epsiode/EpisodeAlert", kind + "-Confirm-Template", kind + "-ScrollView-Template", kind + "-Unlock-Template" })
+			{
+				GameObject template = Template<UISprite>(dialog);
+				template.AddComponent<BoxCollider>();
+				var alert = template.GetComponent<EpisodeAlert>() ?? (EpisodeAlert)template.AddComponent(kind == "UIAlert" ? typeof(UIAlert) : typeof(EpisodeAlert));
+				// The dialog's buttons are added from the button templates, which the code then keeps.
+				Object.DestroyImmediate(alert.buttonConfirm.gameObject);
+				Object.DestroyImmediate(alert.buttonCancel.gameObject);
+			}
+			foreach (string button in new[] { "Confirm", "Cancel", "VIP" })
+			{
+				GameObject template = Template<UIButton>(kind + "-Button-" + button);
+				var label = new GameObject("Label");
+				label.transform.SetParent(template.transform, false);
+				label.AddComponent<UILabel>();
+				label.AddComponent<UILocalize>().key = button.ToLower();
+			}
+		}
+	}
+
+	static GameObject Template<T>(string path) where T : Component
+	{
+		var prefab = (GameObject)Resources.Load(path);
+		prefab.AddComponent<T>();
+		return prefab;
 	}
 
 	// The bottom bar's pages wait in the scene's page store (inactive) until the bar opens them.
