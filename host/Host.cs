@@ -29,6 +29,7 @@ public static class Host
 			if (output.Length > 0) Console.Write(output);
 		}
 		GameServerStandIn.Stop();
+		SocketServerStandIn.Stop();
 	}
 
 	/// <summary>Starts the server, points the game at it, gives the scene table and opens scene 0.</summary>
@@ -36,6 +37,7 @@ public static class Host
 	{
 		string data = Path.Combine(AppContext.BaseDirectory, "GameServer", "data");
 		string url = GameServerStandIn.Start(data, 0);
+		SocketServerStandIn.Start(data, 0);
 		// Before any game type is touched: APIPath reads it once.
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
 		Application.quitting += () => Quitting = true;

@@ -34,7 +34,8 @@ public static class GameServerStandIn
 
 	// Starts the server on 127.0.0.1 at the port (0 takes a free one) and returns its base URL,
 	// e.g. "http://127.0.0.1:8080/". A path is answered by dataFolder/<path>.json (or .txt, sent as
-	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port and "{NOW}" by the UTC time of
+	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
+	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time); else 404.
 	public static string Start(string dataFolder, int port)
 	{
@@ -135,7 +136,7 @@ public static class GameServerStandIn
 			response.StatusCode = 200;
 			response.ContentType = file.EndsWith(".json") ? "application/json; charset=utf-8" : "text/plain; charset=utf-8";
 			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-			bytes = Encoding.UTF8.GetBytes(File.ReadAllText(file).Replace("{HOST}", host).Replace("{NOW}", now));
+			bytes = Encoding.UTF8.GetBytes(File.ReadAllText(file).Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now));
 		}
 		else
 		{

@@ -82,7 +82,8 @@ namespace UnityEngine
 			if (value is Array array)
 			{
 				var copy = (Array)array.Clone();
-				for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(copy.GetValue(i), map, depth), i);
+				// Unity serializes no multi-dimensional array: such a copy keeps the same elements.
+				for (int i = 0; i < copy.Length && array.Rank == 1; i++) copy.SetValue(CopyValue(copy.GetValue(i), map, depth), i);
 				return copy;
 			}
 			if (value is IList list && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>))

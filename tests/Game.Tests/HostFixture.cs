@@ -47,6 +47,7 @@ public class HostFixture : IDisposable
 	public void Dispose()
 	{
 		GameServerStandIn.Stop();
+		SocketServerStandIn.Stop();
 	}
 }
 

@@ -1,0 +1,52 @@
+using System.Reflection;
+using UnityEngine;
+
+// Chat, guild, guild raid and co-op: the pages their jobs open and the prefabs those pages load.
+public static partial class Scenes
+{
+	static partial void GuildPrefabs()
+	{
+		// The chat page: its rooms' bubbles, the composer's template panel, input collider.
+		ChatGroupPage chat = Page("Prefabs/Chat/ChatGroupPage").GetComponent<ChatGroupPage>();
+		SetField(chat.chatRoom, "chatBubblePrefab", Loaded("Prefabs/Chat/ChatBubble_Room"));
+		UIWidget templates = (UIWidget)GetField(chat.messageControl, "chatTemplateContainer");
+		ChatTemplateDisplayController display = templates.gameObject.AddComponent<ChatTemplateDisplayController>();
+		((Component)GetField(display, "msgScrollGrid")).gameObject.AddComponent<UIGrid>();
+		((Component)GetField(chat.messageControl, "inputField")).gameObject.AddComponent<BoxCollider>();
+		// The chat page's composer is not in a co-op battle.
+		Object.DestroyImmediate(chat.messageControl.coopgame.gameObject);
+		chat.messageControl.coopgame = null;
+	}
+
+	static partial void GuildPages(MainSceneController main)
+	{
+		NavBar.Instance.chatGroupPrefab = Loaded("Prefabs/Chat/ChatGroupPage");
+		// Pages pushed over the main page take its panel's sorting order, and the freeze layer between them its own.
+		NGUITools.AddMissingComponent<UIPanel>(main.pageMain);
+		NGUITools.AddMissingComponent<UIPanel>(MainGameController.RunningGame.pageManager.freezeLayer);
+	}
+
+	// A page's prefab: its root carries the page's panel.
+	static GameObject Page(string path)
+	{
+		GameObject page = Loaded(path);
+		NGUITools.AddMissingComponent<UIPanel>(page);
+		return page;
+	}
+
+	static GameObject Loaded(string path)
+	{
+		return (GameObject)Resources.Load(path);
+	}
+
+	static object GetField(object target, string name)
+	{
+		return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+	}
+
+	// A serialized field that a prefab would fill.
+	static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+	}
+}
