@@ -21,6 +21,14 @@ public static partial class Scenes
 	static partial void GuildPages(MainSceneController main)
 	{
 		NavBar.Instance.chatGroupPrefab = Loaded("Prefabs/Chat/ChatGroupPage");
+		// The no-guild page (the host gives its controller): its join list with guild cells, and the create form.
+		// The guild pages' prefabs wait out of sight, in the inactive page store.
+		main.prefabCreateGuild.transform.SetParent(main.pageStore, false);
+		main.prefabGuild.transform.SetParent(main.pageStore, false);
+		CreateGuildPanel noGuild = main.prefabCreateGuild.GetComponent<CreateGuildPanel>();
+		JoinGuildPage join = ((Component)GetField(noGuild, "_joinGuildPage")).gameObject.AddComponent<JoinGuildPage>();
+		SetField(join, "_guildCellPerfab", Loaded("Prefabs/Pages UI/Guild/GuildCell"));
+		((Component)GetField(noGuild, "_createGuildPage")).gameObject.AddComponent<CreateGuildPage>();
 		// Pages pushed over the main page take its panel's sorting order, and the freeze layer between them its own.
 		NGUITools.AddMissingComponent<UIPanel>(main.pageMain);
 		NGUITools.AddMissingComponent<UIPanel>(MainGameController.RunningGame.pageManager.freezeLayer);

@@ -23,7 +23,7 @@ namespace Game.Tests
 			Host.Run("call NavBar chatButtonClicked");
 			Assert.Contains("label title: global_chatroom", HostFixture.WaitFor("global_chatroom", 5f));
 			// The chat socket registers with the player's id.
-			HostFixture.WaitFor("never", 3f);
+			for (int i = 0; i < 40 && !ChatSocket.Instance.isRegistered; i++) Host.Run("wait 0.5");
 			lock (SocketServerStandIn.Events)
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "register" && e.Data.Contains("\"user_id\":\"10001\""));
 
