@@ -89,7 +89,7 @@ public static class Host
 	/// <summary>A click on the active object of that name or path, as NGUI's camera sends it.</summary>
 	public static string Click(string name)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		if (go == null) return "no active object " + name + "\n";
 		UICamera.currentTouch = new UICamera.MouseOrTouch { current = go, pressed = go, last = go };
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
@@ -103,9 +103,9 @@ public static class Host
 	/// </summary>
 	public static string Call(string name, string method, string senderName)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		if (go == null) return "no active object " + name + "\n";
-		GameObject sender = senderName == null ? go : GameObject.Find(senderName);
+		GameObject sender = senderName == null ? go : Find(senderName);
 		if (sender == null) return "no active object " + senderName + "\n";
 		foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
 		{
@@ -125,6 +125,18 @@ public static class Host
 			return "";
 		}
 		return "no public method " + method + " on " + name + "\n";
+	}
+
+	// NAME#N: the Nth active object of that name in the order show lists them (a list's cells share
+	// their prefab's name); else the active object of that name or path.
+	static GameObject Find(string name)
+	{
+		int hash = name.LastIndexOf('#');
+		if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int n)) return GameObject.Find(name);
+		string cell = name.Substring(0, hash);
+		return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+			.SelectMany(root => root.GetComponentsInChildren<Transform>()).Select(t => t.gameObject)
+			.Where(go => go.name == cell && go.activeInHierarchy).Skip(n - 1).FirstOrDefault();
 	}
 
 	public static string Type(string name, string text)

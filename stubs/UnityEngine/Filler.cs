@@ -73,6 +73,7 @@ namespace UnityEngine
 		// reads and sets; a page's pageManager is the running game's PagesManager).
 		static Component Singleton(Type ft)
 		{
+			if (IsStandIn(ft)) return null;  // a stand-in's static (UIButton.current) keeps no scene object
 			const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
 			bool keepsInstance = ft.GetFields(statics).Any(sf => sf.FieldType == ft) || ft.GetProperties(statics).Any(sp => sp.PropertyType == ft);
 			if (!keepsInstance) return null;

@@ -1,0 +1,48 @@
+using System.Linq;
+using Xunit;
+
+// Pets, gods, glyphs, items and spirit recycle, each from the main page as the player reaches it.
+[Collection("Host")]
+public class PetsTests
+{
+	readonly HostFixture host;
+
+	public PetsTests(HostFixture host)
+	{
+		this.host = host;
+	}
+
+	static GameServerStandIn.Request Sent(string path)
+	{
+		lock (GameServerStandIn.Requests)
+		{
+			return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
+		}
+	}
+
+	[Fact]
+	public void The_bag_lists_the_items_and_uses_five_chests_at_once()
+	{
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageBag");
+		string bag = HostFixture.WaitFor("label lb_QTY: 7", 5f);
+		// Items (AP potions 3, chests 7) and materials (crystals 12, god essence 5), from init_game.
+		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 7\nlabel lb_QTY: 12\nlabel lb_QTY: 5\n", bag);
+
+		// A chest opens the count popup; its larger button uses the limit (5 of the 7 held).
+		Host.Run("call ItemIcon(Clone)#2 iconClicked");
+		Assert.Contains("button useLimitButton", HostFixture.WaitFor("button useLimitButton", 3f));
+		Host.Run("call MultiItemUsePopup OnClick_ItemUse useLimitButton");
+		string opened = HostFixture.WaitFor("label CommonAmountLabel: 20", 5f);
+
+		var use = Sent("/api/user/use_item");
+		Assert.NotNull(use);
+		Assert.Equal("7001001", use.Parameters["itemID"]);
+		Assert.Equal("5", use.Parameters["amount"]);
+		// The answer's rewards (20 gems, 2 crystals) and the counts it leaves (2 chests, 14 crystals).
+		Assert.Contains("label CommonAmountLabel: 20", opened);
+		Assert.Contains("label CommonAmountLabel: 2\n", opened);
+		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 2\nlabel lb_QTY: 14\n", opened);
+	}
+}
