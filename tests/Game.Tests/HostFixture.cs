@@ -28,6 +28,9 @@ public class HostFixture : IDisposable
 	// main scene anew), as after a battle.
 	public string MainPage()
 	{
+		// The rule tests move the server's clock (the stand-in sends no server_time): back to now, or
+		// the scene sees a new day and asks to log in again.
+		GameTime.Instance.SetServerTime(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 		MainGameController.initMainGameScene(true);
 		return WaitFor("label playerName:", 30f);
 	}
