@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// The "now loading" overlay. The half loading blocks touches and shows the loading icon after a
-/// delay; it is counted, so it stays up until every show has been matched by a hide (or a forced
-/// hide). The full loading covers the whole screen.
+/// delay; a hide takes it away, whatever the number of shows before it (the callers show it more
+/// often than they hide it), unless a show comes again before the hide's delay. The full loading
+/// covers the whole screen.
 /// </summary>
 public class FullScreenLoading : MonoBehaviour
 {
@@ -54,15 +55,12 @@ public class FullScreenLoading : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Matches one show; the overlay goes after delay seconds once no show is left.
+	/// The overlay goes after delay seconds.
 	/// </summary>
 	public void hiddenHalfLoading(float delay)
 	{
-		if (_halfCount > 0)
-		{
-			_halfCount--;
-		}
-		if (_halfCount == 0 && gameObject.activeInHierarchy)
+		_halfCount = 0;
+		if (gameObject.activeInHierarchy)
 		{
 			Invoke("HideHalf", delay);
 		}
