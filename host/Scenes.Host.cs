@@ -45,15 +45,19 @@ public static partial class Scenes
 		return prefab;
 	}
 
-	// The bottom bar's pages wait in the scene's page store (inactive) until the bar opens them.
+	// The bottom bar's pages wait in the scene's page store until the bar opens them.
 	static partial void HostPages(MainSceneController main)
 	{
-		main.pageStore.gameObject.SetActive(false);
+		// The main page's newbie quest page is a prefab (OnClick_NewbieEventBtn copies it).
+		MainPageController mainPage = main.pageMain.GetComponent<MainPageController>();
+		Object.DestroyImmediate(mainPage.newbieQuestPage.gameObject);
+		mainPage.newbieQuestPage = Page<SevenDayMissionPage>((GameObject)Resources.Load("Prefabs/PageControllers/MainPage/NewbieQuestPage"));
 		foreach (GameObject page in new[] { main.pageTeam, main.pageSummon, main.pageShop, main.pageFriend })
 			page.transform.SetParent(main.pageStore, false);
 		Buttons(Page<CharacterMenuControllerPage>(main.pageTeam), "_teamBtn", "_godButton", "_summonedPet", "_nonSummonedPet", "_spiritShop");
 		Page<SummonPageController>(main.pageSummon);
-		Page<ShopController>(main.pageShop);
+		// The shop's package popup shows only when the shop shows a package.
+		Page<ShopController>(main.pageShop).packagePopup.gameObject.SetActive(false);
 		FriendPagePanel friends = Page<FriendPagePanel>(main.pageFriend);
 		Buttons(friends, "FdListBtnObj", "SearchFdBtnObj", "FdRequestBtnObj");
 		Child<UIScrollModule>(friends, "_fdListPanelObj").gameObject.AddComponent<FdListPanel>();

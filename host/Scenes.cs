@@ -126,6 +126,9 @@ public static partial class Scenes
 		Transform camera = UIRoot();
 		Add<NavBar>(camera, "NavBar");
 		MainSceneController main = Add<MainSceneController>(camera, "MainSceneController");
+		// The pages wait in the scene's page store (inactive) until the scene opens them.
+		main.pageStore.gameObject.SetActive(false);
+		main.pageMain.transform.SetParent(main.pageStore, false);
 		Page<MainPageController>(main.pageMain).IsRootPage = true;  // the main page, opened by the scene's Start
 		HostPages(main);
 		StoryPages(main);

@@ -53,7 +53,8 @@ namespace UnityEngine
 			}
 			foreach (Transform child in src.transform.children)
 			{
-				if (child.destroyed) continue;
+				// A prefab that a field holds stays the one asset: the copy's field keeps pointing at it.
+				if (child.destroyed || child.gameObject.asset) continue;
 				GameObject nchild = CopyTree(child.gameObject, map);
 				nchild.transform.SetParent(go.transform, false);
 			}

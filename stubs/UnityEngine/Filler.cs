@@ -3,11 +3,13 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
 	// Scenes and prefabs are absent here: a game component's serialized GameObject and Component
-	// fields get a blank child carrying that type (a chain of game components stops after MaxDepth);
+	// fields get a blank child carrying that type, an asset where the field holds a prefab (a chain
+	// of game components stops after MaxDepth);
 	// serialized strings, lists, arrays and [Serializable] classes (UnityEvent among them) get empty
 	// values, as Unity's deserialization leaves them.
 	internal static class Filler
@@ -56,14 +58,18 @@ namespace UnityEngine
 			if (ft == typeof(GameObject)) return Child(c, name);
 			if (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters) return null;
 			if (ft == typeof(Transform)) return Child(c, name).transform;
-			Component single = Singleton(ft);
+			Component single = PrefabName.IsMatch(name) ? null : Singleton(ft);
 			if (single != null) return single;
 			return Lifecycle.Add(Child(c, name), ft, depth + 1);
 		}
 
+		// A field named as a prefab (prefabX, xPrefab, xPref, xPrefb, xPerfab) holds an asset: its
+		// child is never active and its scripts run only in the copies Instantiate makes.
+		static readonly Regex PrefabName = new Regex("p(re|er)f(a|e)?b|pref$", RegexOptions.IgnoreCase);
+
 		static GameObject Child(Component c, string name)
 		{
-			var go = new GameObject(name);
+			var go = new GameObject(name) { asset = PrefabName.IsMatch(name) };
 			go.transform.SetParent(c.transform, false);
 			return go;
 		}

@@ -45,7 +45,7 @@ namespace UnityEngine
 			{
 				Transform t = ownTransform;
 				for (; t.parent != null; t = t.parent)
-					if (!t.gameObject.selfActive) return false;
+					if (!t.gameObject.selfActive || t.gameObject.asset) return false;
 				return t.gameObject.selfActive && !t.gameObject.asset && !destroyed;
 			}
 		}
@@ -61,8 +61,16 @@ namespace UnityEngine
 			else Lifecycle.Deactivate(this);
 		}
 
-		// A prefab loaded as an asset: never active, its copies are.
-		internal bool IsAsset { get { return ownTransform.root.gameObject.asset; } }
+		// A prefab (loaded, or held by a field under a scene object) or a part of one: never active, its copies are.
+		internal bool IsAsset
+		{
+			get
+			{
+				for (Transform t = ownTransform; t != null; t = t.parent)
+					if (t.gameObject.asset) return true;
+				return false;
+			}
+		}
 
 		internal void SetActiveSilently(bool value) { selfActive = value; }
 
