@@ -506,6 +506,7 @@ public class MainGameController {
             _isInitingMainGameScene = false;
 
             RunningGame.dict_blockSysGuide = GameSystemBlocker.checkSystemIsBlock(playerInfo);
+            GetUserCompanionList();
             if (_changeSceneAfterAPI)
             {
                 MainGameController.NextMenuScene();

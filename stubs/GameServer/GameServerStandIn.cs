@@ -36,7 +36,8 @@ public static class GameServerStandIn
 	// e.g. "http://127.0.0.1:8080/". A path is answered by dataFolder/<path>.json (or .txt, sent as
 	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
 	// server stand-in's host and "{NOW}" by the UTC time of
-	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time); else 404.
+	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
+	// by that time in Unix seconds (a quest's end); else 404.
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
@@ -136,7 +137,9 @@ public static class GameServerStandIn
 			response.StatusCode = 200;
 			response.ContentType = file.EndsWith(".json") ? "application/json; charset=utf-8" : "text/plain; charset=utf-8";
 			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-			bytes = Encoding.UTF8.GetBytes(File.ReadAllText(file).Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now));
+			long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{UNIX([+-]\d+)?\}", m => (unix + (m.Groups[1].Success ? long.Parse(m.Groups[1].Value) : 0)).ToString());
+			bytes = Encoding.UTF8.GetBytes(text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now));
 		}
 		else
 		{

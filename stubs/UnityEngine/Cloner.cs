@@ -70,10 +70,17 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(Flags))
 				{
 					if (f.IsStatic || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (!standIn && !Filler.IsSerialized(f)) continue;
+					if (!standIn && (!Filler.IsSerialized(f) || !Serializable(f.FieldType))) continue;
 					f.SetValue(to, CopyValue(f.GetValue(from), map));
 				}
 			}
+		}
+
+		// Unity serializes a class-typed field only when the class is [Serializable] (or an asset,
+		// text, array or list); any other object (a UniRx Subject...) stays the copy's own new one.
+		static bool Serializable(Type t)
+		{
+			return !t.IsClass || t == typeof(string) || t.IsArray || typeof(Object).IsAssignableFrom(t) || typeof(IList).IsAssignableFrom(t) || t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		static object CopyValue(object value, Dictionary<Object, Object> map, int depth = 0)

@@ -1,0 +1,62 @@
+using UnityEngine;
+
+// Expedition and explore quests, companion training, the album and stories: the prefabs their
+// pages load, with the children the scenes would give them.
+public static partial class Scenes
+{
+	static partial void ExplorePrefabs()
+	{
+		// The album: a characters tab and a monsters tab, a pool of album boxes.
+		GameObject album = Page<AlbumPage>("Prefabs/Pages UI/Album/AlbumPage");
+		AlbumPage albumPage = album.GetComponent<AlbumPage>();
+		albumPage.buttonBar.TabBtns = new[] { Add<TabButton>(albumPage.buttonBar.transform, "charactersTab"), Add<TabButton>(albumPage.buttonBar.transform, "monstersTab") };
+		albumPage.scrollModule._elePrefab = Cell<AlbumBox>("Prefabs/Pages UI/Album/AlbumBox");
+		albumPage.scrollView.gameObject.AddComponent<UIPanel>();
+
+		// Companion training: the list of owned companions (a cell with its name label), a
+		// companion's training room, and the episode gallery's six episode buttons.
+		trainingPrefab = Page<TrainingMainPage>("Prefabs/Pages UI/Companion/TrainingMainPage");
+		TrainingMainPage training = trainingPrefab.GetComponent<TrainingMainPage>();
+		training.companionCellPrefab = (GameObject)Resources.Load("Prefabs/Pages UI/Companion/CompanionCell");
+		Add<UILabel>(training.companionCellPrefab.transform, "name");
+		Page<CompanionTrainingPage>("Prefabs/Pages UI/Companion/TrainRoomPage").GetComponent<CompanionTrainingPage>().heartEffect.AddComponent<MeshRenderer>();
+		episodePrefab = Page<EpisodeMainPage>("Prefabs/Pages UI/Companion/EpisodeGalleryPage");
+		EpisodeMainPage episodes = episodePrefab.GetComponent<EpisodeMainPage>();
+		episodes.episodeButtons = new CompanionEpisodeButton[6];
+		for (int i = 0; i < 6; i++)
+		{
+			episodes.episodeButtons[i] = Add<CompanionEpisodeButton>(episodePrefab.transform, "episode" + (i / 3 + 1) + "_" + (i % 3 + 1));
+			episodes.episodeButtons[i].gameObject.AddComponent<UIButton>();
+		}
+	}
+
+	static partial void ExplorePages(MainSceneController main)
+	{
+		// The pages this area opens are pushed over the main page, which the page manager reads
+		// as a panel.
+		if (main.pageMain.GetComponent<UIPanel>() == null) main.pageMain.AddComponent<UIPanel>();
+		MainPageController page = main.pageMain.GetComponent<MainPageController>();
+		page.bossTrainingPrefab = trainingPrefab;
+		page.episodeGalleryPrefab = episodePrefab;
+	}
+
+	static GameObject trainingPrefab, episodePrefab;
+
+	// A page prefab: its controller on a panel.
+	static GameObject Page<T>(string path) where T : Component
+	{
+		GameObject page = (GameObject)Resources.Load(path);
+		if (page.GetComponent<UIPanel>() == null) page.AddComponent<UIPanel>();
+		if (page.GetComponent<T>() == null) page.AddComponent<T>();
+		return page;
+	}
+
+	// A list cell's prefab: its component and texture.
+	static GameObject Cell<T>(string path) where T : Component
+	{
+		GameObject cell = (GameObject)Resources.Load(path);
+		if (cell.GetComponent<T>() == null) cell.AddComponent<T>();
+		cell.AddComponent<UITexture>();
+		return cell;
+	}
+}

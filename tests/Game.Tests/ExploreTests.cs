@@ -1,0 +1,56 @@
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Expedition and explore quests, companion training, the album and stories, through the host
+	// from the main page.
+	[Collection("Host")]
+	public class ExploreTests
+	{
+		readonly HostFixture host;
+
+		public ExploreTests(HostFixture host)
+		{
+			this.host = host;
+		}
+
+		// The main page anew (its scene loads after the game's init call answers).
+		void MainPage()
+		{
+			host.MainPage();
+			Host.Run("wait 3");
+		}
+
+		static GameServerStandIn.Request Sent(string path)
+		{
+			lock (GameServerStandIn.Requests)
+				return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
+		}
+
+		[Fact]
+		public void Companion_training_spends_one_item_and_shows_the_level_the_server_answers()
+		{
+			MainPage();
+			Host.Run("call pageMain SwitchBossTrainingViewPage");
+			string list = HostFixture.WaitFor("button Companion_101", 5f);
+			Assert.True(list.Contains("label name: Luna"), list);
+
+			Host.Run("click Companion_101");
+			string room = HostFixture.WaitFor("label loyaltyExp:", 5f);
+			Assert.True(room.Contains("label loyaltyLevel: LV1\nlabel loyaltyExp: 45/50\nlabel skillPoint: 2\nlabel trainingPoint: 5/10"), room);
+			Assert.Contains("label quantityLabel: 3", room);
+
+			Host.Run("call itemPrefab(Clone) OnPress");
+			Host.Run("call itemPrefab(Clone) OnRelease");
+			string trained = HostFixture.WaitFor("label loyaltyLevel: LV2", 5f);
+
+			Assert.Contains("label loyaltyLevel: LV2\nlabel loyaltyExp: 5/100\nlabel skillPoint: 2\nlabel trainingPoint: 4/10", trained);
+			Assert.Contains("label quantityLabel: 2", trained);
+			Assert.Contains("loyaltyGain + 10", trained);
+			GameServerStandIn.Request train = Sent("/api/companion/train_companion");
+			Assert.NotNull(train);
+			Assert.Equal(("101", "1", "801", "0", "1"), (train.Parameters["c_id"], train.Parameters["t_id"], train.Parameters["item_id"], train.Parameters["item_cost"], train.Parameters["count"]));
+		}
+	}
+}
