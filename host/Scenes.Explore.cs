@@ -32,9 +32,6 @@ public static partial class Scenes
 
 	static partial void ExplorePages(MainSceneController main)
 	{
-		// The pages this area opens are pushed over the main page, which the page manager reads
-		// as a panel.
-		if (main.pageMain.GetComponent<UIPanel>() == null) main.pageMain.AddComponent<UIPanel>();
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		page.bossTrainingPrefab = trainingPrefab;
 		page.episodeGalleryPrefab = episodePrefab;
