@@ -20,10 +20,35 @@ public static partial class Scenes
 		Cell<GlyphIcon>(bag, "_glyphScrollModule", "GlyphIcon");
 		GachaBoxPopup box = Component<GachaBoxPopup>(bag, "GachaBoxPopup");
 		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon").gameObject.AddComponent<UI2DSprite>();
+		SpiritRecyclePrefabs();
+	}
+
+	// Spirit recycle (the team page's spirit shop): the list of pets whose spirit can be recycled
+	// and the popup with the return.
+	static void SpiritRecyclePrefabs()
+	{
+		SpiritRecyclePage recycle = PrefabOf<SpiritRecyclePage>("Prefabs/Pages UI/SpiritRecycle/SpiritRecyclePage");
+		PrefabOf<UIPanel>("Prefabs/Pages UI/SpiritRecycle/SpiritRecyclePage");
+		Link(recycle.petListLayer, "RecycleMainPage", recycle);
+		recycle.tabBar.TabBtns = new[] { Tab(recycle.tabBar, "tabExchange"), Tab(recycle.tabBar, "tabShop") };
+		Cell<PetIcon2>(recycle.petListLayer, "petScroll", "PetIcon").gameObject.AddComponent<UI2DSprite>();
+		Cell<GodBannerController>(recycle.petListLayer, "godScroll", "GodBanner");
+		Link(recycle.shopLayer, "RecycleMainPage", recycle);
+		SpiritRecycleResultPopup result = PrefabOf<SpiritRecycleResultPopup>("Prefabs/Pages UI/SpiritRecycle/SpiritRecycleResultPopup");
+		result.ExchangePrefab.AddComponent<SpiritExchangeElement>();
 	}
 
 	static partial void PetsPages(MainSceneController main)
 	{
+		// The team page's badge on its spirit shop button.
+		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
+		// The pet pages' prefabs wait (inactive) in the page store; the scene instantiates them.
+		foreach (GameObject prefab in new[] { main.prefabPetBackPack, main.prefabPetDetail })
+			prefab.transform.SetParent(main.pageStore, false);
+		Page<CharacterBackpackPage>(main.prefabPetBackPack);
+		Page<PetDetailPage_v2>(main.prefabPetDetail);
+		// The scene leaves the pages it makes from them empty.
+		main.summonedList = main.nonSummonList = main.godList = main.godDetail = main.petDetail = null;
 	}
 
 	static T PrefabOf<T>(string path) where T : Component
@@ -55,6 +80,13 @@ public static partial class Scenes
 		list._elePrefab.SetActive(false);
 		list._elePrefab.name = name;
 		return list._elePrefab.GetComponent<T>() ?? list._elePrefab.AddComponent<T>();
+	}
+
+	// A field that points back to the page holding it: the blank the stand-in made for it goes.
+	static void Link(Component owner, string field, Component page)
+	{
+		Object.DestroyImmediate(((Component)Field(owner, field)).gameObject, true);
+		owner.GetType().GetField(field).SetValue(owner, page);
 	}
 
 	static object Field(object owner, string name)

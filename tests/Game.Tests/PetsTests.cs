@@ -45,4 +45,30 @@ public class PetsTests
 		Assert.Contains("label CommonAmountLabel: 2\n", opened);
 		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 2\nlabel lb_QTY: 14\n", opened);
 	}
+
+	[Fact]
+	public void Spirit_recycle_shows_the_return_of_the_top_star_pets_and_sends_it()
+	{
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_SpiritShop");
+		// The pets at the top star with spirit left: 40 spirit of an SR (15 points each), 12 of an R (10).
+		string list = HostFixture.WaitFor("label shopprice: 10", 5f);
+		Assert.Contains("label shopfragmentAmount: 40\nlabel shopprice: 15\nlabel shopfragmentAmount: 12\nlabel shopprice: 10\n", list);
+
+		Host.Run("call petListLayer ShowExchangePopUp");
+		string popup = HostFixture.WaitFor("label totalLabel:", 3f);
+		Assert.Contains("label totalLabel: 720", popup);
+		Host.Run("call SpiritRecycleResultPopup ExchangeConfirm");
+		string after = HostFixture.WaitFor("label pointLabel: 870", 5f);
+
+		var recycle = Sent("/api/pet/recycle_pet_spirit");
+		Assert.NotNull(recycle);
+		Assert.Equal("720", recycle.Parameters["target_pet_spirit_point"]);
+		// The answer leaves the pets no spirit (the list empties) and the player 870 points.
+		Assert.Contains("label pointLabel: 870", after);
+		Assert.DoesNotContain("shopfragmentAmount", after);
+	}
 }
