@@ -16,6 +16,9 @@ public static partial class Scenes
 		// The chat page's composer is not in a co-op battle.
 		Object.DestroyImmediate(chat.messageControl.coopgame.gameObject);
 		chat.messageControl.coopgame = null;
+		// The guild page that a new guild opens.
+		Page("Prefabs/Pages UI/Guild/GuildPanel").AddComponent<GuildPageCotorller>();
+		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
 	}
 
 	static partial void GuildPages(MainSceneController main)
