@@ -127,7 +127,7 @@ public class MainGameController {
     #endregion
 
     public bool gameplayBackToMenu;
-    public Dictionary<string, SubscribeRecord> subscribeRecord = new Dictionary<string, SubscribeRecord>();
+    public Dictionary<string, SubscribeRecord> subscribeRecord;
     public static MainGameController RunningGame
     {
         get

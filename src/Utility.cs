@@ -1074,7 +1074,7 @@ public class Utility : UnityEngine.MonoBehaviour
 			if(cancelCallback != null)
 				cancelCallback();
 		}));
-		cancelButton.GetComponentInChildren<UILabel>().text = Localization.Get("cancel");
+		cancelButton.GetComponentInChildren<UILabel>(true).text = Localization.Get("cancel");
 		}
 
         var confirmButton = alert.Add<UIButton>(UIAlert.ConfirmButtonTemplate);

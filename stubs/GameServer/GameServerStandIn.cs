@@ -37,7 +37,9 @@ public static class GameServerStandIn
 	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
 	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
-	// by that time in Unix seconds (a quest's end); else 404.
+	// by that time in Unix seconds (a quest's end); else 404. Where the answer depends on a
+	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
+	// summon of type "ten": api/gacha/summon_pet@type=ten.json).
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
@@ -127,7 +129,9 @@ public static class GameServerStandIn
 		string file = null;
 		if (name.Length > 0 && !name.Split('/').Any(part => part == ".." || part == "."))
 		{
-			file = new[] { ".json", ".txt" }.Select(ext => Path.Combine(dataFolder, name + ext)).FirstOrDefault(File.Exists);
+			file = request.Parameters.Where(p => p.Value.All(char.IsLetterOrDigit))
+				.Select(p => Path.Combine(dataFolder, name + "@" + p.Key + "=" + p.Value + ".json")).FirstOrDefault(File.Exists)
+				?? new[] { ".json", ".txt" }.Select(ext => Path.Combine(dataFolder, name + ext)).FirstOrDefault(File.Exists);
 		}
 
 		HttpListenerResponse response = context.Response;

@@ -24,6 +24,8 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 
+		public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
+
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
