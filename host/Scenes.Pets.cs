@@ -6,7 +6,7 @@ public static partial class Scenes
 {
 	static partial void PetsPrefabs()
 	{
-		PrefabOf<UIWidget>("Prefabs/Common/Control - Background");  // a popup's dark background
+		PrefabOf<UISprite>("Prefabs/Common/Control - Background");  // a popup's dark background
 		Component<UIPanel>(PrefabOf<PagesManager>("Prefabs/Pages UI/Navigation/PagesManager"), "freezeLayer");
 		// The item backpack: its three tabs, the icon its lists repeat and the box popup of a use.
 		ItemBackpackPage bag = PrefabOf<ItemBackpackPage>("Prefabs/PageControllers/PetTablePage/ItemBackpackPanel");
@@ -40,15 +40,10 @@ public static partial class Scenes
 
 	static partial void PetsPages(MainSceneController main)
 	{
+		// The scene leaves empty the pages it makes and keeps (SetPetList reads the pet detail's).
+		main.summonedList = main.nonSummonList = main.godList = main.godDetail = main.petDetail = null;
 		// The team page's badge on its spirit shop button.
 		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
-		// The pet pages' prefabs wait (inactive) in the page store; the scene instantiates them.
-		foreach (GameObject prefab in new[] { main.prefabPetBackPack, main.prefabPetDetail })
-			prefab.transform.SetParent(main.pageStore, false);
-		Page<CharacterBackpackPage>(main.prefabPetBackPack);
-		Page<PetDetailPage_v2>(main.prefabPetDetail);
-		// The scene leaves the pages it makes from them empty.
-		main.summonedList = main.nonSummonList = main.godList = main.godDetail = main.petDetail = null;
 	}
 
 	static T PrefabOf<T>(string path) where T : Component
