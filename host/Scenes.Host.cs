@@ -6,6 +6,7 @@ public static partial class Scenes
 {
 	static partial void HostPrefabs()
 	{
+		Prefab<UISprite>("Prefabs/Common/Control - Background");  // the popups' dimming background (PopupPageContainer)
 		Prefab<ItemBackpackPage>("Prefabs/PageControllers/PetTablePage/ItemBackpackPanel");  // the bag (MainPageController.OnClick_ItemBackpack)
 
 		// The alerts (UIAlert, and EpisodeAlert in battle): the shared panel with its dimming sprite,
@@ -65,8 +66,13 @@ public static partial class Scenes
 		Child<UIScrollModule>(friends, "_fdRequestPanelObj").gameObject.AddComponent<FdReuestPanel>();
 		Page<GuildPageCotorller>(main.prefabGuild);
 		Page<CreateGuildPanel>(main.prefabCreateGuild);
-		// The scene leaves the guild pages empty: the first visit makes them from their prefabs.
+		// The scene leaves the guild pages empty (the first visit makes them from their prefabs), and
+		// the chapter map (the map sets it).
 		main.pageGuild = main.pageCreateGuild = null;
+		Object.DestroyImmediate(main.curMap.gameObject);
+		main.curMap = null;
+		// The main page's announcement popup.
+		mainPage.announcementPagePrefab.AddComponent<NewAnnouncementPage>();
 	}
 
 	// The page's buttons (blank children named after its fields) carry the UIButton the page reads.

@@ -101,15 +101,19 @@ public static partial class Scenes
 		Add<SplashScreenHelper>(UIRoot(), "Splash");
 	}
 
-	// The login layer: LoginManager (found by name by the registration pages) with its login
+	// The login layer under the navigation bar: LoginManager (found by name by the registration pages) with its login
 	// buttons; a new player picks a first pet there (a click on a pet runs PetPickingLayer.OnPetPicked,
 	// which registers with the object's name as the pet id).
 	static void Login()
 	{
 		Transform camera = UIRoot();
+		Add<NavBar>(camera, "NavBar").enabled = false;  // off at login: its Start polls the main scene's friend requests
 		LoginManager login = Add<LoginManager>(camera, "LoginManager");
+		// The picking page is one of the running game's pages (RegistrationLayer pushes it onto them).
+		PagesManager pages = MainGameController.RunningGame.pageManager;
 		UIPanel page = Add<UIPanel>(login.LoginButtons.transform, "PetPicking");
 		PetPickingLayer picking = page.gameObject.AddComponent<PetPickingLayer>();
+		picking.pageManager = pages;
 		GameObject pet = new GameObject("1");
 		pet.transform.SetParent(picking.transform, false);
 		UIEventListener.Get(pet).onClick = picking.OnPetPicked;
@@ -125,7 +129,11 @@ public static partial class Scenes
 	{
 		Transform camera = UIRoot();
 		Add<NavBar>(camera, "NavBar");
-		MainSceneController main = Add<MainSceneController>(camera, "MainSceneController");
+		// The scene controller's objects are all made and set before any of them wakes, as a scene load does.
+		var scene = new GameObject("MainSceneController");
+		scene.SetActive(false);
+		scene.transform.SetParent(camera, false);
+		MainSceneController main = scene.AddComponent<MainSceneController>();
 		// The pages wait in the scene's page store (inactive) until the scene opens them.
 		main.pageStore.gameObject.SetActive(false);
 		main.pageMain.transform.SetParent(main.pageStore, false);
@@ -139,6 +147,7 @@ public static partial class Scenes
 		GuildPages(main);
 		PvpPages(main);
 		ExplorePages(main);
+		scene.SetActive(true);
 	}
 
 	// A battle: the game system is found by name ("GameSystem").

@@ -127,7 +127,7 @@ public class MainGameController {
     #endregion
 
     public bool gameplayBackToMenu;
-    public Dictionary<string, SubscribeRecord> subscribeRecord;
+    public Dictionary<string, SubscribeRecord> subscribeRecord = new Dictionary<string, SubscribeRecord>();
     public static MainGameController RunningGame
     {
         get
