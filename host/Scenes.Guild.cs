@@ -25,9 +25,6 @@ public static partial class Scenes
 	{
 		NavBar.Instance.chatGroupPrefab = Loaded("Prefabs/Chat/ChatGroupPage");
 		// The no-guild page (the host gives its controller): its join list with guild cells, and the create form.
-		// The guild pages' prefabs wait out of sight, in the inactive page store.
-		main.prefabCreateGuild.transform.SetParent(main.pageStore, false);
-		main.prefabGuild.transform.SetParent(main.pageStore, false);
 		CreateGuildPanel noGuild = main.prefabCreateGuild.GetComponent<CreateGuildPanel>();
 		JoinGuildPage join = ((Component)GetField(noGuild, "_joinGuildPage")).gameObject.AddComponent<JoinGuildPage>();
 		SetField(join, "_guildCellPerfab", Loaded("Prefabs/Pages UI/Guild/GuildCell"));

@@ -36,5 +36,40 @@ namespace Game.Tests
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "chat_message"
 					&& e.Data.Contains("\"m\":\"Hello guild world\"") && e.Data.Contains("\"n\":\"Tester\"") && e.Data.Contains("\"c\":0"));
 		}
+
+		static bool Sent(string path, string key, string value)
+		{
+			lock (GameServerStandIn.Requests)
+				return GameServerStandIn.Requests.Any(r => r.Path == "/api/" + path && r.Parameters.TryGetValue(key, out string v) && v == value);
+		}
+
+		[Fact]
+		public void With_no_guild_the_player_searches_applies_and_creates_one_which_then_opens()
+		{
+			host.MainPage();
+			Host.Run("wait 4");
+			Host.Run("call MainSceneController OnClick_PageGuild");
+			string list = HostFixture.WaitFor("label NameLabel: Sun Keepers", 5f);
+			Assert.Contains("label NameLabel: Moon Wardens", list);
+			Assert.Contains("label MemberLimiteLabel:  / 30", list);
+			Assert.Contains("label _gemCostLabel: 200", HostFixture.WaitFor("label _gemCostLabel: 200", 3f));
+
+			Host.Run("type _keywordInput Moon");
+			Host.Run("call _joinGuildPage SearchGuildList");
+			Assert.Contains("label _titleLabel: searchGuildResult", HostFixture.WaitFor("searchGuildResult", 3f));
+			Assert.True(Sent("guild/find_guilds", "guild_name", "Moon"));
+
+			Host.Run("call GuildCell(Clone) OnJoinGuildBtnClicked");
+			Assert.Contains("joinGuildSent", HostFixture.WaitFor("joinGuildSent", 3f));
+			Assert.True(Sent("guild/join_guild_request", "guild_id", "301"));
+
+			Host.Run("type _inputField Star Forge");
+			Host.Run("call _createGuildPage OnCreateGuild");
+			string guild = HostFixture.WaitFor("label _nameLabel: Star Forge", 8f);
+			Assert.Contains("label _memberCountLabel: 2/20", guild);
+			Assert.Contains("label _bulletinLabel: Welcome, forgers!", guild);
+			Assert.True(Sent("guild/create_guild", "guild_name", "Star Forge"));
+			Assert.True(Sent("guild/create_guild", "icon_id", "1"));
+		}
 	}
 }
