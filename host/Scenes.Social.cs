@@ -20,23 +20,51 @@ public static partial class Scenes
 	{
 		// The mailbox lists its mails through a scroll pool of MailSelect rows; a row opens the mail's
 		// popup, whose attachments are reward icons.
-		On<UISprite>(Asset("Prefabs/Common/Control - Background"));  // a popup's dark background
 		GameObject mailBox = Asset("Prefabs/PageControllers/Mail/MailBoxPage");
 		On<UIPanel>(mailBox);
 		On<UIScrollModule>(mailBox)._elePrefab = Asset("Prefabs/PageControllers/Mail/MailSelect");
 		MailBoxPage box = mailBox.GetComponent<MailBoxPage>();
 		Set(box, "mailPopup", Asset("Prefabs/PageControllers/Mail/MailPopupPage"));
 		Set(box, "ClaimAllMailPopup", Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup"));
+		MissionPrefabs();
 		Set(Asset("Prefabs/PageControllers/Mail/MailPopupPage").GetComponent<MailPopupPage>(), "m_AttachmentPref", RewardIcon());
 		MailClaimAllPopup claimAll = Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup").GetComponent<MailClaimAllPopup>();
 		((UIScrollModule)Get(claimAll, "m_ScrollModule"))._elePrefab = RewardIcon();
 	}
 
+	// The missions page: its tabs (daily, time-limited, achievements), two lists of quest rows
+	// (the daily one for newbie quests) and the daily activity's reward boxes.
+	static void MissionPrefabs()
+	{
+		GameObject missions = Asset("Prefabs/PageControllers/Mission/MissionMainPage");
+		On<UIPanel>(missions);
+		MissionMainPage page = missions.GetComponent<MissionMainPage>();
+		TabBar tabs = (TabBar)Get(page, "m_TabBar");
+		tabs.TabBtns = new[] { Tab(tabs, "tabDaily"), Tab(tabs, "tabTimeLimited"), Tab(tabs, "tabAchievements") };
+		On<UIScrollModule>(missions)._elePrefab = QuestRow();
+		page.dailyScrollModule._elePrefab = QuestRow();
+		page.dailyScrollModule.transform.SetParent(Add<UIWidget>(missions.transform, "dailyList").transform, false);  // shown for newbie quests
+		Transform boxes = Add<UIPanel>(page.dailyActivityProgress.transform, "boxes").transform;
+		for (int i = 0; i < 4; i++)
+		{
+			RewardBoxModule box = Add<RewardBoxModule>(boxes, "box" + (i + 1));
+			box.m_Particle.AddComponent<ParticleSystemRenderer>();
+			page.dailyActivityProgress.m_BoxList.Add(box);
+		}
+	}
+
+	static GameObject QuestRow()
+	{
+		GameObject row = Asset("Prefabs/PageControllers/Mission/QuestElement");
+		On<BoxCollider>(row.GetComponent<QuestElement>().dragScrollViewArea.gameObject);
+		return row;
+	}
+
 	static partial void SocialPages(MainSceneController main)
 	{
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
-		On<UIPanel>(main.pageMain);  // pages pushed over the main page take their render order from its panel
 		page._mailBoxPagePrefab = Asset("Prefabs/PageControllers/Mail/MailBoxPage");
+		page._rewardPagePrefab = Asset("Prefabs/PageControllers/Mission/MissionMainPage");
 	}
 
 	// The reward icon the game loads by path: a widget, with its pet icon a widget too.

@@ -251,6 +251,7 @@ public class LoginManager : MonoBehaviour
 		Config.SaveLoginData(loginData);
 		foundAccount = true;
 
+		MainGameController.initQuestSettings();
 		MainGameController.initMainGameScene();
 	}
 

@@ -73,4 +73,36 @@ public class SocialTests
 		Assert.Contains("POST /api/mail/claim_mail_reward mail_id=301", calls);
 		Assert.Contains("GET /api/mail/claim_all ", calls);
 	}
+
+	[Fact]
+	public void Missions_list_daily_quests_claim_one_and_list_achievements()
+	{
+		MainPage();
+		int from = CallCount();
+		Host.Run("call pageMain OnRewardClick");
+		string daily = HostFixture.WaitFor("label m_Description: Win 3 battles", 6f);
+		// The claimable quest first, with its progress, reward and activity points.
+		Assert.Contains("label m_Description: Log in today\nlabel m_RewardTitle: reward: \nbutton m_Button\nlabel m_UILabel: claimReward\nlabel m_ProgressLabel: 1/1\nlabel CommonAmountLabel: 20\nlabel activityLabel: +20", daily);
+		Assert.Contains("label m_ProgressLabel: 1/3", daily);
+		Assert.Contains("label m_UILabel: 120", daily);  // the last activity reward box
+
+		Host.Run("call QuestElement(Clone)#1 OnClaimRewardClick");
+		HostFixture.WaitFor("label gems: 360", 4f);
+		Host.Run("wait 1.5");  // the list is sorted again after the reward's animation
+		string claimed = Host.Show();
+		Assert.Contains("label m_CurrentDonatePoint: 20", claimed);
+		// Collected sinks below the open quest.
+		Assert.True(claimed.IndexOf("Win 3 battles") < claimed.IndexOf("Log in today"));
+
+		Host.Run("click tabAchievements");
+		string achievements = HostFixture.WaitFor("label m_Description: Own 5 pets", 4f);
+		Assert.Contains("label m_Description: Reach player level 10", achievements);
+		Assert.Contains("label m_ProgressLabel: 12/10", achievements);
+		Assert.Contains("label m_ProgressLabel: 2/5", achievements);
+
+		string[] calls = Calls(from);
+		Assert.Contains("GET /api/quest/daily_quest_data ", calls);
+		Assert.Contains("GET /api/quest/achievement_data ", calls);
+		Assert.Contains("POST /api/quest/claim_quest_reward reward_id=1001", calls);
+	}
 }
