@@ -1,0 +1,62 @@
+using System.Linq;
+using Xunit;
+
+// PvP, the PvP tower and the death match, each from the main page as the player opens them.
+[Collection("Host")]
+public class PvpTests
+{
+	readonly HostFixture host;
+
+	public PvpTests(HostFixture host)
+	{
+		this.host = host;
+	}
+
+	static GameServerStandIn.Request[] RequestsSince(int before)
+	{
+		lock (GameServerStandIn.Requests)
+		{
+			return GameServerStandIn.Requests.Skip(before).ToArray();
+		}
+	}
+
+	static int RequestCount()
+	{
+		lock (GameServerStandIn.Requests)
+		{
+			return GameServerStandIn.Requests.Count;
+		}
+	}
+
+	[Fact]
+	public void The_arena_shows_the_players_rank_the_opponents_offered_and_the_ranking()
+	{
+		host.MainPage();
+		int before = RequestCount();
+		// The main page's background calls leave the loading overlay up, which holds its buttons.
+		Host.Run("wait 3");
+		Host.Run("call NowLoadingPanel ForceHidenHalfLoading");
+		Host.Run("call pageMain OnPVPClicked");
+		string arena = HostFixture.WaitFor("label m_LabPlayerName: Old Tom", 10f);
+
+		// pvp_init: 4 of 5 challenges left, an ELO score of 1650 in rank B, whose band ends at 1800.
+		Assert.Contains("label m_LabelChallengeRemain: 4/5", arena);
+		Assert.Contains("label m_PointLabel: 1650/1800", arena);
+		// One of the three free refreshes used.
+		Assert.Contains("label freeRefreshOpponentCountLabel: 2/3", arena);
+		Assert.Contains("label m_LabPlayerName: Blaze", arena);
+		Assert.Contains("label m_RankPoints: 1820", arena);
+
+		Host.Run("call Tab1 ButtonDiClick");
+		string ranking = HostFixture.WaitFor("label m_LabPlayerName: Queen Ana", 10f);
+		Assert.Contains("label m_RankPoints: 2210", ranking);
+		Assert.Contains("label m_IndicatorLabel: groupRanking", ranking);
+		Host.Run("wait 2");  // the previous season's and the friends' rankings follow
+
+		string[] calls = RequestsSince(before).Select(r => r.Path + " " + string.Join(",", r.Parameters.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value))).ToArray();
+		Assert.Contains("/api/pvp/pvp_init ", calls);
+		Assert.Contains("/api/pvp/pvp_opponent_list tutorial=0", calls);
+		Assert.Contains("/api/pvp/pvp_ranking_list type=current", calls);
+		Assert.Contains("/api/pvp/pvp_ranking_list type=friend", calls);
+	}
+}
