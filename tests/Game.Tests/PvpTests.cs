@@ -28,15 +28,24 @@ public class PvpTests
 		}
 	}
 
+	// The main page's background calls leave the loading overlay up, which holds its buttons: it is
+	// cleared before the tap, and the tap made again while the overlay came back before it.
+	static void OpenFromMainPage(string tap, string opened)
+	{
+		for (int i = 0; i < 5 && !Host.Show().Contains(opened); i++)
+		{
+			Host.Run("wait 1");
+			Host.Run("call NowLoadingPanel ForceHidenHalfLoading");
+			Host.Run(tap);
+		}
+	}
+
 	[Fact]
 	public void The_arena_shows_the_players_rank_the_opponents_offered_and_the_ranking()
 	{
 		host.MainPage();
 		int before = RequestCount();
-		// The main page's background calls leave the loading overlay up, which holds its buttons.
-		Host.Run("wait 3");
-		Host.Run("call NowLoadingPanel ForceHidenHalfLoading");
-		Host.Run("call pageMain OnPVPClicked");
+		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabelChallenge:");
 		string arena = HostFixture.WaitFor("label m_LabPlayerName: Old Tom", 10f);
 
 		// pvp_init: 4 of 5 challenges left, an ELO score of 1650 in rank B, whose band ends at 1800.
