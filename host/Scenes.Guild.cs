@@ -17,7 +17,15 @@ public static partial class Scenes
 		Object.DestroyImmediate(chat.messageControl.coopgame.gameObject);
 		chat.messageControl.coopgame = null;
 		// The guild page that a new guild opens.
-		Page("Prefabs/Pages UI/Guild/GuildPanel").AddComponent<GuildPageCotorller>();
+		GuildPageCotorller guild = Page("Prefabs/Pages UI/Guild/GuildPanel").AddComponent<GuildPageCotorller>();
+		// Its lobby: the members' list (a scroll module of player cells).
+		GameObject lobby = Page("Prefabs/Pages UI/Guild/GuildLobbyNavPage");
+		SetField(guild, "_guildLobbyPrefab", lobby);
+		GuildLobbyNavPage lobbyPage = lobby.GetComponent<GuildLobbyNavPage>();
+		UIScrollModule members = lobbyPage.MembersPanel.gameObject.AddComponent<UIScrollModule>();
+		members._elePrefab = Loaded("Prefabs/Pages UI/Friend/FriendSelection");
+		// A member's cell shows the member's leader pet in an icon widget.
+		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
 	}
 

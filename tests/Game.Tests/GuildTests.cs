@@ -70,6 +70,12 @@ namespace Game.Tests
 			Assert.Contains("label _bulletinLabel: Welcome, forgers!", guild);
 			Assert.True(Sent("guild/create_guild", "guild_name", "Star Forge"));
 			Assert.True(Sent("guild/create_guild", "icon_id", "1"));
+
+			// The lobby: the members of the guild's detail, each with its position and donations.
+			Host.Run("call GuildPanel(Clone) OnGuildLobbyClicked");
+			string members = HostFixture.WaitFor("label lb_petName: Mira", 5f);
+			Assert.Contains("label lb_petName: Tester", members);
+			Assert.Contains("label m_LabelGuildRank: GuildPos_Member\nlabel m_LabelBuildPoint: 2\nlabel m_LabelDonatePoint: 1", members);
 		}
 	}
 }
