@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 // Summon, shops, events and welfare, each from the main page as a player reaches it.
@@ -81,5 +83,78 @@ public class ShopTests
 		Assert.Equal(2, summons.Length);
 		Assert.Equal(new[] { "once", "1", "2" }, new[] { "type", "id", "cost_type" }.Select(k => summons[0].Parameters[k]));
 		Assert.Equal(new[] { "ten", "1", "0" }, new[] { "type", "id", "cost_type" }.Select(k => summons[1].Parameters[k]));
+	}
+
+	static string[] Values(GameServerStandIn.Request request, params string[] keys)
+	{
+		return keys.Select(k => request.Parameters[k]).ToArray();
+	}
+
+	[Fact]
+	public void Shop_gem_pack_ends_unpaid_store_buys_for_gems_and_refreshes()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call MainSceneController OnClick_PageShop");
+		HostFixture.WaitFor("button storeButton", 10f);
+
+		// The gem shop lists the mall's packs; buying one goes to Nutaku's billing, which leaves it
+		// unpaid: the game logs its own cancel and grants nothing.
+		Host.Run("call pageShop GemShopOnClick");
+		string gemShop = HostFixture.WaitFor("label vipExpLabel: VIP EXP +200", 5f);
+		Assert.Contains("label priceLabel: currency20", gemShop);
+		var log = new List<string>();
+		Application.LogCallback record = (condition, stackTrace, type) => log.Add(condition);
+		Application.logMessageReceived += record;
+		try
+		{
+			Host.Run("call GemCell(Clone)#2 OnCellClick");
+			Host.Run("wait 4");
+		}
+		finally
+		{
+			Application.logMessageReceived -= record;
+		}
+		Assert.Contains("Payment Cancel", log);
+		Assert.Equal(new[] { "2", "1" }, Values(Sent(mark, "/api/store/purchase_gem").Single(), "id", "amount"));
+		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
+		Assert.Equal(340, MainGameController.RunningGame.playerInfo.GemsAmount);
+
+		// The store: each good's price for its amount, red where the gems do not reach it.
+		Host.Run("call pageShop MoveToShopMenu");
+		Host.Run("call pageShop StoreOnClick");
+		string store = HostFixture.WaitFor("label itemNameLabel: Bronze chest", 10f);
+		Assert.Contains("label pointLabel: [FFFFFF]20[-]", store);
+		Assert.Contains("label amountLabel: 4/5", store);
+		Assert.Contains("label pointLabel: [EB1310]400[-]", store);
+		Assert.Equal("1", Sent(mark, "/api/store/get_store_data").Single().Parameters["store_id"]);
+
+		// The chest costs more gems than the player has: the game's own dialog.
+		Host.Run("call StoreCell(Clone)#3 OnCellClick");
+		Assert.Contains("label titleLabel: GemNoEnoughTitle", HostFixture.WaitFor("GemNoEnoughTitle", 5f));
+		Host.Run("click UIAlert-Button-Cancel");
+		Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+
+		// Two lots of AP potions for 20 gems each: 40 gems go, two of four left.
+		Host.Run("call StoreCell(Clone)#1 OnCellClick");
+		HostFixture.WaitFor("label m_LabelItemName: AP potion", 5f);
+		Host.Run("call MultiPurchasePopup OnBtnAddClicked");
+		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		string bought = HostFixture.WaitFor("label gems: 300", 10f);
+		Assert.Contains("label amountLabel: 2/5", bought);
+		Assert.Equal(new[] { "1", "20", "11", "2", "1" },
+			Values(Sent(mark, "/api/store/store_purchase_item").Single(), "store_id", "cost", "item_id", "amount", "cost_type"));
+
+		// A refresh for 20 gems: new goods, one refresh of two left.
+		Host.Run("wait 2");
+		Host.Run("call StorePage(Clone) OnClickRefresh");
+		string ask = HostFixture.WaitFor("label titleLabel: popup_reset_shop", 5f);
+		Assert.Contains("label chancesLabel: (purchaseChances 2/2)", ask);
+		Host.Run("click UIAlert-Button-Confirm");
+		string refreshed = HostFixture.WaitFor("label resetCountLabel: 1/2", 10f);
+		Assert.Contains("label gems: 280", refreshed);
+		Assert.DoesNotContain("Bronze chest", refreshed);
+		Assert.Equal(new[] { "1", "20" }, Values(Sent(mark, "/api/store/store_refresh_item").Single(), "store_id", "cost"));
 	}
 }
