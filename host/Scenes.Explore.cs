@@ -9,9 +9,15 @@ public static partial class Scenes
 		// The album: a characters tab and a monsters tab, a pool of album boxes.
 		GameObject album = Page<AlbumPage>("Prefabs/Pages UI/Album/AlbumPage");
 		AlbumPage albumPage = album.GetComponent<AlbumPage>();
-		albumPage.buttonBar.TabBtns = new[] { Add<TabButton>(albumPage.buttonBar.transform, "charactersTab"), Add<TabButton>(albumPage.buttonBar.transform, "monstersTab") };
+		albumPage.buttonBar.TabBtns = new[] { Tab(albumPage.charactersButton), Tab(albumPage.monstersButton) };
 		albumPage.scrollModule._elePrefab = Cell<AlbumBox>("Prefabs/Pages UI/Album/AlbumBox");
 		albumPage.scrollView.gameObject.AddComponent<UIPanel>();
+		// An info page gets its pet's background spine when it shows a pet (none in the prefab).
+		InfoPage info = Page<InfoPage>("Prefabs/Pages UI/Album/InfoPage").GetComponent<InfoPage>();
+		Object.DestroyImmediate(info.PetBGSpine.gameObject);
+		Object.DestroyImmediate(info.petBG.gameObject);
+		info.PetBGSpine = null;
+		info.petBG = null;
 
 		// Companion training: the list of owned companions (a cell with its name label), a
 		// companion's training room, and the episode gallery's six episode buttons.
@@ -46,6 +52,15 @@ public static partial class Scenes
 		if (page.GetComponent<UIPanel>() == null) page.AddComponent<UIPanel>();
 		if (page.GetComponent<T>() == null) page.AddComponent<T>();
 		return page;
+	}
+
+	// A tab of a tab bar: its button.
+	static TabButton Tab(GameObject button)
+	{
+		TabButton tab = button.AddComponent<TabButton>();
+		Object.DestroyImmediate(tab.Button.gameObject);
+		tab.Button = button.AddComponent<UIButton>();
+		return tab;
 	}
 
 	// A list cell's prefab: its component and texture.

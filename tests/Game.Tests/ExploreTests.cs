@@ -52,5 +52,26 @@ namespace Game.Tests
 			Assert.NotNull(train);
 			Assert.Equal(("101", "1", "801", "0", "1"), (train.Parameters["c_id"], train.Parameters["t_id"], train.Parameters["item_id"], train.Parameters["item_cost"], train.Parameters["count"]));
 		}
+
+		[Fact]
+		public void The_album_counts_the_companions_owned_and_opens_one_with_its_episode_gallery()
+		{
+			MainPage();
+			Host.Run("call pageMain OnClick_Album");
+			HostFixture.WaitFor("label numLabel:", 5f);
+			Host.Run("click monstersButton");
+			string album = HostFixture.WaitFor("label numLabel: 1/2", 5f);
+			Assert.Contains("label numLabel: 1/2", album);
+			Assert.NotNull(Sent("/api/companion/get_user_companion_list"));
+
+			Host.Run("call AlbumBox(Clone) OnBoxClick");
+			string info = HostFixture.WaitFor("label mName: Luna", 5f);
+			Assert.Contains("label mName: Luna\nlabel mHeight: 158cm", info);
+			Assert.Contains("label VideoLabel: 1/3", info);
+
+			Host.Run("call InfoPage(Clone) VideoButtonClick");
+			string gallery = HostFixture.WaitFor("label episodeOneLabel:", 5f);
+			Assert.Contains("label episodeOneLabel: Luna EP1\nlabel episodeTwoLabel: Luna EP2", gallery);
+		}
 	}
 }
