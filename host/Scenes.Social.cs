@@ -27,6 +27,19 @@ public static partial class Scenes
 		Set(box, "mailPopup", Asset("Prefabs/PageControllers/Mail/MailPopupPage"));
 		Set(box, "ClaimAllMailPopup", Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup"));
 		MissionPrefabs();
+		SettingPage settings = On<UIPanel>(Asset("Prefabs/Pages UI/Setting/SettingPage")).GetComponent<SettingPage>();
+		// The push switches: the popup saves them when one of its list has changed.
+		PushNotificationPopupPage push = Asset("Prefabs/Pages UI/Setting/PushNotificationPopupPage").GetComponent<PushNotificationPopupPage>();
+		push.switchButtonList = new[] { push._apSwitch, push._dailyLoginSwitch, push._dailyBossSwitch, push._freeDrawSwitch, push._fdCoopRoomSwitch, push._expeditonSwitch, push._exploreSwitch };
+		Set(settings, "_notificationSettingPrefab", push.gameObject);
+		// The profile popup: the player's info and the rename view.
+		PlayerProfile profile = Asset("Prefabs/Pages UI/Profile/PlayerProfile").GetComponent<PlayerProfile>();
+		On<UIPanel>(profile.info.gameObject);
+		ProfileRename rename = profile.rename;
+		rename.panelRename = rename.panelRename ?? Add<UIPanel>(rename.transform, "panelRename");
+		rename.panelConfirm = rename.panelConfirm ?? Add<UIPanel>(rename.transform, "panelConfirm");
+		rename.newName = rename.newName ?? Add<UILabel>(rename.panelConfirm.transform, "newName");
+		On<UIPanel>(Asset("Prefabs/Pages UI/Setting/GiftCodeInput")).gameObject.AddComponent<GiftCodeInputPage>();
 		Set(Asset("Prefabs/PageControllers/Mail/MailPopupPage").GetComponent<MailPopupPage>(), "m_AttachmentPref", RewardIcon());
 		MailClaimAllPopup claimAll = Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup").GetComponent<MailClaimAllPopup>();
 		((UIScrollModule)Get(claimAll, "m_ScrollModule"))._elePrefab = RewardIcon();
@@ -65,6 +78,9 @@ public static partial class Scenes
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		page._mailBoxPagePrefab = Asset("Prefabs/PageControllers/Mail/MailBoxPage");
 		page._rewardPagePrefab = Asset("Prefabs/PageControllers/Mission/MissionMainPage");
+		main.prefabProfile = Asset("Prefabs/Pages UI/Profile/PlayerProfile");
+		main.pageProfile = null;  // the first ShowProfile makes it from its prefab
+		Set(main, "_settingPagePrefab", Asset("Prefabs/Pages UI/Setting/SettingPage"));
 	}
 
 	// The reward icon the game loads by path: a widget, with its pet icon a widget too.

@@ -358,6 +358,7 @@ public class Config
         loginData.Remove("token");
         loginData["device_id"] = DeviceID;
         loginData.SaveToFile(PersistentUserDataPath);
+        _currentUserData = loginData;
         Utility.Log("Saved file: " + PersistentUserDataPath);
     }
 

@@ -105,4 +105,68 @@ public class SocialTests
 		Assert.Contains("GET /api/quest/achievement_data ", calls);
 		Assert.Contains("POST /api/quest/claim_quest_reward reward_id=1001", calls);
 	}
+
+	[Fact]
+	public void Settings_push_switch_rename_logout_and_log_in_again_then_a_gift_code()
+	{
+		MainPage();
+		int from = CallCount();
+		Host.Run("call MainSceneController ShowSettingPage");
+		string settings = HostFixture.WaitFor("label versionLabel: v1", 4f);
+		Assert.Contains("button giftCodeButton", settings);  // init_setting's redeem_state
+
+		// A push switch flipped in its popup is kept when the popup closes.
+		bool fullAp = Config.Notification_FULL_AP;
+		Host.Run("call SettingPage(Clone) OnNotificationSetting");
+		Host.Run("wait 0.5");
+		Host.Run("call _apSwitch OnClick");
+		Host.Run("call PushNotificationPopupPage OnClose");
+		Host.Run("wait 1");
+		Assert.Equal(!fullAp, Config.Notification_FULL_AP);
+
+		// The profile and a rename.
+		Host.Run("call MainSceneController ShowProfile");
+		Assert.Contains("label playerUID: 10001", HostFixture.WaitFor("label playerUID:", 3f));
+		Host.Run("call PlayerProfile(Clone) ShowRename");
+		Host.Run("type PlayerProfile(Clone)/rename/inputField Hero");
+		Host.Run("call PlayerProfile(Clone)/rename OnClick_Yes");
+		Assert.Contains("label newName: Hero", Host.Show());
+		Host.Run("call PlayerProfile(Clone)/rename OnClick_Confirm");
+		Assert.Contains("label playerName: Hero", HostFixture.WaitFor("label playerName: Hero", 3f));
+
+		// A language change logs out to the login scene; the stored account logs in again.
+		Host.Run("call SettingPage(Clone) OnClick_ChangeLanguage");
+		HostFixture.WaitFor("label messageLabel: Language_Change_Message", 2f);
+		Host.Run("click UIAlert-Button-Confirm");
+		HostFixture.WaitFor("scene Game_Login", 10f);
+		HostFixture.WaitFor("button ResetObj", 15f);
+		int relogin = CallCount();
+		Host.Run("call LoginManager PrepareLoginFlow");
+		Assert.Contains("label playerName:", HostFixture.WaitFor("scene MainGameScene", 30f));
+
+		Host.Run("wait 2");
+		Host.Run("call MainSceneController ShowSettingPage");
+		HostFixture.WaitFor("label versionLabel: v1", 4f);
+		// After the new login, a gift code: none yet keeps the claim button off; ten characters
+		// turn it on, and the code is sent.
+		Host.Run("call SettingPage(Clone) GiftCodeInput");
+		HostFixture.WaitFor("label _lb_title: giftRedemption", 3f);
+		Assert.False(GameObjectNamed("claimButton").GetComponent<UIButton>().isEnabled);
+		Host.Run("type _inputField GIFT2026AB");
+		Assert.True(GameObjectNamed("claimButton").GetComponent<UIButton>().isEnabled);
+		Host.Run("call GiftCodeInput(Clone) ClaimGift");
+		Assert.Contains("label messageLabel: claimGiftSuccess", HostFixture.WaitFor("claimGiftSuccess", 3f));
+		Host.Run("click UIAlert-Button-Confirm");
+		Host.Run("wait 1");
+
+		string[] calls = Calls(from);
+		Assert.Contains("POST /api/user/calim_gift code=GIFT2026AB", calls);
+		Assert.Contains("POST /api/user/change_nickname display_name=Hero", calls);
+		Assert.True(Calls(relogin).Any(c => c.StartsWith("POST /api/user/user_login ") && c.Contains("username=tester") && c.Contains("password=tester-pass")), string.Join("\n", Calls(from)));
+	}
+
+	static UnityEngine.GameObject GameObjectNamed(string name)
+	{
+		return UnityEngine.GameObject.Find(name);
+	}
 }
