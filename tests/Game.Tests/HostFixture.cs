@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
@@ -7,6 +8,8 @@ using Xunit;
 public class HostFixture : IDisposable
 {
 	public readonly string Splash, Login, LoginButtons, Click, Main;
+	// The exceptions logged on the way from the splash to the main page.
+	public readonly List<string> StartExceptions = new List<string>();
 
 	public HostFixture()
 	{
@@ -14,6 +17,8 @@ public class HostFixture : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(folder, "persistent"));
 		Environment.SetEnvironmentVariable("UNITY_TEMPORARY_CACHE_PATH", Path.Combine(folder, "cache"));
 		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", Path.Combine(folder, "playerprefs.json"));
+		UnityEngine.Application.LogCallback keep = (text, stack, type) => { if (type == UnityEngine.LogType.Exception) StartExceptions.Add(text + "\n" + stack); };
+		UnityEngine.Application.logMessageReceived += keep;
 		Host.Start();
 		Splash = Host.Show();
 		// The splash loads the login scene, which checks the server and shows the login buttons.
@@ -22,6 +27,9 @@ public class HostFixture : IDisposable
 		// A new player signs in by picking a first pet; the game logs in and loads the main page.
 		Click = Host.Run("click 1");
 		Main = WaitFor("scene MainGameScene", 30f);
+		// The main page opens its first popups.
+		Host.Run("wait 3");
+		UnityEngine.Application.logMessageReceived -= keep;
 	}
 
 	// Each job's test starts from the main page: the game's own way back to it (init_game, then the
