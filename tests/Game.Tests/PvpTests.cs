@@ -37,6 +37,7 @@ public class PvpTests
 			Host.Run("wait 1");
 			Host.Run("call NowLoadingPanel ForceHidenHalfLoading");
 			Host.Run(tap);
+			HostFixture.WaitFor(opened, 3f);
 		}
 	}
 
@@ -67,5 +68,29 @@ public class PvpTests
 		Assert.Contains("/api/pvp/pvp_opponent_list tutorial=0", calls);
 		Assert.Contains("/api/pvp/pvp_ranking_list type=current", calls);
 		Assert.Contains("/api/pvp/pvp_ranking_list type=friend", calls);
+	}
+
+	[Fact]
+	public void The_tower_shows_its_floors_and_a_floors_opponent_and_a_cleared_floor_says_so()
+	{
+		host.MainPage();
+		int before = RequestCount();
+		OpenFromMainPage("call pageMain ToPVPTowerPage", "label levelLabel: 6");
+		// pvp_tower_get_detail: normal difficulty, six floors, their opponents' pets' levels.
+		string tower = HostFixture.WaitFor("label levelLabel: 6", 10f);
+		Assert.Contains("label _lb_title: PVPTower_Title_0", tower);
+		Assert.Contains("label levelLabel: 1\nlabel lb_level: 10\n", tower);
+		Assert.Contains("label levelLabel: 6\nlabel lb_level: 25\n", tower);
+
+		// Two floors are cleared (completed_level 2): the first one says so.
+		Host.Run("call Floor1 OnIconClicked");
+		Assert.Contains("PVPTower_LevelCompleted", Host.Show());
+
+		// The fourth floor, the player's, shows its opponent, the HP left and the reward.
+		Host.Run("call Floor4 OnIconClicked");
+		string floor = HostFixture.WaitFor("label label: 2400/2400", 5f);  // the bar fills up to it
+		Assert.Contains("label nameLabel: PVPTower_s1Nadia", floor);
+		Assert.Contains("label lb_level: 19\nlabel CommonAmountLabel: 80\nlabel label: 2400/2400\n", floor);
+		Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp_tower/pvp_tower_get_detail");
 	}
 }
