@@ -40,6 +40,9 @@ public class HostFixture : IDisposable
 		// the scene sees a new day and asks to log in again.
 		GameTime.Instance.SetServerTime(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 		MainGameController.initMainGameScene(true);
+		// A toast that a test left up goes with its scene, but PopupAlert's list of shown toasts (one
+		// at a time) keeps it and would hold every later toast back: the new scene starts with none.
+		((System.Collections.IList)typeof(PopupAlert).GetField("objList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		return WaitFor("label playerName:", 30f);
 	}
 
