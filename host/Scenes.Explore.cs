@@ -6,6 +6,22 @@ public static partial class Scenes
 {
 	static partial void ExplorePrefabs()
 	{
+		// Explore: the quest list, a quest's cell (its three difficulty stars) and the page that sends
+		// a team on a quest (with the quest's cell on top).
+		GameObject cell = Cell<ExploreQuestCell>("Prefabs/Pages UI/Explore/ExploreQuestCell");
+		ExploreQuestCell questCell = cell.GetComponent<ExploreQuestCell>();
+		for (int i = 1; i <= 3; i++) Add<UISprite>(questCell.starGrid.transform, "star" + i);
+		Object.DestroyImmediate(questCell.rewardIcon.gameObject);  // made from its prefab on the first Setup
+		questCell.rewardIcon = null;
+		questCell.progressBar.transform.SetParent(Add<UIWidget>(cell.transform, "progress").transform, false);  // hidden with its frame
+		explorePrefab = Page<ExploreMainPage>("Prefabs/Pages UI/Explore/ExploreMainPage");
+		explorePrefab.GetComponent<ExploreMainPage>().questCellPrefab = cell;
+		exploreTeamPrefab = Page<ExploreTeamArrangementPage>("Prefabs/Pages UI/Explore/ExploreTeamEditor");
+		ExploreTeamArrangementPage team = exploreTeamPrefab.GetComponent<ExploreTeamArrangementPage>();
+		team.exploreQuestCellPrefab = cell;
+		Object.DestroyImmediate(team.exploreQuestCell.gameObject);  // made from its prefab when the page first shows
+		team.exploreQuestCell = null;
+
 		// The album: a characters tab and a monsters tab, a pool of album boxes.
 		GameObject album = Page<AlbumPage>("Prefabs/Pages UI/Album/AlbumPage");
 		AlbumPage albumPage = album.GetComponent<AlbumPage>();
@@ -38,12 +54,16 @@ public static partial class Scenes
 
 	static partial void ExplorePages(MainSceneController main)
 	{
+		main.prefabExploreTeamEditor = exploreTeamPrefab;
+		Object.Destroy(main.exploreTeamEditor);  // made from its prefab on the first quest opened
+		main.exploreTeamEditor = null;
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		page.bossTrainingPrefab = trainingPrefab;
 		page.episodeGalleryPrefab = episodePrefab;
+		page._explorePagePrefab = explorePrefab;
 	}
 
-	static GameObject trainingPrefab, episodePrefab;
+	static GameObject trainingPrefab, episodePrefab, explorePrefab, exploreTeamPrefab;
 
 	// A page prefab: its controller on a panel.
 	static GameObject Page<T>(string path) where T : Component

@@ -73,5 +73,23 @@ namespace Game.Tests
 			string gallery = HostFixture.WaitFor("label episodeOneLabel:", 5f);
 			Assert.Contains("label episodeOneLabel: Luna EP1\nlabel episodeTwoLabel: Luna EP2", gallery);
 		}
+
+		[Fact]
+		public void Explore_lists_the_quests_with_their_times_and_rewards_and_collects_an_ended_one()
+		{
+			MainPage();
+			Host.Run("call pageMain onMaterialStageClicked");
+			string list = HostFixture.WaitFor("label questLabel: Tide pools", 5f);
+			Assert.Contains("label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel exploreTimeLabel: 30minuteLong\nlabel CommonAmountLabel: 3000", list);
+			Assert.Contains("label questLabel: Moonlit ruins\nlabel advantageLabel: Rarer pets dig deeper\nbutton boostBtn\nlabel CommonAmountLabel: 50", list);
+			Assert.Contains("label exploreLeftLabel: 3", list);
+			Assert.NotNull(Sent("/api/explore/get_user_explore_quests"));
+
+			// The second quest's time is up: a tap asks for its result and shows its rewards, merged.
+			Host.Run("call ExploreQuestCell#2 OnClickCell");
+			string reward = HostFixture.WaitFor("label questNameLabel: Moonlit ruins", 5f);
+			Assert.Contains("label questNameLabel: Moonlit ruins\nlabel CommonAmountLabel: 60", reward);
+			Assert.Equal("502", Sent("/api/explore/get_explore_quest_result").Parameters["quest_id"]);
+		}
 	}
 }
