@@ -64,8 +64,8 @@ public static partial class Scenes
 	static void Prefab<T>(string path) where T : Component
 	{
 		var prefab = (GameObject)Resources.Load(path);
-		if (typeof(PageControllerBase).IsAssignableFrom(typeof(T))) prefab.AddComponent<UIPanel>();
-		prefab.AddComponent<T>();
+		if (typeof(PageControllerBase).IsAssignableFrom(typeof(T))) Page((PageControllerBase)(Component)prefab.AddComponent<UIPanel>().gameObject.AddComponent<T>());
+		else prefab.AddComponent<T>();
 	}
 
 	// A page (scene object or prefab) carries its UIPanel beside its controller, as PageControllerBase.Awake
@@ -73,7 +73,18 @@ public static partial class Scenes
 	static T Page<T>(GameObject page) where T : PageControllerBase
 	{
 		page.AddComponent<UIPanel>();
-		return page.AddComponent<T>();
+		return (T)Page(page.AddComponent<T>());
+	}
+
+	// A page's pageManager is the one that pushes it: a prefab made before the running game's keeps none.
+	static PageControllerBase Page(PageControllerBase page)
+	{
+		if (page.pageManager != null && page.pageManager.transform.parent == page.transform)
+		{
+			Object.DestroyImmediate(page.pageManager.gameObject);
+			page.pageManager = null;
+		}
+		return page;
 	}
 
 	// "UI Root" (UIRoot and its panel) with its "Camera", under which the game puts its pages.
