@@ -42,8 +42,60 @@ public static partial class Scenes
 	{
 		// The scene leaves empty the pages it makes and keeps (SetPetList reads the pet detail's).
 		main.summonedList = main.nonSummonList = main.godList = main.godDetail = main.petDetail = null;
-		// The team page's badge on its spirit shop button.
+		PetList(Page<CharacterBackpackPage>(main.prefabPetBackPack));
+		// The title bar's sort and filter button is the one pages hand their popup's callback to.
+		NavBar nav = NavBar.Instance;
+		if (nav.sortFilterButton != nav.navTitleBar.sortFilter)
+		{
+			Object.DestroyImmediate(nav.sortFilterButton.gameObject);
+			nav.sortFilterButton = nav.navTitleBar.sortFilter;
+		}
+		// The team page's badge on its spirit shop button, and the badges of the scene's and the
+		// pet icons' badge rows.
 		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
+		Badges(main.gameObject);
+	}
+
+	// A pet list (CharacterBackpackPage): the background its prefab shows until the menu's own
+	// loads, the pet icon its list repeats, laid out by the pet table's grid.
+	static void PetList(CharacterBackpackPage page)
+	{
+		page.bgLoader.tex = new Texture2D(2, 2);
+		UIScrollModule list = (UIScrollModule)Field(page, "_petScrollModule");
+		Badges(Cell<PetIcon2>(page, "_petScrollModule", "PetIcon").gameObject);
+		list._elePrefab.AddComponent<UI2DSprite>();
+		Object.DestroyImmediate(list._listGrid.gameObject, true);
+		list._listGrid = page.petTable.gameObject.AddComponent<UIBetterGrid>();
+		list._scrollView = page.petScrollView;
+		page.petScrollView.gameObject.AddComponent<UIPanel>();
+		page.godScrollView.gameObject.AddComponent<UIPanel>();
+		// The sort and filter popup the title bar's button opens: one sort at a time, filters by
+		// element (codes 0-5) and by race (6-9), each button at the index of its code.
+		SortingFilterController choices = Component<SummonedPetFilterPopup>(page, "sortFilterPrefab").sortingFilterController;
+		choices.filterA = 6;
+		choices.filterB = 4;
+		foreach (SummonedPetFilterPopup.SortingEnum sort in new[] { SummonedPetFilterPopup.SortingEnum.CreateTime, SummonedPetFilterPopup.SortingEnum.Level, SummonedPetFilterPopup.SortingEnum.ATK, SummonedPetFilterPopup.SortingEnum.RHP })
+			choices.sortButtonList.Add(Choice(choices, "sort" + sort, (int)sort));
+		foreach (SummonedPetFilterPopup.FilterEnum filter in System.Enum.GetValues(typeof(SummonedPetFilterPopup.FilterEnum)))
+			choices.filterButtonList.Add(Choice(choices, "filter_" + filter, (int)filter));
+	}
+
+	// A badge row's badge prefab draws a sprite.
+	static void Badges(GameObject root)
+	{
+		foreach (PromptRoot badges in root.GetComponentsInChildren<PromptRoot>(true))
+		{
+			Prompt badge = (Prompt)Field(badges, "promptPrefab");
+			if (badge != null && badge.GetComponent<UISprite>() == null) badge.gameObject.AddComponent<UISprite>();
+		}
+	}
+
+	static SortFilterOnOffButton Choice(SortingFilterController choices, string name, int code)
+	{
+		SortFilterOnOffButton button = Add<SortFilterOnOffButton>(choices.transform, name);
+		button.EnumValue = code;
+		button.lb_text.text = name;
+		return button;
 	}
 
 	static T PrefabOf<T>(string path) where T : Component

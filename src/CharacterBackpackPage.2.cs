@@ -5,7 +5,7 @@ using UnityEngine;
 using GameEngine_Battle;
 using GameEngine_Pet;
 
-public partial class CharacterBackpackPage : PageControllerBase {
+public partial class CharacterBackpackPage : SharedPreloadPageLayer {
     /// <summary>
     /// Setting Mode also sets the title and, for the two team modes, chooses which selection sprite
     /// and selected grid are used; other modes keep the previous selectionBaseSprite and
@@ -243,7 +243,8 @@ public partial class CharacterBackpackPage : PageControllerBase {
         
     }
     protected override IEnumerator loading() {
-        yield break;
+        yield return StartCoroutine(_petScrollModule.initPool(petCellDisplatLimit, scrollingUpdate_PetCell, 5, 2));
+        yield return StartCoroutine(initialSetup_v2());
     }
     protected IEnumerator setupElenemts(Dictionary<string, CharacterBaseInfo_v2> tempDict) {
         Utility.showLoadingIndicator();
@@ -395,6 +396,8 @@ public partial class CharacterBackpackPage : PageControllerBase {
             yield return null;
         }
         
+        yield return StartCoroutine(this.loading());
+
         ((SharedPreloadPageLayer)pageManager.navPagesList[pageManager.navPagesList.Count - 1]).OutLock();
 
         Utility.showLoadingIndicator();

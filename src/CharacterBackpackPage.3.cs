@@ -6,7 +6,7 @@ using GameEngine_Pet;
 using LitJson;
 using SimpleJSON;
 
-public partial class CharacterBackpackPage : PageControllerBase {
+public partial class CharacterBackpackPage : SharedPreloadPageLayer {
 
 	/// <summary>
 	/// Builds the list of pets that are not yet usable. Enemies are left out. A pet counts as

@@ -5,7 +5,7 @@ using GameEngine_Pet;
 using SimpleJSON;
 using UnityEngine;
 
-public partial class CharacterBackpackPage : PageControllerBase
+public partial class CharacterBackpackPage : SharedPreloadPageLayer
 {
     /// <summary>
     /// Maps an element filter to its property ID, 1 to 5; other filters give -1.

@@ -7,7 +7,7 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 
-public partial class CharacterBackpackPage : PageControllerBase
+public partial class CharacterBackpackPage : SharedPreloadPageLayer
 {
 	public enum CharacterBackpackMode
 	{

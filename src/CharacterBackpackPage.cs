@@ -1,7 +1,7 @@
 using GameEngine_Battle;
 using UnityEngine;
 
-public partial class CharacterBackpackPage : PageControllerBase
+public partial class CharacterBackpackPage : SharedPreloadPageLayer
 {
 	public ConfirmSelectionDelegate confirmSelection;
 

@@ -71,4 +71,39 @@ public class PetsTests
 		Assert.Contains("label pointLabel: 870", after);
 		Assert.DoesNotContain("shopfragmentAmount", after);
 	}
+
+	[Fact]
+	public void The_pet_list_sorts_by_level_and_filters_by_element()
+	{
+		// The pets init_game gives: the summon tests' pets leave (the list shows one pet per kind).
+		var pets = MainGameController.RunningGame.playerInfo.PetList;
+		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
+			pets.Remove(serial);
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_Summon");
+		// The player's three pets, oldest first (the default sort, by creation time).
+		string list = HostFixture.WaitFor("label lb_level: 8", 5f);
+		Assert.Contains("label lb_level: 12\nlabel lb_level: 5\nlabel lb_level: 8\n", list);
+
+		Host.Run("call sortFilter clicked");
+		Host.Run("wait 1");
+		Host.Run("call sortingFilterController sortButtonClicked sortLevel");
+		Host.Run("call sortFilterPrefab OnClose");
+		Host.Run("wait 1");
+		Assert.Contains("label lb_level: 12\nlabel lb_level: 8\nlabel lb_level: 5\n", HostFixture.WaitFor("label lb_text: level", 3f));
+
+		// Fire and water only: the leaf sprite (wind) goes.
+		Host.Run("call sortFilter clicked");
+		Host.Run("wait 1");
+		Host.Run("call filter_fire OnClick_Toggle");
+		Host.Run("call filter_water OnClick_Toggle");
+		Host.Run("call sortFilterPrefab OnClose");
+		Host.Run("wait 1");
+		string filtered = Host.Show();
+		Assert.Contains("label lb_level: 12\nlabel lb_level: 5\n", filtered);
+		Assert.DoesNotContain("label lb_level: 8", filtered);
+	}
 }
