@@ -39,7 +39,15 @@ public class HostFixture : IDisposable
 		// The rule tests move the server's clock (the stand-in sends no server_time): back to now, or
 		// the scene sees a new day and asks to log in again.
 		GameTime.Instance.SetServerTime(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+		MainSceneController before = UnityEngine.Object.FindObjectOfType<MainSceneController>();
 		MainGameController.initMainGameScene(true);
+		// The old screen shows the player's name too: first the new scene.
+		for (float waited = 0f; waited < 30f; waited += 0.5f)
+		{
+			MainSceneController now = UnityEngine.Object.FindObjectOfType<MainSceneController>();
+			if (now != null && now != before) break;
+			Host.Run("wait 0.5");
+		}
 		// A toast that a test left up goes with its scene, but PopupAlert's list of shown toasts (one
 		// at a time) keeps it and would hold every later toast back: the new scene starts with none.
 		((System.Collections.IList)typeof(PopupAlert).GetField("objList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
