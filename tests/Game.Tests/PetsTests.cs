@@ -21,7 +21,7 @@ public class PetsTests
 	}
 
 	[Fact]
-	public void The_bag_lists_the_items_and_uses_five_chests_at_once()
+	public void The_bag_lists_the_items_uses_a_potion_and_five_chests_at_once()
 	{
 		host.MainPage();
 		Host.Run("wait 3");
@@ -29,6 +29,15 @@ public class PetsTests
 		string bag = HostFixture.WaitFor("label lb_QTY: 7", 5f);
 		// Items (AP potions 3, chests 7) and materials (crystals 12, god essence 5), from init_game.
 		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 7\nlabel lb_QTY: 12\nlabel lb_QTY: 5\n", bag);
+
+		// A potion is used one at a time, after the game's confirm dialog.
+		Host.Run("call ItemIcon(Clone)#1 iconClicked");
+		Assert.Contains("label titleLabel: itemUse", HostFixture.WaitFor("UIAlert-Button-Confirm", 3f));
+		Host.Run("click UIAlert-Button-Confirm");
+		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 7\n", HostFixture.WaitFor("label lb_QTY: 2", 5f));
+		var potion = Sent("/api/user/use_item");
+		Assert.Equal("9001002", potion.Parameters["itemID"]);
+		Assert.Equal("1", potion.Parameters["amount"]);
 
 		// A chest opens the count popup; its larger button uses the limit (5 of the 7 held).
 		Host.Run("call ItemIcon(Clone)#2 iconClicked");
@@ -43,7 +52,7 @@ public class PetsTests
 		// The answer's rewards (20 gems, 2 crystals) and the counts it leaves (2 chests, 14 crystals).
 		Assert.Contains("label CommonAmountLabel: 20", opened);
 		Assert.Contains("label CommonAmountLabel: 2\n", opened);
-		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 2\nlabel lb_QTY: 14\n", opened);
+		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 2\nlabel lb_QTY: 14\n", opened);
 	}
 
 	[Fact]
