@@ -24,6 +24,10 @@ public static partial class Scenes
 		GuildLobbyNavPage lobbyPage = lobby.GetComponent<GuildLobbyNavPage>();
 		UIScrollModule members = lobbyPage.MembersPanel.gameObject.AddComponent<UIScrollModule>();
 		members._elePrefab = Loaded("Prefabs/Pages UI/Friend/FriendSelection");
+		// Its buildings: a cell for each.
+		GameObject buildings = Page("Prefabs/Pages UI/Guild/GuildBuildingNavPage");
+		SetField(guild, "_guildBuildingPrefab", buildings);
+		SetField(buildings.GetComponent<GuildBuildingNavPage>(), "_buildingCellPrefab", Loaded("Prefabs/Pages UI/Guild/GuildBuildingCell"));
 		// A member's cell shows the member's leader pet in an icon widget.
 		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
