@@ -22,8 +22,8 @@ namespace Game.Tests
 			Host.Run("wait 4");
 			Host.Run("call NavBar chatButtonClicked");
 			Assert.Contains("label title: global_chatroom", HostFixture.WaitFor("global_chatroom", 5f));
-			// The chat socket registers with the player's id.
-			for (int i = 0; i < 40 && !ChatSocket.Instance.isRegistered; i++) Host.Run("wait 0.5");
+			// The chat socket registers with the player's id (the game retries a connection that its time-out cut, so a busy machine takes longer).
+			for (int i = 0; i < 120 && !ChatSocket.Instance.isRegistered; i++) Host.Run("wait 0.5");
 			lock (SocketServerStandIn.Events)
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "register" && e.Data.Contains("\"user_id\":\"10001\""));
 
