@@ -157,4 +157,25 @@ public class ShopTests
 		Assert.DoesNotContain("Bronze chest", refreshed);
 		Assert.Equal(new[] { "1", "20" }, Values(Sent(mark, "/api/store/store_refresh_item").Single(), "store_id", "cost"));
 	}
+
+	[Fact]
+	public void Welfare_level_rewards_listed_by_state_and_one_claimed()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_Welfare");
+		string page = HostFixture.WaitFor("label title: welfare_levelreward", 10f);
+		// Level 12: the level 10 reward may be claimed (first, with its button), the level 20 one
+		// not yet, the level 5 one was claimed (growth_data).
+		string[] progress = page.Split('\n').Where(line => line.StartsWith("label m_ProgressLabel:")).ToArray();
+		Assert.Equal(new[] { "label m_ProgressLabel: 12/10", "label m_ProgressLabel: 12/20", "label m_ProgressLabel: 12/5" }, progress);
+		Assert.Single(page.Split('\n').Where(line => line == "button m_Button"));
+
+		Host.Run("call LevelRewardCell(Clone)#1 OnClaimRewardClick");
+		string claimed = HostFixture.WaitFor("label gems: 440", 10f);
+		Assert.DoesNotContain("button m_Button", claimed);
+		Assert.EndsWith("12/10", claimed.Split('\n').Last(line => line.StartsWith("label m_ProgressLabel:")));
+		Assert.Equal("2", Sent(mark, "/api/user/claim_level_reward").Single().Parameters["id"]);
+	}
 }
