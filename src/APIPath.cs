@@ -110,15 +110,15 @@ public static class APIPath
 
 	// Story battles
 	public const string Chapter = "battle/chapter";
-	public const string MapGroup = "battle/map_group";
-	public const string Stage = "battle/stage";
+	public const string MapGroup = "battle/map_group/%GROUP_ID%/%DIFFICULTY%";
+	public const string Stage = "battle/stage/%STAGE_ID%";
 	public const string GetBattleObj = "battle/get_battle_obj";
 	public const string GetChapterRewardStatus = "battle/get_chapter_reward_status";
 	public const string ClaimChapterReward = "battle/claim_chapter_reward";
 	public const string UnlockStage = "battle/unlock_stage";
 	public const string UnlockBattle = "battle/unlock_battle";
-	public const string BattleStart = "battle/battle_start";
-	public const string BattleEnd = "battle/battle_end";
+	public const string BattleStart = "battle/battle_start/%BATTLE_ID%";
+	public const string BattleEnd = "battle/battle_end/%BATTLE_ID%";
 	public const string BattleReborn = "battle/battle_reborn";
 	public const string BattleRaid = "battle/battle_raid";
 	public const string ResetBattleCount = "battle/reset_battle_count";

@@ -679,7 +679,7 @@ public class ChapterMap : PageControllerBase
                 go.transform.position = pos;
                 UIEventListener.Get(go).onClick = OnStageIconSelected;
 
-                go.GetComponentInChildren<UILabel>().text = ChapterId + " - " + stageCounter;
+                go.GetComponentInChildren<UILabel>(true).text = ChapterId + " - " + stageCounter;
                 _stageIcons.Add(go.GetComponent<StageSelectionIcon>());
 
                 stageCounter++;
@@ -705,7 +705,7 @@ public class ChapterMap : PageControllerBase
                 go.transform.position = pos;
                 UIEventListener.Get(go).onClick = OnStageIconSelected;
 
-                go.GetComponentInChildren<UILabel>().text = ChapterId + " - " + stageCounter;
+                go.GetComponentInChildren<UILabel>(true).text = ChapterId + " - " + stageCounter;
                 _stageIconsHard.Add(go.GetComponent<StageSelectionIcon>());
 
                 stageCounter++;

@@ -514,7 +514,7 @@ public class FriendSelectionPage : PageControllerBase
     {
         WaitForEndOfFrame waitAFrame = new WaitForEndOfFrame();
         List<TeamateData> FDlist = new List<TeamateData>();
-        foreach(TeamateData item in MainGameController.RunningGame.playerInfo.challengeProfileDataList)
+        foreach(TeamateData item in APIBattleFriends.Share.friendHelperList)
         {
             FDlist.Add(item);
         }

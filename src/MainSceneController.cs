@@ -2030,6 +2030,7 @@ if (needTutorialFinger && MainGameController.postBattleStory == null)
 		}
 		else // 沒有的話就重新請求新的資料
 		{
+			curMap.ChapterId = groupId;
 			yield return StartCoroutine (curMap.AskGroupData (difficulty));
 
 				MainGameController.RunningGame.pageManager.PushNewNavPageLayer (curMap, null, false);

@@ -39,7 +39,10 @@ public static class GameServerStandIn
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
 	// by that time in Unix seconds (a quest's end); else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
-	// summon of type "ten": api/gacha/summon_pet@type=ten.json).
+	// summon of type "ten": api/gacha/summon_pet@type=ten.json). A payload the game's server sends
+	// encrypted is kept plain in dataFolder/<path>.e.json and answered as {"success": true,
+	// "response": {"e": ...}}, AES-CBC with the key and IV of GAME_CIPHER_KEY and GAME_CIPHER_IV
+	// (the game's defaults where unset), as the client's ThreadSave reads it.
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
@@ -94,6 +97,17 @@ public static class GameServerStandIn
 		}
 	}
 
+	static string Encrypt(string text)
+	{
+		using (var aes = System.Security.Cryptography.Aes.Create())
+		{
+			aes.Key = Encoding.UTF8.GetBytes(Environment.GetEnvironmentVariable("GAME_CIPHER_KEY") ?? "game-client-payload-cipher-key-0");
+			aes.IV = Encoding.UTF8.GetBytes(Environment.GetEnvironmentVariable("GAME_CIPHER_IV") ?? "game-client-iv-0");
+			byte[] plain = Encoding.UTF8.GetBytes(text);
+			return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+		}
+	}
+
 	static void Answer(HttpListenerContext context)
 	{
 		HttpListenerRequest http = context.Request;
@@ -131,7 +145,7 @@ public static class GameServerStandIn
 		{
 			file = request.Parameters.Where(p => p.Value.All(char.IsLetterOrDigit))
 				.Select(p => Path.Combine(dataFolder, name + "@" + p.Key + "=" + p.Value + ".json")).FirstOrDefault(File.Exists)
-				?? new[] { ".json", ".txt" }.Select(ext => Path.Combine(dataFolder, name + ext)).FirstOrDefault(File.Exists);
+				?? new[] { ".json", ".txt", ".e.json" }.Select(ext => Path.Combine(dataFolder, name + ext)).FirstOrDefault(File.Exists);
 		}
 
 		HttpListenerResponse response = context.Response;
@@ -143,7 +157,9 @@ public static class GameServerStandIn
 			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{UNIX([+-]\d+)?\}", m => (unix + (m.Groups[1].Success ? long.Parse(m.Groups[1].Value) : 0)).ToString());
-			bytes = Encoding.UTF8.GetBytes(text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now));
+			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
+			if (file.EndsWith(".e.json")) text = "{\"success\": true, \"response\": {\"e\": \"" + Encrypt(text) + "\"}}";
+			bytes = Encoding.UTF8.GetBytes(text);
 		}
 		else
 		{

@@ -34,6 +34,7 @@ namespace UnityEngine
 		static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
 		{
 			var go = new GameObject(src.name);
+			if (src.transform is RectTransform) go.UseRectTransform();
 			map[src] = go;
 			map[src.transform] = go.transform;
 			go.tag = src.tag;

@@ -74,6 +74,21 @@ namespace UnityEngine
 
 		internal void SetActiveSilently(bool value) { selfActive = value; }
 
+		// AddComponent<RectTransform> makes a new object's Transform a RectTransform, as Unity does for
+		// a UI object (its place, before any child joins it, moves to the new one).
+		internal RectTransform UseRectTransform()
+		{
+			if (ownTransform is RectTransform rect) return rect;
+			rect = new RectTransform { localPosition = ownTransform.localPosition, localRotation = ownTransform.localRotation, localScale = ownTransform.localScale };
+			components[components.IndexOf(ownTransform)] = rect;
+			rect.owner = this;
+			Transform parent = ownTransform.parent;
+			ownTransform.SetParent(null, false);
+			ownTransform = rect;
+			rect.SetParent(parent, false);
+			return rect;
+		}
+
 		internal void AttachComponent(Component c)
 		{
 			c.owner = this;

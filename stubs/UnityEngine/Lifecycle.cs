@@ -40,6 +40,7 @@ namespace UnityEngine
 				return null;
 			}
 			if (type == typeof(Transform)) return go.transform;
+			if (type == typeof(RectTransform)) return go.UseRectTransform();
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
 				if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null) Add(go, req.m_Type0, fillDepth);
 			var c = (Component)Activator.CreateInstance(type, true);

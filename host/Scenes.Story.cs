@@ -1,0 +1,95 @@
+using UnityEngine;
+
+// Story chapters, team and battle: the chapter maps with their stage points, the stage icon the
+// map makes for each point, and the pages and popups on the way to a battle.
+public static partial class Scenes
+{
+	const int StagePoints = 3;
+
+	static partial void StoryPrefabs()
+	{
+		// The icon the map puts on each stage point: its sprite, collider and number label.
+		GameObject icon = (GameObject)Resources.Load("Prefabs/PageControllers/MainPage/NewStageSelectionIcon");
+		icon.AddComponent<UISprite>();
+		icon.AddComponent<BoxCollider>();
+		StoryChild<UILabel>(icon.transform, "stageNumber");
+		icon.AddComponent<StageSelectionIcon>();
+		// The stars under a stage icon.
+		var stars = ((GameObject)Resources.Load("Prefabs/PageControllers/MainPage/MissionProgress")).AddComponent<MissionProgressController>();
+		for (int i = 0; i < stars.star.Length; i++)
+			stars.star[i] = StoryChild<UISprite>(stars.transform, "star" + (i + 1));
+		// The chapter map's difficulty tabs.
+		var difficulty = ((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/DifficultButtonBar")).GetComponent<DifficultButtonBar>();
+		string[] tabs = { "Normal", "Hard", "Expert" };
+		for (int i = 0; i < tabs.Length; i++)
+			difficulty.btns[i] = StoryChild<UIButton>(difficulty.transform, "btn" + tabs[i]);
+		// A popup's dark background; the stage popup's reward icon (the drops).
+		StoryLoaded<UIWidget>((GameObject)Resources.Load("Prefabs/Common/Control - Background"));
+		StoryRewardIcon(((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup")).GetComponent<StageDetailPopup>().RewardIconPrefab);
+	}
+
+	static partial void StoryPages(MainSceneController main)
+	{
+		// The scene's UI Root, whose panel the chapter maps anchor to.
+		main.uiRoot = main.GetComponentInParent<UIRoot>();
+		// The pages on the way to a battle: the helper list (its cells are UI objects with a pet
+		// icon) and the team editor; the scene leaves their slots empty until first asked for.
+		if (main.prefabFriends.GetComponent<FriendSelectionPage>() == null)
+		{
+			GameObject cell = Page<FriendSelectionPage>(main.prefabFriends).fdSelecionBasePerfab;
+			cell.AddComponent<RectTransform>();
+			cell.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
+			StoryTeamEditor(Page<TeamArrangementPage>(main.prefabTeamEditor));
+		}
+		Object.Destroy(main.friendList);
+		Object.Destroy(main.teamEditor);
+		main.friendList = main.teamEditor = null;
+		// The scene's chapter maps by group (the map of group 0 stands before the first chapter):
+		// each a panel with the stage points that the map replaces with stage icons.
+		main.prefabChapter = new GameObject[2];
+		for (int group = 0; group < main.prefabChapter.Length; group++)
+		{
+			GameObject map = (GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/ChapterMap" + group);
+			if (map.GetComponent<ChapterMap>() == null)
+			{
+				ChapterMap chapter = Page<ChapterMap>(map);
+				foreach (UIPanel panel in new[] { chapter._stageSelectionPanel, chapter._stageSelectionPanelHard })
+					for (int i = 0; i < StagePoints; i++)
+						StoryChild<StageSelectionIcon>(panel.transform, "point" + (i + 1)).transform.localPosition = new Vector3(i * 200f, 0f, 0f);
+			}
+			main.prefabChapter[group] = map;
+		}
+	}
+
+	// The team editor: its team switcher's arrow buttons, and the three team views (the shown team
+	// and its neighbours), each dragging its pets.
+	static void StoryTeamEditor(TeamArrangementPage page)
+	{
+		TeamSelectionController teams = page.teamController;
+		StoryLoaded<BoxCollider>(teams.btn_nextTeam.gameObject);
+		StoryLoaded<BoxCollider>(teams.btn_preTeam.gameObject);
+		foreach (string view in new[] { "_currentTeamInfoContainer", "_preTeamInfoContainer", "_nextTeamInfoContainer" })
+			StoryLoaded<TeamSwapIconController>(teams.transform.Find(view).gameObject);
+	}
+
+	// A reward icon: its sprite and the pet icon (a sprite) that shows the reward.
+	static void StoryRewardIcon(GameObject prefab)
+	{
+		StoryLoaded<UI2DSprite>(prefab);
+		RewardIconController reward = StoryLoaded<RewardIconController>(prefab);
+		StoryLoaded<UISprite>(reward.petIcon.gameObject);
+	}
+
+	// The component of a prefab, added where it lacks it (other areas may load the same prefab).
+	static T StoryLoaded<T>(GameObject prefab) where T : Component
+	{
+		return prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
+	}
+
+	static T StoryChild<T>(Transform parent, string name) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go.AddComponent<T>();
+	}
+}
