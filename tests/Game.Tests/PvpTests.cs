@@ -42,24 +42,25 @@ public class PvpTests
 	}
 
 	[Fact]
-	public void The_arena_shows_the_players_rank_and_opponents_a_challenge_with_none_left_says_so_and_the_ranking()
+	public void The_arena_shows_the_players_rank_and_opponents_a_challenge_without_a_defence_team_says_so_and_the_ranking()
 	{
 		host.MainPage();
 		int before = RequestCount();
 		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabelChallenge:");
 		string arena = HostFixture.WaitFor("label m_LabPlayerName: Old Tom", 10f);
 
-		// pvp_init: none of the 5 challenges left, an ELO score of 1650 in rank B, whose band ends at 1800.
-		Assert.Contains("label m_LabelChallengeRemain: 0/5", arena);
+		// pvp_init: 4 of 5 challenges left, an ELO score of 1650 in rank B, whose band ends at 1800.
+		Assert.Contains("label m_LabelChallengeRemain: 4/5", arena);
 		Assert.Contains("label m_PointLabel: 1650/1800", arena);
 		// One of the three free refreshes used.
 		Assert.Contains("label freeRefreshOpponentCountLabel: 2/3", arena);
 		Assert.Contains("label m_LabPlayerName: Blaze", arena);
 		Assert.Contains("label m_RankPoints: 1820", arena);
 
-		// A challenge with none left (the defence team is set) gives the code's own message.
+		// A challenge before the defence team (team 6) has a pet gives the code's own dialog.
 		Host.Run("call Opponent0 OnChallengeClick");
-		Assert.Contains("popup_pvp_no_remain", Host.Show());
+		Assert.Contains("label titleLabel: popup_nodef_title\nlabel messageLabel: popup_nodef_message\n", Host.Show());
+		Host.Run("click UIAlert-Button-Cancel");
 
 		Host.Run("call Tab1 ButtonDiClick");
 		string ranking = HostFixture.WaitFor("label m_LabPlayerName: Queen Ana", 10f);
