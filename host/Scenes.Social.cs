@@ -27,6 +27,12 @@ public static partial class Scenes
 		Set(box, "mailPopup", Asset("Prefabs/PageControllers/Mail/MailPopupPage"));
 		Set(box, "ClaimAllMailPopup", Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup"));
 		MissionPrefabs();
+		// A friend's detail popup: its menu buttons and message line.
+		FdDetailPage detail = On<FdDetailPage>(Asset("Prefabs/PageControllers/FriendPage/FDDetailPanel"));
+		Set(detail, "_fdActionPrefab", Asset("Prefabs/PageControllers/FriendPage/FdDetailAction"));
+		Set(detail, "_guildActionPrefab", Asset("Prefabs/PageControllers/FriendPage/FdDetailAction"));
+		On<UILabel>((GameObject)Get(detail, "_messagePrefab"));
+		On<UISprite>(detail.PetIconC.gameObject);
 		SettingPage settings = On<UIPanel>(Asset("Prefabs/Pages UI/Setting/SettingPage")).GetComponent<SettingPage>();
 		// The push switches: the popup saves them when one of its list has changed.
 		PushNotificationPopupPage push = Asset("Prefabs/Pages UI/Setting/PushNotificationPopupPage").GetComponent<PushNotificationPopupPage>();
@@ -78,6 +84,11 @@ public static partial class Scenes
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		page._mailBoxPagePrefab = Asset("Prefabs/PageControllers/Mail/MailBoxPage");
 		page._rewardPagePrefab = Asset("Prefabs/PageControllers/Mission/MissionMainPage");
+		// The friend page's three lists (friends, search, requests) repeat a friend cell.
+		GameObject cell = Asset("Prefabs/PageControllers/FriendPage/FriendSelectionBase");
+		On<UISprite>(cell.GetComponent<FriendSelectionBase>().FdPetIcon.gameObject);  // the leader pet's icon is a widget
+		foreach (FdListBase list in main.pageFriend.GetComponentsInChildren<FdListBase>(true))
+			list.GetComponent<UIScrollModule>()._elePrefab = cell;
 		main.prefabProfile = Asset("Prefabs/Pages UI/Profile/PlayerProfile");
 		main.pageProfile = null;  // the first ShowProfile makes it from its prefab
 		Set(main, "_settingPagePrefab", Asset("Prefabs/Pages UI/Setting/SettingPage"));

@@ -165,6 +165,48 @@ public class SocialTests
 		Assert.True(Calls(relogin).Any(c => c.StartsWith("POST /api/user/user_login ") && c.Contains("username=tester") && c.Contains("password=tester-pass")), string.Join("\n", Calls(from)));
 	}
 
+	[Fact]
+	public void Friends_list_send_points_requests_detail_and_search()
+	{
+		MainPage();
+		int from = CallCount();
+		Host.Run("call MainSceneController OnClick_PageFriend");
+		string list = HostFixture.WaitFor("label lb_petName: Bob", 5f);
+		// Latest login first.
+		Assert.True(list.IndexOf("label lb_petName: Alice") < list.IndexOf("label lb_petName: Bob"));
+		Assert.Contains("label lb_lastLogin: time_last_days", list);
+		Host.Run("call FriendSelectionBase(Clone)#1 onBtnSendAPClicked");
+		HostFixture.WaitFor("giftAP", 2f);
+
+		Host.Run("call pageFriend(Clone) OnFdRequestBtnClicked");
+		Assert.Contains("label lb_petName: Dave", HostFixture.WaitFor("label lb_petName: Dave", 4f));
+		// A request's detail offers accept and refuse.
+		Host.Run("call FriendSelectionBase(Clone)#1 DelayFriendSelected");
+		string detail = HostFixture.WaitFor("label TextLabel: rejectRequest", 3f);
+		Assert.Contains("label NameLabel: Carol", detail);
+		Assert.Contains("label TextLabel: acceptFrd", detail);
+
+		// An id that nobody has: the page's own "no friend" line; then one that exists, added.
+		Host.Run("call pageFriend(Clone) OnSearchFdBtnClicked");
+		Host.Run("wait 1");
+		Host.Run("type _input 99999");
+		Host.Run("call _searchFdPanelObj OnSearchBtnTapped");
+		Assert.Contains("label UILabel: no_friend", HostFixture.WaitFor("no_friend", 3f));
+		Host.Run("type _input 20021");
+		Host.Run("call _searchFdPanelObj OnSearchBtnTapped");
+		Assert.Contains("label lb_lv: 41", HostFixture.WaitFor("label lb_petName: Erin", 3f));
+		Host.Run("call FriendSelectionBase(Clone)#1 OnAddFdClicked");
+		Host.Run("wait 1");
+
+		string[] calls = Calls(from);
+		Assert.Contains("GET /api/friend/added_fd_list ", calls);
+		Assert.Contains("POST /api/friend/give_friend_ap fd_user_id=20001", calls);
+		Assert.Contains("GET /api/friend/fd_request_list ", calls);
+		Assert.Contains("GET /api/friend/search_friend q=99999", calls);
+		Assert.Contains("GET /api/friend/search_friend q=20021", calls);
+		Assert.Contains("POST /api/friend/add_fd_request user_id=20021", calls);
+	}
+
 	static UnityEngine.GameObject GameObjectNamed(string name)
 	{
 		return UnityEngine.GameObject.Find(name);
