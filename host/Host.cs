@@ -36,6 +36,9 @@ public static class Host
 	public static string Start()
 	{
 		string data = Path.Combine(AppContext.BaseDirectory, "GameServer", "data");
+		// The server keeps the player's stored meta beside the player's prefs: new paths, a new account.
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_STATE")))
+			Environment.SetEnvironmentVariable("GAME_SERVER_STATE", Path.Combine(Path.GetDirectoryName(Path.GetFullPath(Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS_PATH") ?? Path.Combine(Path.GetTempPath(), "unity-standin", "playerprefs.json"))), "server-state.json"));
 		string url = GameServerStandIn.Start(data, 0);
 		SocketServerStandIn.Start(data, 0);
 		// Before any game type is touched: APIPath reads it once.

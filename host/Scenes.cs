@@ -132,7 +132,10 @@ public static partial class Scenes
 
 	static void Intro()
 	{
-		Add<IntroLoader>(UIRoot(), "Intro");
+		// The intro is loaded from its bundle (missing here: the loader skips it), not a scene object.
+		IntroLoader loader = Add<IntroLoader>(UIRoot(), "Intro");
+		Object.DestroyImmediate(loader.intro.gameObject);
+		loader.intro = null;
 	}
 
 	// The main menu: the navigation bar first (its Instance is read by the scene controller's Start).

@@ -7,6 +7,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 public static class GameServerStandIn
 {
@@ -27,6 +29,12 @@ public static class GameServerStandIn
 
 	// The requests so far, oldest first; lock it while reading.
 	public static readonly List<Request> Requests = new List<Request>();
+
+	// The player's meta as the game stored it (update_user_meta's key and value) and as the answer
+	// to a change (a POST) gave it, given back over the "meta" of each read's answer (init_game); kept
+	// in the file that GAME_SERVER_STATE names, where a later start finds it. Lock it while using it.
+	public static readonly JObject Meta = new JObject();
+	static string statePath;
 
 	static HttpListener listener;
 	static string dataFolder;
@@ -54,6 +62,12 @@ public static class GameServerStandIn
 			probe.Stop();
 		}
 		GameServerStandIn.dataFolder = Path.GetFullPath(dataFolder);
+		statePath = Environment.GetEnvironmentVariable("GAME_SERVER_STATE");
+		lock (Meta)
+		{
+			Meta.RemoveAll();
+			if (!string.IsNullOrEmpty(statePath) && File.Exists(statePath)) Meta.Merge(JObject.Parse(File.ReadAllText(statePath)));
+		}
 		host = "127.0.0.1:" + port;
 		listener = new HttpListener();
 		listener.Prefixes.Add("http://" + host + "/");
@@ -157,6 +171,7 @@ public static class GameServerStandIn
 			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{UNIX([+-]\d+)?\}", m => (unix + (m.Groups[1].Success ? long.Parse(m.Groups[1].Value) : 0)).ToString());
+			if (file.EndsWith(".json")) text = StoredMeta(request, name, text);
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
 			if (file.EndsWith(".e.json")) text = "{\"success\": true, \"response\": {\"e\": \"" + Encrypt(text) + "\"}}";
 			bytes = Encoding.UTF8.GetBytes(text);
@@ -176,5 +191,34 @@ public static class GameServerStandIn
 		response.ContentLength64 = bytes.Length;
 		response.OutputStream.Write(bytes, 0, bytes.Length);
 		response.Close();
+	}
+
+	// Keeps the meta that update_user_meta sends and that a change's answer holds; a read's answer
+	// holding "meta" gets the kept meta over its own.
+	static string StoredMeta(Request request, string name, string text)
+	{
+		string value = null;
+		bool update = name == "api/user/update_user_meta" && request.Parameters.TryGetValue("value", out value);
+		if (!update && !text.Contains("\"meta\"")) return text;
+		var answer = JsonConvert.DeserializeObject<JObject>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal });
+		var own = answer["response"] is JObject response ? response["meta"] as JObject : null;
+		lock (Meta)
+		{
+			if (update)
+			{
+				JToken token;
+				try { token = JToken.Parse(value); }
+				catch (JsonReaderException) { token = value; }
+				Meta[request.Parameters["key"]] = token;
+			}
+			else if (own != null && request.Method == "POST") Meta.Merge(own);
+			else if (own != null)
+			{
+				own.Merge(Meta);
+				return answer.ToString(Formatting.None);
+			}
+			if (!string.IsNullOrEmpty(statePath)) File.WriteAllText(statePath, Meta.ToString());
+		}
+		return text;
 	}
 }

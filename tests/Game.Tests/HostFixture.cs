@@ -17,6 +17,10 @@ public class HostFixture : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(folder, "persistent"));
 		Environment.SetEnvironmentVariable("UNITY_TEMPORARY_CACHE_PATH", Path.Combine(folder, "cache"));
 		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH", Path.Combine(folder, "playerprefs.json"));
+		// The jobs' player has ended the tutorial: the server keeps that player's meta.
+		Directory.CreateDirectory(folder);
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "GameServer", "data", "state", "tutorial_ended.json"), Path.Combine(folder, "server-state.json"));
+		Environment.SetEnvironmentVariable("GAME_SERVER_STATE", Path.Combine(folder, "server-state.json"));
 		UnityEngine.Application.LogCallback keep = (text, stack, type) => { if (type == UnityEngine.LogType.Exception) StartExceptions.Add(text + "\n" + stack); };
 		UnityEngine.Application.logMessageReceived += keep;
 		Host.Start();
