@@ -27,6 +27,14 @@ public static partial class Scenes
 		Set(box, "mailPopup", Asset("Prefabs/PageControllers/Mail/MailPopupPage"));
 		Set(box, "ClaimAllMailPopup", Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup"));
 		MissionPrefabs();
+		// The leaderboard: its two tabs (PvP, rank) and their lists' rows.
+		LeaderBoardPage board = On<LeaderBoardPage>(On<UIPanel>(Asset("Prefabs/Pages UI/LeaderBoard/LeaderBoardPanel")).gameObject);
+		board._TabBar.TabBtns = new[] { Tab(board._TabBar, "tabPvp"), Tab(board._TabBar, "tabRank") };
+		((UIScrollModule)Get(board, "PVPScrollModule"))._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/PvPRankingElement");
+		((UIScrollModule)Get(board, "RankScrollModule"))._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/LeaderBoardRankingEle");
+		foreach (string row in new[] { "PvPRankingElement", "LeaderBoardRankingEle" })
+			foreach (PetIconController_v2 icon in Asset("Prefabs/Pages UI/LeaderBoard/" + row).GetComponentsInChildren<PetIconController_v2>(true))
+				On<UISprite>(icon.gameObject);
 		// A friend's detail popup: its menu buttons and message line.
 		FdDetailPage detail = On<FdDetailPage>(Asset("Prefabs/PageControllers/FriendPage/FDDetailPanel"));
 		Set(detail, "_fdActionPrefab", Asset("Prefabs/PageControllers/FriendPage/FdDetailAction"));

@@ -207,6 +207,25 @@ public class SocialTests
 		Assert.Contains("POST /api/friend/add_fd_request user_id=20021", calls);
 	}
 
+	[Fact]
+	public void Leaderboard_asks_both_boards_and_lists_the_rank_board()
+	{
+		MainPage();
+		int from = CallCount();
+		Host.Run("call pageMain OnClick_LeaderBoard");
+		HostFixture.WaitFor("button tabRank", 4f);
+		Host.Run("wait 2");
+		Host.Run("click tabRank");
+		string board = HostFixture.WaitFor("label PlayerName: Tester", 4f);
+		Assert.Contains("label PlayerName: Ivy\nlabel PlayerRank: 55", board);
+		Assert.True(board.IndexOf("PlayerName: Leo") < board.IndexOf("PlayerName: Tester"));
+
+		string[] calls = Calls(from);
+		Assert.Contains("GET /api/pvp/pvp_ranking_list type=current", calls);
+		Assert.Contains("GET /api/pvp/pvp_ranking_list type=previous", calls);
+		Assert.Contains("GET /api/leaderboard/get_leader_borad_rank_list ", calls);
+	}
+
 	static UnityEngine.GameObject GameObjectNamed(string name)
 	{
 		return UnityEngine.GameObject.Find(name);
