@@ -21,6 +21,7 @@ public static partial class Scenes
 		team.exploreQuestCellPrefab = cell;
 		Object.DestroyImmediate(team.exploreQuestCell.gameObject);  // made from its prefab when the page first shows
 		team.exploreQuestCell = null;
+		team.exploringLabel.transform.SetParent(Add<UIWidget>(exploreTeamPrefab.transform, "exploring").transform, false);  // shown while the team is out
 
 		// The album: a characters tab and a monsters tab, a pool of album boxes.
 		GameObject album = Page<AlbumPage>("Prefabs/Pages UI/Album/AlbumPage");

@@ -40,6 +40,16 @@ public class ExploreMainPage : PageControllerBase
 		title = Localization.Get("explore");
 	}
 
+	/// <summary>
+	/// Back from a quest's team page: the quests MainGameController holds may have changed (a team
+	/// sent, a result fetched), so the cells are built again.
+	/// </summary>
+	public override void WillBeBack()
+	{
+		base.WillBeBack();
+		SetData();
+	}
+
 	/// <summary>Builds the quest cells from the quests MainGameController holds.</summary>
 	public void SetData()
 	{

@@ -91,5 +91,35 @@ namespace Game.Tests
 			Assert.Contains("label questNameLabel: Moonlit ruins\nlabel CommonAmountLabel: 60", reward);
 			Assert.Equal("502", Sent("/api/explore/get_explore_quest_result").Parameters["quest_id"]);
 		}
+
+		[Fact]
+		public void A_team_set_by_the_quest_goes_exploring_and_counts_down_and_no_pet_is_left_for_the_next()
+		{
+			MainPage();
+			Host.Run("call pageMain onMaterialStageClicked");
+			HostFixture.WaitFor("label questLabel: Tide pools", 5f);
+			Host.Run("call ExploreQuestCell OnClickCell");
+			Assert.Contains("label questLabel: Herb gathering", HostFixture.WaitFor("label title: explore_select_team", 5f));
+			Host.Run("wait 2");
+			Host.Run("call ExploreTeamEditor(Clone) AutoSetTeam");
+			Host.Run("call ExploreTeamEditor(Clone) Explore");
+			string list = HostFixture.WaitFor("label timeLabel:", 5f);
+
+			// The three pets (the quest takes three) are sent; the quest's cell counts down its 30 minutes.
+			GameServerStandIn.Request start = Sent("/api/explore/start_explore_quest");
+			Assert.Equal(("501", "1", "2", "3"), (start.Parameters["quest_id"], start.Parameters["pet_serial_ids[0]"], start.Parameters["pet_serial_ids[1]"], start.Parameters["pet_serial_ids[2]"]));
+			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel timeLabel: 00:(29:[0-5]\d|30:00)\n", list);
+
+			// Every pet is out: the next quest's team is left empty, with the game's notice.
+			MainPage();
+			Host.Run("call pageMain onMaterialStageClicked");
+			HostFixture.WaitFor("label questLabel: Tide pools", 5f);
+			Host.Run("call ExploreQuestCell#3 OnClickCell");
+			HostFixture.WaitFor("label questLabel: Tide pools\nlabel advantageLabel: Any pet may go\nlabel exploreTimeLabel", 5f);
+			Host.Run("wait 2");
+			Host.Run("call ExploreTeamEditor(Clone) AutoSetTeam");
+			string alert = HostFixture.WaitFor("label messageLabel:", 3f);
+			Assert.True(alert.Contains("label titleLabel: notice\nlabel messageLabel: explore_noPet"), alert);
+		}
 	}
 }
