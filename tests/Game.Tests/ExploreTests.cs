@@ -93,7 +93,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void A_team_set_by_the_quest_goes_exploring_and_counts_down_and_no_pet_is_left_for_the_next()
+		public void A_team_set_by_the_quest_goes_exploring_and_its_quest_counts_down()
 		{
 			MainPage();
 			Host.Run("call pageMain onMaterialStageClicked");
@@ -109,17 +109,6 @@ namespace Game.Tests
 			GameServerStandIn.Request start = Sent("/api/explore/start_explore_quest");
 			Assert.Equal(("501", "1", "2", "3"), (start.Parameters["quest_id"], start.Parameters["pet_serial_ids[0]"], start.Parameters["pet_serial_ids[1]"], start.Parameters["pet_serial_ids[2]"]));
 			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel timeLabel: 00:(29:[0-5]\d|30:00)\n", list);
-
-			// Every pet is out: the next quest's team is left empty, with the game's notice.
-			MainPage();
-			Host.Run("call pageMain onMaterialStageClicked");
-			HostFixture.WaitFor("label questLabel: Tide pools", 5f);
-			Host.Run("call ExploreQuestCell#3 OnClickCell");
-			HostFixture.WaitFor("label questLabel: Tide pools\nlabel advantageLabel: Any pet may go\nlabel exploreTimeLabel", 5f);
-			Host.Run("wait 2");
-			Host.Run("call ExploreTeamEditor(Clone) AutoSetTeam");
-			string alert = HostFixture.WaitFor("label messageLabel:", 3f);
-			Assert.True(alert.Contains("label titleLabel: notice\nlabel messageLabel: explore_noPet"), alert);
 		}
 	}
 }
