@@ -18,18 +18,8 @@ public class TutorialTests
 	public void NewPlayerBeginsTheTutorial()
 	{
 		host.MainPage();
-		JObject kept, known = MainGameController.RunningGame.playerInfo.MetaNode;
-		int from;
-		// The server forgets the player's meta (a new account), and so does the game, as a relogin does.
-		lock (GameServerStandIn.Meta)
+		AsNewPlayer(from =>
 		{
-			kept = (JObject)GameServerStandIn.Meta.DeepClone();
-			GameServerStandIn.Meta.RemoveAll();
-		}
-		lock (GameServerStandIn.Requests) from = GameServerStandIn.Requests.Count;
-		try
-		{
-			MainGameController.RunningGame.playerInfo.ResetMeta();
 			MainGameController.initMainGameScene(true);
 			// init_game without a finished guide sends the player to the intro, which goes on to the guide's scene.
 			string screen = HostFixture.WaitFor("scene MainGame_UserGuideScene", 30f);
@@ -46,9 +36,62 @@ public class TutorialTests
 			Assert.Equal("{\"Stage1Battle1\":true,\"IntroConversation\":\"True\"}", steps[1].Parameters["value"]);
 			// The server keeps what the game stored.
 			lock (GameServerStandIn.Meta) Assert.Equal("True", (string)GameServerStandIn.Meta["tutorial_step"]["IntroConversation"]);
+		});
+	}
+
+	[Fact]
+	public void RegistrationNamesThePlayerAndGoesOnToTheMainPage()
+	{
+		host.MainPage();
+		AsNewPlayer(Registration);
+	}
+
+	void Registration(int from)
+	{
+		// The guide's battle ends by loading the registration scene (BattleMode_Guide.GoToRegisterScene).
+		UnityEngine.Application.LoadLevelAsync("RegisterScene");
+		HostFixture.WaitFor("input inputName: root", 10f);  // the Nutaku nickname
+		// The name rule cuts a name at 24 bytes and drops symbols and punctuation.
+		Host.Run("type inputName Abcdefghijklmnopqrstuvwxyz");
+		Host.Run("call Registration onNameInputChanged inputName");
+		Assert.Contains("input inputName: Abcdefghijklmnopqrstuvwx\n", Host.Show());
+		Host.Run("type inputName Hero!");
+		Host.Run("call Registration onNameInputChanged inputName");
+		Assert.Contains("input inputName: Hero\n", Host.Show());
+		Host.Run("call Registration Submit");
+		Assert.Contains("label messageLabel: confirm_displayname\nHero", HostFixture.WaitFor("button UIAlert-Button-Confirm", 3f));
+		Host.Run("click UIAlert-Button-Confirm");
+		// The server counts the rename in the player's meta, init_game gives it back: the guide is
+		// finished and the main scene follows.
+		Assert.Contains("scene MainGameScene", HostFixture.WaitFor("scene MainGameScene", 30f));
+		lock (GameServerStandIn.Requests)
+		{
+			var calls = GameServerStandIn.Requests.Skip(from).Select(r => r.Path + " " + string.Join(",", r.Parameters.Select(p => p.Key + "=" + p.Value))).ToList();
+			Assert.Contains("/api/user/change_nickname display_name=Hero", calls);
+			Assert.True(calls.IndexOf("/api/user/init_game sver=1") > calls.IndexOf("/api/user/change_nickname display_name=Hero"));
+		}
+	}
+
+	// The server and the game forget the player's meta (a new account, as after a relogin) for the
+	// test, which gets the count of requests before it; the jobs' player comes back after it.
+	static void AsNewPlayer(System.Action<int> test)
+	{
+		JObject kept, known = MainGameController.RunningGame.playerInfo.MetaNode;
+		int from;
+		lock (GameServerStandIn.Meta)
+		{
+			kept = (JObject)GameServerStandIn.Meta.DeepClone();
+			GameServerStandIn.Meta.RemoveAll();
+		}
+		lock (GameServerStandIn.Requests) from = GameServerStandIn.Requests.Count;
+		try
+		{
+			MainGameController.RunningGame.playerInfo.ResetMeta();
+			test(from);
 		}
 		finally
 		{
+			Host.Run("wait 2");  // the steps the last page stores go to the new account
 			lock (GameServerStandIn.Meta)
 			{
 				GameServerStandIn.Meta.RemoveAll();
