@@ -45,7 +45,8 @@ public static class GameServerStandIn
 	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
 	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
-	// by that time in Unix seconds (a quest's end); else 404. Where the answer depends on a
+	// by that time in Unix seconds (a quest's end); an image (.png) without a file is a blank PNG;
+	// else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
 	// summon of type "ten": api/gacha/summon_pet@type=ten.json). A payload the game's server sends
 	// encrypted is kept plain in dataFolder/<path>.e.json and answered as {"success": true,
@@ -175,6 +176,13 @@ public static class GameServerStandIn
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
 			if (file.EndsWith(".e.json")) text = "{\"success\": true, \"response\": {\"e\": \"" + Encrypt(text) + "\"}}";
 			bytes = Encoding.UTF8.GetBytes(text);
+		}
+		else if (name.EndsWith(".png"))
+		{
+			// The game's asset server: an image it downloads (a pet's icon) is a blank placeholder.
+			response.StatusCode = 200;
+			response.ContentType = "image/png";
+			bytes = UnityEngine.BlankPng.Encode(2, 2);
 		}
 		else
 		{
