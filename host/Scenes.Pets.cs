@@ -43,7 +43,10 @@ public static partial class Scenes
 		// The scene leaves empty the pages it makes and keeps (SetPetList reads the pet detail's).
 		main.summonedList = main.nonSummonList = main.godList = main.godDetail = main.petDetail = null;
 		PetList(Page<CharacterBackpackPage>(main.prefabPetBackPack));
-		Page<PetDetailPage_v2>(main.prefabPetDetail);
+		// A pet's detail page and the pet icon it repeats.
+		GameObject icon = Page<PetDetailPage_v2>(main.prefabPetDetail).prefabIcon;
+		Badges(icon.GetComponent<PetIcon2>() != null ? icon : icon.AddComponent<PetIcon2>().gameObject);
+		icon.AddComponent<UI2DSprite>();
 		// The title bar's sort and filter button is the one pages hand their popup's callback to.
 		NavBar nav = NavBar.Instance;
 		if (nav.sortFilterButton != nav.navTitleBar.sortFilter)
