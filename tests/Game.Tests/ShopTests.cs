@@ -177,5 +177,20 @@ public class ShopTests
 		Assert.DoesNotContain("button m_Button", claimed);
 		Assert.EndsWith("12/10", claimed.Split('\n').Last(line => line.StartsWith("label m_ProgressLabel:")));
 		Assert.Equal("2", Sent(mark, "/api/user/claim_level_reward").Single().Parameters["id"]);
+
+		// The first week tab (sign-in 99, day 1 signed before today): day 2 next with its button,
+		// then days 3 and the final 4, day 1 claimed last; day 2 claimed moves to the end.
+		Host.Run("click BBtn");
+		string week = HostFixture.WaitFor("label title: welfare_firstweek", 10f);
+		Assert.Equal(new[] { "1/2", "1/3", "1/4", "1/1" }, Progress(week));
+		Host.Run("click m_Button");
+		string signed = HostFixture.WaitFor("label m_ProgressLabel: 2/3", 10f);
+		Assert.Equal(new[] { "2/3", "2/4", "2/1", "2/2" }, Progress(signed));
+		Assert.Equal("FW2612", Sent(mark, "/api/user/sigin_get_reward").Single().Parameters["group_id"]);
+	}
+
+	static string[] Progress(string screen)
+	{
+		return screen.Split('\n').Where(line => line.StartsWith("label m_ProgressLabel: ")).Select(line => line.Substring(23)).ToArray();
 	}
 }
