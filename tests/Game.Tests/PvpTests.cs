@@ -62,6 +62,16 @@ public class PvpTests
 		Assert.Contains("label titleLabel: popup_nodef_title\nlabel messageLabel: popup_nodef_message\n", Host.Show());
 		Host.Run("click UIAlert-Button-Cancel");
 
+		// The battle records: the attacks, a win's points rounded with a plus, a loss's as they are.
+		Host.Run("call m_BattlePanel OnBtnBattleRecordClick");
+		string records = HostFixture.WaitFor("label TitleLabel: pvpRecord", 5f);
+		Assert.Contains("label m_RankPoints: [4DBF31]+15[-]\nlabel m_LabPlayerName: Blaze\nlabel m_PlayerLvl: 15\n", records);
+		Assert.Contains("label m_RankPoints: [EB1310]-9[-]\nlabel m_LabPlayerName: Mira\n", records);
+		Assert.Contains("label m_ResultLabel: [EB1310]LOSE[-]", records);
+		Host.Run("call Tab1#2 ButtonDiClick");
+		Assert.Contains("label m_LabPlayerName: Old Tom", HostFixture.WaitFor("Old Tom", 3f));
+		Host.Run("call PvPRecordPopup OnClose");
+
 		Host.Run("call Tab1 ButtonDiClick");
 		string ranking = HostFixture.WaitFor("label m_LabPlayerName: Queen Ana", 10f);
 		Assert.Contains("label m_RankPoints: 2210", ranking);
@@ -70,6 +80,7 @@ public class PvpTests
 
 		string[] calls = RequestsSince(before).Select(r => r.Path + " " + string.Join(",", r.Parameters.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value))).ToArray();
 		Assert.Contains("/api/pvp/pvp_init ", calls);
+		Assert.Contains("/api/pvp/pvp_battle_record ", calls);
 		Assert.Contains("/api/pvp/pvp_opponent_list tutorial=0", calls);
 		Assert.Contains("/api/pvp/pvp_ranking_list type=current", calls);
 		Assert.Contains("/api/pvp/pvp_ranking_list type=friend", calls);
