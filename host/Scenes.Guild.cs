@@ -28,6 +28,10 @@ public static partial class Scenes
 		GameObject buildings = Page("Prefabs/Pages UI/Guild/GuildBuildingNavPage");
 		SetField(guild, "_guildBuildingPrefab", buildings);
 		SetField(buildings.GetComponent<GuildBuildingNavPage>(), "_buildingCellPrefab", Loaded("Prefabs/Pages UI/Guild/GuildBuildingCell"));
+		// Its shop: a list of shop cells.
+		GameObject shop = Page("Prefabs/Pages UI/Guild/GuildShopNavPage");
+		SetField(guild, "_guildShopPrefab", shop);
+		Cell<ShopItemCell>(shop.GetComponent<GuildShopNavPage>().shopCellGroup, "scrollModule", "GuildShopCell");
 		// A member's cell shows the member's leader pet in an icon widget.
 		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
