@@ -1,4 +1,4 @@
-// Stand-in for the Spine runtime: AnimationState plays animations on tracks by time on the player loop and raises their Complete and End.
+// Stand-in for the Spine runtime: AnimationState plays animations on tracks by time on the player loop and raises their keyed events, Complete and End.
 using System;
 using System.Collections.Generic;
 
@@ -105,12 +105,27 @@ namespace Spine
 			}
 		}
 
-		// Keyed events (Event) come from skeleton files, which are not read here: only Complete is raised.
+		// The clip's keyed events passed since the last step (each loop again), then its Complete.
 		void RaiseEvents(TrackEntry entry, int index)
 		{
 			float endTime = entry.EndTime;
 			float lastTime = entry.LastTime, time = entry.Time;
 			if (time <= 0 && lastTime <= 0) return;
+			foreach (Timeline timeline in entry.Animation.Timelines)
+			{
+				var events = timeline as EventTimeline;
+				if (events == null) continue;
+				int first = entry.Loop && endTime > 0 ? (int)(lastTime / endTime) : 0;
+				int last = entry.Loop && endTime > 0 ? (int)(time / endTime) : 0;
+				for (int loop = first; loop <= last; loop++)
+					for (int i = 0; i < events.FrameCount; i++)
+					{
+						float at = events.Frames[i] + loop * endTime;
+						if (at <= lastTime || at > time) continue;
+						if (Event != null) Event(this, index, events.Events[i]);
+						if (GetCurrent(index) != entry) return;
+					}
+			}
 			bool complete = entry.Loop && endTime > 0
 				? (int)(lastTime / endTime) < (int)(time / endTime)
 				: lastTime < endTime && time >= endTime;

@@ -1,9 +1,16 @@
-// Stand-in for the Spine runtime: EventTimeline, the events an animation fires (none here: no skeleton files are read, so no animation has one).
+// Stand-in for the Spine runtime: EventTimeline, the events an animation fires and the time of each (in seconds from its start).
 namespace Spine
 {
 	public class EventTimeline : Timeline
 	{
-		public Event[] Events { get; } = new Event[0];
+		public float[] Frames { get; private set; }
+		public Event[] Events { get; private set; }
 		public int FrameCount { get { return Events.Length; } }
+
+		internal EventTimeline(float[] frames, Event[] events)
+		{
+			Frames = frames;
+			Events = events;
+		}
 	}
 }
