@@ -35,6 +35,21 @@ public static partial class Scenes
 		Object.DestroyImmediate(info.petBG.gameObject);
 		info.PetBGSpine = null;
 		info.petBG = null;
+		PetDetailFullViewButton backgrounds = info.fullViewBtnController;  // a background button for each of the five stars
+		backgrounds.button = new UIButton[5];
+		backgrounds.lockSprite = new UISprite[5];
+		for (int i = 0; i < 5; i++)
+		{
+			backgrounds.button[i] = Add<UIButton>(backgrounds.transform, "bg" + (i + 1));
+			backgrounds.lockSprite[i] = Add<UISprite>(backgrounds.button[i].transform, "lock");
+		}
+		// A pet's event album: its CG boxes, and the panel that shows a CG with its dialogue player.
+		EventAlbumPage eventAlbum = Page<EventAlbumPage>("Prefabs/Pages UI/Event/EventAlbum/EventAlbumPage").GetComponent<EventAlbumPage>();
+		eventAlbum.scrollModule._elePrefab = Cell<EventAlbumBox>("Prefabs/Pages UI/Event/EventAlbum/EventAlbumBox");
+		eventAlbum.scrollView.gameObject.AddComponent<UIPanel>();
+		EventAlbumPanel albumPanel = Page<EventAlbumPanel>("Prefabs/Pages UI/Event/EventAlbum/EventAlbumPanel").GetComponent<EventAlbumPanel>();
+		albumPanel.gameObject.AddComponent<EventAlbumStoryPlayer>();
+		albumPanel.bottomUI.curve = albumPanel.middleUI.curve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);  // their slide-in
 
 		// Companion training: the list of owned companions (a cell with its name label), a
 		// companion's training room, and the episode gallery's six episode buttons.

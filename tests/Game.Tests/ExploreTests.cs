@@ -110,5 +110,35 @@ namespace Game.Tests
 			Assert.Equal(("501", "1", "2", "3"), (start.Parameters["quest_id"], start.Parameters["pet_serial_ids[0]"], start.Parameters["pet_serial_ids[1]"], start.Parameters["pet_serial_ids[2]"]));
 			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel timeLabel: 00:(29:[0-5]\d|30:00)\n", list);
 		}
+			[Fact]
+		public void A_pets_event_album_plays_its_cg_dialogue_line_by_line_on_presses()
+		{
+			MainPage();
+			Host.Run("call pageMain OnClick_Album");
+			HostFixture.WaitFor("label numLabel:", 5f);
+			Host.Run("call AlbumBox(Clone) OnBoxClick");
+			HostFixture.WaitFor("label cName: Leaf sprite", 5f);
+			Host.Run("call InfoPage(Clone) EventAlbumClick");
+			HostFixture.WaitFor("label _lb_title: LEAF SPRITE'S ALBUM", 5f);
+			Assert.NotNull(Sent("/api/user/get_pet_serial_cg"));
+
+			// CG 1 is unlocked (pet_serial_cgs): its panel types its first line; each press ends a line
+			// or its hold, and after the last line the dialogue starts again.
+			Host.Run("wait 1");
+			Host.Run("call EventAlbumBox(Clone) OnBoxClick");
+			Host.Run("wait 1");
+			Host.Run("call EventAlbumPanel(Clone) OnBackgroundClick");
+			Assert.Contains("label m_conversationLabel: Leaf sprite: You came to see me again?\n", HostFixture.WaitFor("label m_conversationLabel:", 2f));
+			string[] next = { "The festival lanterns are lit tonight.", "Stay until the last one goes out.", "You came to see me again?" };
+			foreach (string line in next)
+			{
+				Host.Run("wait 0.5");
+				Host.Run("call EventAlbumPanel(Clone) OnBackgroundClick");
+				Host.Run("wait 0.2");
+				Host.Run("call EventAlbumPanel(Clone) OnBackgroundClick");
+				Host.Run("wait 0.5");
+				Assert.Contains("label m_conversationLabel: Leaf sprite: " + line + "\n", Host.Show());
+			}
+		}
 	}
 }
