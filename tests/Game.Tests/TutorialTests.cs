@@ -40,7 +40,7 @@ public class TutorialTests
 	}
 
 	[Fact]
-	public void RegistrationNamesThePlayerAndGoesOnToTheMainPage()
+	public void RegistrationNamesThePlayerAndTheMainPageGuidesTheNextStep()
 	{
 		host.MainPage();
 		AsNewPlayer(Registration);
@@ -64,6 +64,15 @@ public class TutorialTests
 		// The server counts the rename in the player's meta, init_game gives it back: the guide is
 		// finished and the main scene follows.
 		Assert.Contains("scene MainGameScene", HostFixture.WaitFor("scene MainGameScene", 30f));
+		// The main page guides the next step open at the player's level (the explore intro): its
+		// dialog, tapped, points the finger at the quest button and stores the step.
+		Assert.Contains("label textLabel: guide_msg_907.1", HostFixture.WaitFor("label textLabel: guide_msg_907.1", 5f));
+		Host.Run("wait 0.5");
+		Host.Run("call GuideDialog(Clone) OnTapped");
+		Host.Run("wait 1");
+		Assert.DoesNotContain("guide_msg_907.1", Host.Show());
+		Assert.Equal("_questBtn", MainGameController.RunningGame.pageManager.TutorialControl.targetObj.name);
+		Assert.Contains("\"ExploreIntro\":\"True\"", Steps(from).Last().Parameters["value"]);
 		lock (GameServerStandIn.Requests)
 		{
 			var calls = GameServerStandIn.Requests.Skip(from).Select(r => r.Path + " " + string.Join(",", r.Parameters.Select(p => p.Key + "=" + p.Value))).ToList();
