@@ -27,6 +27,21 @@ public static partial class Scenes
 		Set(box, "mailPopup", Asset("Prefabs/PageControllers/Mail/MailPopupPage"));
 		Set(box, "ClaimAllMailPopup", Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup"));
 		MissionPrefabs();
+		// Messages: the page lists its events and their conversations; a conversation's bubbles
+		// go into its table, and its two reply slots sit on a board that slides in.
+		WhatSexPage messages = On<UIPanel>(Asset("Prefabs/Event/WhatSex/WhatSexPage")).GetComponent<WhatSexPage>();
+		messages.messageGroupPrefab = On<WhatSexMessageGroupButton>(Asset("Prefabs/Event/WhatSex/WhatSexMessageGroupButton")).gameObject;
+		messages.threadPrefab = On<WhatSexThreadButton>(Asset("Prefabs/Event/WhatSex/WhatSexThreadButton")).gameObject;
+		messages.whatSexMessageBubble = On<WhatSexMessage>(Asset("Prefabs/Event/WhatSex/WhatSexMessage")).gameObject;
+		messages.bonusIconPrefab = On<WhatSexBonusIcon>(Asset("Prefabs/Event/WhatSex/WhatSexBonusIcon")).gameObject;
+		On<TweenPosition>(messages.ChooseBoard.gameObject);
+		On<UIScrollView>(messages.messagescrollBar.gameObject);
+		messages.whatSexChoses = new[] { Add<WhatSexChoseMessage>(messages.ChooseBoardLeftGrid.transform, "reply1"), Add<WhatSexChoseMessage>(messages.ChooseBoardRightGrid.transform, "reply2") };
+		foreach (WhatSexChoseMessage reply in messages.whatSexChoses)
+		{
+			Object.DestroyImmediate(reply.whatSexPage.gameObject);  // a reply belongs to its page, not to one of its own
+			reply.whatSexPage = messages;
+		}
 		// The leaderboard: its two tabs (PvP, rank) and their lists' rows.
 		LeaderBoardPage board = On<LeaderBoardPage>(On<UIPanel>(Asset("Prefabs/Pages UI/LeaderBoard/LeaderBoardPanel")).gameObject);
 		board._TabBar.TabBtns = new[] { Tab(board._TabBar, "tabPvp"), Tab(board._TabBar, "tabRank") };

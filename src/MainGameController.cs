@@ -417,6 +417,7 @@ public class MainGameController {
         getSkillSettings();
         getCompanionSettings();
         getPetEventSettings();
+        GetWhatSexSetting();
         getPurchaseItem();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.

@@ -226,6 +226,41 @@ public class SocialTests
 		Assert.Contains("GET /api/leaderboard/get_leader_borad_rank_list ", calls);
 	}
 
+	[Fact]
+	public void Messages_step_a_conversation_through_a_reply_and_a_dear_reply_opens_the_shop()
+	{
+		MainPage();
+		int from = CallCount();
+		Host.Run("call pageMain OnClick_WhatSex");
+		string page = HostFixture.WaitFor("label energyLable: 5/10", 4f);
+		Assert.Contains("label nameLabel: Beach day", page);
+		Assert.Contains("label nameLabel: After the festival", page);
+		Assert.Contains("label messageGroupTitle: Summer messages", page);
+		Host.Run("call EventGuidePopup OnClose");  // the help of a first visit
+		// A new conversation: its first message is recorded, then the replies wait for a pick.
+		Host.Run("call SubThread1_1 OnClick");
+		string replies = HostFixture.WaitFor("label commonMessageContent: Let me take you to dinner!", 3f);
+		Assert.Contains("label npcbubbleLable: Are you free this weekend?\nlabel npcName: Tide turtle", replies);
+		Assert.Contains("label energyCount: 1\nlabel commonMessageContent: Sure, where do we go?", replies);
+		// Ten energy with five: the code's own message, then the shop.
+		Host.Run("call reply2 OnClickMessage");
+		HostFixture.WaitFor("WhatSex_NoEnoughEnergy", 1f);
+		Assert.Contains("label TitleLabel: shop", HostFixture.WaitFor("label gemQtyLabel: 340", 2f));
+		Host.Run("call WhatSexShopPopup(Clone) OnClose");
+		Host.Run("wait 1");
+		// The pick is sent; the answer that follows is recorded by itself.
+		Host.Run("call reply1 OnClickMessage");
+		string talk = HostFixture.WaitFor("label npcbubbleLable: The beach! See you there.", 8f);
+		Assert.Contains("label mebubbleLable: Sure, where do we go?", talk);
+		Assert.Contains("label energyLable: 4/10", talk);
+
+		string[] calls = Calls(from);
+		Assert.Contains(calls, c => c.StartsWith("POST /api/event/what_sex_record_message ") && c.Contains("message_id=1") && c.Contains("event_id=1") && c.Contains("thread_id=1") && c.Contains("sub_thread_id=11"));
+		Assert.Contains(calls, c => c.StartsWith("POST /api/event/what_sex_select_message ") && c.Contains("message_id=2") && c.Contains("event_id=1") && c.Contains("thread_id=1") && c.Contains("sub_thread_id=11"));
+		Assert.Contains(calls, c => c.StartsWith("POST /api/event/what_sex_record_message ") && c.Contains("message_id=4") && c.Contains("event_id=1") && c.Contains("thread_id=1") && c.Contains("sub_thread_id=11"));
+		Assert.DoesNotContain(calls, c => c.Contains("message_id=3"));
+	}
+
 	static UnityEngine.GameObject GameObjectNamed(string name)
 	{
 		return UnityEngine.GameObject.Find(name);
