@@ -55,13 +55,7 @@ public static class GameServerStandIn
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
-		if (port == 0)
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-		}
+		if (port == 0) port = FreePort();
 		GameServerStandIn.dataFolder = Path.GetFullPath(dataFolder);
 		statePath = Environment.GetEnvironmentVariable("GAME_SERVER_STATE");
 		lock (Meta)
@@ -76,6 +70,16 @@ public static class GameServerStandIn
 		HttpListener current = listener;
 		Task.Run(() => Serve(current));
 		return "http://" + host + "/";
+	}
+
+	// A free port of 127.0.0.1.
+	internal static int FreePort()
+	{
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
 	}
 
 	public static void Stop()

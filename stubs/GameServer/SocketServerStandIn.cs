@@ -41,13 +41,7 @@ public static class SocketServerStandIn
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
-		if (port == 0)
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-		}
+		if (port == 0) port = GameServerStandIn.FreePort();
 		SocketServerStandIn.dataFolder = Path.Combine(Path.GetFullPath(dataFolder), "socket");
 		server = new WebSocketServer(IPAddress.Loopback, port, false);
 		server.AddWebSocketService<Session>("/socket.io");
