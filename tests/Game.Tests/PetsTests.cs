@@ -93,16 +93,16 @@ public class PetsTests
 		Host.Run("call MainSceneController OnClick_PageTeam");
 		Host.Run("wait 2");
 		Host.Run("call pageTeam OnClick_Summon");
-		// The player's three pets, oldest first (the default sort, by creation time).
+		// The player's three pets, oldest first (the default sort, by creation time), each in use in team 1.
 		string list = HostFixture.WaitFor("label lb_level: 8", 5f);
-		Assert.Contains("label lb_level: 12\nlabel lb_level: 5\nlabel lb_level: 8\n", list);
+		Assert.Contains("label lb_level: 12\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 5\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 8\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\n", list);
 
 		Host.Run("call sortFilter clicked");
 		Host.Run("wait 1");
 		Host.Run("call sortingFilterController sortButtonClicked sortLevel");
 		Host.Run("call sortFilterPrefab OnClose");
 		Host.Run("wait 1");
-		Assert.Contains("label lb_level: 12\nlabel lb_level: 8\nlabel lb_level: 5\n", HostFixture.WaitFor("label lb_text: level", 3f));
+		Assert.Contains("label lb_level: 12\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 8\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 5\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\n", HostFixture.WaitFor("label lb_text: level", 3f));
 
 		// Fire and water only: the leaf sprite (wind) goes.
 		Host.Run("call sortFilter clicked");
@@ -112,7 +112,7 @@ public class PetsTests
 		Host.Run("call sortFilterPrefab OnClose");
 		Host.Run("wait 1");
 		string filtered = Host.Show();
-		Assert.Contains("label lb_level: 12\nlabel lb_level: 5\n", filtered);
+		Assert.Contains("label lb_level: 12\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 5\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\n", filtered);
 		Assert.DoesNotContain("label lb_level: 8", filtered);
 	}
 }
