@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 // Mail, missions, friends, messages, leaderboard, settings and profile: the prefabs their pages
@@ -47,6 +48,12 @@ public static partial class Scenes
 		board._TabBar.TabBtns = new[] { Tab(board._TabBar, "tabPvp"), Tab(board._TabBar, "tabRank") };
 		((UIScrollModule)Get(board, "PVPScrollModule"))._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/PvPRankingElement");
 		((UIScrollModule)Get(board, "RankScrollModule"))._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/LeaderBoardRankingEle");
+		// A PvP row shows up to four pets of its player's team.
+		PvPRankingElement pvpRow = Asset("Prefabs/Pages UI/LeaderBoard/PvPRankingElement").GetComponent<PvPRankingElement>();
+		List<PetIconController_v2> pets = new List<PetIconController_v2>();
+		for (int i = 0; i < 4; i++)
+			pets.Add(Add<PetIconController_v2>(pvpRow.transform, "pet" + (i + 1)));
+		Set(pvpRow, "m_PetIconList", pets);
 		foreach (string row in new[] { "PvPRankingElement", "LeaderBoardRankingEle" })
 			foreach (PetIconController_v2 icon in Asset("Prefabs/Pages UI/LeaderBoard/" + row).GetComponentsInChildren<PetIconController_v2>(true))
 				On<UISprite>(icon.gameObject);

@@ -110,6 +110,7 @@ public class LeaderBoardPage : PageControllerBase {
                     {
                         TeamateData battleData = new TeamateData();
                         battleData.importServerData(userNode);
+                        battleData.PvPInfo.Position = PVPDataList.Count + 1;
                         PVPDataList.Add(battleData);
                         yield return new WaitForEndOfFrame();
                     }
@@ -131,6 +132,7 @@ public class LeaderBoardPage : PageControllerBase {
                     {
                         TeamateData battleData = new TeamateData();
                         battleData.importServerData(userNode);
+                        battleData.PvPInfo.Position = RankDataList.Count + 1;
                         RankDataList.Add(battleData);
                         yield return new WaitForEndOfFrame();
                     }
@@ -331,7 +333,7 @@ public class LeaderBoardPage : PageControllerBase {
     {
         PvPRankingElement ele = go.GetComponent<PvPRankingElement>();
         TeamateData ele_data = (TeamateData)data;
-        // Both tabs take the row position from PvPInfo.Position.
+        // Both tabs take the row position from PvPInfo.Position, the row's place in "ranks".
         ele.SetupPlayerData(ele_data, ele_data.PvPInfo.Position);
         ele.EleClicked = onListEleClicked;
 

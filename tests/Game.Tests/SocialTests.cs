@@ -208,17 +208,20 @@ public class SocialTests
 	}
 
 	[Fact]
-	public void Leaderboard_asks_both_boards_and_lists_the_rank_board()
+	public void Leaderboard_lists_the_pvp_board_and_the_rank_board()
 	{
 		MainPage();
 		int from = CallCount();
 		Host.Run("call pageMain OnClick_LeaderBoard");
-		HostFixture.WaitFor("button tabRank", 4f);
+		// The PvP board: each player's score floored, the places past the medals numbered.
+		string pvp = HostFixture.WaitFor("label m_Position: 4", 6f);
+		Assert.Contains("label m_RankPoints: 2210\nlabel m_LabPlayerName: Queen Ana", pvp);
+		Assert.Contains("label m_LabPlayerName: Tester\nlabel m_Position: 4", pvp);
 		Host.Run("wait 2");
 		Host.Run("click tabRank");
 		string board = HostFixture.WaitFor("label PlayerName: Tester", 4f);
 		Assert.Contains("label PlayerName: Ivy\nlabel PlayerRank: 55", board);
-		Assert.True(board.IndexOf("PlayerName: Leo") < board.IndexOf("PlayerName: Tester"));
+		Assert.True(board.IndexOf("label PlayerName: Leo") < board.IndexOf("label PlayerName: Tester"));
 
 		string[] calls = Calls(from);
 		Assert.Contains("GET /api/pvp/pvp_ranking_list type=current", calls);
