@@ -9,6 +9,10 @@ public static partial class Scenes
 		// The chat page: its rooms' bubbles, the composer's template panel, input collider.
 		ChatGroupPage chat = Page("Prefabs/Chat/ChatGroupPage").GetComponent<ChatGroupPage>();
 		SetField(chat.chatRoom, "chatBubblePrefab", Loaded("Prefabs/Chat/ChatBubble_Room"));
+		SetField(chat.guildChatRoopm, "chatBubblePrefab", Loaded("Prefabs/Chat/ChatBubble_Room"));
+		// The composer posts a guild message and shows the answer in the page's guild room.
+		Object.DestroyImmediate(((Component)GetField(chat.messageControl, "guildChatRoom")).gameObject);
+		SetField(chat.messageControl, "guildChatRoom", chat.guildChatRoopm);
 		UIWidget templates = (UIWidget)GetField(chat.messageControl, "chatTemplateContainer");
 		ChatTemplateDisplayController display = templates.gameObject.AddComponent<ChatTemplateDisplayController>();
 		((Component)GetField(display, "msgScrollGrid")).gameObject.AddComponent<UIGrid>();

@@ -1005,6 +1005,9 @@ public class PlayerData : PlayerBasicInfo
             this.SetPvPInfo(dataNode["pvp_info"]);
         }
 
+        // The member's own guild data first: the nav bar's sign below reads its position.
+        AssignGuildMemberData(dataNode["guild_info"]);
+
         // guildFlag is computed from the guild state before the import, then flipped after it. It
         // ends up true only when the player had no guild before and has one now. NavBar polling is
         // started only for that transition and only for the running player.
@@ -1036,8 +1039,6 @@ public class PlayerData : PlayerBasicInfo
         {
             this.guildFlag = false;
         }
-
-        AssignGuildMemberData(dataNode["guild_info"]);
 
         if (dataNode["guild_id"] != null)
             this.guildData.GuildId = (string)dataNode["guild_id"];

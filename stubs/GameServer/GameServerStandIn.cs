@@ -34,6 +34,9 @@ public static class GameServerStandIn
 	// to a change (a POST) gave it, given back over the "meta" of each read's answer (init_game); kept
 	// in the file that GAME_SERVER_STATE names, where a later start finds it. Lock it while using it.
 	public static readonly JObject Meta = new JObject();
+	// The player's own fields that the state file keeps under "me" (a player in a guild: its
+	// "guild_info"), given over the "me" of each read's answer (init_game). Lock Meta while using it.
+	public static readonly JObject Me = new JObject();
 	static string statePath;
 
 	static HttpListener listener;
@@ -61,7 +64,10 @@ public static class GameServerStandIn
 		lock (Meta)
 		{
 			Meta.RemoveAll();
+			Me.RemoveAll();
 			if (!string.IsNullOrEmpty(statePath) && File.Exists(statePath)) Meta.Merge(JObject.Parse(File.ReadAllText(statePath)));
+			if (Meta["me"] is JObject me) Me.Merge(me);
+			Meta.Remove("me");
 		}
 		host = "127.0.0.1:" + port;
 		listener = new HttpListener();
@@ -206,14 +212,15 @@ public static class GameServerStandIn
 	}
 
 	// Keeps the meta that update_user_meta sends and that a change's answer holds; a read's answer
-	// holding "meta" gets the kept meta over its own.
+	// holding "meta" gets the kept meta over its own, one holding "me" the kept "me" fields over its own.
 	static string StoredMeta(Request request, string name, string text)
 	{
 		string value = null;
 		bool update = name == "api/user/update_user_meta" && request.Parameters.TryGetValue("value", out value);
-		if (!update && !text.Contains("\"meta\"")) return text;
+		if (!update && !text.Contains("\"meta\"") && !text.Contains("\"me\"")) return text;
 		var answer = JsonConvert.DeserializeObject<JObject>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal });
 		var own = answer["response"] is JObject response ? response["meta"] as JObject : null;
+		var me = answer["response"] is JObject player ? player["me"] as JObject : null;
 		lock (Meta)
 		{
 			if (update)
@@ -224,12 +231,16 @@ public static class GameServerStandIn
 				Meta[request.Parameters["key"]] = token;
 			}
 			else if (own != null && request.Method == "POST") Meta.Merge(own);
-			else if (own != null)
+			else if (own != null || me != null && request.Method != "POST")
 			{
-				own.Merge(Meta);
+				own?.Merge(Meta);
+				me?.Merge(Me);
 				return answer.ToString(Formatting.None);
 			}
-			if (!string.IsNullOrEmpty(statePath)) File.WriteAllText(statePath, Meta.ToString());
+			else return text;
+			var state = (JObject)Meta.DeepClone();
+			if (Me.Count > 0) state["me"] = Me.DeepClone();
+			if (!string.IsNullOrEmpty(statePath)) File.WriteAllText(statePath, state.ToString());
 		}
 		return text;
 	}

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -76,6 +78,40 @@ namespace Game.Tests
 			string members = HostFixture.WaitFor("label lb_petName: Mira", 5f);
 			Assert.Contains("label lb_petName: Tester", members);
 			Assert.Contains("label m_LabelGuildRank: GuildPos_Member\nlabel m_LabelBuildPoint: 2\nlabel m_LabelDonatePoint: 1", members);
+		}
+
+		[Fact]
+		public void A_guild_member_opens_the_guild_and_talks_in_its_chat_room()
+		{
+			// The server keeps this player in Star Forge (the state file of a guild member).
+			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+			try
+			{
+				host.MainPage();
+				Host.Run("wait 4");
+				Host.Run("call MainSceneController OnClick_PageGuild");
+				string guild = HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				Assert.Contains("label _memberCountLabel: 2/20", guild);
+
+				Host.Run("call NavBar chatButtonClicked");
+				HostFixture.WaitFor("global_chatroom", 5f);
+				Host.Run("wait 2");
+				Host.Run("call ChatGroupPage(Clone) SwitchToGuildChannel");
+				string room = HostFixture.WaitFor("label lb_msg: Boss raid at nine tonight", 5f);
+				Assert.Contains("label _lb_title: guild_chatroom", room);
+				Assert.Contains("label lb_systemMsg: Action_ID_04", room);
+				Assert.True(Sent("guild/guild_chat_room_get_history", "log_id", "0"));
+
+				Host.Run("type inputField Ready");
+				Host.Run("call messageControl onSubmit");
+				Assert.Contains("label lb_msg: Ready", HostFixture.WaitFor("label lb_msg: Ready", 5f));
+				Assert.True(Sent("guild/guild_chat_room_send_message", "message", "Ready"));
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+			}
 		}
 	}
 }
