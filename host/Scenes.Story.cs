@@ -23,9 +23,32 @@ public static partial class Scenes
 		string[] tabs = { "Normal", "Hard", "Expert" };
 		for (int i = 0; i < tabs.Length; i++)
 			difficulty.btns[i] = StoryChild<UIButton>(difficulty.transform, "btn" + tabs[i]);
+		// Its map is the chapter map that makes it (a blank one would wake in each copy).
+		if (difficulty.map != null)
+		{
+			Object.DestroyImmediate(difficulty.map.gameObject);
+			difficulty.map = null;
+		}
+		// The chapter's crown bar: a reward box at each crown threshold (its particle lights when
+		// reached), and the reward popup a box opens.
+		var crowns = StoryLoaded<ChapterCrownProgress>((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/CrownProgressContainer"));
+		if (crowns.m_BoxList.Count == 0)
+		{
+			for (int i = 0; i < ChapterManager.MAX_Chapter_REWARD_STAGE; i++)
+			{
+				RewardBoxModule box = StoryChild<RewardBoxModule>(crowns.transform, "RewardBox" + (i + 1));
+				box.m_Particle.AddComponent<ParticleSystemRenderer>();
+				crowns.m_BoxList.Add(box);
+			}
+			Transform popup = crowns.transform.Find("m_PopupPref");
+			popup.name = "ChapterRewardPopup";
+			popup.gameObject.AddComponent<ChapterRewardPopup>();
+		}
 		// A popup's dark background; the stage popup's reward icon (the drops).
 		StoryLoaded<UIWidget>((GameObject)Resources.Load("Prefabs/Common/Control - Background"));
 		StoryRewardIcon(((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup")).GetComponent<StageDetailPopup>().RewardIconPrefab);
+		// The reward icon of the confirm dialog (the AP purchase shows its cost there).
+		StoryRewardIcon(((GameObject)Resources.Load("UIAlert-Confirm-Template")).GetComponent<EpisodeAlert>().rewardIcon.gameObject);
 	}
 
 	static partial void StoryPages(MainSceneController main)
@@ -56,6 +79,9 @@ public static partial class Scenes
 				foreach (UIPanel panel in new[] { chapter._stageSelectionPanel, chapter._stageSelectionPanelHard })
 					for (int i = 0; i < StagePoints; i++)
 						StoryChild<StageSelectionIcon>(panel.transform, "point" + (i + 1)).transform.localPosition = new Vector3(i * 200f, 0f, 0f);
+				// The map makes its crown bar when it has none.
+				Object.DestroyImmediate(chapter.chapterCrownProgress.gameObject);
+				chapter.chapterCrownProgress = null;
 			}
 			main.prefabChapter[group] = map;
 		}

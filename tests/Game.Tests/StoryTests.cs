@@ -3,7 +3,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Story chapters: the map of chapter 1 from the main page and a stage's popup.
+	// Story chapters: the map of chapter 1 from the main page, its crown rewards, a stage's popup and
+	// a stage dearer than the player's AP.
 	[Collection("Host")]
 	public class StoryTests
 	{
@@ -20,6 +21,12 @@ namespace Game.Tests
 				return GameServerStandIn.Requests.Any(r => r.Path == path);
 		}
 
+		static int Requests(string path)
+		{
+			lock (GameServerStandIn.Requests)
+				return GameServerStandIn.Requests.Count(r => r.Path == path);
+		}
+
 		[Fact]
 		public void The_chapter_map_lists_its_stages_and_a_stage_shows_its_battle_and_cost()
 		{
@@ -32,6 +39,23 @@ namespace Game.Tests
 			Assert.Contains("label stageNumber: 1 - 1", map);
 			Assert.Contains("label stageNumber: 1 - 2", map);
 			Assert.True(Requested("/api/battle/map_group/1/0"));
+			// The crown bar: the stars of battle_mission against the chapter's thresholds 1, 2, 6.
+			Assert.Contains("label m_CurrentCrownPoint: [B0FB05]2[-]/9", map);
+
+			// The first box is claimed already (get_chapter_reward_status); the second is reached: claim it.
+			Host.Run("call RewardBox1 OnBoxClicked");
+			Assert.Contains("label _LabelClaim: claimedAlready", HostFixture.WaitFor("label _LabelClaim:", 5f));
+			Host.Run("call ChapterRewardPopup OnClose");
+			Host.Run("wait 1");
+			Host.Run("call RewardBox2 OnBoxClicked");
+			string reward = HostFixture.WaitFor("label _LabelClaim: claim", 5f);
+			Assert.Contains("label CommonAmountLabel: 1000", reward);
+			Host.Run("call ChapterRewardPopup OnBtnClaimClicked");
+			HostFixture.WaitFor("label _LabelClaim: claimedAlready", 5f);
+			lock (GameServerStandIn.Requests)
+				Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/battle/claim_chapter_reward" && r.Parameters["setting_id"] == "12");
+			Host.Run("call ChapterRewardPopup OnClose");
+			Host.Run("wait 1");
 
 			Host.Run("click NewStageSelectionIcon(Clone)");
 			string popup = HostFixture.WaitFor("label needAPLabel:", 10f);
@@ -40,6 +64,17 @@ namespace Game.Tests
 			Assert.Contains("label needAPLabel: 6", popup);
 			Assert.Contains("label completeLimitLabel: ∞", popup);
 			Host.Run("call StageDetailPopup CloseButtonClick");
+
+			// Stage 2 costs 80 AP, the player has 60: the battle button offers AP for gems instead.
+			Host.Run("click NewStageSelectionIcon(Clone)#2");
+			HostFixture.WaitFor("label needAPLabel: 80", 10f);
+			int helpers = Requests("/api/friend/friend_list");
+			Host.Run("call StageDetailPopup BattleButtonClick");
+			string dialog = HostFixture.WaitFor("label titleLabel: AP_Purchase_Title", 5f);
+			Assert.Contains("label costLabel: [4E3D33]50[-]", dialog);
+			Host.Run("click UIAlert-Button-Cancel");
+			Host.Run("wait 1");
+			Assert.Equal(helpers, Requests("/api/friend/friend_list"));
 		}
 	}
 }
