@@ -44,7 +44,27 @@ public static partial class Scenes
 		main.summonedList = main.nonSummonList = main.godList = main.godDetail = main.petDetail = null;
 		PetList(Page<CharacterBackpackPage>(main.prefabPetBackPack));
 		// A pet's detail page and the pet icon it repeats.
-		GameObject icon = Page<PetDetailPage_v2>(main.prefabPetDetail).prefabIcon;
+		PetDetailPage_v2 detail = Page<PetDetailPage_v2>(main.prefabPetDetail);
+		Link(detail.info, "detail", detail);
+		// The skill views (battle and PvP) and the full view draw in panels of their own.
+		detail.pve.view.gameObject.AddComponent<UIPanel>();
+		detail.pvp.view.gameObject.AddComponent<UIPanel>();
+		detail.fullviewObj = Add<UIPanel>(detail.transform, "fullview").gameObject.AddComponent<TweenAlpha>();
+		// Its buttons open their pages: buddies, quality up and level up.
+		foreach (UIButton button in new[] { detail.btnL, detail.btnM, detail.btnR })
+			button.gameObject.AddComponent<MenuButton>();
+		Component<PetQualityPage>(detail.btnM.GetComponent<MenuButton>(), "connectPagePrefab");
+		Component<LevelUpPageController_v2>(detail.btnR.GetComponent<MenuButton>(), "connectPagePrefab");
+		// The full view's background buttons, one a star (max_star 6), each with its lock.
+		PetDetailFullViewButton views = detail.fullViewBtnController;
+		views.button = new UIButton[6];
+		views.lockSprite = new UISprite[6];
+		for (int i = 0; i < 6; i++)
+		{
+			views.button[i] = Add<UIButton>(views.transform, "star" + (i + 1));
+			views.lockSprite[i] = Add<UISprite>(views.button[i].transform, "lock");
+		}
+		GameObject icon = detail.prefabIcon;
 		Badges(icon.GetComponent<PetIcon2>() != null ? icon : icon.AddComponent<PetIcon2>().gameObject);
 		icon.AddComponent<UI2DSprite>();
 		// The title bar's sort and filter button is the one pages hand their popup's callback to.

@@ -115,4 +115,21 @@ public class PetsTests
 		Assert.Contains("label lb_level: 12\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 5\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\n", filtered);
 		Assert.DoesNotContain("label lb_level: 8", filtered);
 	}
+
+	[Fact]
+	public void A_pet_in_the_list_opens_its_detail_with_the_stats_its_level_gives()
+	{
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_Summon");
+		HostFixture.WaitFor("label lb_level: 12", 5f);
+		// The flame fox (its icon the login downloaded): level 12 of the settings' curve.
+		Host.Run("call PetIcon(Clone)#1 iconClicked");
+		string detail = HostFixture.WaitFor("label atk:", 5f);
+		Assert.Contains("label title: Flame fox", detail);
+		Assert.Contains("label levelCur: 12\nlabel levelMax: 12\n", detail);
+		Assert.Contains("label atk: 593\nlabel hp: 2966\nlabel rhp: 296\n", detail);
+	}
 }
