@@ -127,7 +127,7 @@ public class PetsTests
 		HostFixture.WaitFor("label lb_level: 12", 5f);
 		// The flame fox (its icon the login downloaded): level 12 of the settings' curve.
 		Host.Run("call PetIcon(Clone)#1 iconClicked");
-		string detail = HostFixture.WaitFor("label atk:", 5f);
+		string detail = HostFixture.WaitFor("label title: Flame fox", 5f);
 		Assert.Contains("label title: Flame fox", detail);
 		Assert.Contains("label levelCur: 12\nlabel levelMax: 12\n", detail);
 		Assert.Contains("label atk: 593\nlabel hp: 2966\nlabel rhp: 296\n", detail);
