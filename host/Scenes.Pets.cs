@@ -46,6 +46,14 @@ public static partial class Scenes
 		// A pet's detail page and the pet icon it repeats.
 		PetDetailPage_v2 detail = Page<PetDetailPage_v2>(main.prefabPetDetail);
 		Link(detail.info, "detail", detail);
+		Link(detail.bottomUI, "detail", detail);
+		Link(detail.middleUI, "detail", detail);
+		Link(detail.bottomUI, "viewer", detail.bottomScrollView);
+		// Its bottom and middle parts slide in along their curves; the middle draws in a panel of its own.
+		detail.bottomUI.curve = detail.middleUI.curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+		detail.middleUI.gameObject.AddComponent<UIPanel>();
+		// The page makes the pet's body and background and the popups of its buttons when it shows them.
+		Clear(detail, "petShowing", "PetSpine", "petBG", "PetBGSpine", "popupPotential", "popupQuality", "popupLevelUp", "kizuna");
 		// The skill views (battle and PvP) and the full view draw in panels of their own.
 		detail.pve.view.gameObject.AddComponent<UIPanel>();
 		detail.pvp.view.gameObject.AddComponent<UIPanel>();
@@ -53,8 +61,12 @@ public static partial class Scenes
 		// Its buttons open their pages: buddies, quality up and level up.
 		foreach (UIButton button in new[] { detail.btnL, detail.btnM, detail.btnR })
 			button.gameObject.AddComponent<MenuButton>();
-		Component<PetQualityPage>(detail.btnM.GetComponent<MenuButton>(), "connectPagePrefab");
-		Component<LevelUpPageController_v2>(detail.btnR.GetComponent<MenuButton>(), "connectPagePrefab");
+		Clear(Component<PetQualityPage>(detail.btnM.GetComponent<MenuButton>(), "connectPagePrefab"), "parent");
+		LevelUpPageController_v2 levelUp = Component<LevelUpPageController_v2>(detail.btnR.GetComponent<MenuButton>(), "connectPagePrefab");
+		Clear(levelUp, "parent");
+		// The pet icon and the recovery bar are widgets.
+		((Component)Field(levelUp, "targetPet")).gameObject.AddComponent<UIWidget>();
+		((Component)Field(levelUp, "RHPBar")).gameObject.AddComponent<UIWidget>();
 		// The full view's background buttons, one a star (max_star 6), each with its lock.
 		PetDetailFullViewButton views = detail.fullViewBtnController;
 		views.button = new UIButton[6];
@@ -160,13 +172,19 @@ public static partial class Scenes
 		owner.GetType().GetField(field).SetValue(owner, page);
 	}
 
+	// Fields the code fills at run time: the blanks the stand-in made for them go.
+	static void Clear(Component owner, params string[] fields)
+	{
+		foreach (string field in fields)
+		{
+			Object.DestroyImmediate(((Component)Field(owner, field)).gameObject, true);
+			FieldOf(owner, field).SetValue(owner, null);
+		}
+	}
+
 	static object Field(object owner, string name)
 	{
-		for (System.Type t = owner.GetType(); t != null; t = t.BaseType)
-		{
-			var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-			if (f != null) return f.GetValue(owner);
-		}
-		return null;
+		System.Reflection.FieldInfo f = FieldOf(owner, name);  // Scenes.Shop.cs
+		return f == null ? null : f.GetValue(owner);
 	}
 }

@@ -1266,6 +1266,16 @@ public class APIRequester : NetworkHandler
                         }
                     }
 
+                    if (petSettings["pet_quality_extra_value"] != null)
+                    {
+                        ServerSetingDefaultValue.PetQualityExtraValueMapping = new Dictionary<GameEngine_Pet.Rarity, int[]>();
+
+                        foreach (var kv in petSettings["pet_quality_extra_value"].JSONDict)
+                        {
+                            ServerSetingDefaultValue.PetQualityExtraValueMapping.Add((GameEngine_Pet.Rarity)int.Parse(kv.Key), kv.Value.Childs.Select(n => n.AsInt).ToArray());
+                        }
+                    }
+
 
                     if (petSettings["pet_glyph_settings"] != null)
                     {

@@ -114,6 +114,8 @@ public class PetsTests
 		string filtered = Host.Show();
 		Assert.Contains("label lb_level: 12\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 5\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\n", filtered);
 		Assert.DoesNotContain("label lb_level: 8", filtered);
+		// The list the next tests open is in its first order again.
+		UnityEngine.PlayerPrefs.DeleteKey("PetBackSort");
 	}
 
 	[Fact]
@@ -130,6 +132,43 @@ public class PetsTests
 		string detail = HostFixture.WaitFor("label title: Flame fox", 5f);
 		Assert.Contains("label title: Flame fox", detail);
 		Assert.Contains("label levelCur: 12\nlabel levelMax: 12\n", detail);
-		Assert.Contains("label atk: 593\nlabel hp: 2966\nlabel rhp: 296\n", detail);
+		// Quality 1 (+5%, the SR's extra 90 shared by its clan 1:1:1) and star 6 (+50%).
+		Assert.Contains("label atk: 640\nlabel hp: 3013\nlabel rhp: 342\n", detail);
+	}
+
+	[Fact]
+	public void Level_up_shows_the_gain_and_cost_of_the_picked_level_and_sends_it()
+	{
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_Summon");
+		HostFixture.WaitFor("label lb_level: 12", 5f);
+		// The tide turtle: level 5, 1050 exp; the player's 12,500 coins.
+		Host.Run("call PetIcon(Clone)#2 iconClicked");
+		HostFixture.WaitFor("label title: Tide turtle", 5f);
+		Host.Run("call prefabPetDetail(Clone) OnClick_Right");
+		Assert.Contains("label lb_cost: [FFFFFF]0[-]\nlabel lb_level: [FFFFFF]5[-]/12\n", HostFixture.WaitFor("label cointLabel: 12500", 3f));
+		// Two levels up: level 7 needs 2100 exp in all, 1050 coins, and gives the stats of level 7.
+		Host.Run("call connectPagePrefab targetLevelBtnClicked btn_add");
+		Host.Run("call connectPagePrefab targetLevelBtnClicked btn_add");
+		string picked = Host.Show();
+		Assert.Contains("label lb_current_ability: 337\nlabel lb_addition_ability: +37\nlabel lb_current_ability: 2700\nlabel lb_addition_ability: +300\n", picked);
+		Assert.Contains("label lb_cost: [FFFFFF]1050[-]\nlabel lb_level: [FACC2E]7[-]/12\nlabel lb_AddLevel: +2\n", picked);
+
+		Host.Run("call connectPagePrefab btnConfirmClicked");
+		string after = HostFixture.WaitFor("label levelCur: 7", 5f);
+		var sent = Sent("/api/pet/pet_level_up");
+		Assert.NotNull(sent);
+		Assert.Equal("2", sent.Parameters["pet_serial_id"]);
+		Assert.Equal("7", sent.Parameters["target_level"]);
+		Assert.Equal("1050", sent.Parameters["coins_used"]);
+		Assert.Equal("1050", sent.Parameters["exp_add"]);
+		Assert.Equal("2100", sent.Parameters["total_exp"]);
+		// The answer's pet (level 7) on the detail, the coins it leaves on the top bar.
+		Assert.Contains("label levelCur: 7\n", after);
+		Assert.Contains("label atk: 337\nlabel hp: 2700\nlabel rhp: 270\n", after);
+		Assert.Contains("label coins: 11,450", after);
 	}
 }
