@@ -189,6 +189,42 @@ public class ShopTests
 		Assert.Equal("FW2612", Sent(mark, "/api/user/sigin_get_reward").Single().Parameters["group_id"]);
 	}
 
+	[Fact]
+	public void Event_wheel_shows_its_slots_and_costs_spins_once_ten_spins_lack_tokens()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_WheelPageBtn");
+		// Wheel 3's eight slots, the player's tokens and coins, one spin 10 tokens, ten 90 (10% off).
+		string wheel = HostFixture.WaitFor("label chipLabel: 25", 10f);
+		Assert.Equal(new[] { "50", "5000", "2", "300", "1", "1000", "3", "2500" }, Amounts(wheel));
+		Assert.Contains("label TenDrawCost: 90", wheel);
+		Assert.Equal("0", Sent(mark, "/api/event/query_user_wheel_record").Single().Parameters["type"]);
+
+		// One spin lands on slot 4 (300 gems), with the wheel coins it refunds; 15 tokens left.
+		Host.Run("call WheelPage(Clone) DrawOnceClicked");
+		string won = HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 15f);
+		Assert.Contains("label chipLabel: 15", won);
+		Assert.Equal("300", Amounts(won).Last());
+		Assert.Contains("label currencyLabel: 5", won);
+		Assert.Equal(new[] { "3", "10", "0" }, Values(Sent(mark, "/api/event/spin_wheel").Single(), "id", "cost", "multi"));
+		Host.Run("call GachaBoxPopup OnClose");
+		Host.Run("wait 1");
+
+		// Ten spins need 90 tokens: the game's own toast, then its token purchase; nothing sent.
+		Host.Run("call WheelPage(Clone) DrawTenClicked");
+		Assert.Contains("InsufficientToken", HostFixture.WaitFor("InsufficientToken", 5f));
+		Assert.Contains("label m_LabelItemName: wheel_chip_title", HostFixture.WaitFor("wheel_chip_title", 5f));
+		Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+		Assert.Single(Sent(mark, "/api/event/spin_wheel"));
+	}
+
+	static string[] Amounts(string screen)
+	{
+		return screen.Split('\n').Where(line => line.StartsWith("label CommonAmountLabel: ")).Select(line => line.Substring(25)).ToArray();
+	}
+
 	static string[] Progress(string screen)
 	{
 		return screen.Split('\n').Where(line => line.StartsWith("label m_ProgressLabel: ")).Select(line => line.Substring(23)).ToArray();
