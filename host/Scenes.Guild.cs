@@ -39,11 +39,18 @@ public static partial class Scenes
 		// A member's cell shows the member's leader pet in an icon widget.
 		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
+		// The co-op lobby: a scroll module of room cells.
+		GameObject lobbyRooms = Page("Prefabs/Pages UI/CoopBattle/CoopLobbyNavPage");
+		lobbyRooms.AddComponent<UIScrollModule>();
+		CoopLobbyNavPage coop = lobbyRooms.GetComponent<CoopLobbyNavPage>();
+		coop.joinRoomPrefab = Loaded("Prefabs/Pages UI/CoopBattle/CoopBattleRoomCell");
+		Tabs(coop.TabBar, 2);
 	}
 
 	static partial void GuildPages(MainSceneController main)
 	{
 		NavBar.Instance.chatGroupPrefab = Loaded("Prefabs/Chat/ChatGroupPage");
+		main.pageMain.GetComponent<MainPageController>()._cooperationPagePrefab = Loaded("Prefabs/Pages UI/CoopBattle/CoopLobbyNavPage");
 		// The no-guild page (the host gives its controller): its join list with guild cells, and the create form.
 		CreateGuildPanel noGuild = main.prefabCreateGuild.GetComponent<CreateGuildPanel>();
 		JoinGuildPage join = ((Component)GetField(noGuild, "_joinGuildPage")).gameObject.AddComponent<JoinGuildPage>();

@@ -268,14 +268,44 @@ public class CoopLobbyNavPage : PageControllerBase
 
 	#region Private Methods
 
+	/// <summary>
+	/// Registers the global socket: a registration that gets no answer in _retrySocketTimeout is
+	/// started again, until _socketConnectionTimeout (the socket goes on trying by itself after).
+	/// </summary>
 	IEnumerator ConnectLobby()
 	{
-		yield break;
+		var socket = GlobalSocket.Instance;
+		float giveUp = Time.time + _socketConnectionTimeout;
+		while (!socket.isRegistered && Time.time < giveUp)
+		{
+			socket.Register();
+			float retry = Time.time + _retrySocketTimeout;
+			while (!socket.isRegistered && Time.time < retry)
+			{
+				yield return null;
+			}
+		}
 	}
 
+	/// <summary>
+	/// Once the socket is registered, asks the lobby for its rooms (at once, past GetRooms' 5 s
+	/// limit); OnGetRooms lists them in the grid.
+	/// </summary>
 	IEnumerator loadList()
 	{
-		yield break;
+		if (isLoading)
+		{
+			yield break;
+		}
+		isLoading = true;
+		ClearGrid();
+		while (!GlobalSocket.Instance.isRegistered)
+		{
+			yield return null;
+		}
+		tmReflash = 0f;
+		GetRooms();
+		isLoading = false;
 	}
 
 	#endregion

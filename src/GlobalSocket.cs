@@ -36,11 +36,29 @@ public class GlobalSocket : MonoSocket {
     public static SocketState State { get; set; }
     public static Coop_LinkMatch game;
 
+    private static GlobalSocket _instance;
+
+    /// <summary>
+    /// Made on first use: the object (kept across scenes) with the socket and its lobby, room and
+    /// guild raid parts. A destroyed one is made anew (socketCreate counts them).
+    /// </summary>
     public static GlobalSocket Instance {
         get {
-            // Always returns null as shown, so every static accessor below that goes through
-            // Instance depends on this getter.
-            return null;
+            if (_instance == null) {
+                var go = new GameObject(ObjectName);
+                DontDestroyOnLoad(go);
+                socketCreate++;
+                var lobby = go.AddComponent<CoopLobbySocket>();
+                var room = go.AddComponent<CoopRoomSocket>();
+                var boss = go.AddComponent<CoopBossSocket>();
+                _instance = go.AddComponent<GlobalSocket>();
+                // The parts share the registered socket of the object.
+                _instance.ptrSocket = _instance.socket;
+                _instance.ptrLobby = lobby;
+                _instance.ptrRoom = room;
+                _instance.ptrBoss = boss;
+            }
+            return _instance;
         }
     }
 
@@ -66,6 +84,10 @@ public class GlobalSocket : MonoSocket {
     private bool firstConnect;
 
     public void Start() {
+        SceneManager.activeSceneChanged += handleChangeScene;
+        inMainGameScene = SceneManager.GetActiveScene().name.Equals("MainGameScene");
+        Socket.On("test_socket_response", OnBoardcast);
+        Socket.On("alive_signal_response", Room.OnAliveResponse);
     }
 
     public void handleChangeScene(Scene fromScene, Scene toScene) {
@@ -80,7 +102,13 @@ public class GlobalSocket : MonoSocket {
         }
     }
 
+    /// <summary>
+    /// Registers (again) while in the main scene or in a battle that plays over the socket.
+    /// </summary>
     protected override void Update() {
+        if (inMainGameScene || (game != null && !game._gameEnd)) {
+            base.Update();
+        }
     }
 
     public Coroutine coRegister;

@@ -113,5 +113,28 @@ namespace Game.Tests
 				lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
 			}
 		}
+
+		[Fact]
+		public void The_coop_lobby_lists_the_open_rooms_of_the_coop_server_and_a_full_one_says_so()
+		{
+			host.MainPage();
+			Host.Run("wait 4");
+			Host.Run("call pageMain coopBattleClicked");
+			// The global socket registers (a busy machine retries it), then the lobby asks for its rooms.
+			string list = HostFixture.WaitFor("label NameLabel: Storm drake", 60f);
+			Assert.Contains("label lb_Chapter: 3-1\nlabel NameLabel: Coral golem", list);
+			Assert.Contains("label CostLabel: 15", list);
+			// The password room is not listed.
+			Assert.DoesNotContain("Ivy", list);
+			lock (SocketServerStandIn.Events)
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "get_lobby_rooms");
+
+			Host.Run("call Tab1 ButtonDiClick");
+			string rooms = HostFixture.WaitFor("roomOwner：Ren", 10f);
+			Assert.Contains("label roomOwner: roomOwner：Aki\nlabel roomMessage: Quick clear, all welcome", rooms);
+			Host.Run("call CoopBattleRoomCell(Clone)#2 OnClick_RoomisFull");
+			Assert.Contains("label messageLabel: coop_full_notice", HostFixture.WaitFor("coop_full_notice", 3f));
+			Host.Run("click UIAlert-Button-Confirm");
+		}
 	}
 }
