@@ -28,17 +28,13 @@ public class PvpTests
 		}
 	}
 
-	// The main page's background calls leave the loading overlay up, which holds its buttons: it is
-	// cleared before the tap, and the tap made again while the overlay came back before it.
+	// The main page's first calls (the quests) put up the loading overlay, under which its buttons
+	// do nothing (MainPageController.IsBtnOpened): the player waits for them before the tap.
 	static void OpenFromMainPage(string tap, string opened)
 	{
-		for (int i = 0; i < 5 && !Host.Show().Contains(opened); i++)
-		{
-			Host.Run("wait 1");
-			Host.Run("call NowLoadingPanel ForceHidenHalfLoading");
-			Host.Run(tap);
-			HostFixture.WaitFor(opened, 3f);
-		}
+		Host.Run("wait 2");
+		Host.Run(tap);
+		HostFixture.WaitFor(opened, 10f);
 	}
 
 	[Fact]
