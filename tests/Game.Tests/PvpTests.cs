@@ -46,6 +46,8 @@ public class PvpTests
 		string arena = HostFixture.WaitFor("label m_LabPlayerName: Old Tom", 10f);
 
 		// pvp_init: 4 of 5 challenges left, an ELO score of 1650 in rank B, whose band ends at 1800.
+		// pvp_init's "me" is the player's own row: the top bar keeps the player's level and gems.
+		Assert.Contains("label gems: 340\nlabel ap: 60[-]/60\nlabel rank: Lv.12\n", arena);
 		Assert.Contains("label m_LabelChallengeRemain: 4/5", arena);
 		Assert.Contains("label m_PointLabel: 1650/1800", arena);
 		// One of the three free refreshes used.
@@ -80,6 +82,29 @@ public class PvpTests
 		Assert.Contains("/api/pvp/pvp_opponent_list tutorial=0", calls);
 		Assert.Contains("/api/pvp/pvp_ranking_list type=current", calls);
 		Assert.Contains("/api/pvp/pvp_ranking_list type=friend", calls);
+	}
+
+	[Fact]
+	public void The_reward_preview_shows_the_seasons_rewards_by_place_and_the_daily_rewards_by_rank()
+	{
+		host.MainPage();
+		int before = RequestCount();
+		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+		Host.Run("call m_BattlePanel OnBtnRewardClick");
+		// pvp_season_reward: the player's rewards at place 12, then a row for each band of places,
+		// the first three with their medals, the others numbered from their band.
+		string season = HostFixture.WaitFor("label m_PositionLabel: 51+", 5f);
+		Assert.Contains("label TitleLabel: pvpRankRewardPreview", season);
+		Assert.Contains("label CommonAmountLabel: 150\nlabel CommonAmountLabel: 20000\nlabel m_SeasonEndLabel: seasonRewardLabel\nlabel CommonAmountLabel: 1000\nlabel CommonAmountLabel: 800\nlabel CommonAmountLabel: 600\nlabel CommonAmountLabel: 300\nlabel m_PositionLabel: 4\n~\n10\n", season);
+		Assert.Contains("label CommonAmountLabel: 20000\nlabel m_PositionLabel: 11\n~\n50\n", season);
+		Assert.DoesNotContain("currentClass", season);
+
+		// The daily tab: each rank's rewards (S to D), then the player's rank's (B: 1650 points).
+		Host.Run("call Tab1#2 ButtonDiClick");
+		string daily = HostFixture.WaitFor("label TitleLabel: pvpPersonalRewardPreview", 3f);
+		Assert.Contains("label CommonAmountLabel: 50\nlabel CommonAmountLabel: 30\nlabel CommonAmountLabel: 40\nlabel CommonAmountLabel: 20\nlabel CommonAmountLabel: 30\nlabel CommonAmountLabel: 15\nlabel CommonAmountLabel: 20\nlabel CommonAmountLabel: 10\nlabel currentClassLabel1: currentClass\nlabel currentClassLabel2: canGetReward\nlabel CommonAmountLabel: 30\nlabel CommonAmountLabel: 15\n", daily);
+		Assert.DoesNotContain("m_PositionLabel", daily);
+		Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp/pvp_season_reward");
 	}
 
 	[Fact]
