@@ -1,13 +1,74 @@
 using UnityEngine;
 
-// The tutorial's part of the scene table: the main page's buttons that its guided steps point the
-// finger at are sprites (the finger reads the target's widget).
+// The tutorial's part of the scene table: the guide's scene (the prologue's chapter map with its
+// four battle points and the story player of its stories), and the main page's buttons that its
+// guided steps point the finger at, which are sprites (the finger reads the target's widget).
 public static partial class Scenes
 {
+	// The map's difficulty bar gets its map from the map that makes it (none in the prefab).
+	static partial void TutorialPrefabs()
+	{
+		DifficultButtonBar bar = ((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/DifficultButtonBar")).GetComponent<DifficultButtonBar>();
+		Object.DestroyImmediate(bar.map.gameObject);
+		bar.map = null;
+	}
+
 	static partial void TutorialPages(MainSceneController main)
 	{
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		foreach (UIButton button in new[] { page._mapBtn, page._questBtn, page.portalBtn, page.towerBtn })
 			if (button.GetComponent<UIWidget>() == null) button.gameObject.AddComponent<UISprite>();
+	}
+
+	// "MainGame_UserGuideScene": the prologue map, made before it wakes, as a scene load does. Its
+	// points are named after their battles; the first is the one its Start selects. The black mask
+	// (found by name after the battle's scene load) holds the scene change.
+	static void UserGuide()
+	{
+		Transform camera = UIRoot();
+		var page = new GameObject("ChapterMap_UserGuide");
+		page.SetActive(false);
+		page.transform.SetParent(camera, false);
+		page.AddComponent<UIPanel>();
+		ChapterMap_UserGuide map = (ChapterMap_UserGuide)Page(page.AddComponent<ChapterMap_UserGuide>());
+		map.blackMask.name = "BlackMask";
+		Object.DestroyImmediate(map.storyPlayer.gameObject);
+		map.storyPlayer = Story(camera);
+		GameObject first = (GameObject)typeof(ChapterMap_UserGuide).GetField("_firstBattlePoint", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(map);
+		for (int battle = 990; battle <= 993; battle++)
+		{
+			GameObject point = battle == 990 ? first : new GameObject();
+			point.name = battle.ToString();
+			point.transform.SetParent(map._stageSelectionPanel.transform, false);
+			point.AddComponent<UISprite>();
+			point.AddComponent<BoxCollider>();
+			UIEventListener.Get(point).onClick = map.OnStageIconSelected;
+			RewardIconController drop = point.AddComponent<StageSelectionIcon>().dropTips.icon;  // a widget with its pet icon
+			drop.gameObject.AddComponent<UI2DSprite>();
+			drop.petIcon.gameObject.AddComponent<UISprite>();
+		}
+		page.SetActive(true);
+	}
+
+	// A scene's story player (shown when a story plays): its elements play for it, its backdrop
+	// plays no movie until one is set, and its effects are the scene's prefabs: the message's
+	// fade-in (effect 36), which the message rides when no other effect carries it.
+	static StoryPlayer Story(Transform parent)
+	{
+		StoryPlayer story = Add<StoryPlayer>(parent, "StoryPlayer");
+		story.gameObject.SetActive(false);
+		foreach (StoryElement element in story.GetComponentsInChildren<StoryElement>(true))
+		{
+			if (element.player != null) Object.DestroyImmediate(element.player.gameObject);
+			element.player = story;
+		}
+		Object.DestroyImmediate(story.storyBG.movie.gameObject);
+		story.storyBG.movie = null;
+		GameObject effect = (GameObject)Resources.Load("Prefabs/Story/Effects/MessageFadeIn");
+		StoryFade fadeIn = effect.GetComponent<StoryFade>() ?? effect.AddComponent<StoryFade>();
+		fadeIn.target = StoryTween.Target.Message;
+		for (int i = 0; i < 36; i++) story.prefabEffects.Add(null);
+		story.prefabEffects.Add(fadeIn.gameObject);
+		return story;
 	}
 }

@@ -50,7 +50,7 @@ public static partial class Scenes
 		SceneTable.Add("Splash", Splash);                   // 0: SplashScreenHelper loads build index 1
 		SceneTable.Add("Game_Login", Login);                // 1: ReloginUser loads build index 1
 		SceneTable.Add("Intro", Intro);
-		SceneTable.Add("MainGame_UserGuideScene", MainMenu);
+		SceneTable.Add("MainGame_UserGuideScene", UserGuide);
 		SceneTable.Add("MainGameScene", MainMenu);
 		SceneTable.Add("Game_LinkMatch", Battle);
 		SceneTable.Add("Game_PVP", Battle);

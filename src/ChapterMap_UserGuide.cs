@@ -44,6 +44,7 @@ public class ChapterMap_UserGuide : ChapterMap
 	public override void Start ()
 	{
 		SceneLoading.Close();
+		updateMapContent();
         // Selecting the first battle point on start means the first prologue battle begins without
         // a tap, as long as that icon passes the status check in OnStageIconSelected.
         OnStageIconSelected(_firstBattlePoint);

@@ -21,21 +21,16 @@ public class TutorialTests
 		AsNewPlayer(from =>
 		{
 			MainGameController.initMainGameScene(true);
-			// init_game without a finished guide sends the player to the intro, which goes on to the guide's scene.
-			string screen = HostFixture.WaitFor("scene MainGame_UserGuideScene", 30f);
-			Assert.Contains("scene MainGame_UserGuideScene", screen);
-			// Each step is stored with the record so far: the guide's battle, then the intro conversation of its page.
+			// init_game without a finished guide stores the guide's first step and sends the player to the
+			// intro, which goes on to the guide's scene: the prologue map, whose Start picks its first battle.
+			string screen = HostFixture.WaitFor("label _battleNameLabel: map_prologue_1", 30f);
+			Assert.Contains("scene MainGame_UserGuideScene\nlabel _battleNameLabel: map_prologue_1\nbutton 990\nbutton 991", screen);
 			var steps = Steps(from);
-			for (int i = 0; i < 20 && steps.Count < 2; i++)
-			{
-				Host.Run("wait 0.5");
-				steps = Steps(from);
-			}
-			Assert.Equal(new[] { "tutorial_step", "tutorial_step" }, steps.Select(r => r.Parameters["key"]));
+			Assert.Equal("tutorial_step", Assert.Single(steps).Parameters["key"]);
 			Assert.Equal("{\"Stage1Battle1\":\"True\"}", steps[0].Parameters["value"]);
-			Assert.Equal("{\"Stage1Battle1\":true,\"IntroConversation\":\"True\"}", steps[1].Parameters["value"]);
-			// The server keeps what the game stored.
-			lock (GameServerStandIn.Meta) Assert.Equal("True", (string)GameServerStandIn.Meta["tutorial_step"]["IntroConversation"]);
+			lock (GameServerStandIn.Meta) Assert.Equal("True", (string)GameServerStandIn.Meta["tutorial_step"]["Stage1Battle1"]);
+			lock (GameServerStandIn.Requests)
+				Assert.Contains(GameServerStandIn.Requests.Skip(from), r => r.Path == "/api/system/guide_log" && r.Parameters["action"] == "tutorial-step" && r.Parameters["data"] == "990-start");
 		});
 	}
 
@@ -111,6 +106,10 @@ public class TutorialTests
 			// player has ended it.
 			GuideDialog.DismissGuideText();
 			TutorialManager.DoingTutorial = false;
+			// The guide's map goes on to its battle after its title: the next test's player goes to the main page.
+			ChapterMap_UserGuide guide = UnityEngine.Object.FindObjectOfType<ChapterMap_UserGuide>();
+			if (guide != null) UnityEngine.Object.DestroyImmediate(guide.gameObject);
+			ChapterMap_UserGuide.RemoveBlackTutorialMask();
 		}
 	}
 
