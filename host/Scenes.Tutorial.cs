@@ -9,6 +9,7 @@ public static partial class Scenes
 	static partial void TutorialPrefabs()
 	{
 		DifficultButtonBar bar = ((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/DifficultButtonBar")).GetComponent<DifficultButtonBar>();
+		if (bar.map == null) return;  // the prefabs stay loaded from an earlier start
 		Object.DestroyImmediate(bar.map.gameObject);
 		bar.map = null;
 	}
