@@ -47,8 +47,9 @@ public static partial class Scenes
 		// A popup's dark background; the stage popup's reward icon (the drops).
 		StoryLoaded<UIWidget>((GameObject)Resources.Load("Prefabs/Common/Control - Background"));
 		StoryRewardIcon(((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup")).GetComponent<StageDetailPopup>().RewardIconPrefab);
-		// The reward icon of the confirm dialog (the AP purchase shows its cost there).
-		StoryRewardIcon(((GameObject)Resources.Load("UIAlert-Confirm-Template")).GetComponent<EpisodeAlert>().rewardIcon.gameObject);
+		// The alerts' reward icon (the AP purchase's confirm shows its cost there).
+		foreach (string alert in new[] { "UIAlert", "UIAlert-Confirm-Template", "UIAlert-ScrollView-Template", "UIAlert-Unlock-Template" })
+			StoryRewardIcon(((GameObject)Resources.Load(alert)).GetComponent<EpisodeAlert>().rewardIcon.gameObject);
 	}
 
 	static partial void StoryPages(MainSceneController main)
@@ -92,10 +93,52 @@ public static partial class Scenes
 	static void StoryTeamEditor(TeamArrangementPage page)
 	{
 		TeamSelectionController teams = page.teamController;
+		page.btn_battle.gameObject.AddComponent<UIButton>();
 		StoryLoaded<BoxCollider>(teams.btn_nextTeam.gameObject);
 		StoryLoaded<BoxCollider>(teams.btn_preTeam.gameObject);
+		// The controller and the views find their page in their parents (Start): none of their own.
+		StoryDrop(teams, "teampage", "exploreTeamPage", "deathMatchTeamPage");
 		foreach (string view in new[] { "_currentTeamInfoContainer", "_preTeamInfoContainer", "_nextTeamInfoContainer" })
-			StoryLoaded<TeamSwapIconController>(teams.transform.Find(view).gameObject);
+		{
+			GameObject container = teams.transform.Find(view).gameObject;
+			StoryLoaded<UIWidget>(container);
+			TeamSwapIconController swap = StoryLoaded<TeamSwapIconController>(container);
+			StoryDrop(swap, "teampage", "onDragingItem");
+			// Each view's five pet icons in its grid (four of the team, the helper's last) that drag
+			// among themselves, and its god banner.
+			TeamInfoContainer info = container.GetComponent<TeamInfoContainer>();
+			var icons = (System.Collections.Generic.List<TeamPetIconController>)StoryField(info, "petIconList");
+			var drags = (System.Collections.Generic.List<TeamDragDropItem>)StoryField(swap, "dragItemList");
+			for (int i = 0; i < 5; i++)
+			{
+				TeamPetIconController icon = StoryChild<TeamPetIconController>(info.iconGrid.transform, "TeamPet" + (i + 1));
+				icon.gameObject.AddComponent<UISprite>();
+				icon.gameObject.AddComponent<BoxCollider>();
+				TeamDragDropItem drag = icon.gameObject.AddComponent<TeamDragDropItem>();
+				StoryDrop(drag, "clone", "originItem");
+				icons.Add(icon);
+				drags.Add(drag);
+			}
+			((System.Collections.Generic.List<GodBannerController>)StoryField(info, "godBannerList")).Add(StoryChild<GodBannerController>(container.transform, "GodBanner"));
+		}
+	}
+
+	// Fields of a component that a prefab leaves empty: the blank objects made for them go.
+	static void StoryDrop(Component owner, params string[] fields)
+	{
+		foreach (string name in fields)
+		{
+			object value = StoryField(owner, name);
+			GameObject blank = value as GameObject ?? (value as Component)?.gameObject;
+			if (blank == null) continue;
+			Object.DestroyImmediate(blank);
+			owner.GetType().GetField(name).SetValue(owner, null);
+		}
+	}
+
+	static object StoryField(object owner, string name)
+	{
+		return owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 	}
 
 	// A reward icon: its sprite and the pet icon (a sprite) that shows the reward.

@@ -76,5 +76,35 @@ namespace Game.Tests
 			Host.Run("wait 1");
 			Assert.Equal(helpers, Requests("/api/friend/friend_list"));
 		}
+	
+
+		[Fact]
+		public void The_team_editor_sums_the_team_with_the_picked_helper_and_saves_an_auto_set_team()
+		{
+			host.MainPage();
+			Host.Run("wait 3");
+			Host.Run("call pageMain OnChapterClicked");
+			HostFixture.WaitFor("label stageNumber: 1 - 1", 10f);
+			Host.Run("wait 3");  // the map's page move ends
+			Host.Run("click NewStageSelectionIcon(Clone)");
+			HostFixture.WaitFor("label needAPLabel: 6", 10f);
+			Host.Run("call StageDetailPopup BattleButtonClick");
+			Assert.Contains("label lb_petName: Helper Aki", HostFixture.WaitFor("label lb_petName: Helper Ren", 10f));
+
+			// Ren (a property 4 leader) joins team 1 (pets of property 1, 2, 3): the power by property.
+			Host.Run("call Friend_2 FriendSelected");
+			string team = HostFixture.WaitFor("label lb_hp: 6895", 10f);
+			Assert.Contains("label lb_property1: 593\nlabel lb_property2: 300\nlabel lb_property3: 190\nlabel lb_property4: 176\nlabel lb_property5: 0\nlabel lb_hp: 6895\nlabel lb_rhp: 792\n", team);
+
+			// Team 2 is empty: the helper alone; the auto button fills it with the strongest pets and saves it.
+			Host.Run("call teamController changeTeamBtnClicked btn_nextTeam");
+			string empty = HostFixture.WaitFor("label lb_hp: 264", 5f);
+			Assert.Contains("label lb_property1: 0\nlabel lb_property2: 0\nlabel lb_property3: 0\nlabel lb_property4: 176\nlabel lb_property5: 0\nlabel lb_hp: 264\nlabel lb_rhp: 18\n", empty);
+			Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
+			Assert.Contains("label lb_battle: team_battle", HostFixture.WaitFor("label lb_hp: 6895", 5f));
+			lock (GameServerStandIn.Requests)
+				Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "2"
+					&& r.Parameters["pet_team[0]"] == "1" && r.Parameters["pet_team[1]"] == "2" && r.Parameters["pet_team[2]"] == "3");
+		}
 	}
 }
