@@ -21,6 +21,15 @@ namespace Game.Tests
 				return GameServerStandIn.Requests.Any(r => r.Path == path);
 		}
 
+		// The attack, HP and recovery of each pet icon of the team editor's first view.
+		static int[][] Icons(string screen)
+		{
+			string view = screen.Split(new[] { "label lb_teamID:" }, System.StringSplitOptions.None)[1];
+			string[] lines = view.Split('\n');
+			return lines.Select((line, i) => line.StartsWith("label lb_ATK: ") ? new[] { line, lines[i + 1], lines[i + 2] }.Select(l => int.Parse(l.Substring(l.LastIndexOf(' ') + 1))).ToArray() : null)
+				.Where(icon => icon != null).ToArray();
+		}
+
 		static int Requests(string path)
 		{
 			lock (GameServerStandIn.Requests)
@@ -91,17 +100,27 @@ namespace Game.Tests
 			Host.Run("call StageDetailPopup BattleButtonClick");
 			Assert.Contains("label lb_petName: Helper Aki", HostFixture.WaitFor("label lb_petName: Helper Ren", 10f));
 
-			// Ren (a property 4 leader) joins team 1 (pets of property 1, 2, 3): the power by property.
+			// Ren (a property 4 leader) joins team 1 (pets of property 1, 2, 3). The power sums the shown
+			// view's icons, attack by property (pet 1's stats follow what other tests did to it).
 			Host.Run("call Friend_2 FriendSelected");
-			string team = HostFixture.WaitFor("label lb_hp: 6895", 10f);
-			Assert.Contains("label lb_property1: 593\nlabel lb_property2: 300\nlabel lb_property3: 190\nlabel lb_property4: 176\nlabel lb_property5: 0\nlabel lb_hp: 6895\nlabel lb_rhp: 792\n", team);
+			string team = HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+			Host.Run("wait 1");
+			team = Host.Show();
+			int[][] icons = Icons(team);
+			Assert.Equal(4, icons.Length);
+			Assert.Equal(new[] { 176, 264, 18 }, icons[3]);  // Ren's leader
+			Assert.Contains("label lb_property1: " + icons[0][0] + "\nlabel lb_property2: " + icons[1][0] + "\nlabel lb_property3: " + icons[2][0]
+				+ "\nlabel lb_property4: 176\nlabel lb_property5: 0\nlabel lb_hp: " + icons.Sum(i => i[1]) + "\nlabel lb_rhp: " + icons.Sum(i => i[2]) + "\n", team);
+			string power = team.Substring(team.IndexOf("label lb_property1:"));
 
 			// Team 2 is empty: the helper alone; the auto button fills it with the strongest pets and saves it.
 			Host.Run("call teamController changeTeamBtnClicked btn_nextTeam");
 			string empty = HostFixture.WaitFor("label lb_hp: 264", 5f);
 			Assert.Contains("label lb_property1: 0\nlabel lb_property2: 0\nlabel lb_property3: 0\nlabel lb_property4: 176\nlabel lb_property5: 0\nlabel lb_hp: 264\nlabel lb_rhp: 18\n", empty);
 			Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
-			Assert.Contains("label lb_battle: team_battle", HostFixture.WaitFor("label lb_hp: 6895", 5f));
+			HostFixture.WaitFor("label lb_battle: team_battle", 5f);
+			Host.Run("wait 1");
+			Assert.EndsWith(power, Host.Show());
 			lock (GameServerStandIn.Requests)
 				Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "2"
 					&& r.Parameters["pet_team[0]"] == "1" && r.Parameters["pet_team[1]"] == "2" && r.Parameters["pet_team[2]"] == "3");
