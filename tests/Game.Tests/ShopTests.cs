@@ -220,6 +220,36 @@ public class ShopTests
 		Assert.Single(Sent(mark, "/api/event/spin_wheel"));
 	}
 
+	[Fact]
+	public void Event_step_gacha_shows_the_players_step_summons_it_and_the_next_step_costs_more_gems()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_StepGaChaBtn");
+		// Event 5, the player at step 2 of 3 (step_down_record): its cost, 120 gems.
+		string page = HostFixture.WaitFor("label currencyLable: 120", 10f);
+		Assert.Contains("label playerTicketQtyLable: 340", page);
+		Assert.Equal("5", Sent(mark, "/api/gacha/step_down_record").Single().Parameters["event_id"]);
+
+		Host.Run("call prefabPageStepGacha(Clone) OnClickSummon");
+		Assert.Contains("label costLabel: [4E3D33]120[-]", HostFixture.WaitFor("button UIAlert-Button-Confirm", 5f));
+		Host.Run("click UIAlert-Button-Confirm");
+		// The draw's pet and fragments, the gems from the answer.
+		string result = HostFixture.WaitFor("button confirmBtn", 15f);
+		Assert.Equal(new[] { "5", "10" }, Amounts(result));
+		Assert.Contains("label gems: 220", result);
+		Assert.Equal(new[] { "5", "52", "[{\"asset_type\":1,\"asset_id\":\"0\",\"value\":120}]" },
+			Values(Sent(mark, "/api/gacha/step_down_ga_cha_summon_pet").Single(), "event_id", "step_id", "asset_cost"));
+
+		// Closed, the page moves to step 3 of the answer: 400 gems, more than are left.
+		Host.Run("call GachaResultPage(Clone) OnConfirm");
+		Assert.Contains("label playerTicketQtyLable: 220", HostFixture.WaitFor("label currencyLable: 400", 5f));
+		Host.Run("call prefabPageStepGacha(Clone) OnClickSummon");
+		Assert.Contains("GemNoEnoughTitle", HostFixture.WaitFor("GemNoEnoughTitle", 5f));
+		Assert.Single(Sent(mark, "/api/gacha/step_down_ga_cha_summon_pet"));
+	}
+
 	static string[] Amounts(string screen)
 	{
 		return screen.Split('\n').Where(line => line.StartsWith("label CommonAmountLabel: ")).Select(line => line.Substring(25)).ToArray();
