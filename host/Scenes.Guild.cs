@@ -45,6 +45,29 @@ public static partial class Scenes
 		CoopLobbyNavPage coop = lobbyRooms.GetComponent<CoopLobbyNavPage>();
 		coop.joinRoomPrefab = Loaded("Prefabs/Pages UI/CoopBattle/CoopBattleRoomCell");
 		Tabs(coop.TabBar, 2);
+		// The room's waiting page: its four seats (pet icon, name tag, ready, preparing and waiting marks).
+		GameObject waiting = Page("Prefabs/Pages UI/CoopBattle/CoopRoomWaitingNavPage");
+		coop.coopRoomPrefab = waiting;
+		CoopRoomWaitingNavPage room = waiting.GetComponent<CoopRoomWaitingNavPage>();
+		room.explorePetUI = new GameObject[4];
+		room.InputField.label = Add<UILabel>(room.InputField.transform, "roomMessage");
+		room.InputField.gameObject.AddComponent<BoxCollider>();
+		Add<CoopRoomInOut>(waiting.transform, "inOut");
+		for (int i = 0; i < 4; i++)
+		{
+			Transform seat = Add<UIWidget>(waiting.transform, "Seat" + i).transform;
+			room.petIcons[i] = Add<TeamPetIconController>(seat, "petIcon");
+			UIWidget tag = Add<UIWidget>(seat, "nameTag");
+			room.nameTags[i] = new CoopRoomWaitingNavPage.RoomNameTag { group = tag, back = Add<UISprite>(tag.transform, "back"),
+				circle = Add<UISprite>(tag.transform, "circle"), idx = Add<UILabel>(tag.transform, "idx"), name = Add<UILabel>(tag.transform, "name") };
+			room.readyTags[i] = new GameObject("ready");
+			room.prepareTags[i] = new GameObject("prepare");
+			room.waitingGroup[i] = new GameObject("waiting");
+			room.explorePetUI[i] = new GameObject("explorePet");
+			foreach (GameObject mark in new[] { room.readyTags[i], room.prepareTags[i], room.waitingGroup[i], room.explorePetUI[i] })
+				mark.transform.SetParent(seat, false);
+			room.waitingLabel[i] = Add<UILabel>(room.waitingGroup[i].transform, "waitingLabel");
+		}
 	}
 
 	static partial void GuildPages(MainSceneController main)

@@ -191,8 +191,8 @@ public class CoopLobbySocket : MonoBehaviour
 		if (me != null)
 		{
 			var serials = me["user_info"]["pet_serial"];
-			pet1 = serials.Count > 0 ? serials[0].Value : string.Empty;
-			pet2 = serials.Count > 1 ? serials[1].Value : string.Empty;
+			pet1 = serials.Count > 0 ? serials[0]["pet_serial_id"].Value : string.Empty;
+			pet2 = serials.Count > 1 ? serials[1]["pet_serial_id"].Value : string.Empty;
 		}
 		isInRoom = true;
 	}

@@ -33,11 +33,12 @@ public static class SocketServerStandIn
 
 	// Starts the server on 127.0.0.1 at the port (0 takes a free one) and returns its host. An event
 	// "ev" that has an answer file dataFolder/socket/ev.json is a request: the sender gets the file
-	// back as "ev_response", with "{DATA}" replaced by the event's data and "{ROOM}" by the sender's
-	// room. Every other event is passed as it came to the other sockets of the sender's room, or to
-	// every socket, the sender included, while the sender is in no room. An event whose name starts
-	// with "create" or "join" puts its socket in a room (the data's "lobby_id", or a new one); one
-	// starting with "leave" or "quit" takes it out.
+	// back as "ev_response" (a file dataFolder/socket/ev.answer.json: as "answer"), with "{DATA}"
+	// replaced by the event's data and "{ROOM}" by the sender's room. Every other event is passed as
+	// it came to the other sockets of the sender's room, or to every socket, the sender included,
+	// while the sender is in no room. An event whose name starts with "create" or "join" puts its
+	// socket in a room (the data's "lobby_id", or a new one); one starting with "leave" or "quit"
+	// takes it out.
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
@@ -86,11 +87,14 @@ public static class SocketServerStandIn
 			all = sessions.Values.ToArray();
 		}
 
-		string file = Path.Combine(dataFolder, name + ".json");
-		if (name.IndexOfAny(new[] { '/', '\\', '.' }) < 0 && File.Exists(file))
+		// The answer file: <event>.json answers as <event>_response, <event>.<answer>.json as <answer>.
+		string file = name.IndexOfAny(new[] { '/', '\\', '.' }) < 0 && Directory.Exists(dataFolder)
+			? Directory.GetFiles(dataFolder, name + ".*json").OrderBy(f => f.Length).FirstOrDefault() : null;
+		if (file != null)
 		{
 			string answer = File.ReadAllText(file).Replace("{DATA}", data).Replace("{ROOM}", from.Room ?? "");
-			from.Emit(name + "_response", answer);
+			string reply = Path.GetFileNameWithoutExtension(file).Substring(name.Length);
+			from.Emit(reply.Length > 0 ? reply.Substring(1) : name + "_response", answer);
 			return;
 		}
 		foreach (Session to in all)

@@ -136,5 +136,34 @@ namespace Game.Tests
 			Assert.Contains("label messageLabel: coop_full_notice", HostFixture.WaitFor("coop_full_notice", 3f));
 			Host.Run("click UIAlert-Button-Confirm");
 		}
+
+		[Fact]
+		public void A_player_joins_a_coop_room_sees_its_members_and_gets_ready()
+		{
+			host.MainPage();
+			Host.Run("wait 4");
+			Host.Run("call pageMain coopBattleClicked");
+			HostFixture.WaitFor("label NameLabel: Storm drake", 60f);
+			Host.Run("call CoopBattleRoomCell(Clone) OnPlayButtonClicked");
+			// The room: Aki hosts (1P), the player is 2P; each seat shows its pet's level.
+			string room = HostFixture.WaitFor("label name: Tester", 15f);
+			Assert.Contains("label Namelabel: Coral golem\nlabel roomMessage: Quick clear, all welcome", room);
+			Assert.Contains("label lb_level: Lv.30", room);
+			Assert.Contains("label idx: 1P\nlabel name: Aki", room);
+			Assert.Contains("label lb_level: Lv.12", room);
+			Assert.Contains("label idx: 2P\nlabel name: Tester", room);
+			Assert.Contains("button btnReady", room);
+			lock (SocketServerStandIn.Events)
+			{
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "join_lobby_room" && e.Data.Contains("\"lobby_id\":\"lobby-7\""));
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "edit_pet" && e.Data.Contains("\"pet_serial_ids\":[\"1\",\"2\"]"));
+			}
+
+			Host.Run("call CoopRoomWaitingNavPage(Clone) ReadyClient");
+			string ready = HostFixture.WaitFor("button btnCancel", 5f);
+			Assert.DoesNotContain("button btnReady", ready);
+			lock (SocketServerStandIn.Events)
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "user_ready" && e.Data.Contains("\"is_ready\":true"));
+		}
 	}
 }
