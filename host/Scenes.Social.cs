@@ -58,7 +58,7 @@ public static partial class Scenes
 			foreach (PetIconController_v2 icon in Asset("Prefabs/Pages UI/LeaderBoard/" + row).GetComponentsInChildren<PetIconController_v2>(true))
 				On<UISprite>(icon.gameObject);
 		// A friend's detail popup: its menu buttons and message line.
-		FdDetailPage detail = On<FdDetailPage>(Asset("Prefabs/PageControllers/FriendPage/FDDetailPanel"));
+		FdDetailPage detail = On<FdDetailPage>(On<UIPanel>(Asset("Prefabs/PageControllers/FriendPage/FDDetailPanel")).gameObject);
 		Set(detail, "_fdActionPrefab", Asset("Prefabs/PageControllers/FriendPage/FdDetailAction"));
 		Set(detail, "_guildActionPrefab", Asset("Prefabs/PageControllers/FriendPage/FdDetailAction"));
 		On<UILabel>((GameObject)Get(detail, "_messagePrefab"));

@@ -166,7 +166,7 @@ public class SocialTests
 	}
 
 	[Fact]
-	public void Friends_list_send_points_requests_detail_and_search()
+	public void Friends_list_detail_remove_send_points_requests_refuse_and_search()
 	{
 		MainPage();
 		int from = CallCount();
@@ -175,6 +175,20 @@ public class SocialTests
 		// Latest login first.
 		Assert.True(list.IndexOf("label lb_petName: Alice") < list.IndexOf("label lb_petName: Bob"));
 		Assert.Contains("label lb_lastLogin: time_last_days", list);
+		// A friend's detail: pin to the chat's top or remove, which goes to the chat server; its
+		// answer reloads the list.
+		Host.Run("call FriendSelectionBase(Clone)#1 DelayFriendSelected");
+		string friend = HostFixture.WaitFor("label TextLabel: deleteFrd", 3f);
+		Assert.Contains("label NameLabel: Alice\nlabel RankLabel: 30", friend);
+		Assert.Contains("label TextLabel: setChatTop", friend);
+		int reloads = Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list"));
+		Host.Run("call FdDetailAction(Clone)#2 OnButtonClicked");
+		for (int i = 0; i < 8 && Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) == reloads; i++) Host.Run("wait 0.5");
+		lock (SocketServerStandIn.Events)
+			Assert.Contains(SocketServerStandIn.Events, e => e.Name == "remove_friend" && e.Data == "{\"friend_id\":\"20001\"}");
+		Assert.True(Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) > reloads);
+		Host.Run("call FDDetailPanel OnClose");
+		Host.Run("wait 1");
 		Host.Run("call FriendSelectionBase(Clone)#1 onBtnSendAPClicked");
 		HostFixture.WaitFor("giftAP", 2f);
 
@@ -185,6 +199,10 @@ public class SocialTests
 		string detail = HostFixture.WaitFor("label TextLabel: rejectRequest", 3f);
 		Assert.Contains("label NameLabel: Carol", detail);
 		Assert.Contains("label TextLabel: acceptFrd", detail);
+		// Refused: the popup closes and the requests are asked again.
+		Host.Run("call FdDetailAction(Clone)#2 OnButtonClicked");
+		Host.Run("wait 2");
+		Assert.DoesNotContain("label NameLabel: Carol", Host.Show());
 
 		// An id that nobody has: the page's own "no friend" line; then one that exists, added.
 		Host.Run("call pageFriend(Clone) OnSearchFdBtnClicked");
@@ -202,6 +220,7 @@ public class SocialTests
 		Assert.Contains("GET /api/friend/added_fd_list ", calls);
 		Assert.Contains("POST /api/friend/give_friend_ap fd_user_id=20001", calls);
 		Assert.Contains("GET /api/friend/fd_request_list ", calls);
+		Assert.Contains("POST /api/friend/cancel_fdrequest user_id=20011", calls);
 		Assert.Contains("GET /api/friend/search_friend q=99999", calls);
 		Assert.Contains("GET /api/friend/search_friend q=20021", calls);
 		Assert.Contains("POST /api/friend/add_fd_request user_id=20021", calls);
