@@ -182,6 +182,7 @@ public class SocialTests
 		Assert.Contains("label NameLabel: Alice\nlabel RankLabel: 30", friend);
 		Assert.Contains("label TextLabel: setChatTop", friend);
 		int reloads = Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list"));
+		for (int i = 0; i < 20 && !(ChatSocket.Instance.isConnected && ChatSocket.Instance.isRegistered); i++) Host.Run("wait 0.5");
 		Host.Run("call FdDetailAction(Clone)#2 OnButtonClicked");
 		for (int i = 0; i < 8 && Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) == reloads; i++) Host.Run("wait 0.5");
 		lock (SocketServerStandIn.Events)
