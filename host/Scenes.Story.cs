@@ -23,12 +23,6 @@ public static partial class Scenes
 		string[] tabs = { "Normal", "Hard", "Expert" };
 		for (int i = 0; i < tabs.Length; i++)
 			difficulty.btns[i] = StoryChild<UIButton>(difficulty.transform, "btn" + tabs[i]);
-		// Its map is the chapter map that makes it (a blank one would wake in each copy).
-		if (difficulty.map != null)
-		{
-			Object.DestroyImmediate(difficulty.map.gameObject);
-			difficulty.map = null;
-		}
 		// The chapter's crown bar: a reward box at each crown threshold (its particle lights when
 		// reached), and the reward popup a box opens.
 		var crowns = StoryLoaded<ChapterCrownProgress>((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/CrownProgressContainer"));
@@ -68,6 +62,12 @@ public static partial class Scenes
 		Object.Destroy(main.friendList);
 		Object.Destroy(main.teamEditor);
 		main.friendList = main.teamEditor = null;
+		// The clock tower (the main page's portal): its two tabs and its pooled list of stage cells.
+		ClockTowerChapter tower = Page<ClockTowerChapter>(main.pageMain.GetComponent<MainPageController>().prefabClockTower);
+		tower.buttonBar.TabBtns = new[] { StoryTab(tower.tabEvent, tower.buttonBar), StoryTab(tower.tabDaily, tower.buttonBar) };
+		EventStageCell stageCell = tower.scrollModule._elePrefab.AddComponent<EventStageCell>();
+		StoryDrop(stageCell, "clockTower");  // the page sets it on each cell
+		stageCell.board.gameObject.AddComponent<BoxCollider>();
 		// The scene's chapter maps by group (the map of group 0 stands before the first chapter):
 		// each a panel with the stage points that the map replaces with stage icons.
 		main.prefabChapter = new GameObject[2];
@@ -139,6 +139,17 @@ public static partial class Scenes
 	static object StoryField(object owner, string name)
 	{
 		return owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+	}
+
+	// A tab of a tab bar: its button.
+	static TabButton StoryTab(UIButton button, TabBar bar)
+	{
+		TabButton tab = button.gameObject.AddComponent<TabButton>();
+		Object.DestroyImmediate(tab.Button.gameObject);
+		tab.Button = button;
+		StoryDrop(tab, "tabBar");
+		tab.tabBar = bar;
+		return tab;
 	}
 
 	// A reward icon: its sprite and the pet icon (a sprite) that shows the reward.

@@ -109,7 +109,7 @@ public static class APIPath
 	public const string ClaimGuaranteeReward = "gacha/claim_guarantee_reward";
 
 	// Story battles
-	public const string Chapter = "battle/chapter";
+	public const string Chapter = "battle/chapter/%CHAPTER_ID%";
 	public const string MapGroup = "battle/map_group/%GROUP_ID%/%DIFFICULTY%";
 	public const string Stage = "battle/stage/%STAGE_ID%";
 	public const string GetBattleObj = "battle/get_battle_obj";

@@ -3,8 +3,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Story chapters: the map of chapter 1 from the main page, its crown rewards, a stage's popup and
-	// a stage dearer than the player's AP.
+	// Story chapters: the map of chapter 1 from the main page, its crown rewards, a stage's popup, a
+	// stage dearer than the player's AP and the clock tower; the team editor with a helper.
 	[Collection("Host")]
 	public class StoryTests
 	{
@@ -84,6 +84,16 @@ namespace Game.Tests
 			Host.Run("click UIAlert-Button-Cancel");
 			Host.Run("wait 1");
 			Assert.Equal(helpers, Requests("/api/friend/friend_list"));
+
+			// The clock tower (the portal: battle 1001 done): its event stages (chapter 998), then its daily ones (997).
+			host.MainPage();
+			Host.Run("wait 3");
+			Host.Run("call pageMain ClockTower_OnClick");
+			Assert.Contains("label StageNameLabel: Moonlight trial", HostFixture.WaitFor("label StageNameLabel: Starfall trial", 10f));
+			Assert.True(Requested("/api/battle/chapter/998"));
+			Host.Run("call prefabClockTower(Clone) OnClick_TabDaily");
+			Assert.Contains("label StageNameLabel: Gold cavern", HostFixture.WaitFor("label StageNameLabel: Experience garden", 10f));
+			Assert.True(Requested("/api/battle/chapter/997"));
 		}
 	
 
