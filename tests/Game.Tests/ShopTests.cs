@@ -250,6 +250,41 @@ public class ShopTests
 		Assert.Single(Sent(mark, "/api/gacha/step_down_ga_cha_summon_pet"));
 	}
 
+	[Fact]
+	public void Event_shop_of_the_wheel_sells_for_wheel_coins_a_sold_out_good_gives_the_codes_toast()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_WheelPageBtn");
+		HostFixture.WaitFor("label coinLabel: 40", 10f);
+		// The wheel's shop: each good's price in wheel coins and what is left of its limit (the gems
+		// were bought once, their limit).
+		Host.Run("call WheelPage(Clone) OnShopPageClicked");
+		string shop = HostFixture.WaitFor("label itemNameLabel: God essence", 10f);
+		Assert.Contains("label pointLabel: 40", shop);
+		Assert.Contains("label amountLabel: 3/3", shop);
+		Assert.Contains("label pointLabel: [FFFFFF]30[-]", shop);
+		Assert.Equal("3", Sent(mark, "/api/event/wheel_purchase_recrod").Single().Parameters["wheel_id"]);
+
+		// Two AP potions for 15 coins each: 10 coins left, one of three, the essence now too dear.
+		Host.Run("call WheelShopCell(Clone)#1 OnCellClick");
+		HostFixture.WaitFor("label m_LabelItemName: AP potion", 5f);
+		Host.Run("call MultiPurchasePopup OnBtnAddClicked");
+		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		string bought = HostFixture.WaitFor("label amountLabel: 1/3", 10f);
+		Assert.Contains("label pointLabel: 10\n", bought);
+		Assert.Contains("label pointLabel: [EB1310]30[-]", bought);
+		Assert.Equal(new[] { "3", "1", "2", "30" },
+			Values(Sent(mark, "/api/event/wheel_shop_purchase").Single(), "wheel_id", "item_id", "amount", "cost"));
+
+		// The gems are sold out: the game's own toast, nothing sent.
+		Host.Run("wait 3");
+		Host.Run("call WheelShopCell(Clone)#3 OnCellClick");
+		Assert.Contains("sellout", HostFixture.WaitFor("sellout", 5f));
+		Assert.Single(Sent(mark, "/api/event/wheel_shop_purchase"));
+	}
+
 	static string[] Amounts(string screen)
 	{
 		return screen.Split('\n').Where(line => line.StartsWith("label CommonAmountLabel: ")).Select(line => line.Substring(25)).ToArray();
