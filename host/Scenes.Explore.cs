@@ -77,6 +77,9 @@ public static partial class Scenes
 		page.bossTrainingPrefab = trainingPrefab;
 		page.episodeGalleryPrefab = episodePrefab;
 		page._explorePagePrefab = explorePrefab;
+		// The scene's story player (the chapter map's story after a battle), hidden until a story plays.
+		Object.DestroyImmediate(main.storyPlayer.gameObject);
+		main.storyPlayer = Story(main.transform);
 	}
 
 	static GameObject trainingPrefab, episodePrefab, explorePrefab, exploreTeamPrefab;
