@@ -36,6 +36,29 @@ public static partial class Scenes
 		GameObject shop = Page("Prefabs/Pages UI/Guild/GuildShopNavPage");
 		SetField(guild, "_guildShopPrefab", shop);
 		Cell<ShopItemCell>(shop.GetComponent<GuildShopNavPage>().shopCellGroup, "scrollModule", "GuildShopCell");
+		// Its altar: the donation tiers' cells and the progress bar's reward boxes.
+		GameObject altar = Page("Prefabs/Pages UI/Guild/GuildAltar");
+		SetField(guild, "_guildAltarPrefab", altar);
+		GuildAltar altarPage = altar.GetComponent<GuildAltar>();
+		var tiers = new System.Collections.Generic.List<GuildDonateCell>();
+		for (int i = 1; i <= 3; i++)
+		{
+			GameObject cell = new GameObject("DonateCell" + i);
+			cell.transform.SetParent(altar.transform, false);
+			cell.AddComponent<UIButton>();
+			tiers.Add(cell.AddComponent<GuildDonateCell>());
+		}
+		SetField(altarPage, "m_DonateDetailList", tiers);
+		Component progress = (Component)GetField(altarPage, "m_ProgressPage");
+		var boxes = new System.Collections.Generic.List<RewardBoxModule>();
+		Transform boxPanel = Add<UIPanel>(progress.transform, "boxPanel").transform;
+		for (int i = 1; i <= 4; i++)
+		{
+			RewardBoxModule box = Add<RewardBoxModule>(boxPanel, "RewardBox" + i);
+			box.m_Particle.AddComponent<ParticleSystemRenderer>();
+			boxes.Add(box);
+		}
+		SetField(progress, "m_BoxList", boxes);
 		// A member's cell shows the member's leader pet in an icon widget.
 		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
@@ -81,6 +104,10 @@ public static partial class Scenes
 		((Component)GetField(noGuild, "_createGuildPage")).gameObject.AddComponent<CreateGuildPage>();
 		// Pages pushed over the main page take its panel's sorting order, and the freeze layer between them its own.
 		NGUITools.AddMissingComponent<UIPanel>(main.pageMain);
+		// A member's guild page (the scene's) opens the same sub-pages as the page a new guild opens.
+		GuildPageCotorller panel = Loaded("Prefabs/Pages UI/Guild/GuildPanel").GetComponent<GuildPageCotorller>();
+		foreach (string page in new[] { "_guildLobbyPrefab", "_guildBuildingPrefab", "_guildShopPrefab", "_guildAltarPrefab" })
+			SetField(main.prefabGuild.GetComponent<GuildPageCotorller>(), page, GetField(panel, page));
 		NGUITools.AddMissingComponent<UIPanel>(MainGameController.RunningGame.pageManager.freezeLayer);
 	}
 

@@ -81,7 +81,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void A_guild_member_opens_the_guild_and_talks_in_its_chat_room()
+		public void A_guild_member_opens_the_guild_donates_at_its_altar_and_talks_in_its_chat_room()
 		{
 			// The server keeps this player in Star Forge (the state file of a guild member).
 			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
@@ -93,6 +93,20 @@ namespace Game.Tests
 				Host.Run("call MainSceneController OnClick_PageGuild");
 				string guild = HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
 				Assert.Contains("label _memberCountLabel: 2/20", guild);
+
+				// The altar: the donation tiers of guild_donation_prize and the guild's points; a donation.
+				Host.Run("call prefabGuild(Clone) OnGuildAltarClicked");
+				string altar = HostFixture.WaitFor("label m_LabPrize: advanceDonateReward", 5f);
+				Assert.Contains("label m_CurrentDonatePoint: 45", altar);
+				Assert.Contains("label m_LabPrize: basicDonateReward\nlabel m_LabAmount: 10\nlabel m_LabAmount: 20\nlabel m_LabAmount: 1000\nlabel m_CostLabel: 10000\nbutton m_Button\nlabel m_UILabel: donate\n", altar);
+				Host.Run("call DonateCell1 OnBtnPurchaseClicked");
+				Assert.Contains("label costLabel: [4E3D33]10000[-]", HostFixture.WaitFor("costLabel", 3f));
+				Host.Run("click UIAlert-Button-Confirm");
+				string donated = HostFixture.WaitFor("label m_CurrentDonatePoint: 55", 5f);
+				Assert.Contains("label m_UILabel: donateReady", donated);
+				Assert.True(Sent("guild/guild_donate", "oblation_id", "1"));
+				Host.Run("call PagesManager OnBackButtonTapped");
+				Host.Run("wait 2");
 
 				Host.Run("call NavBar chatButtonClicked");
 				HostFixture.WaitFor("global_chatroom", 5f);
