@@ -187,6 +187,20 @@ public class ShopTests
 		string signed = HostFixture.WaitFor("label m_ProgressLabel: 2/3", 10f);
 		Assert.Equal(new[] { "2/3", "2/4", "2/1", "2/2" }, Progress(signed));
 		Assert.Equal("FW2612", Sent(mark, "/api/user/sigin_get_reward").Single().Parameters["group_id"]);
+
+		// The exchange tab (exchange setting 7): 1000 gold for 30 gems, three times; 1000 gems (more
+		// than the player has) for 50000 gold, once. The first exchanged once counts 1/3.
+		Host.Run("click CBtn");
+		string exchange = HostFixture.WaitFor("label title: collectAndExchangeItem", 10f);
+		Assert.Equal(new[] { "0/3", "0/1" }, Progress(exchange));
+		Assert.Contains("label m_Description: exchange Gem_title x30", exchange);
+		Host.Run("call ExchangeCell(Clone)#1 OnExchangeClick");
+		HostFixture.WaitFor("label messageLabel: exchange?", 5f);
+		Host.Run("click confimBtn");
+		string exchanged = HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 10f);
+		Assert.Equal(new[] { "1/3", "0/1" }, Progress(exchanged));
+		Assert.Equal("71", Sent(mark, "/api/exchange/exchangeItem").Single().Parameters["setting_id"]);
+		Host.Run("call GachaBoxPopup OnClose");
 	}
 
 	[Fact]
