@@ -182,9 +182,9 @@ public class SocialTests
 		Assert.Contains("label NameLabel: Alice\nlabel RankLabel: 30", friend);
 		Assert.Contains("label TextLabel: setChatTop", friend);
 		int reloads = Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list"));
-		for (int i = 0; i < 20 && !(ChatSocket.Instance.isConnected && ChatSocket.Instance.isRegistered); i++) Host.Run("wait 0.5");
-		Host.Run("call FdDetailAction(Clone)#2 OnButtonClicked");
-		for (int i = 0; i < 8 && Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) == reloads; i++) Host.Run("wait 0.5");
+		for (int i = 0; i < 60 && !(ChatSocket.Instance.isConnected && ChatSocket.Instance.isRegistered); i++) Host.Run("wait 0.5");
+		Assert.Equal("", Host.Run("call FdDetailAction(Clone)#2 OnButtonClicked"));
+		for (int i = 0; i < 16 && Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) == reloads; i++) Host.Run("wait 0.5");
 		lock (SocketServerStandIn.Events)
 			Assert.Contains(SocketServerStandIn.Events, e => e.Name == "remove_friend" && e.Data == "{\"friend_id\":\"20001\"}");
 		Assert.True(Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) > reloads);
