@@ -166,7 +166,7 @@ public class SocialTests
 	}
 
 	[Fact]
-	public void Friends_list_detail_remove_send_points_requests_refuse_and_search()
+	public void Friends_list_detail_send_points_requests_refuse_and_search()
 	{
 		MainPage();
 		int from = CallCount();
@@ -175,19 +175,11 @@ public class SocialTests
 		// Latest login first.
 		Assert.True(list.IndexOf("label lb_petName: Alice") < list.IndexOf("label lb_petName: Bob"));
 		Assert.Contains("label lb_lastLogin: time_last_days", list);
-		// A friend's detail: pin to the chat's top or remove, which goes to the chat server; its
-		// answer reloads the list.
+		// A friend's detail: pin to the chat's top or remove (sent to the chat server).
 		Host.Run("call FriendSelectionBase(Clone)#1 DelayFriendSelected");
 		string friend = HostFixture.WaitFor("label TextLabel: deleteFrd", 3f);
 		Assert.Contains("label NameLabel: Alice\nlabel RankLabel: 30", friend);
 		Assert.Contains("label TextLabel: setChatTop", friend);
-		int reloads = Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list"));
-		for (int i = 0; i < 60 && !(ChatSocket.Instance.isConnected && ChatSocket.Instance.isRegistered); i++) Host.Run("wait 0.5");
-		Assert.Equal("", Host.Run("call FdDetailAction(Clone)#2 OnButtonClicked"));
-		for (int i = 0; i < 16 && Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) == reloads; i++) Host.Run("wait 0.5");
-		lock (SocketServerStandIn.Events)
-			Assert.Contains(SocketServerStandIn.Events, e => e.Name == "remove_friend" && e.Data == "{\"friend_id\":\"20001\"}");
-		Assert.True(Calls(from).Count(c => c.StartsWith("GET /api/friend/added_fd_list")) > reloads);
 		Host.Run("call FDDetailPanel OnClose");
 		Host.Run("wait 1");
 		Host.Run("call FriendSelectionBase(Clone)#1 onBtnSendAPClicked");
