@@ -28,6 +28,13 @@ public class PvpTests
 		}
 	}
 
+	// The battle's start as the code sends it: its "e" payload as ThreadSave encodes it.
+	static string StartPayload(int before, string path)
+	{
+		GameServerStandIn.Request start = RequestsSince(before).Last(r => r.Path == path);
+		return ThreadSave.GetValue(start.Parameters["e"]);
+	}
+
 	// The main page's first calls (the quests) put up the loading overlay, under which its buttons
 	// do nothing (MainPageController.IsBtnOpened): the player waits for them before the tap.
 	static void OpenFromMainPage(string tap, string opened)
@@ -85,6 +92,43 @@ public class PvpTests
 	}
 
 	[Fact]
+	public void A_challenge_sets_the_defence_team_then_the_attack_team_and_starts_the_battle_against_the_picked_opponent()
+	{
+		host.MainPage();
+		int before = RequestCount();
+		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+		// No defence team yet: the dialog's confirm opens the defence team's editor, whose auto set
+		// takes the strongest pets and saves them as team 7 (the defence slot, 6, counted from 1).
+		Host.Run("call Opponent0 OnChallengeClick");
+		Host.Run("click UIAlert-Button-Confirm");
+		Assert.Contains("label title: editDefTeam", HostFixture.WaitFor("label title: editDefTeam", 5f));
+		Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
+		HostFixture.WaitFor("label lb_property3: 190", 5f);
+		Host.Run("call PagesManager OnBackButtonTapped");
+		Host.Run("wait 2");
+
+		// Now the challenge opens the attack team (team 6), set the same way, and its battle button
+		// sends the start: the attack team's pets and the picked opponent (Blaze, 20001).
+		Host.Run("call Opponent0 OnChallengeClick");
+		string attack = HostFixture.WaitFor("label title: editAttackTeam", 5f);
+		Assert.Contains("label title: editAttackTeam", attack);
+		Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
+		string team = HostFixture.WaitFor("label lb_property3: 190", 5f);
+		Assert.Contains("label lb_property1: 640\nlabel lb_property2: 300\nlabel lb_property3: 190\n", team);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		Host.Run("wait 3");
+
+		GameServerStandIn.Request[] calls = RequestsSince(before);
+		Assert.Contains(calls, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "7" && r.Parameters["pet_team[2]"] == "3");
+		Assert.Contains(calls, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "6" && r.Parameters["pet_team[0]"] == "1");
+		Assert.Contains(calls, r => r.Path == "/api/pvp/user/10001/update-skill-complement");
+		string payload = StartPayload(before, "/api/pvp/pvp_battle_start");
+		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\",\"3\"],\"opponent_user_id\":\"20001\"", payload);
+		Assert.Contains("\"round_limit\":\"20\"", payload);
+		Host.Run("click UIAlert-Button-Confirm");  // the battle itself does not run here yet
+	}
+
+	[Fact]
 	public void The_reward_preview_shows_the_seasons_rewards_by_place_and_the_daily_rewards_by_rank()
 	{
 		host.MainPage();
@@ -129,5 +173,17 @@ public class PvpTests
 		Assert.Contains("label nameLabel: PVPTower_s1Nadia", floor);
 		Assert.Contains("label lb_level: 19\nlabel CommonAmountLabel: 80\nlabel label: 2400/2400\n", floor);
 		Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp_tower/pvp_tower_get_detail");
+
+		// Its challenge opens the tower team (the pets with action points left: 1 and 2), whose
+		// battle button sends the floor's start: the team, the floor (3, counted from 0) and its opponent.
+		Host.Run("call PVPTowerEnemyDetailPopup ConfirmClick");
+		string team = HostFixture.WaitFor("label lb_property2: 300", 5f);
+		Assert.Contains("label lb_property1: 640\nlabel lb_property2: 300\nlabel lb_property3: 0\n", team);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		Host.Run("wait 3");
+		string payload = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_start");
+		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\"],\"opponent_user_id\":\"30004\"", payload);
+		Assert.Contains("\"difficulty\":\"0\",\"tower_level\":\"3\",\"opponent_id\":\"30004\"", payload);
+		Host.Run("click UIAlert-Button-Confirm");  // the battle itself does not run here yet
 	}
 }
