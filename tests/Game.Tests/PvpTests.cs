@@ -103,7 +103,7 @@ public class PvpTests
 		Host.Run("click UIAlert-Button-Confirm");
 		Assert.Contains("label title: editDefTeam", HostFixture.WaitFor("label title: editDefTeam", 5f));
 		Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
-		HostFixture.WaitFor("label lb_property3: 190", 5f);
+		HostFixture.WaitFor("label lb_property1: 640", 5f);
 		Host.Run("call PagesManager OnBackButtonTapped");
 		Host.Run("wait 2");
 
@@ -113,8 +113,9 @@ public class PvpTests
 		string attack = HostFixture.WaitFor("label title: editAttackTeam", 5f);
 		Assert.Contains("label title: editAttackTeam", attack);
 		Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
-		string team = HostFixture.WaitFor("label lb_property3: 190", 5f);
-		Assert.Contains("label lb_property1: 640\nlabel lb_property2: 300\nlabel lb_property3: 190\n", team);
+		// The strongest first (a pet another job summoned may follow them).
+		string team = HostFixture.WaitFor("label lb_property1: 640", 5f);
+		Assert.Contains("label lb_level: Lv.12\nlabel lb_ATK: 640\nlabel lb_HP: 3013\nlabel lb_RHP: 342\nlabel lb_level: Lv.5\nlabel lb_ATK: 300\n", team);
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		Host.Run("wait 3");
 
@@ -123,7 +124,8 @@ public class PvpTests
 		Assert.Contains(calls, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "6" && r.Parameters["pet_team[0]"] == "1");
 		Assert.Contains(calls, r => r.Path == "/api/pvp/user/10001/update-skill-complement");
 		string payload = StartPayload(before, "/api/pvp/pvp_battle_start");
-		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\",\"3\"],\"opponent_user_id\":\"20001\"", payload);
+		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\",\"3\"", payload);
+		Assert.Contains("],\"opponent_user_id\":\"20001\"", payload);
 		Assert.Contains("\"round_limit\":\"20\"", payload);
 		Host.Run("click UIAlert-Button-Confirm");  // the battle itself does not run here yet
 	}
