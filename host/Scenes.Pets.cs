@@ -21,6 +21,9 @@ public static partial class Scenes
 		GachaBoxPopup box = Component<GachaBoxPopup>(bag, "GachaBoxPopup");
 		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon").gameObject.AddComponent<UI2DSprite>();
 		SpiritRecyclePrefabs();
+		// The guide dialog (the guide of a pet's first quality up) fades in and out with its tweener.
+		GuideDialog guide = PrefabOf<GuideDialog>("Prefabs/Other/GuideDialog");
+		if (Field(guide, "_tweener") == null) FieldOf(guide, "_tweener").SetValue(guide, guide.gameObject.AddComponent<TweenAlpha>());
 	}
 
 	// Spirit recycle (the team page's spirit shop): the list of pets whose spirit can be recycled
@@ -61,8 +64,25 @@ public static partial class Scenes
 		// Its buttons open their pages: buddies, quality up and level up.
 		foreach (UIButton button in new[] { detail.btnL, detail.btnM, detail.btnR })
 			button.gameObject.AddComponent<MenuButton>();
-		Clear(Component<PetQualityPage>(detail.btnM.GetComponent<MenuButton>(), "connectPagePrefab"), "parent");
+		PetQualityPage quality = Component<PetQualityPage>(detail.btnM.GetComponent<MenuButton>(), "connectPagePrefab");
+		quality.name = "PetQualityPopup";
+		Clear(quality, "parent");
+		// Its pet icon, and the cells of the materials a quality asks (two), each an item icon.
+		((Component)Field(quality, "petIcon")).gameObject.AddComponent<UIWidget>();
+		var materials = (System.Collections.Generic.List<PetQualityMaterialCell>)Field(quality, "need_materialList");
+		for (int i = 1; i <= 2; i++)
+		{
+			PetQualityMaterialCell cell = Add<PetQualityMaterialCell>(quality.transform, "material" + i);
+			cell.itemController.gameObject.AddComponent<UI2DSprite>();
+			materials.Add(cell);
+		}
+		// The popup of a quality gained: the pet's icon before and after.
+		PetQualityUpSuccessPage success = Component<PetQualityUpSuccessPage>(quality, "successPopupPrefab");
+		success.name = "PetQualitySuccessPopup";
+		success.beforePetIcon.gameObject.AddComponent<UIWidget>();
+		success.currentPetIcon.gameObject.AddComponent<UIWidget>();
 		LevelUpPageController_v2 levelUp = Component<LevelUpPageController_v2>(detail.btnR.GetComponent<MenuButton>(), "connectPagePrefab");
+		levelUp.name = "PetLevelUpPopup";
 		Clear(levelUp, "parent");
 		// The pet icon and the recovery bar are widgets.
 		((Component)Field(levelUp, "targetPet")).gameObject.AddComponent<UIWidget>();

@@ -151,13 +151,13 @@ public class PetsTests
 		Host.Run("call prefabPetDetail(Clone) OnClick_Right");
 		Assert.Contains("label lb_cost: [FFFFFF]0[-]\nlabel lb_level: [FFFFFF]5[-]/12\n", HostFixture.WaitFor("label cointLabel: 12500", 3f));
 		// Two levels up: level 7 needs 2100 exp in all, 1050 coins, and gives the stats of level 7.
-		Host.Run("call connectPagePrefab targetLevelBtnClicked btn_add");
-		Host.Run("call connectPagePrefab targetLevelBtnClicked btn_add");
+		Host.Run("call PetLevelUpPopup targetLevelBtnClicked btn_add");
+		Host.Run("call PetLevelUpPopup targetLevelBtnClicked btn_add");
 		string picked = Host.Show();
 		Assert.Contains("label lb_current_ability: 337\nlabel lb_addition_ability: +37\nlabel lb_current_ability: 2700\nlabel lb_addition_ability: +300\n", picked);
 		Assert.Contains("label lb_cost: [FFFFFF]1050[-]\nlabel lb_level: [FACC2E]7[-]/12\nlabel lb_AddLevel: +2\n", picked);
 
-		Host.Run("call connectPagePrefab btnConfirmClicked");
+		Host.Run("call PetLevelUpPopup btnConfirmClicked");
 		string after = HostFixture.WaitFor("label levelCur: 7", 5f);
 		var sent = Sent("/api/pet/pet_level_up");
 		Assert.NotNull(sent);
@@ -170,5 +170,61 @@ public class PetsTests
 		Assert.Contains("label levelCur: 7\n", after);
 		Assert.Contains("label atk: 337\nlabel hp: 2700\nlabel rhp: 270\n", after);
 		Assert.Contains("label coins: 11,450", after);
+	}
+
+	// The player's pets list, opened from the main page's team menu.
+	static void OpenPetList()
+	{
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_Summon");
+		HostFixture.WaitFor("label lb_level: 12", 5f);
+	}
+
+	static int Count(string path)
+	{
+		lock (GameServerStandIn.Requests)
+		{
+			return GameServerStandIn.Requests.Count(r => r.Path == path);
+		}
+	}
+
+	[Fact]
+	public void Quality_up_shows_the_materials_and_cost_and_sends_it_unless_the_pet_is_below_its_level()
+	{
+		// The tide turtle (level 5) is below quality 1's level 10: the code's own toast, nothing sent.
+		host.MainPage();
+		OpenPetList();
+		Host.Run("call PetIcon(Clone)#2 iconClicked");
+		HostFixture.WaitFor("label title: Tide turtle", 5f);
+		Host.Run("call prefabPetDetail(Clone) OnClick_Middle");
+		HostFixture.WaitFor("label lb_CurrentQuality: quality0", 3f);
+		int sent = Count("/api/pet/pet_quality_up");
+		Host.Run("call PetQualityPopup btn_confirmClicked");
+		Assert.Contains("label TextLabel: [ff0000]levelNotEnough[-]", HostFixture.WaitFor("levelNotEnough", 2f));
+		Assert.Equal(sent, Count("/api/pet/pet_quality_up"));
+
+		// The flame fox (level 12, quality 1): quality 2 asks level 12, 2000 coins, 3 crystals (12 held)
+		// and 2 god essences (5 held).
+		host.MainPage();
+		OpenPetList();
+		Host.Run("call PetIcon(Clone)#1 iconClicked");
+		HostFixture.WaitFor("label title: Flame fox", 5f);
+		Host.Run("call prefabPetDetail(Clone) OnClick_Middle");
+		string popup = HostFixture.WaitFor("label lb_AfterQuality: quality2", 3f);
+		Assert.Contains("label lb_cost: 2000\nlabel lb_petLevel: [4DBF31]Lv.12[-]\n", popup);
+		Assert.Contains("label lb_owmQty: [AEFF00FF]12[-]/3\n", popup);
+		Assert.Contains("label lb_owmQty: [AEFF00FF]5[-]/2\n", popup);
+		Host.Run("call PetQualityPopup btn_confirmClicked");
+		string after = HostFixture.WaitFor("label TitleLabel: qualityUpSuccess", 5f);
+		var request = Sent("/api/pet/pet_quality_up");
+		Assert.Equal("1", request.Parameters["target_pet"]);
+		Assert.Equal("1", request.Parameters["quality"]);
+		// The answer's pet at quality 2 (+10%, the extra 90 twice) against its stats before.
+		Assert.Contains("label beforeAttackLabel: 640\nlabel beforeHpLabel: 3013\nlabel beforeRecoverLabel: 342\n", after);
+		Assert.Contains("label attackLabel: [F3D140]708[-][B0FF00](+68)[-]\nlabel hpLabel: [F3D140]3158[-][B0FF00](+145)[-]\n", after);
+		Assert.Contains("label atk: 708\nlabel hp: 3158\nlabel rhp: 401\n", after);
+		Assert.Contains("label coins: 10,500", after);
 	}
 }
