@@ -233,6 +233,9 @@ namespace GameEngine_Pet
                 this.qualityId = petDataNode["quality_id"].AsInt;
                 if (ServerSetingDefaultValue.PetQualityDataMapping != null && ServerSetingDefaultValue.PetQualityDataMapping.ContainsKey(this.qualityId))
                     this.QualityData = ServerSetingDefaultValue.PetQualityDataMapping[this.qualityId].Clone();
+                // The materials of the next quality come with it, as SetPetList gives a new pet's.
+                if (this.QualityData != null)
+                    this.QualityData.MaterialList = PetConfigDataHelper.GetQualityUpgradeMaterialList(this.pet_id, this.qualityId);
             }
 
             if (petDataNode["glyph_set_lv"] != null)

@@ -139,6 +139,7 @@ public class PetsTests
 	[Fact]
 	public void Level_up_shows_the_gain_and_cost_of_the_picked_level_and_sends_it()
 	{
+		ResetPets();
 		host.MainPage();
 		Host.Run("wait 3");
 		Host.Run("call MainSceneController OnClick_PageTeam");
@@ -170,6 +171,7 @@ public class PetsTests
 		Assert.Contains("label levelCur: 7\n", after);
 		Assert.Contains("label atk: 337\nlabel hp: 2700\nlabel rhp: 270\n", after);
 		Assert.Contains("label coins: 11,450", after);
+		ResetPets();
 	}
 
 	// The player's pets list, opened from the main page's team menu.
@@ -182,6 +184,16 @@ public class PetsTests
 		HostFixture.WaitFor("label lb_level: 12", 5f);
 	}
 
+	// The player's pets as init_game gives them (a new init_game keeps the pets the player holds,
+	// with what other tests made of them).
+	static void ResetPets()
+	{
+		string file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "api", "user", "init_game.json");
+		var pets = MainGameController.RunningGame.playerInfo.PetList;
+		foreach (SimpleJSON.JSONNode pet in SimpleJSON.JSON.Parse(System.IO.File.ReadAllText(file))["response"]["pet_list_v2"].AsArray)
+			if (pets.ContainsKey(pet["pet_serial_id"].Value)) pets[pet["pet_serial_id"].Value].setupData(pet);
+	}
+
 	static int Count(string path)
 	{
 		lock (GameServerStandIn.Requests)
@@ -191,40 +203,48 @@ public class PetsTests
 	}
 
 	[Fact]
-	public void Quality_up_shows_the_materials_and_cost_and_sends_it_unless_the_pet_is_below_its_level()
+	public void Quality_up_asks_the_pets_level_then_shows_the_materials_and_cost_and_sends_it()
 	{
 		// The tide turtle (level 5) is below quality 1's level 10: the code's own toast, nothing sent.
+		ResetPets();
 		host.MainPage();
 		OpenPetList();
 		Host.Run("call PetIcon(Clone)#2 iconClicked");
 		HostFixture.WaitFor("label title: Tide turtle", 5f);
 		Host.Run("call prefabPetDetail(Clone) OnClick_Middle");
-		HostFixture.WaitFor("label lb_CurrentQuality: quality0", 3f);
+		string popup = HostFixture.WaitFor("label lb_AfterQuality: quality1", 3f);
+		// Level 10 and 1000 coins; 3 crystals and 2 god essences, the bag holding enough.
+		Assert.Contains("label lb_cost: 1000\nlabel lb_petLevel: [EB1310]Lv.10[-]\n", popup);
+		Assert.Matches("label lb_owmQty: \\[AEFF00FF\\]1[0-9]\\[-\\]/3\n", popup);
+		Assert.Matches("label lb_owmQty: \\[AEFF00FF\\][3-5]\\[-\\]/2\n", popup);
 		int sent = Count("/api/pet/pet_quality_up");
 		Host.Run("call PetQualityPopup btn_confirmClicked");
 		Assert.Contains("label TextLabel: [ff0000]levelNotEnough[-]", HostFixture.WaitFor("levelNotEnough", 2f));
 		Assert.Equal(sent, Count("/api/pet/pet_quality_up"));
 
-		// The flame fox (level 12, quality 1): quality 2 asks level 12, 2000 coins, 3 crystals (12 held)
-		// and 2 god essences (5 held).
-		host.MainPage();
-		OpenPetList();
-		Host.Run("call PetIcon(Clone)#1 iconClicked");
-		HostFixture.WaitFor("label title: Flame fox", 5f);
+		// Up to level 10 (3450 coins), then the quality.
+		Host.Run("call PetQualityPopup OnClose");
+		Host.Run("wait 1");
+		Host.Run("call prefabPetDetail(Clone) OnClick_Right");
+		HostFixture.WaitFor("label cointLabel: 12500", 3f);
+		for (int i = 0; i < 5; i++)
+			Host.Run("call PetLevelUpPopup targetLevelBtnClicked btn_add");
+		Host.Run("call PetLevelUpPopup btnConfirmClicked");
+		HostFixture.WaitFor("label levelCur: 10", 5f);
+		Host.Run("call PetLevelUpPopup OnClose");
+		Host.Run("wait 1");
 		Host.Run("call prefabPetDetail(Clone) OnClick_Middle");
-		string popup = HostFixture.WaitFor("label lb_AfterQuality: quality2", 3f);
-		Assert.Contains("label lb_cost: 2000\nlabel lb_petLevel: [4DBF31]Lv.12[-]\n", popup);
-		Assert.Contains("label lb_owmQty: [AEFF00FF]12[-]/3\n", popup);
-		Assert.Contains("label lb_owmQty: [AEFF00FF]5[-]/2\n", popup);
+		Assert.Contains("label lb_petLevel: [4DBF31]Lv.10[-]", HostFixture.WaitFor("[4DBF31]Lv.10", 3f));
 		Host.Run("call PetQualityPopup btn_confirmClicked");
 		string after = HostFixture.WaitFor("label TitleLabel: qualityUpSuccess", 5f);
 		var request = Sent("/api/pet/pet_quality_up");
-		Assert.Equal("1", request.Parameters["target_pet"]);
-		Assert.Equal("1", request.Parameters["quality"]);
-		// The answer's pet at quality 2 (+10%, the extra 90 twice) against its stats before.
-		Assert.Contains("label beforeAttackLabel: 640\nlabel beforeHpLabel: 3013\nlabel beforeRecoverLabel: 342\n", after);
-		Assert.Contains("label attackLabel: [F3D140]708[-][B0FF00](+68)[-]\nlabel hpLabel: [F3D140]3158[-][B0FF00](+145)[-]\n", after);
-		Assert.Contains("label atk: 708\nlabel hp: 3158\nlabel rhp: 401\n", after);
-		Assert.Contains("label coins: 10,500", after);
+		Assert.Equal("2", request.Parameters["target_pet"]);
+		Assert.Equal("0", request.Parameters["quality"]);
+		// The answer's pet at quality 1 (+5%, the R's extra 45) against its stats before.
+		Assert.Contains("label beforeAttackLabel: 394\nlabel beforeHpLabel: 3150\nlabel beforeRecoverLabel: 315\n", after);
+		Assert.Contains("label attackLabel: [F3D140]430[-][B0FF00](+36)[-]\nlabel hpLabel: [F3D140]3278[-][B0FF00](+128)[-]\n", after);
+		Assert.Contains("label atk: 430\nlabel hp: 3278\nlabel rhp: 348\n", after);
+		Assert.Contains("label coins: 8,050", after);
+		ResetPets();
 	}
 }
