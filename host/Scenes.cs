@@ -21,6 +21,7 @@ public static partial class Scenes
 	static partial void GuildPrefabs();
 	static partial void PvpPrefabs();
 	static partial void ExplorePrefabs();
+	static partial void BattlePrefabs();
 	static partial void HostPages(MainSceneController main);
 	static partial void StoryPages(MainSceneController main);
 	static partial void TutorialPages(MainSceneController main);
@@ -45,6 +46,7 @@ public static partial class Scenes
 		GuildPrefabs();
 		PvpPrefabs();
 		ExplorePrefabs();
+		BattlePrefabs();
 
 		SceneTable.Clear();
 		SceneTable.Add("Splash", Splash);                   // 0: SplashScreenHelper loads build index 1
@@ -162,13 +164,6 @@ public static partial class Scenes
 		PvpPages(main);
 		ExplorePages(main);
 		scene.SetActive(true);
-	}
-
-	// A battle: the game system is found by name ("GameSystem").
-	static void Battle()
-	{
-		new GameObject("drawAfter").transform.SetParent(UIRoot(), false);  // damage labels go under it
-		Add<GameSystem_LinkMatch>(null, "GameSystem");
 	}
 
 	static void RegisterScene()

@@ -176,12 +176,9 @@ public partial class CoreGameSystem : MonoBehaviour
     /// <returns></returns>
     public IEnumerable<Pet> GetPlayerTeam(bool aliveOnly = true)
     {
-        // Assumes six child slots named Pet_0..Pet_5 under the holder; a missing slot makes Find
-        // return null and .gameObject throw.
-        for (int i = 0; i < 6; i++)
+        // The team's pets as createPlayerPets keeps them (no Pet_0..Pet_5 slots hold them).
+        foreach (Pet pet in _playerPets)
         {
-            GameObject obj = _PetHoldPanel.transform.Find("Pet_" + i).gameObject;
-            Pet pet = obj.GetComponent<Pet>();
             if (pet == null)
             {
                 continue;
@@ -201,10 +198,8 @@ public partial class CoreGameSystem : MonoBehaviour
     /// <returns></returns>
     public IEnumerable<Pet> GetEnemyTeam(bool aliveOnly = true)
     {
-        for (int i = 0; i < 6; i++)
+        foreach (Pet pet in _enemyPets)
         {
-            GameObject obj = _EnemyHoldPanel.transform.Find("Pet_" + i).gameObject;
-            Pet pet = obj.GetComponent<Pet>();
             if (pet == null)
             {
                 continue;
@@ -971,6 +966,8 @@ public partial class CoreGameSystem : MonoBehaviour
                 }
             }
         }
+        // The wait that NextWave stops (autoSkillCastWaitCorountine): skills may be cast again.
+        _petCanCastSkill = true;
     }
 
     /// <summary>

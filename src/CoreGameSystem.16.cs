@@ -470,13 +470,13 @@ public partial class CoreGameSystem : MonoBehaviour {
         }
     }
 
-    // The fight begins once the opening story is over: the stage's reward list starts empty, the
-    // pets move in over a filled board, and the first wave comes on.
+    // The fight begins once the opening story is over: the stage's reward list starts empty and
+    // the pets move in over a filling board; the first wave comes on from updateWorking once the
+    // board has filled (GAME_WORK at wave 0).
     protected IEnumerator StartBattle2()
     {
         ui.StageRewards.Clear();
         yield return StartCoroutine(MovePetsInAndFillBlocks());
-        coNextWave = StartCoroutine(NextWave());
     }
 
     IEnumerator MovePetsInAndFillBlocks()

@@ -170,6 +170,7 @@ public partial class CoreGameSystem : MonoBehaviour
 				}
 			}
 			StartCoroutine(onBackgroundTransitionFinished());
+			StartCoroutine(WaitForNextWave(Mode.wave));
 		}
 		if (!m_IsQuickPVPMode)
 		{

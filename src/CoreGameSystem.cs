@@ -51,7 +51,6 @@ public partial class CoreGameSystem : MonoBehaviour {
     public GameObject _PetHoldPanel;
     public GameObject _PetHoldPlayers;
     public GameObject _PetHoldEnemys;
-    public GameObject _EnemyHoldPanel;                      // Enemy side slots Pet_0..Pet_5, like _PetHoldPanel's
     public Transform SummonPositionPlayer;                  // Where effects on the player's side are placed
     public BattlePanel _battlePanel;                        // Takes the board touches; turned off once the battle is decided
 

@@ -48,7 +48,8 @@ public static class GameServerStandIn
 	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
 	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
-	// by that time in Unix seconds (a quest's end); an image (.png) without a file is a blank PNG;
+	// by that time in Unix seconds (a quest's end); an image (.png) without a file is a blank PNG,
+	// an asset bundle (.unity3d) a blank bundle ("UnityFS");
 	// else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
 	// summon of type "ten": api/gacha/summon_pet@type=ten.json). A payload the game's server sends
@@ -193,6 +194,14 @@ public static class GameServerStandIn
 			response.StatusCode = 200;
 			response.ContentType = "image/png";
 			bytes = UnityEngine.BlankPng.Encode(2, 2);
+		}
+		else if (name.EndsWith(".unity3d"))
+		{
+			// An asset bundle it downloads (a pet's skeleton) is a blank one: what its prefab holds
+			// the engine stand-in gives.
+			response.StatusCode = 200;
+			response.ContentType = "application/octet-stream";
+			bytes = Encoding.ASCII.GetBytes("UnityFS");
 		}
 		else
 		{

@@ -63,9 +63,9 @@ namespace Spine
 		{
 			TrackEntry current = GetCurrent(trackIndex);
 			if (current == null) return;
-			tracks[trackIndex] = null;
 			current.next = null;
 			RaiseEnd(current, trackIndex);
+			if (tracks[trackIndex] == current) tracks[trackIndex] = null;
 		}
 
 		public void ClearTracks()
@@ -147,10 +147,11 @@ namespace Spine
 		{
 			while (tracks.Count <= index) tracks.Add(null);
 			TrackEntry current = tracks[index];
-			tracks[index] = entry;
 			if (current != null) RaiseEnd(current, index);
+			tracks[index] = entry;
 		}
 
+		// As the runtime does, the ending entry is still the track's current one while End is raised.
 		void RaiseEnd(TrackEntry entry, int index)
 		{
 			entry.OnEnd(this, index);

@@ -13,6 +13,10 @@ namespace UnityEngine
 	{
 		readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
 
+		// What a bundle's prefab holds (its children and their components) the start gives, as it
+		// gives the scenes: each maker gets the asset's name ("pet12.prefab") and the blank prefab.
+		public static event Action<string, GameObject> prefabMade;
+
 		public static AssetBundle LoadFromMemory(byte[] binary)
 		{
 			return binary == null || binary.Length == 0 ? null : new AssetBundle();
@@ -30,6 +34,7 @@ namespace UnityEngine
 			if (loaded.TryGetValue((name, type), out Object cached) && cached) return cached;
 			Object asset = AssetMaker.Make(name, type);
 			if (asset != null) loaded[(name, type)] = asset;
+			if (asset is GameObject prefab) prefabMade?.Invoke(name, prefab);
 			return asset;
 		}
 

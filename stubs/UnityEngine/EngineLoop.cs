@@ -30,6 +30,17 @@ namespace UnityEngine
 		{
 			Time.Advance(deltaTime);
 			SceneManager.RunPendingLoad();
+			Running = true;
+			try { RunFrame(); }
+			finally { Running = false; }
+		}
+
+		// True while the game's own code runs in the loop (not while a scene is built): a component
+		// it adds then starts with its fields empty, as Unity's AddComponent leaves them.
+		internal static bool Running { get; private set; }
+
+		static void RunFrame()
+		{
 			RunStarts();
 			RunInvokes();
 			foreach (MonoBehaviour mb in behaviours.ToArray())

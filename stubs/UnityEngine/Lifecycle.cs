@@ -45,7 +45,7 @@ namespace UnityEngine
 				if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null) Add(go, req.m_Type0, fillDepth);
 			var c = (Component)Activator.CreateInstance(type, true);
 			go.AttachComponent(c);
-			Filler.Fill(c, fillDepth);
+			if (fillDepth > 0 || !EngineLoop.Running || go.IsAsset) Filler.Fill(c, fillDepth);
 			if (c is MonoBehaviour mb)
 			{
 				EngineLoop.Register(mb);

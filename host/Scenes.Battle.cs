@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+// The battle scenes (Game_LinkMatch and the scenes that reuse it): the game system with the parts
+// that the scene file holds, each wired to the one game system it belongs to.
+public static partial class Scenes
+{
+	static partial void BattlePrefabs()
+	{
+		AssetBundle.prefabMade += BattlePetPrefab;
+		// A pet's buff icons (a grid) and an enemy's HP bar: its gauge, colour, skill and attack turns.
+		GameObject buffs = (GameObject)Resources.Load("Prefabs/Pets/BuffIconContainer");
+		BattleLoaded<UIWidget>(buffs);
+		BattleLoaded<UIGrid>(buffs);
+		GameObject hp = (GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetHP");
+		BattleLoaded<UIPanel>(hp);
+		BattleChild<HP_Animation_bar>(hp.transform, "HP");
+		BattleChild<UISprite>(hp.transform, "Property");
+		BattleChild<UILabel>(BattleChild<UISprite>(hp.transform, "SkillTurnSprite").transform, "SkillTurn");
+		BattleChild<UILabel>(hp.transform, "turnLabel");
+		BattleChild<UIWidget>(hp.transform, "Has Passive");
+		// The wave banner (its skeleton plays Intro, then Wave).
+		BattleChild<SkeletonAnimation>(((GameObject)Resources.Load("Prefabs/Other/NextWaveBlock")).transform, "SkeletonAnimation");
+	}
+
+	// A pet's (or god's) bundle holds its prefab: the body, whose skeleton plays the pet's
+	// animations.
+	static void BattlePetPrefab(string name, GameObject prefab)
+	{
+		if (!Regex.IsMatch(name, @"^pet(god)?\d+\.prefab$")) return;
+		var body = new GameObject("PetBody");
+		body.transform.SetParent(prefab.transform, false);
+		var skeleton = new GameObject("SkeletonAnimation");
+		skeleton.transform.SetParent(body.transform, false);
+		skeleton.AddComponent<SkeletonAnimation>();
+	}
+
+	// A battle: the game system is found by name ("GameSystem").
+	static void Battle()
+	{
+		new GameObject("drawAfter").transform.SetParent(UIRoot(), false);  // damage labels go under it
+		var system = new GameObject("GameSystem");
+		system.SetActive(false);  // wired before any part wakes, as a scene load does
+		GameSystem_LinkMatch core = system.AddComponent<GameSystem_LinkMatch>();
+		BattleScene(core);
+		// The board's blocks: a prefab for each of the four colours and for each special block,
+		// a sprite with its Block.
+		core._blocksPrefab = new[] { "Red", "Blue", "Green", "Yellow" }.Select(colour => BattleBlock((GameObject)Resources.Load("Prefabs/PuzzleGame/Blocks/" + colour))).ToArray();
+		foreach (GameObject special in new[] { core._ColorSwitcher_BlockPrefab, core._1LineDestroy_BlockPrefab, core._2LineDestroy_BlockPrefab, core._3LineDestroy_BlockPrefab, core._Heal1_BlockPrefab, core._Bomb1_BlockPrefab, core._Thunder1_BlockPrefab })
+			BattleBlock(special);
+		BattleLoaded<ConnectLines>(core.prefabConnect);  // the line between two linked blocks
+		// The team's icons under the board: each a sprite that takes touches, with its controller.
+		BattleLoaded<UISprite>(core._petIconPrefab);
+		BattleLoaded<BoxCollider>(core._petIconPrefab);
+		PetIconController_v2 icon = BattleLoaded<PetIconController_v2>(core._petIconPrefab);
+		BattleField<UILabel>(icon, "_skillCDLabel").text = "0";  // the skill's turns, counted down from the prefab's 0
+		BattleLoaded<TweenAlpha>(icon._petSkillReadyMask.gameObject);  // the mask pulses when the skill is ready
+		system.SetActive(true);
+	}
+
+	// The parts of the battle scene, wired as the scene file wires them.
+	static void BattleScene(CoreGameSystem core)
+	{
+		// The board flashes its blocks (a component the board carries).
+		BattleLoaded<BlocksFlashing>(core.blocks.gameObject);
+		// What the game sets while it plays (the message box and popups it shows, the gods it
+		// places) starts empty; a normal battle has no chat (coop's).
+		foreach (string played in new[] { "showMsgBox", "_skillAlert", "_petBattleDetailPopup", "_godPet", "_enemyGodPet", "godSkill", "chatMessager", "_PetHoldPlayers", "_PetHoldEnemys" })
+			BattleEmpty(core, played);
+		BattleEmpty(core.petZoom, "pet");
+		BattleLoaded<PausePage>(BattleField<GameObject>(core, "_pausePageObj"));
+		// The top field: the battle's background, before which the waves come on.
+		BattleLoaded<Field>(core._top_field.gameObject);
+		new GameObject("BattleBackground").transform.SetParent(core._top_field.transform, false);
+		BattleLoaded<Animator>(core._stageLabel.gameObject);  // the wave label plays its entry
+		core.ui.cutScene.curve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);  // a skill's cut-in slides the pet across
+		// The modes wait inactive until the battle picks its own.
+		foreach (BattleMode mode in core.GetComponentsInChildren<BattleMode>(true))
+			mode.gameObject.SetActive(false);
+		BattleWire(core.gameObject, core, core.blocks, core.ui);
+	}
+
+	// Every part of the scene that names one of the scene's wholes (a battle mode's game system,
+	// the flashing's board) names that one; the blank copies the parts were given go.
+	static void BattleWire(GameObject scene, params Component[] wholes)
+	{
+		var strays = new HashSet<GameObject>();
+		foreach (Component part in scene.GetComponentsInChildren<Component>(true))
+			for (System.Type t = part.GetType(); t != null && t.Assembly == typeof(CoreGameSystem).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!(f.GetValue(part) is Component other) || wholes.Contains(other)) continue;
+					Component whole = wholes.FirstOrDefault(w => w.GetType().IsInstanceOfType(other) || other.GetType().IsInstanceOfType(w));
+					if (whole == null) continue;
+					strays.Add(other.gameObject);
+					f.SetValue(part, f.FieldType.IsInstanceOfType(whole) ? whole : null);
+				}
+		foreach (GameObject stray in strays)
+			Object.DestroyImmediate(stray);
+	}
+
+	static T BattleField<T>(Component part, string field)
+	{
+		return (T)part.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(part);
+	}
+
+	// A field that the scene leaves empty (the game fills it as it plays).
+	static void BattleEmpty(Component part, string field)
+	{
+		FieldInfo f = part.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		object blank = f.GetValue(part);
+		if (blank is Component c) Object.DestroyImmediate(c.gameObject);
+		else if (blank is GameObject go) Object.DestroyImmediate(go);
+		f.SetValue(part, null);
+	}
+
+	static GameObject BattleBlock(GameObject prefab)
+	{
+		BattleLoaded<UISprite>(prefab);
+		BattleEmpty(BattleLoaded<Block>(prefab), "blockLock");  // a lock the board puts on it
+		return prefab;
+	}
+
+	static T BattleChild<T>(Transform parent, string name) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go.AddComponent<T>();
+	}
+
+	static T BattleLoaded<T>(GameObject go) where T : Component
+	{
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+}
