@@ -11,6 +11,8 @@ public static partial class Scenes
 	static partial void BattlePrefabs()
 	{
 		AssetBundle.prefabMade += BattlePetPrefab;
+		// The game's settings asset (Resources/ConfigData) offers the battles' auto play (a battle may forbid it: allow_auto).
+		Resources.Load<ConfigData>("ConfigData").autoEnable = true;
 		// A pet's buff icons (a grid) and an enemy's HP bar: its gauge, colour, skill and attack turns.
 		GameObject buffs = (GameObject)Resources.Load("Prefabs/Pets/BuffIconContainer");
 		BattleLoaded<UIWidget>(buffs);

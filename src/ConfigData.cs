@@ -65,7 +65,7 @@ public class ConfigData : ScriptableObject
 	public float pvpRhpMultiple = 1f;
 	public float pvpCritMultiplier = 1f;
 	public float pvpBlockDamageReduction = 0f;
-	public bool autoEnable = true;     // the battles offer their auto play (a battle may forbid it: allow_auto)
+	public bool autoEnable = false;
 	public bool autoTagetBattleClear = false;
 	public bool passRoundEnable = false;
 	public bool damageShowTotal = false;

@@ -30,11 +30,13 @@ namespace Game.Tests
 			Host.Run("call Friend_1 FriendSelected");
 			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-			string battle = HostFixture.WaitFor("label _stageLabel: WAVE 1/2", 20f);
+			// The first wave's two enemies of the stage's battle data (battle_start/1001): their HP
+			// summed, and their turns to attack.
+			string battle = HostFixture.WaitFor("label turnLabel: 3", 20f);
 			Assert.StartsWith("scene Game_LinkMatch", battle);
-			// The first wave's two enemies of the stage's battle data (battle_start/1001), their HP summed.
 			Assert.Contains("label label: 849/849", battle);
-			Assert.Contains("label turnLabel: 2\nlabel turnLabel: 3\n", HostFixture.WaitFor("label turnLabel: 3", 5f));  // their turns to attack
+			Assert.Contains("label _stageLabel: WAVE 1/2", battle);
+			Assert.Contains("label turnLabel: 2\nlabel turnLabel: 3\n", battle);
 			lock (GameServerStandIn.Requests)
 				Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/battle/battle_start/1001" && r.Parameters.ContainsKey("e"));
 			Host.Run("call GameSystem OnClick_AutoBattle");
