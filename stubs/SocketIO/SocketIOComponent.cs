@@ -41,9 +41,8 @@ namespace SocketIO
 			socket.OnMessage += (sender, e) => { if (e.IsText) Receive(socket, e.Data); };
 			socket.OnClose += (sender, e) => Post(() => Closed(socket));
 			socket.OnError += (sender, e) => Post(() => Dispatch("error", JSONObject.CreateStringObject(e.Message)));
-			// The library's own async calls use delegate BeginInvoke, which .NET lacks: connect on a thread
-			// of its own (a busy thread pool would start it after the game's connect time-out).
-			new System.Threading.Thread(() => socket.Connect()) { IsBackground = true }.Start();
+			// The library's own async calls use delegate BeginInvoke, which .NET lacks: connect on a worker thread.
+			Task.Run(() => socket.Connect());
 		}
 
 		public void Close()
