@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 // PvP, the PvP tower and the death match, each from the main page as the player opens them.
@@ -128,6 +130,36 @@ public class PvpTests
 		Assert.Contains("],\"opponent_user_id\":\"20001\"", payload);
 		Assert.Contains("\"round_limit\":\"20\"", payload);
 		Host.Run("click UIAlert-Button-Confirm");  // the battle itself does not run here yet
+	}
+
+	[Fact]
+	public void A_challenge_with_no_tickets_left_says_so()
+	{
+		// The server keeps this player with no challenges left (the state file of a spent player).
+		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "pvp_no_tickets.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		try
+		{
+			host.MainPage();
+			OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+			Assert.Contains("label m_LabelChallengeRemain: 0/5", HostFixture.WaitFor("label m_LabelChallengeRemain: 0/5", 5f));
+			// A defence team first (the challenge asks for it before the tickets).
+			Host.Run("call Opponent0 OnChallengeClick");
+			Host.Run("click UIAlert-Button-Confirm");
+			HostFixture.WaitFor("label title: editDefTeam", 5f);
+			Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
+			HostFixture.WaitFor("label lb_property1: 640", 5f);
+			Host.Run("call PagesManager OnBackButtonTapped");
+			Host.Run("wait 2");
+			Host.Run("call Opponent0 OnChallengeClick");
+			string toast = Host.Show();
+			Assert.Contains("label TextLabel: [ff0000]popup_pvp_no_remain[-]", toast);
+			Assert.DoesNotContain("editAttackTeam", toast);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+		}
 	}
 
 	[Fact]
