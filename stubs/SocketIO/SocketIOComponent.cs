@@ -1,10 +1,13 @@
-// Stand-in for the socket.io client: SocketIOComponent, a small socket.io client over a WebSocket (WebSocketSharp) to its url; handlers run on the player loop.
+// Stand-in for the socket.io client: SocketIOComponent, a small socket.io client over a WebSocket (.NET's ClientWebSocket) to its url; handlers run on the player loop.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using SimpleJSON;
 using UnityEngine;
-using WebSocketSharp;
 
 namespace SocketIO
 {
@@ -16,7 +19,7 @@ namespace SocketIO
 		public bool autoConnect;
 		public string sid;
 
-		WebSocket ws;
+		ClientWebSocket ws;
 		bool connected;
 		int nextAck;
 		float pingInterval = 25f;
@@ -25,7 +28,7 @@ namespace SocketIO
 		readonly Dictionary<int, Action<JSONObject>> acks = new Dictionary<int, Action<JSONObject>>();
 		readonly Queue<Action> received = new Queue<Action>();
 
-		public bool IsConnected { get { return connected && ws != null && ws.ReadyState == WebSocketState.Open; } }
+		public bool IsConnected { get { return connected && ws != null && ws.State == WebSocketState.Open; } }
 
 		void Start()
 		{
@@ -36,23 +39,70 @@ namespace SocketIO
 		{
 			if (string.IsNullOrEmpty(url)) throw new InvalidOperationException("SocketIOComponent.url is not set");
 			Close();
-			var socket = new WebSocket(url);
+			var socket = new ClientWebSocket();
 			ws = socket;
-			socket.OnMessage += (sender, e) => { if (e.IsText) Receive(socket, e.Data); };
-			socket.OnClose += (sender, e) => Post(() => Closed(socket));
-			socket.OnError += (sender, e) => Post(() => Dispatch("error", JSONObject.CreateStringObject(e.Message)));
-			// The library's own async calls use delegate BeginInvoke, which .NET lacks: connect on a worker thread.
-			Task.Run(() => socket.Connect());
+			// websocket-sharp's client loses a message that comes in while its Connect is still opening
+			// (it hands it on with delegate BeginInvoke, which .NET lacks), as a socket.io server's first
+			// packet often does: .NET's own client connects and reads on a worker task instead.
+			var uri = new Uri(url);
+			Task.Run(() => Run(socket, uri));
+		}
+
+		// Connects, then hands each text message on until the connection closes.
+		async Task Run(ClientWebSocket socket, Uri uri)
+		{
+			try
+			{
+				await socket.ConnectAsync(uri, CancellationToken.None);
+				var buffer = new byte[8192];
+				var message = new MemoryStream();
+				while (socket.State == WebSocketState.Open)
+				{
+					WebSocketReceiveResult part = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+					if (part.MessageType == WebSocketMessageType.Close)
+					{
+						// The server closes: the close is answered.
+						lock (socket) socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
+						break;
+					}
+					message.Write(buffer, 0, part.Count);
+					if (!part.EndOfMessage) continue;
+					if (part.MessageType == WebSocketMessageType.Text) Receive(socket, Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+					message.SetLength(0);
+				}
+			}
+			catch (Exception e)
+			{
+				Post(() => { if (socket == ws) Dispatch("error", JSONObject.CreateStringObject(e.Message)); });
+			}
+			Post(() => Closed(socket));
+		}
+
+		// One send at a time on a socket (the player loop's and the reader's pongs).
+		static void Send(ClientWebSocket socket, string text)
+		{
+			lock (socket)
+			{
+				if (socket.State != WebSocketState.Open) return;
+				try { socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None).Wait(); }
+				catch (AggregateException) { }
+			}
 		}
 
 		public void Close()
 		{
 			if (ws == null) return;
-			WebSocket socket = ws;
+			ClientWebSocket socket = ws;
 			ws = null;
 			connected = false;
-			if (socket.ReadyState == WebSocketState.Open) socket.Send("41");
-			Task.Run(() => socket.Close());
+			Send(socket, "41");
+			Task.Run(() =>
+			{
+				lock (socket)
+				{
+					if (socket.State == WebSocketState.Open) socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
+				}
+			});
 		}
 
 		// With unique set, the same handler is not added twice for the event.
@@ -90,7 +140,7 @@ namespace SocketIO
 				acks[n] = callback;
 				id = n.ToString();
 			}
-			ws.Send("42" + id + args.ToString());
+			Send(ws, "42" + id + args.ToString());
 		}
 
 		void Update()
@@ -109,7 +159,7 @@ namespace SocketIO
 			if (IsConnected && url.Contains("EIO=3") && Time.realtimeSinceStartup >= nextPing)
 			{
 				nextPing = Time.realtimeSinceStartup + pingInterval;
-				ws.Send("2");
+				Send(ws, "2");
 			}
 		}
 
@@ -121,13 +171,13 @@ namespace SocketIO
 		}
 
 		// Engine.IO packets: 0 open, 1 close, 2 ping, 3 pong, 4 message; socket.io inside a message: 0 connect, 1 disconnect, 2 event, 3 ack, 4 error.
-		void Receive(WebSocket socket, string packet)
+		void Receive(ClientWebSocket socket, string packet)
 		{
 			if (packet.Length == 0) return;
 			char kind = packet[0];
 			if (kind == '2')
 			{
-				socket.Send("3" + packet.Substring(1));
+				Send(socket, "3" + packet.Substring(1));
 				return;
 			}
 			Post(() =>
@@ -139,7 +189,7 @@ namespace SocketIO
 					sid = open.GetString("sid", sid);
 					float interval = open.GetInt("pingInterval", 25000) / 1000f;
 					if (interval > 0) pingInterval = interval;
-					socket.Send("40");
+					Send(socket, "40");
 				}
 				else if (kind == '1') Closed(socket);
 				else if (kind == '4' && packet.Length > 1) Message(packet.Substring(2), packet[1]);
@@ -185,7 +235,7 @@ namespace SocketIO
 			Dispatch(args.list[0].str, args.list.Count > 1 ? args.list[1] : new JSONObject());
 		}
 
-		void Closed(WebSocket socket)
+		void Closed(ClientWebSocket socket)
 		{
 			if (socket != ws || ws == null) return;
 			ws = null;

@@ -24,8 +24,8 @@ namespace Game.Tests
 			Host.Run("wait 4");
 			Host.Run("call NavBar chatButtonClicked");
 			Assert.Contains("label title: global_chatroom", HostFixture.WaitFor("global_chatroom", 5f));
-			// The chat socket registers with the player's id (the game retries a connection that its time-out cut, so a busy machine takes longer).
-			for (int i = 0; i < 120 && !ChatSocket.Instance.isRegistered; i++) Host.Run("wait 0.5");
+			// The chat socket registers with the player's id.
+			for (int i = 0; i < 20 && !ChatSocket.Instance.isRegistered; i++) Host.Run("wait 0.5");
 			lock (SocketServerStandIn.Events)
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "register" && e.Data.Contains("\"user_id\":\"10001\""));
 
@@ -134,8 +134,8 @@ namespace Game.Tests
 			host.MainPage();
 			Host.Run("wait 4");
 			Host.Run("call pageMain coopBattleClicked");
-			// The global socket registers (a busy machine retries it), then the lobby asks for its rooms.
-			string list = HostFixture.WaitFor("label NameLabel: Storm drake", 60f);
+			// The global socket registers, then the lobby asks for its rooms.
+			string list = HostFixture.WaitFor("label NameLabel: Storm drake", 20f);
 			Assert.Contains("label lb_Chapter: 3-1\nlabel NameLabel: Coral golem", list);
 			Assert.Contains("label CostLabel: 15", list);
 			// The password room is not listed.
@@ -157,7 +157,7 @@ namespace Game.Tests
 			host.MainPage();
 			Host.Run("wait 4");
 			Host.Run("call pageMain coopBattleClicked");
-			HostFixture.WaitFor("label NameLabel: Storm drake", 60f);
+			HostFixture.WaitFor("label NameLabel: Storm drake", 20f);
 			Host.Run("call CoopBattleRoomCell(Clone) OnPlayButtonClicked");
 			// The room: Aki hosts (1P), the player is 2P; each seat shows its pet's level.
 			string room = HostFixture.WaitFor("label name: Tester", 15f);
