@@ -349,6 +349,7 @@ public class MainGameController {
         RunningGame.playerInfo.completeBattleID = new Dictionary<string, bool>();
         UpdatePlayerChapterRewardStatus();
         GetUserEventShopData();
+        CarnivalManager.instance.GetPurchaseRecord();
 
         //生成main scene
         _changeSceneAfterAPI = changeSceneAfterApi;

@@ -299,6 +299,38 @@ public class ShopTests
 		Assert.Single(Sent(mark, "/api/event/wheel_shop_purchase"));
 	}
 
+	[Fact]
+	public void Event_carnival_shows_its_coins_and_shop_sells_for_them_a_sold_out_good_gives_the_codes_toast()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_CarnivalBtn");
+		string page = HostFixture.WaitFor("label title: Carnival\n", 10f);
+		Assert.Contains("label currencyLabel: 120", page);
+		Assert.Contains("label amountLabel: 4/5", page);  // a starred good: the AP potion, one of five bought
+
+		// Its shop, by the goods' sort: the essence (sold out), the potion, the gems (dearer than the coins).
+		Host.Run("call CarnivalMainPage(Clone) SwitchShopPage");
+		string shop = HostFixture.WaitFor("label itemNameLabel: Gem_title", 10f);
+		Assert.Contains("label amountLabel: [AF090F]0[-][4E3D33]/2[-]", shop);
+		Assert.Contains("label pointLabel: [EB1310]500[-]", shop);
+		Host.Run("call CarnivalShopItemCell(Clone)#2 OnCellClick");
+		HostFixture.WaitFor("label m_LabelItemName: AP potion", 5f);
+		Host.Run("call MultiPurchasePopup OnBtnAddClicked");
+		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		string bought = HostFixture.WaitFor("label amountLabel: 2/5", 10f);
+		Assert.Contains("label pointLabel: 80\n", bought);
+		Assert.Equal(new[] { "31", "1", "2", "40" },
+			Values(Sent(mark, "/api/event/carnival_store_purchase").Single(), "event_id", "gift_id", "amount", "cost"));
+
+		// The essence is sold out: the game's own toast, nothing sent.
+		Host.Run("wait 3");
+		Host.Run("call CarnivalShopItemCell(Clone)#1 OnCellClick");
+		Assert.Contains("sellout", HostFixture.WaitFor("sellout", 5f));
+		Assert.Single(Sent(mark, "/api/event/carnival_store_purchase"));
+	}
+
 	static string[] Amounts(string screen)
 	{
 		return screen.Split('\n').Where(line => line.StartsWith("label CommonAmountLabel: ")).Select(line => line.Substring(25)).ToArray();
