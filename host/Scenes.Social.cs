@@ -28,6 +28,14 @@ public static partial class Scenes
 		Set(box, "mailPopup", Asset("Prefabs/PageControllers/Mail/MailPopupPage"));
 		Set(box, "ClaimAllMailPopup", Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup"));
 		MissionPrefabs();
+		// The daily sign-in popup: a grid of day cells, each a reward icon with its day.
+		DailySignInPopup signIn = On<UIPanel>(Asset("Prefabs/Pages UI/DailySignIn/DailySignInPopup")).GetComponent<DailySignInPopup>();
+		GameObject day = Asset("Prefabs/Pages UI/DailySignIn/DailyRewardController");
+		On<UI2DSprite>(((RewardIconController)Get(day.GetComponent<DailyRewardController>(), "rewardIcon")).gameObject);
+		On<UISprite>(((RewardIconController)Get(day.GetComponent<DailyRewardController>(), "rewardIcon")).petIcon.gameObject);
+		Set(signIn, "dailyRewardIconPrefab", day);
+		On<UIWidget>(((UIGrid)Get(signIn, "grid")).gameObject);
+		On<UIPanel>(signIn.scrollView.gameObject);
 		// Messages: the page lists its events and their conversations; a conversation's bubbles
 		// go into its table, and its two reply slots sit on a board that slides in.
 		WhatSexPage messages = On<UIPanel>(Asset("Prefabs/Event/WhatSex/WhatSexPage")).GetComponent<WhatSexPage>();
@@ -121,6 +129,7 @@ public static partial class Scenes
 			list.GetComponent<UIScrollModule>()._elePrefab = cell;
 		main.prefabProfile = Asset("Prefabs/Pages UI/Profile/PlayerProfile");
 		main.pageProfile = null;  // the first ShowProfile makes it from its prefab
+		Set(main, "_DailySigninPrefab", Asset("Prefabs/Pages UI/DailySignIn/DailySignInPopup"));
 		Set(main, "_settingPagePrefab", Asset("Prefabs/Pages UI/Setting/SettingPage"));
 	}
 

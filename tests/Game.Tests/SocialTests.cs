@@ -107,6 +107,34 @@ public class SocialTests
 	}
 
 	[Fact]
+	public void Daily_sign_in_lists_the_days_and_signs_in_for_today()
+	{
+		// The day's first main page opens the sign-in by itself (once a run); here the player taps its button.
+		MainGameController.RunningGame.playerInfo.lastSignIn = System.DateTime.UtcNow.Date;
+		MainPage();
+		int from = CallCount();
+		Host.Run("call pageMain onDailySigninClicked");
+		string popup = HostFixture.WaitFor("label lb_day: 6", 3f);
+		Assert.Contains("label CommonAmountLabel: 50\nlabel lb_day: 3\nlabel CommonAmountLabel: 3000\nlabel lb_day: 3", popup);
+		Assert.Contains("label CommonAmountLabel: 200\nlabel lb_day: 6", popup);  // the final reward
+		// The record's count "10": day 1 signed, day 2 missed, day 3 is today's (its last sign-in was days ago).
+		DailyRewardController[] days = Assert.Single(UnityEngine.Object.FindObjectsOfType<DailySignInPopup>()).GetComponentsInChildren<DailyRewardController>();
+		Assert.Equal(new[] { DailyRewardController.CellMode.owned, DailyRewardController.CellMode.missed, DailyRewardController.CellMode.toGet, DailyRewardController.CellMode.toGet, DailyRewardController.CellMode.normal },
+			days.Take(5).Select(d => d.Mode));
+
+		Host.Run("wait 1");  // today's cells pop up first
+		Host.Run("call DailySignInPopup OnClick_GetDaily");
+		Assert.Contains("label gems: 390", HostFixture.WaitFor("label gems: 390", 3f));
+		Host.Run("wait 1");
+		Assert.Equal(DailyRewardController.CellMode.owned, days[2].Mode);
+		Assert.Equal("101", MainGameController.RunningGame.playerInfo.playerDailySignInRecord.count);
+		Assert.Contains("POST /api/user/sigin_get_reward group_id=DS2612", Calls(from));
+		Host.Run("call DailySignInPopup OnClose");
+		Host.Run("wait 1");
+		Assert.DoesNotContain("lb_day", Host.Show());
+	}
+
+	[Fact]
 	public void Settings_push_switch_rename_logout_and_log_in_again_then_a_gift_code()
 	{
 		MainPage();
