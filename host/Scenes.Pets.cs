@@ -21,6 +21,7 @@ public static partial class Scenes
 		GachaBoxPopup box = Component<GachaBoxPopup>(bag, "GachaBoxPopup");
 		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon").gameObject.AddComponent<UI2DSprite>();
 		SpiritRecyclePrefabs();
+		GlyphPrefabs();
 		// The guide dialog (the guide of a pet's first quality up) fades in and out with its tweener.
 		GuideDialog guide = PrefabOf<GuideDialog>("Prefabs/Other/GuideDialog");
 		if (Field(guide, "_tweener") == null) FieldOf(guide, "_tweener").SetValue(guide, guide.gameObject.AddComponent<TweenAlpha>());
@@ -39,6 +40,55 @@ public static partial class Scenes
 		Link(recycle.shopLayer, "RecycleMainPage", recycle);
 		SpiritRecycleResultPopup result = PrefabOf<SpiritRecycleResultPopup>("Prefabs/Pages UI/SpiritRecycle/SpiritRecycleResultPopup");
 		result.ExchangePrefab.AddComponent<SpiritExchangeElement>();
+	}
+
+	// The glyph popup of a pet's detail: its slot cell, the glyph list, the detail panel, the
+	// selling page (four rune point slots) and the level-up popup (its costs and effect cells).
+	static void GlyphPrefabs()
+	{
+		GlyphMainPagePopup glyphs = PrefabOf<GlyphMainPagePopup>("Prefabs/Pages UI/Glyph/GlyphMainPagePopup");
+		glyphs.petIcon.gameObject.AddComponent<UIWidget>();
+		glyphs.slotPrefab.name = "GlyphSlot";
+		glyphs.slotPrefab.AddComponent<GlyphSlotCell>().glyphIcon.gameObject.AddComponent<UI2DSprite>();
+		glyphs.pveSlotGrid.gameObject.AddComponent<UIWidget>();
+		glyphs.pvpSlotGrid.gameObject.AddComponent<UIWidget>();
+		Cell<GlyphIcon>(glyphs, "glyhpScroll", "GlyphIcon");
+		ScrollList(glyphs.glyhpScroll);
+		glyphs.tabBar.TabBtns = new[] { Tab(glyphs.tabBar, "tabPVE"), Tab(glyphs.tabBar, "tabPVP") };
+		glyphs.glyphDetail.compareRoot.SetActive(false);
+		Clear(glyphs.glyphDetail, "SelectCostPopup");  // set by the cost picker that holds a detail
+		GlyphSellingPage selling = glyphs.sellingPage;
+		selling.gameObject.SetActive(false);
+		Points(selling.transform, out selling.pointSprite, out selling.pointLabel, "point");
+		selling.glyphSellPrefab.AddComponent<GlyphSellEle>();
+		// Its sell button calls the popup's ConfirmSell (the copy's, not the prefab's).
+		selling.confirmSellButton.onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<GlyphMainPagePopup>().ConfirmSell()));
+		GlyphLevelUpPopup levelUp = PrefabOf<GlyphLevelUpPopup>("Prefabs/Pages UI/Glyph/GlyphLevelUpPopup");
+		Points(levelUp.pointGroup.transform, out levelUp.pointSprite, out levelUp.pointLabel, "point");
+		Points(levelUp.costGroup.transform, out levelUp.costSprite, out levelUp.costLabel, "cost");
+		levelUp.effectCellPrefab.AddComponent<GlyphEffectCell>();
+		levelUp.maxLabel.gameObject.SetActive(false);
+		levelUp.resultButton.gameObject.SetActive(false);
+	}
+
+	// Four slots of an icon and its count (rune points, costs).
+	static void Points(Transform parent, out UI2DSprite[] sprites, out UILabel[] labels, string name)
+	{
+		sprites = new UI2DSprite[4];
+		labels = new UILabel[4];
+		for (int i = 0; i < 4; i++)
+		{
+			sprites[i] = Add<UI2DSprite>(parent, name + "Icon" + (i + 1));
+			labels[i] = Add<UILabel>(parent, name + "Label" + (i + 1));
+		}
+	}
+
+	// A list's grid and scroll view, where the engine stand-in made none.
+	static void ScrollList(UIScrollModule list)
+	{
+		if (list._listGrid == null) list._listGrid = Add<UIBetterGrid>(list.transform, "grid");
+		if (list._scrollView == null) list._scrollView = list.gameObject.AddComponent<UIScrollView>();
+		list._scrollView.gameObject.AddComponent<UIPanel>();
 	}
 
 	static partial void PetsPages(MainSceneController main)

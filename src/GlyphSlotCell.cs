@@ -12,7 +12,6 @@ public class GlyphSlotCell : MonoBehaviour
 	public GlyphIcon glyphIcon;
 	public UILabel shapeLabel;
 	public GameObject lockObj;
-	public UILabel lockLabel;
 	public GameObject selectFrame;
 
 	public GlyphShape SlotShape { get; private set; }
@@ -48,22 +47,21 @@ public class GlyphSlotCell : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A slot is open when the server allows it and the pet's quality has reached unlockQuality;
-	/// depth raises every widget of the cell above the grid it sits in.
+	/// A slot is open when its index is below the server's slot count; sortDepth and the grid's
+	/// depth raise every widget of the cell above the grid it sits in.
 	/// </summary>
-	public void Setup(GlyphShape shape, int slotIndex, int petQuality, int unlockQuality, bool isOpen, int depth)
+	public void Setup(GlyphShape shape, int slotIndex, int petQuality, int sortDepth, bool isOpen, int depth)
 	{
 		SlotShape = shape;
 		SlotIndex = slotIndex;
-		IsUnlocked = isOpen && petQuality >= unlockQuality;
+		IsUnlocked = isOpen;
 		EquipedGlyph = default(UserGlyph);
 
 		foreach (UIWidget widget in GetComponentsInChildren<UIWidget>(true))
-			widget.depth += depth;
+			widget.depth += depth + sortDepth;
 
 		shapeLabel.text = GlyphHelper.GetGlyphNameByShape(shape, GlyphGrade.Common);
 		lockObj.SetActive(!IsUnlocked);
-		lockLabel.text = isOpen ? Localization.Get("quality" + unlockQuality) : string.Empty;
 		glyphIcon.gameObject.SetActive(false);
 		isSelect = false;
 	}

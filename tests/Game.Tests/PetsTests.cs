@@ -27,8 +27,9 @@ public class PetsTests
 		Host.Run("wait 3");
 		Host.Run("call MainSceneController OnClick_PageBag");
 		string bag = HostFixture.WaitFor("label lb_QTY: 7", 5f);
-		// Items (AP potions 3, chests 7) and materials (crystals 12, god essence 5), from init_game.
-		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 7\nlabel lb_QTY: 12\nlabel lb_QTY: 5\n", bag);
+		// Items (AP potions 3, chests 7, rune dust 300, rune shards 4) and materials (crystals 12, god
+		// essence 5), from init_game.
+		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 7\nlabel lb_QTY: 300\nlabel lb_QTY: 4\nlabel lb_QTY: 12\nlabel lb_QTY: 5\n", bag);
 
 		// A potion is used one at a time, after the game's confirm dialog.
 		Host.Run("call ItemIcon(Clone)#1 iconClicked");
@@ -52,7 +53,7 @@ public class PetsTests
 		// The answer's rewards (20 gems, 2 crystals) and the counts it leaves (2 chests, 14 crystals).
 		Assert.Contains("label CommonAmountLabel: 20", opened);
 		Assert.Contains("label CommonAmountLabel: 2\n", opened);
-		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 2\nlabel lb_QTY: 14\n", opened);
+		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 2\nlabel lb_QTY: 300\nlabel lb_QTY: 4\nlabel lb_QTY: 14\n", opened);
 	}
 
 	[Fact]
@@ -246,5 +247,77 @@ public class PetsTests
 		Assert.Contains("label atk: 430\nlabel hp: 3278\nlabel rhp: 348\n", after);
 		Assert.Contains("label coins: 8,050", after);
 		ResetPets();
+	}
+
+	[Fact]
+	public void Glyphs_of_a_pet_come_off_go_on_level_up_and_sell()
+	{
+		host.MainPage();
+		OpenPetList();
+		// The flame fox wears a circle glyph (level 3: attack 20 + 3 x 5).
+		Host.Run("call PetIcon(Clone)#1 iconClicked");
+		HostFixture.WaitFor("label title: Flame fox", 5f);
+		Host.Run("call prefabPetDetail(Clone) OnClick_Glyph");
+		string popup = HostFixture.WaitFor("label TitleLabel: Glyph_PVE_Title", 3f);
+		Assert.Contains("label atkLabel: +35\n", popup);
+		Assert.Contains("label nameLabel: Circle of might\nlabel effectLabel: attack +35\n", popup);
+
+		// Taken off for the disarm item (one rune shard).
+		Host.Run("call glyphDetail OnClickUnequip");
+		Assert.Contains("label atkLabel: +0\n", HostFixture.WaitFor("label atkLabel: +0", 3f));
+		var off = Sent("/api/glyph/equip_glyph");
+		Assert.Equal("5001", off.Parameters["glyph_id"]);
+		Assert.Equal("0", off.Parameters["is_equiped"]);
+		Assert.Equal("1", off.Parameters["slot_id"]);
+		Assert.Equal("{\"asset_type\":\"5\",\"asset_id\":\"6001002\",\"value\":\"1\"}", off.Parameters["cost"]);
+
+		// The two-star glyph first in the list (star order): attack 20 + 5 + 5 x 10, on for free.
+		Host.Run("call GlyphIcon(Clone)#1 OnClick");
+		Assert.Contains("label compareEffectLabel: attack +75", Host.Show());
+		Host.Run("call glyphDetail OnClickEquip");
+		Assert.Contains("label effectLabel: attack +75", HostFixture.WaitFor("label atkLabel: +75", 3f));
+		var on = Sent("/api/glyph/equip_glyph");
+		Assert.Equal("5002", on.Parameters["glyph_id"]);
+		Assert.Equal("1", on.Parameters["is_equiped"]);
+		Assert.Equal("", on.Parameters["cost"]);
+
+		// Level 1 to 2 costs 40 rune dust of the 300 held (and 3 shards: the disarm took one); the
+		// answer's glyph gives attack 80.
+		Host.Run("call glyphDetail OnClickLevelUp");
+		Assert.Contains("label pointLabel1: 300\nlabel pointLabel2: 3\nlabel levelLabel: 1\nlabel levelLabel: 2\nlabel costLabel1: 40\n", HostFixture.WaitFor("GlyphLevelUp_Title", 3f));
+		Host.Run("call GlyphLevelUpPopup LevelUpClicked");
+		string raised = HostFixture.WaitFor("label atkLabel: +80", 3f);
+		var levelUp = Sent("/api/glyph/level_up_glyph");
+		Assert.Equal("5002", levelUp.Parameters["glyph_id"]);
+		Assert.Equal("2", levelUp.Parameters["target_level"]);
+		Assert.Equal("[{\"asset_type\":\"5\",\"asset_id\":\"6001001\",\"value\":\"40\"}]", levelUp.Parameters["cost"]);
+		Assert.Contains("label pointLabel1: 260\n", raised);
+		Host.Run("call GlyphLevelUpPopup OnClose");
+		Host.Run("wait 1");
+		// A mistake: a star up before level 10, the code's own note.
+		Host.Run("call glyphDetail OnClickStarUp");
+		Assert.Contains("label maxLabel: GlyphStarUp_NotEnough", HostFixture.WaitFor("GlyphStarUp_Title", 3f));
+		Host.Run("call GlyphLevelUpPopup OnClose");
+		Host.Run("wait 1");
+
+		// Selling: with nothing picked the sell button stays grey and asks nothing.
+		Host.Run("call GlyphMainPagePopup OpenSellPage");
+		Assert.Contains("label sellCountLabel: 0 / 10", HostFixture.WaitFor("sellCountLabel", 3f));
+		Host.Run("click confirmSellButton");
+		Assert.DoesNotContain("GlyphSell_Title", Host.Show());
+		// The two left (levels 3 and 0, one star): 35 and 20 rune dust.
+		Host.Run("call GlyphIcon(Clone)#1 OnClick");
+		Host.Run("call GlyphIcon(Clone)#2 OnClick");
+		Assert.Contains("label sellCountLabel: 2 / 10\nlabel numLabel: 55\n", Host.Show());
+		Host.Run("click confirmSellButton");
+		HostFixture.WaitFor("label titleLabel: GlyphSell_Title", 3f);
+		Host.Run("click UIAlert-Button-Confirm");
+		HostFixture.WaitFor("label sellCountLabel: 0", 3f);
+		var sell = Sent("/api/glyph/decompose_glyph");
+		Assert.Equal("[\"5001\",\"5003\"]", sell.Parameters["glyph_id"]);
+		Assert.Equal("[{\"asset_type\":\"5\",\"asset_id\":\"6001001\",\"value\":\"55\"}]", sell.Parameters["target_reward_list"]);
+		// The answer's dust, on the sell page opened again: 260 + 55.
+		Host.Run("call GlyphMainPagePopup OpenSellPage");
+		Assert.Contains("label pointLabel1: 315\n", HostFixture.WaitFor("label pointLabel1: 315", 3f));
 	}
 }
