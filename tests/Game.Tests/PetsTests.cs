@@ -252,6 +252,10 @@ public class PetsTests
 	[Fact]
 	public void Glyphs_of_a_pet_come_off_go_on_level_up_and_sell()
 	{
+		// The pets init_game gives (a summoned fox would come first).
+		var pets = MainGameController.RunningGame.playerInfo.PetList;
+		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
+			pets.Remove(serial);
 		host.MainPage();
 		OpenPetList();
 		// The flame fox wears a circle glyph (level 3: attack 20 + 3 x 5).
