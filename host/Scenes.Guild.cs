@@ -67,6 +67,8 @@ public static partial class Scenes
 		lobbyRooms.AddComponent<UIScrollModule>();
 		CoopLobbyNavPage coop = lobbyRooms.GetComponent<CoopLobbyNavPage>();
 		coop.joinRoomPrefab = Loaded("Prefabs/Pages UI/CoopBattle/CoopBattleRoomCell");
+		// The create tab's popup: create for all, for players near the rank, or with a password.
+		coop.prefabPopupCreate = Loaded("Prefabs/Pages UI/CoopBattle/CoopCreateRoomPopup");
 		Tabs(coop.TabBar, 2);
 		// The room's waiting page: its four seats (pet icon, name tag, ready, preparing and waiting marks).
 		GameObject waiting = Page("Prefabs/Pages UI/CoopBattle/CoopRoomWaitingNavPage");
@@ -90,6 +92,9 @@ public static partial class Scenes
 			foreach (GameObject mark in new[] { room.readyTags[i], room.prepareTags[i], room.waitingGroup[i], room.explorePetUI[i] })
 				mark.transform.SetParent(seat, false);
 			room.waitingLabel[i] = Add<UILabel>(room.waitingGroup[i].transform, "waitingLabel");
+			// The ready and preparing marks' words.
+			Add<UILabel>(room.readyTags[i].transform, "readyMark").text = "ready";
+			Add<UILabel>(room.prepareTags[i].transform, "prepareMark").text = "preparing";
 		}
 	}
 

@@ -34,11 +34,12 @@ public static class SocketServerStandIn
 	// Starts the server on 127.0.0.1 at the port (0 takes a free one) and returns its host. An event
 	// "ev" that has an answer file dataFolder/socket/ev.json is a request: the sender gets the file
 	// back as "ev_response" (a file dataFolder/socket/ev.answer.json: as "answer"), with "{DATA}"
-	// replaced by the event's data and "{ROOM}" by the sender's room. Every other event is passed as
+	// replaced by the event's data and "{ROOM}" by the sender's room; a file in the folder
+	// dataFolder/socket/<room> answers the sockets of that room first. Every other event is passed as
 	// it came to the other sockets of the sender's room, or to every socket, the sender included,
 	// while the sender is in no room. An event whose name starts with "create" or "join" puts its
-	// socket in a room (the data's "lobby_id", or a new one); one starting with "leave" or "quit"
-	// takes it out.
+	// socket in a room (the data's "lobby_id", else the "lobby_id" of its answer's "response", else a
+	// new one); one starting with "leave" or "quit" takes it out.
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
@@ -71,11 +72,14 @@ public static class SocketServerStandIn
 		Log(ev.ToString());
 
 		Session[] all;
+		string file;
 		lock (sessions)
 		{
+			file = AnswerFile(from.Room, name);
 			if (name.StartsWith("create") || name.StartsWith("join"))
 			{
 				string lobby = SimpleJSON.JSON.Parse(data)["lobby_id"].Value;
+				if (lobby.Length == 0 && file != null) lobby = SimpleJSON.JSON.Parse(File.ReadAllText(file))["response"]["lobby_id"].Value.Replace("{ROOM}", "");
 				from.Room = lobby.Length > 0 ? lobby : "room" + ++nextRoom;
 				Log(from.ID + " joins " + from.Room);
 			}
@@ -87,9 +91,6 @@ public static class SocketServerStandIn
 			all = sessions.Values.ToArray();
 		}
 
-		// The answer file: <event>.json answers as <event>_response, <event>.<answer>.json as <answer>.
-		string file = name.IndexOfAny(new[] { '/', '\\', '.' }) < 0 && Directory.Exists(dataFolder)
-			? Directory.GetFiles(dataFolder, name + ".*json").OrderBy(f => f.Length).FirstOrDefault() : null;
 		if (file != null)
 		{
 			string answer = File.ReadAllText(file).Replace("{DATA}", data).Replace("{ROOM}", from.Room ?? "");
@@ -101,6 +102,21 @@ public static class SocketServerStandIn
 		{
 			if (from.Room == null || to != from && to.Room == from.Room) to.Emit(name, data);
 		}
+	}
+
+	// The answer file: <event>.json answers as <event>_response, <event>.<answer>.json as <answer>;
+	// one in the folder of the sender's room before one in the socket folder.
+	static string AnswerFile(string room, string name)
+	{
+		if (name.IndexOfAny(new[] { '/', '\\', '.' }) >= 0) return null;
+		string[] folders = { room == null || room.IndexOfAny(new[] { '/', '\\', '.' }) >= 0 ? null : Path.Combine(dataFolder, room), dataFolder };
+		foreach (string folder in folders)
+		{
+			if (folder == null || !Directory.Exists(folder)) continue;
+			string file = Directory.GetFiles(folder, name + ".*json").OrderBy(f => f.Length).FirstOrDefault();
+			if (file != null) return file;
+		}
+		return null;
 	}
 
 	// One client's socket. Engine.IO packets: 0 open, 1 close, 2 ping, 3 pong, 4 message; socket.io

@@ -179,5 +179,54 @@ namespace Game.Tests
 			lock (SocketServerStandIn.Events)
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "user_ready" && e.Data.Contains("\"is_ready\":true"));
 		}
+
+		[Fact]
+		public void A_player_creates_a_coop_room_sees_its_member_get_ready_and_starts_the_battle()
+		{
+			host.MainPage();
+			Host.Run("wait 4");
+			Host.Run("call pageMain coopBattleClicked");
+			HostFixture.WaitFor("label NameLabel: Storm drake", 20f);
+			// The create tab: a room's battle opens the create popup (its rank range), created for all.
+			Host.Run("call Tab1 ButtonDiClick");
+			HostFixture.WaitFor("roomOwner：Ren", 10f);
+			Host.Run("call CoopBattleRoomCell(Clone) OnPlayButtonClicked");
+			HostFixture.WaitFor("rankRangeLabel", 5f);
+			Host.Run("call CoopCreateRoomPopup(Clone) CreateRoom");
+			// The player hosts (1P); Noa has joined as 2P and is preparing.
+			string room = HostFixture.WaitFor("label name: Noa", 15f);
+			Assert.Contains("label Namelabel: Coral golem\ninput InputField: Golem run, come along", room);
+			Assert.Contains("label idx: 1P\nlabel name: Tester", room);
+			Assert.Contains("label lb_level: Lv.22", room);
+			Assert.Contains("label idx: 2P\nlabel name: Noa\nlabel prepareMark: preparing", room);
+			lock (SocketServerStandIn.Events)
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "create_lobby_room"
+					&& e.Data.Contains("\"battle_id\":\"2301\"") && e.Data.Contains("\"pass\":\"\"") && e.Data.Contains("\"near\":\"0\""));
+			CoopRoomWaitingNavPage page = UnityEngine.Object.FindObjectOfType<CoopRoomWaitingNavPage>();
+			Assert.False(page.btnStart.isEnabled);
+
+			// The room's status: Noa is ready, so the host may start.
+			Host.Run("call CoopRoomWaitingNavPage(Clone) GetRoomStatus");
+			Assert.Contains("label idx: 2P\nlabel name: Noa\nlabel readyMark: ready", HostFixture.WaitFor("readyMark", 5f));
+			Assert.True(page.btnStart.isEnabled);
+			try
+			{
+				// The start: the seats' order with each seat's pet goes to the co-op server, whose
+				// answer (the battle's log id) the player joins on the game server.
+				Host.Run("call CoopRoomWaitingNavPage(Clone) EnterBattle");
+				Assert.Contains("scene Game_LinkMatch", HostFixture.WaitFor("scene Game_LinkMatch", 10f));
+				lock (SocketServerStandIn.Events)
+					Assert.Contains(SocketServerStandIn.Events, e => e.Name == "battle_enter" && System.Text.RegularExpressions.Regex.IsMatch(e.Data,
+						"\"user_id\":\"10001\".*\"pet_serial_id\":\"1\".*\"user_id\":\"20003\".*\"pet_serial_id\":\"81\".*\"user_id\":\"10001\".*\"pet_serial_id\":\"2\".*\"user_id\":\"20003\".*\"pet_serial_id\":\"82\""));
+				lock (GameServerStandIn.Requests)
+					Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/coop_battle/coop_battle_join");
+			}
+			finally
+			{
+				// The battle's start took the room's socket handlers: the next test gets a new socket.
+				UnityEngine.Object.Destroy(GlobalSocket.Instance.gameObject);
+				Host.Run("wait 1");
+			}
+		}
 	}
 }
