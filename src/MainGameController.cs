@@ -419,6 +419,7 @@ public class MainGameController {
         getCompanionSettings();
         getPetEventSettings();
         GetWhatSexSetting();
+        GetSubspaceSettings();
         getPurchaseItem();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.

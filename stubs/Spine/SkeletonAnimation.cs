@@ -1,6 +1,7 @@
 // Stand-in for the Spine runtime's Unity part: SkeletonAnimation, the component that steps its AnimationState each frame (nothing is drawn).
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]  // as the runtime's SkeletonRenderer, which draws through it
 public class SkeletonAnimation : MonoBehaviour
 {
 	// A prefab carries its data asset; the stand-in gives each component a blank one.

@@ -331,6 +331,36 @@ public class ShopTests
 		Assert.Single(Sent(mark, "/api/event/carnival_store_purchase"));
 	}
 
+	[Fact]
+	public void Event_subspace_shows_its_bosses_costs_a_locked_one_gives_the_codes_toast_a_ticket_unlocks_one()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_Subspace");
+		string page = HostFixture.WaitFor("label title: SubspaceTitle\n", 10f);
+		Assert.Equal("7", Sent(mark, "/api/subspace/subspace_user_boss_record").Single().Parameters["event_id"]);
+		// The player's key, the hard and inferno bosses' costs (the normal one's fight goes on: no cost).
+		Assert.Contains("label ticketQtyLabel: 1\n", page);
+		Assert.Contains("label ticketQtyLabel: x2", page);
+		Assert.Contains("label ticketQtyLabel: x3", page);
+		Assert.DoesNotContain("label ticketQtyLabel: x1", page);
+		Host.Run("call SubspaceGuidePopup OnClose");  // the guide of a first visit
+
+		// The hard boss waits for the normal one: the game's own toast.
+		Host.Run("call hardBossCell OnClickLockBtn");
+		Assert.Contains("SubspaceHardBossIsLock", HostFixture.WaitFor("SubspaceHardBossIsLock", 5f));
+
+		// The normal boss for one key: unlocked, then its helpers are picked.
+		Host.Run("call normalBossCell OnClickBossBtn");
+		Assert.Contains("label costQtyLabel: x1", HostFixture.WaitFor("label difficultyLabel: NORMAL", 5f));
+		Host.Run("call SubspaceBossPopup OnClickEnterBtn");
+		HostFixture.WaitFor("label messageLabel: unlockMsg", 5f);
+		Host.Run("click UIAlert-Button-Confirm");
+		Assert.Contains("label lb_petName: Helper Aki", HostFixture.WaitFor("label title: chooseAlly", 10f));
+		Assert.Equal("91011", Sent(mark, "/api/battle/unlock_battle").Single().Parameters["battle_id"]);
+	}
+
 	static string[] Amounts(string screen)
 	{
 		return screen.Split('\n').Where(line => line.StartsWith("label CommonAmountLabel: ")).Select(line => line.Substring(25)).ToArray();
