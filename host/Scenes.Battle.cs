@@ -60,6 +60,14 @@ public static partial class Scenes
 		PetIconController_v2 icon = BattleLoaded<PetIconController_v2>(core._petIconPrefab);
 		BattleField<UILabel>(icon, "_skillCDLabel").text = "0";  // the skill's turns, counted down from the prefab's 0
 		BattleLoaded<TweenAlpha>(icon._petSkillReadyMask.gameObject);  // the mask pulses when the skill is ready
+		// A damage number: its own label, rising and fading along the prefab's curves.
+		FlyDamage damage = BattleLoaded<FlyDamage>(core.prefabDamageLabel);
+		if (damage.label != null) Object.DestroyImmediate(damage.label.gameObject);
+		damage.label = BattleLoaded<UILabel>(core.prefabDamageLabel);
+		damage.curveMove = damage.curveFadeIn = damage.curveFadeOut = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+		// The dots that run along a link: each a sprite.
+		BattleLoaded<UISprite>(core.groupDots.flyPrefab);
+		BattleLoaded<PathFlyDot>(core.groupDots.flyPrefab);
 		system.SetActive(true);
 	}
 

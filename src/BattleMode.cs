@@ -147,16 +147,28 @@ public abstract class BattleMode : MonoBehaviour
 		return (int)this.wave;
 	}
 
+	/// <summary>
+	/// The last wave is beaten: the core's NextWave has counted past it (the battle's cheat win
+	/// sets waveTotal + 1 the same way) and no enemy HP is left.
+	/// </summary>
 	public bool IsAllWaveClear()
 	{
-		return (int)wave >= (int)waveTotal && IsEnemyDead;
+		return (int)wave > (int)waveTotal && IsEnemyDead;
 	}
 
 	/// <summary>
-	/// A round starts (the core counts the rounds): the round display follows.
+	/// A round starts (the core's StepPlayRound): the battle's first round sets up the enemies'
+	/// targets and the passives (StepFirstRound), a later one, as a new wave's first, resets the
+	/// moves and counts the skills down (nextRound). The round is counted against the limit and shown.
 	/// </summary>
 	public virtual void StepRound()
 	{
+		if (justBattleIn)
+			core.StepFirstRound();
+		else
+			core.nextRound();
+		round++;
+		roundTotal++;
 		if (ui != null && ui.roundLimit != null)
 			ui.roundLimit.SetRound(roundTotal);
 	}

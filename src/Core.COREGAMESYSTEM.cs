@@ -946,7 +946,7 @@ public partial class CoreGameSystem : MonoBehaviour
             WillDeadThisRound();
         }
         // Runs whether or not the round limit ended the game. The 2.6 s delay waits until the
-        // round's flow has settled before the skill cooldowns are raised.
+        // round's flow has settled before the skill cooldowns count down a turn.
         StartCoroutine(CanCastSkillWithDelay(2.6f)); // for last work flow.
     }
 
@@ -1145,7 +1145,7 @@ public partial class CoreGameSystem : MonoBehaviour
             }
             else
             {
-                coAttack = StartCoroutine(AttackFlow());
+                coAttack = StartCoroutine(AttackTurn());
             }
         }
     }

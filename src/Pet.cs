@@ -300,7 +300,7 @@ public partial class Pet : MonoBehaviour {
 	/// couldOver is passed through to BattleSkill. The label shows whatever value comes back, so it
 	/// follows any clamping done there.
 	/// </summary>
-	public int IncSkillCD(int inc = 1, bool couldOver = false){
+	public int IncSkillCD(int inc = -1, bool couldOver = false){
 		int cd = runtimeSkill.IncSkillCD(inc, couldOver);
 		if(this._skillTurnLabel != null){
 			this._skillTurnLabel.text = cd.ToString();

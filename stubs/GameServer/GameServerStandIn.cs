@@ -49,7 +49,7 @@ public static class GameServerStandIn
 	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
 	// by that time in Unix seconds (a quest's end); an image (.png) without a file is a blank PNG,
-	// an asset bundle (.unity3d) a blank bundle ("UnityFS");
+	// an asset bundle (.unity3d) a blank bundle ("UnityFS"), a settings file (.puzzlerpg) its plain JSON encrypted (Checked);
 	// else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
 	// summon of type "ten": api/gacha/summon_pet@type=ten.json). A payload the game's server sends
@@ -185,7 +185,9 @@ public static class GameServerStandIn
 			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{UNIX([+-]\d+)?\}", m => (unix + (m.Groups[1].Success ? long.Parse(m.Groups[1].Value) : 0)).ToString());
 			if (file.EndsWith(".json")) text = StoredMeta(request, name, text);
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
-			if (file.EndsWith(".e.json")) text = "{\"success\": true, \"response\": {\"e\": \"" + Encrypt(text) + "\"}}";
+			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{(MD5|SIZE):([^}]+)\}", m => Checked(m.Groups[1].Value, m.Groups[2].Value));
+			if (name.EndsWith(".puzzlerpg")) text = Encrypt(text);
+			else if (file.EndsWith(".e.json")) text = "{\"success\": true, \"response\": {\"e\": \"" + Encrypt(text) + "\"}}";
 			bytes = Encoding.UTF8.GetBytes(text);
 		}
 		else if (name.EndsWith(".png"))
@@ -218,6 +220,17 @@ public static class GameServerStandIn
 		response.ContentLength64 = bytes.Length;
 		response.OutputStream.Write(bytes, 0, bytes.Length);
 		response.Close();
+	}
+
+	// A game settings file of the asset server (assets/<path>.puzzlerpg, kept plain in
+	// dataFolder/assets/<path>.puzzlerpg.e.json) is sent encrypted, as the client's ThreadSave reads
+	// it; the download list gets the MD5 or size of those bytes for {MD5:<path>} and {SIZE:<path>}.
+	static string Checked(string what, string path)
+	{
+		byte[] bytes = Encoding.UTF8.GetBytes(Encrypt(File.ReadAllText(Path.Combine(dataFolder, "assets", path + ".e.json"))));
+		if (what == "SIZE") return bytes.Length.ToString();
+		using (var md5 = System.Security.Cryptography.MD5.Create())
+			return string.Concat(md5.ComputeHash(bytes).Select(b => b.ToString("x2")));
 	}
 
 	// Keeps the meta that update_user_meta sends and that a change's answer holds; a read's answer
