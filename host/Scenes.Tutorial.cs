@@ -1,24 +1,53 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // The tutorial's part of the scene table: the guide's scene (the prologue's chapter map with its
-// four battle points and the story player of its stories), and the main page's buttons that its
+// four battle points and the story player of its stories), the guide's battle modes in the battle
+// scene, and the main page's buttons that its
 // guided steps point the finger at, which are sprites (the finger reads the target's widget).
 public static partial class Scenes
 {
-	// The map's difficulty bar gets its map from the map that makes it (none in the prefab).
+	// The battle scene gets the guide's modes as it loads. The map's difficulty bar gets its map
+	// from the map that makes it (none in the prefab).
 	static partial void TutorialPrefabs()
 	{
+		SceneManager.sceneLoaded -= GuideBattle;
+		SceneManager.sceneLoaded += GuideBattle;
 		DifficultButtonBar bar = ((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/DifficultButtonBar")).GetComponent<DifficultButtonBar>();
 		if (bar.map == null) return;  // the prefabs stay loaded from an earlier start
 		Object.DestroyImmediate(bar.map.gameObject);
 		bar.map = null;
 	}
 
+	// The battle scene holds the guide's battle modes (hidden, found by battle id under
+	// "Mode/Mode - Tutorial"), each wired to the scene's game system, as the scene file holds them.
+	static void GuideBattle(Scene scene, LoadSceneMode mode)
+	{
+		if (scene.name != "Game_LinkMatch") return;
+		CoreGameSystem core = GameObject.Find("GameSystem").GetComponent<CoreGameSystem>();
+		var modes = new GameObject("Mode");
+		modes.transform.SetParent(core.transform, false);
+		var tutorial = new GameObject("Mode - Tutorial");
+		tutorial.transform.SetParent(modes.transform, false);
+		foreach (System.Type type in new[] { typeof(BattleMode_Guide990), typeof(BattleMode_Guide991), typeof(BattleMode_Guide992), typeof(BattleMode_Guide993) })
+		{
+			var guide = new GameObject(type.Name.Substring(type.Name.Length - 3));
+			guide.SetActive(false);
+			guide.transform.SetParent(tutorial.transform, false);
+			BattlePrefabs prefabs = ((BattleMode_Guide)guide.AddComponent(type)).Prefabs;
+			BattleLoaded<Animator>(prefabs.guideFinger);  // the finger plays its step's animation
+		}
+		BattleWire(tutorial, core, core.blocks, core.ui);
+	}
+
 	static partial void TutorialPages(MainSceneController main)
 	{
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		foreach (UIButton button in new[] { page._mapBtn, page._questBtn, page.portalBtn, page.towerBtn })
+		{
 			if (button.GetComponent<UIWidget>() == null) button.gameObject.AddComponent<UISprite>();
+			if (button.GetComponent<BoxCollider>() == null) button.gameObject.AddComponent<BoxCollider>();  // the finger takes its size
+		}
 	}
 
 	// "MainGame_UserGuideScene": the prologue map, made before it wakes, as a scene load does. Its

@@ -168,6 +168,9 @@ public static partial class Scenes
 
 	static void RegisterScene()
 	{
-		Add<Registration_v2>(UIRoot(), "Registration");
+		Registration_v2 registration = Add<Registration_v2>(UIRoot(), "Registration");
+		// The develop-time movies stay empty in the scene: the movies come from the asset download's bundles.
+		Object.DestroyImmediate(registration.prefabPresent);
+		Object.DestroyImmediate(registration.prefabOpening);
 	}
 }

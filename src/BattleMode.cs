@@ -174,11 +174,10 @@ public abstract class BattleMode : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A move ended: one more move in this round.
+	/// A move ended: the core has counted it (MoveUsed); the modes take their next move's state.
 	/// </summary>
 	public virtual void NextMove()
 	{
-		moveRound++;
 	}
 
 	/// <summary>

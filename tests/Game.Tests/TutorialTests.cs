@@ -15,7 +15,7 @@ public class TutorialTests
 	}
 
 	[Fact]
-	public void NewPlayerBeginsTheTutorial()
+	public void NewPlayerGoesThroughTheTutorialToTheMainPageAndLogsStraightInAgain()
 	{
 		host.MainPage();
 		AsNewPlayer(from =>
@@ -25,27 +25,35 @@ public class TutorialTests
 			// intro, which goes on to the guide's scene: the prologue map, whose Start picks its first battle.
 			string screen = HostFixture.WaitFor("label _battleNameLabel: map_prologue_1", 30f);
 			Assert.Contains("scene MainGame_UserGuideScene\nlabel _battleNameLabel: map_prologue_1\nbutton 990\nbutton 991", screen);
-			var steps = Steps(from);
-			Assert.Equal("tutorial_step", Assert.Single(steps).Parameters["key"]);
-			Assert.Equal("{\"Stage1Battle1\":\"True\"}", steps[0].Parameters["value"]);
-			lock (GameServerStandIn.Meta) Assert.Equal("True", (string)GameServerStandIn.Meta["tutorial_step"]["Stage1Battle1"]);
+			Assert.Equal("{\"Stage1Battle1\":\"True\"}", Assert.Single(Steps(from)).Parameters["value"]);
+			// The map goes on to the guide's battle: its team (the HP that pet_test gives) against the first
+			// of its waves, and the guide's first step.
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.01.1", 30f);
+			Assert.Contains("scene Game_LinkMatch\nlabel textLabel: guide_msg_1.01.1", screen);
+			Assert.Contains("label label: 7400/7400\n", screen);
+			Assert.Contains("label _stageLabel: WAVE 1/2\n", screen);
+			// The guide's skip button asks, then the guide ends: the registration scene.
+			Host.Run("call GameSystem SkipTutorial");
+			Assert.Contains("label messageLabel: 你要跳过教学吗?", HostFixture.WaitFor("button UIAlert-Button-Confirm", 3f));
+			Host.Run("click UIAlert-Button-Confirm");
+			Registration(from);
 			lock (GameServerStandIn.Requests)
-				Assert.Contains(GameServerStandIn.Requests.Skip(from), r => r.Path == "/api/system/guide_log" && r.Parameters["action"] == "tutorial-step" && r.Parameters["data"] == "990-start");
+			{
+				var calls = GameServerStandIn.Requests.Skip(from).Select(r => r.Path + " " + string.Join(",", r.Parameters.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value)));
+				Assert.Equal(new[] { "/api/system/guide_log action=tutorial-step,data=990-start", "/api/system/pet_test battle_id=990", "/api/story/275 ", "/api/system/guide_log action=tutorial-step,data=993-end" },
+					calls.Where(c => c.StartsWith("/api/system/guide_log") || c.StartsWith("/api/system/pet_test") || c.StartsWith("/api/story/")));
+				from = GameServerStandIn.Requests.Count;
+			}
+			// A second start reads the meta the server kept: straight to the main page, no guide.
+			Assert.Contains("scene MainGameScene\n", host.MainPage());
+			lock (GameServerStandIn.Requests) Assert.DoesNotContain(GameServerStandIn.Requests.Skip(from), r => r.Path == "/api/system/guide_log");
 		});
-	}
-
-	[Fact]
-	public void RegistrationNamesThePlayerAndTheMainPageGuidesTheNextStep()
-	{
-		host.MainPage();
-		AsNewPlayer(Registration);
 	}
 
 	void Registration(int from)
 	{
-		// The guide's battle ends by loading the registration scene (BattleMode_Guide.GoToRegisterScene).
-		UnityEngine.Application.LoadLevelAsync("RegisterScene");
-		HostFixture.WaitFor("input inputName: root", 10f);  // the Nutaku nickname
+		// The guide's end (BattleMode_Guide.GoToRegisterScene) loads the registration scene.
+		Assert.Contains("scene RegisterScene\n", HostFixture.WaitFor("input inputName: root", 10f));  // the Nutaku nickname
 		// The name rule cuts a name at 24 bytes and drops symbols and punctuation.
 		Host.Run("type inputName Abcdefghijklmnopqrstuvwxyz");
 		Host.Run("call Registration onNameInputChanged inputName");
@@ -72,7 +80,7 @@ public class TutorialTests
 		{
 			var calls = GameServerStandIn.Requests.Skip(from).Select(r => r.Path + " " + string.Join(",", r.Parameters.Select(p => p.Key + "=" + p.Value))).ToList();
 			Assert.Contains("/api/user/change_nickname display_name=Hero", calls);
-			Assert.True(calls.IndexOf("/api/user/init_game sver=1") > calls.IndexOf("/api/user/change_nickname display_name=Hero"));
+			Assert.True(calls.LastIndexOf("/api/user/init_game sver=1") > calls.IndexOf("/api/user/change_nickname display_name=Hero"));
 		}
 	}
 
