@@ -350,6 +350,7 @@ public class MainGameController {
         UpdatePlayerChapterRewardStatus();
         GetUserEventShopData();
         CarnivalManager.instance.GetPurchaseRecord();
+        GetUserSubscriptionRecord();
 
         //生成main scene
         _changeSceneAfterAPI = changeSceneAfterApi;

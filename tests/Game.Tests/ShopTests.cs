@@ -361,6 +361,31 @@ public class ShopTests
 		Assert.Equal("91011", Sent(mark, "/api/battle/unlock_battle").Single().Parameters["battle_id"]);
 	}
 
+	[Fact]
+	public void Welfare_monthly_cards_show_the_owned_one_claimed_today_a_purchase_of_the_other_ends_unpaid()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_Welfare");
+		HostFixture.WaitFor("label title: welfare_levelreward", 10f);
+		Host.Run("click DBtn");
+		string cards = HostFixture.WaitFor("label title: welfare_monthlycard", 10f);
+		// The card owned (the sign-in's subscription record) was claimed today; the golden one is for sale.
+		Assert.Contains("label getButtonLabel: claimedAlready", cards);
+		Assert.Contains("label priceLabel: currency14.99", cards);
+		Assert.Single(cards.Split('\n').Where(line => line == "button mothlyBuyButton"));
+
+		Host.Run("call goldenMonthlyCard Purchase");
+		// The transaction's creation gives the code's notice; the billing stand-in leaves it unpaid.
+		Assert.Contains("label messageLabel: purchaseSuccess", HostFixture.WaitFor("label messageLabel: purchaseSuccess", 10f));
+		Assert.Equal(new[] { "2", "1" }, Values(Sent(mark, "/api/store/purchase_subscribe").Single(), "id", "amount"));
+		Host.Run("click UIAlert-Button-Confirm");
+		Host.Run("wait 2");
+		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
+		Assert.Empty(Sent(mark, "/api/store/get_subscription_record"));  // no record asked again: nothing bought
+	}
+
 	static string[] Amounts(string screen)
 	{
 		return screen.Split('\n').Where(line => line.StartsWith("label CommonAmountLabel: ")).Select(line => line.Substring(25)).ToArray();
