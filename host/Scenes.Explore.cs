@@ -66,6 +66,32 @@ public static partial class Scenes
 			episodes.episodeButtons[i] = Add<CompanionEpisodeButton>(episodePrefab.transform, "episode" + (i / 3 + 1) + "_" + (i % 3 + 1));
 			episodes.episodeButtons[i].gameObject.AddComponent<UIButton>();
 		}
+
+		// A stage's battle list (the clock tower's stages open it): a cell for each battle with its
+		// three mission crowns and descriptions; the stage's popup opens the sweep.
+		StageSelectionLayer layer = Page<StageSelectionLayer>("Prefabs/Pages UI/StageSelection/StageSelectionLayer").GetComponent<StageSelectionLayer>();
+		Page(layer);
+		Object.DestroyImmediate(layer.map.gameObject);  // the chapter map it came from, none here
+		layer.map = null;
+		Transform keys = Add<UIWidget>(layer.transform, "keys").transform;  // shown on a clock tower stage
+		foreach (Component key in new Component[] { layer.key1, layer.key2, layer.key1Owned, layer.key2Owned }) key.transform.SetParent(keys, false);
+		layer.raidTicketLabel.transform.SetParent(Add<UIWidget>(layer.transform, "raidTicket").transform, false);  // the ticket row
+		GameObject battleCell = Cell<BattleSelectionCell>("Prefabs/Pages UI/StageSelection/BattleSelectionCell");
+		battleCell.AddComponent<UIDragScrollView>();
+		BattleSelectionCell battle = battleCell.GetComponent<BattleSelectionCell>();
+		battle.m_LockSprite.transform.SetParent(Add<UIWidget>(battleCell.transform, "locked").transform, false);  // the lock cover
+		foreach (PetRestrictionIcon restriction in new[] { battle.PetRestrictionIcon, battle.PetRestrictionDescriptionPrefeb.icon })
+			restriction.typeIcon.gameObject.AddComponent<TweenAlpha>();  // the icon's blink
+		StageDetailPopup stagePopup = ((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup")).GetComponent<StageDetailPopup>();
+		for (int i = 1; i <= 3; i++)
+		{
+			stagePopup.crowns[i - 1] = Add<UISprite>(stagePopup.transform, "crown" + i);
+			stagePopup.targetLabels[i - 1] = Add<UILabel>(stagePopup.transform, "target" + i);
+			battle.Crowns.Add(Add<UISprite>(battle.DetailContainerObj.transform, "crown" + i));
+			battle.MissionCrowns.Add(Add<UISprite>(battle.MissionContainerObj.transform, "missionCrown" + i));
+			battle.MissionDescLabels.Add(Add<UILabel>(battle.MissionContainerObj.transform, "missionDesc" + i));
+		}
+		((UIScrollModule)typeof(StageSelectionLayer).GetField("scrollModule", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(layer))._elePrefab = battleCell;
 	}
 
 	static partial void ExplorePages(MainSceneController main)

@@ -140,5 +140,58 @@ namespace Game.Tests
 				Assert.Contains("label m_conversationLabel: Leaf sprite: " + line + "\n", Host.Show());
 			}
 		}
+
+		static UIButton SweepButton()
+		{
+			return UnityEngine.GameObject.Find("StageDetailPopup").GetComponent<StageDetailPopup>().sweepBtn;
+		}
+
+		[Fact]
+		public void A_stage_with_its_three_missions_cleared_sweeps_as_often_as_the_tickets_allow()
+		{
+			MainPage();
+			Host.Run("call pageMain ClockTower_OnClick");
+			HostFixture.WaitFor("label StageNameLabel: Starfall trial", 10f);
+			Host.Run("call 2.Hourglass OnSelected");
+			Assert.Contains("label NameLabel: Hourglass tower\nlabel ApCostLabel: 10", HostFixture.WaitFor("label NameLabel: Hourglass gate", 10f));
+			// Two of the tower's three missions are cleared: its popup keeps the sweep button off.
+			Host.Run("call battle1 OnCellSelected");
+			HostFixture.WaitFor("label needAPLabel: 10", 5f);
+			Assert.False(SweepButton().isEnabled);
+			Host.Run("call StageDetailPopup CloseButtonClick");
+			Host.Run("call battle0 OnCellSelected");
+			HostFixture.WaitFor("label needAPLabel: 8", 5f);
+			Assert.True(SweepButton().isEnabled);
+			Host.Run("call StageDetailPopup SweepButtonClick");
+			Host.Run("call ExpeditionPopupPage SliderChange");  // the slider's change as it opens
+			// 5 at most a request (the server's cap under the stage's 10), 8 AP a sweep, 3 tickets held.
+			string one = HostFixture.WaitFor("label CurrentNumlabel: 01", 5f);
+			Assert.Contains("label CurrentNumlabel: 01\nlabel LimitNumlabel: / 05\nlabel ExpectAplabel: 8\n", one);
+			Assert.Contains("label itemValueLabel:  / 03", one);
+
+			// Five sweeps want five tickets: the game offers to buy more instead of sweeping.
+			Host.Run("call ExpeditionPopupPage MaxFreq");
+			Host.Run("call ExpeditionPopupPage SliderChange");
+			Host.Run("call ExpeditionPopupPage StartSweep");
+			string offer = HostFixture.WaitFor("label messageLabel: SweepPurchase", 5f);
+			Assert.Contains("label CurrentNumlabel: 05\nlabel LimitNumlabel: / 05\nlabel ExpectAplabel: 40\n", offer);
+			Assert.Contains("label chancesLabel: (purchaseChances 2/2)\nlabel titleLabel: notice\nlabel messageLabel: SweepPurchase\nlabel costLabel: [4E3D33]30[-]", offer);
+			Host.Run("click UIAlert-Button-Cancel");
+			Host.Run("wait 1");
+			Assert.Null(Sent("/api/battle/battle_raid"));
+
+			// Two sweeps: the raid is sent and its answer's rewards are added up.
+			Host.Run("call ExpeditionPopupPage MinFreq");
+			Host.Run("call ExpeditionPopupPage SliderChange");
+			Host.Run("call ExpeditionPopupPage AddExpeditionFreq");
+			Host.Run("call ExpeditionPopupPage SliderChange");
+			Assert.Contains("label CurrentNumlabel: 02\nlabel LimitNumlabel: / 05\nlabel ExpectAplabel: 16\n", Host.Show());
+			Host.Run("call ExpeditionPopupPage StartSweep");
+			string result = HostFixture.WaitFor("label addExpLabel:", 5f);
+			Assert.Contains("label addExpLabel: + 80\nlabel addCoinsLabel: + 395\nlabel CommonAmountLabel: 2\nlabel CommonAmountLabel: 5\n", result);
+			GameServerStandIn.Request raid = Sent("/api/battle/battle_raid");
+			Assert.Equal(("98031", "2"), (raid.Parameters["battle_id"], raid.Parameters["count"]));
+			Assert.Equal(1, MainGameController.RunningGame.playerInfo.itemDict["4001007"].ItemQTY);
+		}
 	}
 }
