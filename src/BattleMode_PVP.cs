@@ -26,6 +26,9 @@ public class BattleMode_PVP : BattleMode_LinkGame
 
 	public override IEnumerator StartSystem()
 	{
+		// The battle's own team: the one its start sent (else the base takes the normal team).
+		if (team == null && battle != null && battle.Meta != null)
+			team = battle.Meta.MyPVPTeam;
 		yield return StartCoroutine(base.StartSystem());
 		if (!string.IsNullOrEmpty(genResultSeed))
 		{
@@ -39,5 +42,13 @@ public class BattleMode_PVP : BattleMode_LinkGame
 		{
 			roundLimit.Value = battle.Meta.roundLimit;
 		}
+	}
+
+	// The teams fight by themselves (no board fills first): the first wave comes on at once, as in
+	// the death match.
+	public override IEnumerator StartBattle()
+	{
+		yield return StartCoroutine(base.StartBattle());
+		core.changeGameState(GameState.GAME_WORK);
 	}
 }

@@ -689,9 +689,14 @@ public partial class CoreGameSystem : MonoBehaviour {
 
     /// <summary>
     /// Whether the player's side has fallen; if so the loss flow (GameOver) is started, which
-    /// ignores a second start while _gameEnd is set.
+    /// ignores a second start while _gameEnd is set. In PvP, whose teams take turns until one
+    /// side's shared HP is gone, the enemy's gone ends the battle too, as a clear (GameClear).
     /// </summary>
     public bool CheckLose() {
+        if (IsPVP && Mode.IsEnemyDead && !Mode.IsPlayerDead) {
+            StartCoroutine( GameClear() );
+            return true;
+        }
         if (!Mode.IsPlayerDead) {
             return false;
         }

@@ -1138,7 +1138,7 @@ public class MainGameController {
                         // Non-socket PVP uses a new seed for each battle start.
                         battleObject.Meta.pvpSeed = Guid.NewGuid().ToString();
                         battleObject.Meta.roundLimit = ServerSettingManager.Instance.pvp_round_limit;
-                        battleObject.Meta.MyPVPTeam = currentlyBattle.playerData.battleTeams[currentlyBattle.playerData.localSetting.PVP_ATK_TeamID];
+                        battleObject.Meta.MyPVPTeam = battleObject.IsPVPTower ? PVPTowerManager.instance.playerTeam : currentlyBattle.playerData.battleTeams[currentlyBattle.playerData.localSetting.PVP_ATK_TeamID];  // the team the start sent
                     }
                 }
 

@@ -57,6 +57,12 @@ public class PVP_LinkMatch : GameSystem_LinkMatch
 
         if (!IsPVPReplay && !m_IsQuickPVPMode)
         {
+            // A live battle draws its seed once: the action sheet that its end sends as pvp_data.
+            if (!_didSimulatBattle)
+            {
+                _didSimulatBattle = true;
+                simulateBattle();
+            }
             _playerName.text = me.PlayerName;
             _opponentName.text = battle.Meta.OpponentData.PlayerName;
 

@@ -129,7 +129,22 @@ public class PvpTests
 		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\",\"3\"", payload);
 		Assert.Contains("],\"opponent_user_id\":\"20001\"", payload);
 		Assert.Contains("\"round_limit\":\"20\"", payload);
-		Host.Run("click UIAlert-Button-Confirm");  // the battle itself does not run here yet
+
+		// The start's answer (pvp_battle_start.e.json): the PvP scene with both names, the team's HP
+		// and Blaze's two pets' HP, summed as the code's PvP pools; the teams take turns by themselves.
+		string battle = HostFixture.WaitFor("label _opponentName: Blaze", 10f);
+		Assert.StartsWith("scene Game_PVP", battle);
+		Assert.Contains("label _playerName: Tester\nlabel _opponentName: Blaze\n", battle);
+		Assert.Contains("label label: 6678/6678", battle);
+		// The enemy's pool falls as the player's pets hit it.
+		System.Func<string, int> enemyHP = screen => { var m = System.Text.RegularExpressions.Regex.Match(screen, @"label label: (\d+)/5530\n"); return m.Success ? int.Parse(m.Groups[1].Value) : 5530; };
+		string fight = Host.Show();
+		for (float waited = 0f; waited < 20f && enemyHP(fight) >= 5530; waited += 0.5f)
+		{
+			Host.Run("wait 0.5");
+			fight = Host.Show();
+		}
+		Assert.InRange(enemyHP(fight), 1, 5529);
 	}
 
 	[Fact]
@@ -218,6 +233,20 @@ public class PvpTests
 		string payload = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_start");
 		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\"],\"opponent_user_id\":\"30004\"", payload);
 		Assert.Contains("\"difficulty\":\"0\",\"tower_level\":\"3\",\"opponent_id\":\"30004\"", payload);
-		Host.Run("click UIAlert-Button-Confirm");  // the battle itself does not run here yet
+
+		// The floor's battle (pvp_tower_battle_start.e.json): the tower team's two pets against
+		// Nadia's, fought to its end, whose record goes to the server: the battle, its turns and
+		// the floor's HP left.
+		string battle = HostFixture.WaitFor("label _opponentName: Nadia", 10f);
+		Assert.StartsWith("scene Game_PVP", battle);
+		Assert.Contains("/5413\n", battle);
+		Assert.Contains("/2104\n", HostFixture.WaitFor("/2104\n", 10f));
+		for (float waited = 0f; waited < 120f && !RequestsSince(before).Any(r => r.Path == "/api/pvp_tower/pvp_tower_battle_end"); waited += 1f)
+			Host.Run("wait 1");
+		string record = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_end");
+		Assert.StartsWith("{\"battle_log_id\":\"701\",\"win\":", record);
+		Assert.Contains("\"player_pet\":{\"1\":{\"hp\":3013,\"rhp\":342,\"atk\":640,\"skill\":0},\"2\":{\"hp\":2400,", record);
+		Assert.Contains("\"target\":[\"t4\"]", record);
+		Assert.Contains("\"client_full_hp\":\"2104\"}", record);
 	}
 }
