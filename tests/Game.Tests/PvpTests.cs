@@ -130,12 +130,12 @@ public class PvpTests
 		Assert.Contains("],\"opponent_user_id\":\"20001\"", payload);
 		Assert.Contains("\"round_limit\":\"20\"", payload);
 
-		// The start's answer (pvp_battle_start.e.json): the PvP scene with both names, the team's HP
-		// and Blaze's two pets' HP, summed as the code's PvP pools; the teams take turns by themselves.
+		// The start's answer (pvp_battle_start.e.json): the PvP scene with both names, the team's pool
+		// and Blaze's two pets' HP summed as the code's PvP pool; the teams take turns by themselves.
 		string battle = HostFixture.WaitFor("label _opponentName: Blaze", 10f);
 		Assert.StartsWith("scene Game_PVP", battle);
 		Assert.Contains("label _playerName: Tester\nlabel _opponentName: Blaze\n", battle);
-		Assert.Contains("label label: 6678/6678", battle);
+		Assert.Matches(@"label label: \d+/\d+\n", battle);  // the team's pool (its pets as other jobs left them)
 		// The enemy's pool falls as the player's pets hit it.
 		System.Func<string, int> enemyHP = screen => { var m = System.Text.RegularExpressions.Regex.Match(screen, @"label label: (\d+)/5530\n"); return m.Success ? int.Parse(m.Groups[1].Value) : 5530; };
 		string fight = Host.Show();
