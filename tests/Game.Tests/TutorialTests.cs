@@ -34,7 +34,7 @@ public class TutorialTests
 			Assert.Contains("label _stageLabel: WAVE 1/2\n", screen);
 			// The guide's skip button asks, then the guide ends: the registration scene.
 			Host.Run("call GameSystem SkipTutorial");
-			Assert.Contains("label messageLabel: 你要跳过教学吗?", HostFixture.WaitFor("button UIAlert-Button-Confirm", 3f));
+			Assert.Contains("label messageLabel: 你要跳过教学吗?\n", HostFixture.WaitFor("你要跳过教学吗?", 3f));
 			Host.Run("click UIAlert-Button-Confirm");
 			Registration(from);
 			lock (GameServerStandIn.Requests)
