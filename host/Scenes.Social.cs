@@ -110,6 +110,38 @@ public static partial class Scenes
 		}
 	}
 
+	// A quest event's page (seven days, newbie quests): its seven day buttons (named by their slot,
+	// as SelectDay reads), each with its label and lock mask, and its list of quest rows, whose
+	// claim shows the rewards' box.
+	static T QuestEventPage<T>(string path) where T : SevenDayMissionPage
+	{
+		T page = (T)Page(On<T>(On<UIPanel>(Asset(path)).gameObject));
+		if (page.DaySelectButtons.Length == 0)
+		{
+			Transform bar = Add<UIWidget>(page.transform, "days").transform;
+			List<UIButton> buttons = new List<UIButton>();
+			List<UILabel> labels = new List<UILabel>();
+			List<UISprite> masks = new List<UISprite>();
+			for (int i = 0; i < 7; i++)
+			{
+				UIButton button = Add<UIButton>(bar, i.ToString());
+				buttons.Add(button);
+				labels.Add(Add<UILabel>(button.transform, "dayLabel"));
+				masks.Add(Add<UISprite>(button.transform, "mask"));
+			}
+			page.DaySelectButtons = buttons.ToArray();
+			page.DaySelectLabels = labels.ToArray();
+			page.DaySelectMask = masks.ToArray();
+		}
+		GameObject cell = Asset("Prefabs/PageControllers/Mission/SevenDayQuestCell_v2");
+		On<BoxCollider>(cell.GetComponent<SevenDayQuestCell_v2>().dragScrollViewArea.gameObject);
+		cell.GetComponent<SevenDayQuestCell_v2>().boxPopup = Asset("Prefabs/PageControllers/PetTablePage/GachaBoxPopup");
+		page.scrollModule._elePrefab = cell;
+		On<UI2DSprite>(page.RewardICon.gameObject);
+		On<UISprite>(page.RewardICon.petIcon.gameObject);
+		return page;
+	}
+
 	static GameObject QuestRow()
 	{
 		GameObject row = Asset("Prefabs/PageControllers/Mission/QuestElement");
@@ -129,6 +161,11 @@ public static partial class Scenes
 			list.GetComponent<UIScrollModule>()._elePrefab = cell;
 		main.prefabProfile = Asset("Prefabs/Pages UI/Profile/PlayerProfile");
 		main.pageProfile = null;  // the first ShowProfile makes it from its prefab
+		// The buttons of the quest events (top left) show a badge and the time left.
+		On<NotificationObject>(page.prefabBtnQuestEvent);
+		On<NotificationObject>(page.prefabBtnNewbieQuestEvent);
+		page.prefabSevenDayQuest = QuestEventPage<SevenDayMissionPage>("Prefabs/PageControllers/MainPage/SevenDayMissionPage");
+		page.newbieQuestPage = QuestEventPage<NewbieQuestPage>("Prefabs/Pages UI/Mission/NewbieQuestPage");
 		Set(main, "_DailySigninPrefab", Asset("Prefabs/Pages UI/DailySignIn/DailySignInPopup"));
 		Set(main, "_settingPagePrefab", Asset("Prefabs/Pages UI/Setting/SettingPage"));
 	}

@@ -421,6 +421,7 @@ public class MainGameController {
         getPetEventSettings();
         GetWhatSexSetting();
         GetSubspaceSettings();
+        GetEventQuestSettings();
         getPurchaseItem();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.

@@ -33,6 +33,8 @@ public class HostFixture : IDisposable
 		Main = WaitFor("scene MainGameScene", 30f);
 		// The main page opens its first popups.
 		Host.Run("wait 3");
+		// The day's sign-in popup opens on the day's first main page: this player has seen it today.
+		MainGameController.RunningGame.playerInfo.lastSignIn = GameTime.Instance.ServerTime.Date;
 		UnityEngine.Application.logMessageReceived -= keep;
 	}
 

@@ -109,8 +109,6 @@ public class SocialTests
 	[Fact]
 	public void Daily_sign_in_lists_the_days_and_signs_in_for_today()
 	{
-		// The day's first main page opens the sign-in by itself (once a run); here the player taps its button.
-		MainGameController.RunningGame.playerInfo.lastSignIn = System.DateTime.UtcNow.Date;
 		MainPage();
 		int from = CallCount();
 		Host.Run("call pageMain onDailySigninClicked");
@@ -132,6 +130,43 @@ public class SocialTests
 		Host.Run("call DailySignInPopup OnClose");
 		Host.Run("wait 1");
 		Assert.DoesNotContain("lb_day", Host.Show());
+	}
+
+	[Fact]
+	public void Seven_day_and_newbie_quests_list_their_days_progress_and_claim()
+	{
+		MainPage();
+		int from = CallCount();
+		Host.Run("click 4.QuestEvent");
+		string week = HostFixture.WaitFor("label m_Description: Win 3 story battles", 4f);
+		Assert.Contains("label claimAllProgressLabel: 1/3\nlabel CommonAmountLabel: 300", week);  // days done of three, the final reward
+		Assert.Contains("label m_Description: Log in on the first day\nlabel m_RewardTitle: reward: \nbutton m_Button\nlabel m_UILabel: claimReward\nlabel m_ProgressLabel: 1/1\nlabel CommonAmountLabel: 60", week);
+		Assert.Contains("label m_ProgressLabel: 2/3\nlabel CommonAmountLabel: 2000", week);
+		// The event began yesterday: days 1 and 2 are open; day 3 (tomorrow) and the days without quests are locked.
+		SevenDayMissionPage page = UnityEngine.Object.FindObjectsOfType<SevenDayMissionPage>().Single(p => p.name == "SevenDayMissionPage(Clone)");
+		Assert.Equal(new[] { false, false, true, true, true, true, true }, page.DaySelectMask.Select(m => m.gameObject.activeSelf));
+		Host.Run("call SevenDayQuestCell_v2(Clone)#1 OnClaimRewardClick");
+		string claimed = HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 4f);
+		Assert.Contains("label gems: 400", claimed);
+		Assert.Contains("label CommonAmountLabel: 60\nlabel m_LabClose: close", claimed);
+		Host.Run("call GachaBoxPopup OnClose");
+		Host.Run("call SevenDayMissionPage(Clone) SelectDay 1");
+		Assert.Contains("label m_ProgressLabel: 0/1\nlabel CommonAmountLabel: 80", HostFixture.WaitFor("label m_Description: Summon a pet", 3f));
+
+		MainPage();
+		Host.Run("click 5.NewbieQuestEvent");
+		string newbie = HostFixture.WaitFor("label m_Description: Level up pets 3 times", 4f);
+		Assert.Contains("label title: newbieQuestEvent", newbie);
+		Assert.Contains("label claimAllProgressLabel: 0/2", newbie);  // no final quest: no day counts as done
+		Assert.Contains("label m_Description: Clear stage 1-5\nlabel m_RewardTitle: reward: \nbutton m_Button", newbie);
+		Host.Run("call SevenDayQuestCell_v2(Clone)#1 OnClaimRewardClick");
+		Assert.Contains("label gems: 370", HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 4f));
+		Host.Run("call GachaBoxPopup OnClose");
+
+		string[] calls = Calls(from);
+		Assert.Contains("GET /api/quest/event_quest_data ", calls);
+		Assert.Contains("POST /api/quest/claim_event_quest quest_id=4111", calls);
+		Assert.Contains("POST /api/quest/claim_event_quest quest_id=4211", calls);
 	}
 
 	[Fact]
