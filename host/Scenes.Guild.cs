@@ -36,6 +36,15 @@ public static partial class Scenes
 		GameObject shop = Page("Prefabs/Pages UI/Guild/GuildShopNavPage");
 		SetField(guild, "_guildShopPrefab", shop);
 		Cell<ShopItemCell>(shop.GetComponent<GuildShopNavPage>().shopCellGroup, "scrollModule", "GuildShopCell");
+		// Its guild raid: the boss's tower of floors.
+		GameObject boss = Page("Prefabs/Pages UI/Guild/GuildBossNavPage_V2");
+		SetField(guild, "_guildBossPrefab", boss);
+		GuildBossStagePage stage = boss.GetComponent<GuildBossNavPage_V2>().stagePanel;
+		stage.floorPrefab = Loaded("Prefabs/Pages UI/Guild/GuildRaidFloorCell");
+		// An enemy's HP bar over its panel, and the panels the page sorts.
+		stage.hpBarPrefab = Loaded("Prefabs/Pages UI/Guild/PetHpBar");
+		foreach (Component panel in new Component[] { stage.hpBarPrefab.transform, stage, stage.rewardScrollView, stage.skillIconScrollView })
+			NGUITools.AddMissingComponent<UIPanel>(panel.gameObject);
 		// Its altar: the donation tiers' cells and the progress bar's reward boxes.
 		GameObject altar = Page("Prefabs/Pages UI/Guild/GuildAltar");
 		SetField(guild, "_guildAltarPrefab", altar);
@@ -62,6 +71,8 @@ public static partial class Scenes
 		// A member's cell shows the member's leader pet in an icon widget.
 		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
+		// The game's settings asset (Resources/ConfigData) opens the guild raid.
+		Resources.Load<ConfigData>("ConfigData").bossBattleOpened = true;
 		// The co-op lobby: a scroll module of room cells.
 		GameObject lobbyRooms = Page("Prefabs/Pages UI/CoopBattle/CoopLobbyNavPage");
 		lobbyRooms.AddComponent<UIScrollModule>();
@@ -100,6 +111,9 @@ public static partial class Scenes
 
 	static partial void GuildPages(MainSceneController main)
 	{
+		// A pet's body (the battle's hook makes it) takes touches on its sprite: the raid's enemies are held for their details.
+		AssetBundle.prefabMade -= RaidPetPrefab;
+		AssetBundle.prefabMade += RaidPetPrefab;
 		NavBar.Instance.chatGroupPrefab = Loaded("Prefabs/Chat/ChatGroupPage");
 		main.pageMain.GetComponent<MainPageController>()._cooperationPagePrefab = Loaded("Prefabs/Pages UI/CoopBattle/CoopLobbyNavPage");
 		// The no-guild page (the host gives its controller): its join list with guild cells, and the create form.
@@ -111,9 +125,15 @@ public static partial class Scenes
 		NGUITools.AddMissingComponent<UIPanel>(main.pageMain);
 		// A member's guild page (the scene's) opens the same sub-pages as the page a new guild opens.
 		GuildPageCotorller panel = Loaded("Prefabs/Pages UI/Guild/GuildPanel").GetComponent<GuildPageCotorller>();
-		foreach (string page in new[] { "_guildLobbyPrefab", "_guildBuildingPrefab", "_guildShopPrefab", "_guildAltarPrefab" })
+		foreach (string page in new[] { "_guildLobbyPrefab", "_guildBuildingPrefab", "_guildShopPrefab", "_guildAltarPrefab", "_guildBossPrefab" })
 			SetField(main.prefabGuild.GetComponent<GuildPageCotorller>(), page, GetField(panel, page));
 		NGUITools.AddMissingComponent<UIPanel>(MainGameController.RunningGame.pageManager.freezeLayer);
+	}
+
+	static void RaidPetPrefab(string name, GameObject prefab)
+	{
+		Transform body = prefab.transform.Find("PetBody");
+		if (body != null) NGUITools.AddMissingComponent<UISprite>(body.gameObject);
 	}
 
 	// A page's prefab: its root carries the page's panel.

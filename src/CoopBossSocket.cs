@@ -60,7 +60,7 @@ public class CoopBossSocket : MonoBehaviour
     {
         get
         {
-            return null;
+            return GlobalSocket.GuildBoss;
         }
     }
 

@@ -228,5 +228,42 @@ namespace Game.Tests
 				Host.Run("wait 1");
 			}
 		}
+
+		[Fact]
+		public void A_guild_member_opens_the_guild_raid_sees_the_boss_tower_and_starts_a_raid_battle()
+		{
+			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+			try
+			{
+				host.MainPage();
+				Host.Run("wait 4");
+				Host.Run("call MainSceneController OnClick_PageGuild");
+				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				// The raid of the guild's difficulty: its floors from the wave detail, the member's battles left.
+				Host.Run("call prefabGuild(Clone) OnGuildBossClicked");
+				string tower = HostFixture.WaitFor("label battleAmountLabel: 2", 10f);
+				Assert.Contains("label floorNameLabel: Abyss titan", tower);
+				Assert.Contains("label battleAmountLabel: 2\nlabel BattleMaxLabel: /3\nbutton batlleBtn", tower);
+				Assert.True(Sent("guild_boss/get_guild_boss_wave_detail", "guild_id", "303"));
+				Assert.True(Sent("guild_boss/get_guild_boss_wave_detail", "difficulty", "0"));
+				Assert.True(GuildBossStagePage.instance.batlleBtn.isEnabled);
+
+				// The battle: the team, the raid's battle made on the game server, joined on the co-op server.
+				Host.Run("call stagePanel OnBattleBtnCleck");
+				HostFixture.WaitFor("label title: selectTeam", 5f);
+				Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+				Assert.Contains("scene Game_GuildRaid", HostFixture.WaitFor("scene Game_GuildRaid", 15f));
+				lock (GameServerStandIn.Requests)
+					Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/coop_battle/coop_battle_create");
+				lock (SocketServerStandIn.Events)
+					Assert.Contains(SocketServerStandIn.Events, e => e.Name == "guild_boss_join_battle"
+						&& e.Data.Contains("\"battle_log_id\":\"9201\"") && e.Data.Contains("\"battle_coop_id\":\"8801\"") && e.Data.Contains("\"pet_id\":\"1\""));
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+			}
+		}
 	}
 }
