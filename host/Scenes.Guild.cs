@@ -71,8 +71,10 @@ public static partial class Scenes
 		// A member's cell shows the member's leader pet in an icon widget.
 		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";
-		// The game's settings asset (Resources/ConfigData) opens the guild raid.
-		Resources.Load<ConfigData>("ConfigData").bossBattleOpened = true;
+		// The game's settings asset (Resources/ConfigData) opens the guild raid; Config copies it when first
+		// used, which a test process may have done before the start.
+		Config.Data.bossBattleOpened = true;
+		Config.bossBattleOpened = Config.Data.bossBattleOpened;
 		// The co-op lobby: a scroll module of room cells.
 		GameObject lobbyRooms = Page("Prefabs/Pages UI/CoopBattle/CoopLobbyNavPage");
 		lobbyRooms.AddComponent<UIScrollModule>();
