@@ -332,6 +332,25 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void Event_carnival_quests_show_their_progress_by_state_and_one_done_is_claimed()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_CarnivalBtn");
+		// Event 31's quests: the done one first with its claim, then those under way by id, the claimed one last.
+		string page = HostFixture.WaitFor("label processLabel: 100/100", 10f);
+		Assert.Equal(new[] { "3/3", "2/5", "1/3", "100/100" }, Process(page));
+		Assert.Contains("label currencyLabel: 120", page);
+
+		// Its 30 carnival coins claimed: the quest goes to the claimed ones, the coins from the answer.
+		Host.Run("call CarnivalQuestCell(Clone)#1 Claim");
+		string claimed = HostFixture.WaitFor("label currencyLabel: 150", 10f);
+		Assert.Equal(new[] { "2/5", "1/3", "3/3", "100/100" }, Process(claimed));
+		Assert.Equal("3101", Sent(mark, "/api/quest/claim_event_quest").Single().Parameters["quest_id"]);
+	}
+
+	[Fact]
 	public void Event_subspace_shows_its_bosses_costs_a_locked_one_gives_the_codes_toast_a_ticket_unlocks_one()
 	{
 		host.MainPage();
@@ -389,6 +408,11 @@ public class ShopTests
 	static string[] Amounts(string screen)
 	{
 		return screen.Split('\n').Where(line => line.StartsWith("label CommonAmountLabel: ")).Select(line => line.Substring(25)).ToArray();
+	}
+
+	static string[] Process(string screen)
+	{
+		return screen.Split('\n').Where(line => line.StartsWith("label processLabel: ")).Select(line => line.Substring(20)).ToArray();
 	}
 
 	static string[] Progress(string screen)
