@@ -28,6 +28,8 @@ public static partial class Scenes
 		Set(box, "mailPopup", Asset("Prefabs/PageControllers/Mail/MailPopupPage"));
 		Set(box, "ClaimAllMailPopup", Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup"));
 		MissionPrefabs();
+		// The mask that fades in between two root pages is a panel over them.
+		On<UIPanel>(Asset("Prefabs/Pages UI/Navigation/PagesManager").GetComponent<PagesManager>().pageChangingBlackLayer);
 		// The daily sign-in popup: a grid of day cells, each a reward icon with its day.
 		DailySignInPopup signIn = On<UIPanel>(Asset("Prefabs/Pages UI/DailySignIn/DailySignInPopup")).GetComponent<DailySignInPopup>();
 		GameObject day = Asset("Prefabs/Pages UI/DailySignIn/DailyRewardController");
@@ -79,6 +81,10 @@ public static partial class Scenes
 		// The profile popup: the player's info and the rename view.
 		PlayerProfile profile = Asset("Prefabs/Pages UI/Profile/PlayerProfile").GetComponent<PlayerProfile>();
 		On<UIPanel>(profile.info.gameObject);
+		Object.DestroyImmediate(profile.info.leaderIcon.gameObject, true);  // made by Init from the pet icon prefab, with the PvP team's icons
+		profile.info.leaderIcon = null;
+		On<PetIconController_v2>(On<UIWidget>(Asset("Prefabs/Common/PetIconPrefab")).gameObject);
+		On<GodIcon>(Asset("Prefabs/Common/GodIconPrefab"));
 		ProfileRename rename = profile.rename;
 		rename.panelRename = rename.panelRename ?? Add<UIPanel>(rename.transform, "panelRename");
 		rename.panelConfirm = rename.panelConfirm ?? Add<UIPanel>(rename.transform, "panelConfirm");
@@ -151,6 +157,15 @@ public static partial class Scenes
 
 	static partial void SocialPages(MainSceneController main)
 	{
+		// The bottom bar's pages are the scene's root pages: each replaces the one before, which the
+		// page store keeps for the bar's next visit (the friend page is a new copy each time; the guild
+		// pages are made once from their prefabs).
+		foreach (GameObject root in new[] { main.pageMain, main.pageTeam, main.pageSummon, main.pageShop, main.pageFriend, main.prefabGuild, main.prefabCreateGuild })
+		{
+			PageControllerBase controller = root.GetComponent<PageControllerBase>();
+			controller.IsRootPage = true;
+			controller.destroyWhenPop = root == main.pageFriend;
+		}
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		page._mailBoxPagePrefab = Asset("Prefabs/PageControllers/Mail/MailBoxPage");
 		page._rewardPagePrefab = Asset("Prefabs/PageControllers/Mission/MissionMainPage");
@@ -164,6 +179,7 @@ public static partial class Scenes
 		// The buttons of the quest events (top left) show a badge and the time left.
 		On<NotificationObject>(page.prefabBtnQuestEvent);
 		On<NotificationObject>(page.prefabBtnNewbieQuestEvent);
+		On<NotificationObject>(page.prefabWhatSexBtn);  // the messages' button, with the badge of a new message
 		page.prefabSevenDayQuest = QuestEventPage<SevenDayMissionPage>("Prefabs/PageControllers/MainPage/SevenDayMissionPage");
 		page.newbieQuestPage = QuestEventPage<NewbieQuestPage>("Prefabs/Pages UI/Mission/NewbieQuestPage");
 		Set(main, "_DailySigninPrefab", Asset("Prefabs/Pages UI/DailySignIn/DailySignInPopup"));
