@@ -26,13 +26,18 @@ public class BattleMode_PVP : BattleMode_LinkGame
 
 	public override IEnumerator StartSystem()
 	{
-		// The battle's own team: the one its start sent (else the base takes the normal team).
+		// The battle's own team: the one its start sent, a replay's the one its record stored (else
+		// the base takes the normal team).
 		if (team == null && battle != null && battle.Meta != null)
-			team = battle.Meta.MyPVPTeam;
+			team = battle.Meta.IsReplay ? battle.Meta.Replay_MyTeam : battle.Meta.MyPVPTeam;
 		yield return StartCoroutine(base.StartSystem());
-		if (!string.IsNullOrEmpty(genResultSeed))
+		// A generated result plays from its seed, a replay from the one its record stored (pvp_data).
+		string seed = genResultSeed;
+		if (string.IsNullOrEmpty(seed) && battle != null && battle.Meta != null && battle.Meta.IsReplay && battle.Meta.Replay_PVPActionScript != null)
+			seed = battle.Meta.Replay_PVPActionScript[SeedKey].Value;
+		if (!string.IsNullOrEmpty(seed))
 		{
-			core._arcR.RenewTable(genResultSeed, 0);
+			core._arcR.RenewTable(seed, 0);
 		}
 		if (genRoundLimit > 0)
 		{

@@ -37,6 +37,11 @@ public static class GameServerStandIn
 	// The player's own fields that the state file keeps under "me" (a player in a guild: its
 	// "guild_info"), given over the "me" of each read's answer (init_game). Lock Meta while using it.
 	public static readonly JObject Me = new JObject();
+	// What a change's answer keeps for a read (its "kept": {read path: fields}), given over that
+	// read's answer from then on, arrays item by item (a won tower floor: the tower's detail); kept in
+	// the state file under "kept". Lock Meta while using it.
+	static readonly JObject Kept = new JObject();
+	static readonly JsonMergeSettings ByItem = new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Merge };
 	static string statePath;
 
 	static HttpListener listener;
@@ -66,9 +71,12 @@ public static class GameServerStandIn
 		{
 			Meta.RemoveAll();
 			Me.RemoveAll();
+			Kept.RemoveAll();
 			if (!string.IsNullOrEmpty(statePath) && File.Exists(statePath)) Meta.Merge(JObject.Parse(File.ReadAllText(statePath)));
 			if (Meta["me"] is JObject me) Me.Merge(me);
+			if (Meta["kept"] is JObject kept) Kept.Merge(kept);
 			Meta.Remove("me");
+			Meta.Remove("kept");
 		}
 		host = "127.0.0.1:" + port;
 		listener = new HttpListener();
@@ -123,7 +131,7 @@ public static class GameServerStandIn
 		}
 	}
 
-	static string Encrypt(string text)
+	internal static string Encrypt(string text)
 	{
 		using (var aes = System.Security.Cryptography.Aes.Create())
 		{
@@ -183,7 +191,7 @@ public static class GameServerStandIn
 			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{UNIX([+-]\d+)?\}", m => (unix + (m.Groups[1].Success ? long.Parse(m.Groups[1].Value) : 0)).ToString());
-			if (file.EndsWith(".json")) text = StoredMeta(request, name, text);
+			if (file.EndsWith(".json")) text = KeptFor(name, StoredMeta(request, name, text));
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
 			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{(MD5|SIZE):([^}]+)\}", m => Checked(m.Groups[1].Value, m.Groups[2].Value));
 			if (name.EndsWith(".puzzlerpg")) text = Encrypt(text);
@@ -260,10 +268,35 @@ public static class GameServerStandIn
 				return answer.ToString(Formatting.None);
 			}
 			else return text;
-			var state = (JObject)Meta.DeepClone();
-			if (Me.Count > 0) state["me"] = Me.DeepClone();
-			if (!string.IsNullOrEmpty(statePath)) File.WriteAllText(statePath, state.ToString());
+			SaveState();
 		}
 		return text;
+	}
+
+	// Takes what a change's answer keeps for later reads out of it, and gives a read what was kept for it.
+	static string KeptFor(string name, string text)
+	{
+		lock (Meta)
+		{
+			if (!text.Contains("\"kept\"") && !Kept.ContainsKey(name)) return text;
+			var answer = JsonConvert.DeserializeObject<JObject>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal });
+			if (answer["kept"] is JObject kept)
+			{
+				answer.Remove("kept");
+				Kept.Merge(kept, ByItem);
+				SaveState();
+			}
+			if (Kept[name] is JObject over && answer["response"] is JObject response) response.Merge(over, ByItem);
+			return answer.ToString(Formatting.None);
+		}
+	}
+
+	// The state file: the meta, with the player's own fields under "me" and what changes kept under "kept".
+	static void SaveState()
+	{
+		var state = (JObject)Meta.DeepClone();
+		if (Me.Count > 0) state["me"] = Me.DeepClone();
+		if (Kept.Count > 0) state["kept"] = Kept.DeepClone();
+		if (!string.IsNullOrEmpty(statePath)) File.WriteAllText(statePath, state.ToString());
 	}
 }

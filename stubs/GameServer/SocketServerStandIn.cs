@@ -35,7 +35,9 @@ public static class SocketServerStandIn
 	// "ev" that has an answer file dataFolder/socket/ev.json is a request: the sender gets the file
 	// back as "ev_response" (a file dataFolder/socket/ev.answer.json: as "answer"), with "{DATA}"
 	// replaced by the event's data and "{ROOM}" by the sender's room; a file in the folder
-	// dataFolder/socket/<room> answers the sockets of that room first. Every other event is passed as
+	// dataFolder/socket/<room> answers the sockets of that room first; a payload the game's server
+	// sends encrypted is kept plain in ev.e.json and answered as {"success": true, "response":
+	// {"e": ...}}, encrypted as the game server stand-in does. Every other event is passed as
 	// it came to the other sockets of the sender's room, or to every socket, the sender included,
 	// while the sender is in no room. An event whose name starts with "create" or "join" puts its
 	// socket in a room (the data's "lobby_id", else the "lobby_id" of its answer's "response", else a
@@ -95,6 +97,11 @@ public static class SocketServerStandIn
 		{
 			string answer = File.ReadAllText(file).Replace("{DATA}", data).Replace("{ROOM}", from.Room ?? "");
 			string reply = Path.GetFileNameWithoutExtension(file).Substring(name.Length);
+			if (file.EndsWith(".e.json"))
+			{
+				answer = "{\"success\": true, \"response\": {\"e\": \"" + GameServerStandIn.Encrypt(answer) + "\"}}";
+				reply = "";
+			}
 			from.Emit(reply.Length > 0 ? reply.Substring(1) : name + "_response", answer);
 			return;
 		}

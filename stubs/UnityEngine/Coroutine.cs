@@ -13,7 +13,7 @@ namespace UnityEngine
 		internal readonly IEnumerator Root;
 		internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
 		internal object Waiting;
-		internal double WaitUntil;
+		internal float WaitUntil;
 		internal int YieldFrame;
 		internal bool Done;
 

@@ -30,11 +30,26 @@ public class PvpTests
 		}
 	}
 
+	static int SocketEventCount()
+	{
+		lock (SocketServerStandIn.Events)
+		{
+			return SocketServerStandIn.Events.Count;
+		}
+	}
+
 	// The battle's start as the code sends it: its "e" payload as ThreadSave encodes it.
 	static string StartPayload(int before, string path)
 	{
 		GameServerStandIn.Request start = RequestsSince(before).Last(r => r.Path == path);
 		return ThreadSave.GetValue(start.Parameters["e"]);
+	}
+
+	// A PvP battle's double speed, once tapped, stays on for the next battles (PlayerPrefs
+	// "PVPSpeedUp"): each battle test starts from normal speed and taps it.
+	static void NormalSpeed()
+	{
+		UnityEngine.PlayerPrefs.DeleteKey("PVPSpeedUp");
 	}
 
 	// The main page's first calls (the quests) put up the loading overlay, under which its buttons
@@ -97,6 +112,7 @@ public class PvpTests
 	public void A_challenge_sets_the_defence_team_then_the_attack_team_and_starts_the_battle_against_the_picked_opponent()
 	{
 		host.MainPage();
+		NormalSpeed();
 		int before = RequestCount();
 		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
 		// No defence team yet: the dialog's confirm opens the defence team's editor, whose auto set
@@ -118,6 +134,7 @@ public class PvpTests
 		// The strongest first (a pet another job summoned may follow them).
 		string team = HostFixture.WaitFor("label lb_property1: 640", 5f);
 		Assert.Contains("label lb_level: Lv.12\nlabel lb_ATK: 640\nlabel lb_HP: 3013\nlabel lb_RHP: 342\nlabel lb_level: Lv.5\nlabel lb_ATK: 300\n", team);
+		int events = SocketEventCount();
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		Host.Run("wait 3");
 
@@ -125,26 +142,35 @@ public class PvpTests
 		Assert.Contains(calls, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "7" && r.Parameters["pet_team[2]"] == "3");
 		Assert.Contains(calls, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "6" && r.Parameters["pet_team[0]"] == "1");
 		Assert.Contains(calls, r => r.Path == "/api/pvp/user/10001/update-skill-complement");
-		string payload = StartPayload(before, "/api/pvp/pvp_battle_start");
+		// With the game server's PvP check on (init_game's pvp_node_server_verify), the start goes
+		// to the socket server with the battle's seed; its "e" is the payload as ThreadSave encodes it.
+		SimpleJSON.JSONNode start;
+		lock (SocketServerStandIn.Events)
+			start = SimpleJSON.JSON.Parse(SocketServerStandIn.Events.Skip(events).Last(e => e.Name == "pvp_battle_start").Data);
+		Assert.Equal("20", start["roundLimit"].Value);
+		Assert.Equal(36, start["battleSeed"].Value.Length);
+		string payload = ThreadSave.GetValue(start["e"].Value);
 		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\",\"3\"", payload);
 		Assert.Contains("],\"opponent_user_id\":\"20001\"", payload);
 		Assert.Contains("\"round_limit\":\"20\"", payload);
 
-		// The start's answer (pvp_battle_start.e.json): the PvP scene with both names, the team's pool
+		// Its answer (socket/pvp_battle_start.e.json): the PvP scene with both names, the team's pool
 		// and Blaze's two pets' HP summed as the code's PvP pool; the teams take turns by themselves.
 		string battle = HostFixture.WaitFor("label _opponentName: Blaze", 10f);
 		Assert.StartsWith("scene Game_PVP", battle);
 		Assert.Contains("label _playerName: Tester\nlabel _opponentName: Blaze\n", battle);
-		Assert.Matches(@"label label: \d+/\d+\n", battle);  // the team's pool (its pets as other jobs left them)
-		// The enemy's pool falls as the player's pets hit it.
-		System.Func<string, int> enemyHP = screen => { var m = System.Text.RegularExpressions.Regex.Match(screen, @"label label: (\d+)/5530\n"); return m.Success ? int.Parse(m.Groups[1].Value) : 5530; };
-		string fight = Host.Show();
-		for (float waited = 0f; waited < 20f && enemyHP(fight) >= 5530; waited += 0.5f)
-		{
-			Host.Run("wait 0.5");
-			fight = Host.Show();
-		}
-		Assert.InRange(enemyHP(fight), 1, 5529);
+		Assert.Contains("label label: 6678/6678\n", battle);
+		Assert.Contains("/5530\n", HostFixture.WaitFor("/5530\n", 10f));
+
+		// At double speed the battle runs to its end, whose record goes to pvp_battle_end.
+		Host.Run("call GameSystem ToggleSpeedup");
+		for (float waited = 0f; waited < 120f && !RequestsSince(before).Any(r => r.Path == "/api/pvp/pvp_battle_end"); waited += 1f)
+			Host.Run("wait 1");
+		// The record as the code built it: the battle, the win it computed, the seed it played from.
+		string end = StartPayload(before, "/api/pvp/pvp_battle_end");
+		Assert.Matches("^\\{\"battle_log_id\":\"601\",\"win\":(true|false),", end);
+		var record = SimpleJSON.JSON.Parse(end);
+		Assert.Contains(PVP_LinkMatch.SeedKey, record["pvp_data"].Value);  // the seed a replay of it plays from
 	}
 
 	[Fact]
@@ -204,6 +230,7 @@ public class PvpTests
 	public void The_tower_shows_its_floors_and_a_floors_opponent_and_a_cleared_floor_says_so()
 	{
 		host.MainPage();
+		NormalSpeed();
 		int before = RequestCount();
 		OpenFromMainPage("call pageMain ToPVPTowerPage", "label levelLabel: 6");
 		// pvp_tower_get_detail: normal difficulty, six floors, their opponents' pets' levels.
@@ -241,12 +268,51 @@ public class PvpTests
 		Assert.StartsWith("scene Game_PVP", battle);
 		Assert.Contains("/5413\n", battle);
 		Assert.Contains("/2104\n", HostFixture.WaitFor("/2104\n", 10f));
+		Host.Run("call GameSystem ToggleSpeedup");
 		for (float waited = 0f; waited < 120f && !RequestsSince(before).Any(r => r.Path == "/api/pvp_tower/pvp_tower_battle_end"); waited += 1f)
 			Host.Run("wait 1");
 		string record = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_end");
-		Assert.StartsWith("{\"battle_log_id\":\"701\",\"win\":", record);
+		Assert.StartsWith("{\"battle_log_id\":\"701\",\"win\":true,", record);
 		Assert.Contains("\"player_pet\":{\"1\":{\"hp\":3013,\"rhp\":342,\"atk\":640,\"skill\":0},\"2\":{\"hp\":2400,", record);
 		Assert.Contains("\"target\":[\"t4\"]", record);
-		Assert.Contains("\"client_full_hp\":\"2104\"}", record);
+		Assert.Contains("\"enemy_hp\":\"0\",\"client_full_hp\":\"2104\"}", record);
+
+		// The tower opened again: the server now gives its detail with the floor won, the fourth
+		// floor cleared and the fifth (Korrin's) the player's.
+		host.MainPage();
+		OpenFromMainPage("call pageMain ToPVPTowerPage", "label levelLabel: 6");
+		Assert.Equal(2, RequestsSince(before).Count(r => r.Path == "/api/pvp_tower/pvp_tower_get_detail"));
+		Host.Run("call Floor4 OnIconClicked");
+		Assert.Contains("PVPTower_LevelCompleted", Host.Show());
+		Host.Run("call Floor5 OnIconClicked");
+		string next = HostFixture.WaitFor("label label: 2700/2700", 5f);
+		Assert.Contains("label nameLabel: PVPTower_s1Korrin\nlabel lb_level: 22\nlabel CommonAmountLabel: 100\n", next);
+		Host.Run("call PVPTowerEnemyDetailPopup OnClose");
+	}
+
+	[Fact]
+	public void A_records_replay_plays_the_stored_team_from_the_stored_seed()
+	{
+		host.MainPage();
+		NormalSpeed();
+		int before = RequestCount();
+		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+		Host.Run("call m_BattlePanel OnBtnBattleRecordClick");
+		HostFixture.WaitFor("label TitleLabel: pvpRecord", 5f);
+		// The first attack's replay (record 501) asks the server for its stored battle.
+		Host.Run("call PvPRecordElement(Clone) OnReplayClick");
+		string replay = HostFixture.WaitFor("/2859\n", 15f);
+		Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp/pvp_replay" && r.Parameters["battle_log_id"] == "501");
+		// pvp_replay's answer: the team as it was (pets 1 and 2: 5413, not the player's team of
+		// now) against Blaze's stored wave.
+		Assert.StartsWith("scene Game_PVP", replay);
+		Assert.Contains("label _opponentName: Blaze\n", replay);
+		Assert.Contains("/5413\n", replay);
+		// Played from the record's seed (its pvp_data), the fight goes as it went: the same turns to
+		// the same end.
+		Host.Run("call GameSystem ToggleSpeedup");
+		string end = HostFixture.WaitFor("label label: 0/5413\n", 120f);
+		Assert.Contains("label label: 0/5413\nlabel label: 452/2859\n", end);
+		NormalSpeed();
 	}
 }
