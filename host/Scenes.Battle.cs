@@ -65,6 +65,16 @@ public static partial class Scenes
 		if (damage.label != null) Object.DestroyImmediate(damage.label.gameObject);
 		damage.label = BattleLoaded<UILabel>(core.prefabDamageLabel);
 		damage.curveMove = damage.curveFadeIn = damage.curveFadeOut = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+		// The result page the battle's end opens; its event point icon sits in a cell of the
+		// currency grid (the cell is hidden when the battle gives no event points).
+		ResultPage result = BattleLoaded<ResultPage>(core.prefabResultPage);
+		result.eventPointIcon.transform.SetParent(BattleChild<UIWidget>(result.currencyGrid.transform, "EventPoint").transform, false);
+		// Each reward the answer gives is a reward icon: an item's sprite on its root, a pet's on its pet icon.
+		BattleEmpty(result, "_itemIconPrefab");
+		result._itemIconPrefab = (GameObject)Resources.Load("Prefabs/Common/RewardIconPrefab");
+		BattleLoaded<UI2DSprite>(result._itemIconPrefab);
+		RewardIconController rewardIcon = BattleLoaded<RewardIconController>(result._itemIconPrefab);
+		if (rewardIcon.petIcon.GetComponent<UIWidget>() == null) rewardIcon.petIcon.gameObject.AddComponent<UISprite>();
 		// The dots that run along a link: each a sprite.
 		BattleLoaded<UISprite>(core.groupDots.flyPrefab);
 		BattleLoaded<PathFlyDot>(core.groupDots.flyPrefab);

@@ -13,7 +13,7 @@ namespace UnityEngine
 		internal readonly IEnumerator Root;
 		internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
 		internal object Waiting;
-		internal float WaitUntil;
+		internal double WaitUntil;
 		internal int YieldFrame;
 		internal bool Done;
 

@@ -14,7 +14,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour Owner;
 			public string Method;
-			public float Due;
+			public double Due;
 			public float Repeat;
 		}
 
@@ -143,7 +143,7 @@ namespace UnityEngine
 				}
 				co.Waiting = current;
 				co.YieldFrame = Time.frameCount;
-				if (current is WaitForSeconds w) co.WaitUntil = Time.time + w.Seconds;
+				if (current is WaitForSeconds w) co.WaitUntil = Time.Now + w.Seconds;
 				return;
 			}
 		}
@@ -153,7 +153,7 @@ namespace UnityEngine
 			object w = co.Waiting;
 			if (w is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame || co.YieldFrame >= Time.frameCount) return false;
-			if (w is WaitForSeconds) return Time.time >= co.WaitUntil;
+			if (w is WaitForSeconds) return Time.Now >= co.WaitUntil;
 			if (w is Coroutine other) return other.Done;
 			if (w is AsyncOperation op) return op.isDone;
 			if (w is WWW www) return www.isDone;
@@ -172,7 +172,7 @@ namespace UnityEngine
 
 		internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat)
 		{
-			invokes.Add(new InvokeEntry { Owner = owner, Method = method, Due = Time.time + delay, Repeat = repeat });
+			invokes.Add(new InvokeEntry { Owner = owner, Method = method, Due = Time.Now + delay, Repeat = repeat });
 		}
 
 		internal static void CancelInvokes(MonoBehaviour owner, string method)
@@ -189,7 +189,7 @@ namespace UnityEngine
 		{
 			foreach (InvokeEntry entry in invokes.ToArray())
 			{
-				if (!invokes.Contains(entry) || entry.Due > Time.time) continue;
+				if (!invokes.Contains(entry) || entry.Due > Time.Now) continue;
 				if (entry.Owner.destroyed) { invokes.Remove(entry); continue; }
 				if (entry.Repeat > 0f) entry.Due += entry.Repeat;
 				else invokes.Remove(entry);

@@ -3,7 +3,10 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		public static float time { get; private set; }
+		// The loop's time is kept in double, as the engine keeps it; time is its float view (a float
+		// sum of the frames would drift as it grows, and a wait of three frames take a fourth).
+		public static float time { get { return (float)Now; } }
+		internal static double Now { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
@@ -20,7 +23,7 @@ namespace UnityEngine
 			unscaledTime += dt;
 			realtimeSinceStartup += dt;
 			deltaTime = dt * timeScale;
-			time += deltaTime;
+			Now += deltaTime;
 		}
 
 		internal static void LevelLoaded() { levelLoadTime = time; }
