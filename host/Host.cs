@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The engine's part: starts the game's server stand-in, gives the scene table, opens the first
-/// scene and steps the player loop, driven by typed commands (click, type, wait, show, quit).
+/// scene and steps the player loop, driven by typed commands (click, call, drag, type, wait, show, quit).
 /// </summary>
 public static class Host
 {
@@ -21,7 +21,7 @@ public static class Host
 	public static void Main()
 	{
 		Start();
-		Console.WriteLine("ready: click NAME | call NAME METHOD [SENDER] | type NAME TEXT | wait SECONDS | show | quit");
+		Console.WriteLine("ready: click NAME | call NAME METHOD [SENDER] | drag X,Y X,Y ... | type NAME TEXT | wait SECONDS | show | quit");
 		string line;
 		while (!Quitting && (line = Console.ReadLine()) != null)
 		{
@@ -66,6 +66,9 @@ public static class Host
 				string[] call = arg.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 				if (call.Length < 2) return "call needs OBJECT METHOD [SENDER]\n";
 				output = Call(call[0], call[1], call.Length > 2 ? call[2] : null);
+				break;
+			case "drag":
+				output = Drag(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 				break;
 			case "type":
 				string[] nameText = arg.Split(new[] { ' ' }, 2);
@@ -140,6 +143,33 @@ public static class Host
 		return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
 			.SelectMany(root => root.GetComponentsInChildren<Transform>()).Select(t => t.gameObject)
 			.Where(go => go.name == cell && go.activeInHierarchy).Skip(n - 1).FirstOrDefault();
+	}
+
+	/// <summary>
+	/// A finger's drag over the battle board's cells X,Y (as the board numbers them): down on the
+	/// first cell's block where its camera shows it, moved over each next one, lifted.
+	/// </summary>
+	public static string Drag(string[] cells)
+	{
+		BlockSystem board = UnityEngine.Object.FindObjectOfType<BlockSystem>();
+		if (board == null) return "no board\n";
+		var points = new List<Vector3>();
+		foreach (string cell in cells)
+		{
+			string[] xy = cell.Split(',');
+			int x = -1, y = -1;
+			if (xy.Length != 2 || !int.TryParse(xy[0], out x) || !int.TryParse(xy[1], out y) || x < 0 || y < 0 || x >= board.Cols || y >= board.Rows || board[x, y] == null)
+				return "no block at " + cell + "\n";
+			Camera camera = board.core._camera;
+			points.Add(camera.ViewportToScreenPoint(camera.WorldToViewportPoint(board[x, y].transform.position)));
+		}
+		foreach (Vector3 point in points)
+		{
+			Input.Press(point);
+			Step(FramesBetweenCommands);
+		}
+		Input.Release();
+		return "";
 	}
 
 	public static string Type(string name, string text)

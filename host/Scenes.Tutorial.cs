@@ -25,6 +25,14 @@ public static partial class Scenes
 	{
 		if (scene.name != "Game_LinkMatch") return;
 		CoreGameSystem core = GameObject.Find("GameSystem").GetComponent<CoreGameSystem>();
+		// The board takes a finger's touches over its sprite, the blocks' bounds (x -296..301, y -550..-67),
+		// through the UI camera, which shows the screen pixel for pixel as NGUI's root scales it.
+		UISprite board = core._board.GetComponent<UISprite>() ?? core._board.AddComponent<UISprite>();
+		board.pivot = UIWidget.Pivot.BottomLeft;
+		board.transform.localPosition = new Vector3(-296f, -550f, 0f);
+		board.width = 597;
+		board.height = 483;
+		core._camera.orthographicSize = Screen.height / 2f;
 		var modes = new GameObject("Mode");
 		modes.transform.SetParent(core.transform, false);
 		var tutorial = new GameObject("Mode - Tutorial");

@@ -56,7 +56,7 @@ public class AutoPlay : MonoBehaviour
 
 	private bool CanLink(Block b)
 	{
-		if (!b.IsEnabled || !b.CanSelect)
+		if (!b.CanSelect)
 			return false;
 		BlockLock locker = blocks.appendage != null ? blocks.appendage.GetLocker(b) : null;
 		return locker == null || locker.AbleConnect();

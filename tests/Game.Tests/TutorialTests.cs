@@ -32,6 +32,28 @@ public class TutorialTests
 			Assert.Contains("scene Game_LinkMatch\nlabel textLabel: guide_msg_1.01.1", screen);
 			Assert.Contains("label label: 7400/7400\n", screen);
 			Assert.Contains("label _stageLabel: WAVE 1/2\n", screen);
+			// Its four dialogs tapped, the guide unlocks three blocks; a finger links them: the move is
+			// spent and the pet of their colour (attack 310) charges its attack; the guide explains it.
+			foreach (string dialog in new[] { "guide_msg_1.01.1", "guide_msg_1.01.2", "guide_msg_1.02", "guide_msg_1.021" })
+			{
+				HostFixture.WaitFor("label textLabel: " + dialog + "\n", 3f);
+				Host.Run("wait 0.5");  // a dialog takes no tap in its first 0.2 s
+				Host.Run("call GuideDialog(Clone) OnTapped");
+			}
+			Host.Run("wait 1");
+			Assert.Contains("label _moveCountLabel: 1\n", Host.Show());
+			Host.Run("drag 0,1 1,1 2,0");
+			HostFixture.WaitFor("label textLabel: guide_msg_1.03\n", 5f);
+			Host.Run("wait 1");  // the charge counts up to its value
+			screen = Host.Show();
+			Assert.Contains("label textLabel: guide_msg_1.03\n", screen);
+			Assert.Contains("label _moveCountLabel: 0\n", screen);
+			Assert.Contains("label _attackChargeLabel: 310\n", screen);
+			// Tapped, the team attacks: the enemies' turn counts down and the next round gives its move.
+			Host.Run("call GuideDialog(Clone) OnTapped");
+			screen = HostFixture.WaitFor("label _moveCountLabel: 1\n", 15f);
+			Assert.Contains("label turnLabel: 2\n", screen);
+			Assert.Contains("label _moveCountLabel: 1\n", screen);
 			// The guide's skip button asks, then the guide ends: the registration scene.
 			Host.Run("call GameSystem SkipTutorial");
 			Assert.Contains("label messageLabel: 你要跳过教学吗?\n", HostFixture.WaitFor("你要跳过教学吗?", 3f));
@@ -90,6 +112,7 @@ public class TutorialTests
 	{
 		JObject kept, known = MainGameController.RunningGame.playerInfo.MetaNode;
 		int from;
+		Host.Run("wait 2");  // the steps the main page stores (UnlockKizuna) go to the jobs' player
 		lock (GameServerStandIn.Meta)
 		{
 			kept = (JObject)GameServerStandIn.Meta.DeepClone();
