@@ -162,15 +162,26 @@ public class PvpTests
 		Assert.Contains("label label: 6678/6678\n", battle);
 		Assert.Contains("/5530\n", HostFixture.WaitFor("/5530\n", 10f));
 
-		// At double speed the battle runs to its end, whose record goes to pvp_battle_end.
+		// At double speed the battle runs to its end, whose record goes to pvp_battle_end; the result
+		// page shows the answer's score change rounded (1640.6 from 1650), the place (12 to 14), the
+		// honour and the reward.
 		Host.Run("call GameSystem ToggleSpeedup");
-		for (float waited = 0f; waited < 120f && !RequestsSince(before).Any(r => r.Path == "/api/pvp/pvp_battle_end"); waited += 1f)
-			Host.Run("wait 1");
+		HostFixture.WaitFor("label addPVPScoreLabel:", 120f);
+		string result = HostFixture.WaitFor("label CommonAmountLabel: 200\n", 10f);  // the reward icons follow
+		Assert.Contains("label m_PointLabel: 1641/1800\n", result);
+		Assert.Contains("label addPVPScoreLabel: - 9\nlabel addBigPVPScoreLabel: - 9\nlabel addPVPRankingLabel: - 2\nlabel addPVPHonorLabel: + 5\n", result);
 		// The record as the code built it: the battle, the win it computed, the seed it played from.
 		string end = StartPayload(before, "/api/pvp/pvp_battle_end");
 		Assert.Matches("^\\{\"battle_log_id\":\"601\",\"win\":(true|false),", end);
 		var record = SimpleJSON.JSON.Parse(end);
 		Assert.Contains(PVP_LinkMatch.SeedKey, record["pvp_data"].Value);  // the seed a replay of it plays from
+
+		// The result's confirm goes back to the main scene and its arena.
+		Host.Run("wait 3");
+		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+		string arena = HostFixture.WaitFor("label m_LabelChallengeRemain:", 30f);
+		Assert.StartsWith("scene MainGameScene", arena);
+		Assert.Contains("label m_LabPlayerName: Blaze", arena);
 	}
 
 	[Fact]
@@ -269,18 +280,20 @@ public class PvpTests
 		Assert.Contains("/5413\n", battle);
 		Assert.Contains("/2104\n", HostFixture.WaitFor("/2104\n", 10f));
 		Host.Run("call GameSystem ToggleSpeedup");
-		for (float waited = 0f; waited < 120f && !RequestsSince(before).Any(r => r.Path == "/api/pvp_tower/pvp_tower_battle_end"); waited += 1f)
-			Host.Run("wait 1");
+		// The result page: the floor's reward and tower points of the end's answer.
+		HostFixture.WaitFor("label towerPointLabel: 15", 120f);
+		Assert.Contains("label CommonAmountLabel: 80\n", HostFixture.WaitFor("label CommonAmountLabel: 80\n", 10f));
 		string record = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_end");
 		Assert.StartsWith("{\"battle_log_id\":\"701\",\"win\":true,", record);
 		Assert.Contains("\"player_pet\":{\"1\":{\"hp\":3013,\"rhp\":342,\"atk\":640,\"skill\":0},\"2\":{\"hp\":2400,", record);
 		Assert.Contains("\"target\":[\"t4\"]", record);
 		Assert.Contains("\"enemy_hp\":\"0\",\"client_full_hp\":\"2104\"}", record);
 
-		// The tower opened again: the server now gives its detail with the floor won, the fourth
-		// floor cleared and the fifth (Korrin's) the player's.
-		host.MainPage();
-		OpenFromMainPage("call pageMain ToPVPTowerPage", "label levelLabel: 6");
+		// Its confirm goes back to the tower, whose detail the server now gives with the floor won:
+		// the fourth floor is cleared and the fifth (Korrin's) is the player's.
+		Host.Run("wait 3");
+		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+		Assert.StartsWith("scene MainGameScene", HostFixture.WaitFor("label levelLabel: 6", 30f));
 		Assert.Equal(2, RequestsSince(before).Count(r => r.Path == "/api/pvp_tower/pvp_tower_get_detail"));
 		Host.Run("call Floor4 OnIconClicked");
 		Assert.Contains("PVPTower_LevelCompleted", Host.Show());
