@@ -46,7 +46,7 @@ public static partial class Scenes
 		new GameObject("drawAfter").transform.SetParent(UIRoot(), false);  // damage labels go under it
 		var system = new GameObject("GameSystem");
 		system.SetActive(false);  // wired before any part wakes, as a scene load does
-		GameSystem_LinkMatch core = (GameSystem_LinkMatch)system.AddComponent(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game_PVP" ? typeof(PVP_LinkMatch) : typeof(GameSystem_LinkMatch));  // the PvP scene holds its own
+		GameSystem_LinkMatch core = (GameSystem_LinkMatch)system.AddComponent(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game_PVP" ? typeof(PVP_LinkMatch) : UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game_GuildRaid" ? typeof(GuildRaidGameCore) : typeof(GameSystem_LinkMatch));  // the PvP and raid scenes hold their own
 		BattleScene(core);
 		// The board's blocks: a prefab for each of the four colours and for each special block,
 		// a sprite with its Block.

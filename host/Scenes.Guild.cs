@@ -75,6 +75,8 @@ public static partial class Scenes
 		// used, which a test process may have done before the start.
 		Config.Data.bossBattleOpened = true;
 		Config.bossBattleOpened = Config.Data.bossBattleOpened;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= CoopBattle;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += CoopBattle;
 		// The co-op lobby: a scroll module of room cells.
 		GameObject lobbyRooms = Page("Prefabs/Pages UI/CoopBattle/CoopLobbyNavPage");
 		lobbyRooms.AddComponent<UIScrollModule>();
@@ -109,6 +111,31 @@ public static partial class Scenes
 			Add<UILabel>(room.readyTags[i].transform, "readyMark").text = "ready";
 			Add<UILabel>(room.prepareTags[i].transform, "prepareMark").text = "preparing";
 		}
+	}
+
+	// The co-op and raid battle scenes: the seats' holders under the board, their players' names and lag marks;
+	// the raid's boost button takes touches.
+	static void CoopBattle(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+	{
+		GameObject system = GameObject.Find("GameSystem");
+		Coop_LinkMatch core = system == null ? null : system.GetComponent<Coop_LinkMatch>();
+		if (core == null) return;
+		for (int i = 0; i < 4; i++)
+		{
+			core.coopPetsHolder[i] = Add<UIWidget>(core.coopPetGourp.transform, "Seat" + i);
+			core.coopPetsName[i] = Add<UILabel>(core.coopPetsHolder[i].transform, "coopName");
+			core.coopLagIcon[i] = Add<UISprite>(core.coopPetsHolder[i].transform, "lag");
+		}
+		if (core.modeGuildBoss == null) return;
+		// The raid's overlay belongs to the scene's raid mode.
+		RaidUI raid = core.modeGuildBoss.raidUi;
+		Object.DestroyImmediate(raid.mode.gameObject);
+		raid.mode = core.modeGuildBoss;
+		NGUITools.AddMissingComponent<BoxCollider>(raid.btnBoost.gameObject);
+		raid.uiBoost.gameObject.SetActive(false);  // the boost's popup waits for its button
+		// The buffs' bar: its grid of buff groups and its scroll bar.
+		raid.uiBuffs.simple = Add<UIGrid>(raid.uiBuffs.transform, "simple");
+		raid.uiBuffs.scroll = Add<UIScrollBar>(raid.uiBuffs.transform, "scroll");
 	}
 
 	static partial void GuildPages(MainSceneController main)

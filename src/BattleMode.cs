@@ -337,6 +337,14 @@ public abstract class BattleMode : MonoBehaviour
 
 	public virtual int GetEnemyHP()
 	{
+		// Outside PvP the core's damageOnPet takes each enemy's own HP: the team's is what they have left.
+		if (core != null && !core.IsPVPBattle)
+		{
+			float hp = 0f;
+			foreach (Pet pet in core.GetEnemyTeam(true))
+				hp += pet.GetHP();
+			return Mathf.FloorToInt(hp);
+		}
 		return enemyHP;
 	}
 

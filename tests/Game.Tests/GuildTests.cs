@@ -42,7 +42,7 @@ namespace Game.Tests
 		static bool Sent(string path, string key, string value)
 		{
 			lock (GameServerStandIn.Requests)
-				return GameServerStandIn.Requests.Any(r => r.Path == "/api/" + path && r.Parameters.TryGetValue(key, out string v) && v == value);
+				return GameServerStandIn.Requests.Any(r => r.Path == "/api/" + path && r.Parameters.TryGetValue(key, out string v) && (value == null || v == value));
 		}
 
 		[Fact]
@@ -230,7 +230,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void A_guild_member_opens_the_guild_raid_sees_the_boss_tower_and_starts_a_raid_battle()
+		public void A_guild_member_opens_the_guild_raid_and_its_battle_sends_the_boss_damage_to_the_raid_end()
 		{
 			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
 			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
@@ -259,6 +259,28 @@ namespace Game.Tests
 				lock (SocketServerStandIn.Events)
 					Assert.Contains(SocketServerStandIn.Events, e => e.Name == "guild_boss_join_battle"
 						&& e.Data.Contains("\"battle_log_id\":\"9201\"") && e.Data.Contains("\"battle_coop_id\":\"8801\"") && e.Data.Contains("\"pet_id\":\"1\""));
+
+				// The raid on auto: each hit on the boss goes to the co-op server, the raid's members
+				// are counted there; the boss's fall ends the raid on the game server.
+				HostFixture.WaitFor("label turnLabel: 3", 20f);
+				for (int i = 0; i < 20 && !Host.Show().Contains("autoBattleLabelMessage: battle_auto"); i++)
+				{
+					Host.Run("call GameSystem OnClick_AutoBattle");  // taken once the board is in play
+					Host.Run("wait 1");
+				}
+				for (int i = 0; i < 120 && !Sent("coop_battle/coop_battle_end", "e", null); i++) Host.Run("wait 1");
+				Assert.Contains("label memberCount: 3", Host.Show());
+				lock (SocketServerStandIn.Events)
+					Assert.Contains(SocketServerStandIn.Events, e => e.Name == "boss_damage_detail"
+						&& System.Text.RegularExpressions.Regex.IsMatch(e.Data, "\"wave_id\":\"0\",\"boss_damage\":\\[\\{\"index\":\"0\",\"petid\":\"103\",\"isheal\":\"0\",\"damage\":\"[1-9]"));
+				lock (GameServerStandIn.Requests)
+				{
+					var record = SimpleJSON.JSON.Parse(ThreadSave.GetValue(GameServerStandIn.Requests.Last(r => r.Path == "/api/coop_battle/coop_battle_end").Parameters["e"]));
+					Assert.Equal("9201", record["battle_log_id"].Value);
+					Assert.True(record["win"].AsBool);
+					Assert.Equal("8801", record["battle_coop_id"].Value);
+					Assert.Equal("1", record["is_guild_battle"].Value);
+				}
 			}
 			finally
 			{
