@@ -41,7 +41,8 @@ public static class SocketServerStandIn
 	// it came to the other sockets of the sender's room, or to every socket, the sender included,
 	// while the sender is in no room. An event whose name starts with "create" or "join" puts its
 	// socket in a room (the data's "lobby_id", else the "lobby_id" of its answer's "response", else a
-	// new one); one starting with "leave" or "quit" takes it out.
+	// new one); one starting with "leave" or "quit" takes it out. A "join" naming a room that no socket
+	// is in and that has no folder is refused: the sender gets "ev_response" with success false.
 	public static string Start(string dataFolder, int port)
 	{
 		Stop();
@@ -81,6 +82,13 @@ public static class SocketServerStandIn
 			if (name.StartsWith("create") || name.StartsWith("join"))
 			{
 				string lobby = SimpleJSON.JSON.Parse(data)["lobby_id"].Value;
+				if (name.StartsWith("join") && lobby.Length > 0 && !sessions.Values.Any(s => s.Room == lobby)
+					&& (lobby.IndexOfAny(new[] { '/', '\\', '.' }) >= 0 || !Directory.Exists(Path.Combine(dataFolder, lobby))))
+				{
+					Log(from.ID + " finds no room " + lobby);
+					from.Emit(name + "_response", "{\"success\":false,\"message\":\"no room " + lobby + "\"}");
+					return;
+				}
 				if (lobby.Length == 0 && file != null) lobby = SimpleJSON.JSON.Parse(File.ReadAllText(file))["response"]["lobby_id"].Value.Replace("{ROOM}", "");
 				from.Room = lobby.Length > 0 ? lobby : "room" + ++nextRoom;
 				Log(from.ID + " joins " + from.Room);

@@ -181,6 +181,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Joining_a_coop_room_the_server_no_longer_has_gives_the_codes_join_failure()
+		{
+			host.MainPage();
+			Host.Run("wait 4");
+			Host.Run("call pageMain coopBattleClicked");
+			string list = HostFixture.WaitFor("label NameLabel: Storm drake", 20f);
+			Assert.Equal(2, list.Split('\n').Count(line => line == "label NameLabel: Storm drake"));  // Ren's room and Sora's
+			// Sora's room of the list has closed: the co-op server knows no such room.
+			Host.Run("call CoopBattleRoomCell(Clone)#3 OnPlayButtonClicked");
+			string failed = HostFixture.WaitFor("label messageLabel: coop_join_fail", 4f);  // at the answer, not the room's load timeout
+			Assert.Contains("label titleLabel: coop_join_title\nlabel messageLabel: coop_join_fail", failed);
+			lock (SocketServerStandIn.Events)
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "join_lobby_room" && e.Data.Contains("\"lobby_id\":\"lobby-12\""));
+			Host.Run("click UIAlert-Button-Confirm");
+		}
+
+		[Fact]
 		public void A_player_creates_a_coop_room_sees_its_member_get_ready_and_starts_the_battle()
 		{
 			host.MainPage();
