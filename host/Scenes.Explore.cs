@@ -6,6 +6,9 @@ public static partial class Scenes
 {
 	static partial void ExplorePrefabs()
 	{
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= BattleStory;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += BattleStory;
+
 		// Explore: the quest list, a quest's cell (its three difficulty stars) and the page that sends
 		// a team on a quest (with the quest's cell on top).
 		GameObject cell = Cell<ExploreQuestCell>("Prefabs/Pages UI/Explore/ExploreQuestCell");
@@ -106,6 +109,33 @@ public static partial class Scenes
 		// The scene's story player (the chapter map's story after a battle), hidden until a story plays.
 		Object.DestroyImmediate(main.storyPlayer.gameObject);
 		main.storyPlayer = Story(main.transform);
+		// The clock tower's list spaces its stage cells a board's height apart (a daily stage's board is 460 high).
+		main.pageMain.GetComponent<MainPageController>().prefabClockTower.GetComponent<ClockTowerChapter>().scrollModule._listGrid.itemSize = 460;
+	}
+
+	// The battle scene's story player (a battle's opening and closing story), hidden until a story
+	// plays, with its elements as the main scene's.
+	static void BattleStory(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+	{
+		if (scene.name != "Game_LinkMatch") return;
+		BattleUI ui = GameObject.Find("GameSystem").GetComponent<CoreGameSystem>().ui;
+		Transform parent = ui.Story.transform.parent;
+		Object.DestroyImmediate(ui.Story.gameObject);
+		ui.Story = Story(parent);
+		StoryActor actor = ui.Story.prefabActor.AddComponent<StoryActor>();  // a speaker's portrait, made for each speaker
+		Object.DestroyImmediate(actor.player.gameObject);
+		actor.player = ui.Story;
+		// The portraits' effects: the one not speaking dims (17) and lights up again when it speaks
+		// (16); one in the middle fades out (19) and in (20).
+		foreach ((int id, string name, float from, float to) in new[] { (16, "ActorLight", 0.5f, 1f), (17, "ActorDim", 1f, 0.5f), (19, "ActorFadeOut", 1f, 0f), (20, "ActorFadeIn", 0f, 1f) })
+		{
+			GameObject effect = (GameObject)Resources.Load("Prefabs/Story/Effects/" + name);
+			StoryFade fade = effect.GetComponent<StoryFade>() ?? effect.AddComponent<StoryFade>();
+			fade.target = StoryTween.Target.Actor;
+			fade.from = from;
+			fade.to = to;
+			ui.Story.prefabEffects[id] = effect;
+		}
 	}
 
 	static GameObject trainingPrefab, episodePrefab, explorePrefab, exploreTeamPrefab;

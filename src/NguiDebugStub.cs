@@ -616,6 +616,7 @@ public class StoryPlayer : MonoBehaviour
         if (!storyEnd)
         {
             storyEnd = true;
+            isShow = false;
             if (MainSceneController.Instance != null)
             {
                 MainSceneController.Instance.blockBackButton = false;

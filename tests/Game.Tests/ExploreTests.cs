@@ -193,5 +193,50 @@ namespace Game.Tests
 			Assert.Equal(("98031", "2"), (raid.Parameters["battle_id"], raid.Parameters["count"]));
 			Assert.Equal(1, MainGameController.RunningGame.playerInfo.itemDict["4001007"].ItemQTY);
 		}
+
+		// A stage's battle with an opening story (the battle_start answer's pre_story): the battle
+		// scene plays its lines, each tap the next, and the fight starts when the story ends.
+		[Fact]
+		public void A_battle_plays_its_opening_story_line_by_line_before_the_fight()
+		{
+			MainPage();
+			Host.Run("call pageMain ClockTower_OnClick");
+			HostFixture.WaitFor("label StageNameLabel: Starfall trial", 10f);
+			Host.Run("call prefabClockTower(Clone) OnClick_TabDaily");
+			HostFixture.WaitFor("label StageNameLabel: Twilight", 10f);
+			Host.Run("call 2.Twilight OnSelected");
+			HostFixture.WaitFor("label NameLabel: Twilight gate", 10f);
+			Host.Run("call battle0 OnCellSelected");
+			HostFixture.WaitFor("label needAPLabel: 4", 5f);
+			Host.Run("call StageDetailPopup BattleButtonClick");
+			HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
+			Host.Run("call Friend_2 FriendSelected");
+			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+			string first = HostFixture.WaitFor("label nameLabel: Aria", 20f);
+			Assert.StartsWith("scene Game_LinkMatch", first);
+			Assert.Contains("label nameLabel: Aria\nlabel messageLabel: The gate only opens under a full moon.\n", first);
+			Assert.DoesNotContain("turnLabel", first);  // the enemies wait for the story
+			Assert.NotNull(Sent("/api/battle/battle_start/97031"));
+			// A tap in a line's first moments is dropped: each tap after a short wait. The player's
+			// name in place of $name.
+			Host.Run("wait 0.5");
+			Host.Run("call StoryPlayer StoryNext");
+			Assert.Contains("label nameLabel: Gatekeeper\nlabel messageLabel: Who dares wake me, Tester?\n", HostFixture.WaitFor("Gatekeeper", 3f));
+			Host.Run("wait 0.5");
+			Host.Run("call StoryPlayer StoryNext");
+			Assert.Contains("label nameLabel: Aria\nlabel messageLabel: Stand aside, or fall.\n", HostFixture.WaitFor("Stand aside", 3f));
+			Host.Run("wait 0.5");
+			Host.Run("call StoryPlayer StoryNext");
+			string fight = HostFixture.WaitFor("label turnLabel: 2", 10f);
+			Assert.DoesNotContain("messageLabel", fight);
+			Assert.Contains("label label: 437/437", fight);
+			// The story is over: the battle takes its buttons again.
+			Host.Run("call GameSystem OnClick_AutoBattle");
+			Assert.Contains("label autoBattleLabelMessage: battle_auto", HostFixture.WaitFor("battle_auto", 5f));
+			// The battle is left unfinished: its end would take the restore info it keeps (the way
+			// back to the clock tower); the next test's main page starts without it.
+			MainGameController.RunningGame.RestorePageActionEnd();
+		}
 	}
 }
