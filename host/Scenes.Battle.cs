@@ -91,7 +91,14 @@ public static partial class Scenes
 		foreach (string played in new[] { "showMsgBox", "_skillAlert", "_petBattleDetailPopup", "_godPet", "_enemyGodPet", "godSkill", "chatMessager", "_PetHoldPlayers", "_PetHoldEnemys" })
 			BattleEmpty(core, played);
 		BattleEmpty(core.petZoom, "pet");
-		BattleLoaded<PausePage>(BattleField<GameObject>(core, "_pausePageObj"));
+		PausePage pause = BattleLoaded<PausePage>(BattleField<GameObject>(core, "_pausePageObj"));
+		// The pause page's three mission slots in its mission box: each a description and a crown.
+		for (int i = 0; i < pause.missionGroup.Length; i++)
+		{
+			pause.missionGroup[i] = BattleChild<UIWidget>(pause.missionBox.transform, "Mission" + (i + 1));
+			pause.missionDesc[i] = BattleChild<UILabel>(pause.missionGroup[i].transform, "missionDesc");
+			pause.missionCrown[i] = BattleChild<UISprite>(pause.missionGroup[i].transform, "missionCrown");
+		}
 		// The top field: the battle's background, before which the waves come on.
 		BattleLoaded<Field>(core._top_field.gameObject);
 		new GameObject("BattleBackground").transform.SetParent(core._top_field.transform, false);
