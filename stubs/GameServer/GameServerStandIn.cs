@@ -190,7 +190,8 @@ public static class GameServerStandIn
 			response.ContentType = file.EndsWith(".json") ? "application/json; charset=utf-8" : "text/plain; charset=utf-8";
 			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{UNIX([+-]\d+)?\}", m => (unix + (m.Groups[1].Success ? long.Parse(m.Groups[1].Value) : 0)).ToString());
+			long today = unix - unix % 86400;  // {DAY}: this UTC day's midnight, for dates counted in whole days
+			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{(UNIX|DAY)([+-]\d+)?\}", m => ((m.Groups[1].Value == "DAY" ? today : unix) + (m.Groups[2].Success ? long.Parse(m.Groups[2].Value) : 0)).ToString());
 			if (file.EndsWith(".json")) text = KeptFor(name, StoredMeta(request, name, text));
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
 			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{(MD5|SIZE):([^}]+)\}", m => Checked(m.Groups[1].Value, m.Groups[2].Value));
