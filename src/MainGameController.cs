@@ -351,6 +351,9 @@ public class MainGameController {
         GetUserEventShopData();
         CarnivalManager.instance.GetPurchaseRecord();
         GetUserSubscriptionRecord();
+        GetUserTopupEventRecord();
+        GetUserSpendingEventRecord();
+        GetUserSingleConsumerEventRecord();
 
         //生成main scene
         _changeSceneAfterAPI = changeSceneAfterApi;

@@ -108,7 +108,7 @@ public class Welfare_SingleConsumer : WelfareSub {
         bool wait = true; JSONNode node = null; WelfareEventData eventData = MainGameController.RunningGame.currentSingleConsumerEvent;
         // A cached record skips the request; with no cache, wait stays true until the success or
         // failure callback clears it.
-        if (recoredNode != null) { node = recoredNode; }
+        if (recoredNode != null) { node = recoredNode; wait = false; }
         else {
             Hashtable postData = new Hashtable();
             postData["event_id"] = EventId;

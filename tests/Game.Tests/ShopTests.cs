@@ -159,7 +159,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void Welfare_level_rewards_listed_by_state_and_one_claimed()
+	public void Welfare_level_rewards_first_week_exchange_and_the_purchase_events_list_and_claim()
 	{
 		host.MainPage();
 		int mark = Mark();
@@ -201,6 +201,30 @@ public class ShopTests
 		Assert.Equal(new[] { "1/3", "0/1" }, Progress(exchanged));
 		Assert.Equal("71", Sent(mark, "/api/exchange/exchangeItem").Single().Parameters["setting_id"]);
 		Host.Run("call GachaBoxPopup OnClose");
+
+		// The events of the sign-in's settings, each its tiers against the player's record, those to
+		// claim first, the claimed last: the pay rush (25 paid, tier 1 claimed, tier 2 to claim)...
+		Host.Run("click EBtn");
+		string rush = HostFixture.WaitFor("label title: welfare_payrush", 10f);
+		Assert.Equal(new[] { "25/20", "25/50", "25/5" }, Progress(rush));
+		Assert.Single(rush.Split('\n').Where(line => line == "button m_Button"));
+		Host.Run("call 2 OnClick_Claim");
+		Assert.Contains("popup_collect_success", HostFixture.WaitFor("popup_collect_success", 5f));
+		Assert.Equal(new[] { "61", "2" }, Values(Sent(mark, "/api/event/claim_topup_event_reward").Single(), "event_id", "reward_id"));
+		// ...the spending (320 gems spent: two tiers to claim)...
+		Host.Run("click FBtn");
+		string spending = HostFixture.WaitFor("label title: welfare_spending", 10f);
+		Assert.Equal(new[] { "320/100", "320/300", "320/1000" }, Progress(spending));
+		Host.Run("call 1 OnClick_Claim");
+		HostFixture.WaitFor("popup_collect_success", 5f);
+		Assert.Equal(new[] { "62", "1" }, Values(Sent(mark, "/api/event/claim_spending_event_reward").Single(), "event_id", "reward_id"));
+		// ...the single consumer (each pack bought at a tier's price: one to claim, one not bought, one at its limit).
+		Host.Run("click GBtn");
+		string single = HostFixture.WaitFor("label title: welfare_singleconsumer", 10f);
+		Assert.Equal(new[] { "1/3", "0/2", "1/1" }, single.Split('\n').Where(line => line.StartsWith("label m_claimCountLabel: numberOfTries: ")).Select(line => line.Substring(line.LastIndexOf(' ') + 1)).ToArray());
+		Host.Run("call 1 OnClick_Claim");
+		HostFixture.WaitFor("popup_collect_success", 5f);
+		Assert.Equal(new[] { "63", "1" }, Values(Sent(mark, "/api/event/claim_single_consumer_event_reward").Single(), "event_id", "reward_id"));
 	}
 
 	[Fact]
