@@ -96,6 +96,17 @@ public static partial class Scenes
 		// The scene leaves empty the pages it makes and keeps (SetPetList reads the pet detail's).
 		main.summonedList = main.nonSummonList = main.godList = main.godDetail = main.petDetail = null;
 		PetList(Page<CharacterBackpackPage>(main.prefabPetBackPack));
+		// The backpack the god list (and the unsummoned pets) comes from: the gods' banners.
+		GodsPackPage gods = Page<GodsPackPage>(main.prefabBackPack);
+		PetList(gods);
+		Renew<UI2DSprite>(Cell<GodBannerController>(gods, "_godScrollModule", "GodBanner"), "godBanner");
+		ScrollList(gods._godScrollModule);
+		// A god's detail: its parts link back to it; it makes the god's body when it shows it.
+		GodDetailPage_v2 god = Page<GodDetailPage_v2>(main.prefabGodDetail);
+		Link(god.bottomUI, "detail", god);
+		Link(god.middleUI, "detail", god);
+		Clear(god, "godShowing", "godSpine");
+		Component<GodIcon>(god, "prefabIcon").gameObject.AddComponent<UI2DSprite>();
 		// A pet's detail page and the pet icon it repeats.
 		PetDetailPage_v2 detail = Page<PetDetailPage_v2>(main.prefabPetDetail);
 		Link(detail.info, "detail", detail);

@@ -324,4 +324,21 @@ public class PetsTests
 		Host.Run("call GlyphMainPagePopup OpenSellPage");
 		Assert.Contains("label pointLabel1: 315\n", HostFixture.WaitFor("label pointLabel1: 315", 3f));
 	}
+
+	[Fact]
+	public void The_god_list_opens_a_gods_detail_with_its_level_and_stats()
+	{
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_God");
+		// The player's god (init_game's pet_god_list): level 5 of its star's 20, 10 star soul to the next.
+		string list = HostFixture.WaitFor("label lb_name: Sun goddess", 5f);
+		Assert.Contains("label lb_name: Sun goddess\nlabel lb_starSoul: 0/10\nlabel lb_level: 5\nlabel lb_levelMax: 20\n", list);
+		Host.Run("call GodBanner(Clone)#1 onClicked");
+		string detail = HostFixture.WaitFor("label lvCur: 5", 5f);
+		// Its stats from the settings' level areas, and the star soul its rarity needs for star 2.
+		Assert.Contains("label lvCur: 5\nlabel lvMax: 20\nlabel fragment: 0 / 20\nlabel atk: 400\nlabel hp: 2000\nlabel rhp: 200\n", detail);
+	}
 }
