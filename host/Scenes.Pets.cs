@@ -107,6 +107,9 @@ public static partial class Scenes
 		Link(god.middleUI, "detail", god);
 		Clear(god, "godShowing", "godSpine");
 		Component<GodIcon>(god, "prefabIcon").gameObject.AddComponent<UI2DSprite>();
+		// A god banner draws its god's banner sprite, the team editor's too (the player's god joins a team).
+		foreach (GodBannerController banner in main.prefabTeamEditor.GetComponentsInChildren<GodBannerController>(true))
+			if (!(Field(banner, "godBanner") is UI2DSprite)) Renew<UI2DSprite>(banner, "godBanner");
 		// A pet's detail page and the pet icon it repeats.
 		PetDetailPage_v2 detail = Page<PetDetailPage_v2>(main.prefabPetDetail);
 		Link(detail.info, "detail", detail);
