@@ -114,6 +114,7 @@ public static partial class Scenes
 				TeamPetIconController icon = StoryChild<TeamPetIconController>(info.iconGrid.transform, "TeamPet" + (i + 1));
 				icon.gameObject.AddComponent<UISprite>();
 				icon.gameObject.AddComponent<BoxCollider>();
+				StoryDrop(icon, "prefabAddByGod");  // loaded by path when a god joins
 				TeamDragDropItem drag = icon.gameObject.AddComponent<TeamDragDropItem>();
 				StoryDrop(drag, "clone", "originItem");
 				icons.Add(icon);

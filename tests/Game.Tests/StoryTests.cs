@@ -121,19 +121,25 @@ namespace Game.Tests
 			Assert.Equal(new[] { 176, 264, 18 }, icons[3]);  // Ren's leader
 			Assert.Contains("label lb_property1: " + icons[0][0] + "\nlabel lb_property2: " + icons[1][0] + "\nlabel lb_property3: " + icons[2][0]
 				+ "\nlabel lb_property4: 176\nlabel lb_property5: 0\nlabel lb_hp: " + icons.Sum(i => i[1]) + "\nlabel lb_rhp: " + icons.Sum(i => i[2]) + "\n", team);
-			string power = team.Substring(team.IndexOf("label lb_property1:"));
 
-			// Team 2 is empty: the helper alone; the auto button fills it with the strongest pets and saves it.
+			// Team 2 is empty: the helper alone; the auto button fills it with the strongest pets and the
+			// player's god and saves it. The god (level 5: attack 400, hp 2000, rhp 200) gives each icon
+			// its share at that level (5%).
 			Host.Run("call teamController changeTeamBtnClicked btn_nextTeam");
 			string empty = HostFixture.WaitFor("label lb_hp: 264", 5f);
 			Assert.Contains("label lb_property1: 0\nlabel lb_property2: 0\nlabel lb_property3: 0\nlabel lb_property4: 176\nlabel lb_property5: 0\nlabel lb_hp: 264\nlabel lb_rhp: 18\n", empty);
 			Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
 			HostFixture.WaitFor("label lb_battle: team_battle", 5f);
 			Host.Run("wait 1");
-			Assert.EndsWith(power, Host.Show());
+			Assert.Contains("label lb_property1: " + (icons[0][0] + 20) + "\nlabel lb_property2: " + (icons[1][0] + 20) + "\nlabel lb_property3: " + (icons[2][0] + 20)
+				+ "\nlabel lb_property4: 196\nlabel lb_property5: 0\nlabel lb_hp: " + (icons.Sum(i => i[1]) + 4 * 100) + "\nlabel lb_rhp: " + (icons.Sum(i => i[2]) + 4 * 10) + "\n", Host.Show());
 			lock (GameServerStandIn.Requests)
+			{
 				Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/user/update_team" && r.Parameters["team_id"] == "2"
 					&& r.Parameters["pet_team[0]"] == "1" && r.Parameters["pet_team[1]"] == "2" && r.Parameters["pet_team[2]"] == "3");
+				Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/user/update_god_team" && r.Parameters["team_id"] == "2"
+					&& r.Parameters["pet_god_team[0]"] == "2001");
+			}
 		}
 	}
 }
