@@ -20,6 +20,8 @@ public static partial class Scenes
 		Cell<GlyphIcon>(bag, "_glyphScrollModule", "GlyphIcon");
 		GachaBoxPopup box = Component<GachaBoxPopup>(bag, "GachaBoxPopup");
 		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon").gameObject.AddComponent<UI2DSprite>();
+		// A god's icon (a PvP battle's guardian, a limit break's god before and after).
+		PrefabOf<GodIcon>("Prefabs/Common/GodIconPrefab");
 		SpiritRecyclePrefabs();
 		GlyphPrefabs();
 		// The guide dialog (the guide of a pet's first quality up) fades in and out with its tweener.

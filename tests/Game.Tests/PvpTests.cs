@@ -116,24 +116,25 @@ public class PvpTests
 		int before = RequestCount();
 		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
 		// No defence team yet: the dialog's confirm opens the defence team's editor, whose auto set
-		// takes the strongest pets and saves them as team 7 (the defence slot, 6, counted from 1).
+		// takes the strongest pets and the player's god and saves them as team 7 (the defence slot, 6,
+		// counted from 1); the god (level 5) adds its share to each pet: attack 20, HP 100, recovery 10.
 		Host.Run("call Opponent0 OnChallengeClick");
 		Host.Run("click UIAlert-Button-Confirm");
 		Assert.Contains("label title: editDefTeam", HostFixture.WaitFor("label title: editDefTeam", 5f));
 		Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
-		HostFixture.WaitFor("label lb_property1: 640", 5f);
+		HostFixture.WaitFor("label lb_property1: 660", 5f);
 		Host.Run("call PagesManager OnBackButtonTapped");
 		Host.Run("wait 2");
 
 		// Now the challenge opens the attack team (team 6), set the same way, and its battle button
-		// sends the start: the attack team's pets and the picked opponent (Blaze, 20001).
+		// sends the start: the attack team's pets, its god and the picked opponent (Blaze, 20001).
 		Host.Run("call Opponent0 OnChallengeClick");
 		string attack = HostFixture.WaitFor("label title: editAttackTeam", 5f);
 		Assert.Contains("label title: editAttackTeam", attack);
 		Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
 		// The strongest first (a pet another job summoned may follow them).
-		string team = HostFixture.WaitFor("label lb_property1: 640", 5f);
-		Assert.Contains("label lb_level: Lv.12\nlabel lb_ATK: 640\nlabel lb_HP: 3013\nlabel lb_RHP: 342\nlabel lb_level: Lv.5\nlabel lb_ATK: 300\n", team);
+		string team = HostFixture.WaitFor("label lb_property1: 660", 5f);
+		Assert.Contains("label lb_level: Lv.12\nlabel lb_ATK: 660\nlabel lb_HP: 3113\nlabel lb_RHP: 352\nlabel lb_level: Lv.5\nlabel lb_ATK: 320\n", team);
 		int events = SocketEventCount();
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		Host.Run("wait 3");
@@ -151,7 +152,7 @@ public class PvpTests
 		Assert.Equal(36, start["battleSeed"].Value.Length);
 		string payload = ThreadSave.GetValue(start["e"].Value);
 		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\",\"3\"", payload);
-		Assert.Contains("],\"opponent_user_id\":\"20001\"", payload);
+		Assert.Contains("],\"pet_god_id\":\"2001\",\"opponent_user_id\":\"20001\"", payload);
 		Assert.Contains("\"round_limit\":\"20\"", payload);
 
 		// Its answer (socket/pvp_battle_start.e.json): the PvP scene with both names, the team's pool
@@ -200,7 +201,7 @@ public class PvpTests
 			Host.Run("click UIAlert-Button-Confirm");
 			HostFixture.WaitFor("label title: editDefTeam", 5f);
 			Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
-			HostFixture.WaitFor("label lb_property1: 640", 5f);
+			HostFixture.WaitFor("label lb_property1: 660", 5f);
 			Host.Run("call PagesManager OnBackButtonTapped");
 			Host.Run("wait 2");
 			Host.Run("call Opponent0 OnChallengeClick");
