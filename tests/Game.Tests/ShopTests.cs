@@ -389,6 +389,7 @@ public class ShopTests
 		Assert.Contains("label ticketQtyLabel: x3", page);
 		Assert.DoesNotContain("label ticketQtyLabel: x1", page);
 		Host.Run("call SubspaceGuidePopup OnClose");  // the guide of a first visit
+		Host.Run("wait 1");  // its close plays out before the next popup
 
 		// The hard boss waits for the normal one: the game's own toast.
 		Host.Run("call hardBossCell OnClickLockBtn");
