@@ -339,6 +339,46 @@ public class SocialTests
 		Assert.DoesNotContain(calls, c => c.Contains("message_id=3"));
 	}
 
+	[Fact]
+	public void The_profile_picks_a_new_leader_pet_and_the_pet_list_goes_back_to_the_main_page()
+	{
+		MainPage();
+		int from = CallCount();
+		Host.Run("call MainSceneController ShowProfile");
+		HostFixture.WaitFor("label playerUID: 10001", 3f);
+		PlayerProfile profile = UnityEngine.Object.FindObjectOfType<PlayerProfile>();
+		Assert.Equal("1", profile.info.leaderIcon.SerializedPetData.SerialId);  // init_game's leader pet
+		// The leader button opens the player's pets; the back button goes back to the main page.
+		Host.Run("call PlayerProfile(Clone)/info OnClick_Leader");
+		HostFixture.WaitFor("label title: selectPet", 3f);
+		Host.Run("call PagesManager OnBackButtonTapped");
+		Host.Run("wait 1");
+		string main = Host.Show();
+		Assert.DoesNotContain("selectPet", main);
+		Assert.DoesNotContain("lb_level", main);
+		Assert.Contains("button _questBtn", main);
+
+		// Again: the pet already leading sends nothing; the second pet (the tide turtle) is sent, and
+		// the list goes back by itself.
+		Host.Run("call MainSceneController ShowProfile");
+		Host.Run("wait 1");
+		Host.Run("call PlayerProfile(Clone)/info OnClick_Leader");
+		Assert.Contains("label lb_level: 5", HostFixture.WaitFor("label title: selectPet", 3f));
+		Host.Run("call PetIcon(Clone)#1 iconClicked");
+		Host.Run("wait 1");
+		Assert.DoesNotContain(Calls(from), c => c.Contains("set_leader"));
+		Host.Run("call PetIcon(Clone)#2 iconClicked");
+		Host.Run("wait 2");
+		Assert.DoesNotContain("lb_level", Host.Show());
+		Assert.Contains("POST /api/user/set_leader pet_serial_id=2", Calls(from));
+		Host.Run("call MainSceneController ShowProfile");
+		Assert.Contains("label playerUID: 10001", HostFixture.WaitFor("label playerUID: 10001", 3f));
+		Assert.Equal("2", profile.info.leaderIcon.SerializedPetData.SerialId);
+		Assert.Equal("2", profile.info.leaderLast);
+		Host.Run("call PlayerProfile(Clone)/info OnClick_Close");
+		Host.Run("wait 1");
+	}
+
 	static UnityEngine.GameObject GameObjectNamed(string name)
 	{
 		return UnityEngine.GameObject.Find(name);
