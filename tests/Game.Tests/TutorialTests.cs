@@ -112,7 +112,16 @@ public class TutorialTests
 	{
 		JObject kept, known = MainGameController.RunningGame.playerInfo.MetaNode;
 		int from;
-		Host.Run("wait 2");  // the steps the main page stores (UnlockKizuna) go to the jobs' player
+		// The steps the main page stores (UnlockKizuna) go to the jobs' player: the test waits until no
+		// request has come for a while (a late one would give the new player the jobs' player's steps).
+		for (int seen = -1, tries = 0; tries < 10; tries++)
+		{
+			int count;
+			lock (GameServerStandIn.Requests) count = GameServerStandIn.Requests.Count;
+			if (count == seen) break;
+			seen = count;
+			Host.Run("wait 2");
+		}
 		lock (GameServerStandIn.Meta)
 		{
 			kept = (JObject)GameServerStandIn.Meta.DeepClone();
