@@ -25,6 +25,8 @@ public class TutorialTests
 			// intro, which goes on to the guide's scene: the prologue map, whose Start picks its first battle.
 			string screen = HostFixture.WaitFor("label _battleNameLabel: map_prologue_1", 30f);
 			Assert.Contains("scene MainGame_UserGuideScene\nlabel _battleNameLabel: map_prologue_1\nbutton 990\nbutton 991", screen);
+			// The step waits its turn behind the sign-in's calls in the game's request list.
+			for (int tries = 0; tries < 20 && Steps(from).Count == 0; tries++) Host.Run("wait 0.5");
 			Assert.Equal("{\"Stage1Battle1\":\"True\"}", Assert.Single(Steps(from)).Parameters["value"]);
 			// The map goes on to the guide's battle: its team (the HP that pet_test gives) against the first
 			// of its waves, and the guide's first step.
@@ -112,16 +114,7 @@ public class TutorialTests
 	{
 		JObject kept, known = MainGameController.RunningGame.playerInfo.MetaNode;
 		int from;
-		// The steps the main page stores (UnlockKizuna) go to the jobs' player: the test waits until no
-		// request has come for a while (a late one would give the new player the jobs' player's steps).
-		for (int seen = -1, tries = 0; tries < 10; tries++)
-		{
-			int count;
-			lock (GameServerStandIn.Requests) count = GameServerStandIn.Requests.Count;
-			if (count == seen) break;
-			seen = count;
-			Host.Run("wait 2");
-		}
+		Host.Run("wait 2");  // the steps the main page stores (UnlockKizuna) go to the jobs' player
 		lock (GameServerStandIn.Meta)
 		{
 			kept = (JObject)GameServerStandIn.Meta.DeepClone();
