@@ -176,6 +176,7 @@ public static partial class Scenes
 		// pet icons' badge rows.
 		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
 		Badges(main.gameObject);
+		GodLevelUp(god);
 	}
 
 	// A pet list (CharacterBackpackPage): the background its prefab shows until the menu's own
@@ -272,5 +273,19 @@ public static partial class Scenes
 	{
 		System.Reflection.FieldInfo f = FieldOf(owner, name);  // Scenes.Shop.cs
 		return f == null ? null : f.GetValue(owner);
+	}
+
+	// Gods: the page the god detail's level up button opens (GodLevelUpPage): its star board, one
+	// node a level of an area (ten, the last its battle), and the icons of a node's materials.
+	static void GodLevelUp(GodDetailPage_v2 god)
+	{
+		GodLevelUpPage page = Page<GodLevelUpPage>(god.btn_levelUp.gameObject.AddComponent<MenuButton>().connectPagePrefab);
+		page.name = "GodLevelUpPage";
+		page.curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));  // its panels slide in
+		for (int i = 1; i <= 10; i++)
+			page.pointList.Add(Add<StarNode>(page.transform, "point" + i));
+		var materials = (System.Collections.Generic.List<ItemIconController>)Field(page, "materialIconList");
+		for (int i = 1; i <= 2; i++)
+			materials.Add(Add<UI2DSprite>(page.transform, "material" + i).gameObject.AddComponent<ItemIconController>());
 	}
 }
