@@ -54,6 +54,7 @@ public static partial class Scenes
 		foreach (GameObject special in new[] { core._ColorSwitcher_BlockPrefab, core._1LineDestroy_BlockPrefab, core._2LineDestroy_BlockPrefab, core._3LineDestroy_BlockPrefab, core._Heal1_BlockPrefab, core._Bomb1_BlockPrefab, core._Thunder1_BlockPrefab })
 			BattleBlock(special);
 		BattleLoaded<ConnectLines>(core.prefabConnect);  // the line between two linked blocks
+		BattleLoaded<UISprite>(core.prefabWin); BattleLoaded<UISprite>(core.prefabLose);  // the win and lose banners, each a sprite
 		// The team's icons under the board: each a sprite that takes touches, with its controller.
 		BattleLoaded<UISprite>(core._petIconPrefab);
 		BattleLoaded<BoxCollider>(core._petIconPrefab);

@@ -544,7 +544,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     IEnumerator showResultPageAfterDelay(SimpleJSON.JSONNode responseObject, GameObject obj, bool isWin = false) {
         yield return new WaitForSeconds(1.5f); // Delay for the dust effect
 
-        showResultPage(responseObject, obj, isWin);
+        yield return StartCoroutine(showResult(responseObject, obj, isWin));
     }
 
     /// <summary>

@@ -305,7 +305,7 @@ public class PvpTests
 	}
 
 	[Fact]
-	public void A_records_replay_plays_the_stored_team_from_the_stored_seed()
+	public void A_records_replay_plays_the_stored_team_from_the_stored_seed_then_goes_back_to_the_records()
 	{
 		host.MainPage();
 		NormalSpeed();
@@ -327,6 +327,14 @@ public class PvpTests
 		Host.Run("call GameSystem ToggleSpeedup");
 		string end = HostFixture.WaitFor("label label: 0/5413\n", 120f);
 		Assert.Contains("label label: 0/5413\nlabel label: 452/2859\n", end);
+		// A replay's end has no answer to show: the game goes back to the main scene and its arena,
+		// which opens the records again (the restore the end set: "isReplay").
+		string back = HostFixture.WaitFor("label m_ResultLabel: [4DBF31]WIN[-]", 30f);
+		Assert.StartsWith("scene MainGameScene", back);
+		Assert.Contains("label m_LabelChallengeRemain: 4/5", back);
+		Assert.Contains("label TitleLabel: pvpRecord", back);
+		Assert.Equal(2, RequestsSince(before).Count(r => r.Path == "/api/pvp/pvp_battle_record"));
+		Host.Run("call PvPRecordPopup OnClose");
 		NormalSpeed();
 	}
 }
