@@ -57,11 +57,13 @@ public class PVP_LinkMatch : GameSystem_LinkMatch
 
         if (!IsPVPReplay && !m_IsQuickPVPMode)
         {
-            // A live battle draws its seed once: the action sheet that its end sends as pvp_data.
+            // A live battle draws its seed once and plays from it, as a replay of its record does:
+            // the action sheet that its end sends as pvp_data.
             if (!_didSimulatBattle)
             {
                 _didSimulatBattle = true;
                 simulateBattle();
+                _arcR.RenewTable(_actionSheet[SeedKey].Value, 0);
             }
             _playerName.text = me.PlayerName;
             _opponentName.text = battle.Meta.OpponentData.PlayerName;

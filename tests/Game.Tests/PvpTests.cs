@@ -161,6 +161,8 @@ public class PvpTests
 		Assert.StartsWith("scene Game_PVP", battle);
 		Assert.Contains("label _playerName: Tester\nlabel _opponentName: Blaze\n", battle);
 		Assert.Contains("label label: 6678/6678\n", battle);
+		// The random table it plays from: the seed it drew (read before the end reloads the scene).
+		string played = UnityEngine.Object.FindObjectOfType<PVP_LinkMatch>()._arcR.source;
 		Assert.Contains("/5530\n", HostFixture.WaitFor("/5530\n", 10f));
 
 		// At double speed the battle runs to its end, whose record goes to pvp_battle_end; the result
@@ -175,7 +177,8 @@ public class PvpTests
 		string end = StartPayload(before, "/api/pvp/pvp_battle_end");
 		Assert.Matches("^\\{\"battle_log_id\":\"601\",\"win\":(true|false),", end);
 		var record = SimpleJSON.JSON.Parse(end);
-		Assert.Contains(PVP_LinkMatch.SeedKey, record["pvp_data"].Value);  // the seed a replay of it plays from
+		// The seed a replay of it plays from is the one the battle played from.
+		Assert.Equal(played, SimpleJSON.JSON.Parse(record["pvp_data"].Value)[PVP_LinkMatch.SeedKey].Value);
 
 		// The result's confirm goes back to the main scene and its arena.
 		Host.Run("wait 3");
