@@ -247,7 +247,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void A_guild_member_opens_the_guild_raid_and_its_battle_sends_the_boss_damage_to_the_raid_end()
+		public void A_guild_member_opens_the_guild_raid_and_its_battle_sends_the_boss_damage_to_the_raid_end_and_result()
 		{
 			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
 			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
@@ -298,6 +298,16 @@ namespace Game.Tests
 					Assert.Equal("8801", record["battle_coop_id"].Value);
 					Assert.Equal("1", record["is_guild_battle"].Value);
 				}
+				// The result page shows the answer's rewards; its confirm goes back to the raid's tower.
+				string result = HostFixture.WaitFor("label CommonAmountLabel: 50", 20f);  // the gems
+				Assert.Contains("label addExpLabel: + 80", result);
+				Assert.Contains("label addCoinsLabel: + 1200", result);
+				Assert.Contains("label StageNameLabel: Abyss titan", result);
+				Host.Run("wait 3");
+				Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+				string back = HostFixture.WaitFor("label floorNameLabel: Abyss titan", 30f);
+				Assert.StartsWith("scene MainGameScene", back);
+				Assert.Contains("label _lb_title: guildRaidName", back);
 			}
 			finally
 			{
