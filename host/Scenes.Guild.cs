@@ -45,6 +45,12 @@ public static partial class Scenes
 		stage.hpBarPrefab = Loaded("Prefabs/Pages UI/Guild/PetHpBar");
 		foreach (Component panel in new Component[] { stage.hpBarPrefab.transform, stage, stage.rewardScrollView, stage.skillIconScrollView })
 			NGUITools.AddMissingComponent<UIPanel>(panel.gameObject);
+		// Its tabs (the tower, the members' damage ranking, the last raid's) and the ranking's rows, whose floor sits in its group.
+		GuildBossNavPage_V2 bossPage = boss.GetComponent<GuildBossNavPage_V2>();
+		Tabs(bossPage.TabBar, 3);
+		GuildRaidRankingCell row = Loaded("Prefabs/Pages UI/Guild/GuildRaidRankingCell").GetComponent<GuildRaidRankingCell>();
+		row.floorLabel.transform.SetParent(Add<UIWidget>(row.transform, "floorGroup").transform, false);
+		bossPage.rankingPanel.rankingCellPrefab = row.gameObject;
 		// Its altar: the donation tiers' cells and the progress bar's reward boxes.
 		GameObject altar = Page("Prefabs/Pages UI/Guild/GuildAltar");
 		SetField(guild, "_guildAltarPrefab", altar);

@@ -298,16 +298,53 @@ namespace Game.Tests
 					Assert.Equal("8801", record["battle_coop_id"].Value);
 					Assert.Equal("1", record["is_guild_battle"].Value);
 				}
-				// The result page shows the answer's rewards; its confirm goes back to the raid's tower.
+				// The result page shows the answer's rewards; its confirm opens the main scene again on the raid's tower.
 				string result = HostFixture.WaitFor("label CommonAmountLabel: 50", 20f);  // the gems
 				Assert.Contains("label addExpLabel: + 80", result);
 				Assert.Contains("label addCoinsLabel: + 1200", result);
 				Assert.Contains("label StageNameLabel: Abyss titan", result);
 				Host.Run("wait 3");
 				Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
-				string back = HostFixture.WaitFor("label floorNameLabel: Abyss titan", 30f);
+				string back = HostFixture.WaitFor("label btnLabel: ruleDescription", 30f);  // the tower has come in
 				Assert.StartsWith("scene MainGameScene", back);
 				Assert.Contains("label _lb_title: guildRaidName", back);
+				Assert.Contains("label floorNameLabel: Abyss titan", back);
+				// Back to the main page as a user goes: the guild page under the raid, then the bottom bar's main page.
+				Host.Run("call PagesManager OnBackButtonTapped");
+				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				Host.Run("call MainSceneController OnClick_PageMain");
+				Assert.Contains("button _mapBtn", HostFixture.WaitFor("button _mapBtn", 5f));
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+			}
+		}
+
+		[Fact]
+		public void The_guild_raids_ranking_lists_the_members_by_damage_with_the_players_own()
+		{
+			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+			try
+			{
+				host.MainPage();
+				Host.Run("wait 4");
+				Host.Run("call MainSceneController OnClick_PageGuild");
+				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				Host.Run("call prefabGuild(Clone) OnGuildBossClicked");
+				HostFixture.WaitFor("label btnLabel: ruleDescription", 10f);
+				// The ranking tab: the members of the answer by damage, the most first, and the player's rank and damage.
+				Host.Run("call Tab1 ButtonDiClick");
+				string ranks = HostFixture.WaitFor("label myRankingLabel:", 5f);
+				Assert.Contains("label guildLevelLabel: 20\nlabel guildNameLabel: Mira\nlabel joinCountLabel: 3\nlabel scoreLabel: 12,480\n"
+					+ "label guildLevelLabel: 12\nlabel guildNameLabel: Tester\nlabel joinCountLabel: 1\nlabel scoreLabel: 6,491\n", ranks);
+				Assert.Contains("label myDamageLabel: 6,491\nlabel myRankingLabel: 2", ranks);
+				Assert.DoesNotContain("floorNameLabel", ranks);
+				lock (GameServerStandIn.Requests)
+					Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/guild_boss/get_guild_member_boss_damage_ranking");
+				Host.Run("call PagesManager OnBackButtonTapped");
+				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
 			}
 			finally
 			{
