@@ -225,6 +225,30 @@ public class ShopTests
 		Host.Run("call 1 OnClick_Claim");
 		HostFixture.WaitFor("popup_collect_success", 5f);
 		Assert.Equal(new[] { "63", "1" }, Values(Sent(mark, "/api/event/claim_single_consumer_event_reward").Single(), "event_id", "reward_id"));
+
+		// The growth pack (pack 35, not bought): its milestones against level 12, the reached one with
+		// its button, which asks the player to buy first; buying it goes to billing and stays unpaid.
+		Host.Run("click HBtn");
+		string growth = HostFixture.WaitFor("label packPrice: currency9.99", 10f);
+		Assert.Equal(new[] { "12/10", "12/20", "12/30" }, Progress(growth));
+		Host.Run("click m_Button");
+		Assert.Contains("label messageLabel: packageGrowBuy", HostFixture.WaitFor("packageGrowBuy", 5f));
+		Host.Run("click UIAlert-Button-Confirm");
+		Host.Run("call Welfare_GrowingPack OnClick_BuyPack");
+		HostFixture.WaitFor("label messageLabel: purchaseSuccess", 10f);
+		Assert.Equal(new[] { "35", "1" }, Values(Sent(mark, "/api/store/purchase_package").Single(), "id", "amount"));
+		Host.Run("click UIAlert-Button-Confirm");
+		// The period packs: today's free gift and the paid gem pack; the gift taken shows its rewards.
+		Host.Run("click IBtn");
+		string packs = HostFixture.WaitFor("label priceLabel: 2.99", 10f);
+		Assert.Equal(new[] { "label priceLabel: 0", "button freeButton", "label priceLabel: 2.99", "button purchaseButton" }, packs.Split('\n').Where(line => line.StartsWith("label priceLabel") || line == "button freeButton" || line == "button purchaseButton").ToArray());
+		Host.Run("call EventPackageBar(Clone)#1 onPurchaseButtonClick");
+		HostFixture.WaitFor("label messageLabel: purchaseSuccess", 10f);
+		Assert.Equal("41", Sent(mark, "/api/store/purchase_period_package").Single().Parameters["id"]);
+		Host.Run("click UIAlert-Button-Confirm");
+		Assert.Contains("label CommonAmountLabel: 1000\nlabel m_LabClose", HostFixture.WaitFor("claimAllPopupTitle", 10f));
+		Host.Run("call MailClaimAllPopup OnClose");
+		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
 	}
 
 	[Fact]
