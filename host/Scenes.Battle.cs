@@ -46,7 +46,7 @@ public static partial class Scenes
 		new GameObject("drawAfter").transform.SetParent(UIRoot(), false);  // damage labels go under it
 		var system = new GameObject("GameSystem");
 		system.SetActive(false);  // wired before any part wakes, as a scene load does
-		GameSystem_LinkMatch core = (GameSystem_LinkMatch)system.AddComponent(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game_PVP" ? typeof(PVP_LinkMatch) : UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game_GuildRaid" ? typeof(GuildRaidGameCore) : typeof(GameSystem_LinkMatch));  // the PvP and raid scenes hold their own
+		GameSystem_LinkMatch core = (GameSystem_LinkMatch)system.AddComponent(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game_PVP" ? typeof(PVP_LinkMatch) : UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game_GuildRaid" ? typeof(GuildRaidGameCore) : GameEngine_Battle.BattleManager.GetCurrentBattle().IsCoopBattle ? typeof(Coop_LinkMatch) : typeof(GameSystem_LinkMatch));  // the PvP and raid scenes hold their own, a co-op battle its co-op system
 		BattleScene(core);
 		// The board's blocks: a prefab for each of the four colours and for each special block,
 		// a sprite with its Block.
@@ -104,6 +104,8 @@ public static partial class Scenes
 		BattleLoaded<Field>(core._top_field.gameObject);
 		new GameObject("BattleBackground").transform.SetParent(core._top_field.transform, false);
 		BattleLoaded<Animator>(core._stageLabel.gameObject);  // the wave label plays its entry
+		BattleLoaded<UISprite>(core.ui.btnChat);  // the co-op chat button, greyed and shut while a skill plays
+		BattleLoaded<BoxCollider>(core.ui.btnChat);
 		core.ui.cutScene.curve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);  // a skill's cut-in slides the pet across
 		// The modes wait inactive until the battle picks its own.
 		foreach (BattleMode mode in core.GetComponentsInChildren<BattleMode>(true))
