@@ -198,7 +198,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void A_player_creates_a_coop_room_sees_its_member_get_ready_and_starts_the_battle()
+		public void A_player_creates_a_coop_room_sees_its_member_get_ready_and_starts_the_battle_which_plays_alone_to_its_result()
 		{
 			host.MainPage();
 			Host.Run("wait 4");
@@ -237,6 +237,35 @@ namespace Game.Tests
 						"\"user_id\":\"10001\".*\"pet_serial_id\":\"1\".*\"user_id\":\"20003\".*\"pet_serial_id\":\"81\".*\"user_id\":\"10001\".*\"pet_serial_id\":\"2\".*\"user_id\":\"20003\".*\"pet_serial_id\":\"82\""));
 				lock (GameServerStandIn.Requests)
 					Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/coop_battle/coop_battle_join");
+
+				// The battle's co-op link (CoreGameSystem._socket) is null: after its wait the code
+				// plays on alone, the player taking every seat (Noa's too).
+				string alone = HostFixture.WaitFor("messageLabel: coop_tosingle", 20f);
+				Assert.Contains("label coopName: Tester\nlabel coopName: Tester\nlabel coopName: Tester\nlabel coopName: Tester", alone);
+				Host.Run("click UIAlert-Button-Confirm");
+				HostFixture.WaitFor("label turnLabel:", 20f);
+				for (int i = 0; i < 20 && !UnityEngine.Object.FindObjectOfType<Coop_LinkMatch>().isAutoBattleMode; i++)
+				{
+					Host.Run("call GameSystem OnClick_AutoBattle");  // taken once the board is in play
+					Host.Run("wait 1");
+				}
+				// The boss's fall ends the battle: its end goes to the game server, the result shows its answer.
+				string result = HostFixture.WaitFor("label CommonAmountLabel: 50", 120f);  // the gems
+				Assert.Contains("label addExpLabel: + 80\nlabel addCoinsLabel: + 1200", result);
+				Assert.Contains("label StageNameLabel: Coral golem", result);
+				lock (GameServerStandIn.Requests)
+				{
+					var record = SimpleJSON.JSON.Parse(ThreadSave.GetValue(GameServerStandIn.Requests.Last(r => r.Path == "/api/coop_battle/coop_battle_end").Parameters["e"]));
+					Assert.Equal("9101", record["battle_log_id"].Value);
+					Assert.Equal("7701", record["battle_coop_id"].Value);
+					Assert.True(record["win"].AsBool);
+					Assert.Equal("True", record["single_play"].Value);
+					Assert.Equal("1", record["player_count"].Value);
+					Assert.Equal("0", record["is_guild_battle"].Value);
+				}
+				Host.Run("wait 3");
+				Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+				Assert.StartsWith("scene MainGameScene", HostFixture.WaitFor("label playerName:", 30f));
 			}
 			finally
 			{
@@ -266,6 +295,9 @@ namespace Game.Tests
 				Assert.True(Sent("guild_boss/get_guild_boss_wave_detail", "difficulty", "0"));
 				Assert.True(GuildBossStagePage.instance.batlleBtn.isEnabled);
 
+				// A co-op battle's end may already stand in the log: the raid's is the next one.
+				int Ends() { lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.Count(r => r.Path == "/api/coop_battle/coop_battle_end"); }
+				int before = Ends();
 				// The battle: the team, the raid's battle made on the game server, joined on the co-op server.
 				Host.Run("call stagePanel OnBattleBtnCleck");
 				HostFixture.WaitFor("label title: selectTeam", 5f);
@@ -285,7 +317,7 @@ namespace Game.Tests
 					Host.Run("call GameSystem OnClick_AutoBattle");  // taken once the board is in play
 					Host.Run("wait 1");
 				}
-				for (int i = 0; i < 120 && !Sent("coop_battle/coop_battle_end", "e", null); i++) Host.Run("wait 1");
+				for (int i = 0; i < 120 && Ends() == before; i++) Host.Run("wait 1");
 				Assert.Contains("label memberCount: 3", Host.Show());
 				lock (SocketServerStandIn.Events)
 					Assert.Contains(SocketServerStandIn.Events, e => e.Name == "boss_damage_detail"
