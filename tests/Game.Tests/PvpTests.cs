@@ -340,4 +340,88 @@ public class PvpTests
 		Host.Run("call PvPRecordPopup OnClose");
 		NormalSpeed();
 	}
+
+	[Fact]
+	public void The_shop_pages_pvp_shop_lists_its_goods_sells_one_for_honour_and_a_sold_out_one_says_so()
+	{
+		// The server keeps this player with story battle 1016 won and 120 honour (the state file of
+		// a player whose PvP shop is open).
+		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "pvp_shop.json")));
+		lock (GameServerStandIn.Meta)
+		{
+			GameServerStandIn.Meta.Merge(new JObject { ["completed_battle_id"] = state["completed_battle_id"] });
+			GameServerStandIn.Me.Merge(state["me"]);
+		}
+		try
+		{
+			host.MainPage();
+			int before = RequestCount();
+			Host.Run("wait 2");
+			Host.Run("call MainSceneController OnClick_PageShop");
+			Host.Run("wait 2");
+			Host.Run("call pageShop PvPShopOnClick");
+			// pvp_store_list's goods by their sort: the potion (30 honour, 4 of 5 left), the crystal
+			// (200: more than the player has, in red), the gold (bought out).
+			string shop = HostFixture.WaitFor("label itemNameLabel: Gold", 10f);
+			Assert.Contains("label _lb_title: exchangeReward", shop);
+			Assert.Contains("label m_LabHonorPoint: 120", shop);
+			Assert.Contains("label itemNameLabel: AP potion\nlabel CommonAmountLabel: 2\nlabel pointLabel: [FFFFFF]30[-]\nlabel amountLabel: 4/5\n", shop);
+			Assert.Contains("label itemNameLabel: Fire crystal\nlabel CommonAmountLabel: 3\nlabel pointLabel: [EB1310]200[-]\n", shop);
+			Assert.Contains("label amountLabel: [AF090F]0[-][4E3D33]/1[-]", shop);
+
+			// Two potions: 60 honour; the answer's honour left and amount bought.
+			Host.Run("call PvPShopCell(Clone) OnCellClick");
+			HostFixture.WaitFor("label TitleLabel: popup_purchase_confirm", 3f);
+			Host.Run("call MultiPurchasePopup OnBtnAddClicked");
+			Assert.Contains("label m_LabelPrice: [FFFFFF]60[-]", Host.Show());
+			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			string bought = HostFixture.WaitFor("label m_LabHonorPoint: 60", 10f);
+			Assert.Contains("label m_LabHonorPoint: 60", bought);
+			Assert.Contains("label amountLabel: 2/5\n", bought);
+			Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp/pvp_store_list");
+			Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp/pvp_purchase_gift" && r.Parameters["gift_id"] == "11" && r.Parameters["amount"] == "2");
+
+			// The bought-out gold: the code's own notice, nothing sent.
+			int sent = RequestCount();
+			Host.Run("wait 1");
+			Host.Run("call PvPShopCell(Clone)#3 OnCellClick");
+			Assert.Contains("label messageLabel: peeQuantity", HostFixture.WaitFor("peeQuantity", 3f));
+			Assert.DoesNotContain(RequestsSince(sent), r => r.Path == "/api/pvp/pvp_purchase_gift");
+			Host.Run("click UIAlert-Button-Confirm");
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta)
+			{
+				GameServerStandIn.Me.RemoveAll();
+				((JObject)GameServerStandIn.Meta["completed_battle_id"]).Remove("1016");
+			}
+			((JObject)MainGameController.RunningGame.playerInfo.MetaNode["completed_battle_id"]).Remove("1016");
+		}
+	}
+
+	[Fact]
+	public void The_shop_pages_guild_shop_opens_for_a_guild_member()
+	{
+		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		try
+		{
+			host.MainPage();
+			int before = RequestCount();
+			Host.Run("wait 2");
+			Host.Run("call MainSceneController OnClick_PageShop");
+			Host.Run("wait 2");
+			Host.Run("call pageShop GuildShopOnClick");
+			// guild_shop_data's goods, in red: the member has no guild points.
+			string shop = HostFixture.WaitFor("label itemNameLabel: AP potion", 10f);
+			Assert.Contains("label title: guild_shop", shop);
+			Assert.Contains("label pointLabel: [EB1310]30[-]\nlabel amountLabel: 1/5\n", shop);
+			Assert.Contains(RequestsSince(before), r => r.Path == "/api/guild/guild_shop_data");
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+		}
+	}
 }
