@@ -515,6 +515,7 @@ public class MainGameController {
 
             RunningGame.dict_blockSysGuide = GameSystemBlocker.checkSystemIsBlock(playerInfo);
             GetUserCompanionList();
+            GetUserEventData();
             if (_changeSceneAfterAPI)
             {
                 MainGameController.NextMenuScene();
