@@ -22,6 +22,17 @@ public static partial class Scenes
 		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon").gameObject.AddComponent<UI2DSprite>();
 		// A god's icon (a PvP battle's guardian, a limit break's god before and after).
 		PrefabOf<GodIcon>("Prefabs/Common/GodIconPrefab");
+		// A limit break's result: the pet's stats before and after, then its skills before and after.
+		PetQualityUpSuccessPage starUp = PrefabOf<PetQualityUpSuccessPage>("Prefabs/Pages UI/PetQuality/PopupPetQualityResultPanel");
+		starUp.beforePetIcon.gameObject.AddComponent<UIWidget>();
+		starUp.currentPetIcon.gameObject.AddComponent<UIWidget>();
+		PetLimitBreakResultPopup limitBreak = PrefabOf<PetLimitBreakResultPopup>("Prefabs/Pages UI/PetLimitBreak/PetLimitBreakResultPopup");
+		limitBreak.oldTargetPet.gameObject.AddComponent<UIWidget>();
+		limitBreak.targetPet.gameObject.AddComponent<UIWidget>();
+		// Where a pet's spirit is found (a star up short of spirit): the pet's icon and name.
+		RewardIconController spirit = PrefabOf<RedirectPopup>("Prefabs/Pages UI/RedirectSys/ItemRedirectPopup").rewardIcon;
+		spirit.gameObject.AddComponent<UI2DSprite>();
+		spirit.petIcon.gameObject.AddComponent<UISprite>();
 		SpiritRecyclePrefabs();
 		GlyphPrefabs();
 		// The guide dialog (the guide of a pet's first quality up) fades in and out with its tweener.

@@ -341,4 +341,46 @@ public class PetsTests
 		// Its stats from the settings' level areas, and the star soul its rarity needs for star 2.
 		Assert.Contains("label lvCur: 5\nlabel lvMax: 20\nlabel fragment: 0 / 20\nlabel atk: 400\nlabel hp: 2000\nlabel rhp: 200\n", detail);
 	}
+
+	[Fact]
+	public void Limit_break_spends_the_pets_spirit_shows_its_stats_and_skills_before_and_after()
+	{
+		// The pets init_game gives (a summoned pet would join the list).
+		ResetPets();
+		var pets = MainGameController.RunningGame.playerInfo.PetList;
+		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
+			pets.Remove(serial);
+		host.MainPage();
+		OpenPetList();
+		// The leaf sprite at star 1 holds 15 spirit; its rarity asks 10 and 1000 coins for star 2.
+		Host.Run("call PetIcon(Clone)#3 iconClicked");
+		Assert.Contains("label fragmentCount: 15/10", HostFixture.WaitFor("label title: Leaf sprite", 5f));
+		Host.Run("call prefabPetDetail(Clone) OnClick_StarUp");
+		Assert.Contains("label costLabel: [4E3D33]1000[-]", HostFixture.WaitFor("label titleLabel: star_up", 3f));
+		Host.Run("click UIAlert-Button-Confirm");
+		string stats = HostFixture.WaitFor("label beforeAttackLabel:", 5f);
+		var sent = Sent("/api/pet/pet_star_up");
+		Assert.Equal("3", sent.Parameters["pet_serial_id"]);
+		Assert.Equal("1", sent.Parameters["star"]);
+		// The answer's pet at star 2 (+10%) against its stats before.
+		Assert.Contains("label beforeAttackLabel: 190\nlabel beforeHpLabel: 1265\nlabel beforeRecoverLabel: 238\nlabel attackLabel: [F3D140]209[-][B0FF00](+19)[-]\nlabel hpLabel: [F3D140]1391[-][B0FF00](+126)[-]\n", stats);
+		// Then its battle and PvP skills before and after, the spirit left on the detail, the coins on the top bar.
+		Host.Run("call PopupPetQualityResultPanel OnClose");
+		string skills = HostFixture.WaitFor("label titleLabel: pvpSkill", 3f);
+		Assert.Contains("label titleLabel: normalActiveSkill\nlabel nameLabel: Leaf blade\nlabel beforeLevelLabel: 2\nlabel currentLevelLabel: 3\n", skills);
+		Assert.Contains("label titleLabel: pvpSkill\nlabel nameLabel: Leaf blade\n", skills);
+		Assert.Contains("label atk: 209\nlabel hp: 1391\nlabel rhp: 261\nlabel fragmentCount: 5/20\n", skills);
+		Assert.Contains("label coins: 11,500", skills);
+		Host.Run("call PetLimitBreakResultPopup OnClose");
+		Host.Run("wait 1");
+
+		// A mistake: star 3 asks 20 spirit, the pet holds 5: where its spirit is found, nothing sent.
+		int count = Count("/api/pet/pet_star_up");
+		Host.Run("call prefabPetDetail(Clone) OnClick_StarUp");
+		Assert.Contains("label rewardName: Leaf sprite\nlabel rewardQuantity: 5\n", HostFixture.WaitFor("label rewardName: Leaf sprite", 3f));
+		Assert.Equal(count, Count("/api/pet/pet_star_up"));
+		Host.Run("call ItemRedirectPopup OnClose");
+		Host.Run("wait 1");
+		ResetPets();
+	}
 }
