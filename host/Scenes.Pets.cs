@@ -187,10 +187,10 @@ public static partial class Scenes
 		// pet icons' badge rows.
 		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
 		Badges(main.gameObject);
-		// A player's cell badges its leader pet too (the leaf sprite can star up): the helpers',
-		// the friends' and the guild members' cells.
+		// A player's leader pet badges its icon too (the leaf sprite can star up): the helpers',
+		// the friends' and the guild members' cells and a friend's detail.
 		Badges(main.prefabFriends);
-		foreach (string cell in new[] { "Prefabs/PageControllers/FriendPage/FriendSelectionBase", "Prefabs/Pages UI/Friend/FriendSelection" })
+		foreach (string cell in new[] { "Prefabs/PageControllers/FriendPage/FriendSelectionBase", "Prefabs/Pages UI/Friend/FriendSelection", "Prefabs/PageControllers/FriendPage/FDDetailPanel" })
 			Badges((GameObject)Resources.Load(cell));
 		GodLevelUp(god);
 	}
