@@ -33,6 +33,13 @@ public static partial class Scenes
 		board.width = 597;
 		board.height = 483;
 		core._camera.orthographicSize = Screen.height / 2f;
+		// In the guide's battles the move count-down effect plays on its skeleton, and the guide's
+		// charged attack follows the effect's end; other battles keep the blank effect.
+		GameEngine_Battle.BattleObject battle = GameEngine_Battle.BattleManager.GetCurrentBattle();
+		bool guideBattle = battle != null && System.Array.IndexOf(new[] { "990", "991", "992", "993" }, battle.BattleId) >= 0;
+		SkeletonAnimation countDown = core.prefabTapEffect.GetComponent<SkeletonAnimation>();
+		if (guideBattle && countDown == null) core.prefabTapEffect.AddComponent<SkeletonAnimation>();
+		if (!guideBattle && countDown != null) Object.DestroyImmediate(countDown);
 		var modes = new GameObject("Mode");
 		modes.transform.SetParent(core.transform, false);
 		var tutorial = new GameObject("Mode - Tutorial");

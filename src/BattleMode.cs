@@ -158,17 +158,20 @@ public abstract class BattleMode : MonoBehaviour
 
 	/// <summary>
 	/// A round starts (the core's StepPlayRound): the battle's first round sets up the enemies'
-	/// targets and the passives (StepFirstRound), a later one, as a new wave's first, resets the
-	/// moves and counts the skills down (nextRound). The round is counted against the limit and shown.
+	/// targets and the passives (StepFirstRound) and is counted here, a later one, as a new wave's
+	/// first, resets the moves, counts the skills down and is counted (nextRound, NextRound). The
+	/// round is counted against the limit and shown.
 	/// </summary>
 	public virtual void StepRound()
 	{
 		if (justBattleIn)
+		{
 			core.StepFirstRound();
+			round++;
+			roundTotal++;
+		}
 		else
 			core.nextRound();
-		round++;
-		roundTotal++;
 		if (ui != null && ui.roundLimit != null)
 			ui.roundLimit.SetRound(roundTotal);
 	}
@@ -181,10 +184,12 @@ public abstract class BattleMode : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A new round starts its moves from 0 (justNext: the first round of a new wave).
+	/// A new round is counted and starts its moves from 0 (justNext: the first round of a new wave).
 	/// </summary>
 	public virtual void NextRound(bool justNext)
 	{
+		round++;
+		roundTotal++;
 		moveRound.Value = 0;
 	}
 

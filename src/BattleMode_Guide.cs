@@ -107,6 +107,9 @@ public abstract class BattleMode_Guide : BattleMode_LinkGame
         yield return StartCoroutine(APIBattle(this.battle.BattleId));
 
         yield return StartCoroutine(base.StartSystem());
+        // A guide round holds three moves: its steps are moves 0 to 2 of a round (991 attacks after the third).
+        core.MoveSetLimit(3);
+        core.MoveSetRemain(3);
         ui.btnPause.gameObject.SetActive(true);
         // The pause button opens the game explanation instead of pausing.
         EventDelegate.Set(ui.btnPause.onClick, ShowGameExplain);

@@ -985,7 +985,11 @@ public partial class CoreGameSystem : MonoBehaviour {
 			bool playerDead = CheckLose();
 
 			if(!allEnemyDead && !playerDead) {
-				if(_gameState != GameState.GAME_WORKING) {
+				// Each move ends in an attack (checkEnemyBlocks); with moves still left in the round
+				// the round goes on to its next move.
+				if(!IsCoopBattle && MoveGetRemain() > 0) {
+					StartCoroutine(DelayMoveEnd(0f));
+				} else if(_gameState != GameState.GAME_WORKING) {
 					StepPlayRound();
 				}
 			}

@@ -34,28 +34,38 @@ public class TutorialTests
 			Assert.Contains("scene Game_LinkMatch\nlabel textLabel: guide_msg_1.01.1", screen);
 			Assert.Contains("label label: 7400/7400\n", screen);
 			Assert.Contains("label _stageLabel: WAVE 1/2\n", screen);
-			// Its four dialogs tapped, the guide unlocks three blocks; a finger links them: the move is
-			// spent and the pet of their colour (attack 310) charges its attack; the guide explains it.
+			// Its four dialogs tapped, the guide unlocks three blocks of its round's three moves; a finger
+			// links them: a move is spent and the pet of their colour (attack 620) charges its attack.
 			foreach (string dialog in new[] { "guide_msg_1.01.1", "guide_msg_1.01.2", "guide_msg_1.02", "guide_msg_1.021" })
-			{
-				HostFixture.WaitFor("label textLabel: " + dialog + "\n", 3f);
-				Host.Run("wait 0.5");  // a dialog takes no tap in its first 0.2 s
-				Host.Run("call GuideDialog(Clone) OnTapped");
-			}
+				Tap(dialog);
 			Host.Run("wait 1");
-			Assert.Contains("label _moveCountLabel: 1\n", Host.Show());
+			Assert.Contains("label _moveCountLabel: 3\n", Host.Show());
 			Host.Run("drag 0,1 1,1 2,0");
 			HostFixture.WaitFor("label textLabel: guide_msg_1.03\n", 5f);
 			Host.Run("wait 1");  // the charge counts up to its value
 			screen = Host.Show();
-			Assert.Contains("label textLabel: guide_msg_1.03\n", screen);
-			Assert.Contains("label _moveCountLabel: 0\n", screen);
-			Assert.Contains("label _attackChargeLabel: 310\n", screen);
-			// Tapped, the team attacks: the enemies' turn counts down and the next round gives its move.
-			Host.Run("call GuideDialog(Clone) OnTapped");
-			screen = HostFixture.WaitFor("label _moveCountLabel: 1\n", 15f);
+			Assert.Contains("label _moveCountLabel: 2\n", screen);
+			Assert.Contains("label _attackChargeLabel: 620\n", screen);
+			// Tapped, the team attacks (the enemies' turn counts down) and the round goes on to its
+			// next move: the guide's next step, four blocks; then its third, three blocks.
+			Tap("guide_msg_1.03");
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.04\n", 10f);
 			Assert.Contains("label turnLabel: 2\n", screen);
+			Assert.Contains("label _moveCountLabel: 2\n", screen);
+			Tap("guide_msg_1.04");
+			Host.Run("wait 0.5");
+			Host.Run("drag 5,1 5,2 4,2 4,3");
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.06.0\n", 10f);
+			Assert.Contains("label turnLabel: 1\n", screen);
 			Assert.Contains("label _moveCountLabel: 1\n", screen);
+			Tap("guide_msg_1.06.0");
+			Tap("guide_msg_1.06.1");
+			Host.Run("wait 0.5");
+			// The round's last move: its attack clears the first wave, the boss wave begins its round.
+			Host.Run("drag 4,1 3,2 3,3");
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.07\n", 15f);
+			Assert.Contains("label _stageLabel: BOSS WAVE!!!\n", screen);
+			Assert.Contains("label _moveCountLabel: 3\n", screen);
 			// The guide's skip button asks, then the guide ends: the registration scene.
 			Host.Run("call GameSystem SkipTutorial");
 			Assert.Contains("label messageLabel: 你要跳过教学吗?\n", HostFixture.WaitFor("你要跳过教学吗?", 3f));
@@ -72,6 +82,14 @@ public class TutorialTests
 			Assert.Contains("scene MainGameScene\n", host.MainPage());
 			lock (GameServerStandIn.Requests) Assert.DoesNotContain(GameServerStandIn.Requests.Skip(from), r => r.Path == "/api/system/guide_log");
 		});
+	}
+
+	// A guide dialog taken (it takes no tap in its first 0.2 s) and tapped.
+	static void Tap(string dialog)
+	{
+		HostFixture.WaitFor("label textLabel: " + dialog + "\n", 5f);
+		Host.Run("wait 0.5");
+		Host.Run("call GuideDialog(Clone) OnTapped");
 	}
 
 	void Registration(int from)
