@@ -13,6 +13,20 @@ public static partial class Scenes
 	{
 		SceneManager.sceneLoaded -= GuideBattle;
 		SceneManager.sceneLoaded += GuideBattle;
+		// A pet's skill alert in battle: its pet is the one tapped, its launch and cancel buttons ("Fire
+		// Button", which the guide's finger finds, and "Cancel Button") take touches in the group a
+		// battle shows; the info-only group has its cancel button.
+		SkillAlert alert = ((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/SkillAlert")).GetComponent<SkillAlert>();
+		if (alert._pet != null)
+		{
+			BattleEmpty(alert, "_pet");
+			Object.DestroyImmediate(alert._launchBtn.gameObject);
+			Object.DestroyImmediate(alert._cancelBtn.gameObject);
+			alert._launchBtn = BattleChild<UIButton>(alert.group2Buttons.transform, "Fire Button");
+			alert._cancelBtn = BattleChild<UIButton>(alert.group2Buttons.transform, "Cancel Button");
+			BattleChild<UIButton>(alert.group1Button.transform, "Cancel Button");
+			foreach (UIButton button in alert.GetComponentsInChildren<UIButton>(true)) BattleLoaded<BoxCollider>(button.gameObject);
+		}
 		DifficultButtonBar bar = ((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/DifficultButtonBar")).GetComponent<DifficultButtonBar>();
 		if (bar.map == null) return;  // the prefabs stay loaded from an earlier start
 		Object.DestroyImmediate(bar.map.gameObject);
@@ -40,6 +54,11 @@ public static partial class Scenes
 		SkeletonAnimation countDown = core.prefabTapEffect.GetComponent<SkeletonAnimation>();
 		if (guideBattle && countDown == null) core.prefabTapEffect.AddComponent<SkeletonAnimation>();
 		if (!guideBattle && countDown != null) Object.DestroyImmediate(countDown);
+		// The thunder's bolt prefab draws through its middle point, a child of the bolt.
+		var bolt = ((GameSystem_LinkMatch)core).lightningBoltPrefab;
+		var middle = new GameObject("MiddlePoint");
+		middle.transform.SetParent(bolt.transform, false);
+		bolt.MiddlePointTransform = middle.transform;
 		var modes = new GameObject("Mode");
 		modes.transform.SetParent(core.transform, false);
 		var tutorial = new GameObject("Mode - Tutorial");
