@@ -23,6 +23,10 @@ public class TutorialTests
 			MainGameController.initMainGameScene(true);
 			// init_game without a finished guide stores the guide's first step and sends the player to the
 			// intro, which goes on to the guide's scene: the prologue map, whose Start picks its first battle.
+			// The guide's scenes and battle play without an exception.
+			var thrown = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback keep = (text, stack, type) => { if (type == UnityEngine.LogType.Exception) thrown.Add(text + "\n" + stack); };
+			UnityEngine.Application.logMessageReceived += keep;
 			string screen = HostFixture.WaitFor("label _battleNameLabel: map_prologue_1", 30f);
 			Assert.Contains("scene MainGame_UserGuideScene\nlabel _battleNameLabel: map_prologue_1\nbutton 990\nbutton 991", screen);
 			// The step waits its turn behind the sign-in's calls in the game's request list.
@@ -66,15 +70,51 @@ public class TutorialTests
 			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.07\n", 15f);
 			Assert.Contains("label _stageLabel: BOSS WAVE!!!\n", screen);
 			Assert.Contains("label _moveCountLabel: 3\n", screen);
-			// The guide's skip button asks, then the guide ends: the registration scene.
+			// The guide's skip button asks; cancelled, the guide goes on.
 			Host.Run("call GameSystem SkipTutorial");
 			Assert.Contains("label messageLabel: 你要跳过教学吗?\n", HostFixture.WaitFor("你要跳过教学吗?", 3f));
-			Host.Run("click UIAlert-Button-Confirm");
+			Host.Run("click UIAlert-Button-Cancel");
+			// The boss wave's three moves: a link, a link with a thunder block (its bolts hit the
+			// guide's four blocks), and a link that the boss, kept alive, outlives.
+			Tap("guide_msg_1.07");
+			Host.Run("wait 0.5");
+			Host.Run("drag 5,0 5,1 6,1");
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.09.1\n", 15f);
+			Assert.Contains("label turnLabel: 1\n", screen);
+			Assert.Contains("label _moveCountLabel: 2\n", screen);
+			Tap("guide_msg_1.09.1");
+			Tap("guide_msg_1.09.2");
+			Host.Run("wait 0.5");
+			Host.Run("drag 3,4 4,3 5,4 6,4");
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.11.1\n", 20f);
+			Assert.Contains("label wave: 2/2\n", screen);
+			Assert.Contains("label _moveCountLabel: 1\n", screen);
+			Tap("guide_msg_1.11.1");
+			Tap("guide_msg_1.11.2");
+			Host.Run("wait 0.5");
+			Host.Run("drag 4,0 5,1 6,1 5,2");
+			// The next round plays story 275 (its answer), then the guide readies the first pet's skill:
+			// tapped, its alert shows the skill from the settings; fired, it beats the boss.
+			foreach (string line in new[] { "The beast is too strong for blades alone.", "Then let my fire answer it!", "Call on its skill when its power is full." })
+				Next(line);
+			Tap("guide_msg_2.01.1");
+			Tap("guide_msg_2.01.2");
+			Host.Run("wait 0.5");
+			Host.Run("call 1 iconClicked");
+			screen = HostFixture.WaitFor("button Fire Button\n", 3f);
+			Assert.Contains("label _name: Flame burst\nlabel _description: Deals 300% of attack to one enemy.\n", screen);
+			Host.Run("call SkillAlert OnClick_Launch");
+			// The battle's closing story (pet_test's post_story), then the guide ends (GameClear):
+			// the registration scene.
+			Next("The beast is down. You fight well, ");
+			Next("Then tell us your name, traveller.");
+			UnityEngine.Application.logMessageReceived -= keep;
+			Assert.Empty(thrown);
 			Registration(from);
 			lock (GameServerStandIn.Requests)
 			{
 				var calls = GameServerStandIn.Requests.Skip(from).Select(r => r.Path + " " + string.Join(",", r.Parameters.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value)));
-				Assert.Equal(new[] { "/api/system/guide_log action=tutorial-step,data=990-start", "/api/system/pet_test battle_id=990", "/api/story/275 ", "/api/system/guide_log action=tutorial-step,data=993-end" },
+				Assert.Equal(new[] { "/api/system/guide_log action=tutorial-step,data=990-start", "/api/system/pet_test battle_id=990", "/api/story/275 ", "/api/system/guide_log action=tutorial-step,data=990-end", "/api/system/guide_log action=tutorial-step,data=993-end" },
 					calls.Where(c => c.StartsWith("/api/system/guide_log") || c.StartsWith("/api/system/pet_test") || c.StartsWith("/api/story/")));
 				from = GameServerStandIn.Requests.Count;
 			}
@@ -90,6 +130,14 @@ public class TutorialTests
 		HostFixture.WaitFor("label textLabel: " + dialog + "\n", 5f);
 		Host.Run("wait 0.5");
 		Host.Run("call GuideDialog(Clone) OnTapped");
+	}
+
+	// A story's line shown (a tap in its first half second is dropped) and tapped on.
+	static void Next(string line)
+	{
+		Assert.Contains("label messageLabel: " + line, HostFixture.WaitFor("label messageLabel: " + line, 20f));
+		Host.Run("wait 0.6");
+		Host.Run("call StoryPlayer StoryNext");
 	}
 
 	void Registration(int from)
