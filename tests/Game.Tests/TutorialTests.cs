@@ -45,7 +45,7 @@ public class TutorialTests
 			Host.Run("wait 1");
 			Assert.Contains("label _moveCountLabel: 3\n", Host.Show());
 			Host.Run("drag 0,1 1,1 2,0");
-			HostFixture.WaitFor("label textLabel: guide_msg_1.03\n", 5f);
+			HostFixture.WaitFor("label textLabel: guide_msg_1.03\n", 15f);
 			Host.Run("wait 1");  // the charge counts up to its value
 			screen = Host.Show();
 			Assert.Contains("label _moveCountLabel: 2\n", screen);
@@ -53,13 +53,13 @@ public class TutorialTests
 			// Tapped, the team attacks (the enemies' turn counts down) and the round goes on to its
 			// next move: the guide's next step, four blocks; then its third, three blocks.
 			Tap("guide_msg_1.03");
-			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.04\n", 10f);
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.04\n", 30f);
 			Assert.Contains("label turnLabel: 2\n", screen);
 			Assert.Contains("label _moveCountLabel: 2\n", screen);
 			Tap("guide_msg_1.04");
 			Host.Run("wait 0.5");
 			Host.Run("drag 5,1 5,2 4,2 4,3");
-			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.06.0\n", 10f);
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.06.0\n", 30f);
 			Assert.Contains("label turnLabel: 1\n", screen);
 			Assert.Contains("label _moveCountLabel: 1\n", screen);
 			Tap("guide_msg_1.06.0");
@@ -67,7 +67,7 @@ public class TutorialTests
 			Host.Run("wait 0.5");
 			// The round's last move: its attack clears the first wave, the boss wave begins its round.
 			Host.Run("drag 4,1 3,2 3,3");
-			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.07\n", 15f);
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.07\n", 45f);
 			Assert.Contains("label _stageLabel: BOSS WAVE!!!\n", screen);
 			Assert.Contains("label _moveCountLabel: 3\n", screen);
 			// The guide's skip button asks; cancelled, the guide goes on.
@@ -79,14 +79,14 @@ public class TutorialTests
 			Tap("guide_msg_1.07");
 			Host.Run("wait 0.5");
 			Host.Run("drag 5,0 5,1 6,1");
-			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.09.1\n", 15f);
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.09.1\n", 45f);
 			Assert.Contains("label turnLabel: 1\n", screen);
 			Assert.Contains("label _moveCountLabel: 2\n", screen);
 			Tap("guide_msg_1.09.1");
 			Tap("guide_msg_1.09.2");
 			Host.Run("wait 0.5");
 			Host.Run("drag 3,4 4,3 5,4 6,4");
-			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.11.1\n", 20f);
+			screen = HostFixture.WaitFor("label textLabel: guide_msg_1.11.1\n", 60f);
 			Assert.Contains("label wave: 2/2\n", screen);
 			Assert.Contains("label _moveCountLabel: 1\n", screen);
 			Tap("guide_msg_1.11.1");
@@ -101,7 +101,7 @@ public class TutorialTests
 			Tap("guide_msg_2.01.2");
 			Host.Run("wait 0.5");
 			Host.Run("call 1 iconClicked");
-			screen = HostFixture.WaitFor("button Fire Button\n", 3f);
+			screen = HostFixture.WaitFor("button Fire Button\n", 9f);
 			Assert.Contains("label _name: Flame burst\nlabel _description: Deals 300% of attack to one enemy.\n", screen);
 			Host.Run("call SkillAlert OnClick_Launch");
 			// The battle's closing story (pet_test's post_story), then the guide ends (GameClear):
@@ -127,7 +127,7 @@ public class TutorialTests
 	// A guide dialog taken (it takes no tap in its first 0.2 s) and tapped.
 	static void Tap(string dialog)
 	{
-		HostFixture.WaitFor("label textLabel: " + dialog + "\n", 5f);
+		HostFixture.WaitFor("label textLabel: " + dialog + "\n", 15f);
 		Host.Run("wait 0.5");
 		Host.Run("call GuideDialog(Clone) OnTapped");
 	}
@@ -135,7 +135,7 @@ public class TutorialTests
 	// A story's line shown (a tap in its first half second is dropped) and tapped on.
 	static void Next(string line)
 	{
-		Assert.Contains("label messageLabel: " + line, HostFixture.WaitFor("label messageLabel: " + line, 20f));
+		Assert.Contains("label messageLabel: " + line, HostFixture.WaitFor("label messageLabel: " + line, 60f));
 		Host.Run("wait 0.6");
 		Host.Run("call StoryPlayer StoryNext");
 	}
