@@ -39,8 +39,8 @@ public static class GameServerStandIn
 	public static readonly JObject Me = new JObject();
 	// What a change's answer keeps for a read (its "kept": {read path: fields}), given over that
 	// read's answer from then on, arrays item by item (a won tower floor: the tower's detail); kept in
-	// the state file under "kept". Lock Meta while using it.
-	static readonly JObject Kept = new JObject();
+	// the state file under "kept" (where "{DAY...}" and "{UNIX...}" strings are dated as a file's). Lock Meta while using it.
+	public static readonly JObject Kept = new JObject();
 	static readonly JsonMergeSettings ByItem = new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Merge };
 	static string statePath;
 
@@ -191,8 +191,9 @@ public static class GameServerStandIn
 			string now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			long today = unix - unix % 86400;  // {DAY}: this UTC day's midnight, for dates counted in whole days
-			string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), @"\{(UNIX|DAY)([+-]\d+)?\}", m => ((m.Groups[1].Value == "DAY" ? today : unix) + (m.Groups[2].Success ? long.Parse(m.Groups[2].Value) : 0)).ToString());
-			if (file.EndsWith(".json")) text = KeptFor(name, StoredMeta(request, name, text));
+			string Dated(string s) => System.Text.RegularExpressions.Regex.Replace(s, @"\{(UNIX|DAY)([+-]\d+)?\}", m => ((m.Groups[1].Value == "DAY" ? today : unix) + (m.Groups[2].Success ? long.Parse(m.Groups[2].Value) : 0)).ToString());
+			string text = Dated(File.ReadAllText(file));
+			if (file.EndsWith(".json")) text = Dated(KeptFor(name, StoredMeta(request, name, text)));
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
 			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{(MD5|SIZE):([^}]+)\}", m => Checked(m.Groups[1].Value, m.Groups[2].Value));
 			if (name.EndsWith(".puzzlerpg")) text = Encrypt(text);
