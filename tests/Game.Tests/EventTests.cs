@@ -104,8 +104,10 @@ public class EventTests
 			Assert.Contains("label wineCountLabel: EventMora_Wine_Infinity\nlabel winePowerValueLabel: +15", page);
 			// A first entry plays the event's story, then its guide.
 			Assert.Contains("label messageLabel: A stranger at my table? Then we play for the wine.", page);
+			Host.Run("wait 1");  // a tap in a line's first half second is dropped
 			Host.Run("call StoryPlayer StoryNext");
 			Assert.Contains("label messageLabel: Rock, paper or scissors. Lose and you drink.", HostFixture.WaitFor("Lose and you drink", 3f));
+			Host.Run("wait 1");
 			Host.Run("call StoryPlayer StoryNext");
 			HostFixture.WaitFor("label TitleLabel: EventDescriptionTitle", 3f);
 			Host.Run("call EventGuidePopup OnClose");
