@@ -7,13 +7,18 @@ namespace Game.Tests
 	// scene plays the stage's two waves on auto to the win, sends battle_end, shows the result
 	// page's rewards from the answer and goes back to the main scene.
 	[Collection("Host")]
-	public class BattleTests
+	public class BattleTests : System.IDisposable
 	{
 		readonly HostFixture host;
 
 		public BattleTests(HostFixture host)
 		{
 			this.host = host;
+		}
+
+		public void Dispose()
+		{
+			host.CheckNoExceptions();
 		}
 
 		[Fact]

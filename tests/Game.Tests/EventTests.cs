@@ -5,13 +5,18 @@ using Xunit;
 
 // The pet events, from the main page's event button as a player reaches it.
 [Collection("Host")]
-public class EventTests
+public class EventTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public EventTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	static GameServerStandIn.Request[] Sent(int mark, string path)

@@ -6,13 +6,18 @@ namespace Game.Tests
 	// Expedition and explore quests, companion training, the album and stories, through the host
 	// from the main page.
 	[Collection("Host")]
-	public class ExploreTests
+	public class ExploreTests : System.IDisposable
 	{
 		readonly HostFixture host;
 
 		public ExploreTests(HostFixture host)
 		{
 			this.host = host;
+		}
+
+		public void Dispose()
+		{
+			host.CheckNoExceptions();
 		}
 
 		// The main page anew (its scene loads after the game's init call answers).

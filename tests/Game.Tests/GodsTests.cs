@@ -3,13 +3,18 @@ using Xunit;
 
 // Gods, from the main page as the player reaches them: a god's level up.
 [Collection("Host")]
-public class GodsTests
+public class GodsTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public GodsTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	static GameServerStandIn.Request[] Sent(string path)

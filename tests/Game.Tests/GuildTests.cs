@@ -7,13 +7,18 @@ namespace Game.Tests
 {
 	// Chat, guild, guild raid and co-op, each from the main page through the host.
 	[Collection("Host")]
-	public class GuildTests
+	public class GuildTests : System.IDisposable
 	{
 		readonly HostFixture host;
 
 		public GuildTests(HostFixture host)
 		{
 			this.host = host;
+		}
+
+		public void Dispose()
+		{
+			host.CheckNoExceptions();
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 // The one start of the game that every test making server calls shares (APIPath reads the server's
@@ -10,6 +11,8 @@ public class HostFixture : IDisposable
 	public readonly string Splash, Login, LoginButtons, Click, Main;
 	// The exceptions logged on the way from the splash to the main page.
 	public readonly List<string> StartExceptions = new List<string>();
+	// The exceptions logged since the last test's check.
+	readonly List<string> thrown = new List<string>();
 
 	public HostFixture()
 	{
@@ -36,6 +39,20 @@ public class HostFixture : IDisposable
 		// The day's sign-in popup opens on the day's first main page: this player has seen it today.
 		MainGameController.RunningGame.playerInfo.lastSignIn = GameTime.Instance.ServerTime.Date;
 		UnityEngine.Application.logMessageReceived -= keep;
+		UnityEngine.Application.logMessageReceived += (text, stack, type) => { if (type == UnityEngine.LogType.Exception) lock (thrown) thrown.Add(text + "\n" + stack); };
+	}
+
+	// After each test (its class's Dispose): a job's run logs no exception but the device id's read
+	// of /sys/class/net/wlan0/address, which Config catches.
+	public void CheckNoExceptions()
+	{
+		string[] logged;
+		lock (thrown)
+		{
+			logged = thrown.Where(e => !e.Contains("/sys/class/net/wlan0/address")).ToArray();
+			thrown.Clear();
+		}
+		Assert.Empty(logged);
 	}
 
 	// Each job's test starts from the main page: the game's own way back to it (init_game, then the

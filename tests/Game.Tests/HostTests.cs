@@ -2,13 +2,18 @@ using System.Linq;
 using Xunit;
 
 [Collection("Host")]
-public class HostTests
+public class HostTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public HostTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	[Fact]

@@ -3,13 +3,18 @@ using Xunit;
 
 // Pets, gods, glyphs, items and spirit recycle, each from the main page as the player reaches it.
 [Collection("Host")]
-public class PetsTests
+public class PetsTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public PetsTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	static GameServerStandIn.Request Sent(string path)

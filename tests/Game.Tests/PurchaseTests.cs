@@ -8,7 +8,7 @@ namespace Game.Tests
 	// A gem purchase from the gem shop on the main page (GemShopPage through NutakuPayKit) while the
 	// Nutaku payment view answers unpaid: nothing is granted or collected.
 	[Collection("Host")]
-	public class PurchaseTests
+	public class PurchaseTests : System.IDisposable
 	{
 		public PurchaseTests(HostFixture host)
 		{
@@ -56,6 +56,11 @@ namespace Game.Tests
 			}
 			Assert.Contains("/api/store/purchase_gem", paths);
 			Assert.DoesNotContain("/api/iap/collect_transaction", paths);
+		}
+
+		public void Dispose()
+		{
+			host.CheckNoExceptions();
 		}
 	}
 }

@@ -5,13 +5,18 @@ using Xunit;
 
 // PvP, the PvP tower and the death match, each from the main page as the player opens them.
 [Collection("Host")]
-public class PvpTests
+public class PvpTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public PvpTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	static GameServerStandIn.Request[] RequestsSince(int before)

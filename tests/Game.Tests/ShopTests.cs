@@ -5,13 +5,18 @@ using Xunit;
 
 // Summon, shops, events and welfare, each from the main page as a player reaches it.
 [Collection("Host")]
-public class ShopTests
+public class ShopTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public ShopTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	static int Mark()

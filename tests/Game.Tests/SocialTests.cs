@@ -4,13 +4,18 @@ using Xunit;
 // Mail, missions, friends, messages, leaderboard, settings and profile, each run from the main page
 // as a player runs it, on the server stand-in's data (stubs/GameServer/data/api/...).
 [Collection("Host")]
-public class SocialTests
+public class SocialTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public SocialTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	static string[] Calls(int from)

@@ -6,13 +6,18 @@ namespace Game.Tests
 	// Story chapters: the map of chapter 1 from the main page, its crown rewards, a stage's popup, a
 	// stage dearer than the player's AP and the clock tower; the team editor with a helper.
 	[Collection("Host")]
-	public class StoryTests
+	public class StoryTests : System.IDisposable
 	{
 		readonly HostFixture host;
 
 		public StoryTests(HostFixture host)
 		{
 			this.host = host;
+		}
+
+		public void Dispose()
+		{
+			host.CheckNoExceptions();
 		}
 
 		static bool Requested(string path)

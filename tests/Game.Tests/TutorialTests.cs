@@ -5,13 +5,18 @@ using Xunit;
 // The tutorial of a new player: the player's tutorial state is what the server kept of the game's
 // update_user_meta calls.
 [Collection("Host")]
-public class TutorialTests
+public class TutorialTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public TutorialTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	[Fact]

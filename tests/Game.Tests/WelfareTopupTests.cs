@@ -3,13 +3,18 @@ using Xunit;
 
 // The welfare centre's daily top-up tab (a consecutive event), from the main page as the player opens it.
 [Collection("Host")]
-public class WelfareTopupTests
+public class WelfareTopupTests : System.IDisposable
 {
 	readonly HostFixture host;
 
 	public WelfareTopupTests(HostFixture host)
 	{
 		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
 	}
 
 	[Fact]
