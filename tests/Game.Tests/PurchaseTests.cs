@@ -10,8 +10,11 @@ namespace Game.Tests
 	[Collection("Host")]
 	public class PurchaseTests : System.IDisposable
 	{
+		readonly HostFixture host;
+
 		public PurchaseTests(HostFixture host)
 		{
+			this.host = host;
 		}
 
 		[Fact]
