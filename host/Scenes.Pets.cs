@@ -15,11 +15,15 @@ public static partial class Scenes
 		bag.buttonList = new[] { Tab(tabs, "tabItems"), Tab(tabs, "tabMaterials"), Tab(tabs, "tabGlyphs") };
 		foreach (UIScrollView view in new[] { bag.accItemScrollView, bag.materialItemScrollView, bag.glyphScrollView })
 			view.gameObject.AddComponent<UIPanel>();
+		// Each list scrolls in its view (a use that changes the number of kinds moves it).
+		((UIScrollModule)Field(bag, "_accItemScrollModule"))._scrollView = bag.accItemScrollView;
+		((UIScrollModule)Field(bag, "_materialItemScrollModule"))._scrollView = bag.materialItemScrollView;
+		((UIScrollModule)Field(bag, "_glyphScrollModule"))._scrollView = bag.glyphScrollView;
 		Cell<ItemIconController>(bag, "_accItemScrollModule", "ItemIcon").gameObject.AddComponent<UI2DSprite>();
 		Cell<ItemIconController>(bag, "_materialItemScrollModule", "MaterialIcon").gameObject.AddComponent<UI2DSprite>();
 		Cell<GlyphIcon>(bag, "_glyphScrollModule", "GlyphIcon");
 		GachaBoxPopup box = Component<GachaBoxPopup>(bag, "GachaBoxPopup");
-		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon").gameObject.AddComponent<UI2DSprite>();
+		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon");
 		// A god's icon (a PvP battle's guardian, a limit break's god before and after).
 		PrefabOf<GodIcon>("Prefabs/Common/GodIconPrefab");
 		// A limit break's result: the pet's stats before and after, then its skills before and after.
@@ -30,9 +34,7 @@ public static partial class Scenes
 		limitBreak.oldTargetPet.gameObject.AddComponent<UIWidget>();
 		limitBreak.targetPet.gameObject.AddComponent<UIWidget>();
 		// Where a pet's spirit is found (a star up short of spirit): the pet's icon and name.
-		RewardIconController spirit = PrefabOf<RedirectPopup>("Prefabs/Pages UI/RedirectSys/ItemRedirectPopup").rewardIcon;
-		spirit.gameObject.AddComponent<UI2DSprite>();
-		spirit.petIcon.gameObject.AddComponent<UISprite>();
+		PrefabOf<RedirectPopup>("Prefabs/Pages UI/RedirectSys/ItemRedirectPopup");
 		SpiritRecyclePrefabs();
 		GlyphPrefabs();
 		// The guide dialog (the guide of a pet's first quality up) fades in and out with its tweener.
@@ -174,7 +176,7 @@ public static partial class Scenes
 			views.lockSprite[i] = Add<UISprite>(views.button[i].transform, "lock");
 		}
 		GameObject icon = detail.prefabIcon;
-		Badges(icon.GetComponent<PetIcon2>() != null ? icon : icon.AddComponent<PetIcon2>().gameObject);
+		if (icon.GetComponent<PetIcon2>() == null) icon.AddComponent<PetIcon2>();
 		icon.AddComponent<UI2DSprite>();
 		// The title bar's sort and filter button is the one pages hand their popup's callback to.
 		NavBar nav = NavBar.Instance;
@@ -183,15 +185,8 @@ public static partial class Scenes
 			Object.DestroyImmediate(nav.sortFilterButton.gameObject);
 			nav.sortFilterButton = nav.navTitleBar.sortFilter;
 		}
-		// The team page's badge on its spirit shop button, and the badges of the scene's and the
-		// pet icons' badge rows.
+		// The team page's badge on its spirit shop button (the badge rows' badges: Icons).
 		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
-		Badges(main.gameObject);
-		// A player's leader pet badges its icon too (the leaf sprite can star up): the helpers',
-		// the friends' and the guild members' cells and a friend's detail.
-		Badges(main.prefabFriends);
-		foreach (string cell in new[] { "Prefabs/PageControllers/FriendPage/FriendSelectionBase", "Prefabs/Pages UI/Friend/FriendSelection", "Prefabs/PageControllers/FriendPage/FDDetailPanel" })
-			Badges((GameObject)Resources.Load(cell));
 		GodLevelUp(god);
 	}
 
@@ -201,7 +196,7 @@ public static partial class Scenes
 	{
 		page.bgLoader.tex = new Texture2D(2, 2);
 		UIScrollModule list = (UIScrollModule)Field(page, "_petScrollModule");
-		Badges(Cell<PetIcon2>(page, "_petScrollModule", "PetIcon").gameObject);
+		Cell<PetIcon2>(page, "_petScrollModule", "PetIcon");
 		list._elePrefab.AddComponent<UI2DSprite>();
 		Object.DestroyImmediate(list._listGrid.gameObject, true);
 		list._listGrid = page.petTable.gameObject.AddComponent<UIBetterGrid>();
@@ -219,13 +214,21 @@ public static partial class Scenes
 			choices.filterButtonList.Add(Choice(choices, "filter_" + filter, (int)filter));
 	}
 
-	// A badge row's badge prefab draws a sprite.
-	static void Badges(GameObject root)
+	// What every badge row and reward icon of the prefabs and the scene draws, as their prefabs
+	// hold it: a badge row's badge prefab (a pet icon's: a pet that can star up or be summoned) a
+	// sprite; a reward icon an item's sprite on its root and a pet's on its pet icon. Each scene
+	// load (the first after all prefabs are registered) gives it to those that lack it.
+	static void Icons(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
 	{
-		foreach (PromptRoot badges in root.GetComponentsInChildren<PromptRoot>(true))
+		foreach (PromptRoot badges in Resources.FindObjectsOfTypeAll<PromptRoot>())
 		{
 			Prompt badge = (Prompt)Field(badges, "promptPrefab");
 			if (badge != null && badge.GetComponent<UISprite>() == null) badge.gameObject.AddComponent<UISprite>();
+		}
+		foreach (RewardIconController icon in Resources.FindObjectsOfTypeAll<RewardIconController>())
+		{
+			if (icon.GetComponent<UIWidget>() == null) icon.gameObject.AddComponent<UI2DSprite>();
+			if (icon.petIcon != null && icon.petIcon.GetComponent<UIWidget>() == null) icon.petIcon.gameObject.AddComponent<UISprite>();
 		}
 	}
 

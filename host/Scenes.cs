@@ -47,6 +47,8 @@ public static partial class Scenes
 		PvpPrefabs();
 		ExplorePrefabs();
 		BattlePrefabs();
+		SceneManager.sceneLoaded -= Icons;
+		SceneManager.sceneLoaded += Icons;  // last: after the areas' own scene load handlers
 
 		SceneTable.Clear();
 		SceneTable.Add("Splash", Splash);                   // 0: SplashScreenHelper loads build index 1

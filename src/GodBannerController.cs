@@ -66,19 +66,22 @@ public class GodBannerController : BossBannerController {
 	}
 
 	/// <summary>
-	/// Shows the god's star soul against what the next star (or, for a god not owned, the summon)
-	/// needs.
+	/// Shows the god's star soul against what its rarity asks at its star for the next star (star
+	/// -1, a god not owned: the summon), as the god's detail and its star up read it.
 	/// </summary>
 	public void SetFragmentData()
 	{
 		if (godData == null)
 			return;
 		GameEngine_Pet.GodSerializedData serialGod = godData.SerialGodData;
-		int need;
-		if (serialGod != null && serialGod.starData != null && serialGod.starData.Id >= 0)
-			need = serialGod.starData.StarSoul_needed;
-		else
-			need = ServerSettingManager.Instance.dict_AllPetRaritySettings[godData.rarity][-1].PetGodSpiritNeeded;
+		int star = serialGod != null && serialGod.starData != null ? serialGod.starData.Id : -1;
+		if (star >= ServerSettingManager.Instance.god_star_limit)
+		{
+			lb_starSoul.text = Localization.Get("pet_starmax_tips");
+			starSoulProgressBar.value = 1f;
+			return;
+		}
+		int need = ServerSettingManager.Instance.dict_AllPetRaritySettings[godData.rarity][star].PetGodSpiritNeeded;
 		lb_starSoul.text = godData.starSoul + "/" + need;
 		starSoulProgressBar.value = need > 0 ? Mathf.Clamp01((float)godData.starSoul / need) : 1f;
 	}

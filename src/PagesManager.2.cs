@@ -379,7 +379,11 @@ public class PagesManager : MonoBehaviour
                 needClearAsset = true;
             }
 
-            StoreOrDestroy(c);
+            // The root put back over its own stack (the main page from the bag pushed on it) stays out.
+            if (c != newRootContentLayer)
+            {
+                StoreOrDestroy(c);
+            }
         }
         _navPagesList.Clear();
         if (rootContentUIPanel != null)

@@ -125,15 +125,13 @@ public class UIAlert : EpisodeAlert
 		UIAlert alert = create(title, message, Layout.HORIZONTAL, 550, 338, "UIAlert-Confirm-Template", chances);
 		if (alert != null)
 		{
-			// Exactly one of the two icons is shown: the item picture when there is one.
+			// Exactly one of the two icons is shown: the item picture when there is one. The asset
+			// icon names the asset either way: Start's cost check reads it.
 			bool showAssetIcon = string.IsNullOrEmpty(iconPath);
 			if (alert.m_AssetIcon != null)
 			{
 				alert.m_AssetIcon.gameObject.SetActive(showAssetIcon);
-				if (showAssetIcon)
-				{
-					alert.m_AssetIcon.SetAsset(assetType, assetID);
-				}
+				alert.m_AssetIcon.SetAsset(assetType, assetID);
 			}
 			if (!showAssetIcon && alert.itemIcon != null)
 			{

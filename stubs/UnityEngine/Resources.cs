@@ -33,6 +33,20 @@ namespace UnityEngine
 			return asset;
 		}
 
+		// Every live object of that type, prefabs and inactive objects included.
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object
+		{
+			var found = new List<T>();
+			foreach (GameObject go in GameObject.all.ToArray())
+			{
+				if (go.destroyed) continue;
+				if (go is T self) found.Add(self);
+				foreach (Component c in go.components)
+					if (!c.destroyed && c is T component) found.Add(component);
+			}
+			return found.ToArray();
+		}
+
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object
 		{
 			var request = new ResourceRequest { asset = Load<T>(path) };

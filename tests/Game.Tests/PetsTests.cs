@@ -31,14 +31,20 @@ public class PetsTests : System.IDisposable
 		host.MainPage();
 		Host.Run("wait 3");
 		Host.Run("call MainSceneController OnClick_PageBag");
+		HostFixture.WaitFor("label lb_QTY: 7", 5f);
+		// Back on the main page and in the bag again: items (AP potions 3, chests 7, rune dust 300,
+		// rune shards 4) and materials (crystals 12, god essence 5), from init_game.
+		Host.Run("call MainSceneController OnClick_PageMain");
+		Host.Run("wait 2");
+		Host.Run("call MainSceneController OnClick_PageBag");
 		string bag = HostFixture.WaitFor("label lb_QTY: 7", 5f);
-		// Items (AP potions 3, chests 7, rune dust 300, rune shards 4) and materials (crystals 12, god
-		// essence 5), from init_game.
 		Assert.Contains("label lb_QTY: 3\nlabel lb_QTY: 7\nlabel lb_QTY: 300\nlabel lb_QTY: 4\nlabel lb_QTY: 12\nlabel lb_QTY: 5\n", bag);
 
-		// A potion is used one at a time, after the game's confirm dialog.
+		// A potion is used one at a time, after the game's confirm dialog (its cost held: not red).
 		Host.Run("call ItemIcon(Clone)#1 iconClicked");
-		Assert.Contains("label titleLabel: itemUse", HostFixture.WaitFor("UIAlert-Button-Confirm", 3f));
+		string confirm = HostFixture.WaitFor("UIAlert-Button-Confirm", 3f);
+		Assert.Contains("label titleLabel: itemUse", confirm);
+		Assert.Contains("label costLabel: [4E3D33]1[-]", confirm);
 		Host.Run("click UIAlert-Button-Confirm");
 		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 7\n", HostFixture.WaitFor("label lb_QTY: 2", 5f));
 		var potion = Sent("/api/user/use_item");
@@ -55,10 +61,10 @@ public class PetsTests : System.IDisposable
 		Assert.NotNull(use);
 		Assert.Equal("7001001", use.Parameters["itemID"]);
 		Assert.Equal("5", use.Parameters["amount"]);
-		// The answer's rewards (20 gems, 2 crystals) and the counts it leaves (2 chests, 14 crystals).
-		Assert.Contains("label CommonAmountLabel: 20", opened);
-		Assert.Contains("label CommonAmountLabel: 2\n", opened);
-		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 2\nlabel lb_QTY: 300\nlabel lb_QTY: 4\nlabel lb_QTY: 14\n", opened);
+		// The answer's rewards (20 gems, 2 crystals, a raid ticket: a new kind) and the counts it
+		// leaves (2 chests, 1 ticket, 14 crystals).
+		Assert.Contains("label CommonAmountLabel: 20\nlabel CommonAmountLabel: 2\nlabel CommonAmountLabel: 1\n", opened);
+		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 2\nlabel lb_QTY: 300\nlabel lb_QTY: 4\nlabel lb_QTY: 1\nlabel lb_QTY: 14\n", opened);
 	}
 
 	[Fact]
@@ -338,9 +344,10 @@ public class PetsTests : System.IDisposable
 		Host.Run("call MainSceneController OnClick_PageTeam");
 		Host.Run("wait 2");
 		Host.Run("call pageTeam OnClick_God");
-		// The player's god (init_game's pet_god_list): level 5 of its star's 20, 10 star soul to the next.
+		// The player's god (init_game's pet_god_list): level 5 of its star's 20, the star soul its
+		// rarity needs for the next star (20, as its detail reads).
 		string list = HostFixture.WaitFor("label lb_name: Sun goddess", 5f);
-		Assert.Contains("label lb_name: Sun goddess\nlabel lb_starSoul: 0/10\nlabel lb_level: 5\nlabel lb_levelMax: 20\n", list);
+		Assert.Contains("label lb_name: Sun goddess\nlabel lb_starSoul: 0/20\nlabel lb_level: 5\nlabel lb_levelMax: 20\n", list);
 		Host.Run("call GodBanner(Clone)#1 onClicked");
 		string detail = HostFixture.WaitFor("label lvCur: 5", 5f);
 		// Its stats from the settings' level areas, and the star soul its rarity needs for star 2.

@@ -54,9 +54,9 @@ public class ShopTests : System.IDisposable
 		string page = HostFixture.WaitFor("label m_CostLabel: x270", 10f);
 		Assert.Contains("label gems: 340", page);
 
-		// The free draw goes at once; its pet is shown, then the result.
+		// The free draw goes at once; its pet (one the player doesn't own) is shown, then the result.
 		Host.Run("call pageSummon OnBtnSingleDrawClicked");
-		Reveal("Leaf sprite");
+		Reveal("pet_name_4");
 		HostFixture.WaitFor("button confirmBtn", 10f);
 		Host.Run("call SummonResultController(Clone) OnConfirm");
 		// The free draw is used: its countdown shows and a single draw costs 30 gems.
@@ -64,18 +64,17 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("label m_CostLabel: x30", used);
 		Assert.True(MainGameController.RunningGame.playerInfo.PetList.ContainsKey("P5"));
 
-		// Ten draws for 270 gems after the confirmation: the pets are revealed, the fragments listed.
+		// Ten draws for 270 gems after the confirmation: the new pets are revealed, the fragments listed.
 		Host.Run("call pageSummon OnBtnMultiDrawClicked");
 		Assert.Contains("label costLabel: [4E3D33]270[-]", HostFixture.WaitFor("button UIAlert-Button-Confirm", 5f));
 		Host.Run("click UIAlert-Button-Confirm");
-		Reveal("Flame fox");
-		Reveal("Tide turtle");
-		Reveal("Leaf sprite");
+		Reveal("pet_name_2");
+		Reveal("pet_name_3");
 		string result = HostFixture.WaitFor("button confirmBtn", 10f);
 		Assert.Contains("label gems: 70", result);
 		Assert.Contains("label CommonAmountLabel: 20", result);
-		Assert.Equal(7, result.Split('\n').Count(line => line.StartsWith("label CommonAmountLabel:")));
-		Assert.True(new[] { "P6", "P7", "P8" }.All(MainGameController.RunningGame.playerInfo.PetList.ContainsKey));
+		Assert.Equal(8, result.Split('\n').Count(line => line.StartsWith("label CommonAmountLabel:")));
+		Assert.True(new[] { "P6", "P7" }.All(MainGameController.RunningGame.playerInfo.PetList.ContainsKey));
 		Host.Run("call SummonResultController(Clone) OnConfirm");
 		Host.Run("wait 3");
 
