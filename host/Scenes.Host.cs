@@ -57,8 +57,11 @@ public static partial class Scenes
 			page.transform.SetParent(main.pageStore, false);
 		Buttons(Page<CharacterMenuControllerPage>(main.pageTeam), "_teamBtn", "_godButton", "_summonedPet", "_nonSummonedPet", "_spiritShop");
 		Page<SummonPageController>(main.pageSummon);
-		// The shop's package popup shows only when the shop shows a package.
-		Page<ShopController>(main.pageShop).packagePopup.gameObject.SetActive(false);
+		// The scene leaves the shop's package popup empty: nothing sets it, so back (MoveToShopMenu)
+		// finds no open popup to close and leaves the gem shop.
+		ShopController shop = Page<ShopController>(main.pageShop);
+		Object.DestroyImmediate(shop.packagePopup.gameObject);
+		shop.packagePopup = null;
 		FriendPagePanel friends = Page<FriendPagePanel>(main.pageFriend);
 		Buttons(friends, "FdListBtnObj", "SearchFdBtnObj", "FdRequestBtnObj");
 		Child<UIScrollModule>(friends, "_fdListPanelObj").gameObject.AddComponent<FdListPanel>();

@@ -1608,7 +1608,7 @@ public class PlayerData : PlayerBasicInfo
             case RewardType.Honor:
                 if (HonorCrystalAmout >= amount)
                 {
-                    HonorCrystalAmout += amount;
+                    HonorCrystalAmout -= amount;
                     result = true;
                 }
                 break;
@@ -1621,14 +1621,14 @@ public class PlayerData : PlayerBasicInfo
             case RewardType.GuildCoin:
                 if (GuildCoin >= amount)
                 {
-                    GuildCoin += amount;
+                    GuildCoin -= amount;
                     result = true;
                 }
                 break;
             case RewardType.Item:
                 if (itemDict.ContainsKey(assetID.ToString()) && itemDict[assetID.ToString()].ItemQTY >= amount)
                 {
-                    itemDict[assetID.ToString()].ItemQTY += amount;
+                    itemDict[assetID.ToString()].ItemQTY -= amount;
                     result = true;
                 }
                 break;
