@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -133,8 +135,18 @@ public class ShopTests : System.IDisposable
 		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
 		Assert.Equal(340, MainGameController.RunningGame.playerInfo.GemsAmount);
 
-		// The store: each good's price for its amount, red where the gems do not reach it.
+		// Back slides from the gem shop to the shop's menu, back again leaves for the main page.
 		Host.Run("call pageShop MoveToShopMenu");
+		Host.Run("wait 1");
+		Host.Run("call pageShop MoveToShopMenu");
+		Host.Run("wait 2");
+		string main = Host.Show();
+		Assert.Contains("button _mapBtn", main);
+		Assert.DoesNotContain("button storeButton", main);
+
+		// The store: each good's price for its amount, red where the gems do not reach it.
+		Host.Run("call MainSceneController OnClick_PageShop");
+		Host.Run("wait 3");  // the page's push plays out
 		Host.Run("call pageShop StoreOnClick");
 		string store = HostFixture.WaitFor("label itemNameLabel: Bronze chest", 10f);
 		Assert.Contains("label pointLabel: [FFFFFF]20[-]", store);
@@ -168,6 +180,45 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("label gems: 280", refreshed);
 		Assert.DoesNotContain("Bronze chest", refreshed);
 		Assert.Equal(new[] { "1", "20" }, Values(Sent(mark, "/api/store/store_refresh_item").Single(), "store_id", "cost"));
+	}
+
+	[Fact]
+	public void Shop_guild_shop_sells_for_guild_points_a_sold_out_good_gives_the_codes_toast()
+	{
+		// The server keeps this player in a guild with 100 guild points (state guild_shop.json).
+		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_shop.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		try
+		{
+			host.MainPage();
+			int mark = Mark();
+			Host.Run("wait 2");  // the main page settles
+			Host.Run("call MainSceneController OnClick_PageShop");
+			Host.Run("wait 2");
+			Host.Run("call pageShop GuildShopOnClick");
+			string shop = HostFixture.WaitFor("label amountLabel: 1/5", 10f);
+			Assert.Contains("label m_GuildPoint: 100", shop);
+			Assert.Contains("label pointLabel: [FFFFFF]30[-]\nlabel amountLabel: 1/5\n", shop);
+
+			// The last AP potion for 30 points: the answer's points and amount, the gold now too dear.
+			Host.Run("call GuildShopCell(Clone)#1 OnCellClick");
+			HostFixture.WaitFor("label m_LabelItemName: AP potion", 5f);
+			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			string bought = HostFixture.WaitFor("label m_GuildPoint: 70", 10f);
+			Assert.Contains("label amountLabel: [AF090F]0[-][4E3D33]/5[-]", bought);
+			Assert.Contains("label pointLabel: [EB1310]80[-]", bought);
+			Assert.Equal(new[] { "1", "1" }, Values(Sent(mark, "/api/guild/guild_purchase_gift").Single(), "gift_id", "amount"));
+
+			// The potion is sold out: the game's own toast, nothing sent.
+			Host.Run("wait 3");
+			Host.Run("call GuildShopCell(Clone)#1 OnCellClick");
+			Assert.Contains("sellout", HostFixture.WaitFor("sellout", 5f));
+			Assert.Single(Sent(mark, "/api/guild/guild_purchase_gift"));
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+		}
 	}
 
 	[Fact]
@@ -212,6 +263,7 @@ public class ShopTests : System.IDisposable
 		string exchanged = HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 10f);
 		Assert.Equal(new[] { "1/3", "0/1" }, Progress(exchanged));
 		Assert.Equal("71", Sent(mark, "/api/exchange/exchangeItem").Single().Parameters["setting_id"]);
+		Assert.Equal(2, MainGameController.RunningGame.playerInfo.itemDict["9001002"].ItemQTY);  // one of the 3 AP potions it costs taken off
 		Host.Run("call GachaBoxPopup OnClose");
 
 		// The events of the sign-in's settings, each its tiers against the player's record, those to

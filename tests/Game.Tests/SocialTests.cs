@@ -56,6 +56,15 @@ public class SocialTests : System.IDisposable
 		Assert.Equal(new[] { "Event calendar", "Welcome gift", "Maintenance notice", "Compensation" }, titles.Select(l => l.Substring(20)));
 		Assert.Contains("label m_LabelSender: mailSender: GameSystem_GM", box);
 
+		// A plain mail opened is marked read; deleted, it leaves the list.
+		Host.Run("call MailSelect(Clone)#3 onMailClick");
+		Assert.Contains("label m_Content: The server rests", HostFixture.WaitFor("label m_Title: Maintenance notice", 2f));
+		Host.Run("wait 1");
+		Host.Run("call MailPopupPage OnDeleteClick");
+		Host.Run("wait 2");
+		Assert.DoesNotContain("Maintenance notice", Host.Show());
+		Assert.True(MainGameController.RunningGame.playerInfo.MailList[302].Read);
+
 		Host.Run("call MailSelect(Clone)#2 onMailClick");
 		string mail = HostFixture.WaitFor("label m_Title: Welcome gift", 2f);
 		Assert.Contains("label m_Content: Thank you for playing, Tester!", mail);
@@ -75,6 +84,8 @@ public class SocialTests : System.IDisposable
 		string[] calls = Calls(from);
 		Assert.Contains("GET /api/mail/get_new_mails ", calls);
 		Assert.Contains("GET /api/mail/mark_mail_un_new ", calls);
+		Assert.Contains("POST /api/mail/mark_mail_as_read mail_id=302", calls);
+		Assert.Contains(calls, c => c.StartsWith("POST /api/mail/delete_mail ") && c.Contains("mail_id=302") && c.Contains("delete_all=0"));
 		Assert.Contains("POST /api/mail/claim_mail_reward mail_id=301", calls);
 		Assert.Contains("GET /api/mail/claim_all ", calls);
 	}
