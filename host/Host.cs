@@ -57,22 +57,23 @@ public static class Host
 		if (parts.Length == 0) return "";
 		string arg = parts.Length > 1 ? parts[1].Trim() : "";
 		string output = "";
+		// Click, call and type run the game's code as the frame's input; drag's runs in the frames it steps.
 		switch (parts[0])
 		{
 			case "click":
-				output = Click(arg);
+				EngineLoop.RunInput(() => output = Click(arg));
 				break;
 			case "call":
 				string[] call = arg.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 				if (call.Length < 2) return "call needs OBJECT METHOD [SENDER]\n";
-				output = Call(call[0], call[1], call.Length > 2 ? call[2] : null);
+				EngineLoop.RunInput(() => output = Call(call[0], call[1], call.Length > 2 ? call[2] : null));
 				break;
 			case "drag":
 				output = Drag(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 				break;
 			case "type":
 				string[] nameText = arg.Split(new[] { ' ' }, 2);
-				output = Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
+				EngineLoop.RunInput(() => output = Type(nameText[0], nameText.Length > 1 ? nameText[1] : ""));
 				break;
 			case "wait":
 				float seconds;

@@ -140,12 +140,12 @@ public static partial class Scenes
 
 	static GameObject trainingPrefab, episodePrefab, explorePrefab, exploreTeamPrefab;
 
-	// A page prefab: its controller on a panel.
-	static GameObject Page<T>(string path) where T : Component
+	// A page prefab: its controller on a panel, made a page as Page() makes one.
+	static GameObject Page<T>(string path) where T : PageControllerBase
 	{
 		GameObject page = (GameObject)Resources.Load(path);
 		if (page.GetComponent<UIPanel>() == null) page.AddComponent<UIPanel>();
-		if (page.GetComponent<T>() == null) page.AddComponent<T>();
+		Page(page.GetComponent<T>() ?? page.AddComponent<T>());
 		return page;
 	}
 

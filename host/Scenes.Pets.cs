@@ -44,13 +44,13 @@ public static partial class Scenes
 	// and the popup with the return.
 	static void SpiritRecyclePrefabs()
 	{
-		SpiritRecyclePage recycle = PrefabOf<SpiritRecyclePage>("Prefabs/Pages UI/SpiritRecycle/SpiritRecyclePage");
-		PrefabOf<UIPanel>("Prefabs/Pages UI/SpiritRecycle/SpiritRecyclePage");
+		SpiritRecyclePage recycle = Page<SpiritRecyclePage>("Prefabs/Pages UI/SpiritRecycle/SpiritRecyclePage").GetComponent<SpiritRecyclePage>();
 		Link(recycle.petListLayer, "RecycleMainPage", recycle);
 		recycle.tabBar.TabBtns = new[] { Tab(recycle.tabBar, "tabExchange"), Tab(recycle.tabBar, "tabShop") };
 		Cell<PetIcon2>(recycle.petListLayer, "petScroll", "PetIcon").gameObject.AddComponent<UI2DSprite>();
 		Cell<GodBannerController>(recycle.petListLayer, "godScroll", "GodBanner");
 		Link(recycle.shopLayer, "RecycleMainPage", recycle);
+		ScrollList(recycle.shopLayer.shopCellGroup.scrollModule);
 		SpiritRecycleResultPopup result = PrefabOf<SpiritRecycleResultPopup>("Prefabs/Pages UI/SpiritRecycle/SpiritRecycleResultPopup");
 		result.ExchangePrefab.AddComponent<SpiritExchangeElement>();
 	}
@@ -118,6 +118,8 @@ public static partial class Scenes
 		GodDetailPage_v2 god = Page<GodDetailPage_v2>(main.prefabGodDetail);
 		Link(god.bottomUI, "detail", god);
 		Link(god.middleUI, "detail", god);
+		// Its bottom and middle parts slide in along their curves, as the pet detail's.
+		god.bottomUI.curve = god.middleUI.curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
 		Clear(god, "godShowing", "godSpine");
 		Component<GodIcon>(god, "prefabIcon").gameObject.AddComponent<UI2DSprite>();
 		// A god banner draws its god's banner sprite, the team editor's too (the player's god joins a team).

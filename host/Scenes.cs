@@ -78,14 +78,16 @@ public static partial class Scenes
 		return (T)Page(page.AddComponent<T>());
 	}
 
-	// A page's pageManager is the one that pushes it: a prefab made before the running game's keeps none.
+	// A page's pageManager is the one that pushes it: a prefab made before the running game's keeps none,
+	// nor do the pages it holds.
 	static PageControllerBase Page(PageControllerBase page)
 	{
-		if (page.pageManager != null && page.pageManager.transform.parent == page.transform)
-		{
-			Object.DestroyImmediate(page.pageManager.gameObject);
-			page.pageManager = null;
-		}
+		foreach (PageControllerBase held in page.GetComponentsInChildren<PageControllerBase>(true))
+			if (held.pageManager != null && held.pageManager.transform.parent == held.transform)
+			{
+				Object.DestroyImmediate(held.pageManager.gameObject);
+				held.pageManager = null;
+			}
 		return page;
 	}
 

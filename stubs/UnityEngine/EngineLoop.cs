@@ -35,9 +35,18 @@ namespace UnityEngine
 			finally { Running = false; }
 		}
 
-		// True while the game's own code runs in the loop (not while a scene is built): a component
-		// it adds then starts with its fields empty, as Unity's AddComponent leaves them.
+		// True while the game's own code runs in the loop or in the frame's input (not while a scene
+		// is built): a component it adds then starts with its fields empty, as Unity's AddComponent leaves them.
 		internal static bool Running { get; private set; }
+
+		// The start's input between frames (a click, a button's call, typed text) runs the game's code
+		// as the loop's input handling does in Unity.
+		public static void RunInput(Action input)
+		{
+			Running = true;
+			try { input(); }
+			finally { Running = false; }
+		}
 
 		static void RunFrame()
 		{
