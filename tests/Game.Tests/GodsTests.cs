@@ -37,10 +37,9 @@ public class GodsTests : System.IDisposable
 		HostFixture.WaitFor("label lb_name: Sun goddess", 5f);
 		Host.Run("wait 1");  // the list shows before the page ends its opening (its preload layer's lock)
 		Host.Run("call GodBanner(Clone)#1 onClicked");
-		// The detail shows the god's own labels and buttons, none of a battle's (the Pet the detail adds at run time starts with its fields empty).
-		string detail = HostFixture.WaitFor("label lvCur: 5", 5f);
-		Assert.Contains("label lvCur: 5\nlabel lvMax: 20\nlabel fragment: 0 / 20\nlabel atk: 400\nlabel hp: 2000\nlabel rhp: 200\nbutton btn_skill\n", detail);
-		Assert.DoesNotContain("btnPause", detail);
+		// The detail shows the god's own labels and buttons, none of a battle's (the Pet the detail adds
+		// at run time starts with its fields empty).
+		Assert.DoesNotContain("btnPause", HostFixture.WaitFor("label lvCur: 5", 5f));
 		Host.Run("call prefabGodDetail(Clone) OnClick_Levelup");
 		// The next node (level 6) of the first area asks 2 god essences (the settings' material
 		// type 1); the player holds 5.

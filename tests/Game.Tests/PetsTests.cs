@@ -341,6 +341,7 @@ public class PetsTests : System.IDisposable
 		// The player's god (init_game's pet_god_list): level 5 of its star's 20, 10 star soul to the next.
 		string list = HostFixture.WaitFor("label lb_name: Sun goddess", 5f);
 		Assert.Contains("label lb_name: Sun goddess\nlabel lb_starSoul: 0/10\nlabel lb_level: 5\nlabel lb_levelMax: 20\n", list);
+		Host.Run("wait 1");  // the list shows before the page ends its opening (its preload layer's lock)
 		Host.Run("call GodBanner(Clone)#1 onClicked");
 		string detail = HostFixture.WaitFor("label lvCur: 5", 5f);
 		// Its stats from the settings' level areas, and the star soul its rarity needs for star 2.
