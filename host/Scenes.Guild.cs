@@ -15,8 +15,27 @@ public static partial class Scenes
 		SetField(chat.messageControl, "guildChatRoom", chat.guildChatRoopm);
 		UIWidget templates = (UIWidget)GetField(chat.messageControl, "chatTemplateContainer");
 		ChatTemplateDisplayController display = templates.gameObject.AddComponent<ChatTemplateDisplayController>();
-		((Component)GetField(display, "msgScrollGrid")).gameObject.AddComponent<UIGrid>();
-		((Component)GetField(chat.messageControl, "inputField")).gameObject.AddComponent<BoxCollider>();
+		// Its two pages (preset messages, emoji) are grids that centre a page; its page buttons are widgets that take touches.
+		foreach (string grid in new[] { "msgScrollGrid", "emojiScrollGrid" })
+			((Component)GetField(display, grid)).gameObject.AddComponent<UIGrid>();
+		foreach (string button in new[] { "btn_pre", "btn_next" })
+		{
+			((GameObject)GetField(display, button)).AddComponent<UIWidget>();
+			((GameObject)GetField(display, button)).AddComponent<BoxCollider>();
+		}
+		// A template's cell is a button that sends its text; the emoji atlas's sprites are the emoji
+		// the panel offers (the preset messages come from the localization, not loaded here).
+		foreach (string cell in new[] { "ChartTamplateButtonPrefab", "EmojiTamplateButtonPrefab" })
+		{
+			GameObject button = Loaded("Prefabs/Chat/" + cell + "/ChatTemplateDisplayButton");
+			button.AddComponent<UIButton>().onClick.Add(new EventDelegate(() => UIButton.current.GetComponent<ChatTemplateDisplayButton>().onClicked()));
+			SetField(display, cell, button);
+		}
+		foreach (string emoji in new[] { "emoji_smile", "emoji_cry", "emoji_thumbs_up" })
+			display.emojiAtlas.spriteList.Add(new UISpriteData { name = emoji });
+		UIInput input = (UIInput)GetField(chat.messageControl, "inputField");
+		input.gameObject.AddComponent<BoxCollider>();
+		input.label = Add<UILabel>(input.transform, "inputLabel");
 		// The chat page's composer is not in a co-op battle.
 		Object.DestroyImmediate(chat.messageControl.coopgame.gameObject);
 		chat.messageControl.coopgame = null;
@@ -155,7 +174,9 @@ public static partial class Scenes
 		CreateGuildPanel noGuild = main.prefabCreateGuild.GetComponent<CreateGuildPanel>();
 		JoinGuildPage join = ((Component)GetField(noGuild, "_joinGuildPage")).gameObject.AddComponent<JoinGuildPage>();
 		SetField(join, "_guildCellPerfab", Loaded("Prefabs/Pages UI/Guild/GuildCell"));
-		((Component)GetField(noGuild, "_createGuildPage")).gameObject.AddComponent<CreateGuildPage>();
+		CreateGuildPage create = ((Component)GetField(noGuild, "_createGuildPage")).gameObject.AddComponent<CreateGuildPage>();
+		UIInput guildName = (UIInput)GetField(create, "_inputField");
+		guildName.label = Add<UILabel>(guildName.transform, "nameLabel");  // the name's tip
 		// Pages pushed over the main page take its panel's sorting order, and the freeze layer between them its own.
 		NGUITools.AddMissingComponent<UIPanel>(main.pageMain);
 		// A member's guild page (the scene's) opens the same sub-pages as the page a new guild opens.

@@ -56,8 +56,14 @@ public static partial class Scenes
 		// The leaderboard: its two tabs (PvP, rank) and their lists' rows.
 		LeaderBoardPage board = On<LeaderBoardPage>(On<UIPanel>(Asset("Prefabs/Pages UI/LeaderBoard/LeaderBoardPanel")).gameObject);
 		board._TabBar.TabBtns = new[] { Tab(board._TabBar, "tabPvp"), Tab(board._TabBar, "tabRank") };
-		((UIScrollModule)Get(board, "PVPScrollModule"))._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/PvPRankingElement");
-		((UIScrollModule)Get(board, "RankScrollModule"))._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/LeaderBoardRankingEle");
+		// Each list sits in its tab's scroll view, which the page shows or hides with its tab; the
+		// rank tab's is hidden until its tab opens (its grid lays out and fills its rows then).
+		UIScrollModule pvpList = (UIScrollModule)Get(board, "PVPScrollModule"), rankList = (UIScrollModule)Get(board, "RankScrollModule");
+		pvpList._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/PvPRankingElement");
+		rankList._elePrefab = Asset("Prefabs/Pages UI/LeaderBoard/LeaderBoardRankingEle");
+		pvpList.transform.SetParent(board.PVPScrollView.transform, false);
+		rankList.transform.SetParent(board.RankScrollView.transform, false);
+		board.RankScrollView.gameObject.SetActive(false);
 		// A PvP row shows up to four pets of its player's team.
 		PvPRankingElement pvpRow = Asset("Prefabs/Pages UI/LeaderBoard/PvPRankingElement").GetComponent<PvPRankingElement>();
 		List<PetIconController_v2> pets = new List<PetIconController_v2>();
@@ -89,6 +95,8 @@ public static partial class Scenes
 		rename.panelRename = rename.panelRename ?? Add<UIPanel>(rename.transform, "panelRename");
 		rename.panelConfirm = rename.panelConfirm ?? Add<UIPanel>(rename.transform, "panelConfirm");
 		rename.newName = rename.newName ?? Add<UILabel>(rename.panelConfirm.transform, "newName");
+		// A typed name goes through the name rule: the open profile's rename (a copy's delegate keeps the prefab's target).
+		EventDelegate.Add(rename.inputField.onChange, () => Object.FindObjectOfType<PlayerProfile>().rename.OnInputName());
 		On<UIPanel>(Asset("Prefabs/Pages UI/Setting/GiftCodeInput")).gameObject.AddComponent<GiftCodeInputPage>();
 		Set(Asset("Prefabs/PageControllers/Mail/MailPopupPage").GetComponent<MailPopupPage>(), "m_AttachmentPref", RewardIcon());
 		MailClaimAllPopup claimAll = Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup").GetComponent<MailClaimAllPopup>();
@@ -114,6 +122,10 @@ public static partial class Scenes
 			box.m_Particle.AddComponent<ParticleSystemRenderer>();
 			page.dailyActivityProgress.m_BoxList.Add(box);
 		}
+		// A box opens the popup of its rewards and claim.
+		GameObject boxPopup = Asset("Prefabs/PageControllers/Mission/DailyQuestActivityRewardPopup");
+		On<UIPanel>(boxPopup);
+		Set(page.dailyActivityProgress, "m_PopupPref", boxPopup);
 	}
 
 	// A quest event's page (seven days, newbie quests): its seven day buttons (named by their slot,

@@ -160,7 +160,8 @@ public class CoopBossSocket : MonoBehaviour
             }
             isJoined = true;
             // The joiner list is rebuilt from the server's snapshot, keyed by name; a repeated
-            // name keeps the last pet.
+            // name keeps the last pet. The raid's first join comes before its mode listens: the
+            // mode takes joinNode when its battle starts.
             joiners.Clear();
             if (joinNode["battle_user_list"] != null) {
                 List<string> keys = new List<string>(joinNode["battle_user_list"].Keys);
@@ -168,7 +169,7 @@ public class CoopBossSocket : MonoBehaviour
                 {
                     joiners[key] = new Joiner{ name = key, pet = joinNode["battle_user_list"][key].Value };
                 }
-                onPlayerJoin.Invoke(joinNode["battle_user_list"]);
+                onPlayerJoin?.Invoke(joinNode["battle_user_list"]);
             } else {
                 PlayerData player = MainGameController.RunningGame.playerInfo;
                 string name = player.PlayerName;
@@ -176,7 +177,7 @@ public class CoopBossSocket : MonoBehaviour
                 joiners[name] = new Joiner{ name = name, pet = pet };
                 // The event is shaped like the server's user list, a name-to-pet map, so listeners
                 // handle both paths the same way.
-                onPlayerJoin.Invoke(JSON.Parse(string.Format("{{\"{0}\":\"{1}\"}}", name, pet)));
+                onPlayerJoin?.Invoke(JSON.Parse(string.Format("{{\"{0}\":\"{1}\"}}", name, pet)));
             }
         }
     }

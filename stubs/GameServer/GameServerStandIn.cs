@@ -53,7 +53,8 @@ public static class GameServerStandIn
 	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
 	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
-	// by that time in Unix seconds (a quest's end); an image (.png) without a file is a blank PNG,
+	// by that time in Unix seconds (a quest's end), "{PARAM:name}" by the request's parameter of that
+	// name, as a JSON string's text (a posted chat message); an image (.png) without a file is a blank PNG,
 	// an asset bundle (.unity3d) a blank bundle ("UnityFS"), a settings file (.puzzlerpg) its plain JSON encrypted (Checked);
 	// else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
@@ -195,6 +196,7 @@ public static class GameServerStandIn
 			string text = Dated(File.ReadAllText(file));
 			if (file.EndsWith(".json")) text = Dated(KeptFor(name, StoredMeta(request, name, text)));
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
+			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{PARAM:(\w+)\}", m => request.Parameters.TryGetValue(m.Groups[1].Value, out string v) ? JsonConvert.ToString(v).Substring(1, JsonConvert.ToString(v).Length - 2) : "");
 			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{(MD5|SIZE):([^}]+)\}", m => Checked(m.Groups[1].Value, m.Groups[2].Value));
 			if (name.EndsWith(".puzzlerpg")) text = Encrypt(text);
 			else if (file.EndsWith(".e.json")) text = "{\"success\": true, \"response\": {\"e\": \"" + Encrypt(text) + "\"}}";

@@ -42,6 +42,15 @@ namespace Game.Tests
 			lock (SocketServerStandIn.Events)
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "chat_message"
 					&& e.Data.Contains("\"m\":\"Hello guild world\"") && e.Data.Contains("\"n\":\"Tester\"") && e.Data.Contains("\"c\":0"));
+
+			// The emoji templates (after the message's cool-down): a picked one is sent as a message.
+			Host.Run("wait 3");
+			Host.Run("call messageControl OnClick_Emoji");
+			Host.Run("wait 1");
+			Host.Run("click EmojiTemplateCell 01");
+			Assert.Contains("label lb_msg: emoji_cry", HostFixture.WaitFor("label lb_msg: emoji_cry", 5f));
+			lock (SocketServerStandIn.Events)
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "chat_message" && e.Data.Contains("\"m\":\"emoji_cry\""));
 		}
 
 		static bool Sent(string path, string key, string value)
@@ -73,6 +82,7 @@ namespace Game.Tests
 			Host.Run("type _inputField Star Forge");
 			Host.Run("call _createGuildPage OnCreateGuild");
 			string guild = HostFixture.WaitFor("label _nameLabel: Star Forge", 8f);
+			Assert.Contains("label gems: 140", guild);  // create_guild's me: the cost paid, the player a leader
 			Assert.Contains("label _memberCountLabel: 2/20", guild);
 			Assert.Contains("label _bulletinLabel: Welcome, forgers!", guild);
 			Assert.True(Sent("guild/create_guild", "guild_name", "Star Forge"));
@@ -122,10 +132,10 @@ namespace Game.Tests
 				Assert.Contains("label lb_systemMsg: Action_ID_04", room);
 				Assert.True(Sent("guild/guild_chat_room_get_history", "log_id", "0"));
 
-				Host.Run("type inputField Ready");
+				Host.Run("type inputField Ready at nine");
 				Host.Run("call messageControl onSubmit");
-				Assert.Contains("label lb_msg: Ready", HostFixture.WaitFor("label lb_msg: Ready", 5f));
-				Assert.True(Sent("guild/guild_chat_room_send_message", "message", "Ready"));
+				Assert.Contains("label lb_msg: Ready at nine", HostFixture.WaitFor("label lb_msg: Ready at nine", 5f));
+				Assert.True(Sent("guild/guild_chat_room_send_message", "message", "Ready at nine"));
 			}
 			finally
 			{

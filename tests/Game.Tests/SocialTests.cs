@@ -99,6 +99,21 @@ public class SocialTests : System.IDisposable
 		// Collected sinks below the open quest.
 		Assert.True(claimed.IndexOf("Win 3 battles") < claimed.IndexOf("Log in today"));
 
+		// The first activity box (20 points, reached by the claim): its popup claims its reward.
+		try
+		{
+			Host.Run("call box1 OnBoxClicked");
+			Assert.Contains("label _LabelClaim: claim\n", HostFixture.WaitFor("label TitleLabel: claim_reward", 3f));
+			Host.Run("call DailyQuestActivityRewardPopup OnBtnClaimClicked");
+			Assert.Contains("label _LabelClaim: claimedAlready", HostFixture.WaitFor("label coins: 13,500", 4f));
+			Assert.Equal(RewardBoxModule.RewardBoxState.Opened, UnityEngine.GameObject.Find("box1").GetComponent<RewardBoxModule>().BoxState);
+			Host.Run("call DailyQuestActivityRewardPopup OnClose");
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/quest/get_daily_quest_activity_reward");
+		}
+
 		Host.Run("click tabAchievements");
 		string achievements = HostFixture.WaitFor("label m_Description: Own 5 pets", 4f);
 		Assert.Contains("label m_Description: Reach player level 10", achievements);
@@ -109,6 +124,7 @@ public class SocialTests : System.IDisposable
 		Assert.Contains("GET /api/quest/daily_quest_data ", calls);
 		Assert.Contains("GET /api/quest/achievement_data ", calls);
 		Assert.Contains("POST /api/quest/claim_quest_reward reward_id=1001", calls);
+		Assert.Contains("POST /api/quest/claim_daily_quest_activity_reward id=1", calls);
 	}
 
 	[Fact]
@@ -196,9 +212,9 @@ public class SocialTests : System.IDisposable
 		Host.Run("call MainSceneController ShowProfile");
 		Assert.Contains("label playerUID: 10001", HostFixture.WaitFor("label playerUID:", 3f));
 		Host.Run("call PlayerProfile(Clone) ShowRename");
-		Host.Run("type PlayerProfile(Clone)/rename/inputField Hero");
+		Host.Run("type PlayerProfile(Clone)/rename/inputField Hero!");
 		Host.Run("call PlayerProfile(Clone)/rename OnClick_Yes");
-		Assert.Contains("label newName: Hero", Host.Show());
+		Assert.Contains("label newName: Hero\n", Host.Show());  // the name rule drops the mark
 		Host.Run("call PlayerProfile(Clone)/rename OnClick_Confirm");
 		Assert.Contains("label playerName: Hero", HostFixture.WaitFor("label playerName: Hero", 3f));
 
@@ -301,6 +317,7 @@ public class SocialTests : System.IDisposable
 		Host.Run("click tabRank");
 		string board = HostFixture.WaitFor("label PlayerName: Tester", 4f);
 		Assert.Contains("label PlayerName: Ivy\nlabel PlayerRank: 55", board);
+		Assert.DoesNotContain("m_LabPlayerName", board);  // the PvP rows hide with their tab
 		Assert.True(board.IndexOf("label PlayerName: Leo") < board.IndexOf("label PlayerName: Tester"));
 
 		string[] calls = Calls(from);
@@ -329,7 +346,7 @@ public class SocialTests : System.IDisposable
 		Host.Run("call reply2 OnClickMessage");
 		HostFixture.WaitFor("WhatSex_NoEnoughEnergy", 1f);
 		Assert.Contains("label TitleLabel: shop", HostFixture.WaitFor("label gemQtyLabel: 340", 2f));
-		Host.Run("call WhatSexShopPopup(Clone) OnClose");
+		Host.Run("call WhatSexShopPopup OnClose");
 		Host.Run("wait 1");
 		// The pick is sent; the answer that follows is recorded by itself.
 		Host.Run("call reply1 OnClickMessage");
