@@ -52,7 +52,7 @@ public class HostFixture : IDisposable
 			logged = thrown.Where(e => !e.Contains("/sys/class/net/wlan0/address")).ToArray();
 			thrown.Clear();
 		}
-		Assert.Empty(logged);
+		Assert.True(logged.Length == 0, logged.Length + " exceptions logged; the first:\n" + string.Join("\n", logged.Take(3)));
 	}
 
 	// Each job's test starts from the main page: the game's own way back to it (init_game, then the
