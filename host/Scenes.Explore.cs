@@ -25,6 +25,11 @@ public static partial class Scenes
 		Object.DestroyImmediate(team.exploreQuestCell.gameObject);  // made from its prefab when the page first shows
 		team.exploreQuestCell = null;
 		team.exploringLabel.transform.SetParent(Add<UIWidget>(exploreTeamPrefab.transform, "exploring").transform, false);  // shown while the team is out
+		// Its team switcher holds the team editor's team views (Scenes.Story.cs); the page's selector is that switcher.
+		TeamSelectionController teams = Field<TeamSelectionController>(team, "teamController");
+		StoryTeams(teams);
+		Object.DestroyImmediate(team.selector.gameObject);
+		team.selector = teams;
 
 		// The album: a characters tab and a monsters tab, a pool of album boxes.
 		GameObject album = Page<AlbumPage>("Prefabs/Pages UI/Album/AlbumPage");

@@ -88,12 +88,17 @@ public static partial class Scenes
 		}
 	}
 
-	// The team editor: its team switcher's arrow buttons, and the three team views (the shown team
-	// and its neighbours), each dragging its pets.
+	// The team editor: its battle button and its team switcher.
 	static void StoryTeamEditor(TeamArrangementPage page)
 	{
-		TeamSelectionController teams = page.teamController;
 		page.btn_battle.gameObject.AddComponent<UIButton>();
+		StoryTeams(page.teamController);
+	}
+
+	// A team switcher (the team editor's, the explore team editor's): its arrow buttons, and the
+	// three team views (the shown team and its neighbours), each dragging its pets.
+	static void StoryTeams(TeamSelectionController teams)
+	{
 		StoryLoaded<BoxCollider>(teams.btn_nextTeam.gameObject);
 		StoryLoaded<BoxCollider>(teams.btn_preTeam.gameObject);
 		// The controller and the views find their page in their parents (Start): none of their own.

@@ -247,69 +247,93 @@ public class PvpTests : System.IDisposable
 	}
 
 	[Fact]
-	public void The_tower_shows_its_floors_and_a_floors_opponent_and_a_cleared_floor_says_so()
+	public void The_tower_with_no_run_picks_a_difficulty_and_a_pool_fights_the_first_floor_and_a_cleared_floor_says_so()
 	{
 		host.MainPage();
 		NormalSpeed();
 		int before = RequestCount();
-		OpenFromMainPage("call pageMain ToPVPTowerPage", "label levelLabel: 6");
-		// pvp_tower_get_detail: normal difficulty, six floors, their opponents' pets' levels.
-		string tower = HostFixture.WaitFor("label levelLabel: 6", 10f);
-		Assert.Contains("label _lb_title: PVPTower_Title_0", tower);
-		Assert.Contains("label levelLabel: 1\nlabel lb_level: 10\n", tower);
-		Assert.Contains("label levelLabel: 6\nlabel lb_level: 25\n", tower);
+		try
+		{
+			// pvp_tower_get_detail with no run: the difficulty page; the hard tower waits for rank 30.
+			OpenFromMainPage("call pageMain ToPVPTowerPage", "label _lb_title: PVPTower\n");
+			Host.Run("call PVPTowerDifficluty(Clone) OnLockedSelected");
+			Assert.Contains("label TextLabel: [ff0000]tipsStringFormat_rank[-]", Host.Show());
+			Host.Run("call PVPTowerDifficluty(Clone) OnNormalSelected");
+			HostFixture.WaitFor("label _lb_title: PVPTower_memberSelection", 5f);
+			Host.Run("wait 2");  // the rank's message goes
+			// The pool, fewer pets than pvp_tower_min_pet_number (3): the code's own message.
+			Host.Run("call PVPTowerMemberSelectionPage(Clone) OnEnterGame");
+			Assert.Contains("label TextLabel: [ff0000]popup_pvp_tower_pet_pool_not_enough[-]", Host.Show());
+			// The pet list picks the three pets; back, the member page shows them.
+			Host.Run("call PVPTowerMemberSelectionPage(Clone) OpenTeamEdit");
+			HostFixture.WaitFor("label title: selectPet", 5f);
+			for (int i = 1; i <= 3; i++) Host.Run("call PetIcon(Clone)#" + i + " iconClicked");
+			Host.Run("call PagesManager OnBackButtonTapped");
+			Assert.Contains("label lb_level: 12\nlabel lb_level: 5\nlabel lb_level: 8\n", HostFixture.WaitFor("label title: PVPTower_memberSelection", 5f));
 
-		// Two floors are cleared (completed_level 2): the first one says so.
-		Host.Run("call Floor1 OnIconClicked");
-		Assert.Contains("PVPTower_LevelCompleted", Host.Show());
+			// The run's start (pvp_tower_init_tower): six floors, none cleared (completed_level -1).
+			Host.Run("call PVPTowerMemberSelectionPage(Clone) OnEnterGame");
+			string tower = HostFixture.WaitFor("label levelLabel: 6", 10f);
+			Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp_tower/pvp_tower_init_tower" && r.Parameters["difficulty"] == "0" && r.Parameters["pet_serial_id_list"] == "[\"1\",\"2\",\"3\"]");
+			Assert.Contains("label _lb_title: PVPTower_Title_0", tower);
+			Assert.Contains("label levelLabel: 1\nlabel lb_level: 10\n", tower);
+			Assert.Contains("label levelLabel: 6\nlabel lb_level: 25\n", tower);
+			Host.Run("call Floor1 OnIconClicked");
+			string floor = HostFixture.WaitFor("label label: 1500/1500", 5f);  // the bar fills up to it
+			Assert.Contains("label nameLabel: PVPTower_s1Gatekeeper Rho\nlabel lb_level: 10\nlabel CommonAmountLabel: 20\n", floor);
 
-		// The fourth floor, the player's, shows its opponent, the HP left and the reward.
-		Host.Run("call Floor4 OnIconClicked");
-		string floor = HostFixture.WaitFor("label label: 2400/2400", 5f);  // the bar fills up to it
-		Assert.Contains("label nameLabel: PVPTower_s1Nadia", floor);
-		Assert.Contains("label lb_level: 19\nlabel CommonAmountLabel: 80\nlabel label: 2400/2400\n", floor);
-		Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp_tower/pvp_tower_get_detail");
+			// Its challenge opens the tower team, empty; the auto button takes the pool's pets with
+			// action points left, the battle button sends the floor's start: the team, the floor (0) and its opponent.
+			Host.Run("call PVPTowerEnemyDetailPopup ConfirmClick");
+			HostFixture.WaitFor("label lb_battle: team_no_member", 5f);
+			Host.Run("call prefabTeamEditor(Clone) AutoSetTeam");
+			Assert.Contains("label lb_property1: 640\nlabel lb_property2: 300\nlabel lb_property3: 190\n", HostFixture.WaitFor("label lb_property3: 190", 5f));
+			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+			Host.Run("wait 3");
+			string payload = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_start");
+			Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\",\"3\"],\"opponent_user_id\":\"30001\"", payload);
+			Assert.Contains("\"difficulty\":\"0\",\"tower_level\":\"0\",\"opponent_id\":\"30001\"", payload);
 
-		// Its challenge opens the tower team (the pets with action points left: 1 and 2), whose
-		// battle button sends the floor's start: the team, the floor (3, counted from 0) and its opponent.
-		Host.Run("call PVPTowerEnemyDetailPopup ConfirmClick");
-		string team = HostFixture.WaitFor("label lb_property2: 300", 5f);
-		Assert.Contains("label lb_property1: 640\nlabel lb_property2: 300\nlabel lb_property3: 0\n", team);
-		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-		Host.Run("wait 3");
-		string payload = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_start");
-		Assert.Contains("\"pet_serial_ids\":[\"1\",\"2\"],\"opponent_user_id\":\"30004\"", payload);
-		Assert.Contains("\"difficulty\":\"0\",\"tower_level\":\"3\",\"opponent_id\":\"30004\"", payload);
+			// The floor's battle (pvp_tower_battle_start.e.json): the team against Rho's pet, fought to
+			// its end, whose record goes to the server: the battle, its turns and the floor's HP left.
+			string battle = HostFixture.WaitFor("label _opponentName: Gatekeeper Rho", 10f);
+			Assert.StartsWith("scene Game_PVP", battle);
+			Assert.Contains("/6678\n", battle);
+			Assert.Contains("/1281\n", HostFixture.WaitFor("/1281\n", 10f));
+			Host.Run("call GameSystem ToggleSpeedup");
+			// The result page: the floor's reward and tower points of the end's answer.
+			HostFixture.WaitFor("label towerPointLabel: 15", 120f);
+			Assert.Contains("label CommonAmountLabel: 20\n", HostFixture.WaitFor("label CommonAmountLabel: 20\n", 10f));
+			string record = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_end");
+			Assert.StartsWith("{\"battle_log_id\":\"701\",\"win\":true,", record);
+			Assert.Contains("\"player_pet\":{\"1\":{\"hp\":3013,\"rhp\":342,\"atk\":640,\"skill\":0},\"2\":{\"hp\":2400,", record);
+			Assert.Contains("\"target\":[\"t1\"]", record);
+			Assert.Contains("\"enemy_hp\":\"0\",\"client_full_hp\":\"1281\"}", record);
 
-		// The floor's battle (pvp_tower_battle_start.e.json): the tower team's two pets against
-		// Nadia's, fought to its end, whose record goes to the server: the battle, its turns and
-		// the floor's HP left.
-		string battle = HostFixture.WaitFor("label _opponentName: Nadia", 10f);
-		Assert.StartsWith("scene Game_PVP", battle);
-		Assert.Contains("/5413\n", battle);
-		Assert.Contains("/2104\n", HostFixture.WaitFor("/2104\n", 10f));
-		Host.Run("call GameSystem ToggleSpeedup");
-		// The result page: the floor's reward and tower points of the end's answer.
-		HostFixture.WaitFor("label towerPointLabel: 15", 120f);
-		Assert.Contains("label CommonAmountLabel: 80\n", HostFixture.WaitFor("label CommonAmountLabel: 80\n", 10f));
-		string record = StartPayload(before, "/api/pvp_tower/pvp_tower_battle_end");
-		Assert.StartsWith("{\"battle_log_id\":\"701\",\"win\":true,", record);
-		Assert.Contains("\"player_pet\":{\"1\":{\"hp\":3013,\"rhp\":342,\"atk\":640,\"skill\":0},\"2\":{\"hp\":2400,", record);
-		Assert.Contains("\"target\":[\"t4\"]", record);
-		Assert.Contains("\"enemy_hp\":\"0\",\"client_full_hp\":\"2104\"}", record);
+			// Its confirm goes back to the tower, whose detail the server now gives with the run
+			// (kept by init_tower) and the floor won (kept by battle_end): the first floor is
+			// cleared and the second is the player's.
+			Host.Run("wait 3");
+			Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+			Assert.StartsWith("scene MainGameScene", HostFixture.WaitFor("label levelLabel: 6", 30f));
+			Assert.Equal(2, RequestsSince(before).Count(r => r.Path == "/api/pvp_tower/pvp_tower_get_detail"));
+			Host.Run("call Floor1 OnIconClicked");
+			Assert.Contains("PVPTower_LevelCompleted", Host.Show());
+			Host.Run("call Floor2 OnIconClicked");
+			Assert.Contains("label nameLabel: PVPTower_s1Iron Vex\nlabel lb_level: 13\nlabel CommonAmountLabel: 40\n", HostFixture.WaitFor("label label: 1800/1800", 5f));
+			Host.Run("call PVPTowerEnemyDetailPopup OnClose");
 
-		// Its confirm goes back to the tower, whose detail the server now gives with the floor won:
-		// the fourth floor is cleared and the fifth (Korrin's) is the player's.
-		Host.Run("wait 3");
-		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
-		Assert.StartsWith("scene MainGameScene", HostFixture.WaitFor("label levelLabel: 6", 30f));
-		Assert.Equal(2, RequestsSince(before).Count(r => r.Path == "/api/pvp_tower/pvp_tower_get_detail"));
-		Host.Run("call Floor4 OnIconClicked");
-		Assert.Contains("PVPTower_LevelCompleted", Host.Show());
-		Host.Run("call Floor5 OnIconClicked");
-		string next = HostFixture.WaitFor("label label: 2700/2700", 5f);
-		Assert.Contains("label nameLabel: PVPTower_s1Korrin\nlabel lb_level: 22\nlabel CommonAmountLabel: 100\n", next);
-		Host.Run("call PVPTowerEnemyDetailPopup OnClose");
+			// The title bar's restart (free the first time, 3 a day) sends the reset and opens the difficulty page.
+			Host.Run("call PVPTowerPage(Clone) ResetTowerBattle");
+			Assert.Contains("label chancesLabel: (purchaseChances 3/3)", Host.Show());
+			Host.Run("click UIAlert-Button-Confirm");
+			HostFixture.WaitFor("label _lb_title: PVPTower\n", 5f);
+			Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp_tower/pvp_tower_reset_battle" && r.Parameters["gem_cost"] == "0");
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/pvp_tower/pvp_tower_get_detail");
+		}
 	}
 
 	[Fact]
