@@ -107,6 +107,8 @@ namespace Game.Tests
 			Assert.Contains("label questLabel: Herb gathering", HostFixture.WaitFor("label title: explore_select_team", 5f));
 			Host.Run("wait 2");
 			Host.Run("call ExploreTeamEditor(Clone) AutoSetTeam");
+			// The team's view (the team editor's views) shows the three pets picked.
+			Assert.Contains("label lb_level: Lv.12\nlabel lb_ATK: 640\n", HostFixture.WaitFor("label lb_level: Lv.8", 3f));
 			Host.Run("call ExploreTeamEditor(Clone) Explore");
 			string list = HostFixture.WaitFor("label timeLabel:", 5f);
 
