@@ -108,7 +108,7 @@ namespace Game.Tests
 			Host.Run("wait 2");
 			Host.Run("call ExploreTeamEditor(Clone) AutoSetTeam");
 			// The team's view (the team editor's views) shows the three pets picked.
-			Assert.Contains("label lb_level: Lv.12\nlabel lb_ATK: 640\n", HostFixture.WaitFor("label lb_level: Lv.8", 3f));
+			Assert.Contains("label lb_level: Lv.12\nlabel lb_ATK: 640\n", HostFixture.WaitFor("label lb_level: Lv.8\nlabel lb_ATK: 190\n", 3f));  // their stats count up
 			Host.Run("call ExploreTeamEditor(Clone) Explore");
 			string list = HostFixture.WaitFor("label timeLabel:", 5f);
 
