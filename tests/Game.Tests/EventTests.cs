@@ -85,13 +85,13 @@ public class EventTests : System.IDisposable
 	}
 
 	[Fact]
-	public void Mora_event_takes_the_event_button_plays_its_story_and_a_round_and_refuses_ten_rounds_below_their_tier()
+	public void Mora_event_plays_a_round_ten_rounds_its_wines_shop_item_and_rewards()
 	{
-		// The server keeps Mora event 42 running from yesterday (the state file of a player in it),
-		// read by the next sign-in: its button takes over the tap event's.
+		// The server keeps Mora event 42 running from yesterday and its goods (the state file of a
+		// player in it), read by the next sign-in: its button takes over the tap event's.
 		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "mora_event.json")));
-		JObject settings = (JObject)state["kept"]["api/event/get_event_setting"];
-		lock (GameServerStandIn.Meta) GameServerStandIn.Kept["api/event/get_event_setting"] = settings.DeepClone();
+		lock (GameServerStandIn.Meta)
+			foreach (var kept in (JObject)state["kept"]) GameServerStandIn.Kept[kept.Key] = kept.Value.DeepClone();
 		try
 		{
 			Relogin();
@@ -103,9 +103,9 @@ public class EventTests : System.IDisposable
 			Host.Run("click eventbutton(Clone)");
 			string page = HostFixture.WaitFor("label drunkExpLabel:", 10f);
 			Assert.Contains(Sent(mark, "/api/event/get_user_event_data"), r => r.Parameters["eventId"] == "42");
-			// Tier 1 (level 0) with 15 of its 120 exp; 240 willpower of 300, one back each minute;
+			// Tier 1 (level 0) with 110 of its 120 exp; 240 willpower of 300, one back each minute;
 			// the house wine (the first by its sort) is poured without end, +15 a win.
-			Assert.Contains("label drunkLevelLabel: 0\nlabel drunkExpLabel: 15/120\nlabel willPowerLabel: 240/300\n", page);
+			Assert.Contains("label drunkLevelLabel: 0\nlabel drunkExpLabel: 110/120\nlabel willPowerLabel: 240/300\n", page);
 			Assert.Contains("label wineCountLabel: EventMora_Wine_Infinity\nlabel winePowerValueLabel: +15", page);
 			// A first entry plays the event's story, then its guide.
 			Assert.Contains("label messageLabel: A stranger at my table? Then we play for the wine.", page);
@@ -118,29 +118,89 @@ public class EventTests : System.IDisposable
 			Host.Run("call EventGuidePopup OnClose");
 			Host.Run("wait 1");
 
-			// A round thrown with paper and the house wine; the answer's win: the pet's line for a
-			// win and the answer's exp.
-			Host.Run("call EventMoraMainPage(Clone) OnClickMora Paper");
-			for (int i = 0; i < 20 && Sent(mark, "/api/event/dual_mora").Length == 0; i++) Host.Run("wait 0.5");
-			var round = Assert.Single(Sent(mark, "/api/event/dual_mora"));
-			Assert.Equal("42", round.Parameters["eventId"]);
-			Assert.Equal("1", round.Parameters["choise"]);
-			Assert.Equal("0", round.Parameters["drawType"]);
-			Assert.Equal("821", round.Parameters["itemId"]);
-			string won = HostFixture.WaitFor("label drunkExpLabel: 30/120", 8f);
-			Assert.Contains("label storyLabel: Fine, this cup is mine...", won);
-
 			// Ten rounds open at tier 2: the game's notice, nothing sent.
-			Host.Run("wait 1");
 			Host.Run("call EventMoraMainPage(Clone) OnClickAutoDual");
 			Assert.Contains("MoraEvent_AutoDual_NoEnoughLevel", HostFixture.WaitFor("MoraEvent_AutoDual_NoEnoughLevel", 3f));
+			Host.Run("wait 2");
+			Assert.Empty(Sent(mark, "/api/event/dual_mora"));
+
+			// A round thrown with paper and the house wine; the answer's win: the pet's line for a
+			// win, and tier 2 (level 1) with 5 of its 300 exp.
+			Host.Run("call EventMoraMainPage(Clone) OnClickMora Paper");
+			string won = HostFixture.WaitFor("label drunkExpLabel: 5/300", 10f);
+			Assert.Contains("label storyLabel: Fine, this cup is mine...\nlabel drunkLevelLabel: 1\n", won);
+			var round = Assert.Single(Sent(mark, "/api/event/dual_mora"));
+			Assert.Equal(("42", "1", "0", "821"), (round.Parameters["eventId"], round.Parameters["choise"], round.Parameters["drawType"], round.Parameters["itemId"]));
+
+			// The rewards: the tiers' bars, those reached to claim (10 and 20 gems), the third at 1/2;
+			// a claim of tier 1 shows its reward and moves it last, claimed.
+			Host.Run("call EventMoraMainPage(Clone) OnClickRewardButton");
+			Assert.Contains("label CommonAmountLabel: 10\nbutton claimButton\nlabel CommonAmountLabel: 20\nbutton claimButton\nlabel CommonAmountLabel: 50\nlabel levelLabel: 2\nlabel progressLabel: 1/2\n", HostFixture.WaitFor("progressLabel", 3f));
+			Host.Run("call EventRewardBar(Clone)#1 OnClickClaimButton");
+			Assert.Contains("label CommonAmountLabel: 10\nlabel m_LabClose: close", HostFixture.WaitFor("m_LabClose", 3f));
+			var claim = Sent(mark, "/api/event/event_claim_level_reward").Single().Parameters;
+			Assert.Equal(("42", "1"), (claim["eventId"], claim["rewardLevel"]));
+			Host.Run("call GachaBoxPopup OnClose");
+			Assert.Contains("label CommonAmountLabel: 20\nbutton claimButton\nlabel CommonAmountLabel: 50\nlabel levelLabel: 2\nlabel progressLabel: 1/2\nlabel CommonAmountLabel: 10\n", HostFixture.WaitFor("1/2\nlabel CommonAmountLabel: 10", 3f));
+			Host.Run("call EventRewardPopup OnClose");
 			Host.Run("wait 1");
-			Assert.Single(Sent(mark, "/api/event/dual_mora"));
+
+			// Mistake: the item use without the event's item, which a good of its shop holds: the
+			// game's notice, then its shop: the gems, the event items held, its goods.
+			Host.Run("call EventMoraMainPage(Clone) OnClickUseItemButton");
+			Assert.Contains("MoraEvent_AutoDual_NoEnoughEventItem", HostFixture.WaitFor("MoraEvent_AutoDual_NoEnoughEventItem", 2f));
+			string shop = HostFixture.WaitFor("label TitleLabel: shop", 3f);
+			Assert.Contains("label gemQtyLabel: 400\nlabel giftQtyLabel: 0\n", shop);
+			Assert.Contains("label packageNameLabel: Tavern set\nlabel priceLabel: 60\nlabel limitLabel: Limit: 0/3\nlabel CommonAmountLabel: 5\nlabel packageNameLabel: Wine cask\nlabel priceLabel: 500\n", shop);
+			// A purchase of the first: its rewards, the gems from the answer, one of its three bought.
+			Host.Run("call EventShopCell(Clone)#1 OnCellClick");
+			HostFixture.WaitFor("m_LabelItemName: Red wine", 2f);
+			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			Assert.Contains("label CommonAmountLabel: 5\nlabel CommonAmountLabel: 2\n", HostFixture.WaitFor("CommonAmountLabel: 2\n", 5f));
+			var purchase = Sent(mark, "/api/store/purchase_package").Single().Parameters;
+			Assert.Equal(("421", "1"), (purchase["id"], purchase["amount"]));
+			Host.Run("call MailClaimAllPopup OnClose");
+			Assert.Contains("label gemQtyLabel: 340", HostFixture.WaitFor("Limit: 1/3", 2f));
+			Host.Run("call EventMoraShopPopup OnClose");
+			Host.Run("wait 1");
+
+			// The wines: the house wine chosen; the red wine bought is picked for the page.
+			Host.Run("call EventMoraMainPage(Clone) OnClickWineButton");
+			Assert.Contains("label WinePowerValue: +15\nlabel WineCount: EventMora_ChooseWine_WineCount_Format\nlabel WinePowerValue: +40\nbutton chooseBtn\n", HostFixture.WaitFor("WinePowerValue: +40", 2f));
+			Host.Run("call EventMoraWineCell(Clone)#2 OnClickChoose");
+			Assert.Contains("label wineCountLabel: 5\nlabel winePowerValueLabel: +40\n", HostFixture.WaitFor("winePowerValueLabel: +40", 2f));
+			Host.Run("call EventMoraChooseWinePopup OnClose");
+			Host.Run("wait 1");
+
+			// Ten rounds with it: the answer's results (six wins, the last on the house wine once the
+			// five red are drunk, two losses), then the page's exp and willpower from the answer.
+			Host.Run("call EventMoraMainPage(Clone) OnClickAutoDual");
+			string results = HostFixture.WaitFor("button CloseBtn", 8f);
+			var ten = Sent(mark, "/api/event/dual_mora").Last();
+			Assert.Equal(("3", "1", "822"), (ten.Parameters["choise"], ten.Parameters["drawType"], ten.Parameters["itemId"]));
+			Assert.Contains("label resultLable: +40\nlabel roundLable: Round 1\nlabel resultLable: -60\nlabel roundLable: Round 2\n", results);
+			Assert.Contains("label resultLable: +15\nlabel roundLable: Round 10\nbutton CloseBtn\nlabel expLable: +215\nlabel wpLable: -120\n", results);
+			Host.Run("call EventMoraResultPopup OnClose");
+			Assert.Contains("label drunkExpLabel: 220/300\nlabel willPowerLabel: 120/400\n", HostFixture.WaitFor("willPowerLabel: 120/400", 3f));
+
+			// The item use: the two held, 100 willpower each; both used.
+			Host.Run("call EventMoraMainPage(Clone) OnClickUseItemButton");
+			Assert.Contains("label itemUseCount: 1\nlabel itemCount: 2\nlabel itemWPAddAmount: 100\nlabel itemWPAddCount: 200\n", HostFixture.WaitFor("itemWPAddCount", 2f));
+			Host.Run("call EventMoraUseItemPopup MaxQuantity");
+			Host.Run("call EventMoraUseItemPopup OnSliderValueChange");  // the slider's change
+			Host.Run("call EventMoraUseItemPopup OnConfirmClick");
+			Assert.Contains("label willPowerLabel: 320/400", HostFixture.WaitFor("willPowerLabel: 320/400", 4f));
+			var refill = Sent(mark, "/api/battle/refill_energy").Single();
+			Assert.Equal(("42", "2", "[{\"asset_id\":\"820\",\"asset_type\":5,\"value\":2}]"), (refill.Parameters["eventId"], refill.Parameters["count"], refill.Parameters["cost"]));
 		}
 		finally
 		{
-			// The event ends on the server and a sign-in reads it: the tap event's button again.
-			lock (GameServerStandIn.Meta) GameServerStandIn.Kept["api/event/get_event_setting"]["pet_event_settings"]["42"]["ended_at"] = "{DAY-3600}";
+			// The event and its goods end on the server and a sign-in reads it: the tap event's button again.
+			lock (GameServerStandIn.Meta)
+			{
+				GameServerStandIn.Kept.Remove("api/system/get_item_settings");
+				GameServerStandIn.Kept["api/event/get_event_setting"]["pet_event_settings"]["42"]["ended_at"] = "{DAY-3600}";
+			}
 			Relogin();
 			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/event/get_event_setting");
 		}
