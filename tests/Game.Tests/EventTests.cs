@@ -161,6 +161,12 @@ public class EventTests : System.IDisposable
 			Assert.Equal(("421", "1"), (purchase["id"], purchase["amount"]));
 			Host.Run("call MailClaimAllPopup OnClose");
 			Assert.Contains("label gemQtyLabel: 340", HostFixture.WaitFor("Limit: 1/3", 2f));
+			// Mistake: the cask costs more gems than are left: the game's dialog, its price red, nothing sent.
+			Host.Run("call EventShopCell(Clone)#2 OnCellClick");
+			Assert.Contains("label m_LabelPrice: [EB1310]500[-]", HostFixture.WaitFor("label titleLabel: GemNoEnoughTitle", 2f));
+			Host.Run("click UIAlert-Button-Cancel");
+			Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+			Assert.Single(Sent(mark, "/api/store/purchase_package"));
 			Host.Run("call EventMoraShopPopup OnClose");
 			Host.Run("wait 1");
 
