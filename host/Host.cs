@@ -197,7 +197,10 @@ public static class Host
 		}
 	}
 
-	/// <summary>The active screen as text: its scene, then the labels, buttons and inputs shown.</summary>
+	/// <summary>
+	/// The active screen as text: its scene, then the labels, buttons (a disabled one marked) and
+	/// inputs shown, and a battle board's blocks by cell (column, row: its BlockType).
+	/// </summary>
 	public static string Show()
 	{
 		var text = new StringBuilder("scene " + SceneManager.GetActiveScene().name + "\n");
@@ -221,7 +224,13 @@ public static class Host
 		UIButton button = go.GetComponent<UIButton>();
 		UIEventListener listener = go.GetComponent<UIEventListener>();
 		if ((button != null && button.enabled) || (listener != null && listener.onClick != null))
-			text.Append("button " + go.name + "\n");
+			text.Append("button " + go.name + (button != null && button.enabled && !button.isEnabled ? " (disabled)" : "") + "\n");
+		BlockSystem board = go.GetComponent<BlockSystem>();
+		if (board != null)
+			for (int y = 0; y < board.Rows; y++)
+				for (int x = 0; x < board.Cols; x++)
+					if (board[x, y] != null)
+						text.Append("block " + x + "," + y + ": " + (BlockType)board[x, y]._type + "\n");
 		foreach (Transform child in go.transform)
 			Describe(child.gameObject, text);
 	}

@@ -70,6 +70,9 @@ public static partial class Scenes
 		// currency grid (the cell is hidden when the battle gives no event points).
 		ResultPage result = BattleLoaded<ResultPage>(core.prefabResultPage);
 		result.eventPointIcon.transform.SetParent(BattleChild<UIWidget>(result.currencyGrid.transform, "EventPoint").transform, false);
+		// The loser's suggestions (summon, power up) sit in the suggestion block, which a win hides.
+		result.btnSuggestSummon.transform.SetParent(result._suggestionObj.transform, false);
+		result.btnSuggestPowerUp.transform.SetParent(result._suggestionObj.transform, false);
 		// Each reward the answer gives is a reward icon: an item's sprite on its root, a pet's on its pet icon.
 		BattleEmpty(result, "_itemIconPrefab");
 		result._itemIconPrefab = (GameObject)Resources.Load("Prefabs/Common/RewardIconPrefab");
@@ -107,9 +110,15 @@ public static partial class Scenes
 		BattleLoaded<UISprite>(core.ui.btnChat);  // the co-op chat button, greyed and shut while a skill plays
 		BattleLoaded<BoxCollider>(core.ui.btnChat);
 		core.ui.cutScene.curve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);  // a skill's cut-in slides the pet across
-		// The modes wait inactive until the battle picks its own.
+		// The modes wait inactive until the battle picks its own. A block's destroy effect is a
+		// skeleton that plays once; the battle hides the effect when it has played, for reuse.
 		foreach (BattleMode mode in core.GetComponentsInChildren<BattleMode>(true))
+		{
 			mode.gameObject.SetActive(false);
+			GameObject effect = mode.Prefabs != null ? mode.Prefabs.blockDestroy : null;
+			if (effect != null && effect.GetComponentInChildren<SkeletonAnimation>(true) == null)
+				BattleChild<SkeletonAnimation>(effect.transform, "SkeletonAnimation");
+		}
 		BattleWire(core.gameObject, core, core.blocks, core.ui);
 	}
 

@@ -1295,6 +1295,9 @@ public partial class CoreGameSystem : MonoBehaviour
             }
             float dealt = damageOnPet(sender, target, hit.Value.damage);
             displayDamage(target, Mathf.CeilToInt(dealt), true, false, hit.Value.isCrit, hit.Value.isBlock);
+            // The team's highest hit of the battle, stored in the player's meta at the end.
+            if (!sender.IsEnemy)
+                Mode.damageHighest = Mathf.Max(Mode.damageHighest, Mathf.CeilToInt(dealt));
         }
         GuildRaidSendDamage(sender);
         sender.AttackFinished = true;

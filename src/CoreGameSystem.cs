@@ -1021,10 +1021,10 @@ public partial class CoreGameSystem : MonoBehaviour {
             StartCoroutine(showResultPageAfterDelay(null, null));
         } 
         else if(!IsPVPReplay) {
-            // With PvP verification on, the outcome comes from the server's end result. It counts
-            // as a win only when the new score is above the previous elo score. Missing or
+            // With PvP verification on, a PvP battle's outcome comes from the server's end result. It
+            // counts as a win only when the new score is above the previous elo score. Missing or
             // unparsable fields leave success false, which is treated as a loss.
-            if(ServerSettingManager.Instance.usePVPVerify && !IsPVPTower) {
+            if(ServerSettingManager.Instance.usePVPVerify && IsPVPBattle && !IsPVPTower) {
                 if(_currentBattle.Meta.battleEndResult != null) {
                     var data = SimpleJSON.JSON.Parse(_currentBattle.Meta.battleEndResult.ToString());
                     float my_new_score = 0f;

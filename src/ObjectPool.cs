@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A fixed set of copies of one prefab, made up front and handed out and taken back, so effects
-/// are not instantiated during a battle. Pop gives null when every copy is in use.
+/// A fixed set of copies of one prefab, made up front and handed out again and again, so effects
+/// are not instantiated during a battle. A copy is free while it is hidden: its user hides it when
+/// done with it (RecycleBlockDestroyEffect) or gives it back with Push. Pop gives null when every
+/// copy is in use.
 /// </summary>
 public class ObjectPool : MonoBehaviour
 {
-	private Stack<GameObject> pool = new Stack<GameObject>();
+	private List<GameObject> pool = new List<GameObject>();
 
 	public void Prepare(GameObject prefab, int size)
 	{
@@ -16,16 +18,15 @@ public class ObjectPool : MonoBehaviour
 			GameObject obj = Instantiate(prefab);
 			obj.SetActive(false);
 			obj.transform.SetParent(transform);
-			pool.Push(obj);
+			pool.Add(obj);
 		}
 	}
 
 	public T Pop<T>() where T : Component
 	{
-		while (pool.Count > 0)
+		foreach (GameObject obj in pool)
 		{
-			GameObject obj = pool.Pop();
-			if (obj == null)
+			if (obj == null || obj.activeSelf)
 				continue;
 			obj.SetActive(true);
 			return obj.GetComponent<T>();
@@ -38,6 +39,5 @@ public class ObjectPool : MonoBehaviour
 		GameObject go = obj.gameObject;
 		go.SetActive(false);
 		go.transform.SetParent(transform);
-		pool.Push(go);
 	}
 }
