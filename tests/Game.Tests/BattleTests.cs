@@ -1,11 +1,13 @@
+using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
 {
 	// The block battle (job 5): from a chapter's stage, its helper and the team editor, the battle
-	// scene plays the stage's two waves on auto to the win, sends battle_end, shows the result
-	// page's rewards from the answer and goes back to the main scene.
+	// scene plays the stage's two waves on auto or by hand to the win, sends battle_end, shows the
+	// result page's rewards from the answer and goes back to the main scene; a pause quit loses.
 	[Collection("Host")]
 	public class BattleTests : System.IDisposable
 	{
@@ -21,8 +23,8 @@ namespace Game.Tests
 			host.CheckNoExceptions();
 		}
 
-		[Fact]
-		public void A_stage_battle_plays_on_auto_to_the_win_and_its_result()
+		// From the main page: chapter 1's stage 1, helper Aki, team 1's battle; its first screen.
+		string StageBattle()
 		{
 			host.MainPage();
 			Host.Run("wait 3");
@@ -36,9 +38,21 @@ namespace Game.Tests
 			Host.Run("call Friend_1 FriendSelected");
 			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+			return HostFixture.WaitFor("label turnLabel: 3", 20f);
+		}
+
+		static SimpleJSON.JSONNode BattleEnd()
+		{
+			lock (GameServerStandIn.Requests)
+				return SimpleJSON.JSON.Parse(ThreadSave.GetValue(GameServerStandIn.Requests.Last(r => r.Path == "/api/battle/battle_end/1001").Parameters["e"]));
+		}
+
+		[Fact]
+		public void A_stage_battle_plays_on_auto_to_the_win_and_its_result()
+		{
 			// The first wave's two enemies of the stage's battle data (battle_start/1001): their HP
 			// summed, and their turns to attack.
-			string battle = HostFixture.WaitFor("label turnLabel: 3", 20f);
+			string battle = StageBattle();
 			Assert.StartsWith("scene Game_LinkMatch", battle);
 			Assert.Contains("label label: 849/849", battle);
 			Assert.Contains("label _stageLabel: WAVE 1/2", battle);
@@ -50,17 +64,63 @@ namespace Game.Tests
 			Assert.Contains("label addCoinsLabel: + 420", result);
 			Assert.Contains("label addExpLabel: + 60", result);
 			Assert.Contains("label StageNameLabel: battle_1001", result);
-			lock (GameServerStandIn.Requests)
-			{
-				GameServerStandIn.Request end = GameServerStandIn.Requests.Last(r => r.Path == "/api/battle/battle_end/1001");
-				var record = SimpleJSON.JSON.Parse(ThreadSave.GetValue(end.Parameters["e"]));
-				Assert.Equal("BL1001", record["battle_log_id"].Value);
-				Assert.True(record["win"].AsBool);
-				Assert.Equal("20001", record["helper"].Value);
-			}
+			var record = BattleEnd();
+			Assert.Equal("BL1001", record["battle_log_id"].Value);
+			Assert.True(record["win"].AsBool);
+			Assert.Equal("20001", record["helper"].Value);
 			Host.Run("wait 3");
 			Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
 			Assert.StartsWith("scene MainGameScene", HostFixture.WaitFor("label playerName:", 30f));
+		}
+
+		// Played by hand, as the README reads the board: each move drags the first three touching
+		// cells that may link, until the result page (the destroy effects go back to their pool).
+		// The win's page has no suggestions; the next battle quit from its pause page is lost.
+		[Fact]
+		public void A_stage_battle_played_by_hand_ends_in_its_result_and_a_quit_one_is_lost()
+		{
+			string screen = StageBattle();
+			for (int move = 0; move < 150 && !screen.Contains("label StageNameLabel:"); move++)
+			{
+				var board = Regex.Matches(screen, @"block (\d),(\d): (\w+)").ToDictionary(m => (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value)), m => Enum.Parse<BlockType>(m.Groups[3].Value));
+				var link = board.Keys.SelectMany(a => Touching(a).SelectMany(b => Touching(b).Select(c => new[] { a, b, c })))
+					.FirstOrDefault(cells => cells[2] != cells[0] && cells.All(board.ContainsKey) && Links(cells.Select(c => board[c]).ToArray()));
+				if (link != null)
+					Host.Run("drag " + string.Join(" ", link.Select(c => c.Item1 + "," + c.Item2)));
+				Host.Run("wait 1");
+				screen = Host.Show();
+			}
+			screen = HostFixture.WaitFor("label CommonAmountLabel: 5", 10f);  // the rewards count up
+			Assert.Contains("label addCoinsLabel: + 420", screen);
+			Assert.DoesNotContain("btnSuggest", screen);
+			Assert.True(BattleEnd()["win"].AsBool);
+			lock (GameServerStandIn.Requests)
+				Assert.True(long.Parse(GameServerStandIn.Requests.Last(r => r.Path == "/api/user/update_game_meta" && r.Parameters["key"] == "highest_dmg").Parameters["value"]) > 0);
+			StageBattle();
+			Host.Run("call GameSystem OnPauseTapped");
+			HostFixture.WaitFor("label missionWave: 1/2", 5f);
+			Host.Run("call _pausePageObj OnQuitTapped");
+			string lost = HostFixture.WaitFor("label StageNameLabel: battle_1001", 20f);
+			Assert.Contains("label label: 0/7132", lost);
+			Assert.Contains("button btnSuggestSummon", lost);
+			Assert.False(BattleEnd()["win"].AsBool);
+			Assert.Equal("Pause Quit", BattleEnd()["reason_lose"].Value);
+		}
+
+		// The cells that touch a cell: above and below, and in each next column the one at its row
+		// and the one above (odd columns sit half a block higher) or below (even columns).
+		static (int, int)[] Touching((int x, int y) c)
+		{
+			int side = c.x % 2 == 1 ? c.y - 1 : c.y + 1;
+			return new[] { (c.x, c.y - 1), (c.x, c.y + 1), (c.x - 1, c.y), (c.x - 1, side), (c.x + 1, c.y), (c.x + 1, side) };
+		}
+
+		// Blocks link when they are of one colour, with items of one kind (a type's tens, as Block
+		// reads its group), and no colour switcher.
+		static bool Links(BlockType[] types)
+		{
+			return types.Where(t => t <= BlockType.COLOR_YELLOW).Distinct().Count() == 1 && !types.Contains(BlockType.COLOR_SWITCHER)
+				&& types.Where(t => t > BlockType.COLOR_YELLOW).Select(t => (int)t / 10 % 10).Distinct().Count() <= 1;
 		}
 
 		// A pet's attack in a round: its attack scaled by the runes it took (a full share at 3,
