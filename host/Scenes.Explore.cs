@@ -57,6 +57,9 @@ public static partial class Scenes
 		eventAlbum.scrollView.gameObject.AddComponent<UIPanel>();
 		EventAlbumPanel albumPanel = Page<EventAlbumPanel>("Prefabs/Pages UI/Event/EventAlbum/EventAlbumPanel").GetComponent<EventAlbumPanel>();
 		albumPanel.gameObject.AddComponent<EventAlbumStoryPlayer>();
+		// Its god parts (the god detail's) make their god's body when they show one.
+		Clear(albumPanel.bottomUI.detail, "godShowing", "godSpine");
+		Clear(albumPanel.middleUI.detail, "godShowing", "godSpine");
 		albumPanel.bottomUI.curve = albumPanel.middleUI.curve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);  // their slide-in
 
 		// Companion training: the list of owned companions (a cell with its name label), a
