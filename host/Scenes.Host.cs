@@ -27,6 +27,12 @@ public static partial class Scenes
 				// The dialog's buttons are added from the button templates, which the code then keeps.
 				Object.DestroyImmediate(alert.buttonConfirm.gameObject);
 				Object.DestroyImmediate(alert.buttonCancel.gameObject);
+				// Only the confirm template holds a cost line (createConfirm sets its cost): a plain notice shows none.
+				if (!dialog.EndsWith("Confirm-Template"))
+				{
+					Object.DestroyImmediate(alert.costLabel.gameObject);
+					alert.costLabel = null;
+				}
 			}
 			foreach (string button in new[] { "Confirm", "Cancel", "VIP" })
 			{

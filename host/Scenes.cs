@@ -114,14 +114,23 @@ public static partial class Scenes
 		Add<SplashScreenHelper>(UIRoot(), "Splash");
 	}
 
-	// The login layer under the navigation bar: LoginManager (found by name by the registration pages) with its login
-	// buttons; a new player picks a first pet there (a click on a pet runs PetPickingLayer.OnPetPicked,
-	// which registers with the object's name as the pet id).
+	// The login layer under the navigation bar: LoginManager (found by name by the registration pages) with its
+	// language list and its login buttons; a new player picks a first pet there (a click on a pet runs
+	// PetPickingLayer.OnPetPicked, which registers with the object's name as the pet id).
 	static void Login()
 	{
 		Transform camera = UIRoot();
 		Add<NavBar>(camera, "NavBar").enabled = false;  // off at login: its Start polls the main scene's friend requests
 		LoginManager login = Add<LoginManager>(camera, "LoginManager");
+		// The language list waits hidden until the login asks for a pick; its choice prefab holds the
+		// language's name and symbol labels, its background and the button a pick clicks.
+		LanguageSelect languages = login.languageSelect;
+		languages.gameObject.SetActive(false);
+		Add<UILabel>(languages.prefabChoice.transform, "Label");
+		Add<UILabel>(languages.prefabChoice.transform, "Label (1)");
+		Add<UISprite>(languages.prefabChoice.transform, "Back");
+		languages.prefabChoice.AddComponent<UIButton>();
+		login.ResetObj.AddComponent<UIButton>();  // the account reset button, shown when an account is stored
 		// The picking page is one of the running game's pages (RegistrationLayer pushes it onto them).
 		PagesManager pages = MainGameController.RunningGame.pageManager;
 		UIPanel page = Add<UIPanel>(login.LoginButtons.transform, "PetPicking");

@@ -4,10 +4,10 @@ using SimpleJSON;
 using UnityEngine;
 
 /// <summary>
-/// Runs the login scene: checks the server version and reads the server list, updates the assets,
-/// then signs in with the account stored on the device (automatically unless a relogin asked not
-/// to) or shows the login buttons; a new player registers with a name and a first pet. On sign-in
-/// the main game is loaded.
+/// Runs the login scene: checks the server version and reads the server list, asks for the game's
+/// language when none is stored, updates the assets, then signs in with the account stored on the
+/// device (automatically unless a relogin asked not to) or shows the login buttons; a new player
+/// registers with a name and a first pet. On sign-in the main game is loaded.
 /// </summary>
 public class LoginManager : MonoBehaviour
 {
@@ -20,6 +20,7 @@ public class LoginManager : MonoBehaviour
 	public GameObject ResetObj;
 	public UILabel messageLabel;
 	public DownloadDisplay downloadDisplay;
+	public LanguageSelect languageSelect;
 
 	public bool clickedLogin;
 	public bool foundAccount;
@@ -54,6 +55,14 @@ public class LoginManager : MonoBehaviour
 		if (isMaintenance)
 		{
 			yield break;
+		}
+
+		// No language stored (a new player's first start, or the settings' change of language, which
+		// clears it): the player picks one of the server list's languages before the assets, which
+		// are asked in it.
+		if (string.IsNullOrEmpty(Config.Language) && Config.LangAbleChange && Config.Languages.Count > 0)
+		{
+			yield return StartCoroutine(PickLanguage());
 		}
 
 		SetMessage("Updating...");
@@ -148,6 +157,24 @@ public class LoginManager : MonoBehaviour
 		{
 			yield return null;
 		}
+	}
+
+	/// <summary>
+	/// Shows the language list and waits for a pick: it becomes the game's language, stored in the
+	/// settings (config.data), where Config.CurrentSetting reads it back on a later start.
+	/// </summary>
+	IEnumerator PickLanguage()
+	{
+		string picked = null;
+		languageSelect.Show((string lang) => picked = lang);
+		while (picked == null)
+		{
+			yield return null;
+		}
+		Config.Language = picked;
+		Localization.language = picked;
+		Config.CurrentSetting[ConfigKey.kLanguage] = picked;
+		Config.saveCurrentSetting();
 	}
 
 	/// <summary>

@@ -53,7 +53,8 @@ public static class GameServerStandIn
 	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
 	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
-	// by that time in Unix seconds (a quest's end); an image (.png) without a file is a blank PNG,
+	// by that time in Unix seconds (a quest's end), "{PARAM:name}" by the request's value of that
+	// parameter (a rename's new name); an image (.png) without a file is a blank PNG,
 	// an asset bundle (.unity3d) a blank bundle ("UnityFS"), a settings file (.puzzlerpg) its plain JSON encrypted (Checked);
 	// else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
@@ -193,6 +194,8 @@ public static class GameServerStandIn
 			long today = unix - unix % 86400;  // {DAY}: this UTC day's midnight, for dates counted in whole days
 			string Dated(string s) => System.Text.RegularExpressions.Regex.Replace(s, @"\{(UNIX|DAY)([+-]\d+)?\}", m => ((m.Groups[1].Value == "DAY" ? today : unix) + (m.Groups[2].Success ? long.Parse(m.Groups[2].Value) : 0)).ToString());
 			string text = Dated(File.ReadAllText(file));
+			// {PARAM:name}: the request's value of that parameter, put in before a change's answer keeps it (a rename's name).
+			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{PARAM:([^}]+)\}", m => request.Parameters.TryGetValue(m.Groups[1].Value, out string sent) ? JsonConvert.ToString(sent)[1..^1] : "");
 			if (file.EndsWith(".json")) text = Dated(KeptFor(name, StoredMeta(request, name, text)));
 			text = text.Replace("{HOST}", host).Replace("{SOCKET_HOST}", SocketServerStandIn.Host).Replace("{NOW}", now);
 			text = System.Text.RegularExpressions.Regex.Replace(text, @"\{(MD5|SIZE):([^}]+)\}", m => Checked(m.Groups[1].Value, m.Groups[2].Value));

@@ -8,7 +8,7 @@ using Xunit;
 // address once a process): the host, from the splash to the main page, with the screens it saw.
 public class HostFixture : IDisposable
 {
-	public readonly string Splash, Login, LoginButtons, Click, Main;
+	public readonly string Splash, Login, Languages, LoginButtons, Click, Main;
 	// The exceptions logged on the way from the splash to the main page.
 	public readonly List<string> StartExceptions = new List<string>();
 	// The exceptions logged since the last test's check.
@@ -28,9 +28,12 @@ public class HostFixture : IDisposable
 		UnityEngine.Application.logMessageReceived += keep;
 		Host.Start();
 		Splash = Host.Show();
-		// The splash loads the login scene, which checks the server and shows the login buttons.
+		// The splash loads the login scene, which checks the server and, a new player's language not
+		// stored yet, asks for it among the server list's; picked, it shows the login buttons.
 		Login = WaitFor("scene Game_Login", 10f);
-		LoginButtons = WaitFor("button 1", 10f);
+		Languages = WaitFor("button 1_en", 10f);
+		Host.Run("click 1_en");
+		LoginButtons = WaitFor("button 1\n", 10f);
 		// A new player signs in by picking a first pet; the game logs in and loads the main page.
 		Click = Host.Run("click 1");
 		Main = WaitFor("scene MainGameScene", 30f);

@@ -21,9 +21,12 @@ public class HostTests : System.IDisposable
 	{
 		Assert.StartsWith("scene Splash", host.Splash);
 
-		// The splash loads the login scene, which checks the server and shows the login buttons.
+		// The splash loads the login scene, which checks the server and asks a new player for the
+		// language among the server list's; picked, it shows the login buttons.
 		Assert.Contains("scene Game_Login", host.Login);
-		Assert.Contains("button 1", host.LoginButtons);
+		Assert.Contains("button 1_en\nlabel Label: English\nlabel Label (1): EN\nbutton 0_zh\nlabel Label: 中文\n", host.Languages);
+		Assert.Contains("button 1\n", host.LoginButtons);
+		Assert.DoesNotContain("button 0_zh", host.LoginButtons);
 
 		// A new player signs in by picking a first pet; the game logs in and loads the main page.
 		Assert.Equal("", host.Click);
@@ -37,9 +40,10 @@ public class HostTests : System.IDisposable
 		string[] paths;
 		lock (GameServerStandIn.Requests)
 		{
-			paths = GameServerStandIn.Requests.Select(r => r.Path).ToArray();
+			paths = GameServerStandIn.Requests.Select(r => r.Path + (r.Parameters.ContainsKey("lang") ? " lang=" + r.Parameters["lang"] : "")).ToArray();
 		}
-		Assert.Contains("/api/system/system_property", paths);
+		Assert.Contains("/api/system/system_property lang=", paths);
+		Assert.Contains("/api/system/assets_download lang=en", paths);
 		Assert.Contains("/api/user/user_register", paths);
 		Assert.Contains("/api/user/init_game", paths);
 

@@ -202,15 +202,21 @@ public class SocialTests : System.IDisposable
 		Host.Run("call PlayerProfile(Clone)/rename OnClick_Confirm");
 		Assert.Contains("label playerName: Hero", HostFixture.WaitFor("label playerName: Hero", 3f));
 
-		// A language change logs out to the login scene; the stored account logs in again.
+		// A language change logs out to the login scene, which asks for the language among the server
+		// list's; the pick is sent, stored for later starts, and the stored account logs in again
+		// (the server kept the new name).
 		Host.Run("call SettingPage(Clone) OnClick_ChangeLanguage");
-		HostFixture.WaitFor("label messageLabel: Language_Change_Message", 2f);
+		// A plain notice: no cost line.
+		Assert.DoesNotContain("costLabel", HostFixture.WaitFor("label messageLabel: Language_Change_Message", 2f));
 		Host.Run("click UIAlert-Button-Confirm");
-		HostFixture.WaitFor("scene Game_Login", 10f);
-		HostFixture.WaitFor("button ResetObj", 15f);
+		Assert.Contains("scene Game_Login", HostFixture.WaitFor("button 0_zh", 15f));
+		Assert.Contains("button 1_en\nlabel Label: English\nlabel Label (1): EN\nbutton 0_zh\nlabel Label: 中文\nlabel Label (1): 中\n", Host.Show());
 		int relogin = CallCount();
+		Host.Run("click 0_zh");
+		HostFixture.WaitFor("button ResetObj", 15f);
+		Assert.Equal("zh", SimpleJSON.JSONNode.LoadFromFile(Config.PersistentConfigPath)[ConfigKey.kLanguage].Value);
 		Host.Run("call LoginManager PrepareLoginFlow");
-		Assert.Contains("label playerName:", HostFixture.WaitFor("scene MainGameScene", 30f));
+		Assert.Contains("label playerName: Hero", HostFixture.WaitFor("label playerName: Hero", 30f));
 
 		Host.Run("wait 2");
 		Host.Run("call MainSceneController ShowSettingPage");
@@ -230,7 +236,12 @@ public class SocialTests : System.IDisposable
 		string[] calls = Calls(from);
 		Assert.Contains("POST /api/user/calim_gift code=GIFT2026AB", calls);
 		Assert.Contains("POST /api/user/change_nickname display_name=Hero", calls);
+		Assert.Contains(Calls(relogin), c => c.StartsWith("GET /api/system/assets_download ") && c.Contains("lang=zh"));
 		Assert.True(Calls(relogin).Any(c => c.StartsWith("POST /api/user/user_login ") && c.Contains("username=tester") && c.Contains("password=tester-pass")), string.Join("\n", Calls(from)));
+		// The next tests' player keeps its language and name.
+		Config.Language = Localization.language = "en";
+		Config.CurrentSetting[ConfigKey.kLanguage] = "en";
+		lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/user/init_game");
 	}
 
 	[Fact]

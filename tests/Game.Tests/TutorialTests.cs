@@ -159,9 +159,10 @@ public class TutorialTests : System.IDisposable
 		Host.Run("call Registration Submit");
 		Assert.Contains("label messageLabel: confirm_displayname\nHero", HostFixture.WaitFor("button UIAlert-Button-Confirm", 3f));
 		Host.Run("click UIAlert-Button-Confirm");
-		// The server counts the rename in the player's meta, init_game gives it back: the guide is
-		// finished and the main scene follows.
+		// The server counts the rename in the player's meta and keeps the name, init_game gives them
+		// back: the guide is finished and the main scene follows with the new name.
 		Assert.Contains("scene MainGameScene", HostFixture.WaitFor("scene MainGameScene", 30f));
+		Assert.Contains("label playerName: Hero\n", HostFixture.WaitFor("label playerName:", 5f));
 		// The main page guides the next step open at the player's level (the explore intro): its
 		// dialog, tapped, points the finger at the quest button and stores the step.
 		Assert.Contains("label textLabel: guide_msg_907.1", HostFixture.WaitFor("label textLabel: guide_msg_907.1", 5f));
@@ -179,17 +180,20 @@ public class TutorialTests : System.IDisposable
 		}
 	}
 
-	// The server and the game forget the player's meta (a new account, as after a relogin) for the
-	// test, which gets the count of requests before it; the jobs' player comes back after it.
+	// The server and the game forget the player's meta and what the server kept (a new account, as
+	// after a relogin) for the test, which gets the count of requests before it; the jobs' player
+	// comes back after it.
 	static void AsNewPlayer(System.Action<int> test)
 	{
-		JObject kept, known = MainGameController.RunningGame.playerInfo.MetaNode;
+		JObject kept, keptReads, known = MainGameController.RunningGame.playerInfo.MetaNode;
 		int from;
 		Host.Run("wait 2");  // the steps the main page stores (UnlockKizuna) go to the jobs' player
 		lock (GameServerStandIn.Meta)
 		{
 			kept = (JObject)GameServerStandIn.Meta.DeepClone();
+			keptReads = (JObject)GameServerStandIn.Kept.DeepClone();
 			GameServerStandIn.Meta.RemoveAll();
+			GameServerStandIn.Kept.RemoveAll();
 		}
 		lock (GameServerStandIn.Requests) from = GameServerStandIn.Requests.Count;
 		try
@@ -204,6 +208,8 @@ public class TutorialTests : System.IDisposable
 			{
 				GameServerStandIn.Meta.RemoveAll();
 				GameServerStandIn.Meta.Merge(kept);
+				GameServerStandIn.Kept.RemoveAll();
+				GameServerStandIn.Kept.Merge(keptReads);
 			}
 			MainGameController.RunningGame.playerInfo.MetaNode = known;
 			// The guide's dialog marks the tutorial as running for the rest of the game: the next test's
