@@ -53,8 +53,9 @@ public static class GameServerStandIn
 	// plain text), with "{HOST}" in it replaced by 127.0.0.1:port, "{SOCKET_HOST}" by the socket
 	// server stand-in's host and "{NOW}" by the UTC time of
 	// the answer ("yyyy-MM-dd HH:mm:ss", the player's last login time), "{UNIX}" or "{UNIX+SECONDS}"
-	// by that time in Unix seconds (a quest's end), "{PARAM:name}" by the request's value of that
-	// parameter (a rename's new name); an image (.png) without a file is a blank PNG,
+	// by that time in Unix seconds (a quest's end), "{PARAM:name}" by the request's parameter of that
+	// name, as a JSON string's text (a posted chat message; a rename's name, which the answer keeps
+	// for a read); an image (.png) without a file is a blank PNG,
 	// an asset bundle (.unity3d) a blank bundle ("UnityFS"), a settings file (.puzzlerpg) its plain JSON encrypted (Checked);
 	// else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
