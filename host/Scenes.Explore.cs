@@ -25,6 +25,11 @@ public static partial class Scenes
 		Object.DestroyImmediate(team.exploreQuestCell.gameObject);  // made from its prefab when the page first shows
 		team.exploreQuestCell = null;
 		team.exploringLabel.transform.SetParent(Add<UIWidget>(exploreTeamPrefab.transform, "exploring").transform, false);  // shown while the team is out
+		// Its team switcher holds the team editor's team views (Scenes.Story.cs); the page's selector is that switcher.
+		TeamSelectionController teams = Field<TeamSelectionController>(team, "teamController");
+		StoryTeams(teams);
+		Object.DestroyImmediate(team.selector.gameObject);
+		team.selector = teams;
 
 		// The album: a characters tab and a monsters tab, a pool of album boxes.
 		GameObject album = Page<AlbumPage>("Prefabs/Pages UI/Album/AlbumPage");
@@ -140,12 +145,12 @@ public static partial class Scenes
 
 	static GameObject trainingPrefab, episodePrefab, explorePrefab, exploreTeamPrefab;
 
-	// A page prefab: its controller on a panel.
-	static GameObject Page<T>(string path) where T : Component
+	// A page prefab: its controller on a panel, made a page as Page() makes one.
+	static GameObject Page<T>(string path) where T : PageControllerBase
 	{
 		GameObject page = (GameObject)Resources.Load(path);
 		if (page.GetComponent<UIPanel>() == null) page.AddComponent<UIPanel>();
-		if (page.GetComponent<T>() == null) page.AddComponent<T>();
+		Page(page.GetComponent<T>() ?? page.AddComponent<T>());
 		return page;
 	}
 

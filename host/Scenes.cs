@@ -78,14 +78,16 @@ public static partial class Scenes
 		return (T)Page(page.AddComponent<T>());
 	}
 
-	// A page's pageManager is the one that pushes it: a prefab made before the running game's keeps none.
+	// A page's pageManager is the one that pushes it: a prefab made before the running game's keeps none,
+	// nor do the pages it holds.
 	static PageControllerBase Page(PageControllerBase page)
 	{
-		if (page.pageManager != null && page.pageManager.transform.parent == page.transform)
-		{
-			Object.DestroyImmediate(page.pageManager.gameObject);
-			page.pageManager = null;
-		}
+		foreach (PageControllerBase held in page.GetComponentsInChildren<PageControllerBase>(true))
+			if (held.pageManager != null && held.pageManager.transform.parent == held.transform)
+			{
+				Object.DestroyImmediate(held.pageManager.gameObject);
+				held.pageManager = null;
+			}
 		return page;
 	}
 
@@ -114,14 +116,23 @@ public static partial class Scenes
 		Add<SplashScreenHelper>(UIRoot(), "Splash");
 	}
 
-	// The login layer under the navigation bar: LoginManager (found by name by the registration pages) with its login
-	// buttons; a new player picks a first pet there (a click on a pet runs PetPickingLayer.OnPetPicked,
-	// which registers with the object's name as the pet id).
+	// The login layer under the navigation bar: LoginManager (found by name by the registration pages) with its
+	// language list and its login buttons; a new player picks a first pet there (a click on a pet runs
+	// PetPickingLayer.OnPetPicked, which registers with the object's name as the pet id).
 	static void Login()
 	{
 		Transform camera = UIRoot();
 		Add<NavBar>(camera, "NavBar").enabled = false;  // off at login: its Start polls the main scene's friend requests
 		LoginManager login = Add<LoginManager>(camera, "LoginManager");
+		// The language list waits hidden until the login asks for a pick; its choice prefab holds the
+		// language's name and symbol labels, its background and the button a pick clicks.
+		LanguageSelect languages = login.languageSelect;
+		languages.gameObject.SetActive(false);
+		Add<UILabel>(languages.prefabChoice.transform, "Label");
+		Add<UILabel>(languages.prefabChoice.transform, "Label (1)");
+		Add<UISprite>(languages.prefabChoice.transform, "Back");
+		languages.prefabChoice.AddComponent<UIButton>();
+		login.ResetObj.AddComponent<UIButton>();  // the account reset button, shown when an account is stored
 		// The picking page is one of the running game's pages (RegistrationLayer pushes it onto them).
 		PagesManager pages = MainGameController.RunningGame.pageManager;
 		UIPanel page = Add<UIPanel>(login.LoginButtons.transform, "PetPicking");
