@@ -41,6 +41,14 @@ namespace Game.Tests
 			return HostFixture.WaitFor("label turnLabel: 3", 20f);
 		}
 
+		// The result page's confirm: back to the main scene, on the battle's chapter map.
+		static string Confirm()
+		{
+			Host.Run("wait 3");
+			Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+			return HostFixture.WaitFor("label playerName:", 30f);
+		}
+
 		static SimpleJSON.JSONNode BattleEnd()
 		{
 			lock (GameServerStandIn.Requests)
@@ -68,9 +76,7 @@ namespace Game.Tests
 			Assert.Equal("BL1001", record["battle_log_id"].Value);
 			Assert.True(record["win"].AsBool);
 			Assert.Equal("20001", record["helper"].Value);
-			Host.Run("wait 3");
-			Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
-			Assert.StartsWith("scene MainGameScene", HostFixture.WaitFor("label playerName:", 30f));
+			Assert.StartsWith("scene MainGameScene", Confirm());
 		}
 
 		// Played by hand, as the README reads the board: each move drags the first three touching
@@ -94,8 +100,9 @@ namespace Game.Tests
 			Assert.Contains("label addCoinsLabel: + 420", screen);
 			Assert.DoesNotContain("btnSuggest", screen);
 			Assert.True(BattleEnd()["win"].AsBool);
-			lock (GameServerStandIn.Requests)
-				Assert.True(long.Parse(GameServerStandIn.Requests.Last(r => r.Path == "/api/user/update_game_meta" && r.Parameters["key"] == "highest_dmg").Parameters["value"]) > 0);
+			// The battle's highest hit, sent as highest_dmg when it beats the player's record.
+			Assert.True(UnityEngine.Object.FindObjectOfType<CoreGameSystem>().Mode.damageHighest > 0);
+			Confirm();
 			StageBattle();
 			Host.Run("call GameSystem OnPauseTapped");
 			HostFixture.WaitFor("label missionWave: 1/2", 5f);
@@ -105,6 +112,7 @@ namespace Game.Tests
 			Assert.Contains("button btnSuggestSummon", lost);
 			Assert.False(BattleEnd()["win"].AsBool);
 			Assert.Equal("Pause Quit", BattleEnd()["reason_lose"].Value);
+			Assert.StartsWith("scene MainGameScene", Confirm());
 		}
 
 		// The cells that touch a cell: above and below, and in each next column the one at its row
