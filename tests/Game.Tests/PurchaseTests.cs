@@ -34,6 +34,9 @@ namespace Game.Tests
 			{
 				var page = new GameObject("GemShop").AddComponent<GemShopPage>();
 				var cell = new GameObject("GemCell").AddComponent<ShopItemCell>();
+				// Its reward icon draws on its root and its pet icon, as the cell's prefab holds it.
+				cell.rewardIcon.gameObject.AddComponent<UI2DSprite>();
+				cell.rewardIcon.petIcon.gameObject.AddComponent<UISprite>();
 				cell.payItem = new PayGems { id = 901, name = "Gems", price = 5f, gems = 300, isPayCash = true };
 				page.OnBtnPurhcaseClicked(cell, null);
 				Assert.True(page.isPurchase);
