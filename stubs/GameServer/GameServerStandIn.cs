@@ -289,6 +289,12 @@ public static class GameServerStandIn
 			if (answer["kept"] is JObject kept)
 			{
 				answer.Remove("kept");
+				// A read kept as null is forgotten: its own answer file answers it again (a tower's reset ends its run).
+				foreach (JProperty forgotten in kept.Properties().Where(p => p.Value.Type == JTokenType.Null).ToList())
+				{
+					Kept.Remove(forgotten.Name);
+					forgotten.Remove();
+				}
 				Kept.Merge(kept, ByItem);
 				SaveState();
 			}

@@ -329,6 +329,12 @@ public class PvpTests : System.IDisposable
 			Host.Run("click UIAlert-Button-Confirm");
 			HostFixture.WaitFor("label _lb_title: PVPTower\n", 5f);
 			Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp_tower/pvp_tower_reset_battle" && r.Parameters["gem_cost"] == "0");
+			// The run is over: back on the main page, the tower opens on the difficulty page again.
+			Host.Run("call MainSceneController OnClick_PageMain");
+			HostFixture.WaitFor("label playerName:", 10f);
+			OpenFromMainPage("call pageMain ToPVPTowerPage", "label _lb_title: PVPTower\n");
+			Assert.DoesNotContain("label levelLabel: 6", Host.Show());
+			Assert.Contains("label _lb_title: PVPTower\n", Host.Show());
 		}
 		finally
 		{
