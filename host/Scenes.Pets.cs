@@ -192,11 +192,9 @@ public static partial class Scenes
 		GodLevelUp(god);
 	}
 
-	// A pet list (CharacterBackpackPage): the background its prefab shows until the menu's own
-	// loads, the pet icon its list repeats, laid out by the pet table's grid.
+	// A pet list (CharacterBackpackPage): the pet icon its list repeats, laid out by the pet table's grid.
 	static void PetList(CharacterBackpackPage page)
 	{
-		page.bgLoader.tex = new Texture2D(2, 2);
 		UIScrollModule list = (UIScrollModule)Field(page, "_petScrollModule");
 		Cell<PetIcon2>(page, "_petScrollModule", "PetIcon");
 		list._elePrefab.AddComponent<UI2DSprite>();

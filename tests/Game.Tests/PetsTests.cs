@@ -130,6 +130,50 @@ public class PetsTests : System.IDisposable
 		UnityEngine.PlayerPrefs.DeleteKey("PetBackSort");
 	}
 
+	// The pet list's levels, in its order.
+	static string[] Levels(string screen)
+	{
+		return screen.Split('\n').Where(line => line.StartsWith("label lb_level:")).ToArray();
+	}
+
+	[Fact]
+	public void The_pet_list_opened_again_after_a_summon_lists_the_new_pet()
+	{
+		// The pets init_game gives: the summon tests' pets leave.
+		var pets = MainGameController.RunningGame.playerInfo.PetList;
+		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
+			pets.Remove(serial);
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_Summon");
+		Assert.Equal(3, Levels(HostFixture.WaitFor("label title: summonedPet", 5f)).Length);
+
+		// The free draw gives pet 4, which the player doesn't own.
+		Host.Run("call MainSceneController OnClick_PageSummon");
+		HostFixture.WaitFor("label m_CostLabel: x270", 10f);
+		Host.Run("call pageSummon OnBtnSingleDrawClicked");
+		HostFixture.WaitFor("button tapObject", 20f);
+		Host.Run("call SummonResultController(Clone) OnTap");
+		HostFixture.WaitFor("button confirmBtn", 10f);
+		Host.Run("call SummonResultController(Clone) OnConfirm");
+		Host.Run("wait 3");
+
+		// The list again (its menu background downloaded, as the first time): the new pet, the
+		// newest, at level 1 after the three, under the list's title, the team page's buttons gone.
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_Summon");
+		string list = HostFixture.WaitFor("label title: summonedPet", 5f);
+		Assert.Contains("label title: summonedPet", list);
+		Assert.Equal("label lb_level: 1", Levels(list).Last());
+		Assert.Equal(4, Levels(list).Length);
+		Assert.DoesNotContain("button _teamBtn", list);
+		Host.Run("call MainSceneController OnClick_PageMain");
+		Host.Run("wait 2");
+	}
+
 	[Fact]
 	public void A_pet_in_the_list_opens_its_detail_with_the_stats_its_level_gives()
 	{
