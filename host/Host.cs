@@ -175,7 +175,7 @@ public static class Host
 
 	public static string Type(string name, string text)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		UIInput input = go != null ? go.GetComponent<UIInput>() : null;
 		if (input == null) return "no active input " + name + "\n";
 		input.value = text;

@@ -24,7 +24,7 @@ public static partial class Scenes
 			((GameObject)GetField(display, button)).AddComponent<BoxCollider>();
 		}
 		// A template's cell is a button that sends its text; the emoji atlas's sprites are the emoji
-		// the panel offers (the preset messages come from the localization, not loaded here).
+		// the panel offers (the preset messages come from the language table that the login loads).
 		foreach (string cell in new[] { "ChartTamplateButtonPrefab", "EmojiTamplateButtonPrefab" })
 		{
 			GameObject button = Loaded("Prefabs/Chat/" + cell + "/ChatTemplateDisplayButton");

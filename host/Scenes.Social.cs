@@ -84,6 +84,15 @@ public static partial class Scenes
 		PushNotificationPopupPage push = Asset("Prefabs/Pages UI/Setting/PushNotificationPopupPage").GetComponent<PushNotificationPopupPage>();
 		push.switchButtonList = new[] { push._apSwitch, push._dailyLoginSwitch, push._dailyBossSwitch, push._freeDrawSwitch, push._fdCoopRoomSwitch, push._expeditonSwitch, push._exploreSwitch };
 		Set(settings, "_notificationSettingPrefab", push.gameObject);
+		// The chat templates' page that its button opens: a cell a template in a grid of a scroll view; a
+		// cell's input saves an edit (the copies share the prefab's handler: the changed input's cell).
+		ChatTemplatePage templates = Page<ChatTemplatePage>("Prefabs/Pages UI/Setting/ChatTemplatePage").GetComponent<ChatTemplatePage>();
+		((UIGrid)Get(templates, "_grid")).transform.SetParent(((UIScrollView)Get(templates, "_scrollView")).transform, false);
+		ChatTemplateEditCell templateCell = Asset("Prefabs/Pages UI/Setting/ChatTemplateEditCell").GetComponent<ChatTemplateEditCell>();
+		EventDelegate.Add(templateCell.inputField.onChange, () => UIInput.current.GetComponentInParent<ChatTemplateEditCell>().onInputChanged(UIInput.current));
+		Set(templates, "cellPerfab", templateCell.gameObject);
+		Set(settings, "chatTemplateSettingPrefab", templates.gameObject);
+		Add<UIButton>(settings.transform, "chatTemplateButton").onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<SettingPage>().onChatTemplateClicked()));
 		// The profile popup: the player's info and the rename view.
 		PlayerProfile profile = Asset("Prefabs/Pages UI/Profile/PlayerProfile").GetComponent<PlayerProfile>();
 		On<UIPanel>(profile.info.gameObject);

@@ -135,6 +135,10 @@ public static partial class Scenes
 		Add<UISprite>(languages.prefabChoice.transform, "Back");
 		languages.prefabChoice.AddComponent<UIButton>();
 		login.ResetObj.AddComponent<UIButton>();  // the account reset button, shown when an account is stored
+		// The game's settings asset (Resources/ConfigData) unzips the downloaded zip patches once all are
+		// in (AssetsDownloader.UnZip: Localization.zip); Config copies it when first used.
+		Config.Data.dlAllUnzip = true;
+		Config.dlAllUnzip = Config.Data.dlAllUnzip;
 		// The picking page is one of the running game's pages (RegistrationLayer pushes it onto them).
 		PagesManager pages = MainGameController.RunningGame.pageManager;
 		UIPanel page = Add<UIPanel>(login.LoginButtons.transform, "PetPicking");

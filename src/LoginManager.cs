@@ -70,6 +70,11 @@ public class LoginManager : MonoBehaviour
 		yield return StartCoroutine(downloader.CheckDownload(false));
 		yield return StartCoroutine(downloader.StartDowload());
 		yield return StartCoroutine(downloader.UnZip(downloadDisplay, downloadDisplay != null));
+		// The language table that the assets' Localization.zip unzips (a header of the languages; a
+		// later login reads it anew), shown in the picked or stored language (config.data's).
+		Localization.Share.Clear();
+		Localization.Share.LoadCSV(Config.PersistentAssetsDirectory + "/Localization.csv", true);
+		Localization.language = string.IsNullOrEmpty(Config.Language) ? Config.LangDefault : Config.Language;
 		SetMessage(string.Empty);
 
 		JSONNode username = Config.CurrentUserData[ConfigKey.kUsername];

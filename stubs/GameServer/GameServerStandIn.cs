@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -56,8 +57,8 @@ public static class GameServerStandIn
 	// by that time in Unix seconds (a quest's end), "{PARAM:name}" by the request's parameter of that
 	// name, as a JSON string's text (a posted chat message; a rename's name, which the answer keeps
 	// for a read); an image (.png) without a file is a blank PNG,
-	// an asset bundle (.unity3d) a blank bundle ("UnityFS"), a settings file (.puzzlerpg) its plain JSON encrypted (Checked);
-	// else 404. Where the answer depends on a
+	// an asset bundle (.unity3d) a blank bundle ("UnityFS"), a settings file (.puzzlerpg) its plain JSON encrypted (Checked),
+	// a zip patch (.zip) its CSV zipped (Zipped); else 404. Where the answer depends on a
 	// parameter's value, dataFolder/<path>@<name>=<value>.json answers a request carrying it (a
 	// summon of type "ten": api/gacha/summon_pet@type=ten.json). A payload the game's server sends
 	// encrypted is kept plain in dataFolder/<path>.e.json and answered as {"success": true,
@@ -219,6 +220,13 @@ public static class GameServerStandIn
 			response.ContentType = "application/octet-stream";
 			bytes = Encoding.ASCII.GetBytes("UnityFS");
 		}
+		else if (name.EndsWith(".zip") && File.Exists(Path.Combine(dataFolder, name[..^4] + ".csv")))
+		{
+			// A zip patch it downloads and unzips into its assets (Localization.zip: the language table).
+			response.StatusCode = 200;
+			response.ContentType = "application/zip";
+			bytes = Zipped(Path.Combine(dataFolder, name[..^4] + ".csv"));
+		}
 		else
 		{
 			response.StatusCode = 404;
@@ -238,13 +246,27 @@ public static class GameServerStandIn
 
 	// A game settings file of the asset server (assets/<path>.puzzlerpg, kept plain in
 	// dataFolder/assets/<path>.puzzlerpg.e.json) is sent encrypted, as the client's ThreadSave reads
-	// it; the download list gets the MD5 or size of those bytes for {MD5:<path>} and {SIZE:<path>}.
+	// it; the download list gets the MD5 or size of those bytes for {MD5:<path>} and {SIZE:<path>}, or of a zip
+	// patch's (Zipped).
 	static string Checked(string what, string path)
 	{
-		byte[] bytes = Encoding.UTF8.GetBytes(Encrypt(File.ReadAllText(Path.Combine(dataFolder, "assets", path + ".e.json"))));
+		byte[] bytes = path.EndsWith(".zip") ? Zipped(Path.Combine(dataFolder, "assets", path[..^4] + ".csv"))
+			: Encoding.UTF8.GetBytes(Encrypt(File.ReadAllText(Path.Combine(dataFolder, "assets", path + ".e.json"))));
 		if (what == "SIZE") return bytes.Length.ToString();
 		using (var md5 = System.Security.Cryptography.MD5.Create())
 			return string.Concat(md5.ComputeHash(bytes).Select(b => b.ToString("x2")));
+	}
+
+	// A zip patch of the asset server (assets/<name>.zip, kept plain as dataFolder/assets/<name>.csv):
+	// that file alone, dated as the file, so the same bytes each time.
+	static byte[] Zipped(string csv)
+	{
+		using (var memory = new MemoryStream())
+		{
+			using (var zip = new ZipArchive(memory, ZipArchiveMode.Create))
+				zip.CreateEntryFromFile(csv, Path.GetFileName(csv));
+			return memory.ToArray();
+		}
 	}
 
 	// Keeps the meta that update_user_meta sends and that a change's answer holds; a read's answer

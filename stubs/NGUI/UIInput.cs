@@ -1,4 +1,4 @@
-// Stand-in for the NGUI library: UIInput, a text field: keeps its value, shows it on its label and runs onChange (onSubmit waits for a Return key, which no input here sends)
+// Stand-in for the NGUI library: UIInput, a text field: keeps its value, shows it on its label and runs onChange with UIInput.current the input (onSubmit waits for a Return key, which no input here sends)
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,6 +13,8 @@ public class UIInput : MonoBehaviour
 	public KeyboardType keyboardType = KeyboardType.Default;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+	// The input whose onChange runs (NGUI's): a handler that a prefab's copies share finds its copy.
+	public static UIInput current;
 
 	[SerializeField] string mValue = "";
 	string mDefaultText = "";
@@ -59,6 +61,9 @@ public class UIInput : MonoBehaviour
 
 	void Run(List<EventDelegate> list)
 	{
-		EventDelegate.Execute(list);
+		UIInput before = current;
+		current = this;
+		try { EventDelegate.Execute(list); }
+		finally { current = before; }
 	}
 }
