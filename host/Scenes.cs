@@ -134,7 +134,8 @@ public static partial class Scenes
 		Add<UILabel>(languages.prefabChoice.transform, "Label (1)");
 		Add<UISprite>(languages.prefabChoice.transform, "Back");
 		languages.prefabChoice.AddComponent<UIButton>();
-		login.ResetObj.AddComponent<UIButton>();  // the account reset button, shown when an account is stored
+		// Shown when an account is stored (no auto sign-in after a relogin): its click signs in with it.
+		login.ResetObj.AddComponent<UIButton>().onClick.Add(new EventDelegate(login, "PrepareLoginFlow"));
 		// The picking page is one of the running game's pages (RegistrationLayer pushes it onto them).
 		PagesManager pages = MainGameController.RunningGame.pageManager;
 		UIPanel page = Add<UIPanel>(login.LoginButtons.transform, "PetPicking");

@@ -67,8 +67,8 @@ public class EventTests : System.IDisposable
 		Host.Run("wait 6");
 		Assert.Single(Sent(mark, "/api/event/add_event_exp"));
 	}
-	// A language change logs out to the login scene, which asks for the language (English again), and
-	// the stored account logs in again: the sign-in reads the events' settings anew.
+	// A language change logs out to the login scene, which asks for the language (English again), and a
+	// click on the stored account's button signs in again: the sign-in reads the events' settings anew.
 	void Relogin()
 	{
 		host.MainPage();
@@ -81,8 +81,8 @@ public class EventTests : System.IDisposable
 		HostFixture.WaitFor("button 1_en", 15f);
 		Host.Run("click 1_en");
 		HostFixture.WaitFor("button ResetObj", 15f);
-		Host.Run("call LoginManager PrepareLoginFlow");
-		HostFixture.WaitFor("scene MainGameScene", 30f);
+		Host.Run("click ResetObj");
+		Assert.Contains("scene MainGameScene", HostFixture.WaitFor("scene MainGameScene", 30f));
 	}
 
 	[Fact]

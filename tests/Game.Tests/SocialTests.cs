@@ -230,8 +230,8 @@ public class SocialTests : System.IDisposable
 		Assert.Contains("label playerName: Hero", HostFixture.WaitFor("label playerName: Hero", 3f));
 
 		// A language change logs out to the login scene, which asks for the language among the server
-		// list's; the pick is sent, stored for later starts, and the stored account logs in again
-		// (the server kept the new name).
+		// list's; the pick is sent, stored for later starts, and a click on the stored account's button
+		// signs in again (the server kept the new name).
 		Host.Run("call SettingPage(Clone) OnClick_ChangeLanguage");
 		// A plain notice: no cost line.
 		Assert.DoesNotContain("costLabel", HostFixture.WaitFor("label messageLabel: Language_Change_Message", 2f));
@@ -242,7 +242,7 @@ public class SocialTests : System.IDisposable
 		Host.Run("click 0_zh");
 		HostFixture.WaitFor("button ResetObj", 15f);
 		Assert.Equal("zh", SimpleJSON.JSONNode.LoadFromFile(Config.PersistentConfigPath)[ConfigKey.kLanguage].Value);
-		Host.Run("call LoginManager PrepareLoginFlow");
+		Host.Run("click ResetObj");
 		Assert.Contains("label playerName: Hero", HostFixture.WaitFor("label playerName: Hero", 30f));
 
 		Host.Run("wait 2");
