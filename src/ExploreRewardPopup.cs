@@ -40,15 +40,16 @@ public class ExploreRewardPopup : PopupPageContainer{
         Dictionary<string,RewardData> compactList = new Dictionary<string, RewardData>();
         foreach(var reward in _questData.rewardList)
         {
-			// Rewards are merged by asset id only, and the first RewardData object is mutated in
-			// place, so the quest's own rewardList entry changes too.
-			if(compactList.ContainsKey(reward.AssetId))
+			// Rewards are merged by type and asset id (currencies share asset id "0"), and the first
+			// RewardData object is mutated in place, so the quest's own rewardList entry changes too.
+			string key = reward.RewardType + "_" + reward.AssetId;
+			if(compactList.ContainsKey(key))
 			{
-				compactList[reward.AssetId].Value += reward.Value;
+				compactList[key].Value += reward.Value;
 			}
 			else
 			{
-				compactList.Add(reward.AssetId,reward);
+				compactList.Add(key,reward);
 			}
         }
 

@@ -90,10 +90,11 @@ namespace Game.Tests
 			Assert.Contains("label exploreLeftLabel: 3", list);
 			Assert.NotNull(Sent("/api/explore/get_user_explore_quests"));
 
-			// The second quest's time is up: a tap asks for its result and shows its rewards, merged.
+			// The second quest's time is up: a tap asks for its result and shows its rewards, merged
+			// by kind: gems 70 and 15, gold 900 (both currencies of asset id "0").
 			Host.Run("call ExploreQuestCell#2 OnClickCell");
 			string reward = HostFixture.WaitFor("label questNameLabel: Moonlit ruins", 5f);
-			Assert.Contains("label questNameLabel: Moonlit ruins\nlabel CommonAmountLabel: 60", reward);
+			Assert.Contains("label questNameLabel: Moonlit ruins\nlabel CommonAmountLabel: 85\nlabel CommonAmountLabel: 900\n", reward);
 			Assert.Equal("502", Sent("/api/explore/get_explore_quest_result").Parameters["quest_id"]);
 		}
 
