@@ -134,7 +134,8 @@ public static partial class Scenes
 		Add<UILabel>(languages.prefabChoice.transform, "Label (1)");
 		Add<UISprite>(languages.prefabChoice.transform, "Back");
 		languages.prefabChoice.AddComponent<UIButton>();
-		login.ResetObj.AddComponent<UIButton>();  // the account reset button, shown when an account is stored
+		// Shown when an account is stored (no auto sign-in after a relogin): its click signs in with it.
+		login.ResetObj.AddComponent<UIButton>().onClick.Add(new EventDelegate(login, "PrepareLoginFlow"));
 		// The game's settings asset (Resources/ConfigData) unzips the downloaded zip patches once all are
 		// in (AssetsDownloader.UnZip: Localization.zip); Config copies it when first used.
 		Config.Data.dlAllUnzip = true;

@@ -43,7 +43,7 @@ public class ChatTemplateTests : System.IDisposable
 		HostFixture.WaitFor("button 0_zh", 15f);
 		Host.Run("click 0_zh");
 		HostFixture.WaitFor("button ResetObj", 15f);
-		Host.Run("call LoginManager PrepareLoginFlow");
+		Host.Run("click ResetObj");
 		HostFixture.WaitFor("label playerName:", 30f);
 		Host.Run("wait 4");
 
