@@ -30,21 +30,10 @@ public class ChatTemplateTests : System.IDisposable
 	[Fact]
 	public void The_assets_language_table_gives_the_chat_templates_in_the_picked_language_and_the_settings_edit_them()
 	{
-		host.MainPage();
 		lock (GameServerStandIn.Requests)
 			Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/assets/Localization.zip" && r.Status == 200);
 		// Chinese picked through the settings' language change: the login reads the table anew.
-		Host.Run("wait 2");
-		Host.Run("call MainSceneController ShowSettingPage");
-		HostFixture.WaitFor("label versionLabel:", 4f);
-		Host.Run("call SettingPage(Clone) OnClick_ChangeLanguage");
-		HostFixture.WaitFor("label messageLabel: Language_Change_Message", 2f);
-		Host.Run("click UIAlert-Button-Confirm");
-		HostFixture.WaitFor("button 0_zh", 15f);
-		Host.Run("click 0_zh");
-		HostFixture.WaitFor("button ResetObj", 15f);
-		Host.Run("click ResetObj");
-		HostFixture.WaitFor("label playerName:", 30f);
+		host.Relogin("0_zh");
 		Host.Run("wait 4");
 
 		string panel = TemplatePanel("label lb_text: 明天見！");

@@ -67,24 +67,6 @@ public class EventTests : System.IDisposable
 		Host.Run("wait 6");
 		Assert.Single(Sent(mark, "/api/event/add_event_exp"));
 	}
-	// A language change logs out to the login scene, which asks for the language (English again), and a
-	// click on the stored account's button signs in again: the sign-in reads the events' settings anew.
-	void Relogin()
-	{
-		host.MainPage();
-		Host.Run("wait 2");
-		Host.Run("call MainSceneController ShowSettingPage");
-		HostFixture.WaitFor("label versionLabel:", 4f);
-		Host.Run("call SettingPage(Clone) OnClick_ChangeLanguage");
-		HostFixture.WaitFor("label messageLabel: Language_Change_Message", 2f);
-		Host.Run("click UIAlert-Button-Confirm");
-		HostFixture.WaitFor("button 1_en", 15f);
-		Host.Run("click 1_en");
-		HostFixture.WaitFor("button ResetObj", 15f);
-		Host.Run("click ResetObj");
-		Assert.Contains("scene MainGameScene", HostFixture.WaitFor("scene MainGameScene", 30f));
-	}
-
 	[Fact]
 	public void Mora_event_plays_a_round_ten_rounds_its_wines_shop_item_and_rewards()
 	{
@@ -95,7 +77,7 @@ public class EventTests : System.IDisposable
 			foreach (var kept in (JObject)state["kept"]) GameServerStandIn.Kept[kept.Key] = kept.Value.DeepClone();
 		try
 		{
-			Relogin();
+			host.Relogin("1_en");
 			host.MainPage();
 			int mark;
 			lock (GameServerStandIn.Requests) mark = GameServerStandIn.Requests.Count;
@@ -208,7 +190,7 @@ public class EventTests : System.IDisposable
 				GameServerStandIn.Kept.Remove("api/system/get_item_settings");
 				GameServerStandIn.Kept["api/event/get_event_setting"]["pet_event_settings"]["42"]["ended_at"] = "{DAY-3600}";
 			}
-			Relogin();
+			host.Relogin("1_en");
 			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/event/get_event_setting");
 		}
 	}

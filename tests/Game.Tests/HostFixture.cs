@@ -80,6 +80,26 @@ public class HostFixture : IDisposable
 		return WaitFor("label playerName:", 30f);
 	}
 
+	// A language change logs out to the login scene, which asks for the language (the pick: 1_en,
+	// 0_zh), and a click on the stored account's button signs in again: the sign-in reads the
+	// settings and the language table anew.
+	public void Relogin(string language)
+	{
+		MainPage();
+		Host.Run("wait 2");
+		Host.Run("call MainSceneController ShowSettingPage");
+		WaitFor("label versionLabel:", 4f);
+		Host.Run("call SettingPage(Clone) OnClick_ChangeLanguage");
+		WaitFor("label messageLabel: Language_Change_Message", 2f);
+		Host.Run("click UIAlert-Button-Confirm");
+		WaitFor("button " + language, 15f);
+		Host.Run("click " + language);
+		WaitFor("button ResetObj", 15f);
+		Host.Run("click ResetObj");
+		Assert.Contains("scene MainGameScene", WaitFor("scene MainGameScene", 30f));
+		WaitFor("label playerName:", 10f);
+	}
+
 	// Waits in game time, half a second at a time, until the shown screen holds the text.
 	public static string WaitFor(string text, float seconds)
 	{
