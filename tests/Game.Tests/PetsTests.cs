@@ -96,17 +96,8 @@ public class PetsTests : System.IDisposable
 	[Fact]
 	public void The_pet_list_sorts_by_level_and_filters_by_element()
 	{
-		// The pets init_game gives: the summon tests' pets leave (the list shows one pet per kind).
-		var pets = MainGameController.RunningGame.playerInfo.PetList;
-		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
-			pets.Remove(serial);
-		host.MainPage();
-		Host.Run("wait 3");
-		Host.Run("call MainSceneController OnClick_PageTeam");
-		Host.Run("wait 2");
-		Host.Run("call pageTeam OnClick_Summon");
 		// The player's three pets, oldest first (the default sort, by creation time), each in use in team 1.
-		string list = HostFixture.WaitFor("label lb_level: 8", 5f);
+		string list = OpenListOfFirstPets("label lb_level: 8");
 		Assert.Contains("label lb_level: 12\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 5\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 8\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\n", list);
 
 		Host.Run("call sortFilter clicked");
@@ -130,6 +121,26 @@ public class PetsTests : System.IDisposable
 		UnityEngine.PlayerPrefs.DeleteKey("PetBackSort");
 	}
 
+	// The pet list of the pets init_game gives (the summon tests' pets leave: the list shows one pet
+	// per kind), opened from the main page.
+	string OpenListOfFirstPets(string shown)
+	{
+		var pets = MainGameController.RunningGame.playerInfo.PetList;
+		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
+			pets.Remove(serial);
+		host.MainPage();
+		Host.Run("wait 3");
+		return OpenList(shown);
+	}
+
+	static string OpenList(string shown)
+	{
+		Host.Run("call MainSceneController OnClick_PageTeam");
+		Host.Run("wait 2");
+		Host.Run("call pageTeam OnClick_Summon");
+		return HostFixture.WaitFor(shown, 5f);
+	}
+
 	// The pet list's levels, in its order.
 	static string[] Levels(string screen)
 	{
@@ -139,16 +150,7 @@ public class PetsTests : System.IDisposable
 	[Fact]
 	public void The_pet_list_opened_again_after_a_summon_lists_the_new_pet()
 	{
-		// The pets init_game gives: the summon tests' pets leave.
-		var pets = MainGameController.RunningGame.playerInfo.PetList;
-		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
-			pets.Remove(serial);
-		host.MainPage();
-		Host.Run("wait 3");
-		Host.Run("call MainSceneController OnClick_PageTeam");
-		Host.Run("wait 2");
-		Host.Run("call pageTeam OnClick_Summon");
-		Assert.Equal(3, Levels(HostFixture.WaitFor("label title: summonedPet", 5f)).Length);
+		Assert.Equal(3, Levels(OpenListOfFirstPets("label title: summonedPet")).Length);
 
 		// The free draw gives pet 4, which the player doesn't own.
 		Host.Run("call MainSceneController OnClick_PageSummon");
@@ -162,10 +164,7 @@ public class PetsTests : System.IDisposable
 
 		// The list again (its menu background downloaded, as the first time): the new pet, the
 		// newest, at level 1 after the three, under the list's title, the team page's buttons gone.
-		Host.Run("call MainSceneController OnClick_PageTeam");
-		Host.Run("wait 2");
-		Host.Run("call pageTeam OnClick_Summon");
-		string list = HostFixture.WaitFor("label title: summonedPet", 5f);
+		string list = OpenList("label title: summonedPet");
 		Assert.Contains("label title: summonedPet", list);
 		Assert.Equal("label lb_level: 1", Levels(list).Last());
 		Assert.Equal(4, Levels(list).Length);
