@@ -64,7 +64,10 @@ public static class Host
 				EngineLoop.RunInput(() => output = Click(arg));
 				break;
 			case "call":
-				string[] call = arg.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+				// An object whose name holds spaces (a list cell named by its data) is given in quotes.
+				string[] call = arg.StartsWith("\"") && arg.IndexOf('"', 1) > 0
+					? new[] { arg.Substring(1, arg.IndexOf('"', 1) - 1) }.Concat(arg.Substring(arg.IndexOf('"', 1) + 1).Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries)).ToArray()
+					: arg.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 				if (call.Length < 2) return "call needs OBJECT METHOD [SENDER]\n";
 				EngineLoop.RunInput(() => output = Call(call[0], call[1], call.Length > 2 ? call[2] : null));
 				break;

@@ -24,6 +24,10 @@ public static partial class Scenes
 		BattleChild<UILabel>(BattleChild<UISprite>(hp.transform, "SkillTurnSprite").transform, "SkillTurn");
 		BattleChild<UILabel>(hp.transform, "turnLabel");
 		BattleChild<UIWidget>(hp.transform, "Has Passive");
+		// A critical hit's effect: its skeleton's Play ends with CriticalAttackedEnd, which ends its
+		// target's hit (a critical hit plays no Attacked on the target, whose AttackedEnd would).
+		SkeletonAnimation critical = BattleChild<SkeletonAnimation>(((GameObject)Resources.Load("Prefabs/Effects/CriticalHitEffect")).transform, "SkeletonAnimation");
+		critical.skeletonDataAsset.GetSkeletonData(true).Animations.Add(new Spine.Animation("Play", new List<Spine.Timeline> { new Spine.EventTimeline(new[] { 0.9f }, new[] { new Spine.Event(new Spine.EventData("CriticalAttackedEnd")) }) }, 1f));
 		// The wave banner (its skeleton plays Intro, then Wave).
 		BattleChild<SkeletonAnimation>(((GameObject)Resources.Load("Prefabs/Other/NextWaveBlock")).transform, "SkeletonAnimation");
 	}
@@ -53,6 +57,13 @@ public static partial class Scenes
 		core._blocksPrefab = new[] { "Red", "Blue", "Green", "Yellow" }.Select(colour => BattleBlock((GameObject)Resources.Load("Prefabs/PuzzleGame/Blocks/" + colour))).ToArray();
 		foreach (GameObject special in new[] { core._ColorSwitcher_BlockPrefab, core._1LineDestroy_BlockPrefab, core._2LineDestroy_BlockPrefab, core._3LineDestroy_BlockPrefab, core._Heal1_BlockPrefab, core._Bomb1_BlockPrefab, core._Thunder1_BlockPrefab })
 			BattleBlock(special);
+		// A death rune that an enemy's skill places: an enemy block whose skeleton plays its entry.
+		GameObject death = (GameObject)Resources.Load("Prefabs/PuzzleGame/Blocks/Death");
+		BattleLoaded<UISprite>(death);
+		BattleEmpty(BattleLoaded<EnemyBlock>(death), "blockLock");
+		if (death.GetComponentInChildren<SkeletonAnimation>(true) == null) BattleChild<SkeletonAnimation>(death.transform, "SkeletonAnimation");
+		BattleLoaded<UISprite>((GameObject)Resources.Load("Prefabs/PuzzleGame/Blocks/BlockEditingIndicator"));  // each block's mark while a skill lets the player pick it
+		BattleGodBall(core.godball);
 		BattleLoaded<ConnectLines>(core.prefabConnect);  // the line between two linked blocks
 		BattleLoaded<UISprite>(core.prefabWin); BattleLoaded<UISprite>(core.prefabLose);  // the win and lose banners, each a sprite
 		// The team's icons under the board: each a sprite that takes touches, with its controller.
@@ -83,6 +94,27 @@ public static partial class Scenes
 		BattleLoaded<UISprite>(core.groupDots.flyPrefab);
 		BattleLoaded<PathFlyDot>(core.groupDots.flyPrefab);
 		system.SetActive(true);
+	}
+
+	// The god's skill ball: its skill branch (a skeleton that plays its entry, the skill's icon and
+	// its loader, the fill bar) and the branch's tip (the skill's name, description and the runes
+	// each colour still needs).
+	static void BattleGodBall(StrategyBall ball)
+	{
+		PrimarySkillBranch branch = ball.primaryBranch;
+		branch.SkeletonAni = BattleChild<SkeletonAnimation>(branch.transform, "SkeletonAnimation");
+		UITexture icon = BattleChild<UITexture>(branch.transform, "Icon");
+		branch.IconObj = icon.gameObject;
+		branch.iconLoader = BattleLoaded<ImageFromFile>(branch.IconObj);
+		branch.iconLoader.ui1 = icon;
+		branch.bar = BattleChild<UISprite>(branch.transform, "bar");
+		branch.ballTips = BattleChild<GodBallTips>(branch.transform, "GodBallTips");
+		branch.ToolTipObj = branch.ballTips.gameObject;
+		BattleLoaded<UIWidget>(branch.ToolTipObj);
+		foreach (string label in new[] { "name", "description", "runeR", "runeB", "runeG", "runeY" })
+			typeof(GodBallTips).GetField(label).SetValue(branch.ballTips, BattleChild<UILabel>(branch.ballTips.transform, label));
+		branch.IconObj.SetActive(false);  // both show while the ball is pressed
+		branch.ToolTipObj.SetActive(false);
 	}
 
 	// The parts of the battle scene, wired as the scene file wires them.

@@ -11,7 +11,7 @@ namespace Spine
 		public List<Timeline> Timelines { get; private set; }
 		internal float Duration { get; set; }
 
-		internal Animation(string name, List<Timeline> timelines, float duration)
+		public Animation(string name, List<Timeline> timelines, float duration)
 		{
 			this.name = name;
 			Timelines = timelines;

@@ -7,7 +7,7 @@ namespace Spine
 		public Event[] Events { get; private set; }
 		public int FrameCount { get { return Events.Length; } }
 
-		internal EventTimeline(float[] frames, Event[] events)
+		public EventTimeline(float[] frames, Event[] events)
 		{
 			Frames = frames;
 			Events = events;

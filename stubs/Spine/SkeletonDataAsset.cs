@@ -5,7 +5,7 @@ public class SkeletonDataAsset : ScriptableObject
 {
 	Spine.SkeletonData data;
 
-	internal Spine.SkeletonData GetSkeletonData(bool quiet)
+	public Spine.SkeletonData GetSkeletonData(bool quiet)
 	{
 		if (data == null) data = new Spine.SkeletonData();
 		return data;

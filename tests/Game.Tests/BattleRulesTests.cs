@@ -1,0 +1,167 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using GameEngine_Pet;
+using GameEngine_Pet.Skill;
+using Xunit;
+
+// The battle's rules that play on the board: a god's skill ball, a critical hit, an enemy's death
+// runes and a pet's rune swap, in the clock tower's Moonlight trial (battle 98011).
+[Collection("Host")]
+public class BattleRulesTests : System.IDisposable
+{
+	readonly HostFixture host;
+
+	public BattleRulesTests(HostFixture host)
+	{
+		this.host = host;
+	}
+
+	public void Dispose()
+	{
+		host.CheckNoExceptions();
+	}
+
+	static GameServerStandIn.Request Sent(string path)
+	{
+		lock (GameServerStandIn.Requests)
+			return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
+	}
+
+	static string[] Cells(string screen, string type)
+	{
+		return Regex.Matches(screen, @"block (\d,\d): " + type + "\n").Select(m => m.Groups[1].Value).ToArray();
+	}
+
+	// Blocks link when they are of one colour, with items of one kind (a type's tens); a death
+	// rune links with none.
+	static bool Links(BlockType[] types)
+	{
+		return types.Where(t => t <= BlockType.COLOR_YELLOW).Distinct().Count() == 1 && !types.Contains(BlockType.COLOR_SWITCHER) && !types.Contains(BlockType.DEATH_BLOCK)
+			&& types.Where(t => t > BlockType.COLOR_YELLOW).Select(t => (int)t / 10 % 10).Distinct().Count() <= 1;
+	}
+
+	// A move as the README's hand play makes it: three touching cells that link, of the colour
+	// asked for where there are some, with the fewest items (odd columns sit half a block higher).
+	static string Move(string screen, BlockType colour)
+	{
+		var board = Regex.Matches(screen, @"block (\d),(\d): (\w+)").ToDictionary(m => (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value)), m => System.Enum.Parse<BlockType>(m.Groups[3].Value));
+		System.Func<(int x, int y), (int, int)[]> touching = c => new[] { (c.x, c.y - 1), (c.x, c.y + 1), (c.x - 1, c.y), (c.x - 1, c.x % 2 == 1 ? c.y - 1 : c.y + 1), (c.x + 1, c.y), (c.x + 1, c.x % 2 == 1 ? c.y - 1 : c.y + 1) };
+		var link = board.Keys.SelectMany(a => touching(a).SelectMany(b => touching(b).Select(c => new[] { a, b, c })))
+			.Where(cells => cells[2] != cells[0] && cells.All(board.ContainsKey) && Links(cells.Select(c => board[c]).ToArray()))
+			.OrderBy(cells => cells.Any(c => board[c] == colour) ? 0 : 1).ThenBy(cells => cells.Count(c => board[c] > BlockType.COLOR_YELLOW)).FirstOrDefault();
+		if (link != null)
+			Host.Run("drag " + string.Join(" ", link.Select(c => c.Item1 + "," + c.Item2)));
+		return Playable();
+	}
+
+	// The board once it takes a move again (its move count is 0 while a move and the enemy's turn
+	// play), or the result page.
+	// The damage numbers shown meanwhile are kept, the critical ones (their label's crit mark) apart.
+	static readonly System.Collections.Generic.HashSet<string> Damage = new System.Collections.Generic.HashSet<string>(), Critical = new System.Collections.Generic.HashSet<string>();
+
+	static string Playable()
+	{
+		CoreGameSystem core = UnityEngine.Object.FindObjectOfType<CoreGameSystem>();
+		Damage.Clear();
+		Critical.Clear();
+		for (int i = 0; i < 40; i++)
+		{
+			Host.Run("wait 0.5");
+			foreach (FlyDamage d in UnityEngine.Object.FindObjectsOfType<FlyDamage>())
+				(d.isCritical ? Critical : Damage).Add(d.label.text);
+			string shown = Host.Show();
+			if (shown.Contains("label addCoinsLabel:") || shown.Contains("label _moveCountLabel: 1") && core._gameState == GameState.GAME_PLAYING) return shown;
+		}
+		return Host.Show();
+	}
+
+	// Team 1 as the test sets it in memory: god 2001 with its active skill (Sun flare) and pet 3
+	// (1003) with a swap skill that the player aims and a crit buff (Rune shift); both undone after.
+	[Fact]
+	public void A_gods_skill_a_critical_hit_death_runes_and_a_rune_swap_play_to_the_battles_end()
+	{
+		host.MainPage();
+		PlayerData me = MainGameController.RunningGame.playerInfo;
+		PlayerBattleTeam team = me.battleTeams[0];
+		var god = new GodSerializedData(SimpleJSON.JSON.Parse(@"{""pet_god_id"": ""2001"", ""user_id"": ""10001"", ""level"": 5, ""star_id"": 1, ""active_skills_id"": ""12001""}"));
+		PetSerializedData_v2 pet = me.PetList["3"];
+		var shift = new SkillInfo_v2(PetSerializedData_v2.SkillFromFile(12002, pet.starId), pet.starId) { PetSkillType = SkillType.Active };
+		team.GodList.Add(god);
+		pet.ActiveSkills.Insert(0, shift);
+		try
+		{
+			Host.Run("wait 3");
+			Host.Run("call pageMain ClockTower_OnClick");
+			HostFixture.WaitFor("label StageNameLabel: Moonlight trial", 10f);
+			Host.Run("wait 3");
+			Host.Run("call \"0.Moonlight trial\" OnSelected");
+			HostFixture.WaitFor("label NameLabel: Moonlight gate", 10f);
+			Host.Run("call battle0 OnCellSelected");
+			HostFixture.WaitFor("label needAPLabel: 4", 5f);
+			Host.Run("call StageDetailPopup BattleButtonClick");
+			HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
+			Host.Run("call Friend_2 FriendSelected");
+			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+			string screen = HostFixture.WaitFor("label turnLabel: 1", 20f);
+			Assert.NotNull(Sent("/api/battle/battle_start/98011"));
+			Assert.Contains("label label: 7342/7342", screen);  // the team with the god's share
+			CoreGameSystem core = UnityEngine.Object.FindObjectOfType<CoreGameSystem>();
+			PrimarySkillBranch ball = core.godball.primaryBranch;
+			Assert.Equal("Sun flare", ball.ballTips.name.text);
+
+			// The enemy's skill turn casts Grave curse: three green runes become death runes.
+			for (int move = 0; move < 4 && Cells(screen, "DEATH_BLOCK").Length == 0; move++)
+				screen = Move(screen, BlockType.COLOR_RED);
+			Assert.Equal(3, Cells(screen, "DEATH_BLOCK").Length);
+			// Pet 3's swap: its prompt, then the tip with the runes left to aim; each tap turns one red.
+			screen = Playable();
+			Host.Run("call 1003 iconClicked");
+			Assert.Contains("label _name: Rune shift\n", HostFixture.WaitFor("label _name: Rune shift", 5f));
+			Host.Run("call SkillAlert OnClick_Launch");
+			screen = HostFixture.WaitFor("label _countLabel: x 2", 5f);
+			string[] aimed = Cells(screen, "COLOR_(BLUE|GREEN|YELLOW)").Take(2).ToArray();
+			Host.Run("drag " + aimed[0]);
+			Assert.Contains("label _countLabel: x 1", HostFixture.WaitFor("label _countLabel: x 1", 3f));
+			Host.Run("drag " + aimed[1]);
+			screen = Playable();
+			Assert.DoesNotContain("_countLabel", screen);
+			Assert.Equal(new[] { "COLOR_RED", "COLOR_RED" }, aimed.Select(c => Regex.Match(screen, "block " + c + ": (\\w+)").Groups[1].Value));
+			// The skill's crit buff: pet 3's next attack (a green link: its hit the enemy's only one)
+			// is a critical hit, and the turn goes on.
+			for (int move = 0; move < 5 && Critical.Count == 0; move++)
+				screen = Move(screen, BlockType.COLOR_GREEN);
+			Assert.NotEmpty(Critical);
+			Assert.Contains("label _moveCountLabel: 1", screen);
+
+			// The god's ball fills from 3 red and 3 blue runes taken; pressed, it shows them met.
+			for (int move = 0; move < 30 && !ball.isReady; move++)
+				screen = Move(screen, ball.runeR < 3 ? BlockType.COLOR_RED : BlockType.COLOR_BLUE);
+			Host.Run("call godball OnPress");
+			Host.Run("wait 1");
+			Assert.Equal("[A8FC09FF]3[-]/3", ball.ballTips.runeR.text);
+			Assert.Equal("[A8FC09FF]3[-]/3", ball.ballTips.runeB.text);
+			Host.Run("call godball OnRelease");
+			// Its swipe casts Sun flare: 800 (the god's 400 attack twice), and the ball empties.
+			Host.Run("call GameSystem OnTriggerPrimarySkill godball");
+			screen = Playable();
+			Assert.Contains("800", Damage);
+			Assert.False(ball.isReady);
+
+			// On auto to the win: battle_end and the result page.
+			Host.Run("call GameSystem OnClick_AutoBattle");
+			screen = HostFixture.WaitFor("label StageNameLabel: Moonlight gate", 300f);
+			Assert.Contains("label addCoinsLabel: + 150", HostFixture.WaitFor("label addCoinsLabel: + 150", 5f));
+			Assert.NotNull(Sent("/api/battle/battle_end/98011"));
+			Host.Run("wait 3");
+			Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+			Assert.Contains("button tabDaily", HostFixture.WaitFor("label playerName:", 30f));  // back on the clock tower
+		}
+		finally
+		{
+			team.GodList.Remove(god);
+			pet.ActiveSkills.Remove(shift);
+		}
+		host.MainPage();
+	}
+}
