@@ -51,6 +51,24 @@ public static partial class Scenes
 		GameObject buildings = Page("Prefabs/Pages UI/Guild/GuildBuildingNavPage");
 		SetField(guild, "_guildBuildingPrefab", buildings);
 		SetField(buildings.GetComponent<GuildBuildingNavPage>(), "_buildingCellPrefab", Loaded("Prefabs/Pages UI/Guild/GuildBuildingCell"));
+		// A building's upgrade popup (its cell, the materials' cells) and the level-up popup that its
+		// upgrade button opens (the ticket's cell); a material cell's icon is a sprite.
+		GuildBuildingUpgradePage upgrade = Loaded("Prefabs/Pages UI/Guild/GuildBuildingUpgradePage").GetComponent<GuildBuildingUpgradePage>();
+		SetField(buildings.GetComponent<GuildBuildingNavPage>(), "_upgradePopupPrefab", upgrade.gameObject);
+		GameObject material = Loaded("Prefabs/Pages UI/Guild/GuildBuildingMaterialCell");
+		((Component)GetField(material.GetComponent<GuildBuildingMaterialCell>(), "itemController")).gameObject.AddComponent<UI2DSprite>();
+		SetField(upgrade, "_listCellPrefab", material);
+		upgrade.levelUpPopupPrefab = Loaded("Prefabs/Pages UI/Guild/GuildBuildingLevelUpPage");
+		GuildBuildingLevelUpPage levelUp = upgrade.levelUpPopupPrefab.GetComponent<GuildBuildingLevelUpPage>();
+		Object.DestroyImmediate(levelUp.need_material.gameObject);
+		levelUp.need_material = null;  // made from its prefab
+		levelUp.materialPrefab = material;
+		// The guild creation's icon picker (its class is GuildIconSeletionPopupPage): a cell for each icon,
+		// its sprite; the cell takes touches.
+		GuildIconSeletionPopupPage icons = PrefabOf<GuildIconSeletionPopupPage>("Prefabs/Pages UI/Guild/GuildIconSelectionPopupPage");
+		GameObject iconCell = (GameObject)GetField(icons, "_iconCellPrefab");
+		Add<UI2DSprite>(iconCell.transform, "iconSprite");
+		iconCell.AddComponent<BoxCollider>();
 		// Its shop: a list of shop cells.
 		GameObject shop = Page("Prefabs/Pages UI/Guild/GuildShopNavPage");
 		SetField(guild, "_guildShopPrefab", shop);
