@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The engine's part: starts the game's server stand-in, gives the scene table, opens the first
-/// scene and steps the player loop, driven by typed commands (click, call, drag, type, wait, show, quit).
+/// scene and steps the player loop, driven by typed commands (click, call, press, drag, type, wait, show, quit).
 /// </summary>
 public static class Host
 {
@@ -21,7 +21,7 @@ public static class Host
 	public static void Main()
 	{
 		Start();
-		Console.WriteLine("ready: click NAME | call NAME METHOD [SENDER] | drag X,Y X,Y ... | type NAME TEXT | wait SECONDS | show | quit");
+		Console.WriteLine("ready: click NAME | call NAME METHOD [SENDER] | press NAME SECONDS | drag X,Y X,Y ... | type NAME TEXT | wait SECONDS | show | quit");
 		string line;
 		while (!Quitting && (line = Console.ReadLine()) != null)
 		{
@@ -68,6 +68,13 @@ public static class Host
 				if (call.Length < 2) return "call needs OBJECT METHOD [SENDER]\n";
 				EngineLoop.RunInput(() => output = Call(call[0], call[1], call.Length > 2 ? call[2] : null));
 				break;
+			case "press":
+				string[] press = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				float held;
+				if (press.Length != 2 || !float.TryParse(press[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out held))
+					return "press needs NAME SECONDS\n";
+				output = Press(press[0], held);
+				break;
 			case "drag":
 				output = Drag(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 				break;
@@ -100,6 +107,34 @@ public static class Host
 		if (go == null) return "no active object " + name + "\n";
 		UICamera.currentTouch = new UICamera.MouseOrTouch { current = go, pressed = go, last = go };
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		return "";
+	}
+
+	/// <summary>
+	/// A press held on the active object of that name or path for that long in game time, as NGUI's
+	/// camera sends it: the finger down where the UI camera shows the object, OnPress(true), the hold,
+	/// OnPress(false) and the finger lifted (no click follows: that is `click`).
+	/// </summary>
+	public static string Press(string name, float seconds)
+	{
+		GameObject go = Find(name);
+		if (go == null) return "no active object " + name + "\n";
+		Camera camera = UICamera.currentCamera;
+		Vector3 point = camera != null ? camera.ViewportToScreenPoint(camera.WorldToViewportPoint(go.transform.position)) : Vector3.zero;
+		var touch = new UICamera.MouseOrTouch { pos = point, current = go, pressed = go, last = go };
+		EngineLoop.RunInput(() =>
+		{
+			Input.Press(point);
+			UICamera.currentTouch = touch;
+			go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		});
+		Wait(seconds);
+		EngineLoop.RunInput(() =>
+		{
+			UICamera.currentTouch = touch;
+			go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			Input.Release();
+		});
 		return "";
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for the NGUI library: UIEventTrigger, lists of delegates: onClick runs on the OnClick message of its object (the game's subclass runs onPress and onRelease)
+// Stand-in for the NGUI library: UIEventTrigger, lists of delegates: onClick runs on the OnClick message of its object, onPress and onRelease on its OnPress message
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,6 +14,11 @@ public class UIEventTrigger : MonoBehaviour
 	void OnClick()
 	{
 		Run(onClick);
+	}
+
+	void OnPress(bool pressed)
+	{
+		Run(pressed ? onPress : onRelease);
 	}
 
 	void Run(List<EventDelegate> list)
