@@ -38,6 +38,8 @@ public static partial class Scenes
 			popup.name = "ChapterRewardPopup";
 			popup.gameObject.AddComponent<ChapterRewardPopup>();
 		}
+		// The clock tower as a mission's goto loads it (MainSceneController.QuestRediect).
+		StoryClockTower((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/ClockTowerPagePanel"));
 		// A popup's dark background; the stage popup's reward icon (the drops).
 		StoryLoaded<UIWidget>((GameObject)Resources.Load("Prefabs/Common/Control - Background"));
 		StoryRewardIcon(((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup")).GetComponent<StageDetailPopup>().RewardIconPrefab);
@@ -63,11 +65,7 @@ public static partial class Scenes
 		Object.Destroy(main.teamEditor);
 		main.friendList = main.teamEditor = null;
 		// The clock tower (the main page's portal): its two tabs and its pooled list of stage cells.
-		ClockTowerChapter tower = Page<ClockTowerChapter>(main.pageMain.GetComponent<MainPageController>().prefabClockTower);
-		tower.buttonBar.TabBtns = new[] { StoryTab(tower.tabEvent, tower.buttonBar), StoryTab(tower.tabDaily, tower.buttonBar) };
-		EventStageCell stageCell = tower.scrollModule._elePrefab.AddComponent<EventStageCell>();
-		StoryDrop(stageCell, "clockTower");  // the page sets it on each cell
-		stageCell.board.gameObject.AddComponent<BoxCollider>();
+		StoryClockTower(main.pageMain.GetComponent<MainPageController>().prefabClockTower);
 		// The scene's chapter maps by group (the map of group 0 stands before the first chapter):
 		// each a panel with the stage points that the map replaces with stage icons.
 		main.prefabChapter = new GameObject[2];
@@ -86,6 +84,16 @@ public static partial class Scenes
 			}
 			main.prefabChapter[group] = map;
 		}
+	}
+
+	// A clock tower page: its two tabs and its pooled list of stage cells.
+	static void StoryClockTower(GameObject prefab)
+	{
+		ClockTowerChapter tower = Page<ClockTowerChapter>(prefab);
+		tower.buttonBar.TabBtns = new[] { StoryTab(tower.tabEvent, tower.buttonBar), StoryTab(tower.tabDaily, tower.buttonBar) };
+		EventStageCell stageCell = tower.scrollModule._elePrefab.AddComponent<EventStageCell>();
+		StoryDrop(stageCell, "clockTower");  // the page sets it on each cell
+		stageCell.board.gameObject.AddComponent<BoxCollider>();
 	}
 
 	// The team editor: its battle button and its team switcher.

@@ -60,4 +60,25 @@ public class GuildClockTowerTests : System.IDisposable
 		Host.Run("call GuildBuildingUpgradePage OnClose");
 		Host.Run("wait 1");
 	}
+
+	[Fact]
+	public void A_clock_tower_missions_goto_opens_the_clock_towers_daily_stages()
+	{
+		host.MainPage();
+		Host.Run("wait 4");
+		Host.Run("call pageMain OnRewardClick");
+		HostFixture.WaitFor("button tabAchievements", 4f);
+		Host.Run("click tabAchievements");
+		string missions = HostFixture.WaitFor("label m_Description: Clear 3 daily tower stages", 4f);
+		Assert.Contains("label m_ProgressLabel: 1/3", missions);
+		// Its goto (game system 22, the clock tower; sub-system 2, its daily tab).
+		Host.Run("call QuestElement(Clone)#3 Redirect");
+		string tower = HostFixture.WaitFor("label StageNameLabel: Twilight", 4f);
+		Assert.Contains("label title: clockTower", tower);
+		Assert.Contains("label StageNameLabel: Gold cavern\nlabel StageNameLabel: Experience garden\n", tower);
+		lock (GameServerStandIn.Requests)
+			Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/battle/chapter/997");
+		Host.Run("call PagesManager OnBackButtonTapped");
+		Host.Run("wait 2");
+	}
 }
