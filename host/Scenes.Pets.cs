@@ -19,8 +19,10 @@ public static partial class Scenes
 		((UIScrollModule)Field(bag, "_accItemScrollModule"))._scrollView = bag.accItemScrollView;
 		((UIScrollModule)Field(bag, "_materialItemScrollModule"))._scrollView = bag.materialItemScrollView;
 		((UIScrollModule)Field(bag, "_glyphScrollModule"))._scrollView = bag.glyphScrollView;
-		Cell<ItemIconController>(bag, "_accItemScrollModule", "ItemIcon").gameObject.AddComponent<UI2DSprite>();
-		Cell<ItemIconController>(bag, "_materialItemScrollModule", "MaterialIcon").gameObject.AddComponent<UI2DSprite>();
+		// An item icon shows its tooltip while held (its press trigger).
+		foreach (ItemIconController icon in new[] { Cell<ItemIconController>(bag, "_accItemScrollModule", "ItemIcon"), Cell<ItemIconController>(bag, "_materialItemScrollModule", "MaterialIcon") })
+			icon.gameObject.AddComponent<UI2DSprite>().gameObject.AddComponent<UIEventTrigger>();
+		PrefabOf<ToolTip>("Prefabs/Common/ToolTipPanel");
 		Cell<GlyphIcon>(bag, "_glyphScrollModule", "GlyphIcon");
 		GachaBoxPopup box = Component<GachaBoxPopup>(bag, "GachaBoxPopup");
 		Cell<RewardIconController>(box, "m_ScrollModule", "RewardIcon");
@@ -33,6 +35,18 @@ public static partial class Scenes
 		PetLimitBreakResultPopup limitBreak = PrefabOf<PetLimitBreakResultPopup>("Prefabs/Pages UI/PetLimitBreak/PetLimitBreakResultPopup");
 		limitBreak.oldTargetPet.gameObject.AddComponent<UIWidget>();
 		limitBreak.targetPet.gameObject.AddComponent<UIWidget>();
+		// A skill's levels (SkillDetailPopup): its page, a dot a star level (the pets' max_star 6 + 1).
+		SkillDetailPopupPage skills = PrefabOf<SkillDetailPopupPage>("Prefabs/common/SkillDetailPopup");
+		skills.points = new UISprite[7];
+		for (int i = 0; i < skills.points.Length; i++)
+			skills.points[i] = Add<UISprite>(skills.pointGrid.transform, "point" + (i + 1));
+		// Its three panels (a level before, the level, a level after), each a skill and a PvP skill
+		// with its icon (too deep for the stand-in's fill).
+		foreach (SkillDetail panel in new[] { skills.preSkillDetail, skills.currentSkillDetail, skills.nextSkillDetail })
+			foreach (SkillElement skill in new[] { panel.skillElement1, panel.skillElement2 })
+				Renew<PetSkillIcon>(skill, "m_SkillIcon");
+		skills.btn_preTeam.gameObject.AddComponent<BoxCollider>();  // off while the panels slide
+		skills.btn_nextTeam.gameObject.AddComponent<BoxCollider>();
 		// Where a pet's spirit is found (a star up short of spirit): the pet's icon and name.
 		PrefabOf<RedirectPopup>("Prefabs/Pages UI/RedirectSys/ItemRedirectPopup");
 		SpiritRecyclePrefabs();
@@ -190,6 +204,7 @@ public static partial class Scenes
 		// The team page's badge on its spirit shop button (the badge rows' badges: Icons).
 		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
 		GodLevelUp(god);
+		god.btn_skill.gameObject.AddComponent<MenuButton>();  // its click opens the skill's levels
 	}
 
 	// A pet list (CharacterBackpackPage): the pet icon its list repeats, laid out by the pet table's grid.
