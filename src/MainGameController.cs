@@ -827,6 +827,7 @@ public class MainGameController {
         APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(SimpleJSON.JSONNode responseJSONNode)
         {
             SubspaceManager.Instance.UpdateSubspaceSetting(responseJSONNode["sub_space_settings"]);
+            GetSubspaceGachaSetting();
         }, 
             delegate(UnityEngine.WWW www, APIError apiError)
             {
