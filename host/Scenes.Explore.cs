@@ -82,11 +82,7 @@ public static partial class Scenes
 		// three mission crowns and descriptions; the stage's popup opens the sweep.
 		StageSelectionLayer layer = Page<StageSelectionLayer>("Prefabs/Pages UI/StageSelection/StageSelectionLayer").GetComponent<StageSelectionLayer>();
 		Page(layer);
-		Object.DestroyImmediate(layer.map.gameObject);  // the chapter map it came from, none here
-		layer.map = null;
-		Transform keys = Add<UIWidget>(layer.transform, "keys").transform;  // shown on a clock tower stage
-		foreach (Component key in new Component[] { layer.key1, layer.key2, layer.key1Owned, layer.key2Owned }) key.transform.SetParent(keys, false);
-		layer.raidTicketLabel.transform.SetParent(Add<UIWidget>(layer.transform, "raidTicket").transform, false);  // the ticket row
+		StageList(layer);
 		GameObject battleCell = Cell<BattleSelectionCell>("Prefabs/Pages UI/StageSelection/BattleSelectionCell");
 		battleCell.AddComponent<UIDragScrollView>();
 		BattleSelectionCell battle = battleCell.GetComponent<BattleSelectionCell>();
@@ -103,6 +99,16 @@ public static partial class Scenes
 			battle.MissionDescLabels.Add(Add<UILabel>(battle.MissionContainerObj.transform, "missionDesc" + i));
 		}
 		((UIScrollModule)typeof(StageSelectionLayer).GetField("scrollModule", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(layer))._elePrefab = battleCell;
+	}
+
+	// A stage's battle list's parts: no chapter map, the clock tower's keys and the ticket row in groups of their own.
+	static void StageList(StageSelectionLayer layer)
+	{
+		Object.DestroyImmediate(layer.map.gameObject);  // the chapter map it came from, none here
+		layer.map = null;
+		Transform keys = Add<UIWidget>(layer.transform, "keys").transform;  // shown on a clock tower stage
+		foreach (Component key in new Component[] { layer.key1, layer.key2, layer.key1Owned, layer.key2Owned }) key.transform.SetParent(keys, false);
+		layer.raidTicketLabel.transform.SetParent(Add<UIWidget>(layer.transform, "raidTicket").transform, false);  // the ticket row
 	}
 
 	static partial void ExplorePages(MainSceneController main)

@@ -40,6 +40,7 @@ public static partial class Scenes
 		}
 		// The clock tower as a mission's goto loads it (MainSceneController.QuestRediect).
 		StoryClockTower((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/ClockTowerPagePanel"));
+		StoryClockTowerStage();
 		// A popup's dark background; the stage popup's reward icon (the drops).
 		StoryLoaded<UIWidget>((GameObject)Resources.Load("Prefabs/Common/Control - Background"));
 		StoryRewardIcon(((GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup")).GetComponent<StageDetailPopup>().RewardIconPrefab);
@@ -94,6 +95,20 @@ public static partial class Scenes
 		EventStageCell stageCell = tower.scrollModule._elePrefab.AddComponent<EventStageCell>();
 		StoryDrop(stageCell, "clockTower");  // the page sets it on each cell
 		stageCell.board.gameObject.AddComponent<BoxCollider>();
+	}
+
+	// A clock tower stage with a shop (EventStageCell.OnSelected opens it): its battle list, a stage's
+	// list as the stage's own page has it, and its shop layer, a list of shop cells bought with the
+	// stage's points.
+	static void StoryClockTowerStage()
+	{
+		ClockTowerStagePage page = Page<ClockTowerStagePage>("Prefabs/Pages UI/StageSelection/ClockTowerStagePagePanel").GetComponent<ClockTowerStagePage>();
+		StageSelectionLayer battles = Renew<StageSelectionLayer>(page, "stageLayer");
+		Page(battles);
+		StageList(battles);
+		((UIScrollModule)StoryField(battles, "scrollModule"))._elePrefab = (GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/BattleSelectionCell");
+		Link(page.shopLayer, "stagePage", page);
+		Widgets(Cell<ShopItemCell>(Renew<ShopCellGroup>(page.shopLayer, "shopCellGroup"), "scrollModule", "EventShopItemCell").rewardIcon);
 	}
 
 	// The team editor: its battle button and its team switcher.

@@ -425,6 +425,7 @@ public class MainGameController {
         GetWhatSexSetting();
         GetSubspaceSettings();
         GetEventQuestSettings();
+        GetEventShopSettings();
         getPurchaseItem();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.

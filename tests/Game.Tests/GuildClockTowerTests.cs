@@ -81,4 +81,34 @@ public class GuildClockTowerTests : System.IDisposable
 		Host.Run("call PagesManager OnBackButtonTapped");
 		Host.Run("wait 2");
 	}
+
+	[Fact]
+	public void A_clock_tower_event_stage_with_a_shop_lists_its_goods_and_buys_one_with_the_stages_points()
+	{
+		lock (GameServerStandIn.Requests)
+			Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/event/get_event_shop_setting");
+		host.MainPage();
+		Host.Run("wait 4");
+		Host.Run("call pageMain ClockTower_OnClick");
+		HostFixture.WaitFor("label StageNameLabel: Stardust", 4f);
+		// The stage has goods in the event shop's settings: its page opens on its battles, its shop tab on the goods.
+		Host.Run("call 3.Stardust OnSelected");
+		string stage = HostFixture.WaitFor("label NameLabel: Stardust gate", 4f);
+		Assert.Contains("label eventPointLabel: 120", stage);
+		Host.Run("call ClockTowerStagePagePanel(Clone) OnClick_TabEventShop");
+		string shop = HostFixture.WaitFor("label itemNameLabel: Rune dust", 3f);
+		Assert.Contains("label m_EventPoint: 120", shop);
+		Assert.Contains("label itemNameLabel: AP potion\nlabel CommonAmountLabel: 1\nlabel pointLabel: [FFFFFF]20[-]\nlabel amountLabel: 3/3\n", shop);
+		Assert.Contains("label itemNameLabel: Rune dust\nlabel CommonAmountLabel: 2\nlabel pointLabel: [FFFFFF]50[-]\n", shop);
+
+		Host.Run("call EventShopItemCell(Clone)#1 OnCellClick");
+		Assert.Contains("label currencyLabel: 120", HostFixture.WaitFor("label purchaseAmountLabel: 1/3", 3f));
+		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		string bought = HostFixture.WaitFor("label m_EventPoint: 100", 4f);
+		Assert.Contains("label amountLabel: 2/3", bought);
+		Assert.True(Sent("store/purchase_item", "setting_id", "1"));
+		Assert.True(Sent("store/purchase_item", "amount", "1"));
+		Host.Run("call PagesManager OnBackButtonTapped");
+		Host.Run("wait 2");
+	}
 }
