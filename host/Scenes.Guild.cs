@@ -120,6 +120,9 @@ public static partial class Scenes
 		Config.bossBattleOpened = Config.Data.bossBattleOpened;
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= CoopBattle;
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += CoopBattle;
+		// The co-op boss that a battle's end triggers: its boss pet is the pet panel that the panel loads,
+		// none before (the blank the stand-in made would run a battle of its own).
+		Clear(PrefabOf<CoopTriggerPanel>("Prefabs/Pages UI/Event/Cooperation/CoopTriggerPanel"), "Pet");
 		// The co-op lobby: a scroll module of room cells.
 		GameObject lobbyRooms = Page("Prefabs/Pages UI/CoopBattle/CoopLobbyNavPage");
 		lobbyRooms.AddComponent<UIScrollModule>();

@@ -111,4 +111,40 @@ public class GuildClockTowerTests : System.IDisposable
 		Host.Run("call PagesManager OnBackButtonTapped");
 		Host.Run("wait 2");
 	}
+
+	[Fact]
+	public void A_battle_whose_end_triggers_a_coop_boss_shows_the_boss_which_is_given_up()
+	{
+		host.MainPage();
+		Host.Run("wait 4");
+		Host.Run("call pageMain ClockTower_OnClick");
+		HostFixture.WaitFor("label StageNameLabel: Stardust", 4f);
+		Host.Run("call 3.Stardust OnSelected");
+		HostFixture.WaitFor("label NameLabel: Stardust gate", 4f);
+		Host.Run("call battle0 OnCellSelected");
+		HostFixture.WaitFor("label needAPLabel: 6", 5f);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
+		Host.Run("call Friend_2 FriendSelected");
+		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		HostFixture.WaitFor("label turnLabel: 3", 20f);
+		// Quit: battle_end's answer holds a co-op boss, which the result's confirm shows.
+		Host.Run("call GameSystem OnPauseTapped");
+		HostFixture.WaitFor("label missionWave: 1/2", 5f);
+		Host.Run("call _pausePageObj OnQuitTapped");
+		HostFixture.WaitFor("label addCoinsLabel: + 300", 20f);
+		Host.Run("wait 3");
+		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+		string boss = HostFixture.WaitFor("button GiveUpBtn", 10f);
+		Host.Run("wait 2");  // its opening: the boss pet comes in
+		Assert.Contains("label NameLabel: Coral golem\nlabel SourceUserLabel: Tester\nlabel HPLabel: 24,000/30,000\nbutton GiveUpBtn\n", boss);
+		lock (GameServerStandIn.Requests)
+			Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/battle/battle_end/98041");
+
+		Host.Run("call CoopTriggerPanel(Clone) OnBattleGiveUp");
+		string main = HostFixture.WaitFor("label StageNameLabel: Stardust", 30f);
+		Assert.Contains("scene MainGameScene", main);
+		Assert.DoesNotContain("GiveUpBtn", main);
+	}
 }
