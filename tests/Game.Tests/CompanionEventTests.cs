@@ -80,4 +80,56 @@ public class CompanionEventTests : System.IDisposable
 		Host.Run("call SubspaceShopPopup OnClose");
 		Host.Run("wait 1");
 	}
+
+	[Fact]
+	public void Tap_event_guide_pages_intimacy_levels_with_an_upgrade_and_the_shops_packages_with_a_purchase()
+	{
+		host.MainPage();
+		HostFixture.WaitFor("label timeLeftLabel:", 20f);
+		Host.Run("click eventbutton(Clone)");
+		string page = HostFixture.WaitFor("label pleasureExpLabel:", 10f);
+		if (page.Contains("label TitleLabel: EventDescriptionTitle")) Host.Run("call EventGuidePopup OnClose");  // the first visit's guide
+		Host.Run("wait 1");
+		// The guide's two pages (the downloaded art).
+		Host.Run("call EventMainPage(Clone) OnClickInfoButton");
+		Assert.Contains("button btnPrev (disabled)\nlabel labelNext: battle_guide_next\nbutton btnNext\n", HostFixture.WaitFor("label TitleLabel: EventDescriptionTitle", 3f));
+		Host.Run("call EventGuidePopup OnClick_Next");
+		Assert.Contains("button btnPrev\nlabel labelNext: battle_guide_next\nbutton btnNext (disabled)\n", Host.Show());
+		Host.Run("call EventGuidePopup OnClose");
+		Host.Run("wait 1");
+
+		// The shop: its gem package's cell and its money package's row; the gem package bought.
+		int mark = Mark();
+		Host.Run("call EventMainPage(Clone) OnClickShopButton");
+		string shop = HostFixture.WaitFor("label TitleLabel: shop", 3f);
+		Assert.Contains("label packageNameLabel: Heart chest\nlabel priceLabel: 50\nlabel limitLabel: Limit: 0/2\n", shop);
+		Assert.Contains("label CommonAmountLabel: 100\nlabel vipExpLabel:  +50\nlabel buyLimitLabel: purchaseLimitLeft\nlabel priceLabel: 4.99\nbutton purchaseButton\n", shop);
+		Host.Run("call EventShopCell(Clone) OnCellClick");
+		Host.Run("wait 1");
+		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 5f);
+		Assert.Equal(new[] { "411", "1" }, new[] { "id", "amount" }.Select(p => Sent(mark, "/api/store/purchase_package").Single().Parameters[p]));
+		Host.Run("call MailClaimAllPopup OnClose");
+		Host.Run("wait 1");
+		// Both lists again from the answer's record: the money package's row too.
+		string bought = Host.Show();
+		Assert.Contains("label gemQtyLabel: 290\n", bought);
+		Assert.Contains("label limitLabel: Limit: 1/2\n", bought);
+		Assert.Contains("label priceLabel: 4.99\nbutton purchaseButton\n", bought);
+		Host.Run("call EventShopPopup OnClose");
+		Host.Run("wait 1");
+		MainGameController.RunningGame.packageNormal.Remove("411");
+
+		// The intimacy levels below the last: the next (2) with its upgrade for tier 1's 100 gems, 1 done.
+		Host.Run("call EventMainPage(Clone) OnClickCharacterIcon");
+		string levels = HostFixture.WaitFor("label TitleLabel: intimacytitle", 3f);
+		Assert.Contains("label levelLabel: IntimacyLevel2\nlabel xpLabel: +8\nlabel energyLabel: -3\nbutton upgradeButton\nlabel needGiftLabel: 100\nlabel levelLabel: IntimacyLevel1\nlabel xpLabel: +5\nlabel energyLabel: -4\nlabel TitleLabel", levels);
+		Host.Run("call IntimacyLevelBar(Clone) OnClickUpgradeButton");
+		Assert.Contains("label tapPowerLabel: +8", HostFixture.WaitFor("label tapPowerLabel: +8", 5f));
+		var upgrade = Sent(mark, "/api/user/upgrade_booster").Single();
+		Assert.Equal(new[] { "41", "2", "[{\"asset_id\":\"0\",\"asset_type\":1,\"value\":100}]" }, new[] { "eventId", "level", "cost" }.Select(p => upgrade.Parameters[p]));
+		Host.Run("wait 3");  // the new pose plays
+		MainGameController.GetUserEventData();  // the player's event data as the server keeps it
+		Host.Run("wait 1");
+	}
 }
