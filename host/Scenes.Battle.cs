@@ -26,6 +26,22 @@ public static partial class Scenes
 		BattleChild<UIWidget>(hp.transform, "Has Passive");
 		// The wave banner (its skeleton plays Intro, then Wave).
 		BattleChild<SkeletonAnimation>(((GameObject)Resources.Load("Prefabs/Other/NextWaveBlock")).transform, "SkeletonAnimation");
+		BattlePopups();
+	}
+
+	// The popups a battle and its result open: the rank up (the result page's and the menus'),
+	// the helper's friend request, a pet's detail (in battle and in the guild raid's menu) and the
+	// tutorial battle's tip.
+	static void BattlePopups()
+	{
+		BattleLoaded<RankUp>((GameObject)Resources.Load("Prefabs/Other/MenuRankUp"));
+		// The helper's friend request: the helper's leader on a pet icon (a sprite with its stars).
+		BattleLoaded<UISprite>(BattleField<PetIconController_v2>(BattleLoaded<AddFDPopup>((GameObject)Resources.Load("Prefabs/PuzzleGame/Result/AddFDConfirmPopup")), "petIcon").gameObject);
+		// The detail's game system is the one that opens it (it sets core; the raid's menu has none).
+		BattleEmpty(BattleLoaded<PetBattleDetailPopup>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailPopup")), "core");
+		BattleEmpty(BattleLoaded<PetBattleDetailPopup>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailMenuPopup")), "core");
+		// The tutorial's tip is a tips panel (TipsDialog, as Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel).
+		BattleLoaded<TipsDialog>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel_Userguide"));
 	}
 
 	// A pet's (or god's) bundle holds its prefab: the body, whose skeleton plays the pet's
@@ -69,6 +85,7 @@ public static partial class Scenes
 		// The result page the battle's end opens; its event point icon sits in a cell of the
 		// currency grid (the cell is hidden when the battle gives no event points).
 		ResultPage result = BattleLoaded<ResultPage>(core.prefabResultPage);
+		result.addPVPScoreObj.SetActive(false); result._pvpRankObj.SetActive(false);  // a PvP result's score and rank, which it shows
 		result.eventPointIcon.transform.SetParent(BattleChild<UIWidget>(result.currencyGrid.transform, "EventPoint").transform, false);
 		// The loser's suggestions (summon, power up) sit in the suggestion block, which a win hides.
 		result.btnSuggestSummon.transform.SetParent(result._suggestionObj.transform, false);

@@ -158,6 +158,7 @@ namespace Game.Tests
 		public void A_stage_with_its_three_missions_cleared_sweeps_as_often_as_the_tickets_allow()
 		{
 			MainPage();
+			GameServerStandIn.Request before = Sent("/api/battle/battle_raid");  // another test's sweep
 			Host.Run("call pageMain ClockTower_OnClick");
 			HostFixture.WaitFor("label StageNameLabel: Starfall trial", 10f);
 			Host.Run("call 2.Hourglass OnSelected");
@@ -186,7 +187,7 @@ namespace Game.Tests
 			Assert.Contains("label chancesLabel: (purchaseChances 2/2)\nlabel titleLabel: notice\nlabel messageLabel: SweepPurchase\nlabel costLabel: [4E3D33]30[-]", offer);
 			Host.Run("click UIAlert-Button-Cancel");
 			Host.Run("wait 1");
-			Assert.Null(Sent("/api/battle/battle_raid"));
+			Assert.Same(before, Sent("/api/battle/battle_raid"));
 
 			// Two sweeps: the raid is sent and its answer's rewards are added up.
 			Host.Run("call ExpeditionPopupPage MinFreq");
