@@ -69,6 +69,7 @@ public static partial class Scenes
 		training.companionCellPrefab = (GameObject)Resources.Load("Prefabs/Pages UI/Companion/CompanionCell");
 		Add<UILabel>(training.companionCellPrefab.transform, "name");
 		Page<CompanionTrainingPage>("Prefabs/Pages UI/Companion/TrainRoomPage").GetComponent<CompanionTrainingPage>().heartEffect.AddComponent<MeshRenderer>();
+		CompanionPlayRoom();
 		episodePrefab = Page<EpisodeMainPage>("Prefabs/Pages UI/Companion/EpisodeGalleryPage");
 		EpisodeMainPage episodes = episodePrefab.GetComponent<EpisodeMainPage>();
 		episodes.episodeButtons = new CompanionEpisodeButton[6];
@@ -105,6 +106,27 @@ public static partial class Scenes
 		((UIScrollModule)typeof(StageSelectionLayer).GetField("scrollModule", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(layer))._elePrefab = battleCell;
 	}
 
+	// The companion play room (CompanionListPage, class CompanionBossListPage): the collected and
+	// locked tabs over a list of companion banners (the banner's cell), and the popups of a banner's
+	// gift (a row an item, and the popup that gives several) and skills (a bar a skill).
+	static void CompanionPlayRoom()
+	{
+		CompanionBossListPage room = Page<CompanionBossListPage>("Prefabs/Pages UI/Companion/CompanionListPage").GetComponent<CompanionBossListPage>();
+		room.buttonBar.TabBtns = new[] { Tab(room.btnCollected.gameObject), Tab(room.btnLocked.gameObject) };
+		room.scrollModule._elePrefab = Cell<CompanionBanner>("Prefabs/Pages UI/Companion/CompanionBanner");
+		// A banner shows one of its three contents: an owned companion's level, skill points and
+		// buttons; the unlock of one whose criteria are met; the criteria of a locked one.
+		CompanionBanner banner = room.scrollModule._elePrefab.GetComponent<CompanionBanner>();
+		Clear(banner, "companionBossListPage");  // the page that lists it
+		foreach (Component part in new Component[] { banner.levellLB, banner.skillPointLB, banner.bossExpBar, banner.vedioBtn, banner.skillUpBtn, banner.giftBtn, banner.trainBtn })
+			part.transform.SetParent(banner.unlockedContent.transform, false);
+		banner.unlockBtn.transform.SetParent(banner.completedContent.transform, false);
+		banner.ConditionGrid.transform.SetParent(banner.lockedContent.transform, false);
+		((GameObject)Resources.Load("Prefabs/Pages UI/Companion/CompanionGiveItemPopup")).GetComponent<CompanionGiveItemPopup>().giftItemPrefab.name = "CompanionGiftItem";
+		((GameObject)Resources.Load("Prefabs/Pages UI/Companion/CompanionUpgradeSkillPopup")).GetComponent<CompanionUpgradeSkillPopup>().companionSkillPrefab.name = "CompanionSkillBar";
+		PrefabOf<CompanionGiveMultiItemPopup>("Prefabs/Pages UI/Companion/CompanionGiveMultiItemPopupPage");
+	}
+
 	static partial void ExplorePages(MainSceneController main)
 	{
 		main.prefabExploreTeamEditor = exploreTeamPrefab;
@@ -112,6 +134,7 @@ public static partial class Scenes
 		main.exploreTeamEditor = null;
 		MainPageController page = main.pageMain.GetComponent<MainPageController>();
 		page.bossTrainingPrefab = trainingPrefab;
+		page.playRoomBtn.onClick.Add(new EventDelegate(page, "OnClick_PlayRoom"));  // as the scene wires it
 		page.episodeGalleryPrefab = episodePrefab;
 		page._explorePagePrefab = explorePrefab;
 		// The scene's story player (the chapter map's story after a battle), hidden until a story plays.

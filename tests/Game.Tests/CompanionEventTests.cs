@@ -132,4 +132,66 @@ public class CompanionEventTests : System.IDisposable
 		MainGameController.GetUserEventData();  // the player's event data as the server keeps it
 		Host.Run("wait 1");
 	}
+
+	// The play room opens the code's offer of an episode with no criteria (Luna's ep1_2) where it checks.
+	static string WithoutOffer(string screen)
+	{
+		if (!screen.Contains("label messageLabel: companion_animation_unlocked")) return screen;
+		Host.Run("click UIAlert-Button-Cancel");
+		Host.Run("wait 1");
+		return Host.Show();
+	}
+
+	[Fact]
+	public void Play_room_lists_the_companions_gives_a_gift_and_upgrades_a_skill()
+	{
+		host.MainPage();
+		Newtonsoft.Json.Linq.JToken steps;
+		lock (GameServerStandIn.Meta) steps = GameServerStandIn.Meta["tutorial_step"]?.DeepClone();  // the page's visit stores CompanionStart
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("click playRoomBtn");
+		string room = WithoutOffer(HostFixture.WaitFor("label title: PlayRoom_Title", 5f));
+		// Luna owned (level, skill points, her buttons); Rook, whose criteria (none) are met, to unlock.
+		Assert.Contains("label nameLB: Luna\nlabel levellLB: 1\nlabel skillPointLB: 2\nbutton vedioBtn\nbutton skillUpBtn\nbutton giftBtn\nbutton trainBtn\nlabel nameLB: Rook\nbutton unlockBtn\n", room);
+
+		// A gift: a row an item of the award settings; the Moon Tea (1 held) given.
+		Host.Run("call CompanionBanner(Clone) OnGivingButtonClick");
+		string gift = HostFixture.WaitFor("label TitleLabel: SentGiftToLuna", 3f);
+		Assert.Contains("label levelLabel: LV1\nlabel expLabel: 45/50\nlabel skillPointLabel: 2\nlabel itemNameLabel: Training Apple\n", gift);
+		Assert.Contains("label itemNameLabel: Moon Tea\nlabel itemDesc: loyaltyReward 25\nskillPointReward 1\nlabel quantityLabel: 1\n", gift);
+		Host.Run("call CompanionGiftItem(Clone)#2 OnGiveClick");
+		Host.Run("wait 1");
+		Host.Run("call CompanionGiveMultiItemPopupPage SliderChange");  // what the slider's change runs
+		string several = Host.Show();
+		Assert.Contains("label itemNumLabel: 01 / 01\n", several);
+		Assert.Contains("label AddPointLabel: +1\n", several);
+		Host.Run("call CompanionGiveMultiItemPopupPage OnSendGiftClick");
+		gift = HostFixture.WaitFor("skillPointReward 1\nlabel quantityLabel: 0\n", 5f);
+		Assert.Equal(new[] { "101", "802", "1" }, new[] { "c_id", "item_id", "count" }.Select(p => Sent(mark, "/api/companion/send_companion_gift").Single().Parameters[p]));
+		// The answer's record: level 2, 20 of its 100, 3 skill points; no tea left.
+		Assert.Contains("label levellLB: 2\nlabel skillPointLB: 3\n", gift);
+		Assert.Contains("label levelLabel: LV2\nlabel expLabel: 20/100\nlabel skillPointLabel: 3\n", gift);
+		Assert.Contains("skillPointReward 1\nlabel quantityLabel: 0\n", gift);
+		Host.Run("call CompanionGiveItemPopup OnClose");
+		Host.Run("wait 1");
+
+		// The skills (companion_skill_settings): level 1's cost; the upgrade to level 2.
+		Host.Run("call CompanionBanner(Clone) OnSkillButtonClick");
+		string skills = HostFixture.WaitFor("label TitleLabel: UpgradeSkillOfLuna", 3f);
+		Assert.Contains("label maxSkillDesc: MaxSkillLevel5\nlabel skillPointLabel: 3\nlabel skillNameLabel: 1.Moon ward (Lv.1)\nlabel skillDescriptionLabel: Science clan pets' HP +50\nlabel skillPointLabel: 1\nlabel goldLabel: 500\nbutton levelUpBtn\n", skills);
+		Host.Run("call CompanionSkillBar(Clone) OnLevelUpClick");
+		skills = WithoutOffer(HostFixture.WaitFor("(Lv.2)", 5f));
+		var upgrade = Sent(mark, "/api/companion/companion_level_up_skill").Single();
+		Assert.Equal(new[] { "101", "1", "500", "1", "2" }, new[] { "c_id", "skill_id", "gold_cost", "skill_point_cost", "target_level" }.Select(p => upgrade.Parameters[p]));
+		Assert.Contains("label skillNameLabel: 1.Moon ward (Lv.2)\nlabel skillDescriptionLabel: Science clan pets' HP +80\nlabel skillPointLabel: 2\nlabel goldLabel: 1K\n", skills);
+		Host.Run("wait 2");
+		WithoutOffer(Host.Show());
+		Host.Run("call CompanionUpgradeSkillPopup OnClose");
+		Host.Run("wait 1");
+		// The player's companions and tutorial record as the server keeps them.
+		MainGameController.GetUserCompanionList();
+		lock (GameServerStandIn.Meta) GameServerStandIn.Meta["tutorial_step"] = steps;
+		Host.Run("wait 1");
+	}
 }
