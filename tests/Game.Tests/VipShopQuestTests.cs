@@ -64,4 +64,34 @@ public class VipShopQuestTests : System.IDisposable
 		Benefits();
 		Assert.Equal(3, Sent(mark, "/api/user/get_user_progression_record").Length);  // the shop's, the top bar's, the profile's
 	}
+
+	[Fact]
+	public void Too_few_gems_offer_the_gem_shop_popup_whose_pack_ends_unpaid()
+	{
+		host.MainPage();
+		Host.Run("wait 2");
+		Host.Run("call MainSceneController OnClick_PageShop");
+		HostFixture.WaitFor("button storeButton", 5f);
+		Host.Run("call pageShop StoreOnClick");
+		HostFixture.WaitFor("label itemNameLabel: Bronze chest", 5f);
+		// The chest costs 400 gems, the player has 340: the game offers the gem shop.
+		Host.Run("call StoreCell(Clone)#3 OnCellClick");
+		Assert.Contains("label titleLabel: GemNoEnoughTitle", HostFixture.WaitFor("GemNoEnoughTitle", 3f));
+		Host.Run("click UIAlert-Button-Confirm");
+		string popup = HostFixture.WaitFor("label TitleLabel: gemShop", 3f);
+		Assert.Contains("label priceLabel: currency5\nlabel firstPurchaseGemLabel: firstPurchaseGem\nlabel vipExpLabel: VIP EXP +50\n", popup);
+		Assert.Contains("label priceLabel: currency20\nlabel firstPurchaseGemLabel: firstPurchaseGem\nlabel vipExpLabel: VIP EXP +200\nlabel TitleLabel: gemShop", popup);
+		// A pack bought goes to the billing stand-in, which leaves it unpaid: nothing is collected.
+		int mark = Mark();
+		Host.Run("call GemPopupCell(Clone)#2 OnCellClick");
+		Host.Run("wait 4");
+		GameServerStandIn.Request bought = Sent(mark, "/api/store/purchase_gem").Single();
+		Assert.Equal(new[] { "2", "1" }, new[] { "id", "amount" }.Select(k => bought.Parameters[k]));
+		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
+		Assert.Equal(340, MainGameController.RunningGame.playerInfo.GemsAmount);
+		Host.Run("call GemShopPopup OnClose");
+		Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+		Host.Run("wait 1");
+		Assert.DoesNotContain("label TitleLabel: gemShop", Host.Show());
+	}
 }
