@@ -98,6 +98,18 @@ public static partial class Scenes
 		levelUp.effectCellPrefab.AddComponent<GlyphEffectCell>();
 		levelUp.maxLabel.gameObject.SetActive(false);
 		levelUp.resultButton.gameObject.SetActive(false);
+		// The glyphs a level up gives up (GlyphSelectCostPopup): its list of glyph icons, as the glyph
+		// page's, and its detail (the popup sets itself as the detail's).
+		GlyphSelectCostPopup costs = PrefabOf<GlyphSelectCostPopup>("Prefabs/Pages UI/Glyph/GlyphSelectCostPopup");
+		Cell<GlyphIcon>(costs, "glyhpScroll", "GlyphIcon");
+		ScrollList(costs.glyhpScroll);
+		costs.glyphDetail.compareRoot.SetActive(false);
+		Clear(costs.glyphDetail, "SelectCostPopup");
+		// A glyph set's skills (GlyphSetSkillPopup): its page and its cell, a set level with an icon
+		// a slot's shape.
+		GlyphSetBonusPopup sets = PrefabOf<GlyphSetBonusPopup>("Prefabs/Glyph/GlyphSetSkillPopup");
+		sets.cellPrefab.name = "GlyphSetBonusCell";
+		sets.cellPrefab.AddComponent<GlyphSetBonusCell>().iconPrefab.AddComponent<GlyphIcon>();
 	}
 
 	// Four slots of an icon and its count (rune points, costs).

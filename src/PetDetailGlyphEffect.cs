@@ -52,11 +52,12 @@ public class PetDetailGlyphEffect : MonoBehaviour
 	}
 
 	/// <summary>
-	/// This only clears the effect text and shows the placeholder label; it does not store the
-	/// passed data.
+	/// Clears the effect text and shows the placeholder label; keeps the pet, whose glyph sets the
+	/// skill popup lists.
 	/// </summary>
 	public void Setup(PetSerializedData_v2 petData, bool inBattle = false)
 	{
+		this.petData = petData;
 		glyphEffectLabel.text = string.Empty;
 		noneLabel.gameObject.SetActive(true);
 	}

@@ -18,17 +18,32 @@ public class PetScreensTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	[Fact]
-	public void A_skills_levels_open_from_the_pet_detail_and_the_god_detail_one_a_star_level()
+	static GameServerStandIn.Request Sent(string path)
 	{
+		lock (GameServerStandIn.Requests)
+			return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
+	}
+
+	// The detail of one of init_game's three pets (a summoned pet left by another test goes).
+	void PetDetail(int n, string shown)
+	{
+		var pets = MainGameController.RunningGame.playerInfo.PetList;
+		foreach (string serial in pets.Keys.Where(serial => serial != "1" && serial != "2" && serial != "3").ToList())
+			pets.Remove(serial);
 		host.MainPage();
 		Host.Run("wait 2");
 		Host.Run("call MainSceneController OnClick_PageTeam");
 		Host.Run("wait 1");
 		Host.Run("call pageTeam OnClick_Summon");
 		HostFixture.WaitFor("label lb_level: 8", 5f);
-		Host.Run("call PetIcon(Clone)#3 iconClicked");
-		HostFixture.WaitFor("label fragmentCount:", 5f);
+		Host.Run("call PetIcon(Clone)#" + n + " iconClicked");
+		HostFixture.WaitFor(shown, 5f);
+	}
+
+	[Fact]
+	public void A_skills_levels_open_from_the_pet_detail_and_the_god_detail_one_a_star_level()
+	{
+		PetDetail(3, "label title: Leaf sprite");
 		// The leaf sprite (star 1): its skills at the level of star 2, between stars 1 and 3.
 		Host.Run("call info ShowPetAllSkillLevel");
 		string levels = HostFixture.WaitFor("label preLabel: 1", 3f);
@@ -61,6 +76,50 @@ public class PetScreensTests : System.IDisposable
 		Host.Run("call SkillDetailPopup OnClose");
 		Host.Run("wait 1");
 		Assert.DoesNotContain("preLabel", Host.Show());
+	}
+
+	[Fact]
+	public void A_glyph_sets_bonuses_show_and_a_level_up_gives_up_a_picked_glyph()
+	{
+		PetDetail(1, "label title: Flame fox");
+		Host.Run("call prefabPetDetail(Clone) OnClick_Glyph");
+		HostFixture.WaitFor("label TitleLabel: Glyph_PVE_Title", 3f);
+		// The fox's two PVE sets (pet_glyph_settings): each its skill and an icon a slot's shape
+		// with the level it asks.
+		Host.Run("call GlyphMainPagePopup ShowSkillPopup");
+		string sets = HostFixture.WaitFor("attack +25%", 3f);
+		Assert.Contains("label levelLabel: GlyphSetBonus\nlabel descriptionLabel: The team's attack +10%.\nlabel levelLabel: 1\nlabel levelLabel: 1\nlabel levelLabel: 1\nlabel levelLabel: 1\n"
+			+ "label levelLabel: GlyphSetBonus\nlabel descriptionLabel: The team's attack +25%.\nlabel levelLabel: 5\nlabel levelLabel: 5\nlabel levelLabel: 5\nlabel levelLabel: 5\n", sets);
+		Host.Run("call GlyphSetSkillPopup OnClose");
+		Host.Run("wait 1");
+		Assert.DoesNotContain("descriptionLabel", Host.Show());
+
+		// The worn glyph's level 3 to 4 asks a one-star circle glyph besides the dust: the picker
+		// offers the two unworn (levels 0 and 1, star order); the level 0 one is given up.
+		Host.Run("call glyphDetail OnClickLevelUp");
+		Assert.Contains("button confirmButton (disabled)\n", HostFixture.WaitFor("GlyphLevelUp_Title", 3f));
+		Host.Run("call glyphIconPrefab(Clone) OnClick");
+		Assert.Contains("label emptyLabel: Circle of might\nlabel levelLabel: 0\nlabel levelLabel: 1\nbutton confirmButton\n", HostFixture.WaitFor("costNameLabel", 3f));
+		Host.Run("call GlyphIcon(Clone)#3 OnClick");
+		Assert.Contains("label costNameLabel: Glyph_CostName\nlabel levelLabel: 0\nlabel nameLabel: Circle of might\nlabel effectLabel: attack +20\n", Host.Show());
+		Host.Run("call GlyphSelectCostPopup OnClickConfirm");
+		Host.Run("wait 1");
+		Host.Run("call GlyphLevelUpPopup LevelUpClicked");
+		Assert.Contains("label effectLabel: attack +40\n", HostFixture.WaitFor("label atkLabel: +40", 3f));
+		var levelUp = Sent("/api/glyph/level_up_glyph");
+		Assert.Equal("5001", levelUp.Parameters["glyph_id"]);
+		Assert.Equal("4", levelUp.Parameters["target_level"]);
+		Assert.Equal("[\"5003\"]", levelUp.Parameters["glyph_cost_id_list"]);
+		Host.Run("call GlyphLevelUpPopup OnClose");
+		Host.Run("wait 1");
+
+		// The glyph page closed gives the detail the pet: its glyph skill button lists the sets too.
+		Host.Run("call GlyphMainPagePopup OnClose");
+		Host.Run("wait 1");
+		Host.Run("call glyphEffect ShowSkillPopup");
+		Assert.Contains("label descriptionLabel: The team's attack +10%.\n", HostFixture.WaitFor("attack +25%", 3f));
+		Host.Run("call GlyphSetSkillPopup OnClose");
+		Host.Run("wait 1");
 	}
 
 	[Fact]
