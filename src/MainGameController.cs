@@ -425,6 +425,7 @@ public class MainGameController {
         GetWhatSexSetting();
         GetSubspaceSettings();
         GetEventQuestSettings();
+        GetEventShopSettings();
         getPurchaseItem();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.
@@ -827,6 +828,7 @@ public class MainGameController {
         APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(SimpleJSON.JSONNode responseJSONNode)
         {
             SubspaceManager.Instance.UpdateSubspaceSetting(responseJSONNode["sub_space_settings"]);
+            GetSubspaceGachaSetting();
         }, 
             delegate(UnityEngine.WWW www, APIError apiError)
             {
