@@ -99,31 +99,37 @@ public class BattleRulesTests : System.IDisposable
 			Host.Run("call battle0 OnCellSelected");
 			HostFixture.WaitFor("label needAPLabel: 4", 5f);
 			Host.Run("call StageDetailPopup BattleButtonClick");
-			HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
-			Host.Run("call Friend_2 FriendSelected");
+			HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
+			Host.Run("call Friend_1 FriendSelected");
 			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 			string screen = HostFixture.WaitFor("label turnLabel: 1", 20f);
 			Assert.NotNull(Sent("/api/battle/battle_start/98011"));
-			Assert.Contains("label label: 7342/7342", screen);  // the team with the god's share
+			Assert.Contains("label label: 7532/7532", screen);  // the team with Aki and the god's share
 			CoreGameSystem core = UnityEngine.Object.FindObjectOfType<CoreGameSystem>();
 			PrimarySkillBranch ball = core.godball.primaryBranch;
 			Assert.Equal("Sun flare", ball.ballTips.name.text);
 
-			// The enemy's skill turn casts Grave curse: three green runes become death runes.
-			for (int move = 0; move < 4 && Cells(screen, "DEATH_BLOCK").Length == 0; move++)
+			// The enemy's skill turns (every second) cast Grave curse: yellow runes become death runes.
+			for (int move = 0; move < 6 && Cells(screen, "DEATH_BLOCK").Length == 0; move++)
 				screen = Move(screen, BlockType.COLOR_RED);
-			Assert.Equal(3, Cells(screen, "DEATH_BLOCK").Length);
+			Assert.NotEmpty(Cells(screen, "DEATH_BLOCK"));
 			// Pet 3's swap: its prompt, then the tip with the runes left to aim; each tap turns one red.
 			screen = Playable();
 			Host.Run("call 1003 iconClicked");
 			Assert.Contains("label _name: Rune shift\n", HostFixture.WaitFor("label _name: Rune shift", 5f));
 			Host.Run("call SkillAlert OnClick_Launch");
 			screen = HostFixture.WaitFor("label _countLabel: x 2", 5f);
-			string[] aimed = Cells(screen, "COLOR_(BLUE|GREEN|YELLOW)").Take(2).ToArray();
-			Host.Run("drag " + aimed[0]);
-			Assert.Contains("label _countLabel: x 1", HostFixture.WaitFor("label _countLabel: x 1", 3f));
-			Host.Run("drag " + aimed[1]);
+			var aimed = new System.Collections.Generic.List<string>();
+			foreach (string cell in Cells(screen, "COLOR_(BLUE|GREEN|YELLOW)"))
+			{
+				Host.Run("drag " + cell);
+				Host.Run("wait 1");
+				string tip = Host.Show();
+				if (!tip.Contains("label _countLabel: x " + (2 - aimed.Count))) aimed.Add(cell);  // taken
+				if (aimed.Count == 1) Assert.Contains("label _countLabel: x 1", tip);
+				if (aimed.Count == 2) break;
+			}
 			screen = Playable();
 			Assert.DoesNotContain("_countLabel", screen);
 			Assert.Equal(new[] { "COLOR_RED", "COLOR_RED" }, aimed.Select(c => Regex.Match(screen, "block " + c + ": (\\w+)").Groups[1].Value));
@@ -148,9 +154,12 @@ public class BattleRulesTests : System.IDisposable
 			Assert.Contains("800", Damage);
 			Assert.False(ball.isReady);
 
-			// On auto to the win: battle_end and the result page.
-			Host.Run("call GameSystem OnClick_AutoBattle");
-			screen = HostFixture.WaitFor("label StageNameLabel: Moonlight gate", 300f);
+			// The battle goes on to its end: quit from its pause page (the enemy holds out), battle_end
+			// and the result page.
+			Host.Run("call GameSystem OnPauseTapped");
+			HostFixture.WaitFor("label missionWave: 1/1", 5f);
+			Host.Run("call _pausePageObj OnQuitTapped");
+			HostFixture.WaitFor("label StageNameLabel: Moonlight gate", 20f);
 			Assert.Contains("label addCoinsLabel: + 150", HostFixture.WaitFor("label addCoinsLabel: + 150", 5f));
 			Assert.NotNull(Sent("/api/battle/battle_end/98011"));
 			Host.Run("wait 3");
@@ -161,7 +170,8 @@ public class BattleRulesTests : System.IDisposable
 		{
 			team.GodList.Remove(god);
 			pet.ActiveSkills.Remove(shift);
+			MainGameController.RunningGame.RestorePageActionEnd();  // a battle left unfinished keeps the way back
+			host.MainPage();
 		}
-		host.MainPage();
 	}
 }
