@@ -33,8 +33,11 @@ public static partial class Scenes
 		PetLimitBreakResultPopup limitBreak = PrefabOf<PetLimitBreakResultPopup>("Prefabs/Pages UI/PetLimitBreak/PetLimitBreakResultPopup");
 		limitBreak.oldTargetPet.gameObject.AddComponent<UIWidget>();
 		limitBreak.targetPet.gameObject.AddComponent<UIWidget>();
-		// Where a pet's spirit is found (a star up short of spirit): the pet's icon and name.
-		PrefabOf<RedirectPopup>("Prefabs/Pages UI/RedirectSys/ItemRedirectPopup");
+		// Where a pet's spirit or an item is found (a star up short of spirit, a bag material): the
+		// reward's icon and name, and its sources, each a cell whose click takes the player there.
+		GameObject source = PrefabOf<RedirectPopup>("Prefabs/Pages UI/RedirectSys/ItemRedirectPopup").redirectCellPrefab;
+		source.AddComponent<RedirectCell>();
+		source.AddComponent<UIButton>().onClick.Add(new EventDelegate(() => UIButton.current.GetComponent<RedirectCell>().clicked()));
 		SpiritRecyclePrefabs();
 		GlyphPrefabs();
 		// The guide dialog (the guide of a pet's first quality up) fades in and out with its tweener.
