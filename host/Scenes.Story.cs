@@ -13,7 +13,9 @@ public static partial class Scenes
 		icon.AddComponent<UISprite>();
 		icon.AddComponent<BoxCollider>();
 		StoryChild<UILabel>(icon.transform, "stageNumber");
-		icon.AddComponent<StageSelectionIcon>();
+		// Its drop tip (a stage whose battles give a pet's spirit, get_rederict_data's sources) shows
+		// the pet's icon with its parts.
+		Renew<PetIconController_v2>(icon.AddComponent<StageSelectionIcon>().dropTips.icon, "petIcon");
 		// The stars under a stage icon.
 		var stars = ((GameObject)Resources.Load("Prefabs/PageControllers/MainPage/MissionProgress")).AddComponent<MissionProgressController>();
 		for (int i = 0; i < stars.star.Length; i++)
