@@ -123,6 +123,72 @@ public class PetScreensTests : System.IDisposable
 	}
 
 	[Fact]
+	public void The_tower_teams_pet_list_shows_the_pool_and_a_pet_out_of_action_points_is_blocked()
+	{
+		host.MainPage();
+		Host.Run("wait 2");
+		bool pooled = false;
+		try
+		{
+			// A run of the normal tower with the three pets as its pool (as in PvpTests).
+			Host.Run("call pageMain ToPVPTowerPage");
+			HostFixture.WaitFor("label _lb_title: PVPTower\n", 10f);
+			Host.Run("call PVPTowerDifficluty(Clone) OnNormalSelected");
+			Host.Run("wait 1");
+			// The member page shows the pool of an earlier run in this process (the game keeps it).
+			pooled = HostFixture.WaitFor("label _lb_title: PVPTower_memberSelection", 5f).Contains("label lb_level: 8");
+			if (!pooled)
+			{
+				Host.Run("call PVPTowerMemberSelectionPage(Clone) OpenTeamEdit");
+				HostFixture.WaitFor("label title: selectPet", 5f);
+				for (int i = 1; i <= 3; i++) Host.Run("call PetIcon(Clone)#" + i + " iconClicked");
+				Host.Run("call PagesManager OnBackButtonTapped");
+				HostFixture.WaitFor("label title: PVPTower_memberSelection", 5f);
+			}
+			Host.Run("call PVPTowerMemberSelectionPage(Clone) OnEnterGame");
+			HostFixture.WaitFor("label levelLabel: 6", 10f);
+			Host.Run("call Floor1 OnIconClicked");
+			HostFixture.WaitFor("label label: 1500/1500", 5f);
+			Host.Run("call PVPTowerEnemyDetailPopup ConfirmClick");
+			HostFixture.WaitFor("label lb_battle: team_no_member", 5f);
+			// The leaf sprite has fought its action points away (5 to 0, as a battle's end sets them).
+			PVPTowerManager.instance.UpdatePlayerPetPoint("3", 0);
+
+			// A team slot opens the pool: each pet with its action bar, the leaf sprite blocked.
+			Host.Run("call TeamPet1 iconClicked");
+			string list = HostFixture.WaitFor("label title: selectPet", 5f);
+			Assert.Contains("label lb_level: 12\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 5\nlabel _isInUseLabel: [AEFF00FF]inUse[-]\nlabel lb_level: 8\n", list);
+			Assert.Equal(3, Shown("PVPTowerActionBar(Clone)"));
+			Assert.Equal(1, Shown("PVPTowerPetBlockLayer(Clone)"));
+			// The blocked pet is not taken: the team gets the fox only.
+			Host.Run("call PetIcon(Clone)#3 iconClicked");
+			Host.Run("call PetIcon(Clone)#1 iconClicked");
+			Host.Run("call PagesManager OnBackButtonTapped");
+			string team = HostFixture.WaitFor("label lb_property1: 640", 5f);  // the sums count up
+			Assert.Contains("label lb_property1: 640\nlabel lb_property2: 0\nlabel lb_property3: 0\n", team);
+			Assert.DoesNotContain("label lb_ATK: 190", team);
+		}
+		finally
+		{
+			PVPTowerManager.instance.UpdatePlayerPetPoint("3", 5);
+			if (!pooled)
+			{
+				PVPTowerManager.instance.playerPetPool.Clear();
+				PVPTowerManager.instance.playerTeam.PetList.Clear();
+			}
+			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/pvp_tower/pvp_tower_get_detail");
+		}
+		Host.Run("call MainSceneController OnClick_PageMain");
+		Host.Run("wait 2");
+	}
+
+	// The active objects of that name.
+	static int Shown(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UnityEngine.Transform>().Count(t => t.name == name && t.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
 	public void A_held_item_shows_its_name_and_text_and_the_tip_goes_when_it_is_let_go()
 	{
 		host.MainPage();
