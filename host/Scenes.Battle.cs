@@ -37,9 +37,14 @@ public static partial class Scenes
 		BattleLoaded<RankUp>((GameObject)Resources.Load("Prefabs/Other/MenuRankUp"));
 		// The helper's friend request: the helper's leader on a pet icon (a sprite with its stars).
 		BattleLoaded<UISprite>(BattleField<PetIconController_v2>(BattleLoaded<AddFDPopup>((GameObject)Resources.Load("Prefabs/PuzzleGame/Result/AddFDConfirmPopup")), "petIcon").gameObject);
-		// The detail's game system is the one that opens it (it sets core; the raid's menu has none).
-		BattleEmpty(BattleLoaded<PetBattleDetailPopup>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailPopup")), "core");
-		BattleEmpty(BattleLoaded<PetBattleDetailPopup>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailMenuPopup")), "core");
+		// A pet's detail: its game system is the one that opens it (it sets core; the raid's menu
+		// has none), its pet the one it shows.
+		foreach (string detail in new[] { "PetBattleDetailPopup", "PetBattleDetailMenuPopup" })
+		{
+			PetBattleDetailPopup popup = BattleLoaded<PetBattleDetailPopup>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/" + detail));
+			BattleEmpty(popup, "core");
+			BattleEmpty(popup, "_pet");
+		}
 		// The tutorial's tip is a tips panel (TipsDialog, as Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel).
 		BattleLoaded<TipsDialog>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel_Userguide"));
 	}
@@ -77,6 +82,8 @@ public static partial class Scenes
 		PetIconController_v2 icon = BattleLoaded<PetIconController_v2>(core._petIconPrefab);
 		BattleField<UILabel>(icon, "_skillCDLabel").text = "0";  // the skill's turns, counted down from the prefab's 0
 		BattleLoaded<TweenAlpha>(icon._petSkillReadyMask.gameObject);  // the mask pulses when the skill is ready
+		// A long press on an icon shows its pet's detail.
+		BattleLoaded<JalleVel.NGUI_Editor.Interaction.SymeniaEventTrigger>(core._petIconPrefab).onLongPress.Add(new EventDelegate(() => UIEventTrigger.current.GetComponent<PetIconController_v2>().iconStartLongPressed()));
 		// A damage number: its own label, rising and fading along the prefab's curves.
 		FlyDamage damage = BattleLoaded<FlyDamage>(core.prefabDamageLabel);
 		if (damage.label != null) Object.DestroyImmediate(damage.label.gameObject);

@@ -97,4 +97,70 @@ public class BattlePopupsTests : System.IDisposable
 		Assert.Contains(gives, HostFixture.WaitFor("label newLevelLabel: 13", 5f));
 		Host.Run("call MenuRankUp(Clone) OnClose");
 	}
+
+	// A long press in chapter 1's first battle (helper Aki): on a team icon, the pet's detail with
+	// its skill; on an enemy, the enemy's; a touch on the board closes it and the battle goes on.
+	[Fact]
+	public void A_long_press_in_battle_shows_a_pets_and_an_enemys_detail_and_the_battle_goes_on()
+	{
+		host.MainPage();
+		Host.Run("wait 3");
+		Host.Run("call pageMain OnChapterClicked");
+		HostFixture.WaitFor("label stageNumber: 1 - 1", 10f);
+		Host.Run("wait 3");
+		Host.Run("click NewStageSelectionIcon(Clone)");
+		HostFixture.WaitFor("label needAPLabel: 6", 10f);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
+		Host.Run("call Friend_1 FriendSelected");
+		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		HostFixture.WaitFor("label turnLabel: 3", 20f);
+		Host.Run("wait 2");
+		Host.Run("press 1002 1.5");  // the icon of pet 1002
+		string pet = HostFixture.WaitFor("label NameLabel: Tide turtle", 2f);
+		Assert.Contains("label NameLabel: Tide turtle\nlabel AttackLabel: 300\nlabel HPLabel: 2400\nlabel RHPLabel: 240\nlabel DefenseRateLabel: 0.00%\n", pet);
+		Assert.Contains("label _name: Tidal wave", pet);
+		Host.Run("call SkillAlert OnClick_Cancel");
+		Host.Run("wait 1");
+		Host.Run("press PetBody#6 1.5");  // the first wave's second enemy
+		string enemy = HostFixture.WaitFor("label NameLabel: enemy_name_102", 2f);
+		Assert.Contains("label NameLabel: enemy_name_102\nlabel AttackLabel: 33\nlabel HPLabel: 457\nlabel RHPLabel: 0\n", enemy);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<CoreGameSystem>());
+		Host.Run("drag 0,0 0,1");
+		Host.Run("wait 1");
+		Assert.DoesNotContain("NameLabel: enemy_name_102", Host.Show());
+		Host.Run("call GameSystem OnClick_AutoBattle");
+		Assert.Contains("label addCoinsLabel: + 420", HostFixture.WaitFor("label CommonAmountLabel: 5", 90f));
+		Host.Run("wait 3");
+		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+		HostFixture.WaitFor("label playerName:", 30f);
+	}
+
+	// The guild raid's tower (a guild member): a long press on the boss floor's enemy shows its
+	// detail (PetBattleDetailMenuPopup).
+	[Fact]
+	public void A_long_press_on_the_guild_raids_enemy_shows_its_detail()
+	{
+		var state = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		try
+		{
+			host.MainPage();
+			Host.Run("wait 4");
+			Host.Run("call MainSceneController OnClick_PageGuild");
+			HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+			Host.Run("call prefabGuild(Clone) OnGuildBossClicked");
+			HostFixture.WaitFor("label battleAmountLabel: 2", 10f);
+			Host.Run("press PetBody 1.5");
+			string detail = HostFixture.WaitFor("label NameLabel: enemy_name_103", 2f);
+			Assert.Contains("label NameLabel: enemy_name_103\nlabel AttackLabel: 313\nlabel HPLabel: 6400\nlabel RHPLabel: 0\n", detail);
+			Host.Run("call PagesManager OnBackButtonTapped");
+			HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+		}
+	}
 }

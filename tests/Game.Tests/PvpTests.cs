@@ -191,6 +191,8 @@ public class PvpTests : System.IDisposable
 		string arena = HostFixture.WaitFor("label m_LabelChallengeRemain:", 30f);
 		Assert.StartsWith("scene MainGameScene", arena);
 		Assert.Contains("label m_LabPlayerName: Blaze", arena);
+		// The arena stays the page the main scene restores: the next test's main page starts without it.
+		MainGameController.RunningGame.RestorePageActionEnd();
 	}
 
 	[Fact]

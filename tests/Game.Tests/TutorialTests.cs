@@ -45,7 +45,11 @@ public class TutorialTests : System.IDisposable
 			Assert.Contains("label _stageLabel: WAVE 1/2\n", screen);
 			// Its four dialogs tapped, the guide unlocks three blocks of its round's three moves; a finger
 			// links them: a move is spent and the pet of their colour (attack 620) charges its attack.
-			foreach (string dialog in new[] { "guide_msg_1.01.1", "guide_msg_1.01.2", "guide_msg_1.02", "guide_msg_1.021" })
+			Tap("guide_msg_1.01.1");
+			// The tip (TipsPanel_Userguide, a tips panel) stays up over the next two dialogs; its
+			// confirm unlocks after its count-down.
+			Assert.Contains("button _confirmBtn (disabled)\nlabel _countDownLabel: (3)\n", HostFixture.WaitFor("label _countDownLabel: (3)", 3f));
+			foreach (string dialog in new[] { "guide_msg_1.01.2", "guide_msg_1.02", "guide_msg_1.021" })
 				Tap(dialog);
 			Host.Run("wait 1");
 			Assert.Contains("label _moveCountLabel: 3\n", Host.Show());
