@@ -133,6 +133,31 @@ public class CompanionEventTests : System.IDisposable
 		Host.Run("wait 1");
 	}
 
+	[Fact]
+	public void Subspace_story_map_shows_a_difficultys_stages_and_enters_one()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_Subspace");
+		string page = HostFixture.WaitFor("label title: SubspaceTitle\n", 10f);
+		if (page.Contains("label TitleLabel: SubspaceInfoTitle")) Host.Run("call SubspaceGuidePopup OnClose");  // the first visit's guide
+		Host.Run("wait 1");
+		// The story banner: the normal map (hard waits for the normal boss), its one stage open.
+		Host.Run("call SubspaceMainPage(Clone) OnClickStoryBtn");
+		string map = HostFixture.WaitFor("label title: SubspaceStageTitle", 5f);
+		Assert.Contains("button baseIcon\nlabel stageLabel: 1\nbutton normalBtn (disabled)\nbutton hardBtn\nbutton infernoBtn\n", map);
+		Host.Run("call SubspaceStoryMapPage(Clone) OnClickHardBtn");
+		Assert.Contains("SubspaceHardIsLock", HostFixture.WaitFor("SubspaceHardIsLock", 3f));
+		// Its stage's icon (the battle's boss) opens the battle, which goes on to the helpers.
+		Host.Run("call PetIconPrefab(Clone) iconClicked");
+		string stage = HostFixture.WaitFor("label nameLabel: battle_92011", 3f);
+		Assert.Contains("label modeLabel: NORMAL\n", stage);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		Assert.Contains("label lb_petName: Helper Aki", HostFixture.WaitFor("label title: chooseAlly", 10f));
+		Assert.Empty(Sent(mark, "/api/battle/unlock_battle"));  // a stage needs no unlock
+	}
+
 	// The play room opens the code's offer of an episode with no criteria (Luna's ep1_2) where it checks.
 	static string WithoutOffer(string screen)
 	{
