@@ -488,6 +488,7 @@ public class PetDetailPage_v2 : PageControllerBase
 
                     //Test 战力UI
                     battlePower.Show(TeamPropertyType.BattlePower, myPet.ability);
+                    glyphEffect.Setup(myPet.SerialPetData, false);
 
                 }
                 else

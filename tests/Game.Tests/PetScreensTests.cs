@@ -82,17 +82,22 @@ public class PetScreensTests : System.IDisposable
 	public void A_glyph_sets_bonuses_show_and_a_level_up_gives_up_a_picked_glyph()
 	{
 		PetDetail(1, "label title: Flame fox");
-		Host.Run("call prefabPetDetail(Clone) OnClick_Glyph");
-		HostFixture.WaitFor("label TitleLabel: Glyph_PVE_Title", 3f);
-		// The fox's two PVE sets (pet_glyph_settings): each its skill and an icon a slot's shape
-		// with the level it asks.
-		Host.Run("call GlyphMainPagePopup ShowSkillPopup");
+		// The detail's glyph skill button: the fox's two PVE sets (pet_glyph_settings), each its skill
+		// and an icon a slot's shape with the level it asks.
+		Host.Run("call glyphEffect ShowSkillPopup");
 		string sets = HostFixture.WaitFor("attack +25%", 3f);
 		Assert.Contains("label levelLabel: GlyphSetBonus\nlabel descriptionLabel: The team's attack +10%.\nlabel levelLabel: 1\nlabel levelLabel: 1\nlabel levelLabel: 1\nlabel levelLabel: 1\n"
 			+ "label levelLabel: GlyphSetBonus\nlabel descriptionLabel: The team's attack +25%.\nlabel levelLabel: 5\nlabel levelLabel: 5\nlabel levelLabel: 5\nlabel levelLabel: 5\n", sets);
 		Host.Run("call GlyphSetSkillPopup OnClose");
 		Host.Run("wait 1");
 		Assert.DoesNotContain("descriptionLabel", Host.Show());
+		Host.Run("call prefabPetDetail(Clone) OnClick_Glyph");
+		HostFixture.WaitFor("label TitleLabel: Glyph_PVE_Title", 3f);
+		// The glyph page's skill button lists them too.
+		Host.Run("call GlyphMainPagePopup ShowSkillPopup");
+		Assert.Contains("label descriptionLabel: The team's attack +10%.\n", HostFixture.WaitFor("attack +25%", 3f));
+		Host.Run("call GlyphSetSkillPopup OnClose");
+		Host.Run("wait 1");
 
 		// The worn glyph's level 3 to 4 asks a one-star circle glyph besides the dust: the picker
 		// offers the two unworn (levels 0 and 1, star order); the level 0 one is given up.
@@ -112,13 +117,7 @@ public class PetScreensTests : System.IDisposable
 		Assert.Equal("[\"5003\"]", levelUp.Parameters["glyph_cost_id_list"]);
 		Host.Run("call GlyphLevelUpPopup OnClose");
 		Host.Run("wait 1");
-
-		// The glyph page closed gives the detail the pet: its glyph skill button lists the sets too.
 		Host.Run("call GlyphMainPagePopup OnClose");
-		Host.Run("wait 1");
-		Host.Run("call glyphEffect ShowSkillPopup");
-		Assert.Contains("label descriptionLabel: The team's attack +10%.\n", HostFixture.WaitFor("attack +25%", 3f));
-		Host.Run("call GlyphSetSkillPopup OnClose");
 		Host.Run("wait 1");
 	}
 
