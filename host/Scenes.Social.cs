@@ -200,9 +200,11 @@ public static partial class Scenes
 		// The buttons of the quest events (top left) show a badge and the time left.
 		On<NotificationObject>(page.prefabBtnQuestEvent);
 		On<NotificationObject>(page.prefabBtnNewbieQuestEvent);
+		On<NotificationObject>(page.prefabBtnLimitedTimeQuest);
 		On<NotificationObject>(page.prefabWhatSexBtn);  // the messages' button, with the badge of a new message
 		page.prefabSevenDayQuest = QuestEventPage<SevenDayMissionPage>("Prefabs/PageControllers/MainPage/SevenDayMissionPage");
 		page.newbieQuestPage = QuestEventPage<NewbieQuestPage>("Prefabs/Pages UI/Mission/NewbieQuestPage");
+		QuestEventPage<SevenDayMissionPage>("Prefabs/Pages UI/Mission/LimitedTime/LimitedTimeQuestPage");  // the limited-time quests' (ShowLimitedQuestPage loads it)
 		Set(main, "_DailySigninPrefab", Asset("Prefabs/Pages UI/DailySignIn/DailySignInPopup"));
 		Set(main, "_settingPagePrefab", Asset("Prefabs/Pages UI/Setting/SettingPage"));
 	}

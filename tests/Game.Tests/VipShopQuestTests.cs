@@ -94,4 +94,29 @@ public class VipShopQuestTests : System.IDisposable
 		Host.Run("wait 1");
 		Assert.DoesNotContain("label TitleLabel: gemShop", Host.Show());
 	}
+
+	[Fact]
+	public void Limited_time_quests_open_from_their_button_and_one_is_claimed()
+	{
+		host.MainPage();
+		for (int i = 0; i < 40 && (Utility.IsLoading || MainPageController.instance == null); i++) Host.Run("wait 0.5");
+		Host.Run("wait 1");
+		// The event's button (top left) with its badge (a quest is done) and the event's time left.
+		NotificationObject badge = UnityEngine.GameObject.Find("8.LimitedTimeQuest").GetComponent<NotificationObject>();
+		Assert.True(badge.notificationObject.activeSelf);
+		Assert.Matches(@"^\d+:\d\d:\d\d:\d\d$", badge.remainTimeLabel.text);
+		int mark = Mark();
+		Host.Run("click 8.LimitedTimeQuest");
+		string page = HostFixture.WaitFor("label m_Description: Win 10 story battles this week", 4f);
+		Assert.Contains("label title: LimitedTimeQuest", page);
+		// Claimable first: the summons done (2/2, 40 gems) with its claim button, then the battles (4/10).
+		Assert.Contains("label m_Description: Summon 2 pets this week\nlabel m_RewardTitle: reward: \nbutton m_Button\nlabel m_UILabel: claimReward\nlabel m_ProgressLabel: 2/2\nlabel CommonAmountLabel: 40\n", page);
+		Assert.Contains("label m_ProgressLabel: 4/10\nlabel CommonAmountLabel: 5000\n", page);
+		Host.Run("call SevenDayQuestCell_v2(Clone)#1 OnClaimRewardClick");
+		string claimed = HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 4f);
+		Assert.Contains("label gems: 380", claimed);
+		Assert.Contains("label CommonAmountLabel: 40\nlabel m_LabClose: close", claimed);
+		Assert.Equal("5101", Sent(mark, "/api/quest/claim_event_quest").Single().Parameters["quest_id"]);
+		Host.Run("call GachaBoxPopup OnClose");
+	}
 }
