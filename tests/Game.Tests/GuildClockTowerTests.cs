@@ -81,4 +81,70 @@ public class GuildClockTowerTests : System.IDisposable
 		Host.Run("call PagesManager OnBackButtonTapped");
 		Host.Run("wait 2");
 	}
+
+	[Fact]
+	public void A_clock_tower_event_stage_with_a_shop_lists_its_goods_and_buys_one_with_the_stages_points()
+	{
+		lock (GameServerStandIn.Requests)
+			Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/event/get_event_shop_setting");
+		host.MainPage();
+		Host.Run("wait 4");
+		Host.Run("call pageMain ClockTower_OnClick");
+		HostFixture.WaitFor("label StageNameLabel: Stardust", 4f);
+		// The stage has goods in the event shop's settings: its page opens on its battles, its shop tab on the goods.
+		Host.Run("call 3.Stardust OnSelected");
+		string stage = HostFixture.WaitFor("label NameLabel: Stardust gate", 4f);
+		Assert.Contains("label eventPointLabel: 120", stage);
+		Host.Run("call ClockTowerStagePagePanel(Clone) OnClick_TabEventShop");
+		string shop = HostFixture.WaitFor("label itemNameLabel: Rune dust", 3f);
+		Assert.Contains("label m_EventPoint: 120", shop);
+		Assert.Contains("label itemNameLabel: AP potion\nlabel CommonAmountLabel: 1\nlabel pointLabel: [FFFFFF]20[-]\nlabel amountLabel: 3/3\n", shop);
+		Assert.Contains("label itemNameLabel: Rune dust\nlabel CommonAmountLabel: 2\nlabel pointLabel: [FFFFFF]50[-]\n", shop);
+
+		Host.Run("call EventShopItemCell(Clone)#1 OnCellClick");
+		Assert.Contains("label currencyLabel: 120", HostFixture.WaitFor("label purchaseAmountLabel: 1/3", 3f));
+		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		string bought = HostFixture.WaitFor("label m_EventPoint: 100", 4f);
+		Assert.Contains("label amountLabel: 2/3", bought);
+		Assert.True(Sent("store/purchase_item", "setting_id", "1"));
+		Assert.True(Sent("store/purchase_item", "amount", "1"));
+		Host.Run("call PagesManager OnBackButtonTapped");
+		Host.Run("wait 2");
+	}
+
+	[Fact]
+	public void A_battle_whose_end_triggers_a_coop_boss_shows_the_boss_which_is_given_up()
+	{
+		host.MainPage();
+		Host.Run("wait 4");
+		Host.Run("call pageMain ClockTower_OnClick");
+		HostFixture.WaitFor("label StageNameLabel: Stardust", 4f);
+		Host.Run("call 3.Stardust OnSelected");
+		HostFixture.WaitFor("label NameLabel: Stardust gate", 4f);
+		Host.Run("call battle0 OnCellSelected");
+		HostFixture.WaitFor("label needAPLabel: 6", 5f);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
+		Host.Run("call Friend_2 FriendSelected");
+		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		HostFixture.WaitFor("label turnLabel: 3", 20f);
+		// Quit: battle_end's answer holds a co-op boss, which the result's confirm shows.
+		Host.Run("call GameSystem OnPauseTapped");
+		HostFixture.WaitFor("label missionWave: 1/2", 5f);
+		Host.Run("call _pausePageObj OnQuitTapped");
+		HostFixture.WaitFor("label addCoinsLabel: + 300", 20f);
+		Host.Run("wait 3");
+		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+		string boss = HostFixture.WaitFor("button GiveUpBtn", 10f);
+		Host.Run("wait 2");  // its opening: the boss pet comes in
+		Assert.Contains("label NameLabel: Coral golem\nlabel SourceUserLabel: Tester\nlabel HPLabel: 24,000/30,000\nbutton GiveUpBtn\n", boss);
+		lock (GameServerStandIn.Requests)
+			Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/battle/battle_end/98041");
+
+		Host.Run("call CoopTriggerPanel(Clone) OnBattleGiveUp");
+		string main = HostFixture.WaitFor("label StageNameLabel: Stardust", 30f);
+		Assert.Contains("scene MainGameScene", main);
+		Assert.DoesNotContain("GiveUpBtn", main);
+	}
 }
