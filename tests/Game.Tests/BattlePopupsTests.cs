@@ -19,12 +19,6 @@ public class BattlePopupsTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static GameServerStandIn.Request Sent(string path)
-	{
-		lock (GameServerStandIn.Requests)
-			return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
-	}
-
 	// The clock tower's daily Twilight gate (battle 97031) with Helper Ren, who is no friend: its
 	// win (battle_end/97031) lifts the rank 12 to 13; the rank up, then Ren's friend request.
 	[Fact]
@@ -32,20 +26,7 @@ public class BattlePopupsTests : System.IDisposable
 	{
 		host.MainPage();
 		Host.Run("wait 3");
-		Host.Run("call pageMain ClockTower_OnClick");
-		HostFixture.WaitFor("label StageNameLabel: Starfall trial", 10f);
-		Host.Run("call prefabClockTower(Clone) OnClick_TabDaily");
-		HostFixture.WaitFor("label StageNameLabel: Twilight", 10f);
-		Host.Run("call 2.Twilight OnSelected");
-		HostFixture.WaitFor("label NameLabel: Twilight gate", 10f);
-		Host.Run("call battle0 OnCellSelected");
-		HostFixture.WaitFor("label needAPLabel: 4", 5f);
-		Host.Run("call StageDetailPopup BattleButtonClick");
-		HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
-		Host.Run("call Friend_2 FriendSelected");
-		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
-		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-		HostFixture.WaitFor("label nameLabel: Aria", 20f);
+		HostFixture.EnterTwilightGateBattle();
 		Host.Run("call StoryPlayer OnClick_Skip");
 		HostFixture.WaitFor("label turnLabel: 2", 10f);
 		Host.Run("call GameSystem OnClick_AutoBattle");
@@ -61,7 +42,7 @@ public class BattlePopupsTests : System.IDisposable
 		Assert.Contains("label lb_level: 7", friend);  // Ren's leader
 		Host.Run("call AddFDConfirmPopup(Clone) OnConfirm");
 		Host.Run("wait 3");
-		Assert.Equal("20002", Sent("/api/friend/add_fd_request").Parameters["user_id"]);
+		Assert.Equal("20002", HostFixture.LastSent("/api/friend/add_fd_request").Parameters["user_id"]);
 		// The result page goes on to its confirm: back to the clock tower.
 		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
 		Assert.Contains("label title: clockTower", HostFixture.WaitFor("label title: clockTower", 30f));
@@ -89,7 +70,7 @@ public class BattlePopupsTests : System.IDisposable
 		Assert.Contains(gives, shown);
 		Assert.Contains("label rank: Lv.13", shown);
 		Assert.Contains("label addCoinsLabel: + 210", shown);
-		Assert.Equal("1", Sent("/api/battle/battle_raid").Parameters["count"]);
+		Assert.Equal("1", HostFixture.LastSent("/api/battle/battle_raid").Parameters["count"]);
 		Host.Run("call MenuRankUp(Clone) OnClose");
 		Host.Run("wait 1");
 		Assert.DoesNotContain("newLevelLabel", Host.Show());
@@ -103,19 +84,7 @@ public class BattlePopupsTests : System.IDisposable
 	[Fact]
 	public void A_long_press_in_battle_shows_a_pets_and_an_enemys_detail_and_the_battle_goes_on()
 	{
-		host.MainPage();
-		Host.Run("wait 3");
-		Host.Run("call pageMain OnChapterClicked");
-		HostFixture.WaitFor("label stageNumber: 1 - 1", 10f);
-		Host.Run("wait 3");
-		Host.Run("click NewStageSelectionIcon(Clone)");
-		HostFixture.WaitFor("label needAPLabel: 6", 10f);
-		Host.Run("call StageDetailPopup BattleButtonClick");
-		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-		Host.Run("call Friend_1 FriendSelected");
-		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
-		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-		HostFixture.WaitFor("label turnLabel: 3", 20f);
+		host.StageBattle();
 		Host.Run("wait 2");
 		Host.Run("press 1002 1.5");  // the icon of pet 1002
 		string pet = HostFixture.WaitFor("label NameLabel: Tide turtle", 2f);
@@ -142,8 +111,7 @@ public class BattlePopupsTests : System.IDisposable
 	[Fact]
 	public void A_long_press_on_the_guild_raids_enemy_shows_its_detail()
 	{
-		var state = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
-		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		HostFixture.MakeGuildMember();
 		try
 		{
 			host.MainPage();

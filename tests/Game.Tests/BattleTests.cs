@@ -23,24 +23,6 @@ namespace Game.Tests
 			host.CheckNoExceptions();
 		}
 
-		// From the main page: chapter 1's stage 1, helper Aki, team 1's battle; its first screen.
-		string StageBattle()
-		{
-			host.MainPage();
-			Host.Run("wait 3");
-			Host.Run("call pageMain OnChapterClicked");
-			HostFixture.WaitFor("label stageNumber: 1 - 1", 10f);
-			Host.Run("wait 3");  // the map's page move ends
-			Host.Run("click NewStageSelectionIcon(Clone)");
-			HostFixture.WaitFor("label needAPLabel: 6", 10f);
-			Host.Run("call StageDetailPopup BattleButtonClick");
-			HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-			Host.Run("call Friend_1 FriendSelected");
-			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
-			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-			return HostFixture.WaitFor("label turnLabel: 3", 20f);
-		}
-
 		// The result page's confirm: back to the main scene, on the battle's chapter map.
 		static string Confirm()
 		{
@@ -60,7 +42,7 @@ namespace Game.Tests
 		{
 			// The first wave's two enemies of the stage's battle data (battle_start/1001): their HP
 			// summed, and their turns to attack.
-			string battle = StageBattle();
+			string battle = host.StageBattle();
 			Assert.StartsWith("scene Game_LinkMatch", battle);
 			Assert.Contains("label label: 849/849", battle);
 			Assert.Contains("label _stageLabel: WAVE 1/2", battle);
@@ -85,7 +67,7 @@ namespace Game.Tests
 		[Fact]
 		public void A_stage_battle_played_by_hand_ends_in_its_result_and_a_quit_one_is_lost()
 		{
-			string screen = StageBattle();
+			string screen = host.StageBattle();
 			for (int move = 0; move < 150 && !screen.Contains("label StageNameLabel:"); move++)
 			{
 				var board = Regex.Matches(screen, @"block (\d),(\d): (\w+)").ToDictionary(m => (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value)), m => Enum.Parse<BlockType>(m.Groups[3].Value));
@@ -103,7 +85,7 @@ namespace Game.Tests
 			// The battle's highest hit, sent as highest_dmg when it beats the player's record.
 			Assert.True(UnityEngine.Object.FindObjectOfType<CoreGameSystem>().Mode.damageHighest > 0);
 			Confirm();
-			StageBattle();
+			host.StageBattle();
 			Host.Run("call GameSystem OnPauseTapped");
 			HostFixture.WaitFor("label missionWave: 1/2", 5f);
 			Host.Run("call _pausePageObj OnQuitTapped");

@@ -18,16 +18,6 @@ public class CompanionEventTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static int Mark()
-	{
-		lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.Count;
-	}
-
-	static GameServerStandIn.Request[] Sent(int mark, string path)
-	{
-		lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.Skip(mark).Where(r => r.Path == path).ToArray();
-	}
-
 	[Fact]
 	public void Subspace_guide_pages_boosted_pets_and_an_exchange_roll_from_the_gacha_setting()
 	{
@@ -57,7 +47,7 @@ public class CompanionEventTests : System.IDisposable
 		Host.Run("wait 1");
 
 		// The exchange: 12 tokens, the pool's stock left (a coin drawn of 5), a draw for one token.
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("call SubspaceMainPage(Clone) OnClickExchangeBtn");
 		string exchange = HostFixture.WaitFor("label title: SubspaceExchageTitle", 5f);
 		Assert.Contains("label tokenQtyLabel: 12\n", exchange);
@@ -66,7 +56,7 @@ public class CompanionEventTests : System.IDisposable
 		Assert.Contains("label costLabel: [4E3D33]1[-]", HostFixture.WaitFor("label titleLabel: popup_summon_confirm", 3f));
 		Host.Run("click UIAlert-Button-Confirm");
 		HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 5f);
-		var roll = Sent(mark, "/api/subspace/subspace_draw_gachapon").Single();
+		var roll = HostFixture.Sent(mark, "/api/subspace/subspace_draw_gachapon").Single();
 		Assert.Equal(new[] { "once", "7", "1", "{\"asset_id\":\"804\",\"asset_type\":5,\"value\":1}" }, new[] { "type", "id", "step_id", "cost" }.Select(p => roll.Parameters[p]));
 		Host.Run("call GachaBoxPopup OnClose");
 		Host.Run("wait 1");
@@ -99,7 +89,7 @@ public class CompanionEventTests : System.IDisposable
 		Host.Run("wait 1");
 
 		// The shop: its gem package's cell and its money package's row; the gem package bought.
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("call EventMainPage(Clone) OnClickShopButton");
 		string shop = HostFixture.WaitFor("label TitleLabel: shop", 3f);
 		Assert.Contains("label packageNameLabel: Heart chest\nlabel priceLabel: 50\nlabel limitLabel: Limit: 0/2\n", shop);
@@ -108,7 +98,7 @@ public class CompanionEventTests : System.IDisposable
 		Host.Run("wait 1");
 		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
 		HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 5f);
-		Assert.Equal(new[] { "411", "1" }, new[] { "id", "amount" }.Select(p => Sent(mark, "/api/store/purchase_package").Single().Parameters[p]));
+		Assert.Equal(new[] { "411", "1" }, new[] { "id", "amount" }.Select(p => HostFixture.Sent(mark, "/api/store/purchase_package").Single().Parameters[p]));
 		Host.Run("call MailClaimAllPopup OnClose");
 		Host.Run("wait 1");
 		// Both lists again from the answer's record: the money package's row too.
@@ -126,7 +116,7 @@ public class CompanionEventTests : System.IDisposable
 		Assert.Contains("label levelLabel: IntimacyLevel2\nlabel xpLabel: +8\nlabel energyLabel: -3\nbutton upgradeButton\nlabel needGiftLabel: 100\nlabel levelLabel: IntimacyLevel1\nlabel xpLabel: +5\nlabel energyLabel: -4\nlabel TitleLabel", levels);
 		Host.Run("call IntimacyLevelBar(Clone) OnClickUpgradeButton");
 		Assert.Contains("label tapPowerLabel: +8", HostFixture.WaitFor("label tapPowerLabel: +8", 5f));
-		var upgrade = Sent(mark, "/api/user/upgrade_booster").Single();
+		var upgrade = HostFixture.Sent(mark, "/api/user/upgrade_booster").Single();
 		Assert.Equal(new[] { "41", "2", "[{\"asset_id\":\"0\",\"asset_type\":1,\"value\":100}]" }, new[] { "eventId", "level", "cost" }.Select(p => upgrade.Parameters[p]));
 		Host.Run("wait 3");  // the new pose plays
 		MainGameController.GetUserEventData();  // the player's event data as the server keeps it
@@ -137,7 +127,7 @@ public class CompanionEventTests : System.IDisposable
 	public void Subspace_story_map_shows_a_difficultys_stages_and_enters_one()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_Subspace");
 		string page = HostFixture.WaitFor("label title: SubspaceTitle\n", 10f);
@@ -155,7 +145,7 @@ public class CompanionEventTests : System.IDisposable
 		Assert.Contains("label modeLabel: NORMAL\n", stage);
 		Host.Run("call StageDetailPopup BattleButtonClick");
 		Assert.Contains("label lb_petName: Helper Aki", HostFixture.WaitFor("label title: chooseAlly", 10f));
-		Assert.Empty(Sent(mark, "/api/battle/unlock_battle"));  // a stage needs no unlock
+		Assert.Empty(HostFixture.Sent(mark, "/api/battle/unlock_battle"));  // a stage needs no unlock
 	}
 
 	// The play room opens the code's offer of an episode with no criteria (Luna's ep1_2) where it checks.
@@ -173,7 +163,7 @@ public class CompanionEventTests : System.IDisposable
 		host.MainPage();
 		Newtonsoft.Json.Linq.JToken steps;
 		lock (GameServerStandIn.Meta) steps = GameServerStandIn.Meta["tutorial_step"]?.DeepClone();  // the page's visit stores CompanionStart
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("click playRoomBtn");
 		string room = WithoutOffer(HostFixture.WaitFor("label title: PlayRoom_Title", 5f));
@@ -193,7 +183,7 @@ public class CompanionEventTests : System.IDisposable
 		Assert.Contains("label AddPointLabel: +1\n", several);
 		Host.Run("call CompanionGiveMultiItemPopupPage OnSendGiftClick");
 		gift = HostFixture.WaitFor("skillPointReward 1\nlabel quantityLabel: 0\n", 5f);
-		Assert.Equal(new[] { "101", "802", "1" }, new[] { "c_id", "item_id", "count" }.Select(p => Sent(mark, "/api/companion/send_companion_gift").Single().Parameters[p]));
+		Assert.Equal(new[] { "101", "802", "1" }, new[] { "c_id", "item_id", "count" }.Select(p => HostFixture.Sent(mark, "/api/companion/send_companion_gift").Single().Parameters[p]));
 		// The answer's record: level 2, 20 of its 100, 3 skill points; no tea left.
 		Assert.Contains("label levellLB: 2\nlabel skillPointLB: 3\n", gift);
 		Assert.Contains("label levelLabel: LV2\nlabel expLabel: 20/100\nlabel skillPointLabel: 3\n", gift);
@@ -207,7 +197,7 @@ public class CompanionEventTests : System.IDisposable
 		Assert.Contains("label maxSkillDesc: MaxSkillLevel5\nlabel skillPointLabel: 3\nlabel skillNameLabel: 1.Moon ward (Lv.1)\nlabel skillDescriptionLabel: Science clan pets' HP +50\nlabel skillPointLabel: 1\nlabel goldLabel: 500\nbutton levelUpBtn\n", skills);
 		Host.Run("call CompanionSkillBar(Clone) OnLevelUpClick");
 		skills = WithoutOffer(HostFixture.WaitFor("(Lv.2)", 5f));
-		var upgrade = Sent(mark, "/api/companion/companion_level_up_skill").Single();
+		var upgrade = HostFixture.Sent(mark, "/api/companion/companion_level_up_skill").Single();
 		Assert.Equal(new[] { "101", "1", "500", "1", "2" }, new[] { "c_id", "skill_id", "gold_cost", "skill_point_cost", "target_level" }.Select(p => upgrade.Parameters[p]));
 		Assert.Contains("label skillNameLabel: 1.Moon ward (Lv.2)\nlabel skillDescriptionLabel: Science clan pets' HP +80\nlabel skillPointLabel: 2\nlabel goldLabel: 1K\n", skills);
 		Host.Run("wait 2");

@@ -19,25 +19,16 @@ public class EventTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static GameServerStandIn.Request[] Sent(int mark, string path)
-	{
-		lock (GameServerStandIn.Requests)
-		{
-			return GameServerStandIn.Requests.Skip(mark).Where(r => r.Path == path).ToArray();
-		}
-	}
-
 	[Fact]
 	public void Tap_event_taps_the_pet_sends_the_taps_and_refuses_a_tap_without_energy()
 	{
 		host.MainPage();
-		int mark;
-		lock (GameServerStandIn.Requests) mark = GameServerStandIn.Requests.Count;
+		int mark = HostFixture.Mark();
 		// Event 41's button (from its bundle) shows the time left to the event's end.
 		Assert.Contains("label timeLeftLabel: 6:", HostFixture.WaitFor("label timeLeftLabel:", 20f));
 		Host.Run("click eventbutton(Clone)");
 		string page = HostFixture.WaitFor("label pleasureExpLabel:", 10f);
-		Assert.Contains(Sent(mark, "/api/event/get_user_event_data"), r => r.Parameters["eventId"] == "41");
+		Assert.Contains(HostFixture.Sent(mark, "/api/event/get_user_event_data"), r => r.Parameters["eventId"] == "41");
 		// Tier 2 with 140 exp: 40 of the 150 between tiers 2 and 3; 5 energy of tier 2's 25, +5 a tap.
 		Assert.Contains("label pleasureExpLabel: 40/150", page);
 		Assert.Contains("label energyAmountLabel: 5 / 25", page);
@@ -49,8 +40,8 @@ public class EventTests : System.IDisposable
 		string tapped = Host.Show();
 		Assert.Contains("label pleasureExpLabel: 45/150", tapped);
 		Assert.Contains("label energyAmountLabel: 1 / 25", tapped);
-		for (int i = 0; i < 20 && Sent(mark, "/api/event/add_event_exp").Length == 0; i++) Host.Run("wait 0.5");
-		var sent = Assert.Single(Sent(mark, "/api/event/add_event_exp"));
+		for (int i = 0; i < 20 && HostFixture.Sent(mark, "/api/event/add_event_exp").Length == 0; i++) Host.Run("wait 0.5");
+		var sent = Assert.Single(HostFixture.Sent(mark, "/api/event/add_event_exp"));
 		Assert.Equal("41", sent.Parameters["eventId"]);
 		Assert.Equal("1", sent.Parameters["click"]);
 		// The answer's energy (2, a point refilled) shows.
@@ -65,7 +56,7 @@ public class EventTests : System.IDisposable
 		Assert.Contains("label costLabel: [4E3D33]20[-]", purchase);
 		Host.Run("click UIAlert-Button-Cancel");
 		Host.Run("wait 6");
-		Assert.Single(Sent(mark, "/api/event/add_event_exp"));
+		Assert.Single(HostFixture.Sent(mark, "/api/event/add_event_exp"));
 	}
 	[Fact]
 	public void Mora_event_plays_a_round_ten_rounds_its_wines_shop_item_and_rewards()
@@ -79,13 +70,12 @@ public class EventTests : System.IDisposable
 		{
 			host.Relogin("1_en");
 			host.MainPage();
-			int mark;
-			lock (GameServerStandIn.Requests) mark = GameServerStandIn.Requests.Count;
+			int mark = HostFixture.Mark();
 			// Its button shows the time left to its end, six days after today's midnight.
 			Assert.Contains("label timeLeftLabel: 5:", HostFixture.WaitFor("label timeLeftLabel: 5:", 20f));
 			Host.Run("click eventbutton(Clone)");
 			string page = HostFixture.WaitFor("label drunkExpLabel:", 10f);
-			Assert.Contains(Sent(mark, "/api/event/get_user_event_data"), r => r.Parameters["eventId"] == "42");
+			Assert.Contains(HostFixture.Sent(mark, "/api/event/get_user_event_data"), r => r.Parameters["eventId"] == "42");
 			// Tier 1 (level 0) with 110 of its 120 exp; 240 willpower of 300, one back each minute;
 			// the house wine (the first by its sort) is poured without end, +15 a win.
 			Assert.Contains("label drunkLevelLabel: 0\nlabel drunkExpLabel: 110/120\nlabel willPowerLabel: 240/300\n", page);
@@ -105,14 +95,14 @@ public class EventTests : System.IDisposable
 			Host.Run("call EventMoraMainPage(Clone) OnClickAutoDual");
 			Assert.Contains("MoraEvent_AutoDual_NoEnoughLevel", HostFixture.WaitFor("MoraEvent_AutoDual_NoEnoughLevel", 3f));
 			Host.Run("wait 2");
-			Assert.Empty(Sent(mark, "/api/event/dual_mora"));
+			Assert.Empty(HostFixture.Sent(mark, "/api/event/dual_mora"));
 
 			// A round thrown with paper and the house wine; the answer's win: the pet's line for a
 			// win, and tier 2 (level 1) with 5 of its 300 exp.
 			Host.Run("call EventMoraMainPage(Clone) OnClickMora Paper");
 			string won = HostFixture.WaitFor("label drunkExpLabel: 5/300", 10f);
 			Assert.Contains("label storyLabel: Fine, this cup is mine...\nlabel drunkLevelLabel: 1\n", won);
-			var round = Assert.Single(Sent(mark, "/api/event/dual_mora"));
+			var round = Assert.Single(HostFixture.Sent(mark, "/api/event/dual_mora"));
 			Assert.Equal(("42", "1", "0", "821"), (round.Parameters["eventId"], round.Parameters["choise"], round.Parameters["drawType"], round.Parameters["itemId"]));
 
 			// The rewards: the tiers' bars, those reached to claim (10 and 20 gems), the third at 1/2;
@@ -121,7 +111,7 @@ public class EventTests : System.IDisposable
 			Assert.Contains("label CommonAmountLabel: 10\nbutton claimButton\nlabel CommonAmountLabel: 20\nbutton claimButton\nlabel CommonAmountLabel: 50\nlabel levelLabel: 2\nlabel progressLabel: 1/2\n", HostFixture.WaitFor("progressLabel", 3f));
 			Host.Run("call EventRewardBar(Clone)#1 OnClickClaimButton");
 			Assert.Contains("label CommonAmountLabel: 10\nlabel m_LabClose: close", HostFixture.WaitFor("m_LabClose", 3f));
-			var claim = Sent(mark, "/api/event/event_claim_level_reward").Single().Parameters;
+			var claim = HostFixture.Sent(mark, "/api/event/event_claim_level_reward").Single().Parameters;
 			Assert.Equal(("42", "1"), (claim["eventId"], claim["rewardLevel"]));
 			Host.Run("call GachaBoxPopup OnClose");
 			Assert.Contains("label CommonAmountLabel: 20\nbutton claimButton\nlabel CommonAmountLabel: 50\nlabel levelLabel: 2\nlabel progressLabel: 1/2\nlabel CommonAmountLabel: 10\n", HostFixture.WaitFor("1/2\nlabel CommonAmountLabel: 10", 3f));
@@ -140,7 +130,7 @@ public class EventTests : System.IDisposable
 			HostFixture.WaitFor("m_LabelItemName: Red wine", 2f);
 			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
 			Assert.Contains("label CommonAmountLabel: 5\nlabel CommonAmountLabel: 2\n", HostFixture.WaitFor("CommonAmountLabel: 2\n", 5f));
-			var purchase = Sent(mark, "/api/store/purchase_package").Single().Parameters;
+			var purchase = HostFixture.Sent(mark, "/api/store/purchase_package").Single().Parameters;
 			Assert.Equal(("421", "1"), (purchase["id"], purchase["amount"]));
 			Host.Run("call MailClaimAllPopup OnClose");
 			Assert.Contains("label gemQtyLabel: 340", HostFixture.WaitFor("Limit: 1/3", 2f));
@@ -149,7 +139,7 @@ public class EventTests : System.IDisposable
 			Assert.Contains("label m_LabelPrice: [EB1310]500[-]", HostFixture.WaitFor("label titleLabel: GemNoEnoughTitle", 2f));
 			Host.Run("click UIAlert-Button-Cancel");
 			Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
-			Assert.Single(Sent(mark, "/api/store/purchase_package"));
+			Assert.Single(HostFixture.Sent(mark, "/api/store/purchase_package"));
 			Host.Run("call EventMoraShopPopup OnClose");
 			Host.Run("wait 1");
 
@@ -165,7 +155,7 @@ public class EventTests : System.IDisposable
 			// five red are drunk, two losses), then the page's exp and willpower from the answer.
 			Host.Run("call EventMoraMainPage(Clone) OnClickAutoDual");
 			string results = HostFixture.WaitFor("button CloseBtn", 8f);
-			var ten = Sent(mark, "/api/event/dual_mora").Last();
+			var ten = HostFixture.Sent(mark, "/api/event/dual_mora").Last();
 			Assert.Equal(("3", "1", "822"), (ten.Parameters["choise"], ten.Parameters["drawType"], ten.Parameters["itemId"]));
 			Assert.Contains("label resultLable: +40\nlabel roundLable: Round 1\nlabel resultLable: -60\nlabel roundLable: Round 2\n", results);
 			Assert.Contains("label resultLable: +15\nlabel roundLable: Round 10\nbutton CloseBtn\nlabel expLable: +215\nlabel wpLable: -120\n", results);
@@ -179,7 +169,7 @@ public class EventTests : System.IDisposable
 			Host.Run("call EventMoraUseItemPopup OnSliderValueChange");  // the slider's change
 			Host.Run("call EventMoraUseItemPopup OnConfirmClick");
 			Assert.Contains("label willPowerLabel: 320/400", HostFixture.WaitFor("willPowerLabel: 320/400", 4f));
-			var refill = Sent(mark, "/api/battle/refill_energy").Single();
+			var refill = HostFixture.Sent(mark, "/api/battle/refill_energy").Single();
 			Assert.Equal(("42", "2", "[{\"asset_id\":\"820\",\"asset_type\":5,\"value\":2}]"), (refill.Parameters["eventId"], refill.Parameters["count"], refill.Parameters["cost"]));
 		}
 		finally

@@ -27,12 +27,6 @@ namespace Game.Tests
 			Host.Run("wait 3");
 		}
 
-		static GameServerStandIn.Request Sent(string path)
-		{
-			lock (GameServerStandIn.Requests)
-				return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
-		}
-
 		[Fact]
 		public void Companion_training_spends_one_item_and_shows_the_level_the_server_answers()
 		{
@@ -53,7 +47,7 @@ namespace Game.Tests
 			Assert.Contains("label loyaltyLevel: LV2\nlabel loyaltyExp: 5/100\nlabel skillPoint: 2\nlabel trainingPoint: 4/10", trained);
 			Assert.Contains("label quantityLabel: 2", trained);
 			Assert.Contains("loyaltyGain + 10", trained);
-			GameServerStandIn.Request train = Sent("/api/companion/train_companion");
+			GameServerStandIn.Request train = HostFixture.LastSent("/api/companion/train_companion");
 			Assert.NotNull(train);
 			Assert.Equal(("101", "1", "801", "0", "1"), (train.Parameters["c_id"], train.Parameters["t_id"], train.Parameters["item_id"], train.Parameters["item_cost"], train.Parameters["count"]));
 		}
@@ -67,7 +61,7 @@ namespace Game.Tests
 			Host.Run("click monstersButton");
 			string album = HostFixture.WaitFor("label numLabel: 1/2", 5f);
 			Assert.Contains("label numLabel: 1/2", album);
-			Assert.NotNull(Sent("/api/companion/get_user_companion_list"));
+			Assert.NotNull(HostFixture.LastSent("/api/companion/get_user_companion_list"));
 
 			Host.Run("call AlbumBox(Clone) OnBoxClick");
 			string info = HostFixture.WaitFor("label mName: Luna", 5f);
@@ -88,14 +82,14 @@ namespace Game.Tests
 			Assert.Contains("label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel exploreTimeLabel: 30minuteLong\nlabel CommonAmountLabel: 3000", list);
 			Assert.Contains("label questLabel: Moonlit ruins\nlabel advantageLabel: Rarer pets dig deeper\nbutton boostBtn\nlabel CommonAmountLabel: 50", list);
 			Assert.Contains("label exploreLeftLabel: 3", list);
-			Assert.NotNull(Sent("/api/explore/get_user_explore_quests"));
+			Assert.NotNull(HostFixture.LastSent("/api/explore/get_user_explore_quests"));
 
 			// The second quest's time is up: a tap asks for its result and shows its rewards, merged
 			// by kind: gems 70 and 15, gold 900 (both currencies of asset id "0").
 			Host.Run("call ExploreQuestCell#2 OnClickCell");
 			string reward = HostFixture.WaitFor("label questNameLabel: Moonlit ruins", 5f);
 			Assert.Contains("label questNameLabel: Moonlit ruins\nlabel CommonAmountLabel: 85\nlabel CommonAmountLabel: 900\n", reward);
-			Assert.Equal("502", Sent("/api/explore/get_explore_quest_result").Parameters["quest_id"]);
+			Assert.Equal("502", HostFixture.LastSent("/api/explore/get_explore_quest_result").Parameters["quest_id"]);
 		}
 
 		[Fact]
@@ -114,7 +108,7 @@ namespace Game.Tests
 			string list = HostFixture.WaitFor("label timeLabel:", 5f);
 
 			// The three pets (the quest takes three) are sent; the quest's cell counts down its 30 minutes.
-			GameServerStandIn.Request start = Sent("/api/explore/start_explore_quest");
+			GameServerStandIn.Request start = HostFixture.LastSent("/api/explore/start_explore_quest");
 			Assert.Equal(("501", "1", "2", "3"), (start.Parameters["quest_id"], start.Parameters["pet_serial_ids[0]"], start.Parameters["pet_serial_ids[1]"], start.Parameters["pet_serial_ids[2]"]));
 			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel timeLabel: 00:(29:[0-5]\d|30:00)\n", list);
 		}
@@ -128,7 +122,7 @@ namespace Game.Tests
 			HostFixture.WaitFor("label cName: Leaf sprite", 5f);
 			Host.Run("call InfoPage(Clone) EventAlbumClick");
 			HostFixture.WaitFor("label _lb_title: LEAF SPRITE'S ALBUM", 5f);
-			Assert.NotNull(Sent("/api/user/get_pet_serial_cg"));
+			Assert.NotNull(HostFixture.LastSent("/api/user/get_pet_serial_cg"));
 
 			// CG 1 is unlocked (pet_serial_cgs): its panel types its first line; each press ends a line
 			// or its hold, and after the last line the dialogue starts again.
@@ -158,7 +152,7 @@ namespace Game.Tests
 		public void A_stage_with_its_three_missions_cleared_sweeps_as_often_as_the_tickets_allow()
 		{
 			MainPage();
-			GameServerStandIn.Request before = Sent("/api/battle/battle_raid");  // another test's sweep
+			GameServerStandIn.Request before = HostFixture.LastSent("/api/battle/battle_raid");  // another test's sweep
 			Host.Run("call pageMain ClockTower_OnClick");
 			HostFixture.WaitFor("label StageNameLabel: Starfall trial", 10f);
 			Host.Run("call 2.Hourglass OnSelected");
@@ -187,7 +181,7 @@ namespace Game.Tests
 			Assert.Contains("label chancesLabel: (purchaseChances 2/2)\nlabel titleLabel: notice\nlabel messageLabel: SweepPurchase\nlabel costLabel: [4E3D33]30[-]", offer);
 			Host.Run("click UIAlert-Button-Cancel");
 			Host.Run("wait 1");
-			Assert.Same(before, Sent("/api/battle/battle_raid"));
+			Assert.Same(before, HostFixture.LastSent("/api/battle/battle_raid"));
 
 			// Two sweeps: the raid is sent and its answer's rewards are added up.
 			Host.Run("call ExpeditionPopupPage MinFreq");
@@ -198,7 +192,7 @@ namespace Game.Tests
 			Host.Run("call ExpeditionPopupPage StartSweep");
 			string result = HostFixture.WaitFor("label addExpLabel:", 5f);
 			Assert.Contains("label addExpLabel: + 80\nlabel addCoinsLabel: + 395\nlabel CommonAmountLabel: 2\nlabel CommonAmountLabel: 5\n", result);
-			GameServerStandIn.Request raid = Sent("/api/battle/battle_raid");
+			GameServerStandIn.Request raid = HostFixture.LastSent("/api/battle/battle_raid");
 			Assert.Equal(("98031", "2"), (raid.Parameters["battle_id"], raid.Parameters["count"]));
 			Assert.Equal(1, MainGameController.RunningGame.playerInfo.itemDict["4001007"].ItemQTY);
 		}
@@ -209,24 +203,11 @@ namespace Game.Tests
 		public void A_battle_plays_its_opening_story_line_by_line_before_the_fight()
 		{
 			MainPage();
-			Host.Run("call pageMain ClockTower_OnClick");
-			HostFixture.WaitFor("label StageNameLabel: Starfall trial", 10f);
-			Host.Run("call prefabClockTower(Clone) OnClick_TabDaily");
-			HostFixture.WaitFor("label StageNameLabel: Twilight", 10f);
-			Host.Run("call 2.Twilight OnSelected");
-			HostFixture.WaitFor("label NameLabel: Twilight gate", 10f);
-			Host.Run("call battle0 OnCellSelected");
-			HostFixture.WaitFor("label needAPLabel: 4", 5f);
-			Host.Run("call StageDetailPopup BattleButtonClick");
-			HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
-			Host.Run("call Friend_2 FriendSelected");
-			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
-			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-			string first = HostFixture.WaitFor("label nameLabel: Aria", 20f);
+			string first = HostFixture.EnterTwilightGateBattle();
 			Assert.StartsWith("scene Game_LinkMatch", first);
 			Assert.Contains("label nameLabel: Aria\nlabel messageLabel: The gate only opens under a full moon.\n", first);
 			Assert.DoesNotContain("turnLabel", first);  // the enemies wait for the story
-			Assert.NotNull(Sent("/api/battle/battle_start/97031"));
+			Assert.NotNull(HostFixture.LastSent("/api/battle/battle_start/97031"));
 			// A tap in a line's first moments is dropped: each tap after a short wait. The player's
 			// name in place of $name.
 			Host.Run("wait 0.5");

@@ -17,19 +17,11 @@ public class GodsTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static GameServerStandIn.Request[] Sent(string path)
-	{
-		lock (GameServerStandIn.Requests)
-		{
-			return GameServerStandIn.Requests.Where(r => r.Path == path).ToArray();
-		}
-	}
-
 	[Fact]
 	public void The_god_levels_up_with_its_nodes_materials_and_then_lacks_them()
 	{
 		host.MainPage();
-		int before = Sent("/api/pet/god_level_up").Length;
+		int before = HostFixture.Sent(0, "/api/pet/god_level_up").Length;
 		Host.Run("wait 3");
 		Host.Run("call MainSceneController OnClick_PageTeam");
 		Host.Run("wait 2");
@@ -47,14 +39,14 @@ public class GodsTests : System.IDisposable
 		Assert.Contains("label lb_level: 6\nlabel pointDetailTitle: god_levelup_items\nlabel lb_confirmButton: god_levelup_btn\nlabel lb_godLevel: 5\nlabel lb_godMaxLevel: /20\n", page);
 		Assert.Contains("label lb_QTY: [01DF3A]5[-][735D3F]/2[-]\n", page);
 		// The page asks for the area's battle (its tenth node).
-		Assert.Equal("20011", Sent("/api/battle/get_battle_obj").Last().Parameters["battle_id"]);
+		Assert.Equal("20011", HostFixture.Sent(0, "/api/battle/get_battle_obj").Last().Parameters["battle_id"]);
 
 		Host.Run("call GodLevelUpPage(Clone) onConfirmClicked");
 		// The answer: level 6, 3 essences left; the next node (level 7) asks 4.
 		page = HostFixture.WaitFor("label lb_godLevel: 6", 5f);
 		Assert.Contains("label lb_level: 7\n", page);
 		Assert.Contains("label lb_QTY: [FF0000]3[-][735D3F]/4[-]\n", page);
-		GameServerStandIn.Request levelUp = Sent("/api/pet/god_level_up").Skip(before).Single();
+		GameServerStandIn.Request levelUp = HostFixture.Sent(0, "/api/pet/god_level_up").Skip(before).Single();
 		Assert.Equal("2001", levelUp.Parameters["pet_god_id"]);
 		Assert.Equal("10001", levelUp.Parameters["user_id"]);
 		Assert.Equal("5", levelUp.Parameters["pet_god_level"]);
@@ -63,7 +55,7 @@ public class GodsTests : System.IDisposable
 		Host.Run("call GodLevelUpPage(Clone) onConfirmClicked");
 		Assert.Contains("label titleLabel: God_levelUp_Material_not_enough_title\nlabel messageLabel: God_levelUp_Material_not_enough_message\n", HostFixture.WaitFor("God_levelUp_Material_not_enough", 3f));
 		Host.Run("wait 1");
-		Assert.Single(Sent("/api/pet/god_level_up").Skip(before));
+		Assert.Single(HostFixture.Sent(0, "/api/pet/god_level_up").Skip(before));
 		Host.Run("click UIAlert-Button-Confirm");
 	}
 }

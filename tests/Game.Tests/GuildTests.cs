@@ -1,6 +1,4 @@
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -98,9 +96,7 @@ namespace Game.Tests
 		[Fact]
 		public void A_guild_member_opens_the_guild_donates_at_its_altar_and_talks_in_its_chat_room()
 		{
-			// The server keeps this player in Star Forge (the state file of a guild member).
-			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
-			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+			HostFixture.MakeGuildMember();
 			try
 			{
 				host.MainPage();
@@ -293,8 +289,7 @@ namespace Game.Tests
 		[Fact]
 		public void A_guild_member_opens_the_guild_raid_and_its_battle_sends_the_boss_damage_to_the_raid_end_and_result()
 		{
-			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
-			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+			HostFixture.MakeGuildMember();
 			try
 			{
 				host.MainPage();
@@ -371,8 +366,7 @@ namespace Game.Tests
 		[Fact]
 		public void The_guild_raids_ranking_lists_the_members_by_damage_with_the_players_own()
 		{
-			JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
-			lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+			HostFixture.MakeGuildMember();
 			try
 			{
 				host.MainPage();

@@ -112,6 +112,70 @@ public class HostFixture : IDisposable
 		return screen;
 	}
 
+	// The count of the server's requests so far: a mark for Sent.
+	public static int Mark()
+	{
+		lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.Count;
+	}
+
+	// The requests to that path since the mark.
+	public static GameServerStandIn.Request[] Sent(int mark, string path)
+	{
+		lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.Skip(mark).Where(r => r.Path == path).ToArray();
+	}
+
+	// The last request to that path (null if none).
+	public static GameServerStandIn.Request LastSent(string path)
+	{
+		lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
+	}
+
+	// From the main page into the clock tower's daily Twilight gate (battle 97031) with Helper Ren:
+	// the battle scene's screen once its opening story shows.
+	public static string EnterTwilightGateBattle()
+	{
+		Host.Run("call pageMain ClockTower_OnClick");
+		WaitFor("label StageNameLabel: Starfall trial", 10f);
+		Host.Run("call prefabClockTower(Clone) OnClick_TabDaily");
+		WaitFor("label StageNameLabel: Twilight", 10f);
+		Host.Run("call 2.Twilight OnSelected");
+		WaitFor("label NameLabel: Twilight gate", 10f);
+		Host.Run("call battle0 OnCellSelected");
+		WaitFor("label needAPLabel: 4", 5f);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		WaitFor("label lb_petName: Helper Ren", 10f);
+		Host.Run("call Friend_2 FriendSelected");
+		WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		return WaitFor("label nameLabel: Aria", 20f);
+	}
+
+	// From the main page: chapter 1's stage 1, helper Aki, team 1's battle; its first screen.
+	public string StageBattle()
+	{
+		MainPage();
+		Host.Run("wait 3");
+		Host.Run("call pageMain OnChapterClicked");
+		WaitFor("label stageNumber: 1 - 1", 10f);
+		Host.Run("wait 3");  // the map's page move ends
+		Host.Run("click NewStageSelectionIcon(Clone)");
+		WaitFor("label needAPLabel: 6", 10f);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		WaitFor("label lb_petName: Helper Aki", 10f);
+		Host.Run("call Friend_1 FriendSelected");
+		WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		return WaitFor("label turnLabel: 3", 20f);
+	}
+
+	// The server keeps this player in Star Forge (the state file of a guild member); a test's
+	// finally takes it out again (Me.RemoveAll).
+	public static void MakeGuildMember()
+	{
+		var state = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+	}
+
 	public void Dispose()
 	{
 		GameServerStandIn.Stop();

@@ -18,12 +18,6 @@ public class PetScreensTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static GameServerStandIn.Request Sent(string path)
-	{
-		lock (GameServerStandIn.Requests)
-			return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
-	}
-
 	// The detail of one of init_game's three pets (a summoned pet left by another test goes).
 	void PetDetail(int n, string shown)
 	{
@@ -111,7 +105,7 @@ public class PetScreensTests : System.IDisposable
 		Host.Run("wait 1");
 		Host.Run("call GlyphLevelUpPopup LevelUpClicked");
 		Assert.Contains("label effectLabel: attack +40\n", HostFixture.WaitFor("label atkLabel: +40", 3f));
-		var levelUp = Sent("/api/glyph/level_up_glyph");
+		var levelUp = HostFixture.LastSent("/api/glyph/level_up_glyph");
 		Assert.Equal("5001", levelUp.Parameters["glyph_id"]);
 		Assert.Equal("4", levelUp.Parameters["target_level"]);
 		Assert.Equal("[\"5003\"]", levelUp.Parameters["glyph_cost_id_list"]);

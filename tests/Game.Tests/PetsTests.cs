@@ -17,14 +17,6 @@ public class PetsTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static GameServerStandIn.Request Sent(string path)
-	{
-		lock (GameServerStandIn.Requests)
-		{
-			return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
-		}
-	}
-
 	[Fact]
 	public void The_bag_lists_the_items_uses_a_potion_and_five_chests_at_once()
 	{
@@ -47,7 +39,7 @@ public class PetsTests : System.IDisposable
 		Assert.Contains("label costLabel: [4E3D33]1[-]", confirm);
 		Host.Run("click UIAlert-Button-Confirm");
 		Assert.Contains("label lb_QTY: 2\nlabel lb_QTY: 7\n", HostFixture.WaitFor("label lb_QTY: 2", 5f));
-		var potion = Sent("/api/user/use_item");
+		var potion = HostFixture.LastSent("/api/user/use_item");
 		Assert.Equal("9001002", potion.Parameters["itemID"]);
 		Assert.Equal("1", potion.Parameters["amount"]);
 
@@ -57,7 +49,7 @@ public class PetsTests : System.IDisposable
 		Host.Run("call MultiItemUsePopup OnClick_ItemUse useLimitButton");
 		string opened = HostFixture.WaitFor("label CommonAmountLabel: 20", 5f);
 
-		var use = Sent("/api/user/use_item");
+		var use = HostFixture.LastSent("/api/user/use_item");
 		Assert.NotNull(use);
 		Assert.Equal("7001001", use.Parameters["itemID"]);
 		Assert.Equal("5", use.Parameters["amount"]);
@@ -85,7 +77,7 @@ public class PetsTests : System.IDisposable
 		Host.Run("call SpiritRecycleResultPopup ExchangeConfirm");
 		string after = HostFixture.WaitFor("label pointLabel: 870", 5f);
 
-		var recycle = Sent("/api/pet/recycle_pet_spirit");
+		var recycle = HostFixture.LastSent("/api/pet/recycle_pet_spirit");
 		Assert.NotNull(recycle);
 		Assert.Equal("720", recycle.Parameters["target_pet_spirit_point"]);
 		// The answer leaves the pets no spirit (the list empties) and the player 870 points.
@@ -215,7 +207,7 @@ public class PetsTests : System.IDisposable
 
 		Host.Run("call PetLevelUpPopup btnConfirmClicked");
 		string after = HostFixture.WaitFor("label levelCur: 7", 5f);
-		var sent = Sent("/api/pet/pet_level_up");
+		var sent = HostFixture.LastSent("/api/pet/pet_level_up");
 		Assert.NotNull(sent);
 		Assert.Equal("2", sent.Parameters["pet_serial_id"]);
 		Assert.Equal("7", sent.Parameters["target_level"]);
@@ -292,7 +284,7 @@ public class PetsTests : System.IDisposable
 		Assert.Contains("label lb_petLevel: [4DBF31]Lv.10[-]", HostFixture.WaitFor("[4DBF31]Lv.10", 3f));
 		Host.Run("call PetQualityPopup btn_confirmClicked");
 		string after = HostFixture.WaitFor("label TitleLabel: qualityUpSuccess", 5f);
-		var request = Sent("/api/pet/pet_quality_up");
+		var request = HostFixture.LastSent("/api/pet/pet_quality_up");
 		Assert.Equal("2", request.Parameters["target_pet"]);
 		Assert.Equal("0", request.Parameters["quality"]);
 		// The answer's pet at quality 1 (+5%, the R's extra 45) against its stats before.
@@ -323,7 +315,7 @@ public class PetsTests : System.IDisposable
 		// Taken off for the disarm item (one rune shard).
 		Host.Run("call glyphDetail OnClickUnequip");
 		Assert.Contains("label atkLabel: +0\n", HostFixture.WaitFor("label atkLabel: +0", 3f));
-		var off = Sent("/api/glyph/equip_glyph");
+		var off = HostFixture.LastSent("/api/glyph/equip_glyph");
 		Assert.Equal("5001", off.Parameters["glyph_id"]);
 		Assert.Equal("0", off.Parameters["is_equiped"]);
 		Assert.Equal("1", off.Parameters["slot_id"]);
@@ -334,7 +326,7 @@ public class PetsTests : System.IDisposable
 		Assert.Contains("label compareEffectLabel: attack +75", Host.Show());
 		Host.Run("call glyphDetail OnClickEquip");
 		Assert.Contains("label effectLabel: attack +75", HostFixture.WaitFor("label atkLabel: +75", 3f));
-		var on = Sent("/api/glyph/equip_glyph");
+		var on = HostFixture.LastSent("/api/glyph/equip_glyph");
 		Assert.Equal("5002", on.Parameters["glyph_id"]);
 		Assert.Equal("1", on.Parameters["is_equiped"]);
 		Assert.Equal("", on.Parameters["cost"]);
@@ -345,7 +337,7 @@ public class PetsTests : System.IDisposable
 		Assert.Contains("label pointLabel1: 300\nlabel pointLabel2: 3\nlabel levelLabel: 1\nlabel levelLabel: 2\nlabel costLabel1: 40\n", HostFixture.WaitFor("GlyphLevelUp_Title", 3f));
 		Host.Run("call GlyphLevelUpPopup LevelUpClicked");
 		string raised = HostFixture.WaitFor("label atkLabel: +80", 3f);
-		var levelUp = Sent("/api/glyph/level_up_glyph");
+		var levelUp = HostFixture.LastSent("/api/glyph/level_up_glyph");
 		Assert.Equal("5002", levelUp.Parameters["glyph_id"]);
 		Assert.Equal("2", levelUp.Parameters["target_level"]);
 		Assert.Equal("[{\"asset_type\":\"5\",\"asset_id\":\"6001001\",\"value\":\"40\"}]", levelUp.Parameters["cost"]);
@@ -371,7 +363,7 @@ public class PetsTests : System.IDisposable
 		HostFixture.WaitFor("label titleLabel: GlyphSell_Title", 3f);
 		Host.Run("click UIAlert-Button-Confirm");
 		HostFixture.WaitFor("label sellCountLabel: 0", 3f);
-		var sell = Sent("/api/glyph/decompose_glyph");
+		var sell = HostFixture.LastSent("/api/glyph/decompose_glyph");
 		Assert.Equal("[\"5001\",\"5003\"]", sell.Parameters["glyph_id"]);
 		Assert.Equal("[{\"asset_type\":\"5\",\"asset_id\":\"6001001\",\"value\":\"55\"}]", sell.Parameters["target_reward_list"]);
 		// The answer's dust, on the sell page opened again: 260 + 55.
@@ -415,7 +407,7 @@ public class PetsTests : System.IDisposable
 		Assert.Contains("label costLabel: [4E3D33]1000[-]", HostFixture.WaitFor("label titleLabel: star_up", 3f));
 		Host.Run("click UIAlert-Button-Confirm");
 		string stats = HostFixture.WaitFor("label beforeAttackLabel:", 5f);
-		var sent = Sent("/api/pet/pet_star_up");
+		var sent = HostFixture.LastSent("/api/pet/pet_star_up");
 		Assert.Equal("3", sent.Parameters["pet_serial_id"]);
 		Assert.Equal("1", sent.Parameters["star"]);
 		// The answer's pet at star 2 (+10%) against its stats before.

@@ -27,14 +27,6 @@ public class PvpTests : System.IDisposable
 		}
 	}
 
-	static int RequestCount()
-	{
-		lock (GameServerStandIn.Requests)
-		{
-			return GameServerStandIn.Requests.Count;
-		}
-	}
-
 	static int SocketEventCount()
 	{
 		lock (SocketServerStandIn.Events)
@@ -70,7 +62,7 @@ public class PvpTests : System.IDisposable
 	public void The_arena_shows_the_players_rank_and_opponents_a_challenge_without_a_defence_team_says_so_and_the_ranking()
 	{
 		host.MainPage();
-		int before = RequestCount();
+		int before = HostFixture.Mark();
 		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabelChallenge:");
 		string arena = HostFixture.WaitFor("label m_LabPlayerName: Old Tom", 10f);
 
@@ -118,7 +110,7 @@ public class PvpTests : System.IDisposable
 	{
 		host.MainPage();
 		NormalSpeed();
-		int before = RequestCount();
+		int before = HostFixture.Mark();
 		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
 		// No defence team yet: the dialog's confirm opens the defence team's editor, whose auto set
 		// takes the strongest pets and the player's god and saves them as team 7 (the defence slot, 6,
@@ -229,7 +221,7 @@ public class PvpTests : System.IDisposable
 	public void The_reward_preview_shows_the_seasons_rewards_by_place_and_the_daily_rewards_by_rank()
 	{
 		host.MainPage();
-		int before = RequestCount();
+		int before = HostFixture.Mark();
 		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
 		Host.Run("call m_BattlePanel OnBtnRewardClick");
 		// pvp_season_reward: the player's rewards at place 12, then a row for each band of places,
@@ -253,7 +245,7 @@ public class PvpTests : System.IDisposable
 	{
 		host.MainPage();
 		NormalSpeed();
-		int before = RequestCount();
+		int before = HostFixture.Mark();
 		try
 		{
 			// pvp_tower_get_detail with no run: the difficulty page; the hard tower waits for rank 30.
@@ -349,7 +341,7 @@ public class PvpTests : System.IDisposable
 	{
 		host.MainPage();
 		NormalSpeed();
-		int before = RequestCount();
+		int before = HostFixture.Mark();
 		OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
 		Host.Run("call m_BattlePanel OnBtnBattleRecordClick");
 		HostFixture.WaitFor("label TitleLabel: pvpRecord", 5f);
@@ -392,7 +384,7 @@ public class PvpTests : System.IDisposable
 		try
 		{
 			host.MainPage();
-			int before = RequestCount();
+			int before = HostFixture.Mark();
 			Host.Run("wait 2");
 			Host.Run("call MainSceneController OnClick_PageShop");
 			Host.Run("wait 2");
@@ -419,7 +411,7 @@ public class PvpTests : System.IDisposable
 			Assert.Contains(RequestsSince(before), r => r.Path == "/api/pvp/pvp_purchase_gift" && r.Parameters["gift_id"] == "11" && r.Parameters["amount"] == "2");
 
 			// The bought-out gold: the code's own notice, nothing sent.
-			int sent = RequestCount();
+			int sent = HostFixture.Mark();
 			Host.Run("wait 1");
 			Host.Run("call PvPShopCell(Clone)#3 OnCellClick");
 			Assert.Contains("label messageLabel: peeQuantity", HostFixture.WaitFor("peeQuantity", 3f));
@@ -440,12 +432,11 @@ public class PvpTests : System.IDisposable
 	[Fact]
 	public void The_shop_pages_guild_shop_opens_for_a_guild_member()
 	{
-		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
-		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		HostFixture.MakeGuildMember();
 		try
 		{
 			host.MainPage();
-			int before = RequestCount();
+			int before = HostFixture.Mark();
 			Host.Run("wait 2");
 			Host.Run("call MainSceneController OnClick_PageShop");
 			Host.Run("wait 2");

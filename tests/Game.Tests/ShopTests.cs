@@ -21,23 +21,6 @@ public class ShopTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static int Mark()
-	{
-		lock (GameServerStandIn.Requests)
-		{
-			return GameServerStandIn.Requests.Count;
-		}
-	}
-
-	// The requests to that path since the mark.
-	static GameServerStandIn.Request[] Sent(int mark, string path)
-	{
-		lock (GameServerStandIn.Requests)
-		{
-			return GameServerStandIn.Requests.Skip(mark).Where(r => r.Path == path).ToArray();
-		}
-	}
-
 	// The result's tap once the pet of that name is shown.
 	static void Reveal(string pet)
 	{
@@ -50,7 +33,7 @@ public class ShopTests : System.IDisposable
 	public void Summon_once_free_then_ten_for_gems_new_pets_join_the_backpack()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call MainSceneController OnClick_PageSummon");
 		string page = HostFixture.WaitFor("label m_CostLabel: x270", 10f);
@@ -85,7 +68,7 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("label titleLabel: GemNoEnoughTitle", HostFixture.WaitFor("GemNoEnoughTitle", 5f));
 		Host.Run("click UIAlert-Button-Cancel");
 
-		GameServerStandIn.Request[] summons = Sent(mark, "/api/gacha/summon_pet");
+		GameServerStandIn.Request[] summons = HostFixture.Sent(mark, "/api/gacha/summon_pet");
 		Assert.Equal(2, summons.Length);
 		Assert.Equal(new[] { "once", "1", "2" }, new[] { "type", "id", "cost_type" }.Select(k => summons[0].Parameters[k]));
 		Assert.Equal(new[] { "ten", "1", "0" }, new[] { "type", "id", "cost_type" }.Select(k => summons[1].Parameters[k]));
@@ -100,15 +83,15 @@ public class ShopTests : System.IDisposable
 	public void Shop_gem_pack_ends_unpaid_store_buys_for_gems_and_refreshes()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call MainSceneController OnClick_PageShop");
 		HostFixture.WaitFor("button storeButton", 10f);
 		// The page greys the shut guild and PvP shops, then asks the player's packages for its
 		// carousel: none on sale, so no arrows.
-		for (int i = 0; i < 20 && Sent(mark, "/api/store/get_user_package_record").Length == 0; i++)
+		for (int i = 0; i < 20 && HostFixture.Sent(mark, "/api/store/get_user_package_record").Length == 0; i++)
 			Host.Run("wait 0.5");
-		Assert.Single(Sent(mark, "/api/store/get_user_package_record"));
+		Assert.Single(HostFixture.Sent(mark, "/api/store/get_user_package_record"));
 		Host.Run("wait 1");  // its answer handled
 		Assert.DoesNotContain("button leftArrow", Host.Show());
 
@@ -130,8 +113,8 @@ public class ShopTests : System.IDisposable
 			Application.logMessageReceived -= record;
 		}
 		Assert.Contains("Payment Cancel", log);
-		Assert.Equal(new[] { "2", "1" }, Values(Sent(mark, "/api/store/purchase_gem").Single(), "id", "amount"));
-		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
+		Assert.Equal(new[] { "2", "1" }, Values(HostFixture.Sent(mark, "/api/store/purchase_gem").Single(), "id", "amount"));
+		Assert.Empty(HostFixture.Sent(mark, "/api/iap/collect_transaction"));
 		Assert.Equal(340, MainGameController.RunningGame.playerInfo.GemsAmount);
 
 		// Back slides from the gem shop to the shop's menu, back again leaves for the main page.
@@ -151,7 +134,7 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("label pointLabel: [FFFFFF]20[-]", store);
 		Assert.Contains("label amountLabel: 4/5", store);
 		Assert.Contains("label pointLabel: [EB1310]400[-]", store);
-		Assert.Equal("1", Sent(mark, "/api/store/get_store_data").Single().Parameters["store_id"]);
+		Assert.Equal("1", HostFixture.Sent(mark, "/api/store/get_store_data").Single().Parameters["store_id"]);
 
 		// The chest costs more gems than the player has: the game's own dialog.
 		Host.Run("call StoreCell(Clone)#3 OnCellClick");
@@ -167,7 +150,7 @@ public class ShopTests : System.IDisposable
 		string bought = HostFixture.WaitFor("label gems: 300", 10f);
 		Assert.Contains("label amountLabel: 2/5", bought);
 		Assert.Equal(new[] { "1", "20", "11", "2", "1" },
-			Values(Sent(mark, "/api/store/store_purchase_item").Single(), "store_id", "cost", "item_id", "amount", "cost_type"));
+			Values(HostFixture.Sent(mark, "/api/store/store_purchase_item").Single(), "store_id", "cost", "item_id", "amount", "cost_type"));
 
 		// A refresh for 20 gems: new goods, one refresh of two left.
 		Host.Run("wait 2");
@@ -178,7 +161,7 @@ public class ShopTests : System.IDisposable
 		string refreshed = HostFixture.WaitFor("label resetCountLabel: 1/2", 10f);
 		Assert.Contains("label gems: 280", refreshed);
 		Assert.DoesNotContain("Bronze chest", refreshed);
-		Assert.Equal(new[] { "1", "20" }, Values(Sent(mark, "/api/store/store_refresh_item").Single(), "store_id", "cost"));
+		Assert.Equal(new[] { "1", "20" }, Values(HostFixture.Sent(mark, "/api/store/store_refresh_item").Single(), "store_id", "cost"));
 	}
 
 	[Fact]
@@ -190,7 +173,7 @@ public class ShopTests : System.IDisposable
 		try
 		{
 			host.MainPage();
-			int mark = Mark();
+			int mark = HostFixture.Mark();
 			Host.Run("wait 2");  // the main page settles
 			Host.Run("call MainSceneController OnClick_PageShop");
 			Host.Run("wait 2");
@@ -206,13 +189,13 @@ public class ShopTests : System.IDisposable
 			string bought = HostFixture.WaitFor("label m_GuildPoint: 70", 10f);
 			Assert.Contains("label amountLabel: [AF090F]0[-][4E3D33]/5[-]", bought);
 			Assert.Contains("label pointLabel: [EB1310]80[-]", bought);
-			Assert.Equal(new[] { "1", "1" }, Values(Sent(mark, "/api/guild/guild_purchase_gift").Single(), "gift_id", "amount"));
+			Assert.Equal(new[] { "1", "1" }, Values(HostFixture.Sent(mark, "/api/guild/guild_purchase_gift").Single(), "gift_id", "amount"));
 
 			// The potion is sold out: the game's own toast, nothing sent.
 			Host.Run("wait 3");
 			Host.Run("call GuildShopCell(Clone)#1 OnCellClick");
 			Assert.Contains("sellout", HostFixture.WaitFor("sellout", 5f));
-			Assert.Single(Sent(mark, "/api/guild/guild_purchase_gift"));
+			Assert.Single(HostFixture.Sent(mark, "/api/guild/guild_purchase_gift"));
 		}
 		finally
 		{
@@ -224,7 +207,7 @@ public class ShopTests : System.IDisposable
 	public void Welfare_level_rewards_first_week_exchange_and_the_purchase_events_list_and_claim()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_Welfare");
 		string page = HostFixture.WaitFor("label title: welfare_levelreward", 10f);
@@ -238,7 +221,7 @@ public class ShopTests : System.IDisposable
 		string claimed = HostFixture.WaitFor("label gems: 440", 10f);
 		Assert.DoesNotContain("button m_Button", claimed);
 		Assert.EndsWith("12/10", claimed.Split('\n').Last(line => line.StartsWith("label m_ProgressLabel:")));
-		Assert.Equal("2", Sent(mark, "/api/user/claim_level_reward").Single().Parameters["id"]);
+		Assert.Equal("2", HostFixture.Sent(mark, "/api/user/claim_level_reward").Single().Parameters["id"]);
 
 		// The first week tab (sign-in 99, day 1 signed before today): day 2 next with its button,
 		// then days 3 and the final 4, day 1 claimed last; day 2 claimed moves to the end.
@@ -248,7 +231,7 @@ public class ShopTests : System.IDisposable
 		Host.Run("click m_Button");
 		string signed = HostFixture.WaitFor("label m_ProgressLabel: 2/3", 10f);
 		Assert.Equal(new[] { "2/3", "2/4", "2/1", "2/2" }, Progress(signed));
-		Assert.Equal("FW2612", Sent(mark, "/api/user/sigin_get_reward").Single().Parameters["group_id"]);
+		Assert.Equal("FW2612", HostFixture.Sent(mark, "/api/user/sigin_get_reward").Single().Parameters["group_id"]);
 
 		// The exchange tab (exchange setting 7): 1000 gold for 30 gems, three times; 1000 gems (more
 		// than the player has) for 50000 gold, once. The first exchanged once counts 1/3.
@@ -261,7 +244,7 @@ public class ShopTests : System.IDisposable
 		Host.Run("click confimBtn");
 		string exchanged = HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 10f);
 		Assert.Equal(new[] { "1/3", "0/1" }, Progress(exchanged));
-		Assert.Equal("71", Sent(mark, "/api/exchange/exchangeItem").Single().Parameters["setting_id"]);
+		Assert.Equal("71", HostFixture.Sent(mark, "/api/exchange/exchangeItem").Single().Parameters["setting_id"]);
 		Assert.Equal(2, MainGameController.RunningGame.playerInfo.itemDict["9001002"].ItemQTY);  // one of the 3 AP potions it costs taken off
 		Host.Run("call GachaBoxPopup OnClose");
 
@@ -273,21 +256,21 @@ public class ShopTests : System.IDisposable
 		Assert.Single(rush.Split('\n').Where(line => line == "button m_Button"));
 		Host.Run("call 2 OnClick_Claim");
 		Assert.Contains("popup_collect_success", HostFixture.WaitFor("popup_collect_success", 5f));
-		Assert.Equal(new[] { "61", "2" }, Values(Sent(mark, "/api/event/claim_topup_event_reward").Single(), "event_id", "reward_id"));
+		Assert.Equal(new[] { "61", "2" }, Values(HostFixture.Sent(mark, "/api/event/claim_topup_event_reward").Single(), "event_id", "reward_id"));
 		// ...the spending (320 gems spent: two tiers to claim)...
 		Host.Run("click FBtn");
 		string spending = HostFixture.WaitFor("label title: welfare_spending", 10f);
 		Assert.Equal(new[] { "320/100", "320/300", "320/1000" }, Progress(spending));
 		Host.Run("call 1 OnClick_Claim");
 		HostFixture.WaitFor("popup_collect_success", 5f);
-		Assert.Equal(new[] { "62", "1" }, Values(Sent(mark, "/api/event/claim_spending_event_reward").Single(), "event_id", "reward_id"));
+		Assert.Equal(new[] { "62", "1" }, Values(HostFixture.Sent(mark, "/api/event/claim_spending_event_reward").Single(), "event_id", "reward_id"));
 		// ...the single consumer (each pack bought at a tier's price: one to claim, one not bought, one at its limit).
 		Host.Run("click GBtn");
 		string single = HostFixture.WaitFor("label title: welfare_singleconsumer", 10f);
 		Assert.Equal(new[] { "1/3", "0/2", "1/1" }, single.Split('\n').Where(line => line.StartsWith("label m_claimCountLabel: numberOfTries: ")).Select(line => line.Substring(line.LastIndexOf(' ') + 1)).ToArray());
 		Host.Run("call 1 OnClick_Claim");
 		HostFixture.WaitFor("popup_collect_success", 5f);
-		Assert.Equal(new[] { "63", "1" }, Values(Sent(mark, "/api/event/claim_single_consumer_event_reward").Single(), "event_id", "reward_id"));
+		Assert.Equal(new[] { "63", "1" }, Values(HostFixture.Sent(mark, "/api/event/claim_single_consumer_event_reward").Single(), "event_id", "reward_id"));
 
 		// The growth pack (pack 35, not bought): its milestones against level 12, the reached one with
 		// its button, which asks the player to buy first; buying it goes to billing and stays unpaid.
@@ -299,7 +282,7 @@ public class ShopTests : System.IDisposable
 		Host.Run("click UIAlert-Button-Confirm");
 		Host.Run("call Welfare_GrowingPack OnClick_BuyPack");
 		HostFixture.WaitFor("label messageLabel: purchaseSuccess", 10f);
-		Assert.Equal(new[] { "35", "1" }, Values(Sent(mark, "/api/store/purchase_package").Single(), "id", "amount"));
+		Assert.Equal(new[] { "35", "1" }, Values(HostFixture.Sent(mark, "/api/store/purchase_package").Single(), "id", "amount"));
 		Host.Run("click UIAlert-Button-Confirm");
 		// The period packs: today's free gift and the paid gem pack; the gift taken shows its rewards.
 		Host.Run("click IBtn");
@@ -307,25 +290,25 @@ public class ShopTests : System.IDisposable
 		Assert.Equal(new[] { "label priceLabel: 0", "button freeButton", "label priceLabel: 2.99", "button purchaseButton" }, packs.Split('\n').Where(line => line.StartsWith("label priceLabel") || line == "button freeButton" || line == "button purchaseButton").ToArray());
 		Host.Run("call EventPackageBar(Clone)#1 onPurchaseButtonClick");
 		HostFixture.WaitFor("label messageLabel: purchaseSuccess", 10f);
-		Assert.Equal("41", Sent(mark, "/api/store/purchase_period_package").Single().Parameters["id"]);
+		Assert.Equal("41", HostFixture.Sent(mark, "/api/store/purchase_period_package").Single().Parameters["id"]);
 		Host.Run("click UIAlert-Button-Confirm");
 		Assert.Contains("label CommonAmountLabel: 1000\nlabel m_LabClose", HostFixture.WaitFor("claimAllPopupTitle", 10f));
 		Host.Run("call MailClaimAllPopup OnClose");
-		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
+		Assert.Empty(HostFixture.Sent(mark, "/api/iap/collect_transaction"));
 	}
 
 	[Fact]
 	public void Event_wheel_shows_its_slots_and_costs_spins_once_ten_spins_lack_tokens()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_WheelPageBtn");
 		// Wheel 3's eight slots, the player's tokens and coins, one spin 10 tokens, ten 90 (10% off).
 		string wheel = HostFixture.WaitFor("label chipLabel: 25", 10f);
 		Assert.Equal(new[] { "50", "5000", "2", "300", "1", "1000", "3", "2500" }, Amounts(wheel));
 		Assert.Contains("label TenDrawCost: 90", wheel);
-		Assert.Equal("0", Sent(mark, "/api/event/query_user_wheel_record").Single().Parameters["type"]);
+		Assert.Equal("0", HostFixture.Sent(mark, "/api/event/query_user_wheel_record").Single().Parameters["type"]);
 
 		// One spin lands on slot 4 (300 gems), with the wheel coins it refunds; 15 tokens left.
 		Host.Run("call WheelPage(Clone) DrawOnceClicked");
@@ -333,7 +316,7 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("label chipLabel: 15", won);
 		Assert.Equal("300", Amounts(won).Last());
 		Assert.Contains("label currencyLabel: 5", won);
-		Assert.Equal(new[] { "3", "10", "0" }, Values(Sent(mark, "/api/event/spin_wheel").Single(), "id", "cost", "multi"));
+		Assert.Equal(new[] { "3", "10", "0" }, Values(HostFixture.Sent(mark, "/api/event/spin_wheel").Single(), "id", "cost", "multi"));
 		Host.Run("call GachaBoxPopup OnClose");
 		Host.Run("wait 1");
 
@@ -342,20 +325,20 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("InsufficientToken", HostFixture.WaitFor("InsufficientToken", 5f));
 		Assert.Contains("label m_LabelItemName: wheel_chip_title", HostFixture.WaitFor("wheel_chip_title", 5f));
 		Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
-		Assert.Single(Sent(mark, "/api/event/spin_wheel"));
+		Assert.Single(HostFixture.Sent(mark, "/api/event/spin_wheel"));
 	}
 
 	[Fact]
 	public void Event_step_gacha_shows_the_players_step_summons_it_and_the_next_step_costs_more_gems()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_StepGaChaBtn");
 		// Event 5, the player at step 2 of 3 (step_down_record): its cost, 120 gems.
 		string page = HostFixture.WaitFor("label currencyLable: 120", 10f);
 		Assert.Contains("label playerTicketQtyLable: 340", page);
-		Assert.Equal("5", Sent(mark, "/api/gacha/step_down_record").Single().Parameters["event_id"]);
+		Assert.Equal("5", HostFixture.Sent(mark, "/api/gacha/step_down_record").Single().Parameters["event_id"]);
 
 		Host.Run("call prefabPageStepGacha(Clone) OnClickSummon");
 		Assert.Contains("label costLabel: [4E3D33]120[-]", HostFixture.WaitFor("button UIAlert-Button-Confirm", 5f));
@@ -365,21 +348,21 @@ public class ShopTests : System.IDisposable
 		Assert.Equal(new[] { "5", "10" }, Amounts(result));
 		Assert.Contains("label gems: 220", result);
 		Assert.Equal(new[] { "5", "52", "[{\"asset_type\":1,\"asset_id\":\"0\",\"value\":120}]" },
-			Values(Sent(mark, "/api/gacha/step_down_ga_cha_summon_pet").Single(), "event_id", "step_id", "asset_cost"));
+			Values(HostFixture.Sent(mark, "/api/gacha/step_down_ga_cha_summon_pet").Single(), "event_id", "step_id", "asset_cost"));
 
 		// Closed, the page moves to step 3 of the answer: 400 gems, more than are left.
 		Host.Run("call GachaResultPage(Clone) OnConfirm");
 		Assert.Contains("label playerTicketQtyLable: 220", HostFixture.WaitFor("label currencyLable: 400", 5f));
 		Host.Run("call prefabPageStepGacha(Clone) OnClickSummon");
 		Assert.Contains("GemNoEnoughTitle", HostFixture.WaitFor("GemNoEnoughTitle", 5f));
-		Assert.Single(Sent(mark, "/api/gacha/step_down_ga_cha_summon_pet"));
+		Assert.Single(HostFixture.Sent(mark, "/api/gacha/step_down_ga_cha_summon_pet"));
 	}
 
 	[Fact]
 	public void Event_shop_of_the_wheel_sells_for_wheel_coins_a_sold_out_good_gives_the_codes_toast()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_WheelPageBtn");
 		HostFixture.WaitFor("label coinLabel: 40", 10f);
@@ -390,7 +373,7 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("label pointLabel: 40", shop);
 		Assert.Contains("label amountLabel: 3/3", shop);
 		Assert.Contains("label pointLabel: [FFFFFF]30[-]", shop);
-		Assert.Equal("3", Sent(mark, "/api/event/wheel_purchase_recrod").Single().Parameters["wheel_id"]);
+		Assert.Equal("3", HostFixture.Sent(mark, "/api/event/wheel_purchase_recrod").Single().Parameters["wheel_id"]);
 
 		// Two AP potions for 15 coins each: 10 coins left, one of three, the essence now too dear.
 		Host.Run("call WheelShopCell(Clone)#1 OnCellClick");
@@ -401,20 +384,20 @@ public class ShopTests : System.IDisposable
 		Assert.Contains("label pointLabel: 10\n", bought);
 		Assert.Contains("label pointLabel: [EB1310]30[-]", bought);
 		Assert.Equal(new[] { "3", "1", "2", "30" },
-			Values(Sent(mark, "/api/event/wheel_shop_purchase").Single(), "wheel_id", "item_id", "amount", "cost"));
+			Values(HostFixture.Sent(mark, "/api/event/wheel_shop_purchase").Single(), "wheel_id", "item_id", "amount", "cost"));
 
 		// The gems are sold out: the game's own toast, nothing sent.
 		Host.Run("wait 3");
 		Host.Run("call WheelShopCell(Clone)#3 OnCellClick");
 		Assert.Contains("sellout", HostFixture.WaitFor("sellout", 5f));
-		Assert.Single(Sent(mark, "/api/event/wheel_shop_purchase"));
+		Assert.Single(HostFixture.Sent(mark, "/api/event/wheel_shop_purchase"));
 	}
 
 	[Fact]
 	public void Event_carnival_shows_its_coins_and_shop_sells_for_them_a_sold_out_good_gives_the_codes_toast()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_CarnivalBtn");
 		string page = HostFixture.WaitFor("label title: Carnival\n", 10f);
@@ -433,20 +416,20 @@ public class ShopTests : System.IDisposable
 		string bought = HostFixture.WaitFor("label amountLabel: 2/5", 10f);
 		Assert.Contains("label pointLabel: 80\n", bought);
 		Assert.Equal(new[] { "31", "1", "2", "40" },
-			Values(Sent(mark, "/api/event/carnival_store_purchase").Single(), "event_id", "gift_id", "amount", "cost"));
+			Values(HostFixture.Sent(mark, "/api/event/carnival_store_purchase").Single(), "event_id", "gift_id", "amount", "cost"));
 
 		// The essence is sold out: the game's own toast, nothing sent.
 		Host.Run("wait 3");
 		Host.Run("call CarnivalShopItemCell(Clone)#1 OnCellClick");
 		Assert.Contains("sellout", HostFixture.WaitFor("sellout", 5f));
-		Assert.Single(Sent(mark, "/api/event/carnival_store_purchase"));
+		Assert.Single(HostFixture.Sent(mark, "/api/event/carnival_store_purchase"));
 	}
 
 	[Fact]
 	public void Event_carnival_quests_show_their_progress_by_state_and_one_done_is_claimed()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_CarnivalBtn");
 		// Event 31's quests: the done one first with its claim, then those under way by id, the claimed one last.
@@ -458,18 +441,18 @@ public class ShopTests : System.IDisposable
 		Host.Run("call CarnivalQuestCell(Clone)#1 Claim");
 		string claimed = HostFixture.WaitFor("label currencyLabel: 150", 10f);
 		Assert.Equal(new[] { "2/5", "1/3", "3/3", "100/100" }, Process(claimed));
-		Assert.Equal("3101", Sent(mark, "/api/quest/claim_event_quest").Single().Parameters["quest_id"]);
+		Assert.Equal("3101", HostFixture.Sent(mark, "/api/quest/claim_event_quest").Single().Parameters["quest_id"]);
 	}
 
 	[Fact]
 	public void Event_subspace_shows_its_bosses_costs_a_locked_one_gives_the_codes_toast_a_ticket_unlocks_one()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_Subspace");
 		string page = HostFixture.WaitFor("label title: SubspaceTitle\n", 10f);
-		Assert.Equal("7", Sent(mark, "/api/subspace/subspace_user_boss_record").Single().Parameters["event_id"]);
+		Assert.Equal("7", HostFixture.Sent(mark, "/api/subspace/subspace_user_boss_record").Single().Parameters["event_id"]);
 		// The player's key, the hard and inferno bosses' costs (the normal one's fight goes on: no cost).
 		Assert.Contains("label ticketQtyLabel: 1\n", page);
 		Assert.Contains("label ticketQtyLabel: x2", page);
@@ -489,14 +472,14 @@ public class ShopTests : System.IDisposable
 		HostFixture.WaitFor("label messageLabel: unlockMsg", 5f);
 		Host.Run("click UIAlert-Button-Confirm");
 		Assert.Contains("label lb_petName: Helper Aki", HostFixture.WaitFor("label title: chooseAlly", 10f));
-		Assert.Equal("91011", Sent(mark, "/api/battle/unlock_battle").Single().Parameters["battle_id"]);
+		Assert.Equal("91011", HostFixture.Sent(mark, "/api/battle/unlock_battle").Single().Parameters["battle_id"]);
 	}
 
 	[Fact]
 	public void Welfare_monthly_cards_show_the_owned_one_claimed_today_a_purchase_of_the_other_ends_unpaid()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");  // the main page settles
 		Host.Run("call pageMain OnClick_Welfare");
 		HostFixture.WaitFor("label title: welfare_levelreward", 10f);
@@ -510,11 +493,11 @@ public class ShopTests : System.IDisposable
 		Host.Run("call goldenMonthlyCard Purchase");
 		// The transaction's creation gives the code's notice; the billing stand-in leaves it unpaid.
 		Assert.Contains("label messageLabel: purchaseSuccess", HostFixture.WaitFor("label messageLabel: purchaseSuccess", 10f));
-		Assert.Equal(new[] { "2", "1" }, Values(Sent(mark, "/api/store/purchase_subscribe").Single(), "id", "amount"));
+		Assert.Equal(new[] { "2", "1" }, Values(HostFixture.Sent(mark, "/api/store/purchase_subscribe").Single(), "id", "amount"));
 		Host.Run("click UIAlert-Button-Confirm");
 		Host.Run("wait 2");
-		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
-		Assert.Empty(Sent(mark, "/api/store/get_subscription_record"));  // no record asked again: nothing bought
+		Assert.Empty(HostFixture.Sent(mark, "/api/iap/collect_transaction"));
+		Assert.Empty(HostFixture.Sent(mark, "/api/store/get_subscription_record"));  // no record asked again: nothing bought
 	}
 
 	static string[] Amounts(string screen)

@@ -18,18 +18,6 @@ public class VipShopQuestTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static int Mark()
-	{
-		lock (GameServerStandIn.Requests)
-			return GameServerStandIn.Requests.Count;
-	}
-
-	static GameServerStandIn.Request[] Sent(int mark, string path)
-	{
-		lock (GameServerStandIn.Requests)
-			return GameServerStandIn.Requests.Skip(mark).Where(r => r.Path == path).ToArray();
-	}
-
 	// The benefits popup: the player's tier (VIP 0) between its neighbours (VIP 1 both ways, of two
 	// tiers), each with the benefits its progression setting gives, under the VIP bar; then closed.
 	static void Benefits()
@@ -48,7 +36,7 @@ public class VipShopQuestTests : System.IDisposable
 	public void Vip_benefits_open_from_the_shop_bar_the_top_bar_and_the_profile()
 	{
 		host.MainPage();
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("wait 2");
 		Host.Run("call MainSceneController OnClick_PageShop");
 		HostFixture.WaitFor("label gemRequirementLabel: /100", 5f);
@@ -62,7 +50,7 @@ public class VipShopQuestTests : System.IDisposable
 		HostFixture.WaitFor("UID", 3f);
 		Host.Run("call PlayerProfile(Clone)/info ShowProgressPopup");
 		Benefits();
-		Assert.Equal(3, Sent(mark, "/api/user/get_user_progression_record").Length);  // the shop's, the top bar's, the profile's
+		Assert.Equal(3, HostFixture.Sent(mark, "/api/user/get_user_progression_record").Length);  // the shop's, the top bar's, the profile's
 	}
 
 	[Fact]
@@ -82,12 +70,12 @@ public class VipShopQuestTests : System.IDisposable
 		Assert.Contains("label priceLabel: currency5\nlabel firstPurchaseGemLabel: firstPurchaseGem\nlabel vipExpLabel: VIP EXP +50\n", popup);
 		Assert.Contains("label priceLabel: currency20\nlabel firstPurchaseGemLabel: firstPurchaseGem\nlabel vipExpLabel: VIP EXP +200\nlabel TitleLabel: gemShop", popup);
 		// A pack bought goes to the billing stand-in, which leaves it unpaid: nothing is collected.
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("call GemPopupCell(Clone)#2 OnCellClick");
 		Host.Run("wait 4");
-		GameServerStandIn.Request bought = Sent(mark, "/api/store/purchase_gem").Single();
+		GameServerStandIn.Request bought = HostFixture.Sent(mark, "/api/store/purchase_gem").Single();
 		Assert.Equal(new[] { "2", "1" }, new[] { "id", "amount" }.Select(k => bought.Parameters[k]));
-		Assert.Empty(Sent(mark, "/api/iap/collect_transaction"));
+		Assert.Empty(HostFixture.Sent(mark, "/api/iap/collect_transaction"));
 		Assert.Equal(340, MainGameController.RunningGame.playerInfo.GemsAmount);
 		Host.Run("call GemShopPopup OnClose");
 		Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
@@ -105,7 +93,7 @@ public class VipShopQuestTests : System.IDisposable
 		NotificationObject badge = UnityEngine.GameObject.Find("8.LimitedTimeQuest").GetComponent<NotificationObject>();
 		Assert.True(badge.notificationObject.activeSelf);
 		Assert.Matches(@"^\d+:\d\d:\d\d:\d\d$", badge.remainTimeLabel.text);
-		int mark = Mark();
+		int mark = HostFixture.Mark();
 		Host.Run("click 8.LimitedTimeQuest");
 		string page = HostFixture.WaitFor("label m_Description: Win 10 story battles this week", 4f);
 		Assert.Contains("label title: LimitedTimeQuest", page);
@@ -116,7 +104,7 @@ public class VipShopQuestTests : System.IDisposable
 		string claimed = HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 4f);
 		Assert.Contains("label gems: 380", claimed);
 		Assert.Contains("label CommonAmountLabel: 40\nlabel m_LabClose: close", claimed);
-		Assert.Equal("5101", Sent(mark, "/api/quest/claim_event_quest").Single().Parameters["quest_id"]);
+		Assert.Equal("5101", HostFixture.Sent(mark, "/api/quest/claim_event_quest").Single().Parameters["quest_id"]);
 		Host.Run("call GachaBoxPopup OnClose");
 	}
 }
