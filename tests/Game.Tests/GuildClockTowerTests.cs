@@ -18,12 +18,6 @@ public class GuildClockTowerTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static bool Sent(string path, string key, string value)
-	{
-		lock (GameServerStandIn.Requests)
-			return GameServerStandIn.Requests.Any(r => r.Path == "/api/" + path && r.Parameters.TryGetValue(key, out string v) && v == value);
-	}
-
 	[Fact]
 	public void A_new_guild_takes_the_picked_icon_and_its_lobby_is_upgraded_from_its_buildings()
 	{
@@ -41,7 +35,7 @@ public class GuildClockTowerTests : System.IDisposable
 		Host.Run("type _inputField Star Forge");
 		Host.Run("call _createGuildPage OnCreateGuild");
 		HostFixture.WaitFor("label _nameLabel: Star Forge", 8f);
-		Assert.True(Sent("guild/create_guild", "icon_id", "2"));
+		Assert.True(HostFixture.Sent("guild/create_guild", "icon_id", "2"));
 
 		// The lobby (Lv. 2, its exp past the next level's) opens its upgrade popup, whose upgrade opens the
 		// level-up popup (its tickets are enough): the level-up is sent and the lobby is Lv. 3.
@@ -55,8 +49,8 @@ public class GuildClockTowerTests : System.IDisposable
 		Host.Run("call GuildBuildingLevelUpPage ButtonOnClick");
 		string upgraded = HostFixture.WaitFor("label lb_qualityBtn: donate", 4f);
 		Assert.Contains("label NameLabel: Lobby\nlabel DescriptionLabel: [FFCC00FF]guild lobby[-][FFFCDCFF] + 2[-]\nlabel LevelLabel: Lv. 3\nlabel ExpLabel: 54 / 67\n", upgraded);
-		Assert.True(Sent("guild/guild_building_level_up", "building_id", "1"));
-		Assert.True(Sent("guild/guild_building_level_up", "level", "2"));
+		Assert.True(HostFixture.Sent("guild/guild_building_level_up", "building_id", "1"));
+		Assert.True(HostFixture.Sent("guild/guild_building_level_up", "level", "2"));
 		Host.Run("call GuildBuildingUpgradePage OnClose");
 		Host.Run("wait 1");
 	}
@@ -106,8 +100,8 @@ public class GuildClockTowerTests : System.IDisposable
 		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
 		string bought = HostFixture.WaitFor("label m_EventPoint: 100", 4f);
 		Assert.Contains("label amountLabel: 2/3", bought);
-		Assert.True(Sent("store/purchase_item", "setting_id", "1"));
-		Assert.True(Sent("store/purchase_item", "amount", "1"));
+		Assert.True(HostFixture.Sent("store/purchase_item", "setting_id", "1"));
+		Assert.True(HostFixture.Sent("store/purchase_item", "amount", "1"));
 		Host.Run("call PagesManager OnBackButtonTapped");
 		Host.Run("wait 2");
 	}

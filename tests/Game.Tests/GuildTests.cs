@@ -51,12 +51,6 @@ namespace Game.Tests
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "chat_message" && e.Data.Contains("\"m\":\"emoji_cry\""));
 		}
 
-		static bool Sent(string path, string key, string value)
-		{
-			lock (GameServerStandIn.Requests)
-				return GameServerStandIn.Requests.Any(r => r.Path == "/api/" + path && r.Parameters.TryGetValue(key, out string v) && (value == null || v == value));
-		}
-
 		[Fact]
 		public void With_no_guild_the_player_searches_applies_and_creates_one_which_then_opens()
 		{
@@ -71,11 +65,11 @@ namespace Game.Tests
 			Host.Run("type _keywordInput Moon");
 			Host.Run("call _joinGuildPage SearchGuildList");
 			Assert.Contains("label _titleLabel: searchGuildResult", HostFixture.WaitFor("searchGuildResult", 3f));
-			Assert.True(Sent("guild/find_guilds", "guild_name", "Moon"));
+			Assert.True(HostFixture.Sent("guild/find_guilds", "guild_name", "Moon"));
 
 			Host.Run("call GuildCell(Clone) OnJoinGuildBtnClicked");
 			Assert.Contains("joinGuildSent", HostFixture.WaitFor("joinGuildSent", 3f));
-			Assert.True(Sent("guild/join_guild_request", "guild_id", "301"));
+			Assert.True(HostFixture.Sent("guild/join_guild_request", "guild_id", "301"));
 
 			Host.Run("type _inputField Star Forge");
 			Host.Run("call _createGuildPage OnCreateGuild");
@@ -83,8 +77,8 @@ namespace Game.Tests
 			Assert.Contains("label gems: 140", guild);  // create_guild's me: the cost paid, the player a leader
 			Assert.Contains("label _memberCountLabel: 2/20", guild);
 			Assert.Contains("label _bulletinLabel: Welcome, forgers!", guild);
-			Assert.True(Sent("guild/create_guild", "guild_name", "Star Forge"));
-			Assert.True(Sent("guild/create_guild", "icon_id", "1"));
+			Assert.True(HostFixture.Sent("guild/create_guild", "guild_name", "Star Forge"));
+			Assert.True(HostFixture.Sent("guild/create_guild", "icon_id", "1"));
 
 			// The lobby: the members of the guild's detail, each with its position and donations.
 			Host.Run("call GuildPanel(Clone) OnGuildLobbyClicked");
@@ -115,7 +109,7 @@ namespace Game.Tests
 				Host.Run("click UIAlert-Button-Confirm");
 				string donated = HostFixture.WaitFor("label m_CurrentDonatePoint: 55", 5f);
 				Assert.Contains("label m_UILabel: donateReady", donated);
-				Assert.True(Sent("guild/guild_donate", "oblation_id", "1"));
+				Assert.True(HostFixture.Sent("guild/guild_donate", "oblation_id", "1"));
 				Host.Run("call PagesManager OnBackButtonTapped");
 				Host.Run("wait 2");
 
@@ -126,12 +120,12 @@ namespace Game.Tests
 				string room = HostFixture.WaitFor("label lb_msg: Boss raid at nine tonight", 5f);
 				Assert.Contains("label _lb_title: guild_chatroom", room);
 				Assert.Contains("label lb_systemMsg: Action_ID_04", room);
-				Assert.True(Sent("guild/guild_chat_room_get_history", "log_id", "0"));
+				Assert.True(HostFixture.Sent("guild/guild_chat_room_get_history", "log_id", "0"));
 
 				Host.Run("type inputField Ready at nine");
 				Host.Run("call messageControl onSubmit");
 				Assert.Contains("label lb_msg: Ready at nine", HostFixture.WaitFor("label lb_msg: Ready at nine", 5f));
-				Assert.True(Sent("guild/guild_chat_room_send_message", "message", "Ready at nine"));
+				Assert.True(HostFixture.Sent("guild/guild_chat_room_send_message", "message", "Ready at nine"));
 			}
 			finally
 			{
@@ -301,8 +295,8 @@ namespace Game.Tests
 				string tower = HostFixture.WaitFor("label battleAmountLabel: 2", 10f);
 				Assert.Contains("label floorNameLabel: Abyss titan", tower);
 				Assert.Contains("label battleAmountLabel: 2\nlabel BattleMaxLabel: /3\nbutton batlleBtn", tower);
-				Assert.True(Sent("guild_boss/get_guild_boss_wave_detail", "guild_id", "303"));
-				Assert.True(Sent("guild_boss/get_guild_boss_wave_detail", "difficulty", "0"));
+				Assert.True(HostFixture.Sent("guild_boss/get_guild_boss_wave_detail", "guild_id", "303"));
+				Assert.True(HostFixture.Sent("guild_boss/get_guild_boss_wave_detail", "difficulty", "0"));
 				Assert.True(GuildBossStagePage.instance.batlleBtn.isEnabled);
 
 				// A co-op battle's end may already stand in the log: the raid's is the next one.

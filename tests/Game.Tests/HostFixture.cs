@@ -130,6 +130,12 @@ public class HostFixture : IDisposable
 		lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
 	}
 
+	// Whether a request to /api/<path> was sent with that parameter's value.
+	public static bool Sent(string path, string key, string value)
+	{
+		lock (GameServerStandIn.Requests) return GameServerStandIn.Requests.Any(r => r.Path == "/api/" + path && r.Parameters.TryGetValue(key, out string v) && v == value);
+	}
+
 	// From the main page into the clock tower's daily Twilight gate (battle 97031) with Helper Ren:
 	// the battle scene's screen once its opening story shows.
 	public static string EnterTwilightGateBattle()

@@ -96,8 +96,7 @@ public class HostTests : System.IDisposable
 		Host.Run("wait 4");
 		Host.Run("call MainSceneController OnClick_PageSummon");
 		HostFixture.WaitFor("label title: summon", 5f);
-		int requests;
-		lock (GameServerStandIn.Requests) requests = GameServerStandIn.Requests.Count;
+		int requests = HostFixture.Mark();
 
 		// Ten draws ask first, at the machine's price.
 		Host.Run("call pageSummon OnBtnMultiDrawClicked");

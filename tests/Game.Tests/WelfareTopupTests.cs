@@ -21,8 +21,7 @@ public class WelfareTopupTests : System.IDisposable
 	public void The_daily_top_up_tab_shows_the_days_against_the_record_and_claims_a_reached_day()
 	{
 		host.MainPage();
-		int before;
-		lock (GameServerStandIn.Requests) before = GameServerStandIn.Requests.Count;
+		int before = HostFixture.Mark();
 		Host.Run("wait 2");
 		Host.Run("call pageMain OnClick_Welfare");
 		HostFixture.WaitFor("label title: welfare_levelreward", 10f);
