@@ -114,10 +114,7 @@ public class BattlePopupsTests : System.IDisposable
 		HostFixture.MakeGuildMember();
 		try
 		{
-			host.MainPage();
-			Host.Run("wait 4");
-			Host.Run("call MainSceneController OnClick_PageGuild");
-			HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+			host.GuildMemberPage();
 			Host.Run("call prefabGuild(Clone) OnGuildBossClicked");
 			HostFixture.WaitFor("label battleAmountLabel: 2", 10f);
 			Host.Run("press PetBody 1.5");

@@ -93,10 +93,7 @@ namespace Game.Tests
 			HostFixture.MakeGuildMember();
 			try
 			{
-				host.MainPage();
-				Host.Run("wait 4");
-				Host.Run("call MainSceneController OnClick_PageGuild");
-				string guild = HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				string guild = host.GuildMemberPage();
 				Assert.Contains("label _memberCountLabel: 2/20", guild);
 
 				// The altar: the donation tiers of guild_donation_prize and the guild's points; a donation.
@@ -286,10 +283,7 @@ namespace Game.Tests
 			HostFixture.MakeGuildMember();
 			try
 			{
-				host.MainPage();
-				Host.Run("wait 4");
-				Host.Run("call MainSceneController OnClick_PageGuild");
-				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				host.GuildMemberPage();
 				// The raid of the guild's difficulty: its floors from the wave detail, the member's battles left.
 				Host.Run("call prefabGuild(Clone) OnGuildBossClicked");
 				string tower = HostFixture.WaitFor("label battleAmountLabel: 2", 10f);
@@ -363,10 +357,7 @@ namespace Game.Tests
 			HostFixture.MakeGuildMember();
 			try
 			{
-				host.MainPage();
-				Host.Run("wait 4");
-				Host.Run("call MainSceneController OnClick_PageGuild");
-				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				host.GuildMemberPage();
 				Host.Run("call prefabGuild(Clone) OnGuildBossClicked");
 				HostFixture.WaitFor("label btnLabel: ruleDescription", 10f);
 				// The ranking tab: the members of the answer by damage, the most first, and the player's rank and damage.

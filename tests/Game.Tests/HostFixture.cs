@@ -182,6 +182,15 @@ public class HostFixture : IDisposable
 		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
 	}
 
+	// From the main page, a guild member's (MakeGuildMember) guild page: Star Forge's lobby.
+	public string GuildMemberPage()
+	{
+		MainPage();
+		Host.Run("wait 4");
+		Host.Run("call MainSceneController OnClick_PageGuild");
+		return WaitFor("label _nameLabel: Star Forge", 5f);
+	}
+
 	public void Dispose()
 	{
 		GameServerStandIn.Stop();
