@@ -105,12 +105,12 @@ public class ShopTests : System.IDisposable
 		Host.Run("call MainSceneController OnClick_PageShop");
 		HostFixture.WaitFor("button storeButton", 10f);
 		// The page greys the shut guild and PvP shops, then asks the player's packages for its
-		// carousel: none on sale, so no arrows.
+		// carousel: two on sale (PackageTests), so its arrows.
 		for (int i = 0; i < 20 && Sent(mark, "/api/store/get_user_package_record").Length == 0; i++)
 			Host.Run("wait 0.5");
 		Assert.Single(Sent(mark, "/api/store/get_user_package_record"));
 		Host.Run("wait 1");  // its answer handled
-		Assert.DoesNotContain("button leftArrow", Host.Show());
+		Assert.Contains("button leftArrow", Host.Show());
 
 		// The gem shop lists the mall's packs; buying one goes to Nutaku's billing, which leaves it
 		// unpaid: the game logs its own cancel and grants nothing.
