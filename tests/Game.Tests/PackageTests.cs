@@ -20,6 +20,14 @@ public class PackageTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
+	// The main page as the player opens it: no page left to restore by an earlier test's battle (the
+	// arena's would open over it).
+	void MainPage()
+	{
+		MainGameController.RunningGame.RestorePageActionEnd();
+		host.MainPage();
+	}
+
 	static int Mark()
 	{
 		lock (GameServerStandIn.Requests)
@@ -47,7 +55,7 @@ public class PackageTests : System.IDisposable
 	[Fact]
 	public void Package_shop_lists_the_packages_for_sale_and_buys_one_for_gems()
 	{
-		host.MainPage();
+		MainPage();
 		Host.Run("wait 2");
 		// The shop's carousel: a banner each package for sale (two, so each shown twice, with arrows).
 		Host.Run("call MainSceneController OnClick_PageShop");
@@ -77,15 +85,18 @@ public class PackageTests : System.IDisposable
 	[Fact]
 	public void Package_detail_opens_after_the_sign_in_and_from_the_first_pay_and_first_purchase_buttons_money_stays_unpaid()
 	{
-		// The day's first main page (the last sign-in two days ago): the sign-in, then the first
-		// purchase's package.
+		// The day's first main page (the last sign-in two days ago; the day's events not shown yet, as
+		// after a new day's relogin): the sign-in, then the first purchase's package.
 		MainGameController.RunningGame.playerInfo.lastSignIn = GameTime.Instance.ServerTime.Date.AddDays(-2);
-		host.MainPage();
+		MainPageController.isOpenedLimitedEvent = false;
+		MainPage();
 		HostFixture.WaitFor("lb_day", 5f);
-		Host.Run("call DailySignInPopup OnClose");
+		Host.Run("wait 1");  // today's cells pop up first
+		Host.Run("call DailySignInPopup OnClose");  // signs in first
+		HostFixture.WaitFor("label gems: 390", 5f);
 		Host.Run("wait 2");
 		Host.Run("call DailySignInPopup OnClose");
-		string first = HostFixture.WaitFor("label realMoneyPriceLabel: goToPurchase", 5f);
+		string first = HostFixture.WaitFor("label realMoneyPriceLabel: goToPurchase", 8f);
 		Assert.Contains("label CommonAmountLabel: 100\nlabel realMoneyPriceLabel: goToPurchase\nlabel buyLimitLabel: purchaseLimitLeft\nlabel vipExpLabel: VIP EXP +10\n", Labels(first));
 		Host.Run("call PackageDetailPopup OnClose");
 		Host.Run("wait 2");
@@ -124,7 +135,7 @@ public class PackageTests : System.IDisposable
 	[Fact]
 	public void Online_reward_button_shows_the_step_and_its_time_and_claims_it_secret_shop_counts_down()
 	{
-		host.MainPage();
+		MainPage();
 		int mark = Mark();
 		// The open window of the first step: its reward's icon and the window's time left.
 		string main = HostFixture.WaitFor("label LabelTime: 00:5", 10f);
