@@ -80,4 +80,143 @@ public class CompanionEventTests : System.IDisposable
 		Host.Run("call SubspaceShopPopup OnClose");
 		Host.Run("wait 1");
 	}
+
+	[Fact]
+	public void Tap_event_guide_pages_intimacy_levels_with_an_upgrade_and_the_shops_packages_with_a_purchase()
+	{
+		host.MainPage();
+		HostFixture.WaitFor("label timeLeftLabel:", 20f);
+		Host.Run("click eventbutton(Clone)");
+		string page = HostFixture.WaitFor("label pleasureExpLabel:", 10f);
+		if (page.Contains("label TitleLabel: EventDescriptionTitle")) Host.Run("call EventGuidePopup OnClose");  // the first visit's guide
+		Host.Run("wait 1");
+		// The guide's two pages (the downloaded art).
+		Host.Run("call EventMainPage(Clone) OnClickInfoButton");
+		Assert.Contains("button btnPrev (disabled)\nlabel labelNext: battle_guide_next\nbutton btnNext\n", HostFixture.WaitFor("label TitleLabel: EventDescriptionTitle", 3f));
+		Host.Run("call EventGuidePopup OnClick_Next");
+		Assert.Contains("button btnPrev\nlabel labelNext: battle_guide_next\nbutton btnNext (disabled)\n", Host.Show());
+		Host.Run("call EventGuidePopup OnClose");
+		Host.Run("wait 1");
+
+		// The shop: its gem package's cell and its money package's row; the gem package bought.
+		int mark = Mark();
+		Host.Run("call EventMainPage(Clone) OnClickShopButton");
+		string shop = HostFixture.WaitFor("label TitleLabel: shop", 3f);
+		Assert.Contains("label packageNameLabel: Heart chest\nlabel priceLabel: 50\nlabel limitLabel: Limit: 0/2\n", shop);
+		Assert.Contains("label CommonAmountLabel: 100\nlabel vipExpLabel:  +50\nlabel buyLimitLabel: purchaseLimitLeft\nlabel priceLabel: 4.99\nbutton purchaseButton\n", shop);
+		Host.Run("call EventShopCell(Clone) OnCellClick");
+		Host.Run("wait 1");
+		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 5f);
+		Assert.Equal(new[] { "411", "1" }, new[] { "id", "amount" }.Select(p => Sent(mark, "/api/store/purchase_package").Single().Parameters[p]));
+		Host.Run("call MailClaimAllPopup OnClose");
+		Host.Run("wait 1");
+		// Both lists again from the answer's record: the money package's row too.
+		string bought = Host.Show();
+		Assert.Contains("label gemQtyLabel: 290\n", bought);
+		Assert.Contains("label limitLabel: Limit: 1/2\n", bought);
+		Assert.Contains("label priceLabel: 4.99\nbutton purchaseButton\n", bought);
+		Host.Run("call EventShopPopup OnClose");
+		Host.Run("wait 1");
+		MainGameController.RunningGame.packageNormal.Remove("411");
+
+		// The intimacy levels below the last: the next (2) with its upgrade for tier 1's 100 gems, 1 done.
+		Host.Run("call EventMainPage(Clone) OnClickCharacterIcon");
+		string levels = HostFixture.WaitFor("label TitleLabel: intimacytitle", 3f);
+		Assert.Contains("label levelLabel: IntimacyLevel2\nlabel xpLabel: +8\nlabel energyLabel: -3\nbutton upgradeButton\nlabel needGiftLabel: 100\nlabel levelLabel: IntimacyLevel1\nlabel xpLabel: +5\nlabel energyLabel: -4\nlabel TitleLabel", levels);
+		Host.Run("call IntimacyLevelBar(Clone) OnClickUpgradeButton");
+		Assert.Contains("label tapPowerLabel: +8", HostFixture.WaitFor("label tapPowerLabel: +8", 5f));
+		var upgrade = Sent(mark, "/api/user/upgrade_booster").Single();
+		Assert.Equal(new[] { "41", "2", "[{\"asset_id\":\"0\",\"asset_type\":1,\"value\":100}]" }, new[] { "eventId", "level", "cost" }.Select(p => upgrade.Parameters[p]));
+		Host.Run("wait 3");  // the new pose plays
+		MainGameController.GetUserEventData();  // the player's event data as the server keeps it
+		Host.Run("wait 1");
+	}
+
+	[Fact]
+	public void Subspace_story_map_shows_a_difficultys_stages_and_enters_one()
+	{
+		host.MainPage();
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("call pageMain OnClick_Subspace");
+		string page = HostFixture.WaitFor("label title: SubspaceTitle\n", 10f);
+		if (page.Contains("label TitleLabel: SubspaceInfoTitle")) Host.Run("call SubspaceGuidePopup OnClose");  // the first visit's guide
+		Host.Run("wait 1");
+		// The story banner: the normal map (hard waits for the normal boss), its one stage open.
+		Host.Run("call SubspaceMainPage(Clone) OnClickStoryBtn");
+		string map = HostFixture.WaitFor("label title: SubspaceStageTitle", 5f);
+		Assert.Contains("button baseIcon\nlabel stageLabel: 1\nbutton normalBtn (disabled)\nbutton hardBtn\nbutton infernoBtn\n", map);
+		Host.Run("call SubspaceStoryMapPage(Clone) OnClickHardBtn");
+		Assert.Contains("SubspaceHardIsLock", HostFixture.WaitFor("SubspaceHardIsLock", 3f));
+		// Its stage's icon (the battle's boss) opens the battle, which goes on to the helpers.
+		Host.Run("call PetIconPrefab(Clone) iconClicked");
+		string stage = HostFixture.WaitFor("label nameLabel: battle_92011", 3f);
+		Assert.Contains("label modeLabel: NORMAL\n", stage);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		Assert.Contains("label lb_petName: Helper Aki", HostFixture.WaitFor("label title: chooseAlly", 10f));
+		Assert.Empty(Sent(mark, "/api/battle/unlock_battle"));  // a stage needs no unlock
+	}
+
+	// The play room opens the code's offer of an episode with no criteria (Luna's ep1_2) where it checks.
+	static string WithoutOffer(string screen)
+	{
+		if (!screen.Contains("label messageLabel: companion_animation_unlocked")) return screen;
+		Host.Run("click UIAlert-Button-Cancel");
+		Host.Run("wait 1");
+		return Host.Show();
+	}
+
+	[Fact]
+	public void Play_room_lists_the_companions_gives_a_gift_and_upgrades_a_skill()
+	{
+		host.MainPage();
+		Newtonsoft.Json.Linq.JToken steps;
+		lock (GameServerStandIn.Meta) steps = GameServerStandIn.Meta["tutorial_step"]?.DeepClone();  // the page's visit stores CompanionStart
+		int mark = Mark();
+		Host.Run("wait 2");  // the main page settles
+		Host.Run("click playRoomBtn");
+		string room = WithoutOffer(HostFixture.WaitFor("label title: PlayRoom_Title", 5f));
+		// Luna owned (level, skill points, her buttons); Rook, whose criteria (none) are met, to unlock.
+		Assert.Contains("label nameLB: Luna\nlabel levellLB: 1\nlabel skillPointLB: 2\nbutton vedioBtn\nbutton skillUpBtn\nbutton giftBtn\nbutton trainBtn\nlabel nameLB: Rook\nbutton unlockBtn\n", room);
+
+		// A gift: a row an item of the award settings; the Moon Tea (1 held) given.
+		Host.Run("call CompanionBanner(Clone) OnGivingButtonClick");
+		string gift = HostFixture.WaitFor("label TitleLabel: SentGiftToLuna", 3f);
+		Assert.Contains("label levelLabel: LV1\nlabel expLabel: 45/50\nlabel skillPointLabel: 2\nlabel itemNameLabel: Training Apple\n", gift);
+		Assert.Contains("label itemNameLabel: Moon Tea\nlabel itemDesc: loyaltyReward 25\nskillPointReward 1\nlabel quantityLabel: 1\n", gift);
+		Host.Run("call CompanionGiftItem(Clone)#2 OnGiveClick");
+		Host.Run("wait 1");
+		Host.Run("call CompanionGiveMultiItemPopupPage SliderChange");  // what the slider's change runs
+		string several = Host.Show();
+		Assert.Contains("label itemNumLabel: 01 / 01\n", several);
+		Assert.Contains("label AddPointLabel: +1\n", several);
+		Host.Run("call CompanionGiveMultiItemPopupPage OnSendGiftClick");
+		gift = HostFixture.WaitFor("skillPointReward 1\nlabel quantityLabel: 0\n", 5f);
+		Assert.Equal(new[] { "101", "802", "1" }, new[] { "c_id", "item_id", "count" }.Select(p => Sent(mark, "/api/companion/send_companion_gift").Single().Parameters[p]));
+		// The answer's record: level 2, 20 of its 100, 3 skill points; no tea left.
+		Assert.Contains("label levellLB: 2\nlabel skillPointLB: 3\n", gift);
+		Assert.Contains("label levelLabel: LV2\nlabel expLabel: 20/100\nlabel skillPointLabel: 3\n", gift);
+		Assert.Contains("skillPointReward 1\nlabel quantityLabel: 0\n", gift);
+		Host.Run("call CompanionGiveItemPopup OnClose");
+		Host.Run("wait 1");
+
+		// The skills (companion_skill_settings): level 1's cost; the upgrade to level 2.
+		Host.Run("call CompanionBanner(Clone) OnSkillButtonClick");
+		string skills = HostFixture.WaitFor("label TitleLabel: UpgradeSkillOfLuna", 3f);
+		Assert.Contains("label maxSkillDesc: MaxSkillLevel5\nlabel skillPointLabel: 3\nlabel skillNameLabel: 1.Moon ward (Lv.1)\nlabel skillDescriptionLabel: Science clan pets' HP +50\nlabel skillPointLabel: 1\nlabel goldLabel: 500\nbutton levelUpBtn\n", skills);
+		Host.Run("call CompanionSkillBar(Clone) OnLevelUpClick");
+		skills = WithoutOffer(HostFixture.WaitFor("(Lv.2)", 5f));
+		var upgrade = Sent(mark, "/api/companion/companion_level_up_skill").Single();
+		Assert.Equal(new[] { "101", "1", "500", "1", "2" }, new[] { "c_id", "skill_id", "gold_cost", "skill_point_cost", "target_level" }.Select(p => upgrade.Parameters[p]));
+		Assert.Contains("label skillNameLabel: 1.Moon ward (Lv.2)\nlabel skillDescriptionLabel: Science clan pets' HP +80\nlabel skillPointLabel: 2\nlabel goldLabel: 1K\n", skills);
+		Host.Run("wait 2");
+		WithoutOffer(Host.Show());
+		Host.Run("call CompanionUpgradeSkillPopup OnClose");
+		Host.Run("wait 1");
+		// The player's companions and tutorial record as the server keeps them.
+		MainGameController.GetUserCompanionList();
+		lock (GameServerStandIn.Meta) GameServerStandIn.Meta["tutorial_step"] = steps;
+		Host.Run("wait 1");
+	}
 }
