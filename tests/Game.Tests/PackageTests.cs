@@ -137,9 +137,10 @@ public class PackageTests : System.IDisposable
 	{
 		MainPage();
 		int mark = Mark();
-		// The open window of the first step: its reward's icon and the window's time left.
-		string main = HostFixture.WaitFor("label LabelTime: 00:5", 10f);
-		Assert.Contains("label LabelTime: 00:5", main);
+		// The open window of the first step (an hour from the progress's first read): its reward's
+		// icon and the window's time left.
+		string main = HostFixture.WaitFor("label LabelTime: 00:", 10f);
+		Assert.Matches("label LabelTime: 00:[0-5][0-9]:[0-5][0-9]\n", main);
 		Assert.NotEmpty(Sent(0, "/api/event/get_online_reward_status"));  // once a run: the manager keeps it
 		Assert.Equal("9001002", GameObject.Find("OnlineRewardBtn/RewardIcon").GetComponent<RewardIconController>().rewardData.AssetId);
 		// The secret shop's two hours left.
