@@ -21,12 +21,6 @@ public class BattleRulesTests : System.IDisposable
 		host.CheckNoExceptions();
 	}
 
-	static GameServerStandIn.Request Sent(string path)
-	{
-		lock (GameServerStandIn.Requests)
-			return GameServerStandIn.Requests.LastOrDefault(r => r.Path == path);
-	}
-
 	static string[] Cells(string screen, string type)
 	{
 		return Regex.Matches(screen, @"block (\d,\d): " + type + "\n").Select(m => m.Groups[1].Value).ToArray();
@@ -104,7 +98,7 @@ public class BattleRulesTests : System.IDisposable
 			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 			string screen = HostFixture.WaitFor("label turnLabel: 1", 20f);
-			Assert.NotNull(Sent("/api/battle/battle_start/98011"));
+			Assert.NotNull(HostFixture.LastSent("/api/battle/battle_start/98011"));
 			Assert.Contains("label label: 7532/7532", screen);  // the team with Aki and the god's share
 			CoreGameSystem core = UnityEngine.Object.FindObjectOfType<CoreGameSystem>();
 			PrimarySkillBranch ball = core.godball.primaryBranch;
@@ -161,7 +155,7 @@ public class BattleRulesTests : System.IDisposable
 			Host.Run("call _pausePageObj OnQuitTapped");
 			HostFixture.WaitFor("label StageNameLabel: Moonlight gate", 20f);
 			Assert.Contains("label addCoinsLabel: + 150", HostFixture.WaitFor("label addCoinsLabel: + 150", 5f));
-			Assert.NotNull(Sent("/api/battle/battle_end/98011"));
+			Assert.NotNull(HostFixture.LastSent("/api/battle/battle_end/98011"));
 			Host.Run("wait 3");
 			Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
 			Assert.Contains("button tabDaily", HostFixture.WaitFor("label playerName:", 30f));  // back on the clock tower
