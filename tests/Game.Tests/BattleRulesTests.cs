@@ -166,6 +166,7 @@ public class BattleRulesTests : System.IDisposable
 			pet.ActiveSkills.Remove(shift);
 			MainGameController.RunningGame.RestorePageActionEnd();  // a battle left unfinished keeps the way back
 			host.MainPage();
+			Host.Run("wait 3");  // its background calls answered before the next test's main page
 		}
 	}
 }
