@@ -88,6 +88,27 @@ public static partial class Scenes
 		GuildRaidRankingCell row = Loaded("Prefabs/Pages UI/Guild/GuildRaidRankingCell").GetComponent<GuildRaidRankingCell>();
 		row.floorLabel.transform.SetParent(Add<UIWidget>(row.transform, "floorGroup").transform, false);
 		bossPage.rankingPanel.rankingCellPrefab = row.gameObject;
+		bossPage.lastGuildRankingPanel.rankingCellPrefab = row.gameObject;  // the last raid's guilds: the same rows
+		// An enemy's detail lies on the top panel with its close button, which closes it.
+		stage.closeEnemyDetailBtn.transform.SetParent(stage.topUIPanel.transform, false);
+		stage.closeEnemyDetailBtn.onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<GuildBossStagePage>().CloseEnemyDetail()));
+		// The raid's skills: the list popup (a cell for each skill), the draw and use popup, a buff's icon on the page.
+		GuildRaidSkillsPopup skills = PrefabOf<GuildRaidSkillsPopup>("Prefabs/Pages UI/Guild/GuildRaidSkillsPopup");
+		skills.skillCellPrefab = Loaded("Prefabs/Pages UI/Guild/GuildRaidSkillCell");
+		stage.skillListPopupPrefab = skills.gameObject;
+		stage.skillUpdatePopupPrefab = Loaded("Prefabs/Pages UI/Guild/GuildRaidSkillUpdatePopup");
+		Clear(stage.skillUpdatePopupPrefab.GetComponent<GuildRaidSkillUpdatePopup>(), "page");  // the raid page that opens it
+		stage.skillIconPrefab = Loaded("Prefabs/Pages UI/Guild/GuildRaidSkillIcon");
+		// The missions' crowns on the page and, in the missions' popup, each one's crown and line.
+		stage.growns = new UISprite[3];
+		stage.rewardPopup.missionCrowns = new UISprite[3];
+		stage.rewardPopup.missionLabels = new UILabel[3];
+		for (int i = 0; i < 3; i++)
+		{
+			stage.growns[i] = Add<UISprite>(stage.transform, "crown" + (i + 1));
+			stage.rewardPopup.missionCrowns[i] = Add<UISprite>(stage.rewardPopup.transform, "missionCrown" + (i + 1));
+			stage.rewardPopup.missionLabels[i] = Add<UILabel>(stage.rewardPopup.transform, "missionLabel" + (i + 1));
+		}
 		// Its altar: the donation tiers' cells and the progress bar's reward boxes.
 		GameObject altar = Page("Prefabs/Pages UI/Guild/GuildAltar");
 		SetField(guild, "_guildAltarPrefab", altar);

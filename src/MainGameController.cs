@@ -426,6 +426,7 @@ public class MainGameController {
         GetSubspaceSettings();
         GetEventQuestSettings();
         GetEventShopSettings();
+        GetGuilldRaidSkillSetting();
         getPurchaseItem();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.

@@ -34,7 +34,8 @@ public static class SocketServerStandIn
 	// Starts the server on 127.0.0.1 at the port (0 takes a free one) and returns its host. An event
 	// "ev" that has an answer file dataFolder/socket/ev.json is a request: the sender gets the file
 	// back as "ev_response" (a file dataFolder/socket/ev.answer.json: as "answer"), with "{DATA}"
-	// replaced by the event's data and "{ROOM}" by the sender's room; a file in the folder
+	// replaced by the event's data, "{ROOM}" by the sender's room and "{UNIX}" or "{UNIX+SECONDS}" by
+	// the time in Unix seconds (then or that many seconds on); a file in the folder
 	// dataFolder/socket/<room> answers the sockets of that room first; a payload the game's server
 	// sends encrypted is kept plain in ev.e.json and answered as {"success": true, "response":
 	// {"e": ...}}, encrypted as the game server stand-in does. Every other event is passed as
@@ -104,6 +105,7 @@ public static class SocketServerStandIn
 		if (file != null)
 		{
 			string answer = File.ReadAllText(file).Replace("{DATA}", data).Replace("{ROOM}", from.Room ?? "");
+			answer = System.Text.RegularExpressions.Regex.Replace(answer, @"\{UNIX([+-]\d+)?\}", m => (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + (m.Groups[1].Success ? long.Parse(m.Groups[1].Value) : 0)).ToString());
 			string reply = Path.GetFileNameWithoutExtension(file).Substring(name.Length);
 			if (file.EndsWith(".e.json"))
 			{
