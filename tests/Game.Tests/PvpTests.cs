@@ -16,6 +16,8 @@ public class PvpTests : System.IDisposable
 
 	public void Dispose()
 	{
+		// What a battle's end, a cooldown cut or a refill kept for the arena's pvp_init goes.
+		lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/pvp/pvp_init");
 		host.CheckNoExceptions();
 	}
 
@@ -185,6 +187,61 @@ public class PvpTests : System.IDisposable
 		Assert.Contains("label m_LabPlayerName: Blaze", arena);
 		// The arena stays the page the main scene restores: the next test's main page starts without it.
 		MainGameController.RunningGame.RestorePageActionEnd();
+	}
+
+	[Fact]
+	public void The_arenas_paid_refresh_lists_new_opponents_the_cooldown_cut_ends_the_wait_and_a_vip_refills_the_challenges()
+	{
+		// A player who fought a minute ago and has used the day's free refreshes.
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(new JObject { ["refresh_opponent"] = 3, ["pvp_last_used_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60 });
+		try
+		{
+			host.MainPage();
+			int before = HostFixture.Mark();
+			OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+			string arena = Host.Show();
+			Assert.Contains("label refreshOpponentCostLabel: 10\n", arena);
+			Assert.Contains("label challengeStatusLabel: challengeCoolDown:", arena);
+			// VIP0 has no refills (pvp_reset_limit): the code's VIP dialog, nothing sent.
+			Host.Run("call m_BattlePanel OnBtnRefillClick");
+			Assert.Contains("label messageLabel: outOfResetChances\n", Host.Show());
+			Host.Run("click UIAlert-Button-Cancel");
+			Assert.Empty(HostFixture.Sent(before, "/api/pvp/pvp_refill"));
+
+			// The paid refresh (10 gems): the answer's opponents and gems; the next costs 20.
+			Host.Run("call m_BattlePanel OnBtnRefreshClick");
+			Host.Run("click UIAlert-Button-Confirm");
+			string refreshed = HostFixture.WaitFor("label messageLabel: refreshPVPOpponentContent", 5f);
+			Assert.Contains("label gems: 330\n", refreshed);
+			Assert.Contains("label refreshOpponentCostLabel: 20\n", refreshed);
+			Assert.Contains("label m_LabPlayerName: Rook\n", refreshed);
+			Assert.DoesNotContain("Blaze", refreshed);
+			Host.Run("click UIAlert-Button-Confirm");
+
+			// The cooldown cut (20 gems): challenges open again.
+			Host.Run("call m_BattlePanel OnChallengeCDReduceButtonClick");
+			Host.Run("click UIAlert-Button-Confirm");
+			string cut = HostFixture.WaitFor("label challengeStatusLabel: canChallenge", 5f);
+			Assert.Contains("label gems: 320\n", cut);
+			Assert.DoesNotContain("m_BtnCdReduce", cut);
+
+			// At VIP1 (2 refills a day) the refill (50 gems) fills the challenges.
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me["progression_lv"] = 2;
+			host.MainPage();
+			OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+			Host.Run("call m_BattlePanel OnBtnRefillClick");
+			Assert.Contains("label chancesLabel: (purchaseChances 2/2)", Host.Show());
+			Host.Run("click UIAlert-Button-Confirm");
+			string refilled = HostFixture.WaitFor("label m_LabelChallengeRemain: 5/5", 5f);
+			Assert.Contains("label gems: 290\n", refilled);
+			Assert.Equal("10", HostFixture.Sent(before, "/api/pvp/pvp_refresh_opponent").Single().Parameters["gem_cost"]);
+			Assert.Equal("20", HostFixture.Sent(before, "/api/pvp/pvp_cd_reduce").Single().Parameters["gem_cost"]);
+			Assert.Equal("50", HostFixture.Sent(before, "/api/pvp/pvp_refill").Single().Parameters["gem_cost"]);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+		}
 	}
 
 	[Fact]
