@@ -21,6 +21,12 @@ public class OnlineEventStatus
 
 	public OnlineEventStatus(JSONNode node)
 	{
+		Set(node);
+	}
+
+	/// <summary>Takes the progress of a record the server sent.</summary>
+	public void Set(JSONNode node)
+	{
 		event_id = node["event_id"].Value;
 		completedStep = node["completed_step"].AsInt;
 		startTime = node["start_time"].AsLong;

@@ -55,7 +55,7 @@ public class OnlineRewardManager
 		}, null, 10f, true);
 	}
 
-	/// <summary>Claims a step of the event; the answer carries the updated progress.</summary>
+	/// <summary>Claims a step of the event; the answer carries the updated progress and the step's reward.</summary>
 	public void ClaimOnlineReward(string eventId, int step)
 	{
 		Hashtable param = new Hashtable();
@@ -69,10 +69,10 @@ public class OnlineRewardManager
 		JSONNode records = node["online_bonus_record"];
 		if (records == null)
 			return;
+		// Updates the status objects in place: the main page's button holds its event's object.
 		foreach (JSONNode record in records.AsArray)
 		{
-			OnlineEventStatus status = new OnlineEventStatus(record);
-			statuses[status.event_id] = status;
+			GetOnlineRewardEventStatuByEventId(record["event_id"].Value).Set(record);
 		}
 	}
 }

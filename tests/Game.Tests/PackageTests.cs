@@ -133,7 +133,7 @@ public class PackageTests : System.IDisposable
 	}
 
 	[Fact]
-	public void Online_reward_button_shows_the_step_and_its_time_and_claims_it_secret_shop_counts_down()
+	public void Online_reward_button_shows_the_step_and_its_time_and_claims_it_moving_to_the_next_step_secret_shop_counts_down()
 	{
 		MainPage();
 		int mark = Mark();
@@ -146,8 +146,28 @@ public class PackageTests : System.IDisposable
 		// The secret shop's two hours left.
 		Assert.StartsWith("01:5", GameObject.Find("6.SecretShop").GetComponentInChildren<UILabel>().text);
 
-		Host.Run("click OnlineRewardBtn");
-		Host.Run("wait 1");
-		Assert.Equal(new[] { "51", "1" }, Values(Sent(mark, "/api/event/claim_online_reward").Single(), "event_id", "step"));
+		// The claim: the answer's progress updates the status that the button holds (the next step's
+		// window opens 2 s after it) and its item list gives the step's AP potion.
+		OnlineEventStatus status = OnlineRewardManager.instance.GetOnlineRewardEventStatuByEventId("51");
+		long start = status.startTime, next = status.nextStart;
+		ItemData potions = MainGameController.RunningGame.playerInfo.itemDict["9001002"];
+		int count = potions.ItemQTY;
+		try
+		{
+			Host.Run("click OnlineRewardBtn");
+			Host.Run("wait 9");
+			Assert.Equal(new[] { "51", "1" }, Values(Sent(mark, "/api/event/claim_online_reward").Single(), "event_id", "step"));
+			Assert.Equal(1, status.completedStep);
+			Assert.Equal("4101001", GameObject.Find("OnlineRewardBtn/RewardIcon").GetComponent<RewardIconController>().rewardData.AssetId);
+			Assert.Equal(4, MainGameController.RunningGame.playerInfo.itemDict["9001002"].ItemQTY);
+		}
+		finally
+		{
+			status.completedStep = 0;
+			status.startTime = start;
+			status.nextStart = next;
+			potions.ItemQTY = count;
+			MainGameController.RunningGame.playerInfo.itemDict["9001002"] = potions;
+		}
 	}
 }
