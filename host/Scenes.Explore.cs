@@ -17,6 +17,7 @@ public static partial class Scenes
 		Object.DestroyImmediate(questCell.rewardIcon.gameObject);  // made from its prefab on the first Setup
 		questCell.rewardIcon = null;
 		questCell.progressBar.transform.SetParent(Add<UIWidget>(cell.transform, "progress").transform, false);  // hidden with its frame
+		questCell.timeLabel.transform.SetParent(questCell.progressBar.transform, false);  // the time left, on the bar
 		explorePrefab = Page<ExploreMainPage>("Prefabs/Pages UI/Explore/ExploreMainPage");
 		explorePrefab.GetComponent<ExploreMainPage>().questCellPrefab = cell;
 		exploreTeamPrefab = Page<ExploreTeamArrangementPage>("Prefabs/Pages UI/Explore/ExploreTeamEditor");

@@ -112,6 +112,51 @@ namespace Game.Tests
 			Assert.Equal(("501", "1", "2", "3"), (start.Parameters["quest_id"], start.Parameters["pet_serial_ids[0]"], start.Parameters["pet_serial_ids[1]"], start.Parameters["pet_serial_ids[2]"]));
 			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel timeLabel: 00:(29:[0-5]\d|30:00)\n", list);
 		}
+		// A quest out: its team page gives it up (after the notice; cancelled, nothing is sent) and
+		// the list's cell hurries it for gems; the answers' quest data show it free, then ended.
+		[Fact]
+		public void A_quest_out_is_given_up_then_sent_again_and_boosted_to_its_end()
+		{
+			MainPage();
+			Host.Run("call pageMain onMaterialStageClicked");
+			HostFixture.WaitFor("label questLabel: Tide pools", 5f);
+			Host.Run("call ExploreQuestCell OnClickCell");
+			HostFixture.WaitFor("button exploreBtn", 5f);
+			Host.Run("wait 2");
+			Host.Run("call ExploreTeamEditor(Clone) AutoSetTeam");
+			Host.Run("wait 1");
+			Host.Run("call ExploreTeamEditor(Clone) Explore");
+			HostFixture.WaitFor("label timeLabel:", 5f);
+			Host.Run("call ExploreQuestCell OnClickCell");
+			Assert.Contains("button giveUpBtn\nbutton boostBtn", HostFixture.WaitFor("button giveUpBtn", 5f));
+			int mark = HostFixture.Mark();
+			Host.Run("call ExploreTeamEditor(Clone) GiveUp");
+			HostFixture.WaitFor("label messageLabel: giveUpExploreMsg", 3f);
+			Host.Run("click UIAlert-Button-Cancel");
+			Host.Run("wait 1");
+			Assert.Empty(HostFixture.Sent(mark, "/api/explore/cancel_explore_quest"));
+			Host.Run("call ExploreTeamEditor(Clone) GiveUp");
+			HostFixture.WaitFor("label messageLabel: giveUpExploreMsg", 3f);
+			Host.Run("click UIAlert-Button-Confirm");
+			string freed = HostFixture.WaitFor("button exploreBtn", 5f);
+			Assert.DoesNotContain("giveUpBtn", freed);
+			Assert.Contains("label exploreTimeLabel: 30minuteLong", freed);
+			Assert.Equal("501", HostFixture.Sent(mark, "/api/explore/cancel_explore_quest").Single().Parameters["quest_id"]);
+
+			// Sent again; the list's cell hurries it: 30 minutes at 2 gems a 10 minutes.
+			Host.Run("call ExploreTeamEditor(Clone) Explore");
+			HostFixture.WaitFor("label timeLabel:", 5f);
+			Host.Run("call ExploreQuestCell Boost");
+			Assert.Contains("label costLabel: [4E3D33]6[-]", HostFixture.WaitFor("label messageLabel: finishExploreNowMsg", 3f));
+			Host.Run("click UIAlert-Button-Confirm");
+			string ended = HostFixture.WaitFor("label gems: 334", 5f);
+			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: [^\n]*\nbutton boostBtn\nlabel CommonAmountLabel: 3000", ended);
+			GameServerStandIn.Request boost = HostFixture.LastSent("/api/explore/explore_quest_boost");
+			Assert.Equal(("501", "6"), (boost.Parameters["quest_id"], boost.Parameters["gem_cost"]));
+			Host.Run("call ExploreQuestCell OnClickCell");
+			Assert.Contains("label questNameLabel: Herb gathering\nlabel CommonAmountLabel: 3000\nlabel CommonAmountLabel: 20", HostFixture.WaitFor("label questNameLabel:", 5f));
+		}
+
 			[Fact]
 		public void A_pets_event_album_plays_its_cg_dialogue_line_by_line_on_presses()
 		{
