@@ -209,4 +209,88 @@ public class CompanionEventTests : System.IDisposable
 		lock (GameServerStandIn.Meta) GameServerStandIn.Meta["tutorial_step"] = steps;
 		Host.Run("wait 1");
 	}
+
+	// The parameters of the one request to /api/<path> since the mark.
+	static string[] Sent(int mark, string path, params string[] keys)
+	{
+		var sent = Assert.Single(HostFixture.Sent(mark, "/api/" + path));
+		return keys.Select(k => sent.Parameters[k]).ToArray();
+	}
+
+	// Energy bought for gems: the training room's at 0 energy, the tap event's, the messages' and the
+	// wheel's tokens, each shown from its answer; then, with 5 gems, the tokens' purchase refused.
+	[Fact]
+	public void Energy_purchases_of_training_tap_event_messages_and_wheel_tokens_and_a_refusal_without_gems()
+	{
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me["companion_training_energy"] = 0;
+		try
+		{
+			host.MainPage();
+			int mark = HostFixture.Mark();
+			Host.Run("wait 2");
+			Host.Run("call pageMain SwitchBossTrainingViewPage");
+			Host.Run("wait 2");
+			Host.Run("click Companion_101");
+			Assert.Contains("button topupBtn\n", HostFixture.WaitFor("label trainingPoint: 0/10", 5f));
+			Host.Run("call TrainRoomPage(Clone) OnTopupTrainPoint");
+			Assert.Contains("label costLabel: [4E3D33]20[-]", HostFixture.WaitFor("label titleLabel: PurchaseTrainPoint", 3f));
+			Host.Run("click UIAlert-Button-Confirm");
+			string room = HostFixture.WaitFor("label trainingPoint: 5/10", 5f);
+			Assert.Contains("label gems: 320\n", room);
+			Assert.Contains("button topupBtn (disabled)\n", room);
+			Assert.Equal(new[] { "0", "20" }, Sent(mark, "companion/purchase_train_energy", "count", "gem_cost"));
+
+			host.MainPage();
+			HostFixture.WaitFor("label timeLeftLabel:", 20f);
+			Host.Run("click eventbutton(Clone)");
+			if (HostFixture.WaitFor("label pleasureExpLabel:", 10f).Contains("label TitleLabel: EventDescriptionTitle")) Host.Run("call EventGuidePopup OnClose");
+			Host.Run("call EventMainPage(Clone) OnClickAddEnergyButton");
+			HostFixture.WaitFor("label titleLabel: PurchaseEnergy", 3f);
+			Host.Run("click UIAlert-Button-Confirm");
+			Assert.Contains("label energyAmountLabel: 15 / 25", HostFixture.WaitFor("label energyAmountLabel: 15 / 25", 5f));
+			Assert.Equal(new[] { "41", "[{\"asset_id\":0,\"asset_type\":1,\"value\":20}]" }, Sent(mark, "event/purchase_event_energy", "eventId", "cost"));
+
+			host.MainPage();
+			Host.Run("wait 2");
+			Host.Run("call pageMain OnClick_WhatSex");
+			if (HostFixture.WaitFor("label energyLable: 5/10", 8f).Contains("EventDescriptionTitle")) Host.Run("call EventGuidePopup OnClose");
+			Host.Run("call SubThread1_1 OnClick");
+			Host.Run("wait 3");
+			Host.Run("call WhatSexPage(Clone) OnClickAddEnergyButton");
+			HostFixture.WaitFor("label titleLabel: WhatSexPurchaseEnergy", 3f);
+			Host.Run("click UIAlert-Button-Confirm");
+			Assert.Contains("label energyLable: 10/10", HostFixture.WaitFor("label energyLable: 10/10", 5f));
+			Assert.Equal(new[] { "1", "20" }, Sent(mark, "event/what_sex_purchase_energy", "count", "cost"));
+
+			host.MainPage();
+			Host.Run("wait 2");
+			Host.Run("call pageMain OnClick_WheelPageBtn");
+			HostFixture.WaitFor("label chipLabel: 25", 5f);
+			Host.Run("call WheelPage(Clone) OnTopupTokenClicked");
+			HostFixture.WaitFor("label m_LabelItemName: wheel_chip_title", 3f);
+			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			Assert.Contains("label gems: 330\n", HostFixture.WaitFor("label chipLabel: 26", 5f));
+			Assert.Equal(new[] { "0", "1", "10" }, Sent(mark, "event/purchase_wheel_token", "type", "amount", "cost"));
+
+			// 5 gems: the tokens' price shows red and its confirm is disabled; nothing is sent.
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me["gems"] = 5;
+			host.MainPage();
+			mark = HostFixture.Mark();
+			Host.Run("wait 2");
+			Host.Run("call pageMain OnClick_WheelPageBtn");
+			HostFixture.WaitFor("label chipLabel: 25", 5f);
+			Host.Run("call WheelPage(Clone) OnTopupTokenClicked");
+			string refused = HostFixture.WaitFor("label m_LabelItemName: wheel_chip_title", 3f);
+			Assert.Contains("button m_BtnConfirm (disabled)\n", refused);
+			Assert.Contains("label m_LabelPrice: [EB1310]10[-]\n", refused);
+			Host.Run("click m_BtnConfirm");
+			Host.Run("wait 2");
+			Assert.Empty(HostFixture.Sent(mark, "/api/event/purchase_wheel_token"));
+			Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+		}
+	}
 }
