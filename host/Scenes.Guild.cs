@@ -58,6 +58,8 @@ public static partial class Scenes
 		GameObject material = Loaded("Prefabs/Pages UI/Guild/GuildBuildingMaterialCell");
 		((Component)GetField(material.GetComponent<GuildBuildingMaterialCell>(), "itemController")).gameObject.AddComponent<UI2DSprite>();
 		SetField(upgrade, "_listCellPrefab", material);
+		// Its donate (or upgrade) button sends the chosen materials.
+		((UIButton)GetField(upgrade, "btn_qualityUp")).onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<GuildBuildingUpgradePage>().btn_confirmClicked()));
 		upgrade.levelUpPopupPrefab = Loaded("Prefabs/Pages UI/Guild/GuildBuildingLevelUpPage");
 		GuildBuildingLevelUpPage levelUp = upgrade.levelUpPopupPrefab.GetComponent<GuildBuildingLevelUpPage>();
 		Object.DestroyImmediate(levelUp.need_material.gameObject);
@@ -109,7 +111,7 @@ public static partial class Scenes
 			stage.rewardPopup.missionCrowns[i] = Add<UISprite>(stage.rewardPopup.transform, "missionCrown" + (i + 1));
 			stage.rewardPopup.missionLabels[i] = Add<UILabel>(stage.rewardPopup.transform, "missionLabel" + (i + 1));
 		}
-		// Its altar: the donation tiers' cells and the progress bar's reward boxes.
+		// Its altar (its group, which the ranking tab hides): the donation tiers' cells and the progress bar's reward boxes.
 		GameObject altar = Page("Prefabs/Pages UI/Guild/GuildAltar");
 		SetField(guild, "_guildAltarPrefab", altar);
 		GuildAltar altarPage = altar.GetComponent<GuildAltar>();
@@ -117,12 +119,13 @@ public static partial class Scenes
 		for (int i = 1; i <= 3; i++)
 		{
 			GameObject cell = new GameObject("DonateCell" + i);
-			cell.transform.SetParent(altar.transform, false);
+			cell.transform.SetParent(altarPage.altarGroup.transform, false);
 			cell.AddComponent<UIButton>();
 			tiers.Add(cell.AddComponent<GuildDonateCell>());
 		}
 		SetField(altarPage, "m_DonateDetailList", tiers);
 		Component progress = (Component)GetField(altarPage, "m_ProgressPage");
+		progress.transform.SetParent(altarPage.altarGroup.transform, false);
 		var boxes = new System.Collections.Generic.List<RewardBoxModule>();
 		Transform boxPanel = Add<UIPanel>(progress.transform, "boxPanel").transform;
 		for (int i = 1; i <= 4; i++)
@@ -132,6 +135,10 @@ public static partial class Scenes
 			boxes.Add(box);
 		}
 		SetField(progress, "m_BoxList", boxes);
+		SetField(progress, "m_PopupPref", Page("Prefabs/Pages UI/Guild/GuildDonateRewardPopup"));  // a box's rewards and claim
+		// Its tabs (the altar, the members' donation ranking) and the ranking's rows.
+		Tabs(altarPage.TabBar, 2);
+		altarPage.donateRankingPage.rankingCellPrefab = Loaded("Prefabs/Pages UI/Guild/GuildDonateRankingCell");
 		// A member's cell shows the member's leader pet in an icon widget.
 		members._elePrefab.AddComponent<FriendSelectionBase>().FdPetIcon.gameObject.AddComponent<UISprite>();
 		Loaded("Prefabs/Pages UI/Guild/GuildCell").name = "GuildCell";

@@ -4,7 +4,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// The guild raid's page of a guild member: an enemy's detail closed on its button, the raid's
-	// skills (listed, drawn, used: its buff on the page) and the last raid's guild ranking.
+	// skills (listed, drawn, used: its buff on the page) and the last raid's guild ranking; the altar's
+	// reward box and ranking, and a building's donations.
 	[Collection("Host")]
 	public class GuildRaidTests : System.IDisposable
 	{
@@ -83,6 +84,81 @@ namespace Game.Tests
 			finally
 			{
 				lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+			}
+		}
+	
+
+		[Fact]
+		public void The_altars_box_and_ranking_and_a_buildings_donations_show_the_answers()
+		{
+			HostFixture.MakeGuildMember();
+			// The member's state keeps its building items and its guild's buildings (the lobby at Lv. 3).
+			string state = System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json");
+			var kept = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(state))["kept"];
+			lock (GameServerStandIn.Meta) foreach (var read in kept) GameServerStandIn.Kept[read.Key] = read.Value.DeepClone();
+			try
+			{
+				host.GuildMemberPage();
+				int mark = HostFixture.Mark();
+				Host.Run("call prefabGuild(Clone) OnGuildAltarClicked");
+				HostFixture.WaitFor("label m_CurrentDonatePoint: 45", 5f);
+				Host.Run("call RewardBox1 OnBoxClicked");
+				HostFixture.WaitFor("label TitleLabel: claim_reward", 3f);
+				Host.Run("call GuildDonateRewardPopup OnBtnClaimClicked");
+				string claimed = HostFixture.WaitFor("label _LabelClaim: claimedAlready", 3f);
+				Assert.Contains("label coins: 14,500\nlabel gems: 360", claimed);
+				Assert.Equal("1", HostFixture.Sent(mark, "/api/guild/guild_donate_reward_claim").Single().Parameters["id"]);
+				Host.Run("call GuildDonateRewardPopup OnClose");
+				Host.Run("wait 1");
+				Host.Run("call Tab1 ButtonDiClick");
+				string ranks = HostFixture.WaitFor("label guildCountLabel: /2", 3f);
+				Assert.Contains("label nameLabel: Tester\nlabel donatePointLabel: 3\nlabel expLabel: 0\nlabel nameLabel: Mira\nlabel donatePointLabel: 1\n", ranks);
+				Assert.DoesNotContain("m_CurrentDonatePoint", ranks);
+				Host.Run("call PagesManager OnBackButtonTapped");
+				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+
+				// The Forge: with no material chosen its donate button is disabled and sends nothing.
+				Host.Run("call prefabGuild(Clone) OnGuildBuildingClicked");
+				HostFixture.WaitFor("label NameLabel: Forge", 5f);
+				Host.Run("call GuildBuildingCell(Clone)#2 OnCellClicked");
+				HostFixture.WaitFor("label lb_Title: guildBuildingUpgrade", 3f);
+				Host.Run("click btn_qualityUp");
+				Host.Run("wait 1");
+				Assert.Contains("button btn_qualityUp (disabled)", Host.Show());
+				Assert.Empty(HostFixture.Sent(mark, "/api/guild/guild_building_update"));
+				// A plank (20 exp): the answer's exp is past the next level's, the planks one fewer.
+				Host.Run("call GuildBuildingMaterialCell(Clone)#1 AddItem");
+				Host.Run("click btn_qualityUp");
+				string donated = HostFixture.WaitFor("label lb_qualityBtn: upgrade", 3f);
+				Assert.Contains("label lb_owmQty: 4", donated);
+				Assert.Contains("label LevelLabel: Lv. 1\nlabel ExpLabel: 60 / 50", donated);
+				Assert.Contains("\"building_id\":\"3\",\"items\":[{\"item_id\":\"7005004\",\"value\":1}]", HostFixture.Sent(mark, "/api/guild/guild_building_update").Single().Parameters["data"]);
+				// Its level-up wants a ticket: one donated, then the level-up.
+				Host.Run("wait 1");  // the button takes a click 0.3 s after the last
+				Host.Run("click btn_qualityUp");
+				Assert.Contains("label lb_qualityBtn: donate\nlabel lb_close: close\nlabel lb_RequestAmount", HostFixture.WaitFor("label lb_RequestAmount", 3f));
+				Host.Run("call GuildBuildingMaterialCell(Clone)#3 AddItem");
+				Host.Run("call GuildBuildingLevelUpPage ButtonOnClick");
+				HostFixture.WaitFor("label lb_qualityBtn: upgrade\nlabel lb_close: close\nlabel lb_RequestAmount", 3f);
+				var ticket = HostFixture.Sent(mark, "/api/guild/guild_building_donate_ticket").Single().Parameters;
+				Assert.Equal("3", ticket["building_id"]);
+				Assert.Equal("1", ticket["amount"]);
+				Host.Run("call GuildBuildingLevelUpPage ButtonOnClick");
+				string upgraded = HostFixture.WaitFor("label LevelLabel: Lv. 2", 4f);
+				Assert.Contains("label LevelLabel: Lv. 2\nlabel ExpLabel: 10 / 100", upgraded);
+				Assert.True(HostFixture.Sent("guild/guild_building_level_up", "building_id", "3"));
+				Host.Run("call GuildBuildingUpgradePage OnClose");
+				Host.Run("wait 1");
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta)
+				{
+					GameServerStandIn.Me.RemoveAll();
+					foreach (var read in kept) GameServerStandIn.Kept.Remove(read.Key);
+				}
+				foreach (string item in new[] { "7005004", "7005010", "7006005" })
+					MainGameController.RunningGame.playerInfo.itemDict.Remove(item);
 			}
 		}
 	}
