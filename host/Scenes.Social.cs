@@ -93,6 +93,9 @@ public static partial class Scenes
 		Set(templates, "cellPerfab", templateCell.gameObject);
 		Set(settings, "chatTemplateSettingPrefab", templates.gameObject);
 		Add<UIButton>(settings.transform, "chatTemplateButton").onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<SettingPage>().onChatTemplateClicked()));
+		// The account deletion's double confirmation: its confirm button (enabled once ticked) confirms.
+		DoubleConfirmPopup confirm = On<DoubleConfirmPopup>(Asset("Prefabs/Pages UI/LoginRegister/DoubleConfirmPopup"));
+		confirm.confirmBtn.onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<DoubleConfirmPopup>().OnConfirm()));
 		// The profile popup: the player's info and the rename view.
 		PlayerProfile profile = Asset("Prefabs/Pages UI/Profile/PlayerProfile").GetComponent<PlayerProfile>();
 		On<UIPanel>(profile.info.gameObject);
@@ -207,6 +210,10 @@ public static partial class Scenes
 		QuestEventPage<SevenDayMissionPage>("Prefabs/Pages UI/Mission/LimitedTime/LimitedTimeQuestPage");  // the limited-time quests' (ShowLimitedQuestPage loads it)
 		Set(main, "_DailySigninPrefab", Asset("Prefabs/Pages UI/DailySignIn/DailySignInPopup"));
 		Set(main, "_settingPagePrefab", Asset("Prefabs/Pages UI/Setting/SettingPage"));
+		// The event marquee: a banner (its picture, time left and collider) and a page dot per
+		// promoted event.
+		Component<EventMarquee>(page.eventMarquee, "prefab").name = "EventMarquee";
+		Component<UISprite>(page.eventMarquee, "prefabPoint");
 	}
 
 	// The reward icon the game loads by path: a widget, with its pet icon a widget too.

@@ -427,6 +427,7 @@ public class MainGameController {
         GetEventQuestSettings();
         GetEventShopSettings();
         getPurchaseItem();
+        GetBattleBannerSetting();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.
         _loadingSettingList[ESetting.Setting_Glyph] = true; // dosent' need to login glyph settings on login phase
