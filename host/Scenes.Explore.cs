@@ -32,6 +32,22 @@ public static partial class Scenes
 		Object.DestroyImmediate(team.selector.gameObject);
 		team.selector = teams;
 
+		// An expedition: the chapter maps' icon (shown while the player is on one; its click opens the
+		// expedition's status, or claims it once ended), the status popup (a cell a stage, with its
+		// skip and its rewards, under the expedition's battle) and the result page of a claim.
+		GameObject result = expeditionResult = PrefabOf<ExpeditonResultPage>("Prefabs/Pages UI/Expedition/ExpeditonResultPage").gameObject;
+		result.AddComponent<UIButton>().onClick.Add(new EventDelegate(() => UIButton.current.GetComponent<ExpeditonResultPage>().OnConfirmClicked()));  // its confirm
+		ExpeditionStatusPopupPage status = PrefabOf<ExpeditionStatusPopupPage>("Prefabs/Pages UI/Expedition/ExpeditionStatusPopupPage");
+		status.ExpeditionResultPrefab = result;
+		status.BattleCellPrefab = (GameObject)Resources.Load("Prefabs/Pages UI/StageSelection/BattleSelectionCell");
+		ExpeditionCell stage = status.ExpeditionCellPrefab.AddComponent<ExpeditionCell>();
+		stage.gameObject.AddComponent<UIDragScrollView>();
+		stage.SkipButton.gameObject.AddComponent<BoxCollider>();
+		stage.RewardObj = (GameObject)Resources.Load("Prefabs/Common/RewardIconPrefab");
+		stage.CountDownLabel.transform.SetParent(stage.ProcessContainerObj.transform, false);  // the stage's time and skip, while it runs
+		stage.SkipButton.transform.SetParent(stage.ProcessContainerObj.transform, false);
+		stage.SkipRequireLabel.transform.SetParent(stage.ProcessContainerObj.transform, false);
+
 		// The album: a characters tab and a monsters tab, a pool of album boxes.
 		GameObject album = Page<AlbumPage>("Prefabs/Pages UI/Album/AlbumPage");
 		AlbumPage albumPage = album.GetComponent<AlbumPage>();
@@ -144,6 +160,15 @@ public static partial class Scenes
 		page.playRoomBtn.onClick.Add(new EventDelegate(page, "OnClick_PlayRoom"));  // as the scene wires it
 		page.episodeGalleryPrefab = episodePrefab;
 		page._explorePagePrefab = explorePrefab;
+		// The chapter maps' expedition icon (their prefabs made in StoryPages).
+		foreach (GameObject map in main.prefabChapter)
+		{
+			GameObject button = map.GetComponent<ChapterMap>().expeditionButton;
+			if (button.GetComponent<ExpeditionMapIcon>() != null) continue;
+			ExpeditionMapIcon icon = button.AddComponent<ExpeditionMapIcon>();
+			button.AddComponent<UIButton>().onClick.Add(new EventDelegate(() => UIButton.current.GetComponent<ExpeditionMapIcon>().PopUpExpedition()));
+			icon.ExpeditionResultPrefab = expeditionResult;
+		}
 		// The scene's story player (the chapter map's story after a battle), hidden until a story plays.
 		Object.DestroyImmediate(main.storyPlayer.gameObject);
 		main.storyPlayer = Story(main.transform);
@@ -176,7 +201,7 @@ public static partial class Scenes
 		}
 	}
 
-	static GameObject trainingPrefab, episodePrefab, explorePrefab, exploreTeamPrefab;
+	static GameObject trainingPrefab, episodePrefab, explorePrefab, exploreTeamPrefab, expeditionResult;
 
 	// A page prefab: its controller on a panel, made a page as Page() makes one.
 	static GameObject Page<T>(string path) where T : PageControllerBase

@@ -430,6 +430,7 @@ public class ChapterMap : PageControllerBase
             }
             else
             {
+                expeditionButton.GetComponent<ExpeditionMapIcon>().ExpeditonIconControl = ExpeditionIconCheck;  // the map's own icon too
                 expeditionButton.GetComponent<ExpeditionMapIcon>().UpdateFinishTime();
             }
         }

@@ -517,6 +517,7 @@ public class MainGameController {
             RunningGame.dict_blockSysGuide = GameSystemBlocker.checkSystemIsBlock(playerInfo);
             GetUserCompanionList();
             GetUserEventData();
+            GetExpeditionData();
             if (_changeSceneAfterAPI)
             {
                 MainGameController.NextMenuScene();

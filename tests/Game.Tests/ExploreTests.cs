@@ -157,6 +157,69 @@ namespace Game.Tests
 			Assert.Contains("label questNameLabel: Herb gathering\nlabel CommonAmountLabel: 3000\nlabel CommonAmountLabel: 20", HostFixture.WaitFor("label questNameLabel:", 5f));
 		}
 
+		// A player on an expedition (the state files on_expedition.json, then expedition_ended.json):
+		// the chapter map's icon opens its stages; a stage's skip and the finish of the rest cost gems
+		// and show the stages' and the whole's rewards; an ended one's icon claims them.
+		static void Expedition(string file)
+		{
+			var state = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", file)));
+			lock (GameServerStandIn.Meta)
+			{
+				GameServerStandIn.Me.Merge(state["me"]);
+				GameServerStandIn.Kept.Remove("api/user/init_game");  // an ended expedition's
+				foreach (var kept in state.Value<Newtonsoft.Json.Linq.JObject>("kept")) GameServerStandIn.Kept[kept.Key] = kept.Value.DeepClone();
+			}
+		}
+
+		[Fact]
+		public void An_expedition_skips_a_stage_finishes_for_gems_and_an_ended_one_is_claimed()
+		{
+			Expedition("on_expedition.json");
+			try
+			{
+				MainPage();
+				Host.Run("call pageMain OnChapterClicked");
+				Assert.Matches(@"button expeditionButton\nlabel TimeLabel: 00:1[78]:", HostFixture.WaitFor("label TimeLabel:", 10f));
+				Host.Run("click expeditionButton");
+				string stages = HostFixture.WaitFor("label FinishAllCostLabel: 38", 5f);
+				Assert.Matches(@"label CommonAmountLabel: 30\nlabel CommonAmountLabel: 1\nlabel BattleNumberLabel: expediton_stage\nlabel CountDownLabel: 08:\d\d\nbutton SkipButton\nlabel SkipRequireLabel: 18\n", stages);
+				Host.Run("call Expedition1 OnSkip");
+				HostFixture.WaitFor("label messageLabel: speedConfirm", 3f);
+				Host.Run("click UIAlert-Button-Confirm");
+				string skipped = HostFixture.WaitFor("label FinishAllCostLabel: 20", 5f);
+				Assert.Matches(@"label gems: 322\n(.*\n)*label CommonAmountLabel: 30\nlabel CommonAmountLabel: 5\nlabel BattleNumberLabel: expediton_stage\nlabel CountDownLabel: (09:\d\d|10:00)\n", skipped);
+				GameServerStandIn.Request skip = HostFixture.LastSent("/api/explore/speed_expedition");
+				Assert.Equal(("1", "18"), (skip.Parameters["current_stage"], skip.Parameters["gem_cost"]));
+				Host.Run("call ExpeditionStatusPopupPage FinishAllExpedition");
+				HostFixture.WaitFor("label messageLabel: speedConfirm", 3f);
+				Host.Run("click UIAlert-Button-Confirm");
+				string result = "label StageNumberLabel: 1-1\nlabel StageNameLabel: battle_1001\nlabel addExpLabel: + 100\nlabel addCoinsLabel: + 500\nlabel CommonAmountLabel: 2\nlabel CommonAmountLabel: 5\n";
+				Assert.Contains(result, HostFixture.WaitFor("label gems: 302", 5f));
+				Assert.Equal(("0", "20"), (HostFixture.LastSent("/api/explore/speed_expedition").Parameters["current_stage"], HostFixture.LastSent("/api/explore/speed_expedition").Parameters["gem_cost"]));
+				Host.Run("click ExpeditonResultPage(Clone)");
+				Host.Run("wait 2");
+				Assert.DoesNotContain("expeditionButton", Host.Show());  // the expedition is over
+
+				Expedition("expedition_ended.json");
+				MainPage();
+				Host.Run("call pageMain OnChapterClicked");
+				HostFixture.WaitFor("label TimeLabel: finish!", 10f);
+				int mark = HostFixture.Mark();
+				Host.Run("click expeditionButton");
+				Assert.Contains(result, HostFixture.WaitFor("label gems: 345", 5f));
+				Assert.Single(HostFixture.Sent(mark, "/api/explore/claim_expedition"));
+				Host.Run("click ExpeditonResultPage(Clone)");
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta)
+				{
+					GameServerStandIn.Me.Remove("is_on_expedition");
+					foreach (string read in new[] { "explore/get_expedition_record", "explore/claim_expedition", "user/init_game" }) GameServerStandIn.Kept.Remove("api/" + read);
+				}
+			}
+		}
+
 			[Fact]
 		public void A_pets_event_album_plays_its_cg_dialogue_line_by_line_on_presses()
 		{
