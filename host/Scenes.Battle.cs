@@ -49,8 +49,10 @@ public static partial class Scenes
 			BattleEmpty(popup, "core");
 			BattleEmpty(popup, "_pet");
 		}
-		// The tutorial's tip is a tips panel (TipsDialog, as Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel).
-		BattleLoaded<TipsDialog>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel_Userguide"));
+		// The tutorial's tip is a tips panel (TipsDialog, as Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel),
+		// its confirm wired to close it.
+		TipsDialog tips = BattleLoaded<TipsDialog>((GameObject)Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/TipsPanel_Userguide"));
+		BattleField<UIButton>(tips, "_confirmBtn").onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<TipsDialog>().onConfirmed()));
 	}
 
 	// A pet's (or god's) bundle holds its prefab: the body, whose skeleton plays the pet's

@@ -14,12 +14,12 @@ namespace Spine
 
 		// The events the game's skeletons key on their clips, by the names the battle code waits for
 		// (Pet.Event, CoreGameSystem.OnFinishedPetAnim), each at a share of the clip's length: an
-		// attack hits (the whole damage, Float 1) and then ends, a skill's effect ends before its
-		// cast, a hit, death or transformation ends just before its clip.
+		// attack hits (the whole damage, Float 1) and then ends, a skill's effect shows before its hit
+		// and ends before its cast, a hit, death or transformation ends just before its clip.
 		static readonly Dictionary<string, (string name, float at)[]> keyed = new Dictionary<string, (string, float)[]>
 		{
 			{ "Attack", new[] { ("Hit", 0.5f), ("AttackEnd", 0.9f) } },
-			{ "SkillCast", new[] { ("Hit", 0.5f), ("EffectShowEnd", 0.8f), ("SkillCastEnd", 0.9f) } },
+			{ "SkillCast", new[] { ("SkillEffectShow", 0.3f), ("Hit", 0.5f), ("EffectShowEnd", 0.8f), ("SkillCastEnd", 0.9f) } },
 			{ "Attacked", new[] { ("AttackedEnd", 0.9f) } },
 			{ "Die", new[] { ("DieEnd", 0.9f) } },
 			{ "Transform", new[] { ("TransformEnd", 0.9f) } },

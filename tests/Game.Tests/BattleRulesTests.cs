@@ -147,6 +147,16 @@ public class BattleRulesTests : System.IDisposable
 			screen = Playable();
 			Assert.Contains("800", Damage);
 			Assert.False(ball.isReady);
+			// After the cast the team's icons show again, with their skill turns, and pet 3's skill
+			// casts again: its aim's tip.
+			Assert.Contains("label _skillCDLabel: 0", screen);
+			Host.Run("call 1003 iconClicked");
+			HostFixture.WaitFor("label _name: Rune shift", 5f);
+			Host.Run("call SkillAlert OnClick_Launch");
+			Assert.Contains("label _countLabel: x 2", HostFixture.WaitFor("label _countLabel: x 2", 5f));
+			foreach (string cell in Cells(screen, "COLOR_(BLUE|GREEN|YELLOW)").Take(4))
+				Host.Run("drag " + cell);
+			Assert.DoesNotContain("_countLabel", Playable());
 
 			// The battle goes on to its end: quit from its pause page (the enemy holds out), battle_end
 			// and the result page.

@@ -47,8 +47,13 @@ public class TutorialTests : System.IDisposable
 			// links them: a move is spent and the pet of their colour (attack 620) charges its attack.
 			Tap("guide_msg_1.01.1");
 			// The tip (TipsPanel_Userguide, a tips panel) stays up over the next two dialogs; its
-			// confirm unlocks after its count-down.
+			// confirm unlocks after its count-down and closes it.
 			Assert.Contains("button _confirmBtn (disabled)\nlabel _countDownLabel: (3)\n", HostFixture.WaitFor("label _countDownLabel: (3)", 3f));
+			Host.Run("wait 3.5");
+			Assert.Contains("button _confirmBtn\n", Host.Show());
+			Host.Run("click _confirmBtn");
+			Host.Run("wait 0.5");
+			Assert.DoesNotContain("_confirmBtn", Host.Show());
 			foreach (string dialog in new[] { "guide_msg_1.01.2", "guide_msg_1.02", "guide_msg_1.021" })
 				Tap(dialog);
 			Host.Run("wait 1");
