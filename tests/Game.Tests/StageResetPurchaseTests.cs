@@ -69,4 +69,85 @@ public class StageResetPurchaseTests : System.IDisposable
 		Assert.Equal("30", HostFixture.LastSent("/api/store/purchase_sweep_ticket").Parameters["gem_cost"]);
 		Host.Run("call ExpeditionPopupPage OnClose");
 	}
+
+	// From the opened stage popup: the battle button with the day's tries used offers a reset; its
+	// confirm sends the reset, whose answer gives the tries back.
+	static string Reset(string tries, string cost)
+	{
+		Assert.Contains("label completeLimitLabel: 0/" + tries, HostFixture.WaitFor("label completeLimitLabel:", 5f));
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		Assert.Contains("label chancesLabel: (purchaseChances 2/2)\nlabel titleLabel: popup_reset_challenge", HostFixture.WaitFor("label costLabel: [4E3D33]" + cost + "[-]", 3f));
+		Host.Run("click UIAlert-Button-Confirm");
+		string screen = HostFixture.WaitFor("label completeLimitLabel: " + tries + "/" + tries, 3f);
+		Assert.Contains("label completeLimitLabel: " + tries + "/" + tries, screen);
+		Host.Run("call StageDetailPopup CloseButtonClick");
+		return screen;
+	}
+
+	[Fact]
+	public void A_stage_s_used_tries_are_reset_for_gems()
+	{
+		// The player of state/tries_used.json: the day's tries of story stage 1-2, of the clock
+		// tower's Starfall trial and of its daily stages used.
+		var state = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "tries_used.json")));
+		var player = MainGameController.RunningGame.playerInfo;
+		lock (GameServerStandIn.Meta)
+		{
+			GameServerStandIn.Me.Merge(state["me"]);
+			GameServerStandIn.Kept.Merge(state["kept"]);
+		}
+		try
+		{
+			host.MainPage();
+			Host.Run("wait 3");
+			Host.Run("call pageMain OnChapterClicked");
+			HostFixture.WaitFor("label stageNumber: 1 - 2", 10f);
+			Host.Run("wait 3");
+			Host.Run("click NewStageSelectionIcon(Clone)#2");
+			Assert.Contains("label gems: 320", Reset("3", "20"));
+			Assert.True(HostFixture.Sent("battle/reset_battle_count", "battle_id", "1002"));
+			host.MainPage();
+			Host.Run("wait 3");
+			Host.Run("call pageMain ClockTower_OnClick");
+			Host.Run("wait 3");
+			Host.Run("call \"1.Starfall trial\" OnSelected");
+			HostFixture.WaitFor("label NameLabel: Starfall gate", 5f);
+			Host.Run("call battle0 OnCellSelected");
+			Assert.Contains("label gems: 330", Reset("3", "10"));
+			Assert.True(HostFixture.Sent("battle/reset_event_battle_count", "stage_id", "9802"));
+			host.MainPage();
+			Host.Run("wait 3");
+			Host.Run("call pageMain ClockTower_OnClick");
+			Host.Run("wait 3");
+			Host.Run("call prefabClockTower(Clone) OnClick_TabDaily");
+			HostFixture.WaitFor("label StageNameLabel: Gold cavern", 5f);
+			Host.Run("call \"0.Gold cavern\" OnSelected");
+			HostFixture.WaitFor("label NameLabel: Gold cavern gate", 5f);
+			Host.Run("call battle0 OnCellSelected");
+			HostFixture.WaitFor("label completeLimitLabel: 0/5", 5f);
+			// Mistake: no daily resets left (2 of 2 used): the code's own notice, nothing sent.
+			int mark = HostFixture.Mark();
+			player.dailyBattleResetCount.Value = 2;
+			Host.Run("call StageDetailPopup BattleButtonClick");
+			Assert.Contains("label messageLabel: outOfResetChances", HostFixture.WaitFor("outOfResetChances", 3f));
+			Host.Run("click UIAlert-Button-Cancel");
+			Assert.Empty(HostFixture.Sent(mark, "/api/battle/reset_daily_battle_count"));
+			player.dailyBattleResetCount.Value = 0;
+			Assert.Contains("label gems: 310", Reset("5", "30"));
+			Assert.Equal("30", HostFixture.LastSent("/api/battle/reset_daily_battle_count").Parameters["cost"]);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta)
+			{
+				foreach (string key in new[] { "daily_battle_enter_count", "daily_battle_reset_count" })
+				{
+					GameServerStandIn.Me.Remove(key);
+					(GameServerStandIn.Kept["api/user/init_game"]?["me"] as Newtonsoft.Json.Linq.JObject)?.Remove(key);
+				}
+				foreach (string key in new[] { "battle_key_meta", "stage_key_meta" })
+					(GameServerStandIn.Kept["api/user/init_game"] as Newtonsoft.Json.Linq.JObject)?.Remove(key);
+			}
+		}
+	}
 }
