@@ -60,7 +60,7 @@ public static partial class Scenes
 	}
 
 	// Spirit recycle (the team page's spirit shop): the list of pets whose spirit can be recycled
-	// and the popup with the return.
+	// and the popup with the return, and its shop of goods for points.
 	static void SpiritRecyclePrefabs()
 	{
 		SpiritRecyclePage recycle = Page<SpiritRecyclePage>("Prefabs/Pages UI/SpiritRecycle/SpiritRecyclePage").GetComponent<SpiritRecyclePage>();
@@ -69,6 +69,8 @@ public static partial class Scenes
 		Cell<PetIcon2>(recycle.petListLayer, "petScroll", "PetIcon").gameObject.AddComponent<UI2DSprite>();
 		Cell<GodBannerController>(recycle.petListLayer, "godScroll", "GodBanner");
 		Link(recycle.shopLayer, "RecycleMainPage", recycle);
+		// Its shop tab: the goods a list of shop cells (their reward icons widgets).
+		Widgets(Cell<ShopItemCell>(Renew<ShopCellGroup>(recycle.shopLayer, "shopCellGroup"), "scrollModule", "SpiritShopCell").rewardIcon);
 		ScrollList(recycle.shopLayer.shopCellGroup.scrollModule);
 		SpiritRecycleResultPopup result = PrefabOf<SpiritRecycleResultPopup>("Prefabs/Pages UI/SpiritRecycle/SpiritRecycleResultPopup");
 		result.ExchangePrefab.AddComponent<SpiritExchangeElement>();
