@@ -394,6 +394,47 @@ public class PvpTests : System.IDisposable
 	}
 
 	[Fact]
+	public void The_towers_shop_sells_a_good_for_tower_points_and_refuses_a_dearer_one()
+	{
+		// The server keeps this player with 120 tower points (the state file of a player who won some).
+		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "pvp_tower_points.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		try
+		{
+			host.MainPage();
+			int before = HostFixture.Mark();
+			OpenFromMainPage("call pageMain ToPVPTowerPage", "label _lb_title: PVPTower\n");
+			// get_pvp_tower_shop_data's record over get_item_settings' goods, by their sort: the
+			// potion (40 points, 4 of 5 left), the crystal (200: more than the player has, in red), the gold.
+			Host.Run("call PVPTowerDifficluty(Clone) SwitchToShopPage");
+			string shop = HostFixture.WaitFor("label itemNameLabel: Gold", 5f);
+			Assert.Contains("label pointLabel: 120\nlabel itemNameLabel: AP potion\nlabel CommonAmountLabel: 2\nlabel pointLabel: [FFFFFF]40[-]\nlabel amountLabel: 4/5\nlabel itemNameLabel: Fire crystal\nlabel CommonAmountLabel: 3\nlabel pointLabel: [EB1310]200[-]\n", shop);
+			// The crystal: its price in red, the confirm disabled, nothing sent.
+			Host.Run("call TowerShopCell(Clone)#2 OnCellClick");
+			Assert.Contains("button m_BtnConfirm (disabled)", HostFixture.WaitFor("label m_LabelItemName: Fire crystal", 3f));
+			Host.Run("click m_BtnConfirm");
+			Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+			Assert.Empty(HostFixture.Sent(before, "/api/pvp_tower/pvp_tower_shop_purchase_item"));
+			// Two potions: 80 points; the answer's points left and record.
+			Host.Run("call TowerShopCell(Clone) OnCellClick");
+			HostFixture.WaitFor("label m_LabelItemName: AP potion", 3f);
+			Host.Run("call MultiPurchasePopup OnBtnAddClicked");
+			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			Assert.Contains("label amountLabel: 2/5\n", HostFixture.WaitFor("label pointLabel: 40\n", 5f));
+			GameServerStandIn.Request bought = HostFixture.Sent(before, "/api/pvp_tower/pvp_tower_shop_purchase_item").Single();
+			Assert.Equal("1,2,80", bought.Parameters["gift_id"] + "," + bought.Parameters["amount"] + "," + bought.Parameters["cost"]);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta)
+			{
+				GameServerStandIn.Me.RemoveAll();
+				GameServerStandIn.Kept.Remove("api/pvp_tower/get_pvp_tower_shop_data");
+			}
+		}
+	}
+
+	[Fact]
 	public void A_records_replay_plays_the_stored_team_from_the_stored_seed_then_goes_back_to_the_records()
 	{
 		host.MainPage();
