@@ -348,6 +348,7 @@ public class MainGameController {
 
         RunningGame.playerInfo.completeBattleID = new Dictionary<string, bool>();
         UpdatePlayerChapterRewardStatus();
+        GetPlayerLastPvpData();
         GetUserEventShopData();
         CarnivalManager.instance.GetPurchaseRecord();
         GetUserSubscriptionRecord();
