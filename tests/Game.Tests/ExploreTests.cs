@@ -112,6 +112,114 @@ namespace Game.Tests
 			Assert.Equal(("501", "1", "2", "3"), (start.Parameters["quest_id"], start.Parameters["pet_serial_ids[0]"], start.Parameters["pet_serial_ids[1]"], start.Parameters["pet_serial_ids[2]"]));
 			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: Fire clan pets find more herbs\nbutton boostBtn\nlabel timeLabel: 00:(29:[0-5]\d|30:00)\n", list);
 		}
+		// A quest out: its team page gives it up (after the notice; cancelled, nothing is sent) and
+		// the list's cell hurries it for gems; the answers' quest data show it free, then ended.
+		[Fact]
+		public void A_quest_out_is_given_up_then_sent_again_and_boosted_to_its_end()
+		{
+			MainPage();
+			Host.Run("call pageMain onMaterialStageClicked");
+			HostFixture.WaitFor("label questLabel: Tide pools", 5f);
+			Host.Run("call ExploreQuestCell OnClickCell");
+			HostFixture.WaitFor("button exploreBtn", 5f);
+			Host.Run("wait 2");
+			Host.Run("call ExploreTeamEditor(Clone) AutoSetTeam");
+			Host.Run("wait 1");
+			Host.Run("call ExploreTeamEditor(Clone) Explore");
+			HostFixture.WaitFor("label timeLabel:", 5f);
+			Host.Run("call ExploreQuestCell OnClickCell");
+			Assert.Contains("button giveUpBtn\nbutton boostBtn", HostFixture.WaitFor("button giveUpBtn", 5f));
+			int mark = HostFixture.Mark();
+			Host.Run("call ExploreTeamEditor(Clone) GiveUp");
+			HostFixture.WaitFor("label messageLabel: giveUpExploreMsg", 3f);
+			Host.Run("click UIAlert-Button-Cancel");
+			Host.Run("wait 1");
+			Assert.Empty(HostFixture.Sent(mark, "/api/explore/cancel_explore_quest"));
+			Host.Run("call ExploreTeamEditor(Clone) GiveUp");
+			HostFixture.WaitFor("label messageLabel: giveUpExploreMsg", 3f);
+			Host.Run("click UIAlert-Button-Confirm");
+			string freed = HostFixture.WaitFor("button exploreBtn", 5f);
+			Assert.DoesNotContain("giveUpBtn", freed);
+			Assert.Contains("label exploreTimeLabel: 30minuteLong", freed);
+			Assert.Equal("501", HostFixture.Sent(mark, "/api/explore/cancel_explore_quest").Single().Parameters["quest_id"]);
+
+			// Sent again; the list's cell hurries it: 30 minutes at 2 gems a 10 minutes.
+			Host.Run("call ExploreTeamEditor(Clone) Explore");
+			HostFixture.WaitFor("label timeLabel:", 5f);
+			Host.Run("call ExploreQuestCell Boost");
+			Assert.Contains("label costLabel: [4E3D33]6[-]", HostFixture.WaitFor("label messageLabel: finishExploreNowMsg", 3f));
+			Host.Run("click UIAlert-Button-Confirm");
+			string ended = HostFixture.WaitFor("label gems: 334", 5f);
+			Assert.Matches(@"label questLabel: Herb gathering\nlabel advantageLabel: [^\n]*\nbutton boostBtn\nlabel CommonAmountLabel: 3000", ended);
+			GameServerStandIn.Request boost = HostFixture.LastSent("/api/explore/explore_quest_boost");
+			Assert.Equal(("501", "6"), (boost.Parameters["quest_id"], boost.Parameters["gem_cost"]));
+			Host.Run("call ExploreQuestCell OnClickCell");
+			Assert.Contains("label questNameLabel: Herb gathering\nlabel CommonAmountLabel: 3000\nlabel CommonAmountLabel: 20", HostFixture.WaitFor("label questNameLabel:", 5f));
+		}
+
+		// A player on an expedition (the state files on_expedition.json, then expedition_ended.json):
+		// the chapter map's icon opens its stages; a stage's skip and the finish of the rest cost gems
+		// and show the stages' and the whole's rewards; an ended one's icon claims them.
+		static void Expedition(string file)
+		{
+			var state = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", file)));
+			lock (GameServerStandIn.Meta)
+			{
+				GameServerStandIn.Me.Merge(state["me"]);
+				GameServerStandIn.Kept.Remove("api/user/init_game");  // an ended expedition's
+				foreach (var kept in state.Value<Newtonsoft.Json.Linq.JObject>("kept")) GameServerStandIn.Kept[kept.Key] = kept.Value.DeepClone();
+			}
+		}
+
+		[Fact]
+		public void An_expedition_skips_a_stage_finishes_for_gems_and_an_ended_one_is_claimed()
+		{
+			Expedition("on_expedition.json");
+			try
+			{
+				MainPage();
+				Host.Run("call pageMain OnChapterClicked");
+				Assert.Matches(@"button expeditionButton\nlabel TimeLabel: 00:1[78]:", HostFixture.WaitFor("label TimeLabel:", 10f));
+				Host.Run("click expeditionButton");
+				string stages = HostFixture.WaitFor("label FinishAllCostLabel: 38", 5f);
+				Assert.Matches(@"label CommonAmountLabel: 30\nlabel CommonAmountLabel: 1\nlabel BattleNumberLabel: expediton_stage\nlabel CountDownLabel: 08:\d\d\nbutton SkipButton\nlabel SkipRequireLabel: 18\n", stages);
+				Host.Run("call Expedition1 OnSkip");
+				HostFixture.WaitFor("label messageLabel: speedConfirm", 3f);
+				Host.Run("click UIAlert-Button-Confirm");
+				string skipped = HostFixture.WaitFor("label FinishAllCostLabel: 20", 5f);
+				Assert.Matches(@"label gems: 322\n(.*\n)*label CommonAmountLabel: 30\nlabel CommonAmountLabel: 5\nlabel BattleNumberLabel: expediton_stage\nlabel CountDownLabel: (09:\d\d|10:00)\n", skipped);
+				GameServerStandIn.Request skip = HostFixture.LastSent("/api/explore/speed_expedition");
+				Assert.Equal(("1", "18"), (skip.Parameters["current_stage"], skip.Parameters["gem_cost"]));
+				Host.Run("call ExpeditionStatusPopupPage FinishAllExpedition");
+				HostFixture.WaitFor("label messageLabel: speedConfirm", 3f);
+				Host.Run("click UIAlert-Button-Confirm");
+				string result = "label StageNumberLabel: 1-1\nlabel StageNameLabel: battle_1001\nlabel addExpLabel: + 100\nlabel addCoinsLabel: + 500\nlabel CommonAmountLabel: 2\nlabel CommonAmountLabel: 5\n";
+				Assert.Contains(result, HostFixture.WaitFor("label gems: 302", 5f));
+				Assert.Equal(("0", "20"), (HostFixture.LastSent("/api/explore/speed_expedition").Parameters["current_stage"], HostFixture.LastSent("/api/explore/speed_expedition").Parameters["gem_cost"]));
+				Host.Run("click ExpeditonResultPage(Clone)");
+				Host.Run("wait 2");
+				Assert.DoesNotContain("expeditionButton", Host.Show());  // the expedition is over
+
+				Expedition("expedition_ended.json");
+				MainPage();
+				Host.Run("call pageMain OnChapterClicked");
+				HostFixture.WaitFor("label TimeLabel: finish!", 10f);
+				int mark = HostFixture.Mark();
+				Host.Run("click expeditionButton");
+				Assert.Contains(result, HostFixture.WaitFor("label gems: 345", 5f));
+				Assert.Single(HostFixture.Sent(mark, "/api/explore/claim_expedition"));
+				Host.Run("click ExpeditonResultPage(Clone)");
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta)
+				{
+					GameServerStandIn.Me.Remove("is_on_expedition");
+					foreach (string read in new[] { "explore/get_expedition_record", "explore/claim_expedition", "user/init_game" }) GameServerStandIn.Kept.Remove("api/" + read);
+				}
+			}
+		}
+
 			[Fact]
 		public void A_pets_event_album_plays_its_cg_dialogue_line_by_line_on_presses()
 		{

@@ -16,6 +16,8 @@ public class PvpTests : System.IDisposable
 
 	public void Dispose()
 	{
+		// What a battle's end, a cooldown cut or a refill kept for the arena's pvp_init goes.
+		lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/pvp/pvp_init");
 		host.CheckNoExceptions();
 	}
 
@@ -188,6 +190,61 @@ public class PvpTests : System.IDisposable
 	}
 
 	[Fact]
+	public void The_arenas_paid_refresh_lists_new_opponents_the_cooldown_cut_ends_the_wait_and_a_vip_refills_the_challenges()
+	{
+		// A player who fought a minute ago and has used the day's free refreshes.
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(new JObject { ["refresh_opponent"] = 3, ["pvp_last_used_time"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60 });
+		try
+		{
+			host.MainPage();
+			int before = HostFixture.Mark();
+			OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+			string arena = Host.Show();
+			Assert.Contains("label refreshOpponentCostLabel: 10\n", arena);
+			Assert.Contains("label challengeStatusLabel: challengeCoolDown:", arena);
+			// VIP0 has no refills (pvp_reset_limit): the code's VIP dialog, nothing sent.
+			Host.Run("call m_BattlePanel OnBtnRefillClick");
+			Assert.Contains("label messageLabel: outOfResetChances\n", Host.Show());
+			Host.Run("click UIAlert-Button-Cancel");
+			Assert.Empty(HostFixture.Sent(before, "/api/pvp/pvp_refill"));
+
+			// The paid refresh (10 gems): the answer's opponents and gems; the next costs 20.
+			Host.Run("call m_BattlePanel OnBtnRefreshClick");
+			Host.Run("click UIAlert-Button-Confirm");
+			string refreshed = HostFixture.WaitFor("label messageLabel: refreshPVPOpponentContent", 5f);
+			Assert.Contains("label gems: 330\n", refreshed);
+			Assert.Contains("label refreshOpponentCostLabel: 20\n", refreshed);
+			Assert.Contains("label m_LabPlayerName: Rook\n", refreshed);
+			Assert.DoesNotContain("Blaze", refreshed);
+			Host.Run("click UIAlert-Button-Confirm");
+
+			// The cooldown cut (20 gems): challenges open again.
+			Host.Run("call m_BattlePanel OnChallengeCDReduceButtonClick");
+			Host.Run("click UIAlert-Button-Confirm");
+			string cut = HostFixture.WaitFor("label challengeStatusLabel: canChallenge", 5f);
+			Assert.Contains("label gems: 320\n", cut);
+			Assert.DoesNotContain("m_BtnCdReduce", cut);
+
+			// At VIP1 (2 refills a day) the refill (50 gems) fills the challenges.
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me["progression_lv"] = 2;
+			host.MainPage();
+			OpenFromMainPage("call pageMain OnPVPClicked", "label m_LabPlayerName: Old Tom");
+			Host.Run("call m_BattlePanel OnBtnRefillClick");
+			Assert.Contains("label chancesLabel: (purchaseChances 2/2)", Host.Show());
+			Host.Run("click UIAlert-Button-Confirm");
+			string refilled = HostFixture.WaitFor("label m_LabelChallengeRemain: 5/5", 5f);
+			Assert.Contains("label gems: 290\n", refilled);
+			Assert.Equal("10", HostFixture.Sent(before, "/api/pvp/pvp_refresh_opponent").Single().Parameters["gem_cost"]);
+			Assert.Equal("20", HostFixture.Sent(before, "/api/pvp/pvp_cd_reduce").Single().Parameters["gem_cost"]);
+			Assert.Equal("50", HostFixture.Sent(before, "/api/pvp/pvp_refill").Single().Parameters["gem_cost"]);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+		}
+	}
+
+	[Fact]
 	public void A_challenge_with_no_tickets_left_says_so()
 	{
 		// The server keeps this player with no challenges left (the state file of a spent player).
@@ -333,6 +390,47 @@ public class PvpTests : System.IDisposable
 		finally
 		{
 			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/pvp_tower/pvp_tower_get_detail");
+		}
+	}
+
+	[Fact]
+	public void The_towers_shop_sells_a_good_for_tower_points_and_refuses_a_dearer_one()
+	{
+		// The server keeps this player with 120 tower points (the state file of a player who won some).
+		JObject state = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "pvp_tower_points.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		try
+		{
+			host.MainPage();
+			int before = HostFixture.Mark();
+			OpenFromMainPage("call pageMain ToPVPTowerPage", "label _lb_title: PVPTower\n");
+			// get_pvp_tower_shop_data's record over get_item_settings' goods, by their sort: the
+			// potion (40 points, 4 of 5 left), the crystal (200: more than the player has, in red), the gold.
+			Host.Run("call PVPTowerDifficluty(Clone) SwitchToShopPage");
+			string shop = HostFixture.WaitFor("label itemNameLabel: Gold", 5f);
+			Assert.Contains("label pointLabel: 120\nlabel itemNameLabel: AP potion\nlabel CommonAmountLabel: 2\nlabel pointLabel: [FFFFFF]40[-]\nlabel amountLabel: 4/5\nlabel itemNameLabel: Fire crystal\nlabel CommonAmountLabel: 3\nlabel pointLabel: [EB1310]200[-]\n", shop);
+			// The crystal: its price in red, the confirm disabled, nothing sent.
+			Host.Run("call TowerShopCell(Clone)#2 OnCellClick");
+			Assert.Contains("button m_BtnConfirm (disabled)", HostFixture.WaitFor("label m_LabelItemName: Fire crystal", 3f));
+			Host.Run("click m_BtnConfirm");
+			Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+			Assert.Empty(HostFixture.Sent(before, "/api/pvp_tower/pvp_tower_shop_purchase_item"));
+			// Two potions: 80 points; the answer's points left and record.
+			Host.Run("call TowerShopCell(Clone) OnCellClick");
+			HostFixture.WaitFor("label m_LabelItemName: AP potion", 3f);
+			Host.Run("call MultiPurchasePopup OnBtnAddClicked");
+			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			Assert.Contains("label amountLabel: 2/5\n", HostFixture.WaitFor("label pointLabel: 40\n", 5f));
+			GameServerStandIn.Request bought = HostFixture.Sent(before, "/api/pvp_tower/pvp_tower_shop_purchase_item").Single();
+			Assert.Equal("1,2,80", bought.Parameters["gift_id"] + "," + bought.Parameters["amount"] + "," + bought.Parameters["cost"]);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta)
+			{
+				GameServerStandIn.Me.RemoveAll();
+				GameServerStandIn.Kept.Remove("api/pvp_tower/get_pvp_tower_shop_data");
+			}
 		}
 	}
 
