@@ -47,6 +47,14 @@ public static partial class Scenes
 		GuildLobbyNavPage lobbyPage = lobby.GetComponent<GuildLobbyNavPage>();
 		UIScrollModule members = lobbyPage.MembersPanel.gameObject.AddComponent<UIScrollModule>();
 		members._elePrefab = Loaded("Prefabs/Pages UI/Friend/FriendSelection");
+		// Its tabs (the members, the applicants) and the applicants' list (a scroll module of the same player cells).
+		Tabs(lobbyPage.TabBar, 2);
+		lobbyPage.ManagePanel.gameObject.AddComponent<UIScrollModule>()._elePrefab = members._elePrefab;
+		// The leader's editor of the bulletin and the description (TextEditorPopup): its input and its confirm button.
+		GameObject editor = (GameObject)GetField(guild, "_textEditorPrefab");
+		editor.name = "TextEditorPopup";
+		editor.AddComponent<TextEditorPopup>().inputField.name = "editorInput";
+		Add<UIButton>(editor.transform, "editorConfirm").onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<TextEditorPopup>().OnConfirm()));
 		// Its buildings: a cell for each.
 		GameObject buildings = Page("Prefabs/Pages UI/Guild/GuildBuildingNavPage");
 		SetField(guild, "_guildBuildingPrefab", buildings);
@@ -202,7 +210,7 @@ public static partial class Scenes
 		NGUITools.AddMissingComponent<UIPanel>(main.pageMain);
 		// A member's guild page (the scene's) opens the same sub-pages as the page a new guild opens.
 		GuildPageCotorller panel = Loaded("Prefabs/Pages UI/Guild/GuildPanel").GetComponent<GuildPageCotorller>();
-		foreach (string page in new[] { "_guildLobbyPrefab", "_guildBuildingPrefab", "_guildShopPrefab", "_guildAltarPrefab", "_guildBossPrefab" })
+		foreach (string page in new[] { "_guildLobbyPrefab", "_guildBuildingPrefab", "_guildShopPrefab", "_guildAltarPrefab", "_guildBossPrefab", "_textEditorPrefab" })
 			SetField(main.prefabGuild.GetComponent<GuildPageCotorller>(), page, GetField(panel, page));
 		NGUITools.AddMissingComponent<UIPanel>(MainGameController.RunningGame.pageManager.freezeLayer);
 	}

@@ -269,8 +269,9 @@ public static class GameServerStandIn
 		}
 	}
 
-	// Keeps the meta that update_user_meta sends and that a change's answer holds; a read's answer
-	// holding "meta" gets the kept meta over its own, one holding "me" the kept "me" fields over its own.
+	// Keeps the meta that update_user_meta sends and that a change's answer holds, and the "me" fields
+	// of a change's "kept"; a read's answer holding "meta" gets the kept meta over its own, one holding
+	// "me" the kept "me" fields over its own.
 	static string StoredMeta(Request request, string name, string text)
 	{
 		string value = null;
@@ -281,6 +282,17 @@ public static class GameServerStandIn
 		var me = answer["response"] is JObject player ? player["me"] as JObject : null;
 		lock (Meta)
 		{
+			// A change's "kept" may hold "me": the player's own fields the server keeps from then on, this
+			// answer's too (a field kept as null goes: a guild left).
+			if (answer["kept"] is JObject kept && kept["me"] is JObject keptMe)
+			{
+				kept.Remove("me");
+				foreach (JProperty field in keptMe.Properties())
+					if (field.Value.Type == JTokenType.Null) Me.Remove(field.Name);
+					else Me[field.Name] = field.Value;
+				SaveState();
+				text = answer.ToString(Formatting.None);
+			}
 			if (update)
 			{
 				JToken token;

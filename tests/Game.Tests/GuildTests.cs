@@ -342,6 +342,7 @@ namespace Game.Tests
 				// Back to the main page as a user goes: the guild page under the raid, then the bottom bar's main page.
 				Host.Run("call PagesManager OnBackButtonTapped");
 				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				Host.Run("wait 1");  // the guild page's detail and requests answered while the player is still in the guild
 				Host.Run("call MainSceneController OnClick_PageMain");
 				Assert.Contains("button _mapBtn", HostFixture.WaitFor("button _mapBtn", 5f));
 			}
@@ -371,6 +372,7 @@ namespace Game.Tests
 					Assert.Contains(GameServerStandIn.Requests, r => r.Path == "/api/guild_boss/get_guild_member_boss_damage_ranking");
 				Host.Run("call PagesManager OnBackButtonTapped");
 				HostFixture.WaitFor("label _nameLabel: Star Forge", 5f);
+				Host.Run("wait 1");  // the guild page's detail and requests answered while the player is still in the guild
 			}
 			finally
 			{

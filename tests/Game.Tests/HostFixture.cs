@@ -174,12 +174,18 @@ public class HostFixture : IDisposable
 		return WaitFor("label turnLabel: 3", 20f);
 	}
 
-	// The server keeps this player in Star Forge (the state file of a guild member); a test's
-	// finally takes it out again (Me.RemoveAll).
-	public static void MakeGuildMember()
+	// The server keeps this player in Star Forge (the state file of a guild member: guild_member.json,
+	// its leader, or another, with the reads it keeps); a test's finally takes it out again
+	// (Me.RemoveAll, and Kept.Remove of those reads).
+	public static void MakeGuildMember(string stateFile = "guild_member.json")
 	{
-		var state = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json")));
-		lock (GameServerStandIn.Meta) GameServerStandIn.Me.Merge(state["me"]);
+		var state = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameServer", "data", "state", stateFile)));
+		lock (GameServerStandIn.Meta)
+		{
+			GameServerStandIn.Me.Merge(state["me"]);
+			foreach (var read in (state["kept"] as Newtonsoft.Json.Linq.JObject)?.Properties() ?? Enumerable.Empty<Newtonsoft.Json.Linq.JProperty>())
+				GameServerStandIn.Kept[read.Name] = read.Value.DeepClone();
+		}
 	}
 
 	// From the main page, a guild member's (MakeGuildMember) guild page: Star Forge's lobby.
