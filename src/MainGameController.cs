@@ -348,6 +348,7 @@ public class MainGameController {
 
         RunningGame.playerInfo.completeBattleID = new Dictionary<string, bool>();
         UpdatePlayerChapterRewardStatus();
+        GetPlayerLastPvpData();
         GetUserEventShopData();
         CarnivalManager.instance.GetPurchaseRecord();
         GetUserSubscriptionRecord();
@@ -426,6 +427,7 @@ public class MainGameController {
         GetSubspaceSettings();
         GetEventQuestSettings();
         GetEventShopSettings();
+        GetGuilldRaidSkillSetting();
         getPurchaseItem();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.
@@ -517,6 +519,7 @@ public class MainGameController {
             RunningGame.dict_blockSysGuide = GameSystemBlocker.checkSystemIsBlock(playerInfo);
             GetUserCompanionList();
             GetUserEventData();
+            GetExpeditionData();
             if (_changeSceneAfterAPI)
             {
                 MainGameController.NextMenuScene();
