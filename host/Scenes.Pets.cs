@@ -67,7 +67,11 @@ public static partial class Scenes
 		Link(recycle.petListLayer, "RecycleMainPage", recycle);
 		recycle.tabBar.TabBtns = new[] { Tab(recycle.tabBar, "tabExchange"), Tab(recycle.tabBar, "tabShop") };
 		Cell<PetIcon2>(recycle.petListLayer, "petScroll", "PetIcon").gameObject.AddComponent<UI2DSprite>();
-		Cell<GodBannerController>(recycle.petListLayer, "godScroll", "GodBanner");
+		// Each list sits in its group, which the title bar's switch shows or hides.
+		recycle.petListLayer.petScroll.transform.SetParent(recycle.petListLayer.petGroup.transform, false);
+		recycle.petListLayer.godScroll.transform.SetParent(recycle.petListLayer.godGroup.transform, false);
+		// A god's cell draws its god's banner sprite, as the god list's.
+		Renew<UI2DSprite>(Cell<GodBannerController>(recycle.petListLayer, "godScroll", "GodBanner"), "godBanner");
 		Link(recycle.shopLayer, "RecycleMainPage", recycle);
 		// Its shop tab: the goods a list of shop cells (their reward icons widgets).
 		Widgets(Cell<ShopItemCell>(Renew<ShopCellGroup>(recycle.shopLayer, "shopCellGroup"), "scrollModule", "SpiritShopCell").rewardIcon);

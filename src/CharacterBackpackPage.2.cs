@@ -326,11 +326,12 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer {
                 if (data.Value.SerialPetData != null) {
                     // A starData ID of -1 marks an unsummoned pet; it only gets an icon once its
                     // star soul reaches the spirit needed for its rarity, but index still moves
-                    // forward so the other positions stay in place.
+                    // forward so the other positions stay in place. The icon keeps the pet's data:
+                    // the cell shows it as one to summon and a tap summons it.
                     if (data.Value.SerialPetData.starData.ID == -1) {
                         if (data.Value.starSoul >= ServerSettingManager.Instance.dict_AllPetRaritySettings[data.Value.rarity][-1].PetSpiritNeeded) {
                             iconIdList.Add(index);
-                            dataList.Add(new CharacterBaseInfo_v2(data.Value.PetID, PetIconController_v2.Mode.CanSummon));
+                            dataList.Add(data.Value);
                         }
                         ++index;
                     } else {
