@@ -116,6 +116,18 @@ public static partial class Scenes
 		BattleLoaded<UI2DSprite>(result._itemIconPrefab);
 		RewardIconController rewardIcon = BattleLoaded<RewardIconController>(result._itemIconPrefab);
 		if (rewardIcon.petIcon.GetComponent<UIWidget>() == null) rewardIcon.petIcon.gameObject.AddComponent<UISprite>();
+		// A won tower floor's reward cards: each card's face holds its reward's icon and name; its
+		// tweens end as the prefab wires them (a collected card is shuffled back, a card back in its
+		// place ends its turn).
+		CardReward card = result.cardController.cardPrefab;
+		BattleEmpty(card, "rewardIcon");
+		card.rewardIcon = BattleChild<RewardIconController>(card.frontSprite.transform, "RewardIcon");
+		BattleLoaded<UI2DSprite>(card.rewardIcon.gameObject);
+		card.rewardIcon.petIcon.gameObject.AddComponent<UISprite>();
+		card.rewardNameLabel.transform.SetParent(card.frontSprite.transform, false);
+		card.backSprite.gameObject.SetActive(false);  // a card shows its face first
+		card.collectTween.onFinished.Add(new EventDelegate(() => UITweener.current.GetComponentInParent<CardReward>().ShuffleCard()));
+		card.shuffleTween.onFinished.Add(new EventDelegate(() => UITweener.current.GetComponentInParent<CardReward>().AnimationFinish()));
 		// The dots that run along a link: each a sprite.
 		BattleLoaded<UISprite>(core.groupDots.flyPrefab);
 		BattleLoaded<PathFlyDot>(core.groupDots.flyPrefab);

@@ -15,6 +15,8 @@ public abstract class UITweener : MonoBehaviour
 	/// <summary>Tweens of one group are played together by the game's own code.</summary>
 	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
+	/// <summary>The tween whose onFinished runs (a prefab's handler finds its own copy by it).</summary>
+	public static UITweener current;
 
 	bool mStarted;
 	float mDelayLeft;
@@ -68,7 +70,9 @@ public abstract class UITweener : MonoBehaviour
 			mFactor = Mathf.Clamp01(mFactor);
 			Sample(mFactor, true);
 			enabled = false;
-			EventDelegate.Execute(onFinished);
+			current = this;
+			try { EventDelegate.Execute(onFinished); }
+			finally { current = null; }
 		}
 		else Sample(mFactor, false);
 	}

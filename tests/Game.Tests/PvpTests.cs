@@ -361,6 +361,22 @@ public class PvpTests : System.IDisposable
 			Assert.Contains("\"target\":[\"t1\"]", record);
 			Assert.Contains("\"enemy_hp\":\"0\",\"client_full_hp\":\"1281\"}", record);
 
+			// The end's special_reward_list: four cards face up, the first draw free. A first tap
+			// turns and shuffles them, a second turns them face down, a third draws that card:
+			// pvp_tower_card_draw's reward on its face, the next draw's price (draw_cost_list).
+			Host.Run("call prefabResultPage(Clone) ShowCardRewards");
+			string cards = Host.Show();
+			Assert.Contains("label costLabel: CardReward_Free\n", cards);
+			foreach (string reward in new[] { "AP potion", "Gold", "Gem_title", "Fire crystal" }) Assert.Contains("label rewardNameLabel: " + reward + "\n", cards);
+			Host.Run("call cardPrefab(Clone) ChooseCard");
+			Host.Run("wait 4");
+			Host.Run("call cardPrefab(Clone) ChooseCard");
+			Host.Run("wait 1");
+			Assert.Contains("label costLabel: CardReward_Free\nlabel _moveCountLabel", Host.Show());
+			Host.Run("call cardPrefab(Clone)#2 ChooseCard");
+			Assert.Contains("label costLabel: 20\nlabel CommonAmountLabel: 2\nlabel rewardNameLabel: Fire crystal\nlabel _moveCountLabel", HostFixture.WaitFor("rewardNameLabel: Fire crystal", 3f));
+			Assert.True(HostFixture.Sent("pvp_tower/pvp_tower_card_draw", "draw_count", "1") && HostFixture.LastSent("/api/pvp_tower/pvp_tower_card_draw").Parameters["cost"] == "0");
+
 			// Its confirm goes back to the tower, whose detail the server now gives with the run
 			// (kept by init_tower) and the floor won (kept by battle_end): the first floor is
 			// cleared and the second is the player's.
