@@ -519,6 +519,7 @@ public class MainGameController {
             RunningGame.dict_blockSysGuide = GameSystemBlocker.checkSystemIsBlock(playerInfo);
             GetUserCompanionList();
             GetUserEventData();
+            GetExpeditionData();
             if (_changeSceneAfterAPI)
             {
                 MainGameController.NextMenuScene();
