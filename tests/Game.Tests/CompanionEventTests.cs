@@ -148,6 +148,73 @@ public class CompanionEventTests : System.IDisposable
 		Assert.Empty(HostFixture.Sent(mark, "/api/battle/unlock_battle"));  // a stage needs no unlock
 	}
 
+	// The subspace's stage battle (its start and end the subspace's, the start's answer encrypted)
+	// played on auto to its result; then, the pool's main reward drawn (the state file
+	// subspace_main_drawn.json, read by the next sign-in), the exchange moves to its next pool and
+	// claims step 1's reward, which before the move was not claimable and sent nothing.
+	[Fact]
+	public void Subspace_stage_battle_plays_to_its_result_and_the_exchange_moves_to_its_next_pool_and_claims_a_step()
+	{
+		host.MainPage();
+		Host.Run("wait 2");
+		Host.Run("call pageMain OnClick_Subspace");
+		if (HostFixture.WaitFor("label title: SubspaceTitle\n", 10f).Contains("label TitleLabel: SubspaceInfoTitle")) Host.Run("call SubspaceGuidePopup OnClose");
+		Host.Run("wait 1");
+		Host.Run("call SubspaceMainPage(Clone) OnClickStoryBtn");
+		HostFixture.WaitFor("label title: SubspaceStageTitle", 5f);
+		Host.Run("call PetIconPrefab(Clone) iconClicked");
+		HostFixture.WaitFor("label nameLabel: battle_92011", 3f);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
+		Host.Run("call Friend_1 FriendSelected");
+		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		Assert.Contains("label label: 1449/1449", HostFixture.WaitFor("label turnLabel: 2", 20f));  // the answer's boss
+		Host.Run("wait 2");
+		var start = SimpleJSON.JSON.Parse(ThreadSave.GetValue(HostFixture.LastSent("/api/subspace/subspace_boss_battle_start").Parameters["e"]));
+		Assert.Equal(("92011", "7"), (start["battle_id"].Value, start["event_id"].Value));
+		Host.Run("call GameSystem OnClick_AutoBattle");
+		string result = HostFixture.WaitFor("label CommonAmountLabel: 1\nlabel StageNameLabel: battle_92011", 60f);  // its rewards come in
+		Assert.Contains("label CommonAmountLabel: 50\nlabel CommonAmountLabel: 1\nlabel StageNameLabel: battle_92011\nlabel StageNumberLabel: S-1\n", result);
+		Assert.NotNull(HostFixture.LastSent("/api/subspace/subspace_boss_battle_end"));
+		Host.Run("wait 3");
+		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+		HostFixture.WaitFor("label title: SubspaceStageTitle", 30f);
+
+		var state = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "subspace_main_drawn.json")));
+		lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Merge(state["kept"]);
+		(SubspaceGachaSetting, UserSubspaceGachaRecord) before = (SubspaceManager.Instance.gachaSetting, SubspaceManager.Instance.userGachaRecord);
+		try
+		{
+			host.Relogin("1_en");
+			Host.Run("wait 2");
+			Host.Run("call pageMain OnClick_Subspace");
+			HostFixture.WaitFor("label title: SubspaceTitle\n", 10f);
+			Host.Run("call SubspaceMainPage(Clone) OnClickExchangeBtn");
+			Assert.Contains("label CommonAmountLabel: 300\nlabel remainQtyLabel: 0[FDD152FF]/1[-]\n", HostFixture.WaitFor("label title: SubspaceExchageTitle", 5f));
+			int mark = HostFixture.Mark();
+			Host.Run("call RewardIconPrefab(Clone) iconClicked");  // step 1's reward, not claimable yet
+			Host.Run("call SubspaceExchangePage(Clone) OnClickResetBtn");
+			HostFixture.WaitFor("label messageLabel: SubspaceNextPoolConfirm", 3f);
+			Host.Run("click UIAlert-Button-Confirm");
+			string next = HostFixture.WaitFor("label CommonAmountLabel: 500", 5f);
+			Assert.Contains("label CommonAmountLabel: 500\nlabel remainQtyLabel: 1[FDD152FF]/1[-]\nlabel remainQtyLabel: 4[FDD152FF]/4[-]\n", next);
+			Assert.Contains("button resetButton (disabled)", next);
+			Assert.Equal(("7", "1"), (HostFixture.LastSent("/api/subspace/subspace_next_gachapon_step").Parameters["id"], HostFixture.LastSent("/api/subspace/subspace_next_gachapon_step").Parameters["step_id"]));
+			Assert.Empty(HostFixture.Sent(mark, "/api/subspace/subspace_claim_gachapon_step_reward"));
+			Host.Run("call RewardIconPrefab(Clone) iconClicked");
+			Assert.Contains("label CommonAmountLabel: 50\nlabel m_LabClose: close", HostFixture.WaitFor("label CommonAmountLabel: 50\nlabel m_LabClose: close", 5f));  // the step's reward
+			Assert.Contains("label gems: 390", Host.Show());
+			Assert.Equal("1", HostFixture.Sent(mark, "/api/subspace/subspace_claim_gachapon_step_reward").Single().Parameters["step_id"]);
+			Host.Run("call GachaBoxPopup OnClose");
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/subspace/subspace_gacha_setting");
+			(SubspaceManager.Instance.gachaSetting, SubspaceManager.Instance.userGachaRecord) = before;
+		}
+	}
+
 	// The play room opens the code's offer of an episode with no criteria (Luna's ep1_2) where it checks.
 	static string WithoutOffer(string screen)
 	{
