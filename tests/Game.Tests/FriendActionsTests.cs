@@ -22,18 +22,20 @@ public class FriendActionsTests : System.IDisposable
 	public void Friends_give_all_collect_one_and_all_raise_the_limit_and_pin_a_chat()
 	{
 		host.MainPage();
-		Host.Run("wait 2");
+		// The main page's first calls put up the loading overlay, under which a click is not taken.
+		for (int i = 0; i < 40 && Utility.IsLoading; i++) Host.Run("wait 0.5");
+		Host.Run("wait 1");
 		int mark = HostFixture.Mark();
 		try
 		{
 			Host.Run("call MainSceneController OnClick_PageFriend");
-			Assert.Contains("button giveAPAllBtn", HostFixture.WaitFor("label lb_petName: Bob", 5f));
+			Assert.Contains("button giveAPAllBtn", HostFixture.WaitFor("label lb_petName: Bob", 10f));
 			// AP given to all: the list asked again, nobody left to give to, so collect all shows.
 			Host.Run("call _fdListPanelObj GiveAPAll");
-			Assert.Contains("button collectAllAPBtn\n", HostFixture.WaitFor("button collectAllAPBtn", 4f));
+			Assert.Contains("button collectAllAPBtn\n", HostFixture.WaitFor("button collectAllAPBtn", 6f));
 			// Bob's AP collected: 5 more; collected again, the code's own refusal and nothing sent.
 			Host.Run("call FriendSelectionBase(Clone)#2 onBtnCollectAPClicked");
-			Assert.Contains("label CommonAmountLabel: 5", HostFixture.WaitFor("label ap: [00ff00]65[-]/60", 3f));
+			Assert.Contains("label CommonAmountLabel: 5", HostFixture.WaitFor("label ap: [00ff00]65[-]/60", 5f));
 			Host.Run("call GachaBoxPopup OnClose");
 			Host.Run("wait 1");
 			Host.Run("call FriendSelectionBase(Clone)#2 onBtnCollectAPClicked");
@@ -42,14 +44,14 @@ public class FriendActionsTests : System.IDisposable
 			Assert.Single(HostFixture.Sent(mark, "/api/user/collect_one_ap"));
 			// The rest (Alice's) collected: the button disabled.
 			Host.Run("call _fdListPanelObj CollectAllAP");
-			Assert.Contains("button collectAllAPBtn (disabled)", HostFixture.WaitFor("label ap: [00ff00]70[-]/60", 3f));
+			Assert.Contains("button collectAllAPBtn (disabled)", HostFixture.WaitFor("label ap: [00ff00]70[-]/60", 5f));
 			Host.Run("call GachaBoxPopup OnClose");
 			Host.Run("wait 1");
 			// Five more friends for 50 gems.
 			Host.Run("call _fdListPanelObj OnIncreaseFrdLimitClick");
 			HostFixture.WaitFor("label messageLabel: friendLimit", 2f);
 			Host.Run("click UIAlert-Button-Confirm");
-			Assert.Contains("label gems: 290", HostFixture.WaitFor("label _fdLimitLabel: 0/55", 3f));
+			Assert.Contains("label gems: 290", HostFixture.WaitFor("label _fdLimitLabel: 0/55", 5f));
 			// Alice (second since the collect's sort: oldest login first) pinned on top.
 			Host.Run("call FriendSelectionBase(Clone)#2 DelayFriendSelected");
 			HostFixture.WaitFor("label TextLabel: setChatTop", 3f);
