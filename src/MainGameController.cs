@@ -348,6 +348,7 @@ public class MainGameController {
 
         RunningGame.playerInfo.completeBattleID = new Dictionary<string, bool>();
         UpdatePlayerChapterRewardStatus();
+        GetPlayerLastPvpData();
         GetUserEventShopData();
         CarnivalManager.instance.GetPurchaseRecord();
         GetUserSubscriptionRecord();
@@ -428,6 +429,7 @@ public class MainGameController {
         GetEventShopSettings();
         GetGuilldRaidSkillSetting();
         getPurchaseItem();
+        GetBattleBannerSetting();
         // Marked done up front so allSettingsReady does not wait for a glyph request that
         // loadAllSettings never sends.
         _loadingSettingList[ESetting.Setting_Glyph] = true; // dosent' need to login glyph settings on login phase
@@ -518,6 +520,7 @@ public class MainGameController {
             RunningGame.dict_blockSysGuide = GameSystemBlocker.checkSystemIsBlock(playerInfo);
             GetUserCompanionList();
             GetUserEventData();
+            GetExpeditionData();
             if (_changeSceneAfterAPI)
             {
                 MainGameController.NextMenuScene();
