@@ -91,11 +91,8 @@ namespace Game.Tests
 		[Fact]
 		public void The_altars_box_and_ranking_and_a_buildings_donations_show_the_answers()
 		{
-			HostFixture.MakeGuildMember();
-			// The member's state keeps its building items and its guild's buildings (the lobby at Lv. 3).
-			string state = System.IO.Path.Combine(System.AppContext.BaseDirectory, "GameServer", "data", "state", "guild_member.json");
-			var kept = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(state))["kept"];
-			lock (GameServerStandIn.Meta) foreach (var read in kept) GameServerStandIn.Kept[read.Key] = read.Value.DeepClone();
+			// A member whose state keeps its building items and its guild's buildings (the lobby at Lv. 3).
+			HostFixture.MakeGuildMember("guild_builder.json");
 			try
 			{
 				host.GuildMemberPage();
@@ -155,7 +152,8 @@ namespace Game.Tests
 				lock (GameServerStandIn.Meta)
 				{
 					GameServerStandIn.Me.RemoveAll();
-					foreach (var read in kept) GameServerStandIn.Kept.Remove(read.Key);
+					GameServerStandIn.Kept.Remove("api/user/init_game");
+					GameServerStandIn.Kept.Remove("api/guild/guild_building_detail");
 				}
 				foreach (string item in new[] { "7005004", "7005010", "7006005" })
 					MainGameController.RunningGame.playerInfo.itemDict.Remove(item);
