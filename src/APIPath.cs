@@ -123,7 +123,7 @@ public static class APIPath
 	public const string BattleRaid = "battle/battle_raid";
 	public const string ResetBattleCount = "battle/reset_battle_count";
 	public const string ResetDailyBattleCount = "battle/reset_daily_battle_count";
-	public const string ResetEventBattleCount = "battle/reset_event_battle_count";
+	public const string ResetEventBattleCount = "battle/reset_event_battle_count/%stageId%";
 	public const string RefillEnergy = "battle/refill_energy";
 	public const string RefillChallengeCount = "battle/refill_challenge_count";
 

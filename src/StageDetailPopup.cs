@@ -396,8 +396,6 @@ public class StageDetailPopup: PopupPageContainer {
 	private void ResetEventLimit() {
 		string url = APIPath.ResetEventBattleCount.Replace("%stageId%", StageObj.StageId);
 		Hashtable paraDict = new Hashtable();
-		// The path holds no %stageId%, so the stage goes as a parameter, as ResetLimit sends its battle.
-		paraDict.Add("stage_id", StageObj.StageId);
 		paraDict.Add("cost", cost);
 
 		APIRequest.APICall(url, NetworkHandler.HTTP_METHOD_POST, paraDict, delegate(JSONNode responseJSONNode) {

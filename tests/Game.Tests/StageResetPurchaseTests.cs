@@ -114,7 +114,7 @@ public class StageResetPurchaseTests : System.IDisposable
 			HostFixture.WaitFor("label NameLabel: Starfall gate", 5f);
 			Host.Run("call battle0 OnCellSelected");
 			Assert.Contains("label gems: 330", Reset("3", "10"));
-			Assert.True(HostFixture.Sent("battle/reset_event_battle_count", "stage_id", "9802"));
+			Assert.NotNull(HostFixture.LastSent("/api/battle/reset_event_battle_count/9802"));
 			host.MainPage();
 			Host.Run("wait 3");
 			Host.Run("call pageMain ClockTower_OnClick");
