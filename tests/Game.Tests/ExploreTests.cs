@@ -194,7 +194,8 @@ namespace Game.Tests
 				HostFixture.WaitFor("label messageLabel: speedConfirm", 3f);
 				Host.Run("click UIAlert-Button-Confirm");
 				string result = "label StageNumberLabel: 1-1\nlabel StageNameLabel: battle_1001\nlabel addExpLabel: + 100\nlabel addCoinsLabel: + 500\nlabel CommonAmountLabel: 2\nlabel CommonAmountLabel: 5\n";
-				Assert.Contains(result, HostFixture.WaitFor("label gems: 302", 5f));
+				Assert.Contains(result, HostFixture.WaitFor(result, 5f));
+				Assert.Contains("label gems: 302", HostFixture.WaitFor("label gems: 302", 3f));
 				Assert.Equal(("0", "20"), (HostFixture.LastSent("/api/explore/speed_expedition").Parameters["current_stage"], HostFixture.LastSent("/api/explore/speed_expedition").Parameters["gem_cost"]));
 				Host.Run("click ExpeditonResultPage(Clone)");
 				Host.Run("wait 2");
@@ -206,7 +207,8 @@ namespace Game.Tests
 				HostFixture.WaitFor("label TimeLabel: finish!", 10f);
 				int mark = HostFixture.Mark();
 				Host.Run("click expeditionButton");
-				Assert.Contains(result, HostFixture.WaitFor("label gems: 345", 5f));
+				Assert.Contains(result, HostFixture.WaitFor(result, 5f));
+				Assert.Contains("label gems: 345", HostFixture.WaitFor("label gems: 345", 3f));
 				Assert.Single(HostFixture.Sent(mark, "/api/explore/claim_expedition"));
 				Host.Run("click ExpeditonResultPage(Clone)");
 			}
