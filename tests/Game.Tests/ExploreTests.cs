@@ -186,8 +186,9 @@ namespace Game.Tests
 				Host.Run("call Expedition1 OnSkip");
 				HostFixture.WaitFor("label messageLabel: speedConfirm", 3f);
 				Host.Run("click UIAlert-Button-Confirm");
-				string skipped = HostFixture.WaitFor("label FinishAllCostLabel: 20", 5f);
-				Assert.Matches(@"label gems: 322\n(.*\n)*label CommonAmountLabel: 30\nlabel CommonAmountLabel: 5\nlabel BattleNumberLabel: expediton_stage\nlabel CountDownLabel: (09:\d\d|10:00)\n", skipped);
+				string stageTwo = @"(?=[\s\S]*label FinishAllCostLabel: 20\n)label gems: 322\n(.*\n)*label CommonAmountLabel: 30\nlabel CommonAmountLabel: 5\nlabel BattleNumberLabel: expediton_stage\nlabel CountDownLabel: (09:\d\d|10:00)\n";
+				string skipped = HostFixture.WaitForMatch(stageTwo, 5f);
+				Assert.True(System.Text.RegularExpressions.Regex.IsMatch(skipped, stageTwo), skipped);
 				GameServerStandIn.Request skip = HostFixture.LastSent("/api/explore/speed_expedition");
 				Assert.Equal(("1", "18"), (skip.Parameters["current_stage"], skip.Parameters["gem_cost"]));
 				Host.Run("call ExpeditionStatusPopupPage FinishAllExpedition");

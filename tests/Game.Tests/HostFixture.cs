@@ -103,8 +103,19 @@ public class HostFixture : IDisposable
 	// Waits in game time, half a second at a time, until the shown screen holds the text.
 	public static string WaitFor(string text, float seconds)
 	{
+		return WaitFor(screen => screen.Contains(text), seconds);
+	}
+
+	// Waits the same way until the shown screen matches the pattern.
+	public static string WaitForMatch(string pattern, float seconds)
+	{
+		return WaitFor(screen => System.Text.RegularExpressions.Regex.IsMatch(screen, pattern), seconds);
+	}
+
+	static string WaitFor(Func<string, bool> shown, float seconds)
+	{
 		string screen = Host.Show();
-		for (float waited = 0f; !screen.Contains(text) && waited < seconds; waited += 0.5f)
+		for (float waited = 0f; !shown(screen) && waited < seconds; waited += 0.5f)
 		{
 			Host.Run("wait 0.5");
 			screen = Host.Show();
