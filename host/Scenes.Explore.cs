@@ -85,7 +85,10 @@ public static partial class Scenes
 		TrainingMainPage training = trainingPrefab.GetComponent<TrainingMainPage>();
 		training.companionCellPrefab = (GameObject)Resources.Load("Prefabs/Pages UI/Companion/CompanionCell");
 		Add<UILabel>(training.companionCellPrefab.transform, "name");
-		Page<CompanionTrainingPage>("Prefabs/Pages UI/Companion/TrainRoomPage").GetComponent<CompanionTrainingPage>().heartEffect.AddComponent<MeshRenderer>();
+		CompanionTrainingPage room = Page<CompanionTrainingPage>("Prefabs/Pages UI/Companion/TrainRoomPage").GetComponent<CompanionTrainingPage>();
+		room.heartEffect.AddComponent<MeshRenderer>();
+		// Its energy's top-up button (enabled at no energy) offers the energy's purchase.
+		room.topupBtn.onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<CompanionTrainingPage>().OnTopupTrainPoint()));
 		CompanionPlayRoom();
 		episodePrefab = Page<EpisodeMainPage>("Prefabs/Pages UI/Companion/EpisodeGalleryPage");
 		EpisodeMainPage episodes = episodePrefab.GetComponent<EpisodeMainPage>();

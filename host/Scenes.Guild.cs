@@ -144,6 +144,8 @@ public static partial class Scenes
 		}
 		SetField(progress, "m_BoxList", boxes);
 		SetField(progress, "m_PopupPref", Page("Prefabs/Pages UI/Guild/GuildDonateRewardPopup"));  // a box's rewards and claim
+		// Its claim button (disabled while the box is not reached or once claimed) claims the box.
+		((UIButton)GetField(Loaded("Prefabs/Pages UI/Guild/GuildDonateRewardPopup").GetComponent<GuildDonateRewardPopup>(), "m_BtnClaim")).onClick.Add(new EventDelegate(() => UIButton.current.GetComponentInParent<GuildDonateRewardPopup>().OnBtnClaimClicked()));
 		// Its tabs (the altar, the members' donation ranking) and the ranking's rows.
 		Tabs(altarPage.TabBar, 2);
 		altarPage.donateRankingPage.rankingCellPrefab = Loaded("Prefabs/Pages UI/Guild/GuildDonateRankingCell");

@@ -299,7 +299,7 @@ public class CompanionEventTests : System.IDisposable
 			Host.Run("wait 2");
 			Host.Run("click Companion_101");
 			Assert.Contains("button topupBtn\n", HostFixture.WaitFor("label trainingPoint: 0/10", 5f));
-			Host.Run("call TrainRoomPage(Clone) OnTopupTrainPoint");
+			Host.Run("click topupBtn");
 			Assert.Contains("label costLabel: [4E3D33]20[-]", HostFixture.WaitFor("label titleLabel: PurchaseTrainPoint", 3f));
 			Host.Run("click UIAlert-Button-Confirm");
 			string room = HostFixture.WaitFor("label trainingPoint: 5/10", 5f);
@@ -335,7 +335,7 @@ public class CompanionEventTests : System.IDisposable
 			HostFixture.WaitFor("label chipLabel: 25", 5f);
 			Host.Run("call WheelPage(Clone) OnTopupTokenClicked");
 			HostFixture.WaitFor("label m_LabelItemName: wheel_chip_title", 3f);
-			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			Host.Run("click m_BtnConfirm");
 			Assert.Contains("label gems: 330\n", HostFixture.WaitFor("label chipLabel: 26", 5f));
 			Assert.Equal(new[] { "0", "1", "10" }, Sent(mark, "event/purchase_wheel_token", "type", "amount", "cost"));
 
@@ -353,7 +353,7 @@ public class CompanionEventTests : System.IDisposable
 			Host.Run("click m_BtnConfirm");
 			Host.Run("wait 2");
 			Assert.Empty(HostFixture.Sent(mark, "/api/event/purchase_wheel_token"));
-			Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+			Host.Run("click m_BtnCancel");
 		}
 		finally
 		{

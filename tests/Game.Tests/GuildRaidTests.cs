@@ -99,9 +99,16 @@ namespace Game.Tests
 				int mark = HostFixture.Mark();
 				Host.Run("call prefabGuild(Clone) OnGuildAltarClicked");
 				HostFixture.WaitFor("label m_CurrentDonatePoint: 45", 5f);
+				// A box not reached (100 points): its claim disabled, its click sends nothing.
+				Host.Run("call RewardBox2 OnBoxClicked");
+				Assert.Contains("button m_BtnClaim (disabled)", HostFixture.WaitFor("label TitleLabel: claim_reward", 3f));
+				Host.Run("click m_BtnClaim");
+				Host.Run("call GuildDonateRewardPopup OnClose");
+				Host.Run("wait 1");
+				Assert.Empty(HostFixture.Sent(mark, "/api/guild/guild_donate_reward_claim"));
 				Host.Run("call RewardBox1 OnBoxClicked");
-				HostFixture.WaitFor("label TitleLabel: claim_reward", 3f);
-				Host.Run("call GuildDonateRewardPopup OnBtnClaimClicked");
+				Assert.Contains("label _LabelClaim: claim\nbutton m_BtnClaim\n", HostFixture.WaitFor("label TitleLabel: claim_reward", 3f));
+				Host.Run("click m_BtnClaim");
 				string claimed = HostFixture.WaitFor("label _LabelClaim: claimedAlready", 3f);
 				Assert.Contains("label coins: 14,500\nlabel gems: 360", claimed);
 				Assert.Equal("1", HostFixture.Sent(mark, "/api/guild/guild_donate_reward_claim").Single().Parameters["id"]);

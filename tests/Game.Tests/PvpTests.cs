@@ -429,13 +429,14 @@ public class PvpTests : System.IDisposable
 			Host.Run("call TowerShopCell(Clone)#2 OnCellClick");
 			Assert.Contains("button m_BtnConfirm (disabled)", HostFixture.WaitFor("label m_LabelItemName: Fire crystal", 3f));
 			Host.Run("click m_BtnConfirm");
-			Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+			Host.Run("click m_BtnCancel");
+			Host.Run("wait 1");
 			Assert.Empty(HostFixture.Sent(before, "/api/pvp_tower/pvp_tower_shop_purchase_item"));
 			// Two potions: 80 points; the answer's points left and record.
 			Host.Run("call TowerShopCell(Clone) OnCellClick");
 			HostFixture.WaitFor("label m_LabelItemName: AP potion", 3f);
-			Host.Run("call MultiPurchasePopup OnBtnAddClicked");
-			Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+			Host.Run("click m_BtnAdd");
+			Host.Run("click m_BtnConfirm");
 			Assert.Contains("label amountLabel: 2/5\n", HostFixture.WaitFor("label pointLabel: 40\n", 5f));
 			GameServerStandIn.Request bought = HostFixture.Sent(before, "/api/pvp_tower/pvp_tower_shop_purchase_item").Single();
 			Assert.Equal("1,2,80", bought.Parameters["gift_id"] + "," + bought.Parameters["amount"] + "," + bought.Parameters["cost"]);

@@ -38,7 +38,7 @@ public class SpiritShopGodStarTests : System.IDisposable
 		// The spirit bought: the answer's points (100) and the good counted (1 of 3 left).
 		Host.Run("call SpiritShopCell(Clone)#1 OnCellClick");
 		HostFixture.WaitFor("button m_BtnConfirm", 3f);
-		Host.Run("call MultiPurchasePopup OnBtnConfirmClicked");
+		Host.Run("click m_BtnConfirm");
 		string bought = HostFixture.WaitFor("label pointLabel: 100", 5f);
 		Assert.Contains("label pointLabel: [FFFFFF]50[-]\nlabel amountLabel: 1/3\n", bought);
 		var purchase = Assert.Single(HostFixture.Sent(mark, "/api/store/spirit_shop_purchase_gift"));
@@ -53,7 +53,7 @@ public class SpiritShopGodStarTests : System.IDisposable
 		Host.Run("click m_BtnConfirm");
 		Host.Run("wait 1");
 		Assert.Single(HostFixture.Sent(mark, "/api/store/spirit_shop_purchase_gift"));
-		Host.Run("call MultiPurchasePopup OnBtnCancelClicked");
+		Host.Run("click m_BtnCancel");
 
 		// The title bar's switch: the gods' shop and points (none: every good red).
 		Host.Run("call navTitleBar OnClick_LeftBtn");
