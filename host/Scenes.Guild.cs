@@ -196,7 +196,7 @@ public static partial class Scenes
 	}
 
 	// The co-op and raid battle scenes: the seats' holders under the board, their players' names and lag marks;
-	// the raid's boost button takes touches.
+	// the raid's boost button opens the boost's popup.
 	static void CoopBattle(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
 	{
 		GameObject system = GameObject.Find("GameSystem");
@@ -214,7 +214,24 @@ public static partial class Scenes
 		Object.DestroyImmediate(raid.mode.gameObject);
 		raid.mode = core.modeGuildBoss;
 		NGUITools.AddMissingComponent<BoxCollider>(raid.btnBoost.gameObject);
+		raid.btnBoost.onClick.Add(new EventDelegate(raid, "OnClick_Boost"));
+		// The boost's popup: its panel, the skill's name, duration, icon and description, its confirm
+		// button (its label) and its cancel button.
+		RaidUIBoost boost = raid.uiBoost;
+		boost.panel = NGUITools.AddMissingComponent<UIPanel>(boost.gameObject);
+		boost.name = Add<UILabel>(boost.transform, "name");
+		boost.duration = Add<UILabel>(boost.transform, "duration");
+		boost.icon = Add<ImageFromFile>(boost.transform, "icon");
+		boost.icon.ui1 = boost.icon.gameObject.AddComponent<UITexture>();
+		boost.description = Add<UILabel>(boost.transform, "description");
+		boost.BoostButton = Add<UIButton>(boost.transform, "BoostButton");
+		boost.BoostButton.gameObject.AddComponent<BoxCollider>();
+		boost.BoostButton.onClick.Add(new EventDelegate(boost, "OnClick_Confirm"));
+		boost.BoostLabel = Add<UILabel>(boost.BoostButton.transform, "BoostLabel");
+		Add<UIButton>(boost.transform, "CancelButton").onClick.Add(new EventDelegate(boost, "OnClick_Cancel"));
 		raid.uiBoost.gameObject.SetActive(false);  // the boost's popup waits for its button
+		// A buff's group on the buffs' bar: its icon and its time left (the bar gives it its overlay).
+		Clear(raid.prefabBuffGroup.AddComponent<RaidBuffGroup>(), "ui");
 		// The buffs' bar: its grid of buff groups and its scroll bar.
 		raid.uiBuffs.simple = Add<UIGrid>(raid.uiBuffs.transform, "simple");
 		raid.uiBuffs.scroll = Add<UIScrollBar>(raid.uiBuffs.transform, "scroll");

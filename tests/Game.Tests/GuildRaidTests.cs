@@ -89,6 +89,57 @@ namespace Game.Tests
 	
 
 		[Fact]
+		public void In_the_raid_battle_the_boost_button_uses_the_drawn_skill()
+		{
+			HostFixture.MakeGuildMember();
+			try
+			{
+				host.GuildMemberPage();
+				Host.Run("call prefabGuild(Clone) OnGuildBossClicked");
+				HostFixture.WaitFor("label skillNameLabel: Forge fury", 10f);
+				Host.Run("call stagePanel ShowGuildRaidSkillRefreshPopup");
+				HostFixture.WaitFor("label TitleLabel: refreshGuildRaidSkill", 3f);
+				Host.Run("call GuildRaidSkillUpdatePopup RefreshSkill");
+				HostFixture.WaitFor("label costLabel: 20", 3f);  // Iron skin drawn
+				Host.Run("call GuildRaidSkillUpdatePopup OnClose");
+				Host.Run("wait 1");
+				Host.Run("call stagePanel OnBattleBtnCleck");
+				HostFixture.WaitFor("label title: selectTeam", 5f);
+				Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+				HostFixture.WaitFor("label turnLabel: 3", 30f);
+
+				// The boost button opens the drawn skill's popup (taken once the board is in play); its cancel closes it.
+				string popup = Host.Show();
+				for (int i = 0; i < 10 && !popup.Contains("label BoostLabel: active"); i++)
+				{
+					Host.Run("click btnBoost");
+					popup = HostFixture.WaitFor("label BoostLabel: active", 1f);
+				}
+				Assert.Contains("label name: Iron skin\nlabel duration: 15minuteLong\nlabel description: The guild's pets take 15% less damage for 15 minutes\nbutton BoostButton", popup);
+				Host.Run("click CancelButton");
+				Assert.DoesNotContain("label name: Iron skin", Host.Show());
+				Host.Run("wait 1");  // the button takes a click 0.3 s after the last
+
+				// Its confirm: the skill goes to the co-op server, its buff's icon shows its time left, the guild's skill mission counts it.
+				int mark = HostFixture.Mark(), sent;
+				lock (SocketServerStandIn.Events) sent = SocketServerStandIn.Events.Count;
+				Host.Run("click btnBoost");
+				HostFixture.WaitFor("label BoostLabel: active", 2f);
+				Host.Run("click BoostButton");
+				string used = HostFixture.WaitFor("label timer: 14:", 5f);
+				Assert.DoesNotContain("label name: Iron skin", used);
+				lock (SocketServerStandIn.Events)
+					Assert.Single(SocketServerStandIn.Events.Skip(sent), e => e.Name == "guild_boss_buff_trigger"
+						&& e.Data == "{\"guild_id\":\"303\",\"buff_id\":\"2\",\"battle_log_id\":\"9201\",\"difficulty\":\"0\"}");
+				Assert.Equal("5", HostFixture.Sent(mark, "/api/guild_boss/update_guild_boss_mission").Single().Parameters["mission_id"]);
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta) GameServerStandIn.Me.RemoveAll();
+			}
+		}
+
+		[Fact]
 		public void The_altars_box_and_ranking_and_a_buildings_donations_show_the_answers()
 		{
 			// A member whose state keeps its building items and its guild's buildings (the lobby at Lv. 3).
