@@ -215,6 +215,39 @@ public class CompanionEventTests : System.IDisposable
 		}
 	}
 
+	// A subspace boss's battle (after its unlock) starts at the boss's remaining HP (the start's
+	// answer's remain_hp, the boss record's 500 of 1449), is played on auto to the win and sends its log.
+	[Fact]
+	public void Subspace_boss_battle_starts_at_the_bosss_remaining_hp_and_plays_to_its_result()
+	{
+		host.MainPage();
+		Host.Run("wait 2");
+		Host.Run("call pageMain OnClick_Subspace");
+		if (HostFixture.WaitFor("label title: SubspaceTitle\n", 10f).Contains("label TitleLabel: SubspaceInfoTitle")) Host.Run("call SubspaceGuidePopup OnClose");
+		Host.Run("wait 1");
+		Host.Run("call normalBossCell OnClickBossBtn");
+		HostFixture.WaitFor("label difficultyLabel: NORMAL", 5f);
+		Host.Run("call SubspaceBossPopup OnClickEnterBtn");
+		HostFixture.WaitFor("label messageLabel: unlockMsg", 5f);
+		Host.Run("click UIAlert-Button-Confirm");
+		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
+		Host.Run("call Friend_1 FriendSelected");
+		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		HostFixture.WaitFor("label turnLabel: 2", 20f);
+		Assert.Equal(500f, UnityEngine.Object.FindObjectOfType<CoreGameSystem>().GetEnemy(0)?.Ability.hp);  // the boss record's HP
+		Host.Run("wait 2");
+		Host.Run("call GameSystem OnClick_AutoBattle");
+		string result = HostFixture.WaitFor("label CommonAmountLabel: 1\nlabel StageNameLabel: battle_91011", 60f);  // its rewards come in
+		Assert.Contains("label CommonAmountLabel: 50\nlabel CommonAmountLabel: 1\nlabel StageNameLabel: battle_91011\nlabel StageNumberLabel: S-1\n", result);
+		var end = SimpleJSON.JSON.Parse(ThreadSave.GetValue(HostFixture.LastSent("/api/subspace/subspace_boss_battle_end").Parameters["e"]));
+		var log = end["action_log"]["log"].AsArray;
+		Assert.Equal(("true", "0", "0"), (end["win"].Value, end["enemy_hp"].Value, log[log.Count - 1]["enemy_hp"][0].Value));  // the log's last attack beat it
+		Host.Run("wait 3");
+		Host.Run("call prefabResultPage(Clone) OnConfirmClicked");
+		HostFixture.WaitFor("label title: SubspaceTitle\n", 30f);
+	}
+
 	// The play room opens the code's offer of an episode with no criteria (Luna's ep1_2) where it checks.
 	static string WithoutOffer(string screen)
 	{
