@@ -222,6 +222,10 @@ public static partial class Scenes
 			Object.DestroyImmediate(nav.sortFilterButton.gameObject);
 			nav.sortFilterButton = nav.navTitleBar.sortFilter;
 		}
+		// The title bar's sort button holds its label, as a button does: a page that hides the button
+		// (the god list, back from a god's detail) hides the label with it.
+		NavTitleBar.TitleButton sort = nav.navTitleBar.sortBtn;
+		sort.btnLabel.transform.SetParent(sort.button.transform, false);
 		// The team page's badge on its spirit shop button (the badge rows' badges: Icons).
 		((Prompt)Field(main.pageTeam.GetComponent<CharacterMenuControllerPage>(), "shopPrompt")).gameObject.AddComponent<UISprite>();
 		GodLevelUp(god);

@@ -244,7 +244,6 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer {
     }
     protected override IEnumerator loading() {
         yield return StartCoroutine(_petScrollModule.initPool(petCellDisplatLimit, scrollingUpdate_PetCell, 5, 2));
-        yield return StartCoroutine(initialSetup_v2());
     }
     protected IEnumerator setupElenemts(Dictionary<string, CharacterBaseInfo_v2> tempDict) {
         Utility.showLoadingIndicator();
@@ -398,6 +397,7 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer {
         }
         
         yield return StartCoroutine(this.loading());
+        yield return StartCoroutine(initialSetup_v2());
 
         ((SharedPreloadPageLayer)pageManager.navPagesList[pageManager.navPagesList.Count - 1]).OutLock();
 

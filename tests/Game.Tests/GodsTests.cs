@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Gods, from the main page as the player reaches them: a god's level up.
+// Gods, from the main page as the player reaches them: a god's level up, and the way back to the list.
 [Collection("Host")]
 public class GodsTests : System.IDisposable
 {
@@ -57,5 +57,15 @@ public class GodsTests : System.IDisposable
 		Host.Run("wait 1");
 		Assert.Single(HostFixture.Sent(0, "/api/pet/god_level_up").Skip(before));
 		Host.Run("click UIAlert-Button-Confirm");
+
+		// Back to the detail, then back to the god list: its banners again (the god at its new
+		// level), none of the detail's labels, no sort label (the list hides the sort button).
+		Host.Run("call PagesManager OnBackButtonTapped");
+		HostFixture.WaitFor("label lvCur: 6", 5f);
+		Host.Run("call PagesManager OnBackButtonTapped");
+		string list = HostFixture.WaitForMatch("^(?![\\s\\S]*lvCur)[\\s\\S]*label title: god_backpack\n(.*\n)*label lb_starSoul: 0/30\n", 5f);
+		Assert.Contains("label lb_name: Sun goddess\nlabel lb_starSoul: 0/20\nlabel lb_level: 6\nlabel lb_levelMax: 20\nlabel lb_name: Moon god\n", list);
+		Assert.DoesNotContain("lvCur", list);
+		Assert.DoesNotContain("btnLabel", list);
 	}
 }
