@@ -1,8 +1,9 @@
 using System.Linq;
 using Xunit;
 
-// The guild's icon pick and building upgrade, the clock tower from a mission and its event stage's
-// shop, and the co-op boss that a battle triggers: each from the main page through the host.
+// The guild's icon pick and building upgrade, the clock tower from a mission, its event stage's
+// shop and its locked stage's unlock, and the co-op boss that a battle triggers: each from the main
+// page through the host.
 [Collection("Host")]
 public class GuildClockTowerTests : System.IDisposable
 {
@@ -104,6 +105,43 @@ public class GuildClockTowerTests : System.IDisposable
 		Assert.True(HostFixture.Sent("store/purchase_item", "amount", "1"));
 		Host.Run("call PagesManager OnBackButtonTapped");
 		Host.Run("wait 2");
+	}
+
+	[Fact]
+	public void A_locked_clock_tower_stage_unlocks_with_a_moon_key_and_opens_its_battles()
+	{
+		Newtonsoft.Json.Linq.JToken before;
+		lock (GameServerStandIn.Meta)
+			before = GameServerStandIn.Kept["api/user/init_game"]?.DeepClone();
+		try
+		{
+			host.MainPage();
+			Host.Run("wait 4");
+			Host.Run("call pageMain ClockTower_OnClick");
+			HostFixture.WaitFor("label UnlockRemainLabel: unlockRemain: [4DBF31]3[-]", 4f);
+			Host.Run("call \"4.Eclipse vault\" OnLockScreenClicked");
+			HostFixture.WaitFor("label messageLabel: unlockMsg", 3f);
+			int mark = HostFixture.Mark();
+			Host.Run("click UIAlert-Button-Confirm");
+			HostFixture.WaitFor("label UnlockRemainLabel: unlockRemain: [4DBF31]2/3[-]", 4f);
+			Assert.Equal("9805", Assert.Single(HostFixture.Sent(mark, "/api/battle/unlock_stage")).Parameters["stage_id"]);
+			// The unlocked vault opens on its battle.
+			Host.Run("call \"4.Eclipse vault\" OnSelected");
+			const string stage = "label title: Eclipse vault\n(.*\n)*label NumberLabel: Eclipse 1\nlabel NameLabel: Eclipse gate\nlabel ApCostLabel: 12\n";
+			Assert.Matches(stage, HostFixture.WaitForMatch(stage, 4f));
+			Assert.Equal(200, Assert.Single(HostFixture.Sent(mark, "/api/battle/stage/9805")).Status);
+			Host.Run("call PagesManager OnBackButtonTapped");
+			Host.Run("wait 2");
+		}
+		finally
+		{
+			// The next sign-ins give the keys and the locked vault of init_game again.
+			lock (GameServerStandIn.Meta)
+			{
+				if (before == null) GameServerStandIn.Kept.Remove("api/user/init_game");
+				else GameServerStandIn.Kept["api/user/init_game"] = before;
+			}
+		}
 	}
 
 	[Fact]

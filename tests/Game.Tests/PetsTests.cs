@@ -140,7 +140,7 @@ public class PetsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void The_pet_list_opened_again_after_a_summon_lists_the_new_pet()
+	public void The_pet_list_opened_again_after_a_summon_lists_the_new_pet_which_opens_its_detail()
 	{
 		Assert.Equal(3, Levels(OpenListOfFirstPets("label title: summonedPet")).Length);
 
@@ -161,6 +161,10 @@ public class PetsTests : System.IDisposable
 		Assert.Equal("label lb_level: 1", Levels(list).Last());
 		Assert.Equal(4, Levels(list).Length);
 		Assert.DoesNotContain("button _teamBtn", list);
+		// Its icon (the login downloaded one for each pet a player can own) opens its detail.
+		Host.Run("call PetIcon(Clone)#4 iconClicked");
+		const string detail = "label title: pet_name_4\n(.*\n)*label levelCur: 1\nlabel levelMax: 12\n";
+		Assert.Matches(detail, HostFixture.WaitForMatch(detail, 5f));
 		Host.Run("call MainSceneController OnClick_PageMain");
 		Host.Run("wait 2");
 	}
