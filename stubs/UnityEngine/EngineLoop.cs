@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the player loop that the start steps (Start, Update, LateUpdate, coroutines, Invoke, delayed Destroy)
+// Stand-in for the Unity engine: the player loop that the start steps (Start, FixedUpdate, Update, LateUpdate, coroutines, Invoke, delayed Destroy)
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +25,8 @@ namespace UnityEngine
 		static readonly List<(Object obj, float due)> pendingDestroy = new List<(Object, float)>();
 
 		// One frame: time advances by deltaTime (scaled by Time.timeScale), then scene loads,
-		// Start, Invoke, Update, coroutines, LateUpdate, end-of-frame coroutines and delayed destroys run.
+		// Start, the fixed steps' FixedUpdate, Invoke, Update, coroutines, LateUpdate, end-of-frame coroutines
+		// and delayed destroys run.
 		public static void Step(float deltaTime)
 		{
 			Time.Advance(deltaTime);
@@ -51,6 +52,9 @@ namespace UnityEngine
 		static void RunFrame()
 		{
 			RunStarts();
+			while (Time.NextFixedStep())
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+					if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) Lifecycle.Call(mb, "FixedUpdate");
 			RunInvokes();
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) Lifecycle.Call(mb, "Update");
