@@ -214,6 +214,15 @@ public static partial class Scenes
 		// promoted event.
 		Component<EventMarquee>(page.eventMarquee, "prefab").name = "EventMarquee";
 		Component<UISprite>(page.eventMarquee, "prefabPoint");
+		// Its banners (added under bannerWrap, a banner's width apart) sit in the scroll view's panel,
+		// clipped to one banner, which the wrap's centring part (wrapUiCenter) turns to.
+		MainPageEventMarquee marquee = page.eventMarquee;
+		UIPanel bannerPanel = On<UIPanel>(marquee.bannerScrollView.gameObject);
+		bannerPanel.clipping = UIDrawCall.Clipping.ConstrainButDontClip;
+		bannerPanel.SetRect(0f, 0f, 300f, 120f);
+		marquee.bannerWrap.itemSize = 300;
+		Object.Destroy(marquee.wrapUiCenter.gameObject);
+		marquee.wrapUiCenter = Centred(marquee.bannerScrollView, marquee.bannerWrap);
 	}
 
 	// The reward icon the game loads by path: a widget, with its pet icon a widget too.

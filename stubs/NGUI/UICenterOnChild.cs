@@ -23,13 +23,13 @@ public class UICenterOnChild : MonoBehaviour
 		return p.clipping == UIDrawCall.Clipping.None ? Vector3.zero : new Vector3(clip.x, clip.y, 0f);
 	}
 
-	List<Transform> ActiveChildren(UIScrollView sv)
+	List<Transform> ActiveChildren(UIScrollView sv, bool hidden = false)
 	{
 		List<Transform> list = new List<Transform>();
 		for (int i = 0; i < transform.childCount; ++i)
 		{
 			Transform t = transform.GetChild(i);
-			if (t.gameObject.activeSelf) list.Add(t);
+			if (hidden || t.gameObject.activeSelf) list.Add(t);
 		}
 		if (sv != null)
 		{
@@ -75,10 +75,11 @@ public class UICenterOnChild : MonoBehaviour
 		if (onCenter != null) onCenter(mCenteredObject);
 	}
 
-	/// <summary>Centres on the child after (or before) the centred one.</summary>
+	/// <summary>Centres on the child after (or before) the centred one; a wrap content's children are all in its row (shown or not), the last one followed by the first.</summary>
 	internal void CenterOnNext(bool next)
 	{
-		List<Transform> list = ActiveChildren(ScrollView);
+		bool wraps = GetComponent<UIWrapContent>() != null;
+		List<Transform> list = ActiveChildren(ScrollView, wraps);
 		if (list.Count == 0) return;
 		int index = mCenteredObject != null ? list.IndexOf(mCenteredObject.transform) : -1;
 		if (index < 0)
@@ -86,7 +87,8 @@ public class UICenterOnChild : MonoBehaviour
 			Recenter();
 			index = list.IndexOf(mCenteredObject.transform);
 		}
-		index = Mathf.Clamp(index + (next ? 1 : -1), 0, list.Count - 1);
+		index += next ? 1 : -1;
+		index = wraps ? (index + list.Count) % list.Count : Mathf.Clamp(index, 0, list.Count - 1);
 		CenterOn(list[index]);
 	}
 }

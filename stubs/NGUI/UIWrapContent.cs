@@ -41,14 +41,12 @@ public class UIWrapContent : MonoBehaviour
 		return true;
 	}
 
+	// Every item, the hidden ones too (NGUI's hideInactive is off).
 	void Collect()
 	{
 		mChildren.Clear();
 		for (int i = 0; i < mTrans.childCount; ++i)
-		{
-			Transform t = mTrans.GetChild(i);
-			if (t.gameObject.activeInHierarchy) mChildren.Add(t);
-		}
+			mChildren.Add(mTrans.GetChild(i));
 	}
 
 	/// <summary>Orders the items by their place along the scroll direction and lines them up itemSize apart.</summary>
@@ -80,7 +78,7 @@ public class UIWrapContent : MonoBehaviour
 		}
 	}
 
-	/// <summary>Moves items more than half the row's length from the panel's centre to the other end and fills them again.</summary>
+	/// <summary>Moves items more than half the row's length from the panel's centre to the other end and fills them again; a clipped scroll view's items stay on only while they reach into its region.</summary>
 	public void WrapContent()
 	{
 		if (mTrans == null || mPanel == null) CacheScrollView();
@@ -90,6 +88,8 @@ public class UIWrapContent : MonoBehaviour
 		Vector4 clip = mPanel.finalClipRegion;
 		// The panel's centre in this object's space.
 		Vector3 center = mTrans.InverseTransformPoint(mPanel.transform.TransformPoint(new Vector3(clip.x, clip.y, 0f)));
+		bool cull = mScroll != null && mPanel.clipping != UIDrawCall.Clipping.None;
+		float reach = ((mHorizontal ? clip.z : clip.w) + itemSize) * 0.5f;
 		for (int i = 0; i < mChildren.Count; ++i)
 		{
 			Transform t = mChildren[i];
@@ -104,6 +104,7 @@ public class UIWrapContent : MonoBehaviour
 				UpdateItem(t, i);
 			}
 			else if (mFirstTime) UpdateItem(t, i);
+			if (cull) t.gameObject.SetActive(Mathf.Abs(mHorizontal ? t.localPosition.x - center.x : t.localPosition.y - center.y) < reach);
 		}
 	}
 
