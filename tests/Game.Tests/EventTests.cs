@@ -3,7 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The pet events, from the main page's event button as a player reaches it.
+// The pet events, from the main page's event button as a player reaches it, and its event marquee.
 [Collection("Host")]
 public class EventTests : System.IDisposable
 {
@@ -182,6 +182,24 @@ public class EventTests : System.IDisposable
 			}
 			host.Relogin("1_en");
 			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/event/get_event_setting");
+		}
+	}
+
+	[Fact]
+	public void Marquee_turns_round_its_banners_each_loopSec_its_timer_and_dot_following()
+	{
+		host.MainPage();
+		MainPageEventMarquee marquee = UnityEngine.Object.FindObjectOfType<MainPageEventMarquee>();
+		// The summon's banner, then every 5 s the one before it (Show(false)), round the three: the
+		// gem shop's (to its start), the clock tower's, the summon's again.
+		string[] timers = { @"battleBeforeEndTime\[FF3C3C\]6:23:", @"battleBeforeStartTime\[04FE00\]23:", @"battleBeforeEndTime\[FF3C3C\]1:23:", @"battleBeforeEndTime\[FF3C3C\]6:23:" };
+		int[] shown = { 0, 2, 1, 0 };
+		for (int i = 0; i < timers.Length; i++)
+		{
+			string screen = HostFixture.WaitForMatch(@"label timer: " + timers[i], i == 0 ? 16f : 6f);
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "label timer: "));
+			Assert.Matches(@"label timer: " + timers[i], screen);
+			Assert.Equal(Enumerable.Range(0, 3).Select(d => d == shown[i] ? "Dot_On" : "Dot_Off"), marquee.points.Select(p => p.spriteName));
 		}
 	}
 }
