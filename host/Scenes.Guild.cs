@@ -198,7 +198,7 @@ public static partial class Scenes
 	}
 
 	// The co-op and raid battle scenes: the seats' holders under the board, their players' names and lag marks;
-	// the raid's boost button opens the boost's popup.
+	// the raid's boost button opens the boost's popup, a buffs' group its buffs' strip.
 	static void CoopBattle(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
 	{
 		GameObject system = GameObject.Find("GameSystem");
@@ -232,11 +232,17 @@ public static partial class Scenes
 		boost.BoostLabel = Add<UILabel>(boost.BoostButton.transform, "BoostLabel");
 		Add<UIButton>(boost.transform, "CancelButton").onClick.Add(new EventDelegate(boost, "OnClick_Cancel"));
 		raid.uiBoost.gameObject.SetActive(false);  // the boost's popup waits for its button
-		// A buff's group on the buffs' bar: its icon and its time left (the bar gives it its overlay).
+		// A buff's group on the buffs' bar: its icon and its time left (the bar gives it its overlay); its tap shows its buffs.
 		Clear(raid.prefabBuffGroup.AddComponent<RaidBuffGroup>(), "ui");
-		// The buffs' bar: its grid of buff groups and its scroll bar.
+		raid.prefabBuffGroup.AddComponent<UIButton>().onClick.Add(new EventDelegate(() => UIButton.current.GetComponent<RaidBuffGroup>().OnClick_Detail()));
+		// A buff of the detail's strip: its icon and its time left.
+		Clear(raid.prefabBuffIcon.AddComponent<RaidBuffIcon>(), "ui");
+		// The buffs' bar (its overlay): its grid of buff groups, its scroll bar, and the detail's strip with its grid of buffs.
+		raid.uiBuffs.ui = raid;
 		raid.uiBuffs.simple = Add<UIGrid>(raid.uiBuffs.transform, "simple");
 		raid.uiBuffs.scroll = Add<UIScrollBar>(raid.uiBuffs.transform, "scroll");
+		raid.uiBuffs.groupBuffs = Add<UIWidget>(raid.uiBuffs.transform, "groupBuffs");
+		raid.uiBuffs.detail = Add<UIGrid>(raid.uiBuffs.groupBuffs.transform, "detail");
 	}
 
 	static partial void GuildPages(MainSceneController main)

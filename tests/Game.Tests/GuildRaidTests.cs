@@ -132,6 +132,20 @@ namespace Game.Tests
 					Assert.Single(SocketServerStandIn.Events.Skip(sent), e => e.Name == "guild_boss_buff_trigger"
 						&& e.Data == "{\"guild_id\":\"303\",\"buff_id\":\"2\",\"battle_log_id\":\"9201\",\"difficulty\":\"0\"}");
 				Assert.Equal("5", HostFixture.Sent(mark, "/api/guild_boss/update_guild_boss_mission").Single().Parameters["mission_id"]);
+
+				// The group's tap shows its buffs' strip (the buff's icon with its time left, under the group's); a second tap adds
+				// nothing; the strip goes once still for 3 s, and a tap shows it again.
+				const string group = "button prefabBuffGroup\\(Clone\\)\nlabel timer: 14:\\d\\d\n", strip = group + "label timer: 14:\\d\\d\n(?!label timer)";
+				Host.Run("click prefabBuffGroup(Clone)");
+				Assert.Matches(strip, HostFixture.WaitForMatch(strip, 1f));
+				Host.Run("wait 0.5");
+				Host.Run("click prefabBuffGroup(Clone)");
+				Assert.Matches(strip, Host.Show());
+				Host.Run("wait 2");
+				Assert.Matches(strip, Host.Show());
+				Assert.Matches(group + "(?!label timer)", HostFixture.WaitForMatch(group + "(?!label timer)", 3f));
+				Host.Run("click prefabBuffGroup(Clone)");
+				Assert.Matches(strip, HostFixture.WaitForMatch(strip, 1f));
 			}
 			finally
 			{
