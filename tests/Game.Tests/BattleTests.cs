@@ -97,6 +97,62 @@ namespace Game.Tests
 			Assert.StartsWith("scene MainGameScene", Confirm());
 		}
 
+		// The story's progression: stage 1-2 (80 AP: the battle button's AP offer bought) won on auto
+		// shows battle_end/1002's rewards; back on the map, stage 1-3, locked before, is open and its
+		// battle (battle_start/1003) starts on its board with the stage's enemies. The server's kept
+		// win is undone after.
+		[Fact]
+		public void Stage_1_2_won_shows_its_result_and_opens_stage_1_3_whose_battle_starts()
+		{
+			StageSelectionStatus Stage3() => UnityEngine.Object.FindObjectOfType<ChapterMap>()._stageIcons[2].Status;
+			void Battle(string stage, string name)
+			{
+				Host.Run("click NewStageSelectionIcon(Clone)#" + stage);
+				HostFixture.WaitFor("label nameLabel: " + name, 10f);
+				Host.Run("call StageDetailPopup BattleButtonClick");
+				HostFixture.WaitFor("label titleLabel: AP_Purchase_Title", 5f);
+				Host.Run("click UIAlert-Button-Confirm");
+				HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
+				Host.Run("call Friend_1 FriendSelected");
+				HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+				Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+			}
+			try
+			{
+				host.MainPage();
+				Host.Run("wait 3");
+				Host.Run("call pageMain OnChapterClicked");
+				HostFixture.WaitFor("label stageNumber: 1 - 3", 10f);
+				Host.Run("wait 3");  // the map's page move ends
+				Assert.Equal(StageSelectionStatus.StatusLocked, Stage3());
+				Battle("2", "battle_1002");
+				HostFixture.WaitFor("label turnLabel: 3", 20f);
+				Host.Run("call GameSystem OnClick_AutoBattle");
+				string result = HostFixture.WaitFor("label CommonAmountLabel: 5", 90f);  // the gems
+				Assert.Contains("label addExpLabel: + 60\nlabel addCoinsLabel: + 420", result);
+				Assert.Contains("label StageNameLabel: battle_1002\nlabel StageNumberLabel: 1-2", result);
+				Confirm();
+				HostFixture.WaitFor("label stageNumber: 1 - 3", 10f);
+				Host.Run("wait 3");
+				Assert.Equal(StageSelectionStatus.StatusCurrent, Stage3());
+				Battle("3", "battle_1003");
+				string battle = HostFixture.WaitFor("label turnLabel: 3", 20f);
+				Assert.StartsWith("scene Game_LinkMatch", battle);
+				Assert.Contains("label label: 849/849", battle);
+				Assert.Contains("label _stageLabel: WAVE 1/2", battle);
+				Assert.NotNull(HostFixture.LastSent("/api/battle/battle_start/1003"));
+			}
+			finally
+			{
+				lock (GameServerStandIn.Meta)
+				{
+					(GameServerStandIn.Meta["completed_battle_id"] as Newtonsoft.Json.Linq.JObject)?.Remove("1002");
+					GameServerStandIn.Kept.Remove("api/battle/map_group/1/0");
+				}
+				MainGameController.RunningGame.dict_MapGroup.Remove("1");
+			}
+		}
+
 		// The cells that touch a cell: above and below, and in each next column the one at its row
 		// and the one above (odd columns sit half a block higher) or below (even columns).
 		static (int, int)[] Touching((int x, int y) c)
