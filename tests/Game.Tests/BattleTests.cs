@@ -99,8 +99,8 @@ namespace Game.Tests
 
 		// The story's progression: stage 1-2 (80 AP: the battle button's AP offer bought) won on auto
 		// shows battle_end/1002's rewards; back on the map, stage 1-3, locked before, is open and its
-		// battle (battle_start/1003) starts on its board with the stage's enemies. The server's kept
-		// win is undone after.
+		// battle (battle_start/1003) starts on its board with the stage's enemies, then ends (a battle
+		// left open would leave its page to restore). The server's kept win is undone after.
 		[Fact]
 		public void Stage_1_2_won_shows_its_result_and_opens_stage_1_3_whose_battle_starts()
 		{
@@ -141,6 +141,9 @@ namespace Game.Tests
 				Assert.Contains("label label: 849/849", battle);
 				Assert.Contains("label _stageLabel: WAVE 1/2", battle);
 				Assert.NotNull(HostFixture.LastSent("/api/battle/battle_start/1003"));
+				Host.Run("call GameSystem OnClick_AutoBattle");
+				Assert.Contains("label StageNameLabel: battle_1003", HostFixture.WaitFor("label CommonAmountLabel: 5", 90f));
+				Confirm();
 			}
 			finally
 			{
@@ -149,6 +152,7 @@ namespace Game.Tests
 					(GameServerStandIn.Meta["completed_battle_id"] as Newtonsoft.Json.Linq.JObject)?.Remove("1002");
 					GameServerStandIn.Kept.Remove("api/battle/map_group/1/0");
 				}
+				(MainGameController.RunningGame.playerInfo.MetaNode["completed_battle_id"] as Newtonsoft.Json.Linq.JObject)?.Remove("1002");
 				MainGameController.RunningGame.dict_MapGroup.Remove("1");
 			}
 		}
