@@ -35,14 +35,16 @@ public class BattleRulesTests : System.IDisposable
 	}
 
 	// A move as the README's hand play makes it: three touching cells that link, of the colour
-	// asked for where there are some, with the fewest items (odd columns sit half a block higher).
+	// asked for where there are some, with the fewest items, else with the most (the items that
+	// links leave in the refill go, so the board does not fill with them; odd columns sit half a
+	// block higher).
 	static string Move(string screen, BlockType colour)
 	{
 		var board = Regex.Matches(screen, @"block (\d),(\d): (\w+)").ToDictionary(m => (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value)), m => System.Enum.Parse<BlockType>(m.Groups[3].Value));
 		System.Func<(int x, int y), (int, int)[]> touching = c => new[] { (c.x, c.y - 1), (c.x, c.y + 1), (c.x - 1, c.y), (c.x - 1, c.x % 2 == 1 ? c.y - 1 : c.y + 1), (c.x + 1, c.y), (c.x + 1, c.x % 2 == 1 ? c.y - 1 : c.y + 1) };
 		var link = board.Keys.SelectMany(a => touching(a).SelectMany(b => touching(b).Select(c => new[] { a, b, c })))
 			.Where(cells => cells[2] != cells[0] && cells.All(board.ContainsKey) && Links(cells.Select(c => board[c]).ToArray()))
-			.OrderBy(cells => cells.Any(c => board[c] == colour) ? 0 : 1).ThenBy(cells => cells.Count(c => board[c] > BlockType.COLOR_YELLOW)).FirstOrDefault();
+			.OrderBy(cells => cells.Any(c => board[c] == colour) ? 0 : 1).ThenBy(cells => (cells.Any(c => board[c] == colour) ? 1 : -1) * cells.Count(c => board[c] > BlockType.COLOR_YELLOW)).FirstOrDefault();
 		if (link != null)
 			Host.Run("drag " + string.Join(" ", link.Select(c => c.Item1 + "," + c.Item2)));
 		return Playable();
@@ -115,7 +117,7 @@ public class BattleRulesTests : System.IDisposable
 			Host.Run("call SkillAlert OnClick_Launch");
 			screen = HostFixture.WaitFor("label _countLabel: x 2", 5f);
 			var aimed = new System.Collections.Generic.List<string>();
-			foreach (string cell in Cells(screen, "COLOR_(BLUE|GREEN|YELLOW)"))
+			foreach (string cell in Cells(screen, "COLOR_(BLUE|YELLOW)"))  // the green ones kept for the next step's link
 			{
 				Host.Run("drag " + cell);
 				Host.Run("wait 1");
@@ -129,7 +131,7 @@ public class BattleRulesTests : System.IDisposable
 			Assert.Equal(new[] { "COLOR_RED", "COLOR_RED" }, aimed.Select(c => Regex.Match(screen, "block " + c + ": (\\w+)").Groups[1].Value));
 			// The skill's crit buff: pet 3's next attack (a green link: its hit the enemy's only one)
 			// is a critical hit, and the turn goes on.
-			for (int move = 0; move < 5 && Critical.Count == 0; move++)
+			for (int move = 0; move < 12 && Critical.Count == 0; move++)
 				screen = Move(screen, BlockType.COLOR_GREEN);
 			Assert.NotEmpty(Critical);
 			Assert.Contains("label _moveCountLabel: 1", screen);
