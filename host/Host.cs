@@ -108,9 +108,17 @@ public static class Host
 	{
 		GameObject go = Find(name);
 		if (go == null) return "no active object " + name + "\n";
+		if (ColliderOff(go)) return "collider off: " + name + " takes no click\n";
 		UICamera.currentTouch = new UICamera.MouseOrTouch { current = go, pressed = go, last = go };
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		return "";
+	}
+
+	/// <summary>NGUI's camera sends a touch only to an object whose collider, where it has one, is on.</summary>
+	static bool ColliderOff(GameObject go)
+	{
+		Collider collider = go.GetComponent<Collider>();
+		return collider != null && !collider.enabled;
 	}
 
 	/// <summary>
@@ -122,6 +130,7 @@ public static class Host
 	{
 		GameObject go = Find(name);
 		if (go == null) return "no active object " + name + "\n";
+		if (ColliderOff(go)) return "collider off: " + name + " takes no press\n";
 		Camera camera = UICamera.currentCamera;
 		Vector3 point = camera != null ? camera.ViewportToScreenPoint(camera.WorldToViewportPoint(go.transform.position)) : Vector3.zero;
 		var touch = new UICamera.MouseOrTouch { pos = point, current = go, pressed = go, last = go };
@@ -237,7 +246,7 @@ public static class Host
 	}
 
 	/// <summary>
-	/// The active screen as text: its scene, then the labels, buttons (a disabled one marked) and
+	/// The active screen as text: its scene, then the labels, buttons (a disabled one, or one whose collider is off, marked) and
 	/// inputs shown, and a battle board's blocks by cell (column, row: its BlockType).
 	/// </summary>
 	public static string Show()
@@ -263,7 +272,7 @@ public static class Host
 		UIButton button = go.GetComponent<UIButton>();
 		UIEventListener listener = go.GetComponent<UIEventListener>();
 		if ((button != null && button.enabled) || (listener != null && listener.onClick != null))
-			text.Append("button " + go.name + (button != null && button.enabled && !button.isEnabled ? " (disabled)" : "") + "\n");
+			text.Append("button " + go.name + ((button != null && button.enabled && !button.isEnabled) || ColliderOff(go) ? " (disabled)" : "") + "\n");
 		BlockSystem board = go.GetComponent<BlockSystem>();
 		if (board != null)
 			for (int y = 0; y < board.Rows; y++)

@@ -63,6 +63,7 @@ public class StageSelectionIcon : StageSelectionIconBase {
                 // Open stages leave the cursor and leader unchanged and show the arrow when one is
                 // assigned.
                 case StageSelectionStatus.StatusAvailable:
+                case StageSelectionStatus.StatusCurrent:
                     _iconSprite.spriteName = "Map_stage_point2";
                     _iconSprite.width = 96;
                     _iconSprite.height = 96;
