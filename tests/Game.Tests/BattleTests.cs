@@ -125,6 +125,12 @@ namespace Game.Tests
 				HostFixture.WaitFor("label stageNumber: 1 - 3", 10f);
 				Host.Run("wait 3");  // the map's page move ends
 				Assert.Equal(StageSelectionStatus.StatusLocked, Stage3());
+				Assert.Contains("button NewStageSelectionIcon(Clone) (disabled)", Host.Show());
+				int mark = HostFixture.Mark();
+				Assert.Equal("collider off: NewStageSelectionIcon(Clone)#3 takes no click\n", Host.Run("click NewStageSelectionIcon(Clone)#3"));
+				Host.Run("wait 2");
+				Assert.DoesNotContain("label nameLabel:", Host.Show());
+				Assert.Empty(HostFixture.Sent(mark, "/api/battle/stage/103"));
 				Battle("2", "battle_1002");
 				HostFixture.WaitFor("label turnLabel: 3", 20f);
 				Host.Run("call GameSystem OnClick_AutoBattle");
@@ -135,6 +141,7 @@ namespace Game.Tests
 				HostFixture.WaitFor("label stageNumber: 1 - 3", 10f);
 				Host.Run("wait 3");
 				Assert.Equal(StageSelectionStatus.StatusCurrent, Stage3());
+				Assert.DoesNotContain("button NewStageSelectionIcon(Clone) (disabled)", Host.Show());
 				Battle("3", "battle_1003");
 				string battle = HostFixture.WaitFor("label turnLabel: 3", 20f);
 				Assert.StartsWith("scene Game_LinkMatch", battle);
