@@ -666,9 +666,10 @@ public partial class CoreGameSystem : MonoBehaviour {
         }
 
 
-        // This loop waits until _lastDropDownBlock is cleared from outside this method. It never
-        // clears the field itself.
-        while( _lastDropDownBlock != null ) {
+        // A refill that ends a move waits until the end of its drop (onBlockDropDownFinished, then
+        // the combo check) clears _lastDropDownBlock. One that does not end a move (a skill's, a
+        // purified death rune's) sets up no such end, so it does not wait.
+        while( willEndMove && _lastDropDownBlock != null ) {
             yield return WaitForRefillInterval;
         }
 

@@ -419,7 +419,9 @@ public partial class CoreGameSystem : MonoBehaviour
 		for (int i = 0; i < list.Count; i++)
 		{
 			Block block = list[i];
-			if (block != null && !rejectTypes.Contains(block._type))
+			// A block that left its cell during the wait (replaced by a round's combo item, or
+			// taken by a link) is skipped: replacing it would empty the cell of the block now in it.
+			if (block != null && _tiles[block.x, block.y] == block && !rejectTypes.Contains(block._type))
 			{
 				// Values above 200 are treated as special blocks; lower values are color blocks.
 				if ((int)type > 200)

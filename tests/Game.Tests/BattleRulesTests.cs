@@ -50,10 +50,14 @@ public class BattleRulesTests : System.IDisposable
 		return Playable();
 	}
 
-	// The board once it takes a move again (its move count is 0 while a move and the enemy's turn
-	// play), or the result page.
+	// The board once the game has it ready for a move again, or the result page: its move count back
+	// (0 while a move and the enemy's turn play), playing, no refill running, and the round's flow
+	// settled, the mark by which the game's own auto battle links (_petCanCastSkill, set by
+	// CanCastSkillWithDelay 2.6 s after a round starts; an enemy's skill, the Grave curse, turns its
+	// runes before it).
 	// The damage numbers shown meanwhile are kept, the critical ones (their label's crit mark) apart.
 	static readonly System.Collections.Generic.HashSet<string> Damage = new System.Collections.Generic.HashSet<string>(), Critical = new System.Collections.Generic.HashSet<string>();
+	static readonly System.Reflection.FieldInfo Settled = typeof(CoreGameSystem).GetField("_petCanCastSkill", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
 	static string Playable()
 	{
@@ -66,7 +70,7 @@ public class BattleRulesTests : System.IDisposable
 			foreach (FlyDamage d in UnityEngine.Object.FindObjectsOfType<FlyDamage>())
 				(d.isCritical ? Critical : Damage).Add(d.label.text);
 			string shown = Host.Show();
-			if (shown.Contains("label addCoinsLabel:") || shown.Contains("label _moveCountLabel: 1") && core._gameState == GameState.GAME_PLAYING) return shown;
+			if (shown.Contains("label addCoinsLabel:") || shown.Contains("label _moveCountLabel: 1") && core._gameState == GameState.GAME_PLAYING && core.coRefillBlocks == null && (bool)Settled.GetValue(core)) return shown;
 		}
 		return Host.Show();
 	}
@@ -155,9 +159,13 @@ public class BattleRulesTests : System.IDisposable
 			Host.Run("call 1003 iconClicked");
 			HostFixture.WaitFor("label _name: Rune shift", 5f);
 			Host.Run("call SkillAlert OnClick_Launch");
-			Assert.Contains("label _countLabel: x 2", HostFixture.WaitFor("label _countLabel: x 2", 5f));
-			foreach (string cell in Cells(screen, "COLOR_(BLUE|GREEN|YELLOW)").Take(4))
+			screen = HostFixture.WaitFor("label _countLabel: x 2", 5f);
+			Assert.Contains("label _countLabel: x 2", screen);
+			foreach (string cell in Cells(screen, "COLOR_(BLUE|GREEN|YELLOW)").Take(4))  // aimed on the board as the cast left it
+			{
 				Host.Run("drag " + cell);
+				Host.Run("wait 1");
+			}
 			Assert.DoesNotContain("_countLabel", Playable());
 
 			// The battle goes on to its end: quit from its pause page (the enemy holds out), battle_end
