@@ -763,6 +763,9 @@ public partial class CoreGameSystem : MonoBehaviour {
                     seed2 = Mathf.Abs(seed2);
                     seed2 %= bs.Count;
                     var b = bs[seed2];
+                    // An index drawn again picks a block already turned into an item this round: it
+                    // is skipped, as replacing it would empty the cell of the item now in it.
+                    if (_tiles[b.x, b.y] != b) continue;
                     // The block index is reused, scaled by 13, to pick the special type. The
                     // chosen block and its type are therefore tied together rather than drawn on
                     // their own.

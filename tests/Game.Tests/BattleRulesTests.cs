@@ -75,6 +75,74 @@ public class BattleRulesTests : System.IDisposable
 		return Host.Show();
 	}
 
+	// Every cell holds a block of its own position, and the board holds no other: no hole.
+	static void Whole(CoreGameSystem core)
+	{
+		Assert.Equal(35, core.groupBlocks.transform.childCount);
+		for (int x = 0; x < 7; x++)
+			for (int y = 0; y < 5; y++)
+				Assert.True(core._tiles[x, y] != null && core._tiles[x, y].x == x && core._tiles[x, y].y == y, "hole at " + x + "," + y);
+	}
+
+	// The board's own changes between moves leave no hole: the round's combo items when an index is
+	// drawn twice (GenItemByCombo), the Grave curse's swap, half a second late, when a rune it picked
+	// was turned into an item first, and a refill that ends no move (a death rune purified:
+	// DestroyThisBlock, then FillBlocks(false)) ends, so that the next link's refill runs.
+	[Fact]
+	public void The_boards_items_a_late_curse_and_a_refill_that_ends_no_move_leave_no_hole()
+	{
+		host.MainPage();
+		try
+		{
+			Host.Run("wait 3");
+			Host.Run("call pageMain ClockTower_OnClick");
+			HostFixture.WaitFor("label StageNameLabel: Moonlight trial", 10f);
+			Host.Run("wait 3");
+			Host.Run("call \"0.Moonlight trial\" OnSelected");
+			HostFixture.WaitFor("label NameLabel: Moonlight gate", 10f);
+			Host.Run("call battle0 OnCellSelected");
+			HostFixture.WaitFor("label needAPLabel: 4", 5f);
+			Host.Run("call StageDetailPopup BattleButtonClick");
+			HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
+			Host.Run("call Friend_1 FriendSelected");
+			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+			HostFixture.WaitFor("label turnLabel: 1", 20f);
+			Playable();
+			CoreGameSystem core = UnityEngine.Object.FindObjectOfType<CoreGameSystem>();
+
+			// A combo that draws one block index twice (one item a combo above the first).
+			int basic = core.blocks.GetBasic(35, false).Count, round = core.Mode.roundTotal;
+			int items = Enumerable.Range(2, 30).First(n => Enumerable.Range(0, n).Select(i => System.Math.Abs((round + i * 271) ^ 30583) % basic).Distinct().Count() < n);
+			core.modeLinkGame.combo.Value = items + 1;
+			typeof(CoreGameSystem).GetMethod("GenItemByCombo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(core, null);
+			Whole(core);
+
+			Pet enemy = UnityEngine.Object.FindObjectsOfType<Pet>().First(p => p.IsEnemy);
+			var yellow = core._tiles.Cast<Block>().Where(b => b._type == (int)BlockType.COLOR_YELLOW).ToList();
+			Block first = yellow[0];
+			Assert.True(core.SC_RuneSwapAuto(enemy, yellow.ToList(), yellow.Count, BlockType.DEATH_BLOCK));
+			core.replaceWithSpecialBlockType(BlockType.MATCHED_BOMB1, first);
+			Block item = core._tiles[first.x, first.y];
+			Host.Run("wait 2");
+			Assert.Same(item, core._tiles[item.x, item.y]);
+			Assert.Equal(yellow.Count - 1, core._tiles.Cast<Block>().Count(b => b.isDeath()));
+			Whole(core);
+
+			((EnemyBlock)core._tiles.Cast<Block>().First(b => b.isDeath())).DestroyThisBlock();
+			core.FillBlocks(false);
+			Host.Run("wait 2");
+			Assert.Null(core.coRefillBlocks);
+			Whole(core);
+		}
+		finally
+		{
+			MainGameController.RunningGame.RestorePageActionEnd();
+			host.MainPage();
+			Host.Run("wait 3");
+		}
+	}
+
 	// Team 1 as the test sets it in memory: god 2001 with its active skill (Sun flare) and pet 3
 	// (1003) with a swap skill that the player aims and a crit buff (Rune shift); both undone after.
 	[Fact]
