@@ -1462,7 +1462,9 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     protected void CheckBlocks() {
         List<Block> newList = new List<Block>();
         foreach (Block block in _stackBlock) {
-            if (block != null && block.posGrid != null) {
+            // A tile that left its cell while the finger held it (an enemy's late rune swap) drops
+            // out: destroying it would empty the cell of the block now in it.
+            if (block != null && block.posGrid != null && _tiles[block.x, block.y] == block) {
                 if (!isTriggerCombo)
                 {
                     if (blocks.appendage.AnyHoldAppend())

@@ -86,7 +86,7 @@ public class BattleRulesTests : System.IDisposable
 
 	// The board's own changes between moves leave no hole: the round's combo items when an index is
 	// drawn twice (GenItemByCombo), the Grave curse's swap, half a second late, when a rune it picked
-	// was turned into an item first, and a refill that ends no move (a death rune purified:
+	// was turned into an item first or a link held by the finger holds a rune it turns, and a refill that ends no move (a death rune purified:
 	// DestroyThisBlock, then FillBlocks(false)) ends, so that the next link's refill runs.
 	[Fact]
 	public void The_boards_items_a_late_curse_and_a_refill_that_ends_no_move_leave_no_hole()
@@ -127,6 +127,17 @@ public class BattleRulesTests : System.IDisposable
 			Host.Run("wait 2");
 			Assert.Same(item, core._tiles[item.x, item.y]);
 			Assert.Equal(yellow.Count - 1, core._tiles.Cast<Block>().Count(b => b.isDeath()));
+			Whole(core);
+
+			// A link held by the finger when the curse turns one of its runes: the turned rune drops out.
+			var link = typeof(CoreGameSystem).GetField("_stackBlock", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			var held = core._tiles.Cast<Block>().Where(b => b.isBaseBlock()).Take(3).ToList();
+			link.SetValue(core, held.ToList());
+			core.replaceWithBlock(core.pushNewSpecialBlockObjectForType(BlockType.DEATH_BLOCK), held[0]);
+			Block death = core._tiles[held[0].x, held[0].y];
+			((GameSystem_LinkMatch)core).DestroySelectedBlocks();
+			Playable();
+			Assert.Same(death, core._tiles[death.x, death.y]);
 			Whole(core);
 
 			((EnemyBlock)core._tiles.Cast<Block>().First(b => b.isDeath())).DestroyThisBlock();
