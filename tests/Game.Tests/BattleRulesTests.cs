@@ -75,6 +75,25 @@ public class BattleRulesTests : System.IDisposable
 		return Host.Show();
 	}
 
+	// The clock tower's Moonlight trial, its battle started with the helper Aki: the board.
+	static string Moonlight()
+	{
+		Host.Run("wait 3");
+		Host.Run("call pageMain ClockTower_OnClick");
+		HostFixture.WaitFor("label StageNameLabel: Moonlight trial", 10f);
+		Host.Run("wait 3");
+		Host.Run("call \"0.Moonlight trial\" OnSelected");
+		HostFixture.WaitFor("label NameLabel: Moonlight gate", 10f);
+		Host.Run("call battle0 OnCellSelected");
+		HostFixture.WaitFor("label needAPLabel: 4", 5f);
+		Host.Run("call StageDetailPopup BattleButtonClick");
+		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
+		Host.Run("call Friend_1 FriendSelected");
+		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
+		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
+		return HostFixture.WaitFor("label turnLabel: 1", 20f);
+	}
+
 	// Every cell holds a block of its own position, and the board holds no other: no hole.
 	static void Whole(CoreGameSystem core)
 	{
@@ -86,28 +105,16 @@ public class BattleRulesTests : System.IDisposable
 
 	// The board's own changes between moves leave no hole: the round's combo items when an index is
 	// drawn twice (GenItemByCombo), the Grave curse's swap, half a second late, when a rune it picked
-	// was turned into an item first or a link held by the finger holds a rune it turns, and a refill that ends no move (a death rune purified:
-	// DestroyThisBlock, then FillBlocks(false)) ends, so that the next link's refill runs.
+	// was turned into an item first or a link held by the finger holds a rune it turns, and a refill
+	// that ends no move (a death rune purified: DestroyThisBlock, then FillBlocks(false)) ends, so
+	// that the next link's refill runs.
 	[Fact]
 	public void The_boards_items_a_late_curse_and_a_refill_that_ends_no_move_leave_no_hole()
 	{
 		host.MainPage();
 		try
 		{
-			Host.Run("wait 3");
-			Host.Run("call pageMain ClockTower_OnClick");
-			HostFixture.WaitFor("label StageNameLabel: Moonlight trial", 10f);
-			Host.Run("wait 3");
-			Host.Run("call \"0.Moonlight trial\" OnSelected");
-			HostFixture.WaitFor("label NameLabel: Moonlight gate", 10f);
-			Host.Run("call battle0 OnCellSelected");
-			HostFixture.WaitFor("label needAPLabel: 4", 5f);
-			Host.Run("call StageDetailPopup BattleButtonClick");
-			HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-			Host.Run("call Friend_1 FriendSelected");
-			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
-			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-			HostFixture.WaitFor("label turnLabel: 1", 20f);
+			Moonlight();
 			Playable();
 			CoreGameSystem core = UnityEngine.Object.FindObjectOfType<CoreGameSystem>();
 
@@ -169,20 +176,7 @@ public class BattleRulesTests : System.IDisposable
 		pet.ActiveSkills.Insert(0, shift);
 		try
 		{
-			Host.Run("wait 3");
-			Host.Run("call pageMain ClockTower_OnClick");
-			HostFixture.WaitFor("label StageNameLabel: Moonlight trial", 10f);
-			Host.Run("wait 3");
-			Host.Run("call \"0.Moonlight trial\" OnSelected");
-			HostFixture.WaitFor("label NameLabel: Moonlight gate", 10f);
-			Host.Run("call battle0 OnCellSelected");
-			HostFixture.WaitFor("label needAPLabel: 4", 5f);
-			Host.Run("call StageDetailPopup BattleButtonClick");
-			HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-			Host.Run("call Friend_1 FriendSelected");
-			HostFixture.WaitFor("label lb_battle: team_battle", 10f);
-			Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
-			string screen = HostFixture.WaitFor("label turnLabel: 1", 20f);
+			string screen = Moonlight();
 			Assert.NotNull(HostFixture.LastSent("/api/battle/battle_start/98011"));
 			Assert.Contains("label label: 7532/7532", screen);  // the team with Aki and the god's share
 			CoreGameSystem core = UnityEngine.Object.FindObjectOfType<CoreGameSystem>();
