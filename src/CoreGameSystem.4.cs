@@ -589,6 +589,14 @@ public partial class CoreGameSystem : MonoBehaviour {
 			yield break;
 		} else {
 			petSkipSkillPlay(pet);
+			// A rune swap the skill started (the Grave curse's turns its runes half a second late)
+			// holds the skill's end (AfterSkillCast waits for it, then clears skillUsing): the turn
+			// waits for that end too, so that the next round does not start under the swap.
+			if(isSwapBlock) {
+				while(pet.skillUsing != null) {
+					yield return null;
+				}
+			}
 		}
 	}
 

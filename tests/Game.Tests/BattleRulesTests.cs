@@ -53,8 +53,7 @@ public class BattleRulesTests : System.IDisposable
 	// The board once the game has it ready for a move again, or the result page: its move count back
 	// (0 while a move and the enemy's turn play), playing, no refill running, and the round's flow
 	// settled, the mark by which the game's own auto battle links (_petCanCastSkill, set by
-	// CanCastSkillWithDelay 2.6 s after a round starts; an enemy's skill, the Grave curse, turns its
-	// runes before it).
+	// CanCastSkillWithDelay 2.6 s after a round starts).
 	// The damage numbers shown meanwhile are kept, the critical ones (their label's crit mark) apart.
 	static readonly System.Collections.Generic.HashSet<string> Damage = new System.Collections.Generic.HashSet<string>(), Critical = new System.Collections.Generic.HashSet<string>();
 	static readonly System.Reflection.FieldInfo Settled = typeof(CoreGameSystem).GetField("_petCanCastSkill", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
