@@ -103,7 +103,8 @@ public class BattleRulesTests : System.IDisposable
 	}
 
 	// The board's own changes between moves leave no hole: the round's combo items when an index is
-	// drawn twice (GenItemByCombo), the Grave curse's swap, half a second late, when a rune it picked
+	// drawn twice (GenItemByCombo), the enemy's turn, which waits for its Grave curse's late swap, the
+	// curse's swap, half a second late, when a rune it picked
 	// was turned into an item first or a link held by the finger holds a rune it turns, and a refill
 	// that ends no move (a death rune purified: DestroyThisBlock, then FillBlocks(false)) ends, so
 	// that the next link's refill runs.
@@ -124,15 +125,32 @@ public class BattleRulesTests : System.IDisposable
 			typeof(CoreGameSystem).GetMethod("GenItemByCombo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(core, null);
 			Whole(core);
 
+			// The enemy's skill turn (its Grave curse) ends only once its late swap has turned the runes.
 			Pet enemy = UnityEngine.Object.FindObjectsOfType<Pet>().First(p => p.IsEnemy);
+			var turn = (System.Collections.IEnumerator)typeof(CoreGameSystem).GetMethod("AttackTurnSkill", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(core, new object[] { enemy });
+			bool over = false;
+			System.Collections.IEnumerator Turn()
+			{
+				yield return core.StartCoroutine(turn);
+				over = true;
+			}
+			core.StartCoroutine(Turn());
+			for (int i = 0; i < 30 && !over; i++)
+				Host.Run("wait 0.1");
+			Assert.True(over);
+			Assert.NotEmpty(core._tiles.Cast<Block>().Where(b => b.isDeath()));
+			Playable();
+			Whole(core);
+
 			var yellow = core._tiles.Cast<Block>().Where(b => b._type == (int)BlockType.COLOR_YELLOW).ToList();
+			int dead = core._tiles.Cast<Block>().Count(b => b.isDeath());
 			Block first = yellow[0];
 			Assert.True(core.SC_RuneSwapAuto(enemy, yellow.ToList(), yellow.Count, BlockType.DEATH_BLOCK));
 			core.replaceWithSpecialBlockType(BlockType.MATCHED_BOMB1, first);
 			Block item = core._tiles[first.x, first.y];
 			Host.Run("wait 2");
 			Assert.Same(item, core._tiles[item.x, item.y]);
-			Assert.Equal(yellow.Count - 1, core._tiles.Cast<Block>().Count(b => b.isDeath()));
+			Assert.Equal(dead + yellow.Count - 1, core._tiles.Cast<Block>().Count(b => b.isDeath()));
 			Whole(core);
 
 			// A link held by the finger when the curse turns one of its runes: the turned rune drops out.
