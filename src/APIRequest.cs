@@ -114,9 +114,8 @@ public class APIRequest
 			
 			Dictionary<string, string> formHeaders = new Dictionary<string, string>();
 			formHeaders.Add("Content-Type", "text/json");
-			// Content-Length counts characters, which matches the UTF-8 byte count only for ASCII
-			// payloads.
-			formHeaders.Add("Content-Length", postContentOfJSON.Length.ToString());
+			// Content-Length is the UTF-8 byte count of the payload.
+			formHeaders.Add("Content-Length", Encoding.UTF8.GetByteCount(postContentOfJSON).ToString());
 			
 			Dictionary<string, string> headers = generalHeaders(formHeaders);						
 			UTF8Encoding encoding = new UTF8Encoding();
