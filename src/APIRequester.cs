@@ -1493,6 +1493,7 @@ public class APIRequester : NetworkHandler
                     JSONNode item = Config.CurrentSetting[ConfigKey.kItemSetting]["universial_spirit_settings"];
                     if (item != null)
                     {
+                        ServerSettingManager.Instance.dict_UniversalSpiritInfo.Clear();
                         foreach (KeyValuePair<string, JSONNode> o in item.JSONDict)
                         {
                             UniversalSpiritData universialSpiritDat = new UniversalSpiritData(o.Value);
