@@ -737,7 +737,7 @@ public class AssetsDownloader : MonoBehaviour
 				}
 				else
 				{
-					string fullPath = Application.temporaryCachePath + "/" + "zipped_file_" + file;
+					string fullPath = Application.temporaryCachePath + "/" + "zipped_file_" + file.Substring(1).Replace('/', '_');
 					if(!IsInsideFolder(Application.temporaryCachePath, fullPath))
 					{
 						dlr.isError = true;
