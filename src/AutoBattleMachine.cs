@@ -195,6 +195,7 @@ public class AutoBattleMachine : MonoBehaviour {
 		foreach (Vertex node in adjList) {
 			if (isDebug) Debug.Log("------------------Test Point: " + node.ToString() + " ------------------");
 			pathSearchingCount = 0;
+			flowingList.Clear();
 			pathSearch(node, area);
 			yield return wfeof;
 		}
