@@ -228,17 +228,17 @@ public class BattleSkill{
                detCd = Mathf.Min(detCd, mx);
         }
 
-        // SetSkillCD stores the CD including the Gravity turn that GetSkillCD added, so the stored
-        // value grows by one while Gravity is active.
-        this.SetSkillCD(detCd);
+        // The Gravity turn that GetSkillCD added is taken off again before storing, so the stored
+        // value holds only the base CD.
+        this.SetSkillCD(Mathf.Max(0, detCd - (mycd - this.SkillCD.Value)));
         return detCd;
     }
 
     public void RestoreSkillCD()
     {
-        // The maximum includes current buffs and Gravity, so restoring under Gravity stores one
-        // turn more than the base maximum.
-        this.SetSkillCD(GetSkillMaxCD());
+        // The maximum includes current buffs and Gravity; the Gravity turn is left out of the
+        // stored value because GetSkillCD adds it when reporting.
+        this.SetSkillCD(GetSkillMaxCD() - (GetSkillCD() - this.SkillCD.Value));
     }
 
     public static implicit operator GameEngine_Pet.Skill.SkillInfo_v2(BattleSkill s)
