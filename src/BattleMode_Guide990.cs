@@ -714,9 +714,9 @@ public sealed class BattleMode_Guide990 : BattleMode_Guide
 
     public override IEnumerator GameClear()
     {
-        // base.GameClear() is called without being started as a coroutine, so only the code before
-        // its first yield runs. The registration scene is then awaited.
-        base.GameClear();
+        // base.GameClear() is advanced once by hand instead of being started as a coroutine, so only
+        // the code before its first yield runs. The registration scene is then awaited.
+        base.GameClear().MoveNext();
         
         yield return StartCoroutine(base.GoToRegisterScene(string.Empty));
     }
