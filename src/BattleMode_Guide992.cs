@@ -91,6 +91,11 @@ public class BattleMode_Guide992 : BattleMode_Guide
 				SoundManger.Instance.StopVoice();
 				GuideDialog.DismissGuideText ();
 				var godPet = core._godPet;
+				if (godData == null || godPet == null) {
+					core._canPlay = true;
+					core.displayAvailableBlocks();
+					return;
+				}
 				var godball = core.godball;
 				godball.godLoader.LoadTex(string.Format("/pet_gods/PetGod{0}/Battle_Icon.png", godData.pet_id));
 				godball.PrimarySkillBranch.SetupSkill (godPet.runtimeSkill);
