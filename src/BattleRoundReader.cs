@@ -415,9 +415,9 @@ public class BattleRoundReader : BattleReader
                         errorCode |= BattleValidation.ErrorCode.AttackPetError;
                 }
 
-                // charger[key] is read even if the key is missing, which throws for an unknown
-                // serial.
-                if (!Utility.Between(charger[key].charged, skill.charged, 50))
+                // charger[key] is read only when the key is present; an unknown serial is
+                // already flagged above.
+                if (charger.ContainsKey(key) && !Utility.Between(charger[key].charged, skill.charged, 50))
                 {
                     errorCode |= BattleValidation.ErrorCode.AttackPowerError;
                 }
@@ -432,6 +432,7 @@ public class BattleRoundReader : BattleReader
                 if (!left.ContainsKey(hit.who))
                 {
                     errorCode |= BattleValidation.ErrorCode.AttackTargetError;
+                    continue;
                 }
 
                 // Assigned, not added: each hit is scaled on its own before it is applied.
@@ -449,7 +450,8 @@ public class BattleRoundReader : BattleReader
             }
 
             // 反彈傷害
-            attack(key, skill.reflect);
+            if (pets.ContainsKey(key))
+                attack(key, skill.reflect);
         }
         //==============================================================
 
