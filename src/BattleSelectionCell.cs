@@ -506,8 +506,8 @@ public class BattleSelectionCell : MonoBehaviour
         
 	}
 	/// <summary>
-	/// The battle button is hidden in the mission and restriction views. switchToDetail does not
-	/// show it again.
+	/// The battle button is hidden in the mission and restriction views. switchToDetail shows it
+	/// again.
 	/// </summary>
 	public void switchToMission()
     {
@@ -539,6 +539,7 @@ public class BattleSelectionCell : MonoBehaviour
     {
 		_mode = DisplayMode.Detail;
         DetailContainerObj.SetActive(true);
+        battleButton.gameObject.SetActive(true);
         MissionContainerObj.SetActive(false);
         if (PetRestrictionContainer != null) {
             PetRestrictionContainer.SetActive(false);
@@ -710,9 +711,10 @@ public class BattleSelectionCell : MonoBehaviour
     public void RefreshBattleData(int sweepCount)
     {
         if (BattleObj.Meta.NeedUnlock) {
-            // This assumes an event battle record exists for every stage that needs unlocking. It
-            // marks the stage locked again after use.
-            _dEBattle.IsLocked = true;
+            // When an event battle record exists, it marks the stage locked again after use.
+            if (_dEBattle != null) {
+                _dEBattle.IsLocked = true;
+            }
             m_LockSprite.transform.parent.gameObject.SetActive(true);
         } else {
             if (_dEBattle != null
