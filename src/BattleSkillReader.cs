@@ -85,6 +85,7 @@ public class BattleSkillReader : BattleReader
             if (node["id"] != null) { id = node["id"].AsInt; }
 
             var a = node["attack"].AsArray;
+            if (a != null)
             foreach (JSONNode t in a)
             {
                 var node2 = new Attack();
@@ -93,6 +94,7 @@ public class BattleSkillReader : BattleReader
             }
 
             var b = node["affect"].AsArray;
+            if (b != null)
             foreach (JSONNode t in b)
             {
                 var node3 = new Affect();
