@@ -76,6 +76,8 @@ public class BattleUtility
 				pvpResultSubject.OnNext(result);
 				pvpResultSubject.OnCompleted();
 				UnityEngine.Object.Destroy(battleObject);
+				UnityEngine.Object.Destroy(pvpMerge._PetHoldPanel);
+				UnityEngine.Object.Destroy(pvpMerge.prefabTargetMarker);
 			}).AddTo(pvpMerge);
 		
 		return pvpResultSubject.AsObservable();
