@@ -48,12 +48,13 @@ public class BlockBalancer : MonoBehaviour {
     public void PreDraw(int drawBasic = 8192, int drawSpecial = 1024) {
         if (preBasic.Count <= 0) {
             int k = 0;
-            // Cumulative weights with equal shares; each draw lowers its own bound by one,
-            // shrinking that bucket and pulling later draws toward types not yet drawn.
+            // Cumulative weights with equal shares; each draw lowers its own bound and every later
+            // bound by one, shrinking that bucket and pulling later draws toward types not yet drawn.
             int[] w = new int[] { drawBasic, drawBasic * 2, drawBasic * 3, drawBasic * 4 };
             for (int i = 0; i < drawBasic; i++) {
                 k = NextIdx(w, i);
-                w[k]--;
+                for (int j = k; j < w.Length; j++)
+                    w[j]--;
                 preBasic.Add(k);
             }
         }
@@ -62,7 +63,8 @@ public class BlockBalancer : MonoBehaviour {
             int[] w = new int[] { drawSpecial, drawSpecial * 2, drawSpecial * 3 };
             for (int i = 0; i < drawSpecial; i++) {
                 k = NextIdx(w, i);
-                w[k]--;
+                for (int j = k; j < w.Length; j++)
+                    w[j]--;
                 preSpecial.Add(k);
             }
         }
@@ -132,10 +134,12 @@ public class BlockBalancer : MonoBehaviour {
         if (buffs != null && buffs.Count > 0) {
             foreach (var buff in buffs) {
                 if (buff != null && buff is BuffDropBlocks.Special && buff.IsTarget(t)) {
-                    // Unlike NextBase, the buff result is taken without a range check and indexes
-                    // special directly.
-                    t = buff.ChangeDrop(t);
-                    break;
+                    // As in NextBase, a buff result outside 0 to 2 is ignored and the next buff is tried.
+                    int to = buff.ChangeDrop(t);
+                    if (to >= 0 && to < 3) {
+                        t = to;
+                        break;
+                    }
                 }
             }
         }
