@@ -76,8 +76,7 @@ public class BlockCounter : MonoBehaviour {
             heal2 -= other.heal2;
             heal3 -= other.heal3;
 
-            // Total is rebuilt from the family totals, so level counts are not added twice.
-            total = r + b + g + y + line + bomb + thunder + heal;
+            total -= other.total;
         }
 
         internal void Add(CountSet other) {
@@ -103,7 +102,7 @@ public class BlockCounter : MonoBehaviour {
             heal2 += other.heal2;
             heal3 += other.heal3;
 
-            total = r + b + g + y + line + bomb + thunder + heal;
+            total += other.total;
         }
 
         /// <summary>
