@@ -221,7 +221,7 @@ public class BlockSystem : MonoBehaviour
         if (shuffle) {
             // Fisher-Yates shuffle; each position swaps with a random index drawn from rand.
             for (int i = ret.Count - 1; i >= 1 ; --i) {
-                var n = rand.Next(i, RandomTable.RT_KEY_PUSHBLOCK);
+                var n = rand.Next(i + 1, RandomTable.RT_KEY_PUSHBLOCK);
                 var tmp = ret[n];
                 ret[n] = ret[i];
                 ret[i] = tmp;
