@@ -124,7 +124,7 @@ public class BundleManager : MonoBehaviour {
                 }
             }
         }
-        hasJson = true;
+        hasJson = !string.IsNullOrEmpty(url);
 
         bundleFolder = Config.PersistentAssetsDirectory + "/AssetBundles";
         if (!string.IsNullOrEmpty(url)) {
@@ -252,8 +252,6 @@ public class BundleManager : MonoBehaviour {
     public IEnumerator DownloadBundle(Dictionary<string, uint> crcDict, string name, string json)
     {
         string folder = Config.PersistentAssetsDirectory + "/AssetBundles/";
-        crcDict.Clear();
-        JsonUtility.FromJsonOverwrite(json, crcDict);
 
         if (!Directory.Exists(bundleFolder + "/" + name)) {
             Directory.CreateDirectory(bundleFolder + "/" + name);
@@ -261,7 +259,7 @@ public class BundleManager : MonoBehaviour {
 
         foreach (var kv in crcDict) {
             string s = bundleFolder + "/" + name + "/" + kv.Key + ".unity3d";
-            if (IsInsideFolder(bundleFolder + "/" + name, s) && !File.Exists(s)) {
+            if (IsInsideFolder(bundleFolder + "/" + name, s)) {
                 string url = this.url + "/" + name + "/" + kv.Key + ".unity3d";
 
                 string sa = s + ".ass";
@@ -279,7 +277,14 @@ public class BundleManager : MonoBehaviour {
                 if (handler.Output != null) {
                     handler.Output.Close();
                     handler.Output = null;
-                    File.Move(sa, s);
+                    if (string.IsNullOrEmpty(www.error)) {
+                        if (File.Exists(s)) {
+                            File.Delete(s);
+                        }
+                        File.Move(sa, s);
+                    } else {
+                        File.Delete(sa);
+                    }
                 }
             }
 
