@@ -120,6 +120,7 @@ public class CarnivalManager
                 // The record is used by CarnivalShopItem.currentAmmount to work out stock left, so
                 // it must be loaded before amounts are shown.
                 shopRecordNode = response["user_store_record"];
+                Utility.hideHalfLoadingIndicator();
             }
             , () =>
             {
