@@ -168,6 +168,7 @@ public class CarouselSlider : MonoBehaviour
         {
             BannerData onBannerData = m_BannerDataList[i];
             BannerTexture onBanner = _banners[i];
+            onBanner.gameObject.SetActive(true);
 
             onBanner.BannerIndex = i;
             // Banners are named by index so that SortAlphabetically orders them. Past index 9 the
