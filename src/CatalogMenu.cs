@@ -73,10 +73,12 @@ public class CatalogMenu : MonoBehaviour {
 			wrapper.WrapContent ();
 		_firstInit = false;
 
-		// A single category cannot be swiped, so scrolling is turned off; later calls never turn
-		// it back on.
+		// A single category cannot be swiped, so scrolling is turned off; otherwise it is turned
+		// back on.
 		if (DataList != null && DataList.Count == 1) {
 			m_ScrollView.enabled = false;
+		} else {
+			m_ScrollView.enabled = true;
 		}
 	}
 	
