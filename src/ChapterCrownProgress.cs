@@ -97,7 +97,7 @@ public class ChapterCrownProgress : MonoBehaviour
 
 		this.chapterID = chapterID;
 		this.totalCrownAmount = totalCrownAmount;
-		this.pointBarTotatlValue = chapter.rewardRequests[chapter.rewardRequests.Count-1];
+		this.pointBarTotatlValue = chapter.rewardRequests.Count > 0 ? chapter.rewardRequests[chapter.rewardRequests.Count-1] : totalCrownAmount;
 		CurrentCrown = crownCount;
 
 		if(MAX_Chapter_REWARD_STAGE > 0 && ServerSettingManager.Instance.dict_AllChapterRewardSetting.ContainsKey(chapterID))
