@@ -795,14 +795,17 @@ public class ChapterMap : PageControllerBase
 										}
 									} 
 								}
-								// A new MissionProgress object is created and parented under the
-								// icon on every refresh, and nothing here removes the earlier one.
+								// A MissionProgress object is created and parented under the icon
+								// only when the icon has none yet; later refreshes reuse it.
 								_stageIcons [i].missionProgressController = Resources.Load ("Prefabs/PageControllers/MainPage/MissionProgress") as GameObject;
 
-								GameObject missionProgressGO = (GameObject)Instantiate (_stageIcons [i].missionProgressController, new Vector3 (0f, -40f, 0f), Quaternion.identity);
-								missionProgressGO.transform.parent = _stageIcons [i].transform;
-								missionProgressGO.transform.localPosition = new Vector3 (0f, -45f, 0f);
-								MissionProgressController progressControl = missionProgressGO.GetComponent<MissionProgressController> ();
+								MissionProgressController progressControl = _stageIcons [i].GetComponentInChildren<MissionProgressController> (true);
+								if (progressControl == null) {
+									GameObject missionProgressGO = (GameObject)Instantiate (_stageIcons [i].missionProgressController, new Vector3 (0f, -40f, 0f), Quaternion.identity);
+									missionProgressGO.transform.parent = _stageIcons [i].transform;
+									missionProgressGO.transform.localPosition = new Vector3 (0f, -45f, 0f);
+									progressControl = missionProgressGO.GetComponent<MissionProgressController> ();
+								}
 
 								progressControl.setStar (completeMissionNum);
 							}
