@@ -50,7 +50,7 @@ public class ChapterRewardPopup : PopupPageContainer
             rewardIcon.name = "RewardIcon_" + i;
         }
 
-        board.SetDimensions(984, 160 + ((setting.rewards.Count / 3 + setting.rewards.Count % 3 == 0 ? 0 : 1) * 100));
+        board.SetDimensions(984, 160 + ((setting.rewards.Count / 3 + (setting.rewards.Count % 3 == 0 ? 0 : 1)) * 100));
 
         ChapterData chapter = MainGameController.RunningGame.FindChapter(setting.chapterId);
         bool enough = false;
