@@ -59,8 +59,8 @@ public class CharacterFilterAction
             break;
 		case FilterMode.AssignedPet:
 			string petID = filterValue as string;
-			// A null filter value here throws a NullReferenceException.
-			if (petID.Equals(petdata.SerialId))
+			// A null filter value here matches no pet.
+			if (petID != null && petID.Equals(petdata.SerialId))
 			{
 				return false;
             }
