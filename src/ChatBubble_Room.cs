@@ -145,14 +145,13 @@ public class ChatBubble_Room : MonoBehaviour
 
 				lb_name.text = sender_name + position;
 
-				// Compares day-of-month only, so a message from the same day of an earlier month
-				// reads as today, and one from the 31st seen on the 1st falls to the dated form.
+				// Compares whole calendar dates, so earlier months and month boundaries are handled.
 				string day = string.Empty;
-				if(selfTime.Day - logDate.Day == 0)
+				if((selfTime.Date - logDate.Date).Days == 0)
 				{
 					day = Localization.Get("Today");
 				}
-				else if((selfTime.Day - logDate.Day) == 1)
+				else if((selfTime.Date - logDate.Date).Days == 1)
 				{
 					day = Localization.Get("lastDay");
 				}
@@ -268,11 +267,11 @@ public class ChatBubble_Room : MonoBehaviour
 		
 
 		string day = string.Empty;
-		if(selfTime.Day - logDate.Day == 0)
+		if((selfTime.Date - logDate.Date).Days == 0)
 		{
 			day = Localization.Get("Today");
 		}
-		else if((selfTime.Day - logDate.Day) == 1)
+		else if((selfTime.Date - logDate.Date).Days == 1)
 		{
 			day = Localization.Get("lastDay");
 		}
