@@ -66,6 +66,18 @@ public class ChatRoomPage : PageControllerBase
     }
     void OnDestroy()
     {
+        var controller = MainSceneController.Instance;
+        if (controller != null)
+        {
+            if (controller.ReceviceCallBack != null && controller.ReceviceCallBack.Target == (object)this)
+            {
+                controller.ReceviceCallBack = null;
+            }
+            if (controller.TalkCallBack != null && controller.TalkCallBack.Target == (object)this)
+            {
+                controller.TalkCallBack = null;
+            }
+        }
     }
     #region Unity component life
 
@@ -124,6 +136,7 @@ public class ChatRoomPage : PageControllerBase
         else
         {
             ClearBubbleList();
+            SetUpHistory();
         }
 
 
