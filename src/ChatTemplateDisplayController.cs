@@ -149,8 +149,8 @@ public class ChatTemplateDisplayController : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides the previous button on page 0 and the next button on the last page. In battle mode the
-    /// preset page count is used for both modes.
+    /// Hides and disables the previous button on page 0 and the next button on the last page. In
+    /// battle mode the preset page count is used for both modes.
     /// </summary>
     public void updateBtn()
     {
@@ -174,20 +174,24 @@ public class ChatTemplateDisplayController : MonoBehaviour
         if (currentPage > 0)
         {
             btn_pre.GetComponent<UIWidget>().alpha = 1f;
+            btn_pre.GetComponent<BoxCollider>().enabled = true;
         }
         else
         {
             btn_pre.GetComponent<UIWidget>().alpha = 0f;
+            btn_pre.GetComponent<BoxCollider>().enabled = false;
         }
         // With 3 pages, next shows on pages 0 and 1 and hides on page 2. When there are 0 pages,
         // it is always hidden.
         if (currentPage < maxPage -1)
         {
             btn_next.GetComponent<UIWidget>().alpha = 1f;
+            btn_next.GetComponent<BoxCollider>().enabled = true;
         }
         else
         {
             btn_next.GetComponent<UIWidget>().alpha = 0;
+            btn_next.GetComponent<BoxCollider>().enabled = false;
         }
         
     }
@@ -430,7 +434,7 @@ public class ChatTemplateDisplayController : MonoBehaviour
 
     /// <summary>
     /// The page index is not clamped here. moveTo skips centering when the index is out of range,
-    /// and updateBtn hides the buttons at the ends.
+    /// and updateBtn hides and disables the buttons at the ends.
     /// </summary>
     public void nextPage()
     {
