@@ -23,6 +23,8 @@ public class CompanionBanner : MonoBehaviour
 
     public UIButton unlockBtn, vedioBtn, skillUpBtn, giftBtn, trainBtn;
 
+    private readonly CompositeDisposable recordBindings = new CompositeDisposable();
+
     /// <summary>
     /// Fills one pooled list cell; the scroll pool reuses cells, so every panel state is set here
     /// each call rather than assumed from a previous companion.
@@ -35,21 +37,22 @@ public class CompanionBanner : MonoBehaviour
         this.companionBossListPage = companionBossListPage;
 
         UserCompanionRecord userCompanionRecord;
+        recordBindings.Clear();
         // Level, skill point and exp bindings exist only for owned companions; a locked companion
         // leaves these labels and the bar as the reused cell last showed them.
         if (CompanionManager.Instance.UserCompanions.TryGetValue(companionId, out userCompanionRecord))
         {
-            // Subscriptions are tied to this banner via AddTo, so a reused cell keeps earlier
-            // companions' subscriptions alive too; the last value pushed wins.
+            // Subscriptions are collected per bind and cleared on each rebind, so a reused cell
+            // only follows the companion it currently shows.
             userCompanionRecord.skillPoint.Subscribe(change =>
             {
                 skillPointLB.text = change.ToString();
-            }).AddTo(this);
+            }).AddTo(recordBindings);
 
             userCompanionRecord.level.Subscribe(change =>
             {
                 levellLB.text = change.ToString();
-            }).AddTo(this);
+            }).AddTo(recordBindings);
 
             CompanionSettingHelper.GetCurrentExp(userCompanionRecord).Subscribe(change =>
             {
@@ -66,7 +69,7 @@ public class CompanionBanner : MonoBehaviour
                     bossExpBar.fillAmount = Mathf.Clamp01((float)(change) / (float)CompanionSettingHelper.NextLevelExpRequired(userCompanionRecord));
                 }
 
-            }).AddTo(this);
+            }).AddTo(recordBindings);
         }
 
         nameLB.text = companionSetting.name;
@@ -112,6 +115,11 @@ public class CompanionBanner : MonoBehaviour
             lockedContent.SetActive(true);
             completedContent.SetActive(false);
         }
+    }
+
+    private void OnDestroy()
+    {
+        recordBindings.Dispose();
     }
 
     public void OnUnlockClicked()
