@@ -113,7 +113,7 @@ public class CompanionBossListPage : PageControllerBase
             // Locked tab shows the rest, lowest rarity first; an unowned companion with no
             // criteria (TrueForAll on an empty list is true) appears only on the collected tab.
             orderedCompanionEnumerator = CompanionManager.Instance.CompanionSettings
-                .Where(x => CompanionManager.Instance.UserCompanions.ContainsKey(x.Key) != unlocked ||
+                .Where(x => CompanionManager.Instance.UserCompanions.ContainsKey(x.Key) == unlocked &&
                       !CompanionSettingHelper.GetCriterias(x.Value).TrueForAll(c => c.IsCompleted()))
                 .OrderBy(x => x.Value.rarity);
         }
