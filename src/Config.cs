@@ -1203,8 +1203,8 @@ public class Config
     protected static Dictionary<string, string> banRule = new Dictionary<string, string>();
     /// <summary>
     /// Fills the ban table from either shape of JSON. An object maps each word to its own
-    /// replacement text. An array bans each word with a '*' run whose length is the word's UTF-8
-    /// byte count, for example "ab" gives "**" and a single 3-byte CJK character gives "***". Keys
+    /// replacement text. An array bans each word with a '*' run whose length is the word's
+    /// character count, for example "ab" gives "**" and a single CJK character gives "*". Keys
     /// are lowercased only in the array form. Repeated words overwrite earlier ones, and a null
     /// node is ignored.
     /// </summary>
@@ -1223,10 +1223,9 @@ public class Config
             foreach (JSONNode item in json.AsArray)
             {
                 var key = item.Value.ToLower();
-                // The mask length is in bytes, not characters. For multi-byte words the mask is
-                // longer than the word, and that changes the string length that the copy-back in
-                // BanRule(string) indexes against.
-                banRule[key] = new string('*', HowManyBytes(key));
+                // The mask length is in characters, so the string length that the copy-back in
+                // BanRule(string) indexes against stays the same.
+                banRule[key] = new string('*', key.Length);
             }
         }
     }
@@ -1235,7 +1234,8 @@ public class Config
     /// a lowercased copy, and only the positions that became '*' are taken from that copy; every
     /// other character comes from the original input. This relies on the lowercased string and the
     /// replacements keeping the same length as the input, which holds for the '*'-runs built from
-    /// JSON arrays, since each run is as long as the word's UTF-8 byte count.
+    /// JSON arrays, since each run is as long as the word. When the length changes, the
+    /// lowercased, masked copy is returned as is.
     /// </summary>
     public static string BanRule(string input)
     {
@@ -1272,7 +1272,8 @@ public class Config
         }
         var s = string.Empty;
         // Walks the original input index by index and reads the same index in inputString. If a
-        // replacement changed the length, this indexing goes out of step with the original text.
+        // replacement changed the length, the masked copy is returned instead.
+        if (inputString.Length != input.Length) return inputString;
         for (int i = 0; i < input.Length; i++) 
         {
             if (inputString[i] == '*')
