@@ -153,7 +153,7 @@ public static class ConsecutiveEventManager
 
     /// <summary>
     /// Takes the latest update date among started daily top-up quests and checks it against today's
-    /// server date. Unstarted quests give yesterday's local date, which never passes on its own.
+    /// server date. Unstarted quests give yesterday's server date, which never passes on its own.
     /// With no daily top-up quests, Max throws on the empty sequence.
     /// </summary>
     public static bool isFinishPurchaseToday(this ConsecutiveEventSetting info)
@@ -169,7 +169,7 @@ public static class ConsecutiveEventManager
                     return r.lastCountUpdateTime.Date;
                 }
 
-                return DateTime.Now.Date.AddDays(-1.0);
+                return GameTime.Instance.ServerTime.Date.AddDays(-1.0);
             }).Max() >= GameTime.Instance.ServerTime.Date;
     }
 
