@@ -149,7 +149,7 @@ public class CoopRoomSocket : MonoBehaviour {
             // whose list is not empty, later members never replace it.
             foreach (string key in Instance.RoomDetailNode.Keys) {
                 nodes.Add(Instance.RoomDetailNode[key]);
-                if (Instance.RoomDetailNode[key]["user_info"]["pet_god_serial"].Count > 0) {
+                if (!godChosen && Instance.RoomDetailNode[key]["user_info"]["pet_god_serial"].Count > 0) {
                     foreach (JSONNode t in Instance.RoomDetailNode[key]["user_info"]["pet_god_serial"].AsArray) {
                         godChosen = true;
                         godNode = t;
