@@ -1401,14 +1401,19 @@ public class CoopRoomWaitingNavPage : PageControllerBase
     private SimpleJSON.JSONNode BotFakeNode(int i, string key, int lv = 0)
     {
         var friends = APIBattleFriends.Share.friendList;
-        // A bot is built only when there are more friends than the seat index. For example, seat 2
-        // needs at least 3 friends. Otherwise it returns null and no bot enters.
-        if (friends.Count > i)
+        var unusedPets = 0;
+        for (var f = 0; f < friends.Count; f++)
+            if (!botUsedPet.Contains(friends[f]["leader_pet"]["pet_serial_id"]))
+                unusedPets++;
+        // A bot is built only when there are more friends than the seat index and at least two
+        // friends' leader pets are not used by a bot yet. For example, seat 2 needs at least 3
+        // friends. Otherwise it returns null and no bot enters.
+        if (friends.Count > i && unusedPets >= 2)
         {
             SimpleJSON.JSONNode targetFriend;
             SimpleJSON.JSONNode leaderPet;
-            // This retries until it finds a leader pet not already used by a bot. If every
-            // friend's pet is used, the loop never ends.
+            // This retries until it finds a leader pet not already used by a bot. At least two
+            // unused pets exist here, so the loop ends.
             do
             {
                 targetFriend = friends[Random.Range(0, friends.Count)];
