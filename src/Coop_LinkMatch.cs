@@ -61,6 +61,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	public SimpleJSON.JSONArray logLastRound;
 	
 	private Dictionary<string, Action<SocketIOEvent>> socketTable = new Dictionary<string, Action<SocketIOEvent>>();
+	private HashSet<JSONObject> droppedPackages = new HashSet<JSONObject>();
 
 	public bool mapSocket;
 	private bool justSingle = false;
@@ -675,6 +676,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	/// </summary>
 	public virtual IEnumerator OnNewPlayerJoined(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		
 		string userId = json.GetString("user_id");
 		if (coopMembers.ContainsKey(userId)) {
@@ -698,6 +700,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	
 	IEnumerator OnPlayerReady(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		
 		if (json["battle_user_list"] != null) {
 			string[] members = new string[4];
@@ -733,6 +736,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 		
 		if (shouldRestore) {
 			yield return StartCoroutine(RestoreLost(json));
+			if (droppedPackages.Remove(json)) yield break;
 		}
 		
 		// isNowWorking false means this branch handled the event without changing state itself.
@@ -903,6 +907,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	
 	public IEnumerator OnJoinBattleResponse(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		if (json["user_id"] != null && json["user_id"].str.Equals(me.UserID)) {
 			isJoined = true;
 		}
@@ -918,6 +923,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	
 	public IEnumerator OnBattleRoundEndResponse(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		waitRoundEndPassToServer = false;
 	}
 
@@ -931,6 +937,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	
 	public IEnumerator OnBattleEndResponse(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		waitBattleEndPassToServer = false;
 	}
 	
@@ -943,6 +950,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	
 	public IEnumerator OnPlayerQuited(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		
 		// The game continues solo only when this client or the host has quit.
 		string userId = json["user_id"] == null ? string.Empty : json["user_id"].str;
@@ -1122,13 +1130,15 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 		
 		if (_gameState == GameState.GAME_PLAYING || _gameState == GameState.GAME_SWAP_BLOCK) {
 			// Replace events are applied in "i" order. OnReplaceBlock may add to the list again,
-			// and this loop keeps draining until it is empty.
-			while (waitReplace.Count > 0) {
+			// so each pass handles only the items queued when it began.
+			int pendingReplace = waitReplace.Count;
+			while (pendingReplace-- > 0 && waitReplace.Count > 0) {
 				JSONObject item = waitReplace[0];
 				OnReplaceBlock(item);
 				waitReplace.RemoveAt(0);
 			}
-			while (waitPurify.Count > 0) {
+			int pendingPurify = waitPurify.Count;
+			while (pendingPurify-- > 0 && waitPurify.Count > 0) {
 				JSONObject item = waitPurify[0];
 				// The item is removed before it is handled, because OnPurifyBlock may queue it
 				// again. Removing it afterwards would drop the new copy.
@@ -1318,9 +1328,12 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 		if (!switchToSingle && jo != null && jo["package_id"] != null) {
 			int packageId = (int)jo["package_id"].f;
 			Debug.LogFormat("Want:{0} Receive:{1}", coopPackId, packageId);
-			// An older package id means this event was already applied, so nothing more is done
-			// here.
+			// An older package id means this event was already applied, so it is marked for the
+			// caller to drop.
 			if (packageId < coopPackId) {
+				if (!checkSignal) {
+					droppedPackages.Add(jo);
+				}
 				yield break;
 			}
 			GuildCheckPackageLost(packageId, coopPackId);
@@ -1400,6 +1413,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 
 	IEnumerator OnDestroyBlocks(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		
 		if (_skillAlert != null) {
 			_skillAlert.OnClick_Cancel();
@@ -1735,6 +1749,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 
 	IEnumerator OnRevive(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		coopWaitEaster = false;
 		coopShouldReborn = json["did_revive"].str.Equals("1");
 	}
@@ -2083,6 +2098,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	
 	IEnumerator OnChangeTarget(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		OnSelectEnemy(json);
 	}
 	
@@ -2768,6 +2784,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	/// </summary>
 	IEnumerator OnEjectPlayer(JSONObject json) {
 		yield return StartCoroutine(RestoreLost(json));
+		if (droppedPackages.Remove(json)) yield break;
 		
 		if (json != null) {
 			if (!_gameEnd || coopWaitEaster) {
@@ -2923,7 +2940,9 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 					label.text = myName;
 				}
 				foreach (GameEngine_Pet.PetSerializedData_v2 pet in battle.coopPets) {
-					coopOwnedPet.Add(pet.SerialId);
+					if (pet != null) {
+						coopOwnedPet.Add(pet.SerialId);
+					}
 				}
 				battle.coopMembers.Clear();
 				battle.coopMembers.AddRepeat(myId, 4);
