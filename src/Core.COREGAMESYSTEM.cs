@@ -887,10 +887,10 @@ public partial class CoreGameSystem : MonoBehaviour
             // length always give the same order. Abs keeps a seed*n overflow from producing a
             // negative index.
             rand = Mathf.Abs(_arcR.Next(key, Mathf.Abs(seed * n)));
-            // rand % n picks from [0, n-1] and never n itself, so a slot never keeps its own value
-            // in a step. With 3 items: n=2 swaps slot 2 with 0 or 1, then n=1 swaps slot 1 with
-            // slot 0.
-            rand = rand % n;
+            // rand % (n + 1) picks from [0, n], so a slot may keep its own value in a step. With 3
+            // items: n=2 swaps slot 2 with 0, 1 or itself, then n=1 swaps slot 1 with slot 0 or
+            // itself.
+            rand = rand % (n + 1);
             var value = list[rand];
             list[rand] = list[n];
             list[n] = value;
