@@ -155,6 +155,7 @@ public partial class CoreGameSystem : MonoBehaviour {
         // value.
         if (_currentBattle.ChapterId == "997" || _currentBattle.ChapterId == "998" || _currentBattle.StageId == "25" || _currentBattle.IsSubspaceStage == true)
         {
+            if (me.MetaNode != null && me.MetaNode["event_battle_mission"] != null)
             foreach (KeyValuePair<string, JToken> chapter in (JObject)me.MetaNode["event_battle_mission"])
             {
                 if (chapter.Key == _currentBattle.ChapterId)
