@@ -122,9 +122,8 @@ public partial class CoreGameSystem : MonoBehaviour
         }
         else
         {
-            // Outside death matches the dictionary is copied, but the GuildBuildingItem objects
-            // are shared with ServerSettingManager, so PvP levels written below change those
-            // shared items.
+            // Outside death matches the dictionary is copied, and PvP levels written below go to
+            // copies of the GuildBuildingItem objects so ServerSettingManager's items stay as they are.
             playerGuild = new Dictionary<string, GuildBuildingItem>(ServerSettingManager.Instance.dict_GuildBuildingsInfo);
 
             // PVP
@@ -132,14 +131,15 @@ public partial class CoreGameSystem : MonoBehaviour
             {
                 JSONNode guildBuildingNode = _currentBattle.Meta.pvpMyBuilding;
 
-                foreach (var item in playerGuild)
+                foreach (var item in ServerSettingManager.Instance.dict_GuildBuildingsInfo)
                 {
                     if (guildBuildingNode[item.Key] != null)
                     {
-                        GuildBuildingItem item1 = item.Value;
+                        GuildBuildingItem item1 = new GuildBuildingItem(item.Value);
 
                         item1.Level = guildBuildingNode[item.Key]["lv"].AsInt;
                         item1.Addition = (SecretFloat)((item1.Level - 1) * item1._additionPerLv);
+                        playerGuild[item.Key] = item1;
                     }
                 }
             }
@@ -290,7 +290,7 @@ public partial class CoreGameSystem : MonoBehaviour
                 // end of kizuna initialize
 
                 // apply companion skill ability
-                if (_currentBattle.Meta.PlayerCompanionSkills != null)
+                if (_currentBattle != null && _currentBattle.Meta.PlayerCompanionSkills != null)
                 {
                     var triggeredCompanions = CompanionManager.Instance.GetAllSkillEffect(_currentBattle.Meta.PlayerCompanionSkills);
                     BattleAbility companionBonus = CompanionManager.Instance.GetCompanionBonus(pet.PetData, triggeredCompanions);
