@@ -145,9 +145,10 @@ public partial class CoreGameSystem : MonoBehaviour
                     break;
                 }
 
-                // This reads attacker.IsPlayer even when PickPetFrom returned null, so reaching
-                // this line with no attacker throws.
-                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(attacker.IsPlayer, !attacker.IsPlayer, true, true, true, true))
+                // When PickPetFrom returned null, the side is taken from the first team instead of
+                // attacker.IsPlayer.
+                bool firstSide = attacker != null ? attacker.IsPlayer : playerFirst;
+                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(firstSide, !firstSide, true, true, true, true))
                 {
                     buff.AfterAttackEnd();
                 }
@@ -187,7 +188,8 @@ public partial class CoreGameSystem : MonoBehaviour
                     break;
                 }
 
-                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(attacker.IsPlayer, !attacker.IsPlayer, true, true, true, true))
+                bool secondSide = attacker != null ? attacker.IsPlayer : !playerFirst;
+                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(secondSide, !secondSide, true, true, true, true))
                 {
                     buff.AfterAttackEnd();
                 }
