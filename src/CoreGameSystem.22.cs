@@ -261,7 +261,7 @@ public partial class CoreGameSystem : MonoBehaviour {
             // When fewer living deck pets than deck slots were found, the squad is padded with
             // living battle pets up to 5. After that, slots are filled from the server support id;
             // a negative id stops the padding.
-            if(squads.Count < activeDeck.GetDecks().Count){
+            if(activeDeck != null && squads.Count < activeDeck.GetDecks().Count){
                 var pets = GetTeam(false);
                 pets = pets.Where(x=> x!=null && x.iAmHollowMan == false && x.IsDead == false).ToList();
                 if(activeDeck.GetDecks().Count - squads.Count > 0 && pets.Count> 0){
