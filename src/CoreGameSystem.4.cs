@@ -101,9 +101,9 @@ public partial class CoreGameSystem : MonoBehaviour {
 	}
 	// use for pk mode
     void AttackSwitchTurnNoWait() {
-		// This spins in the same frame until no enemy in battle is still animating a hit or
-		// tackling. Nothing in the loop yields to let those flags change.
-		while(_isSwitchingFromPlayerToEnemyAttack) {
+		// This checks once, in the same frame, whether no enemy in battle is still animating a
+		// hit or tackling. It cannot wait, so the flag stays set until a later check clears it.
+		if(_isSwitchingFromPlayerToEnemyAttack) {
 			bool b = true;
 			foreach(Pet pet in _enemyPets) {
 				if(pet != null && pet.InBattle()) {
