@@ -154,7 +154,8 @@ public partial class CoreGameSystem : MonoBehaviour
 
     protected void ReassignTilesNoWait() {
         lock(coReassignLock) {
-            DoReassignTiles();
+            blocks.ReassignTiles();
+            displayAvailableBlocks();
         }
     }
 
@@ -232,7 +233,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
     private IEnumerator onBackgroundTransitionFinished() {
         ui.SecondBackground.bf_BackTexture.CrossFadeAlpha(0.0f, ui.SecondBackground.BgTransformationAlphaSpeed, false);
-        yield return ui.SecondBackground.bf_BackTexture.alpha <= 0;
+        yield return new WaitForSeconds(ui.SecondBackground.BgTransformationAlphaSpeed);
         ui.SecondBackground.bf_BackTexture.enabled = false; 
         ui.SecondBackground.retriveCacheTexture2d();
         ui.SecondBackground.bf_BackTexture.alpha = 1f;
