@@ -641,7 +641,7 @@ public partial class CoreGameSystem : MonoBehaviour {
                     }
 
                     // Code 99 selects every non-null tile.
-                    if (selected || r == 99) {
+                    if ((selected || r == 99) && !tmp.Contains(ex)) {
                         tmp.Add(ex);
                     }
                 }
