@@ -545,9 +545,10 @@ partial class CoreGameSystem : MonoBehaviour
 		var targetType = SC_RuneSR(ctpa);
 		if(targetType == BlockType.NONE) return false;
 
-		// The || short-circuits, so the mirrored column is only converted when the first column
-		// yields no blocks; when both exist only the first is changed.
-		return SAC32(pet, ct, targetType) || SAC32(pet, 6 - ct, targetType);
+		// Both the chosen column and its mirrored column are converted.
+		var first = SAC32(pet, ct, targetType);
+		var second = SAC32(pet, 6 - ct, targetType);
+		return first || second;
 	}
 	#endregion
 
