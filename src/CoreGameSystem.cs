@@ -955,8 +955,8 @@ public partial class CoreGameSystem : MonoBehaviour {
             pauseAllChildrenOnGameObject(_panel, true);
             pauseAllChildrenOnGameObject(_drawAfter, true);
 
-            // PvP freezes time completely while paused, and onPauseResume restores it.
-            if(IsPVP) {
+            // PvP outside quick mode freezes time completely while paused, and onPauseResume restores it.
+            if(IsPVP && !m_IsQuickPVPMode) {
                 Time.timeScale = 0;
             }
         }
