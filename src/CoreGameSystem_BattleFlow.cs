@@ -67,10 +67,10 @@ public partial class CoreGameSystem : MonoBehaviour
                 {
                     break;
                 }
-                // attacker is dereferenced here even when PickPetFrom returned null above. The
-                // first argument selects the acting side's buffs and the second the opposing
-                // side's, so one side is always picked.
-                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(attacker.IsPlayer, !attacker.IsPlayer, true, true, true, true))
+                // The acting side comes from playerFirst, so this holds even when PickPetFrom
+                // returned null above. The first argument selects the acting side's buffs and the
+                // second the opposing side's, so one side is always picked.
+                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(playerFirst, !playerFirst, true, true, true, true))
                 {
                     buff.AfterAttackEnd();
                 }
@@ -111,7 +111,7 @@ public partial class CoreGameSystem : MonoBehaviour
                 {
                     break;
                 }
-                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(attacker.IsPlayer, !attacker.IsPlayer, true, true, true, true))
+                foreach (Status_Buff buff in GetAllBuffs<Status_Buff>(!playerFirst, playerFirst, true, true, true, true))
                 {
                     buff.AfterAttackEnd();
                 }
