@@ -28,14 +28,13 @@ public class CountHits : Counter
         tweener2.from = hitCount.transform.localScale;
         tweener2.style = UITweener.Style.Once;
         tweener2.delay = 0;
-        // The callback stays registered, so the shrink tween ends by calling it again and
-        // replaying the shrink.
-        tweener2.SetOnFinished(() =>
+        // The callback is one-shot, so the shrink tween ends without replaying the shrink.
+        tweener2.SetOnFinished(new EventDelegate(() =>
         {
             tweener2.from = v2;
             tweener2.to = v1;
             tweener2.delay = 0.05f;
             tweener2.PlayForward();
-        });
+        }) { oneShot = true });
     }
 }

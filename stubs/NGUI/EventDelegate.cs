@@ -16,6 +16,9 @@ public class EventDelegate
 		public Parameter(object value) { this.value = value; }
 	}
 
+	/// <summary>Removed from its list once it has run.</summary>
+	public bool oneShot;
+
 	Callback mCallback;
 	MonoBehaviour mTarget;
 	MethodInfo mMethod;
@@ -70,7 +73,9 @@ public class EventDelegate
 		for (int i = 0; i < list.Count; ++i)
 		{
 			EventDelegate del = list[i];
-			if (del != null) del.Execute();
+			if (del == null) continue;
+			del.Execute();
+			if (del.oneShot && i < list.Count && list[i] == del) list.RemoveAt(i--);
 		}
 	}
 
