@@ -82,7 +82,9 @@ public abstract class Counter : MonoBehaviour
 
         if (selfFadeout)
         {
-            yield return StartCoroutine(Hide(fadeTime, false));
+            IEnumerator hide = Hide(fadeTime, false);
+            while (hide.MoveNext())
+                yield return hide.Current;
         }
     }
 
