@@ -136,6 +136,7 @@ public class DeathMatchBattlePage : MonoBehaviour
 			// branch only.
 			if(stime > etime)
 			{
+				_time = Time.time;
 				MainThreadExecutor.instance.StartCoroutine(Init());
 				enabled = false;
 			}
