@@ -66,11 +66,11 @@ public class DeathMatchTrialMatchPage : MonoBehaviour {
 		DeathMatchPlayer opponent = data as DeathMatchPlayer;
 		playerCell.SetupPlayerData (opponent, false);
 
-		// The lambda captures this cell's opponent; the detail response is ignored and the
-		// captured summary object is what gets shown.
+		// The lambda captures this cell's opponent; its uid is used to request the detail, and the
+		// detail response is what gets shown.
 		playerCell.onClickCell = delegate (object cellObj) {
 			manager.GetOpponentDetail (opponent.uid, delegate(DeathMatchPlayer opponentDetail) {
-				manager.ShowPlayerTeamDetail (opponent, false);
+				manager.ShowPlayerTeamDetail (opponentDetail, false);
 			});
 		};
 	}
