@@ -146,9 +146,9 @@ public class DifficultButtonBar : MonoBehaviour
         btns[1].isEnabled = true;
         btns[2].isEnabled = false;
 
-        // Starts at i = 1, so the search begins at finalGroup - 1 and chapter finalGroup itself is
-        // never tried on Expert.
-        for (int i = 1; i < finalGroup; i++)
+        // Walks down from finalGroup to 1 and opens the highest chapter unlocked on Expert; break
+        // stops the walk after the first match.
+        for (int i = 0; i < finalGroup; i++)
         {
             if (MainGameController.RunningGame.playerInfo.IsUnlockedExpert(finalGroup - i))
             {
