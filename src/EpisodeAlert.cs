@@ -573,6 +573,7 @@ public class EpisodeAlert : MonoBehaviour
 		// pageBoard is dereferenced here before the null check below, so it must be assigned in
 		// the prefab.
 		pageBoard.transform.localScale = new Vector3 (0.01f, 0.01f, 1f);
+		GetComponent<UIWidget>().alpha = 1f;
 		
         SoundManger.PlaySound(SoundManger.SoundEffectType.popup_show_normal);
 		
@@ -605,8 +606,10 @@ public class EpisodeAlert : MonoBehaviour
 		yield return new WaitForSeconds(.05f);
 		
 		NGUITools.SetActive (gameObject, false);
-		this.panel.enabled = false;
-		this.panelBox.enabled = false;
+		if (this.panel.GetComponentsInChildren<EpisodeAlert>().Length == 0) {
+			this.panel.enabled = false;
+			this.panelBox.enabled = false;
+		}
 		
 		if (destroyOnClose)
 			MonoBehaviour.Destroy(gameObject.transform.gameObject);
