@@ -458,11 +458,12 @@ public class EventMainPage : PageControllerBase
 
         // Recomputed before the tap is counted, so it reflects only earlier unsent taps.
         displayNeedSubtractEnergy = (addExpClickCount - addExpClickSendedCount) * EventManager.CurrentIntimacySetting().energyCost;
-        // If displayed energy is at the cap, the regen clock restarts now, so time spent full does
-        // not bank extra regeneration.
+        // If displayed energy is at the cap, the regen clock restarts now while keeping the energy
+        // already regenerated, so time spent full does not bank extra regeneration.
         if (EventManager.Instance.UserEventData.energy.Value - displayNeedSubtractEnergy + regenedEnergy >= energyLimit)
         {
-            EventManager.Instance.UserEventData.enLastRefillTime = GameTime.Instance.ServerUnixForCountDown;
+            EventManager.Instance.UserEventData.enLastRefillTime = GameTime.Instance.ServerUnixForCountDown
+                - (regenedEnergy > 0 ? ((long)regenedEnergy * enRefillPeriod + enRefillAmount - 1) / enRefillAmount : 0);
         }
 
         addExpClickCount++;
