@@ -235,11 +235,11 @@ public class EventMoraUseItemPopup : PopupPageContainer {
             (updatedObj) =>                        
             {         
                 // The item quantity from the update payload is written into the local inventory
-                // under a fixed item id.
+                // under the current event item id.
                 Utility.hideHalfLoadingIndicator(); 
                 if (updatedObj["item"] != null)
                 {
-                    MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY = updatedObj["item"].AsInt;
+                    MainGameController.RunningGame.playerInfo.itemDict[EventMoraManager.CurrentEventSetting().eventItem.AssetId].ItemQTY = updatedObj["item"].AsInt;
                 }
             },
             10f,
@@ -274,7 +274,7 @@ public class EventMoraUseItemPopup : PopupPageContainer {
             (updatedObj) =>                        
             {         
                 Utility.hideHalfLoadingIndicator(); 
-                if (updatedObj["item"] != null)
+                if (updatedObj["item"] != null && MainGameController.RunningGame.playerInfo.itemDict.ContainsKey("4001006"))
                 {
                     MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY = updatedObj["item"].AsInt;
                 }
