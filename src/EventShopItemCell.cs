@@ -31,13 +31,15 @@ public class EventShopItemCell : MonoBehaviour
 		PurchasedPackage purchasedPackage = package.FindPurchaseRecord ();
 		packageNameLabel.text = package.name;
 		priceLabel.text = package.price.ToString();
+		soldOut.SetActive(false);
+		isSoldOut = false;
 		
 		// A purchaseLimit of zero means unlimited, so the limit label is hidden and the cell can
 		// never become sold out.
 		if (package.purchaseLimit != 0) {
 			limitLabel.text = string.Format("Limit: {0}/{1}", purchasedPackage == null ? 0 : purchasedPackage.purchaseCount, package.purchaseLimit);
-			// Sold-out is only set here and never cleared, so a pooled cell keeps the sold-out
-			// overlay and blocked clicks once any package has set it.
+			// Sold-out is cleared on every bind above and set here only when the limit is reached,
+			// so a pooled cell reflects the package it is currently bound to.
 			if (purchasedPackage != null && purchasedPackage.purchaseCount >= package.purchaseLimit) {
 				soldOut.SetActive(true);
 				isSoldOut = true;
