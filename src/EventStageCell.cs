@@ -260,7 +260,7 @@ public class EventStageCell : MonoBehaviour {
 	public void OnLockScreenClicked(){
 		// Unlock count cap is checked before the completion cap, so the unlock message wins when
 		// both are reached.
-		if (_stageObj.NeedUnlock &&
+		if ((_stageObj.NeedUnlock || _stageObj.UnlockAmount > 0) &&
 			_dEStage != null &&
 		    _dEStage.UnlockCount >= _stageObj.UnlockAmount) {
 			PopupAlert.ShowAlertMessage (Localization.Get ("unlockRemain") + Localization.Get ("limitReached"));
