@@ -650,10 +650,12 @@ public class ExpeditionStatusPopupPage : PopupPageContainer {
         }
 
         ExpeditonResultPage expeditionResultPage = expeditionResultObj.GetComponent<ExpeditonResultPage>();
-        // Needs battleObj to be loaded. If the battle request has not finished yet, this line
-        // throws.
-        expeditionResultPage.StageNumberLabel.text = battleObj.BattleNumber;
-        expeditionResultPage.StageNameLabel.text = battleObj.BattleName;
+        // The stage labels are filled only when battleObj has been loaded.
+        if (battleObj != null)
+        {
+            expeditionResultPage.StageNumberLabel.text = battleObj.BattleNumber;
+            expeditionResultPage.StageNameLabel.text = battleObj.BattleName;
+        }
         expeditionResultPage.rewards = addPetReward;
         expeditionResultPage.oldAP = oldAP;
         expeditionResultPage.oldCurrentAP = oldCurrentAP;
