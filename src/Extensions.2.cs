@@ -26,7 +26,7 @@ public static partial class Extensions
     {
         // Environment.NewLine is the replacement here, so "\r\n" and "\n" become the platform line
         // break.
-        return s.Replace(Environment.NewLine, "\r\n", "\n");
+        return s.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
     }
     public static string RemoveNewLine(this string s)
     {
