@@ -489,10 +489,12 @@ public static partial class Extensions
     {
         foreach (var item in others)
         {
-            // index only moves on an actual insert attempt, so kept items stay contiguous in input
-            // order; a duplicate leaves a slot unused but the next item still takes the following
-            // position.
-            list.InsertUnqiue(index++, item);
+            // index only moves when an item is actually inserted, so kept items stay contiguous in
+            // input order; a duplicate is skipped without using a slot.
+            if (!list.Contains(item))
+            {
+                list.Insert(index++, item);
+            }
         }
     }
 
