@@ -98,6 +98,10 @@ public class FdListPanel : FdListBase
         {
             StartCoroutine(setupList(responseJSONNode));
         }
+        else
+        {
+            Utility.hideHalfLoadingIndicator();
+        }
     }
     
     private void UpdateFriendLimit(int fdCount, int fdLimit)
@@ -329,6 +333,8 @@ public class FdListPanel : FdListBase
     {
         // Each time the panel shows, the friend list is reloaded, not just the gift records.
         RELOAD_FRIEND_LIST = true;
+		// Coroutines stop when the panel is disabled, so any earlier refresh is no longer running.
+		refreshListRoutine = null;
 		RefreshList();
         UpdateFriendLimit(MainGameController.RunningGame.playerInfo.CurrentFriendCount, MainGameController.RunningGame.playerInfo.FriendLimit);
     }
