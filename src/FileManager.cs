@@ -54,6 +54,7 @@ public class FileManager : MonoBehaviour
             {
                 promise.OnNext(sfxDict[path]);
                 promise.OnCompleted();
+                return;
             }
             LoadSound(promise, path, "/sfx/", sfxDict);
         }
@@ -128,7 +129,7 @@ public class FileManager : MonoBehaviour
             {
                 if (sound.length.CompareTo(0) > 0)
                 {
-                    dict[key] = sound;
+                    dict[PathToKey(path)] = sound;
                     soundPromise.OnNext(sound);
                 }
             }
