@@ -213,8 +213,8 @@ public class FingerController : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Builds a bare widget at the given position as the target. It has no BoxCollider, which show
-	/// reads for the finger size.
+	/// Builds a bare widget at the given position as the target. It has no BoxCollider, so show
+	/// sizes the finger from the widget's own width and height.
 	/// </summary>
 	public void ShowFingerOnCamera(Vector3 position, Vector3 size, TutorialManager.TutorialMode mode = TutorialManager.TutorialMode.Forcibly, EventDelegate.Callback onTargetAreaClicked = null){
 		
@@ -249,8 +249,9 @@ public class FingerController : MonoBehaviour {
 
 		this.targetObj = targetObj;
 		this.changeMode (mode);
-		this.animationFinger.width = (int) this.targetObj.GetComponent<BoxCollider> ().size.x;
-		this.animationFinger.height = (int) this.targetObj.GetComponent<BoxCollider> ().size.y;
+		BoxCollider targetCollider = this.targetObj.GetComponent<BoxCollider> ();
+		this.animationFinger.width = targetCollider != null ? (int) targetCollider.size.x : this.targetObj.width;
+		this.animationFinger.height = targetCollider != null ? (int) targetCollider.size.y : this.targetObj.height;
 
 		// An already visible finger only moves. A hidden one pops in by scaling up to 1.2x and
 		// then settling.
