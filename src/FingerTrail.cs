@@ -42,14 +42,14 @@ public class FingerTrail : MonoBehaviour {
                 UpdatePosition();
                 circle.Emit(3);
                 lastPress = Time.time;
-                startPoint = cam.ViewportToScreenPoint(trail.transform.position);
+                startPoint = cam.WorldToScreenPoint(trail.transform.position);
             }
             else // hold
             {
                 Vector3 lastPos = trail.transform.position;
                 UpdatePosition();
                 float trailLen = Vector2.Distance(lastPos, trail.transform.position);
-                dragLen = Vector2.Distance(startPoint, cam.ViewportToScreenPoint(trail.transform.position));
+                dragLen = Vector2.Distance(startPoint, cam.WorldToScreenPoint(trail.transform.position));
 
                 // Any nonzero movement counts as moving; the tail is rotated only from 0.05 units.
                 isMove = trailLen.CompareTo(0) != 0;

@@ -39,6 +39,8 @@ namespace UnityEngine
 
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
 
+		public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
+
 		public Ray ScreenPointToRay(Vector3 p)
 		{
 			return new Ray { origin = ScreenToWorldPoint(new Vector3(p.x, p.y, 0f)) };
