@@ -20,11 +20,11 @@ public class FoundSpineEvent : MonoBehaviour {
 		// Bundles are read from the Assets folder under persistent storage.
 		string bundlePath = Application.persistentDataPath + "/Assets/" + file;
 
-		bundle = AssetsManager.LoadBundle(bundlePath);
+		AssetBundle loaded = AssetsManager.LoadBundle(bundlePath);
 
-		if(bundle != null)
+		if(loaded != null)
 		{
-			LoadSpine(bundle);
+			LoadSpine(loaded);
 		}
 	}
 
