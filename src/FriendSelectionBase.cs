@@ -263,10 +263,11 @@ public class FriendSelectionBase : MonoBehaviour
 			// below.
 			GuildData.ImportData(responseJSONNode[ "guild" ]);
 			// Detaching first means the parent grid no longer counts this row when it repositions.
+			Transform parentList = gameObject.transform.parent;
 			gameObject.transform.parent = null;
 			Destroy(gameObject);
 			// Request UIGrid to Update
-			UIGrid grid = gameObject.transform.gameObject.GetComponent<UIGrid>();
+			UIGrid grid = parentList != null ? parentList.GetComponent<UIGrid>() : null;
 			
 			if(grid != null)
 			{
@@ -297,10 +298,11 @@ public class FriendSelectionBase : MonoBehaviour
 		{
 			Utility.hideHalfLoadingIndicator();
 			
+			Transform parentList = gameObject.transform.parent;
 			gameObject.transform.parent = null;
 			Destroy(gameObject);
 			// Request UIGrid to Update
-			UIGrid grid = gameObject.transform.gameObject.GetComponent<UIGrid>();
+			UIGrid grid = parentList != null ? parentList.GetComponent<UIGrid>() : null;
 			
 			if(grid != null)
 			{
