@@ -26,6 +26,7 @@ public class FriendSelectionPage : PageControllerBase
     
     private JSONArray botList;
     public bool isCreatedCells = false;
+    private bool isCreatingCells = false;
     public int displayAmount = 0;
 
 	#region sortfilter
@@ -512,6 +513,15 @@ public class FriendSelectionPage : PageControllerBase
 
     IEnumerator CreateCells()
     {
+        if (isCreatingCells)
+        {
+            while (!isCreatedCells)
+            {
+                yield return null;
+            }
+            yield break;
+        }
+        isCreatingCells = true;
         WaitForEndOfFrame waitAFrame = new WaitForEndOfFrame();
         List<TeamateData> FDlist = new List<TeamateData>();
         foreach(TeamateData item in APIBattleFriends.Share.friendHelperList)
