@@ -215,10 +215,9 @@ public class GachaEventPage : PageControllerBase
         summonBtn.color = Color.gray;
         finishLable.gameObject.SetActive(true);
         {
-            // Reads current_step - 1 even when the event is finished, so the step list must still
-            // hold that index, e.g. current_step equal to totalStep + 1 needs more than totalStep
-            // entries.
-            var assetCost = Gachadata.StepSettingDataList[userRecord.current_step - 1].cost;
+            // When the event is finished, current_step may pass the last step, so the index is
+            // kept within the step list and the last step's cost is shown.
+            var assetCost = Gachadata.StepSettingDataList[Math.Min(userRecord.current_step, Gachadata.StepSettingDataList.Count) - 1].cost;
             PlayerData playerData = MainGameController.RunningGame.playerInfo;
             ticketIcon.SetAsset(assetCost.RewardType, assetCost.AssetId);
             if (assetCost.RewardType == RewardType.Gem)
@@ -316,10 +315,9 @@ public class GachaEventPage : PageControllerBase
                 Utility.hideHalfLoadingIndicator();
                 //server respond does not include the entire user object, hence handle manually
                 done = true;
-                if (updatedObj["item"] != null)
+                if (updatedObj["item"] != null && MainGameController.RunningGame.playerInfo.itemDict.ContainsKey("4001006"))
                 {
-                    // The update payload is written to item "4001006"; that key must already be in
-                    // itemDict or this indexer throws.
+                    // The update payload is written to item "4001006" when that entry exists.
                     MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY = updatedObj["item"].AsInt;
                 }
 
@@ -423,7 +421,7 @@ public class GachaEventPage : PageControllerBase
             {
                 Utility.hideHalfLoadingIndicator();
                 //server respond does not include the entire user object, hence handle manually
-                if (updatedObj["item"] != null)
+                if (updatedObj["item"] != null && MainGameController.RunningGame.playerInfo.itemDict.ContainsKey("4001006"))
                 {
                     MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY = updatedObj["item"].AsInt;
                 }
