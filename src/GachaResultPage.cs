@@ -60,7 +60,7 @@ public class GachaResultPage : PageControllerBase
 
         if (gachaAnimationInstance != null)
         {
-            Destroy(gachaAnimationInstance);
+            Destroy(gachaAnimationInstance.gameObject);
             gachaAnimationInstance = null;
         }
     }
