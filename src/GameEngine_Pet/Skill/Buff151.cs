@@ -51,10 +51,10 @@ namespace GameEngine_Pet.Skill
         {
             int count = 0;
 
-            // Glyph effects are excluded; only positive buffs are counted.
+            // Glyph effects are excluded; only debuffs are counted.
             foreach (var buff in core.GetAllBuffs<Status_Buff>(pet.IsEnemy, pet.IsPlayer, true, false, true, true).Where(x => !x.isGlyphEffect))
             {
-                if (buff.isPositive)
+                if (!buff.isPositive)
                 {
                     count++;
                 }
