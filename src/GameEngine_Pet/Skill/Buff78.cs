@@ -37,7 +37,7 @@ namespace GameEngine_Pet.Skill
 				// deals 33 each.
 				var targets = core.SC_FindTargets(pet, 2,2,0,0, true,false,false,false);
 
-				if (targets != null) {
+				if (targets != null && targets.Count > 0) {
 					// An empty target list would divide by zero.
 					amount /= targets.Count;
 
