@@ -16,8 +16,8 @@ namespace GameEngine_Pet.Skill
 
         public override float GetAttack(float atk, BlockType blk = BlockType.ANY_COLOR)
         {
-            // A colour mismatch returns atk unchanged instead of the bonus from CalcVU.
-            return (block == BlockType.ANY_COLOR || block == blk ? base.GetAttack(atk, blk) : atk);
+            // A colour mismatch returns zero instead of the bonus from CalcVU.
+            return (block == BlockType.ANY_COLOR || block == blk ? base.GetAttack(atk, blk) : 0f);
         }
 
         public override void WriteFull(BattleBuffWriter writer)
