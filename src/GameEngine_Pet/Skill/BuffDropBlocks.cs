@@ -111,7 +111,7 @@ namespace GameEngine_Pet.Skill
         // A roll worked out from the round and move totals in place of a random draw, so replays
         // give the same result; e.g. round 1, move 2 gives (213+34+3)%100 = 50.
         float _tempCharge = ((int)core.Mode.roundTotal * 213 + (int)core.Mode.moveTotal * 17 +3) % 100;
-        if (_tempCharge<(float)percent)
+        if (IsTarget(i) && _tempCharge<(float)percent)
         {
           var src = (int)core.SC_RuneSR(changeFrom);
           var dst = (int)core.SC_RuneSR(changeTo);
