@@ -270,8 +270,8 @@ namespace GameEngine_Pet.Skill
 		}
 
 		/// <summary>
-		/// Dumps every public field as a string for records. Any exception, such as a null field
-		/// value, leaves the writer partly filled and is swallowed.
+		/// Dumps every public field as a string for records. A null field value is written as an
+		/// empty string. Any exception leaves the writer partly filled and is swallowed.
 		/// </summary>
 		public void WriteReflect(BattleBuffWriter writer)
 		{
@@ -283,7 +283,7 @@ namespace GameEngine_Pet.Skill
 				JSONNode node = JSONNode.Parse("{}");
 				foreach (FieldInfo f in fields)
 				{
-					node[f.Name] = new JSONData(f.GetValue(this).ToString());
+					node[f.Name] = new JSONData(Convert.ToString(f.GetValue(this)));
 				}
 				writer["fields"] = node;
 			}
