@@ -36,6 +36,13 @@ public class GameLog : MonoBehaviour
     Dictionary<string, List<string>> cache = new Dictionary<string, List<string>>();
     public int errorLimit = 5;
 
+    void Awake()
+    {
+        // Messages logged before Start finishes are buffered under the final log path.
+        this.fileLog = Application.persistentDataPath + "/execute.log";
+        this.isUploading = true;
+    }
+
     IEnumerator Start()
     {
         DontDestroyOnLoad(gameObject);
