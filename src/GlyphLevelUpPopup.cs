@@ -44,6 +44,8 @@ public class GlyphLevelUpPopup : PopupPageContainer
 
     bool updateBackpack = false;
 
+    bool costItemsEnough = true;
+
     LevelUpMode pageMode = LevelUpMode.LevelUp;
 
     public enum LevelUpMode
@@ -254,9 +256,10 @@ public class GlyphLevelUpPopup : PopupPageContainer
             }
         }
 
+        costItemsEnough = isEnough;
         // When rune costs exist, the item labels are stacked down the left side: -70, -120, -170
         // and so on. Confirm starts disabled and is enabled in GlyphCostSelected once every rune
-        // slot is filled.
+        // slot is filled and the item costs are met.
         if (glyphCostList.Length > 0)
         {
             for (int i=0; i<costLabel.Length; i++)
@@ -332,6 +335,8 @@ public class GlyphLevelUpPopup : PopupPageContainer
         // Setup instantiates new cells. Without this clear, the old cells would stay and the list
         // would double.
         effectGrid.RemoveAllChild();
+        selectedGlyphList.Clear();
+        glyphCostGrid.RemoveAllChild();
         Setup(pageMode, glyphFormManager);
 
         if (updateDeatil != null)
@@ -455,8 +460,9 @@ public class GlyphLevelUpPopup : PopupPageContainer
         if(!GlyphHelper.IsNull(removeGlyphCost))
             selectedGlyphList.Remove(removeGlyphCost);
 
-        // Confirm is enabled only when every cost slot in glyphCostGrid has a rune.
-        if (selectedGlyphList.Count == glyphCostGrid.transform.childCount)
+        // Confirm is enabled only when every cost slot in glyphCostGrid has a rune and the item
+        // costs are met.
+        if (selectedGlyphList.Count == glyphCostGrid.transform.childCount && costItemsEnough)
         {
             confirmButton.isEnabled = true;
         }
