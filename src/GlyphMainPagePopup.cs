@@ -242,8 +242,8 @@ public class GlyphMainPagePopup : PopupPageContainer {
 		if (selectedIcon != null) {
 			glyphDetail.CloseCompareDetail();
 		}
-		// SortDataList builds its own list again from the slot shape and equipped state, so the
-		// list built just above is not the one shown.
+		// SortDataList shows the unequipped glyphs of the list built just above that match the
+		// slot shape and, for special glyphs, the current mode.
 		SortDataList ();
 	}
 
@@ -347,7 +347,7 @@ public class GlyphMainPagePopup : PopupPageContainer {
 	}
 
 	public void SortDataList(){
-		var glyphList = InfoManagerOf<UserGlyph>.instance.InfoMap.Values.Where(x => x.info.shape == currentSlot.SlotShape && !x.is_equiped).Cast<object>().ToList();
+		var glyphList = InfoManagerOf<UserGlyph>.instance.InfoMap.Values.Where(x => x.info.shape == currentSlot.SlotShape && !x.is_equiped && currentGlyphlist.Any(c => c.id == x.id) && (x.info.shape != GlyphShape.Special || x.info.pvp == (mode == GlyphPageMode.PVP))).Cast<object>().ToList();
 		switch (currentSort) {
 		case SortingType.Star_desc:
 			// Stars are weighted by 10, so they decide the order and grade only breaks ties. For
