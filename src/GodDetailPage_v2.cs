@@ -68,7 +68,7 @@ public class GodDetailPage_v2 : PageControllerBase
         // shown.
         if (godShowing != null && godShowing.petId != godId)
         {
-            AssetsManager.UnloadGod(godId);
+            AssetsManager.UnloadGod(godShowing.petId);
             Destroy(godShowing.gameObject);
             godShowing = null;
         }
