@@ -119,6 +119,7 @@ public class GodInfo_mid_cell : MonoBehaviour {
 		// is left unchanged.
 		if(godData.PropertyList.Count == 1){
 			propertySprite.spriteName = "property_" + godData.PropertyList[0].ID;
+			propertySprite.alpha = 1f;
 		}else if(godData.PropertyList.Count <= 1){
 			propertySprite.alpha = 0;
 		}
