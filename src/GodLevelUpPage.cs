@@ -297,8 +297,9 @@ public class GodLevelUpPage : PageControllerBase
 			// SetPoint(true) redraws only the battle node when it arrives.
 			battleObj = null;
 			
-			// With no AreaData, SetPoint reads FromLevel on a null areaData.
-			SetPoint(false);
+			// SetPoint reads FromLevel from areaData, so it runs only when AreaData is present.
+			if(areaData != null)
+				SetPoint(false);
 			
 			if(areaData != null) {
 				
@@ -565,7 +566,7 @@ public class GodLevelUpPage : PageControllerBase
 						if(proof != null) {
 							// A mission's crown is set per matching id; when proof is null the
 							// crown keeps its earlier sprite.
-							foreach(JObject jMission in proof.ToObject<JArray>()) {
+							foreach(JToken jMission in proof.ToObject<JArray>()) {
 								if(jMission.ToString() == mission.SerialId) {
 									Crowns[mIdx].spriteName = "Crown_On";
 									crownCount++;
@@ -659,6 +660,8 @@ public class GodLevelUpPage : PageControllerBase
 		else {
 			// Battle steps level up only after all missions are cleared; otherwise the battle is
 			// entered.
+			if(battleObj == null)
+				return;
 			if(crownCount == battleObj.Meta.Missions.Count) {
 				Hashtable hashtable = new Hashtable();
 				hashtable.Add("pet_god_id", godData.pet_id);
