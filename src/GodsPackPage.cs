@@ -350,7 +350,7 @@ public class GodsPackPage : CharacterBackpackPage
 			if(!isPVPTowerTeamSelect)
 			{
 				// A god already busy exploring cannot join another exploration team.
-				if(isExploreTeamSelect && god.SerialGodData.IsExploreGod)
+				if(isExploreTeamSelect && !isRemoveGod && god.SerialGodData.IsExploreGod)
 				{
 					SoundManger.PlaySound(SoundManger.SoundEffectType.btn_blocked);
 					
