@@ -166,7 +166,7 @@ public class GuildAltar : GuildSubPage
         base.willDisappear(isPageIn, nextPage);
         // Copies any locally claimed box states into the node handed on to the guild controller,
         // so returning to the page shows them.
-        if (m_ProgressPage.rewardData != null)
+        if (m_ProgressPage.rewardData != null && _nodeData != null)
         {
             _nodeData["guild_altar_reward_settings"] = m_ProgressPage.rewardData;
         }
