@@ -227,8 +227,8 @@ public class GuildBossNavPage : PageControllerBase
 
         int battleCount = 3;
         BattleCountLabel.text = battleCount + "/" + 3;
-        PrepareBattleBtn.isEnabled = battleCount > 0;
-        PrepareBattleBtn.SetState(battleCount > 0 ? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, false);
+        PrepareBattleBtn.isEnabled = battleCount > 0 && _battleObject.BossCurrentHP > 0;
+        PrepareBattleBtn.SetState(PrepareBattleBtn.isEnabled ? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, false);
 
         // Enables the grid and repositions it after all cells are parented.
         RankingGrid.enabled = true;
