@@ -125,6 +125,7 @@ public class GuildBuildingLevelUpPage : PopupPageContainer
             APIRequester.Instance.SendAPIRequestWithResponse(request, (responseObject) =>
                 {
                     isApi = false;
+                    Utility.hideHalfLoadingIndicator();
                     onQualityUp(responseObject["guild_meta"]);
                     base.OnClose();
                 },
