@@ -85,14 +85,16 @@ public class GuildChatRoomPage : PageControllerBase
 			}
 
 			isGetHistoryEnd = true;
+			Utility.hideHalfLoadingIndicator();
 		},
 		                                                 delegate(WWW www, APIError apiError){
 			Utility.Trace("Update chat room fail!!!!!");
+			isGetHistoryEnd = true;
 			Utility.hideHalfLoadingIndicator();
 			return;
 		}, null, 10f, false);
 
-		// The flag is set only by the success callback.
+		// The flag is set by either callback.
 		while (!isGetHistoryEnd) {
 			yield return new WaitForEndOfFrame ();
 		}
@@ -197,6 +199,7 @@ public class GuildChatRoomPage : PageControllerBase
 				if(bubble.text.Equals(nilStr) || bubble.text.Length==0)
 				{
 					DestroyImmediate(bubble.gameObject);
+					bubbleDict.Remove(historyNode[i]["id"].AsInt);
 				}
 				else
 				{
@@ -291,11 +294,12 @@ public class GuildChatRoomPage : PageControllerBase
 				},
 				                                                 delegate(WWW www, APIError apiError){
 					Utility.Trace("Update chat room fail!!!!!");
+					isGetHistoryEnd = true;
 					Utility.hideHalfLoadingIndicator();
 					return;
 				}, null, 10f, false);
 				
-				// The next wait begins only after the success callback has set the flag.
+				// The next wait begins only after a callback has set the flag.
 				while (!isGetHistoryEnd) {
 					yield return new WaitForEndOfFrame ();
 				}
