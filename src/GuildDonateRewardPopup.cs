@@ -65,9 +65,8 @@ public class GuildDonateRewardPopup : PopupPageContainer
                 rewardIcon.name = "RewardIcon_" + i;
             }
 
-            // Because of operator precedence the condition reads (n/3 + n%3) == 0, true only when
-            // n is 0. Any reward count from 1 up gives height 260, 0 gives 160.
-            board.SetDimensions(984, 160 + 100*((rewardList.Count / 3 + rewardList.Count % 3 == 0? 0 : 1)) );
+            // The board grows by 100 per row of up to three rewards; 0 rewards gives 160.
+            board.SetDimensions(984, 160 + 100*(rewardList.Count / 3 + (rewardList.Count % 3 == 0? 0 : 1)) );
             
 
             // "received" wins over "available": a claimed reward always shows disabled with the
