@@ -535,12 +535,11 @@ public class GuildPageCotorller : PageControllerBase
 		SoundManger.PlaySound(SoundManger.SoundEffectType.btn_confirm);
 		Utility.showLoadingIndicator (false, 0.5f);
 		APIRequest request = new APIRequest (APIPath.QuiteGuild, NetworkHandler.HTTP_METHOD_GET);
-		// Success and failure both end the loading indicator. Only failure restores the guild
+		// Success and failure both end the loading indicator. Only success restores the guild
 		// setting backup, drops the player's guild data and clears the cached nodes.
 		APIRequester.Instance.SendAPIRequestWithResponse (
 			request, 
-			OnDisbandGuildResponse, 
-			(www, apiError) => { 
+			node => {
 				// Restore guild data only server is said user got guild, otherwise recover guild setting.
 				var serverSettings = ServerSettingManager.Instance;
 				serverSettings.SaveGuildSetting(serverSettings.guildSettingBackup);
@@ -551,6 +550,9 @@ public class GuildPageCotorller : PageControllerBase
 				donateNode = null;
 				buildingNode = null;
 
+				OnDisbandGuildResponse(node);
+			}, 
+			(www, apiError) => { 
 				Utility.hideHalfLoadingIndicator();
 				PopupAlert.ShowAlertMessage (apiError.message, 2f, "ff0000");
 			}
