@@ -106,9 +106,10 @@ public class GuildShopNavPage : GuildSubPage {
 				filter = current_filterList.Contains(ItemFilterPopup.FilterEnum.Fragment);
 				break;
 		    case RewardType.Item:
-                // A missing key in the base info dictionary throws rather than returning null, so
-                // the null branch only covers entries stored as null.
-                ItemData itemMaster = ServerSettingManager.Instance.dict_AllItemBaseInfo[(string)node["asset_id"]];
+                // A missing key in the base info dictionary leaves itemMaster null, so the null
+                // branch covers both missing entries and entries stored as null.
+                ItemData itemMaster;
+                ServerSettingManager.Instance.dict_AllItemBaseInfo.TryGetValue((string)node["asset_id"], out itemMaster);
 				if(itemMaster == null)
 					filter = true;
 				else if(itemMaster.Item_Type == ItemData.ItemType.evolute_item || itemMaster.Item_Type == ItemData.ItemType.god_level_up_item)
