@@ -9,6 +9,7 @@ public class HP_Animation_bar : AnimatedProgressBar
 {	private const float deltaTime = 0.01f;
 	public UISprite MidSprite2;
 	public UISprite MidSprite;
+	private Coroutine _progressRoutine;
 	
 	void Update()
 	{
@@ -29,7 +30,9 @@ public class HP_Animation_bar : AnimatedProgressBar
 		}else if( this.gameObject.activeInHierarchy){
 			// Runs on MainThreadExecutor so the tween is not stopped with this object; inactive
 			// objects snap instead.
-			MainThreadExecutor.instance.StartCoroutine( runProgress( duration));
+			if(_progressRoutine != null)
+				MainThreadExecutor.instance.StopCoroutine(_progressRoutine);
+			_progressRoutine = MainThreadExecutor.instance.StartCoroutine( runProgress( duration));
 		}else{
 			GuageSprite.fillAmount = _toProgress;
 			MidSprite2.fillAmount = _toProgress;
