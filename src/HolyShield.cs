@@ -10,6 +10,7 @@ public class HolyShield : MonoBehaviour
 
 	public void SetAmount(float amount)
 	{
+		StopAllCoroutines();
 		StartCoroutine(Set(amount));
 	}
 
