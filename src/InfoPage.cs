@@ -130,7 +130,7 @@ public class InfoPage : PageControllerBase {
         }
 
 		// Shows starId plus one out of 5, so starId 2 reads "3/5".
-		GalleryLabel.text = (pet.SerialPetData.starId + 1) + "/" + "5";
+		GalleryLabel.text = ((pet.SerialPetData == null ? 0 : pet.SerialPetData.starId) + 1) + "/" + "5";
 
         fullViewBtnController.SetUp(pet.SerialPetData == null ? 0 : pet.SerialPetData.starId, pet.pet_id);
         // Enabled only when the first CG setting has at least one entry.
