@@ -94,9 +94,10 @@ public class JoinGuildPage : MonoBehaviour
                 if (responseJSONNode["guild_list"] != null)
                 {
                     //destroy old gameobjects first
-                    for (int i = 0; i < _guildListGrid.gameObject.transform.childCount; i++)
+                    for (int i = _guildListGrid.gameObject.transform.childCount - 1; i >= 0; i--)
                     {
                         Transform t = _guildListGrid.gameObject.transform.GetChild(i);
+                        t.parent = null;
                         UnityEngine.Object.Destroy(t.gameObject);
                     }
 
