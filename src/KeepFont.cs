@@ -61,9 +61,8 @@ public class KeepFont : BundleKeeper
 			string bundleName = Utility.sha1Hashed (textureName);
 			KeepFont keepFont = GetInstance ();
 			
-			// Additive materials skip the cache, so they only get a texture when their bundle has
-			// not been loaded yet; otherwise they fall through and return null.
-			if (!_Additive && keepFont.texDict.ContainsKey (bundleName) && keepFont.texDict [bundleName] != null) {
+			// Both variants reuse the cached texture once their shared bundle has been loaded.
+			if (keepFont.texDict.ContainsKey (bundleName) && keepFont.texDict [bundleName] != null) {
 				return keepFont.texDict [bundleName];
 			}
 			try {
