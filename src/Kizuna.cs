@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using SimpleJSON;
@@ -97,7 +98,7 @@ public class KizunaManager : MonoBehaviour
 
             // Logging needs both the old and the new rules, so this runs before dict[kz.whoIam] is
             // overwritten below.
-            if (!firstLoad && pdat != null && pdat.PetList.ContainsKey(key) && pdat.PetIdMap.ContainsKey(key))
+            if (!firstLoad && pdat != null && pdat.PetIdMap.ContainsKey(key) && pdat.PetList.ContainsKey(pdat.PetIdMap[key]))
             {//检查是否对玩家的宠物有升级
                 PetSerializedData_v2 pet = pdat.PetList[pdat.PetIdMap[key]];
                 foreach (var p in kz.pairs)
@@ -107,19 +108,19 @@ public class KizunaManager : MonoBehaviour
 
                     // Scans from the top level down so the first pass is the highest level the pet
                     // meets; lev stays -1 when none passes.
-                    for (int i = p.Value.values.Count; i >= 0; i--)
+                    for (int i = p.Value.values.Count - 1; i >= 0; i--)
                     {
-                        if (p.Value.require.IsPass(pet, i))
+                        if (p.Value.require.IsPass(pet, p.Value.values[i].require))
                         {
                             lev = i;
                             break;
                         }
                     }
-                    if (dict.ContainsKey(kz.whoIam))
+                    if (dict.ContainsKey(kz.whoIam) && dict[kz.whoIam].pairs.ContainsKey(p.Key))
                     {
-                        for (int i = dict[kz.whoIam].pairs[p.Key].values.Count; i >= 0; i--)
+                        for (int i = dict[kz.whoIam].pairs[p.Key].values.Count - 1; i >= 0; i--)
                         {
-                            if (dict[kz.whoIam].pairs[p.Key].require.IsPass(pet, i))
+                            if (dict[kz.whoIam].pairs[p.Key].require.IsPass(pet, dict[kz.whoIam].pairs[p.Key].values[i].require))
                             {
                                 olev = i;
                                 break;
@@ -128,7 +129,7 @@ public class KizunaManager : MonoBehaviour
                     }
                     else
                     {
-                        // A pet with no earlier entry counts as starting from level 0, so reaching
+                        // A pet or partner with no earlier entry counts as starting from level 0, so reaching
                         // any other level is logged as an upgrade.
                         olev = 0;
                     }
@@ -446,7 +447,7 @@ public class Kizuna
                 {
                     // float.Parse throws on text that is not a number, which stops the whole
                     // Reload.
-                    val.value.Add(float.Parse(Bonus["Value"][j].Value));
+                    val.value.Add(float.Parse(Bonus["Value"][j].Value, CultureInfo.InvariantCulture));
                 }
                 p.values.Add(val);
             }
