@@ -96,8 +96,8 @@ public class LeaderBoardPage : PageControllerBase {
     IEnumerator GenerateList(JSONNode userListNode)
     {
         yield return new WaitForEndOfFrame();
-        // Reads the current mode when the coroutine runs, not when the request was sent, so a tab
-        // switch before the response arrives fills the newly selected list.
+        // Reads the current mode when the coroutine runs; a response for a tab that is no longer
+        // selected is dropped by its request callback before reaching here.
         switch (mode)
         {
             case leaderBoardMode.PVP:
@@ -174,7 +174,10 @@ public class LeaderBoardPage : PageControllerBase {
 
             APIRequest.APICall(APIPath.PVP_rankingList, NetworkHandler.HTTP_METHOD_GET, param, (jsonNode) =>
             {
-                GetListCallBack(jsonNode);
+                if (mode == leaderBoardMode.PVP)
+                {
+                    GetListCallBack(jsonNode);
+                }
                 wait = false;
             },
             () => {
@@ -226,7 +229,10 @@ public class LeaderBoardPage : PageControllerBase {
 
         APIRequest.APICall(APIPath.GetLeaderBoradRankList, NetworkHandler.HTTP_METHOD_GET, null, (jsonNode) =>
         {
-            GetListCallBack(jsonNode);
+            if (mode == leaderBoardMode.Rank)
+            {
+                GetListCallBack(jsonNode);
+            }
             wait = false;
         },
         () => {
