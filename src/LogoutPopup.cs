@@ -32,6 +32,8 @@ public class LogoutPopup : PopupPageContainer {
 	
 	public void OnConfirm()
 	{
+		if (this.callBack != null)
+			this.callBack();
 		this.OnClose();
 	}
 
