@@ -448,9 +448,9 @@ public class MailBoxPage : PageControllerBase
 
             Utility.showLoadingIndicator(false, 0.5f);
             APIRequest.APICall (APIPath.DeleteMail, NetworkHandler.HTTP_METHOD_POST, requestData, (responseJSONNode) => { 
-	            // Only rows in the scroll module's list are marked. Those are the visible, capped
-	            // mails, and Topping mails stay as they are.
-	            foreach(MailData mailData in _scrollModule.dataList)
+	            // Every finished mail in the player's list is marked, including those beyond the
+	            // cap, and Topping mails stay as they are.
+	            foreach(MailData mailData in MainGameController.RunningGame.playerInfo.MailList.Values)
 	            {
 		            if((!mailData.HasAttachment && mailData.Read) || mailData.Claimed)
 		            {
