@@ -111,6 +111,10 @@ public static partial class Scenes
 		EventDelegate.Add(rename.inputField.onChange, () => Object.FindObjectOfType<PlayerProfile>().rename.OnInputName());
 		On<UIPanel>(Asset("Prefabs/Pages UI/Setting/GiftCodeInput")).gameObject.AddComponent<GiftCodeInputPage>();
 		Set(Asset("Prefabs/PageControllers/Mail/MailPopupPage").GetComponent<MailPopupPage>(), "m_AttachmentPref", RewardIcon());
+		// Its delete button is a sprite with a collider, which a pinned mail greys and turns off.
+		GameObject delete = ((UIButton)Get(Asset("Prefabs/PageControllers/Mail/MailPopupPage").GetComponent<MailPopupPage>(), "m_BtnDelete")).gameObject;
+		On<UISprite>(delete);
+		On<BoxCollider>(delete);
 		MailClaimAllPopup claimAll = Asset("Prefabs/PageControllers/Mail/MailClaimAllPopup").GetComponent<MailClaimAllPopup>();
 		((UIScrollModule)Get(claimAll, "m_ScrollModule"))._elePrefab = RewardIcon();
 	}

@@ -108,6 +108,11 @@ public class MailPopupPage : PopupPageContainer
                 button.color = new Color (0.3f, 0.3f, 0.3f);
                 m_BtnDelete.gameObject.GetComponent<BoxCollider>().enabled = false;
             }
+            else
+            {
+                m_BtnDelete.gameObject.GetComponent<UISprite>().color = Color.white;
+                m_BtnDelete.gameObject.GetComponent<BoxCollider>().enabled = true;
+            }
         }
     }
 	
@@ -191,15 +196,16 @@ public class MailPopupPage : PopupPageContainer
             PlayerData playerData = MainGameController.RunningGame.playerInfo;
             
             List<RewardData> attachments = null;
+            // The grid is cleared before the icons are added, because the popup is reused
+            // across mails. This happens for every mail.
+            foreach(Transform child in m_MainGrid.GetChildList())
+			{
+	        	m_MainGrid.RemoveChild(child);
+	        	NGUITools.Destroy(child.gameObject);
+	        }
             if (playerData.MailAttachments.ContainsKey (m_MailData.MailID))
             {
                 attachments = playerData.MailAttachments[m_MailData.MailID];
-                // The grid is cleared before the icons are added, because the popup is reused
-                // across mails. This only happens when the mail has attachments.
-                foreach(Transform child in m_MainGrid.GetChildList())
-				{
-		        	m_MainGrid.RemoveChild(child);
-		        }
 				foreach(RewardData rd in attachments)
 				{
 					GameObject attachmentObj = UnityEngine.Object.Instantiate(m_AttachmentPref) as GameObject;
