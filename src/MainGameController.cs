@@ -1070,6 +1070,10 @@ public class MainGameController {
 			if (!ChatSocket.Instance.isRegistered)
 			{
 				Utility.ShowAlertMessageBox(Localization.Get("error"), Localization.Get("can not connect to server"));
+				Utility.hideHalfLoadingIndicator();
+				NavBar.Instance.DisableBlocker();
+				enterBattle = false;
+				MainSceneController.goBattle = false;
 				yield break;
 			}
             // The same seed goes to the server, is used to read back the start info, and is stored
@@ -1084,6 +1088,8 @@ public class MainGameController {
                 {
                     Utility.hideHalfLoadingIndicator();
                     NavBar.Instance.DisableBlocker();
+                    enterBattle = false;
+                    MainSceneController.goBattle = false;
                     Utility.ShowAlertMessageBox(Localization.Get("error"), Localization.Get(exception.Message));
                 })
                 .Subscribe(pvpEndResponse =>
@@ -1107,9 +1113,12 @@ public class MainGameController {
                     }
                     catch
                     {
+                        enterBattle = false;
+                        MainSceneController.goBattle = false;
                         Utility.ShowAlertMessageBox(Localization.Get("error"), Localization.Get("Invalide battle format"));
                     }
                 });
+            yield break;
         }
         else
             APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(SimpleJSON.JSONNode responseObject2)
@@ -1966,7 +1975,8 @@ public class MainGameController {
     {
         JToken i = 1;
         string groupID = string.Empty;
-        RunningGame.playerInfo.MetaNode.TryGetValue("completed_chapter", out i);
+        if (!RunningGame.playerInfo.MetaNode.TryGetValue("completed_chapter", out i))
+            i = 1;
         // Target group = completed_chapter + 1, clamped to [1, finalGroupId]. Example: completed
         // 3, final 10 -> "4"; completed 10 -> "10".
         int getOBj = Math.Min(Math.Max(i.ToObject<int>() + 1, 1), (int)ServerSettingManager.Instance.finalGroupId);
@@ -2223,7 +2233,7 @@ public class MainGameController {
                 if (layerObj != null)
                 {
                     if (callBack != null)
-                        callBack(dict_StageBattleList[null]);
+                        callBack(new List<BattleObject>());
                 }
 
             });
