@@ -1740,7 +1740,7 @@ public class MainPageController : PageControllerBase
                                 // If the window ends more than a day away, the button is hidden
                                 // and the data refreshed. The rebuild then runs again through
                                 // UpdateOnlineRewardBtns.
-                                if (nextCountDown > 86400)
+                                if (nextCountDown - GameTime.Instance.ServerUnixForCountDown > 86400)
                                 {
                                     btn.gameObject.SetActive(false);
 
@@ -1813,7 +1813,7 @@ public class MainPageController : PageControllerBase
                             }
                         }
                     }
-                    var step = eventData.steps.step[eventStatus.completedStep];
+                    var step = eventData.steps.step[eventStatus.completedStep - 1];
                     if (rewardStepIndex != -1)
                     {
                         step = eventData.steps.step[rewardStepIndex];
@@ -1858,6 +1858,11 @@ public class MainPageController : PageControllerBase
         if (subspaceBtn != null)
         {
             subspaceBtn.SetActive(false);
+        }
+        if (coSpawnOnlineRewardBtns != null)
+        {
+            StopCoroutine(coSpawnOnlineRewardBtns);
+            coSpawnOnlineRewardBtns = null;
         }
 
         leadLoader.Unload();
