@@ -4,7 +4,7 @@ public class MenuButton : MonoBehaviour
 {
     [SerializeField]
     protected UISprite buttonBase;
-    private string textColor = "FFFCDCFF";
+    private string textColor = "#FFFCDCFF";
     protected bool isEnable = true;
     public GameObject connectPagePrefab;
     public MenuPageEnum pageFlag;
