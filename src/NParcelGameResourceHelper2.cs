@@ -48,6 +48,7 @@ public class PetPVPSimEditBtn : MonoBehaviour
 	{
 		if (currentPage == null) {
 			var page = Instantiate (editPage);
+			currentPage = page;
 			page.setData(currentData, currentStat,currentModify);
 			// The page reports its result back through this slot's index, so the listener can tell
 			// which pet changed.
