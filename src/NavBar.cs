@@ -214,7 +214,7 @@ public class NavBar : MonoBehaviour
 
 							if (res["create_time"] != null)
 							{
-								create_time = DateTime.ParseExact(res["create_time"].Value, time_format, null, System.Globalization.DateTimeStyles.AssumeUniversal).ToUniversalTime();
+								create_time = DateTime.ParseExact(res["create_time"].Value, time_format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal).ToUniversalTime();
 							}
 
 							// The last-seen time is stored in PlayerPrefs as "yyyy-MM-dd HH:mm:ss"
@@ -223,7 +223,7 @@ public class NavBar : MonoBehaviour
 							string lastRequestTime = PlayerPrefs.GetString("lastFdRequestTime");
 							if (lastRequestTime != null && lastRequestTime != string.Empty)
 							{
-								MainGameController.RunningGame.playerInfo.lastFdRequestTime = DateTime.ParseExact(lastRequestTime, time_format, null, System.Globalization.DateTimeStyles.AssumeUniversal).ToUniversalTime();
+								MainGameController.RunningGame.playerInfo.lastFdRequestTime = DateTime.ParseExact(lastRequestTime, time_format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal).ToUniversalTime();
 							}
 							else
 							{
@@ -360,7 +360,7 @@ public class NavBar : MonoBehaviour
 	/// </summary>
 	void onGuildRequestResponse(SimpleJSON.JSONNode requestNode, SimpleJSON.JSONNode donateNode)
 	{
-		if (requestNode != null && requestNode["request_list"] != null)
+		if (requestNode != null && requestNode["request_list"] != null && MainGameController.RunningGame.playerInfo.guildData != null)
 		{
 			// The count of the request_list node is stored as the count of new applications.
 			MainGameController.RunningGame.playerInfo.guildData.NewApplyCount = requestNode["request_list"].Count;
