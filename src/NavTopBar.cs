@@ -220,9 +220,9 @@ public class NavTopBar : NavTween
 		if(totalAPLost < 0)
 			totalAPLost = 0;
 
-		// Integer division happens before the multiply, so a partial regen unit adds no time; e.g.
-		// 7 lost, unit 5, time 300 gives 1*300 = 300 seconds.
-		int totalTimeInSec = Mathf.CeilToInt((float)((totalAPLost / ServerSettingManager.Instance.APRegenUnit) * ServerSettingManager.Instance.APRegenTime));
+		// The division is rounded up before the multiply, so a partial regen unit counts as a full
+		// one; e.g. 7 lost, unit 5, time 300 gives 2*300 = 600 seconds.
+		int totalTimeInSec = Mathf.CeilToInt((float)(Mathf.CeilToInt((float)totalAPLost / ServerSettingManager.Instance.APRegenUnit) * ServerSettingManager.Instance.APRegenTime));
 		
 		int passedTime = Convert.ToInt32(curUnixTime - player.APLastTime);
 		totalTimeInSec -= passedTime;
