@@ -46,15 +46,15 @@ public class NoticeCenter : MonoBehaviour {
             NoticeBasic other = this.showing[i];
             float alpha = other.widget.alpha;
             if (alpha.CompareTo(0f) > 0) {
-                float y1 = (i * -130f) - 60;
+                float y1 = ((this.showing.Count - 1 - i) * -130f) - 60;
                 float y2 = y1 - 130f;
                 StartCoroutine(this.MoveDownNote(other, y1, y2, dur));
             }
         }
-        // With a full stack the last shown notice starts fading; it is removed later by the
+        // With a full stack the oldest shown notice starts fading; it is removed later by the
         // cleanup pass.
         if (this.showing.Count >= this.max) {
-            this.showing.Last().FadeOut(dur * 0.85f, 0.5f);
+            this.showing[0].FadeOut(dur * 0.85f, 0.5f);
         }
 
         // Waits 90% of the shift so the new note slides in as the others finish moving down.
