@@ -150,9 +150,9 @@ public class PVPTowerManager {
                     this.battleList.Add(new PVPBattleInfo(i, enemyTeamArray[i]));
                 }
 
-                // The indexer throws KeyNotFoundException if my_team lists a pet the player does
-                // not own, unlike the guarded loop above.
-                var poolPets = node["my_team"]["pets"].AsArray.Childs.Select<JSONNode, PetSerializedData_v2>(x => MainGameController.RunningGame.playerInfo.PetList[x["pet_serial_id"].Value]);
+                // Pets in my_team that the player no longer owns are skipped, like the guarded
+                // loop above.
+                var poolPets = node["my_team"]["pets"].AsArray.Childs.Where(x => playerInfo.PetList.ContainsKey(x["pet_serial_id"].Value)).Select<JSONNode, PetSerializedData_v2>(x => MainGameController.RunningGame.playerInfo.PetList[x["pet_serial_id"].Value]);
                 // ToDictionary throws on a duplicate serial id, so the server must not repeat a
                 // pet in my_team.
                 playerPetPool = poolPets.ToDictionary<PetSerializedData_v2, string>(x => x.SerialPetData.SerialId);
