@@ -101,12 +101,12 @@ public class PVP_ReplayTV : MonoBehaviour
             if (!APIPath.API_SYS_PROPERTY.EndsWith("/"))
                 APIPath.API_SYS_PROPERTY += "/";
             Debug.LogFormat("System:{0}", APIPath.API_SYS_PROPERTY);
-            StartCoroutine(QueryServerList());
+            yield return StartCoroutine(QueryServerList());
         }
         else
         {
             yield return new WaitForSeconds(1f);    //wait for 1 second and check again
-            StartCoroutine(CheckServer());
+            yield return StartCoroutine(CheckServer());
         }
 
         yield break;
