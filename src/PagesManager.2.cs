@@ -457,6 +457,10 @@ public class PagesManager : MonoBehaviour
                 {
                     layerList.RemoveAt(layerList.Count - 1);
                 }
+                if (layerList.Count == 0)
+                {
+                    return;
+                }
                 // A popup on top is closed by taking the last popup list entry, which is expected
                 // to match the top layer.
                 if (layerList.Last().GetComponent<PopupPageContainer>() != null)
