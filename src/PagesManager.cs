@@ -269,10 +269,10 @@ public class PagesManager: MonoBehaviour
 
         ControllerWasLayeredOnTop(nextPage);
 
-        // By this point the field already holds nextPage, so destroyCurrentLayer destroys
-        // nextPage, not the page being popped.
+        // By this point the field already holds nextPage, so the page being popped is
+        // destroyed directly.
         preTopPage.didDisappear();
-        destroyCurrentLayer();
+        GameObject.DestroyObject(preTopPage.gameObject);
 
         Resources.UnloadUnusedAssets();
         System.GC.Collect();
