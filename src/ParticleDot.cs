@@ -58,9 +58,9 @@ public class ParticleDot : MonoBehaviour {
 
         var g = 0.02f;
         // Fraction of the remaining gap covered this frame. It grows by 0.02 × the frame count and
-        // is capped at 0.25, then scaled by 60/targetFrameRate. At 60 fps that gives 0.02, 0.06,
-        // 0.12, 0.20, then 0.25 from the fifth frame on.
-        var m = Mathf.Min(_lastMovement + g*_accelerationFactor, .25f)*(60/Application.targetFrameRate);
+        // is capped at 0.25, then scaled by 60/targetFrameRate (by 1 when no target is set). At 60 fps
+        // that gives 0.02, 0.06, 0.12, 0.20, then 0.25 from the fifth frame on.
+        var m = Mathf.Min(_lastMovement + g*_accelerationFactor, .25f)*(Application.targetFrameRate > 0 ? 60f/Application.targetFrameRate : 1f);
 
         // Position, scale and colour each step by fraction m of their remaining difference, so the
         // dot speeds up and then eases into the target.
