@@ -1695,7 +1695,7 @@ public partial class Pet : MonoBehaviour {
 		return this.GetAllBuffs<StatusLimit>().Any((b) => {
 			return b.affectId == affectId && (
 				(b.buffCaster != null && b.buffCaster._petData != null && caster._petData != null && caster._petData.SerialId == b.buffCaster._petData.SerialId) 
-				|| b.buffCaster.IsGod);
+				|| (b.buffCaster != null && b.buffCaster.IsGod));
 		});
 	}
 
