@@ -21,7 +21,7 @@ public class PetAnimationCallBack : MonoBehaviour
             {
                 // float.Parse throws on a non-numeric factor, so the animation event text must
                 // carry a plain number.
-                damageFactor = float.Parse(array[1]);
+                damageFactor = float.Parse(array[1], System.Globalization.CultureInfo.InvariantCulture);
             }
             onReceviedAnimation(array[0], damageFactor); 
         }
