@@ -585,9 +585,8 @@ public class PetDetailPage_v2 : PageControllerBase
                         changeMode(DisplayMode.OtherPlayersPet);
                         myPet.starSoul = 0;
                     }
-                    PetSerializedData_v2 sdata = myPet as PetSerializedData_v2;
-                    // This casts myPet, not SerialPetData. If myPet is not a PetSerializedData_v2,
-                    // sdata is null and this line throws.
+                    PetSerializedData_v2 sdata = myPet.SerialPetData;
+                    // This reads SerialPetData, which is not null in this branch.
                     if (sdata.QualityData.Id < ServerSettingManager.Instance.pet_quality_limit)
                     {
                         btnM.GetComponent<MenuButton>().setEnable(true);
@@ -1204,9 +1203,8 @@ public class PetDetailPage_v2 : PageControllerBase
 
     public override void willDisappear(bool isPageIn = false, PageControllerBase nextPage = null)
     {
-        // The arguments are passed as (nextPage, null), not in the order of this method's own
-        // parameters.
-        base.willDisappear(nextPage, null);
+        // The arguments are passed on in the order of this method's own parameters.
+        base.willDisappear(isPageIn, nextPage);
         SoundManger.Instance.StopVoice();
 
         infoPos = Vector3.zero;
@@ -1430,10 +1428,9 @@ public class PetDetailPage_v2 : PageControllerBase
                                                                               ServerSettingManager.Instance.dict_AllPetRaritySettings[myPet.rarity][myPet.SerialPetData.starData.ID].PetGoldNeeded,
                                                                               string.Empty, () =>
                                                                               {
-                                                                                  // The blocker is hidden again only inside starUp.
-                                                                                  // handlePetStarUp starts starUp only when the reply
-                                                                                  // carries this pet's ID, so a failed request or a
-                                                                                  // mismatched reply leaves it active.
+                                                                                  // The blocker is hidden again when the request fails,
+                                                                                  // when the reply is for another pet, or at the end
+                                                                                  // of starUp.
                                                                                   bocker.SetActive(true);
                                                                                   Hashtable data = new Hashtable();
                                                                                   data.Add("pet_serial_id", myPet.SerialPetData.SerialId);
@@ -1454,6 +1451,7 @@ public class PetDetailPage_v2 : PageControllerBase
                                                                                       }, delegate (WWW www, APIError apiError)
                                                                                       {
                                                                                           Utility.Trace("[Star Up fail]!!!!!");
+                                                                                          bocker.SetActive(false);
 												Utility.hideHalfLoadingIndicator ();
                                                                                       },delegate (JSONNode UpdatedObj)
                                                                                       {
@@ -1511,6 +1509,7 @@ public class PetDetailPage_v2 : PageControllerBase
     {
 	Utility.hideHalfLoadingIndicator ();
 	SoundManger.PlaySound(SoundManger.SoundEffectType.func_pet_starUp);
+        bocker.SetActive(false);
         if (updateObj != null)
         {
             JSONNode targetPetData = updateObj;
