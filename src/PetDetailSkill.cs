@@ -100,7 +100,7 @@ public abstract class PetDetailSkill : UnityEngine.MonoBehaviour
     // 顯示第幾個技能說明
     public bool Show(int idx)
     {
-        if (idx < skills.Count)
+        if (idx < skills.Count && skills[idx] != null)
         {
             Show(skills[idx]);
             // Idx only moves when the index is in range, so a failed call leaves the current skill
