@@ -52,7 +52,7 @@ public class PetDetailStory : UnityEngine.MonoBehaviour
         // the same time.
         if (this.storyTween != null)
         {
-            StopCoroutine(this.storyTween);
+            this.storyWidget.StopCoroutine(this.storyTween);
         }
 
         this.storyPanel.gameObject.SetActive(true);
@@ -74,7 +74,7 @@ public class PetDetailStory : UnityEngine.MonoBehaviour
     {
         if (this.storyTween != null)
         {
-            StopCoroutine(this.storyTween);
+            this.storyWidget.StopCoroutine(this.storyTween);
         }
 
         this.storyTween = this.storyWidget.StartCoroutine(this.StoryOut());
@@ -85,7 +85,7 @@ public class PetDetailStory : UnityEngine.MonoBehaviour
     public IEnumerator StoryIn()
     {
         this.isShow = true;
-        yield return this.storyWidget.StartCoroutine(this.StoryMove(-420f, 0f));
+        yield return this.StoryMove(-420f, 0f);
         // Clearing the handle once done means later clicks do not stop a finished coroutine.
         this.storyTween = null;
     }
@@ -93,7 +93,7 @@ public class PetDetailStory : UnityEngine.MonoBehaviour
     // 寵物故事動畫
     public IEnumerator StoryOut()
     {
-        yield return this.storyWidget.StartCoroutine(this.StoryMove(0f, -420f));
+        yield return this.StoryMove(0f, -420f);
         this.storyPanel.gameObject.SetActive(false);
         this.storyTween = null;
         this.isShow = false;
