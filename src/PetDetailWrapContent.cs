@@ -13,7 +13,7 @@ public class PetDetailWrapContent : UIWrapContent
 
         // Children named "GlyphEffect" are destroyed so they are not wrapped as list items; the
         // others are re-parented to this same transform.
-        for (int i = 0, imax = nChildCount; i < imax; ++i)
+        for (int i = nChildCount - 1; i >= 0; --i)
         {
             var child = transform.GetChild(i);
 
