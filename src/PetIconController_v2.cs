@@ -933,7 +933,7 @@ public class PetIconController_v2 : MonoBehaviour
 
                     yield return new WaitForSeconds(addExpSpan);
 
-                    setupIcon(PetData);
+                    setupIcon(PetData, _mode);
 
                     TweenScale.Begin(lb_level.gameObject, 0.1f, new Vector3(1.5f, 1.5f, 1.5f));
 
@@ -956,7 +956,7 @@ public class PetIconController_v2 : MonoBehaviour
             }
             else
             {
-                setupIcon(PetData);
+                setupIcon(PetData, _mode);
             }
         }
     }
