@@ -213,7 +213,7 @@ public class PetQualityPage : PopupPageContainer {
 		//Check gold limit
 		bool create = true;
 		foreach(PetQualityMaterialCell cell in this.need_materialList){
-			if(!cell.isEnough){
+			if(cell.gameObject.activeSelf && !cell.isEnough){
 				create = false;
 				break;
 			}
