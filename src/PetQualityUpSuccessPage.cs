@@ -57,6 +57,8 @@ public class PetQualityUpSuccessPage : PopupPageContainer {
 		} else {
 			// Assumes a quality upgrade has just happened, so the previous tier is id minus 1; at
 			// id 0 this asks for "quality-1".
+			this.lb_BeforeQuality.gameObject.SetActive(true);
+			this.lb_CurrentQuality.gameObject.SetActive(true);
 			this.lb_BeforeQuality.text = Localization.Get("quality" + (petData.QualityData.Id - 1));
 			this.lb_BeforeQuality.gradientTop = Converter.getQualityStringColor(petData.QualityData.Id - 1)[0];       
 			this.lb_BeforeQuality.gradientBottom = Converter.getQualityStringColor(petData.QualityData.Id - 1)[1]; 
