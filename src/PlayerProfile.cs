@@ -96,8 +96,10 @@ public class PlayerProfile : MonoBehaviour {
 	}
 
 	public void Hide () {
-		info.GetComponent<UIPanel>().alpha = 0f;
-		info.gameObject.SetActive(false);
+		if (info != null) {
+			info.GetComponent<UIPanel>().alpha = 0f;
+			info.gameObject.SetActive(false);
+		}
 		rename.gameObject.SetActive(false);
 
 		blocker.enabled = false;
