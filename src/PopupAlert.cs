@@ -68,6 +68,10 @@ public class PopupAlert : MonoBehaviour {
 	// Use this for initialization
 	void Start () {}
 	
+	void OnDestroy () {
+		objList.Remove(this.gameObject);
+	}
+	
 	/// <summary>
 	/// Pops to 1.2 over 0.15 s, shrinks to 0.8, then settles at full size.
 	/// </summary>
