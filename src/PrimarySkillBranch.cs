@@ -42,6 +42,7 @@ public class PrimarySkillBranch : SkillBranch {
 	public override void SetupSkill(SkillInfo_v2 skillInfo) {
 		base.SetupSkill(skillInfo);
 		if (skillInfo != null) {
+			needR.Value = 0; needB.Value = 0; needG.Value = 0; needY.Value = 0;
 			if (skillInfo.GCD != null) {
 				// GCD is indexed 1 to 4 for red, blue, green and yellow, so shorter arrays are
 				// padded to avoid an index error. The resize replaces the array held by skillInfo.
