@@ -291,6 +291,7 @@ public class ProfileInfo : MonoBehaviour {
 			int clearMissionRecord = 0;
 			// Each battle_mission entry holds groups of arrays, and every array element counts as
 			// one cleared mission.
+			if (p.MetaNode != null && p.MetaNode["battle_mission"] != null)
 			foreach (JProperty item in p.MetaNode["battle_mission"]) {
 				foreach (JProperty value in item.Value) {
 					JArray array = value.Value.ToObject<JArray>();
