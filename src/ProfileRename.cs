@@ -110,12 +110,12 @@ public class ProfileRename : MonoBehaviour
 		public void OnClick_Confirm ()
 		{
 			SoundManger.PlaySound (SoundManger.SoundEffectType.btn_confirm);
-			Utility.showLoadingIndicator ();
-			// When the input is oversize, the last accepted name is sent; on a first attempt that
-			// is an empty string.
-			if (!Config.isOverSize (inputField.value)) {
-				final = inputField.value;
+			// When the input is oversize, nothing is sent.
+			if (Config.isOverSize (inputField.value)) {
+				return;
 			}
+			Utility.showLoadingIndicator ();
+			final = inputField.value;
 			StartCoroutine (Rename (final));
 		}
 
