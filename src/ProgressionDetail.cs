@@ -229,9 +229,9 @@ public class ProgressionDetail : MonoBehaviour
 	        }
 	    }
 
-	    // Unlike the perk entries above, this does not check powerLabelCount against the list
-	    // size, so it needs a free slot after the perks.
-	    if (targetPackage != null)
+	    // Like the perk entries above, this checks powerLabelCount against the list size and is
+	    // skipped when no free slot is left after the perks.
+	    if (targetPackage != null && powerLabelCount < powerLabelList.Count)
 	    {
 	        useLabel = powerLabelList[powerLabelCount];
             useLabel.text = Localization.Get("canBuyPackage").Replace("@name", targetPackage.name);
