@@ -109,13 +109,6 @@ public class PushNotificationPopupPage : PopupPageContainer
 				uINM.CancelNotification(guildBossID + j);
 			}
 		}
-		// This cancels IDs 21 to 27 on every save whatever the guild boss setting is, so it
-		// overlaps with the guild boss block.
-		int repeatID = 21;
-		for (int k = 0; k < 7; k++)
-		{
-			uINM.CancelNotification(repeatID + k);
-		}
 		if (!Config.Notification_FREE_GACHA)
 		{
 			int freeGachaID = 5;
