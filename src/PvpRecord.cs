@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using GameEngine_Pet;
 using SimpleJSON;
 
@@ -56,7 +57,7 @@ public class PvPRecord
 			{
 				//==== UTC converse =====
 				_battleTime = DateTime.SpecifyKind(
-					DateTime.ParseExact(node["battle_time"].Value, timeFormat, null), 
+					DateTime.ParseExact(node["battle_time"].Value, timeFormat, CultureInfo.InvariantCulture), 
 					DateTimeKind.Utc);
 			}
 
