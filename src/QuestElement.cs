@@ -33,7 +33,7 @@ public class QuestElement : MonoBehaviour
 		if (m_QuestData != null) {
 			m_Description.text = m_QuestData.Description;
 			IsComplete = m_QuestData.Status == QuestStatus.Completed;
-			m_ReDirectBtnModule.gameObject.SetActive(m_QuestData.Status == QuestStatus.Active && m_QuestData.SettingData.SystemId != GameSystem.SYSTEM
+			m_ReDirectBtnModule.gameObject.SetActive(m_QuestData.Status == QuestStatus.Active && m_QuestData.SettingData != null && m_QuestData.SettingData.SystemId != GameSystem.SYSTEM
 				&& m_QuestData.SettingData.SystemId != GameSystem.Achievement
 				);
 			m_ProgressBar.gameObject.SetActive(m_QuestData.Status == QuestStatus.Active);
@@ -42,15 +42,14 @@ public class QuestElement : MonoBehaviour
 			// is drawn.
 			m_QuestData.IsNewQuest = false;
 			m_ExpiryTime.gameObject.SetActive (false); //不显示了
-			// With no SettingData the total falls back to 100, but the lines below still read
-			// SettingData directly.
+			// With no SettingData the total falls back to 100.
 			AdjustProgress(
 				m_QuestData.CurrentCount, m_QuestData.SettingData == null ? 100 : m_QuestData.SettingData.TotalCount	
 				);
 			m_ClaimedIcon.gameObject.SetActive(m_QuestData.Status == QuestStatus.Collected);
 
-			activityLabel.gameObject.SetActive(m_QuestData.SettingData.Activity>0);
-			activityLabel.text = "+" + m_QuestData.SettingData.Activity;
+			activityLabel.gameObject.SetActive(m_QuestData.SettingData != null && m_QuestData.SettingData.Activity>0);
+			activityLabel.text = m_QuestData.SettingData == null ? string.Empty : "+" + m_QuestData.SettingData.Activity;
 
 			if (m_QuestData.RewardList != null) {
 				// The break runs after the icon at index 3 is created, so at most four icons are
@@ -234,7 +233,7 @@ public class QuestElement : MonoBehaviour
 		{
 			// The string must match TIME_FORMAT exactly, or ParseExact throws. The parsed time is
 			// treated as device-local time.
-			System.DateTime expireTime = System.DateTime.SpecifyKind(System.DateTime.ParseExact(timeString,TIME_FORMAT,null),System.DateTimeKind.Local);
+			System.DateTime expireTime = System.DateTime.SpecifyKind(System.DateTime.ParseExact(timeString,TIME_FORMAT,System.Globalization.CultureInfo.InvariantCulture),System.DateTimeKind.Local);
 			expireTimeString = Localization.Get("remain") + ":" + Utility.TimeLeftStringByDateTime(expireTime);
 		}
 		m_ExpiryTime.text = expireTimeString;
