@@ -214,7 +214,10 @@ public class RedirectCell : MonoBehaviour {
                     }
                 }
                 if (stageObj == null)
-                    yield return 0;
+                {
+                    Utility.IS_CLICKED = false;
+                    yield break;
+                }
                 // The battle list of the found stage is searched for battle_id. If that battle is
                 // not in the list, no popup opens.
                 MainGameController.RunningGame.GetStageBattleList(stageObj, delegate (List<BattleObject> battleList) {
