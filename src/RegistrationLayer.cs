@@ -22,12 +22,12 @@ public class RegistrationLayer : PageControllerBase
 
     public void Submit()
     {
-		// An empty label blocks the push; any non-empty text, including the default placeholder
-		// text, goes through.
-		if (_inputField.label.text.Length > 0) {
+		// An empty input value blocks the push; the default placeholder text is not counted
+		// as input.
+		if (_inputField.value.Length > 0) {
 			var PersonalityLayer = Instantiate (Resources.Load ("Prefabs/Pages UI/LoginRegister/PetPicking")) as GameObject;
 			var mLayer = PersonalityLayer.GetComponent<PetPickingLayer>();
-			mLayer.DisplayName = _inputField.label.text;
+			mLayer.DisplayName = _inputField.value;
 			MainGameController.RunningGame.pageManager.PushNewNavPageLayer(mLayer, null, true);
 		}
     }
