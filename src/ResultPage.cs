@@ -610,9 +610,13 @@ public class ResultPage : MonoBehaviour
         // Exp animation.
         else {
             float timePerPercent = 1.5f;
-            // This branch is the only one that dereferences UserRankUpNode. Non-PVP battles
-            // therefore need the node to be set.
-            if (UserRankUpNode["base"].Count > 1)
+            // This branch is the only one that dereferences UserRankUpNode. Without the node the
+            // chain goes straight on to the pet step.
+            if (UserRankUpNode == null)
+            {
+                StartCoroutine(petExpAnimation());
+            }
+            else if (UserRankUpNode["base"].Count > 1)
             {
                 // Each level passed through fills the bar, counts the labels up to that level's
                 // end and bumps the level label. The bar then resets to 0 for the next level.
