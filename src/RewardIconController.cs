@@ -244,6 +244,11 @@ public class RewardIconController : MonoBehaviour {
 			DeathMatchIconSprite.gameObject.SetActive(false);
 		}
 
+		if (WheelSprite != null)
+		{
+			WheelSprite.gameObject.SetActive(false);
+		}
+
 		if (bgSprite)
 		{
 			bgSprite.SetActive(true);
@@ -484,7 +489,7 @@ public class RewardIconController : MonoBehaviour {
 			{
 				var godInfo = RewardData.FindGodDataByRewardData(rewardData);
 
-				if(godInfo != null)
+				if(godInfo != null && godInfo.PropertyList != null && godInfo.PropertyList.Count > 0)
 				{
 					// Only the first property in the god's list selects the element icon.
 					petGodProperty.spriteName = selectPetPropertySpriteName(godInfo.PropertyList[0].ID);
