@@ -122,7 +122,7 @@ public class SevenDayQuestCell : MonoBehaviour
 		case GameSystem.Auth:
 			break;
 		case GameSystem.Mall:
-			MainPageController.instance.onMailClick (null);
+			mainSceneController.OnClick_PageShop ();
 			break;
 		case GameSystem.Pet:
 			// Pet opens summon only when PetLevelUp is in the block dictionary; otherwise it shows
