@@ -21,6 +21,8 @@ public class Shaker : MonoBehaviour
 
 	private float last;
 
+	private bool originalCaptured;
+
 	public void Reset()
 	{
 		StopShake();
@@ -51,6 +53,11 @@ public class Shaker : MonoBehaviour
 		{
 			target = base.transform;
 			originalPositon = target.localPosition;
+		}
+		if (target != null && !originalCaptured)
+		{
+			originalPositon = target.localPosition;
+			originalCaptured = true;
 		}
 		if (target != null)
 		{
