@@ -50,9 +50,9 @@ public class SkillAlert : MonoBehaviour {
 		bool isShowcase = MainSceneController.Instance != null;
 		ResetPage();
 		GameEngine_Pet.Skill.SkillInfo_v2 skillInfo = null;
-		// Read before the null check on _pet below, so a null _pet throws here rather than
-		// reaching the "no skill" branch.
-		int cd = _pet.GetSkillCD();
+		// Read only when a pet is set, so a null _pet reaches the "no skill" branch below
+		// with cd 0.
+		int cd = _pet != null ? _pet.GetSkillCD() : 0;
 		if (_pet != null && _pet.PetData.ActiveSkills.Count > 0) {
 			skillInfo = _pet.PetData.ActiveSkills[0];
 			var icon_path = string.Format("/skill/icon/{0}.png", skillInfo.IconId);
@@ -134,7 +134,7 @@ public class SkillAlert : MonoBehaviour {
 			// above may have pointed _cancelBtn at the other group.
 			_launchBtn = group2Buttons.transform.FindHiddenComponent<UIButton>("Fire Button");
 			_cancelBtn = group2Buttons.transform.FindHiddenComponent<UIButton>("Cancel Button");
-			if(_pet.IsPlayer) {
+			if(_pet != null && _pet.IsPlayer) {
 				// Launch stays enabled only when a skill exists, launch is not disabled, cd is 0
 				// and none of silence, paralysis, sleep or restrict is on the pet.
 				if (skillInfo == null || disableLaunch) { 
