@@ -654,8 +654,12 @@ public class SoundManger : MonoBehaviour
     IEnumerator LoadSound(Subject<AudioClip> soundPromise, string folder, string key, Dictionary<string, AudioClip> dict)
     {
         yield return StartCoroutine(LoadSound(key, folder, dict));
-        // dict[key] needs the load above to have stored the key before the subject receives it.
-        soundPromise.OnNext(dict[key]);
+        // The subject receives a clip only if the load above stored the key; it always completes.
+        AudioClip clip;
+        if (dict.TryGetValue(key, out clip))
+        {
+            soundPromise.OnNext(clip);
+        }
         soundPromise.OnCompleted();
     }
 
@@ -837,6 +841,12 @@ public class SoundManger : MonoBehaviour
 
         UnloadBGM();
         UnloadSFX();
+
+        if (bgmDict.ContainsKey(playingBgm) && bgmDict[playingBgm] == null)
+        {
+            bgmDict.Remove(playingBgm);
+            StopCurrentBackgroundMusic();
+        }
     }
 
     public void UnloadSFX()
