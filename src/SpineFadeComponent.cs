@@ -43,9 +43,9 @@ public class SpineFadeComponent : MonoBehaviour
         {
             for (int i = 0; i < renderer.sharedMaterials.Length; i++)
             {
-                // Writes the start alpha to each renderer's material before the first frame so the
-                // figure does not show at its old fade value.
-                renderer.material.SetFloat("_Fade", srcAlpha);
+                // Writes the start alpha to each of the renderer's materials before the first frame
+                // so the figure does not show at its old fade value.
+                renderer.materials[i].SetFloat("_Fade", srcAlpha);
             }
         }
 
@@ -160,7 +160,7 @@ public class SpineFadeComponent : MonoBehaviour
         {
             for (int i = 0; i < renderer.sharedMaterials.Length; i++)
             {
-                renderer.material.SetFloat("_Fade", currentFade);
+                renderer.materials[i].SetFloat("_Fade", currentFade);
             }
         }
 

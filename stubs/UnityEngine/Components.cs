@@ -18,7 +18,7 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		Material[] materials = new Material[0];
+		Material[] shared = new Material[0];
 
 		public bool enabled { get; set; } = true;
 		public int sortingOrder { get; set; }
@@ -26,14 +26,14 @@ namespace UnityEngine
 
 		public Material sharedMaterial
 		{
-			get { return materials.Length > 0 ? materials[0] : null; }
-			set { materials = value == null ? new Material[0] : new[] { value }; }
+			get { return shared.Length > 0 ? shared[0] : null; }
+			set { shared = value == null ? new Material[0] : new[] { value }; }
 		}
 
 		public Material[] sharedMaterials
 		{
-			get { return (Material[])materials.Clone(); }
-			set { materials = (Material[])(value ?? new Material[0]).Clone(); }
+			get { return (Material[])shared.Clone(); }
+			set { shared = (Material[])(value ?? new Material[0]).Clone(); }
 		}
 
 		// As in Unity, reading material gives this renderer its own copy of the shared one.
@@ -41,13 +41,13 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (materials.Length == 0) return null;
+				if (shared.Length == 0) return null;
 				if (!ownMaterial)
 				{
-					materials[0] = new Material(materials[0]);
+					shared[0] = new Material(shared[0]);
 					ownMaterial = true;
 				}
-				return materials[0];
+				return shared[0];
 			}
 			set
 			{
@@ -56,7 +56,21 @@ namespace UnityEngine
 			}
 		}
 
-		bool ownMaterial;
+		// As in Unity, reading materials gives this renderer its own copies of all the shared ones.
+		public Material[] materials
+		{
+			get
+			{
+				if (!ownMaterials)
+				{
+					for (int i = ownMaterial ? 1 : 0; i < shared.Length; i++) shared[i] = new Material(shared[i]);
+					ownMaterial = ownMaterials = true;
+				}
+				return (Material[])shared.Clone();
+			}
+		}
+
+		bool ownMaterial, ownMaterials;
 	}
 
 	public class MeshRenderer : Renderer { }
