@@ -58,7 +58,7 @@ public class SpiritRecycleShopPage : MonoBehaviour
 					APIPath.GetSpiritShopData,
 					NetworkHandler.HTTP_METHOD_GET,
 					null,
-					SetupShop,
+					(JSONNode node) => { petShopNode = node; if(shopType == mode) SetupShop(node); else Utility.hideHalfLoadingIndicator(); },
 					Utility.hideHalfLoadingIndicator,
 					10f
 					);
@@ -79,7 +79,7 @@ public class SpiritRecycleShopPage : MonoBehaviour
 					APIPath.GetGodSpiritShopData,
 					NetworkHandler.HTTP_METHOD_GET,
 					null,
-					SetupShop,
+					(JSONNode node) => { godShopNode = node; if(shopType == mode) SetupShop(node); else Utility.hideHalfLoadingIndicator(); },
 					Utility.hideHalfLoadingIndicator,
 					10f
 					);
@@ -93,8 +93,8 @@ public class SpiritRecycleShopPage : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Stores the node under the type current at arrival, so switching type before a response
-	/// arrives caches the data under the wrong type.
+	/// Stores the node under the current type; store requests cache their response under the type
+	/// they were made for and only show it if that type is still current.
 	/// </summary>
 	public void SetupShop(JSONNode node)
 	{
