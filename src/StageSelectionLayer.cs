@@ -110,7 +110,6 @@ public class StageSelectionLayer : PageControllerBase {
         } else {
             this.eventPointLabel.text = "0";
         }
-        this.eventPointIcon.gameObject.SetActive(true);
         if (this.eventPointIcon != null) {
             this.eventPointIcon.gameObject.SetActive(true);
             // The icon is looked up only once; a sprite already set is kept.
