@@ -182,7 +182,7 @@ public class StoryPageController : MonoBehaviour
         if (this.currentStoryIndex == -1 && !string.IsNullOrEmpty(this.storyNodeGameObjectList[0].myStoryNode.bgImagePath))
         {
             string path = _ImagePathRoot + this.storyNodeGameObjectList[0].myStoryNode.bgImagePath;
-            Texture2D tex = AssetsManager.CreateTextureFromDocumentPath(this.storyNodeGameObjectList[0].myStoryNode.bgImagePath, TextureWrapMode.Clamp, FilterMode.Bilinear, 4);
+            Texture2D tex = AssetsManager.CreateTextureFromDocumentPath(path, TextureWrapMode.Clamp, FilterMode.Bilinear, 4);
             bgController.changeBG(tex);
         }
 
