@@ -273,9 +273,11 @@ public class SummonMultiResultPage : PageControllerBase
             diamondUsed = costValue;
         else if (costType == RewardType.Item)
         {
-            // Item cost is taken off this single fixed item entry locally; gem cost is only
-            // recorded here.
-            MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY -= costValue;
+            // Item cost is taken off the machine's multi-cost item entry locally, when held; gem
+            // cost is only recorded here.
+            string costItemId = ServerSettingManager.Instance.dict_GachaSettings[_machineID].MultiCost.AssetId;
+            if (MainGameController.RunningGame.playerInfo.itemDict.ContainsKey(costItemId))
+                MainGameController.RunningGame.playerInfo.itemDict[costItemId].ItemQTY -= costValue;
             itemUsed = costValue;
         }
 
