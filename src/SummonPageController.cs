@@ -555,8 +555,8 @@ public class SummonPageController : PageControllerBase
         {
             Utility.hideHalfLoadingIndicator();
             // The server may return the updated ticket quantity. This writes into the entry for
-            // 4001006 directly.
-            if (updatedObj["item"] != null)
+            // 4001006 directly when that entry exists.
+            if (updatedObj["item"] != null && MainGameController.RunningGame.playerInfo.itemDict.ContainsKey("4001006"))
             {
                 MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY = updatedObj["item"].AsInt;
             }
