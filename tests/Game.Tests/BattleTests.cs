@@ -49,6 +49,11 @@ namespace Game.Tests
 			Host.Run("call GameSystem OnClick_AutoBattle");
 			// The pets' links and skills beat wave 1; the boss wave comes on with its HP.
 			Assert.Contains("label label: 1449/1449", HostFixture.WaitFor("label label: 1449/1449", 40f));
+			// The wave's background fade ends with the next background in front, in full.
+			Host.Run("wait 2");
+			var background = UnityEngine.Object.FindObjectOfType<CoreGameSystem>().ui.SecondBackground.bf_BackTexture;
+			Assert.True(background.enabled);
+			Assert.Equal(1f, background.alpha);
 			// The win sends battle_end; the result page shows the answer's rewards.
 			string result = HostFixture.WaitFor("label CommonAmountLabel: 5", 60f);  // the gems
 			Assert.Contains("label addCoinsLabel: + 420", result);
