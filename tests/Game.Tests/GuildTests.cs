@@ -118,6 +118,9 @@ namespace Game.Tests
 				Assert.Contains("label _lb_title: guild_chatroom", room);
 				Assert.Contains("label lb_systemMsg: Action_ID_04", room);
 				Assert.True(HostFixture.Sent("guild/guild_chat_room_get_history", "log_id", "0"));
+				// The history's answer takes the loading indicator away (before the 15 s poll's answer).
+				for (int i = 0; i < 10 && UnityEngine.GameObject.Find(FullScreenLoading.ObjectName) != null; i++) Host.Run("wait 0.5");
+				Assert.Null(UnityEngine.GameObject.Find(FullScreenLoading.ObjectName));
 
 				Host.Run("type inputField Ready at nine");
 				Host.Run("call messageControl onSubmit");
