@@ -303,9 +303,8 @@ public class GachaBanner : MonoBehaviour
             (updatedObj) =>
             {
                 Utility.hideHalfLoadingIndicator();
-                // The indexer requires "4001006" to already be in itemDict; a missing key throws
-                // KeyNotFoundException.
-                if(updatedObj["item"] != null)
+                // The update is written to "4001006" only when that entry is in itemDict.
+                if(updatedObj["item"] != null && MainGameController.RunningGame.playerInfo.itemDict.ContainsKey("4001006"))
                 {
                     MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY = updatedObj["item"].AsInt;
                 }
