@@ -109,6 +109,11 @@ public class PetScreensTests : System.IDisposable
 		Assert.Equal("5001", levelUp.Parameters["glyph_id"]);
 		Assert.Equal("4", levelUp.Parameters["target_level"]);
 		Assert.Equal("[\"5003\"]", levelUp.Parameters["glyph_cost_id_list"]);
+		// The next level (4 to 5) asks no glyph: the one given up is not sent again.
+		int mark = HostFixture.Mark();
+		Host.Run("call GlyphLevelUpPopup LevelUpClicked");
+		Host.Run("wait 1");
+		Assert.DoesNotContain("glyph_cost_id_list", Assert.Single(HostFixture.Sent(mark, "/api/glyph/level_up_glyph")).Parameters.Keys);
 		Host.Run("call GlyphLevelUpPopup OnClose");
 		Host.Run("wait 1");
 		Host.Run("call GlyphMainPagePopup OnClose");
