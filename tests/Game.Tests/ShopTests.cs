@@ -359,6 +359,26 @@ public class ShopTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Event_step_gacha_with_every_round_used_shows_the_finished_page_with_its_last_steps_cost()
+	{
+		// The player past step 3 of the last round (3): the event is done for them.
+		lock (GameServerStandIn.Meta) GameServerStandIn.Kept["api/gacha/step_down_record"] = JObject.Parse("{\"current_step\": 4, \"round\": 3}");
+		try
+		{
+			host.MainPage();
+			Host.Run("wait 2");  // the main page settles
+			Host.Run("call pageMain OnClick_StepGaChaBtn");
+			// The finished page shows the cost of the last step, gems: the player's.
+			string page = HostFixture.WaitFor("label finishLable: StepGaCha_EventFinish_Button", 10f);
+			Assert.Contains("label playerTicketQtyLable: 340", page);
+		}
+		finally
+		{
+			lock (GameServerStandIn.Meta) GameServerStandIn.Kept.Remove("api/gacha/step_down_record");
+		}
+	}
+
+	[Fact]
 	public void Event_shop_of_the_wheel_sells_for_wheel_coins_a_sold_out_good_gives_the_codes_toast()
 	{
 		host.MainPage();
