@@ -87,7 +87,7 @@ public class BattleRulesTests : System.IDisposable
 		HostFixture.WaitFor("label needAPLabel: 4", 5f);
 		Host.Run("call StageDetailPopup BattleButtonClick");
 		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-		Host.Run("call Friend_1 FriendSelected");
+		Host.Run("call Friend_0 FriendSelected");
 		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		return HostFixture.WaitFor("label turnLabel: 1", 20f);
