@@ -118,7 +118,7 @@ namespace Game.Tests
 				HostFixture.WaitFor("label titleLabel: AP_Purchase_Title", 5f);
 				Host.Run("click UIAlert-Button-Confirm");
 				HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-				Host.Run("call Friend_1 FriendSelected");
+				Host.Run("call Friend_0 FriendSelected");
 				HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 				Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 			}
