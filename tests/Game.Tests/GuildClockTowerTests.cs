@@ -157,7 +157,7 @@ public class GuildClockTowerTests : System.IDisposable
 		HostFixture.WaitFor("label needAPLabel: 6", 5f);
 		Host.Run("call StageDetailPopup BattleButtonClick");
 		HostFixture.WaitFor("label lb_petName: Helper Ren", 10f);
-		Host.Run("call Friend_2 FriendSelected");
+		Host.Run("call Friend_1 FriendSelected");
 		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		HostFixture.WaitFor("label turnLabel: 3", 20f);
