@@ -161,7 +161,7 @@ public class HostFixture : IDisposable
 		WaitFor("label needAPLabel: 4", 5f);
 		Host.Run("call StageDetailPopup BattleButtonClick");
 		WaitFor("label lb_petName: Helper Ren", 10f);
-		Host.Run("call Friend_2 FriendSelected");
+		Host.Run("call Friend_1 FriendSelected");
 		WaitFor("label lb_battle: team_battle", 10f);
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		return WaitFor("label nameLabel: Aria", 20f);
@@ -179,7 +179,7 @@ public class HostFixture : IDisposable
 		WaitFor("label needAPLabel: 6", 10f);
 		Host.Run("call StageDetailPopup BattleButtonClick");
 		WaitFor("label lb_petName: Helper Aki", 10f);
-		Host.Run("call Friend_1 FriendSelected");
+		Host.Run("call Friend_0 FriendSelected");
 		WaitFor("label lb_battle: team_battle", 10f);
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		return WaitFor("label turnLabel: 3", 20f);
