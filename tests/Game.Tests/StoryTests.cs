@@ -117,7 +117,7 @@ namespace Game.Tests
 
 			// Ren (a property 4 leader) joins team 1 (pets of property 1, 2, 3). The power sums the shown
 			// view's icons, attack by property (pet 1's stats follow what other tests did to it).
-			Host.Run("call Friend_2 FriendSelected");
+			Host.Run("call Friend_1 FriendSelected");
 			string team = HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 			Host.Run("wait 1");
 			team = Host.Show();
