@@ -166,7 +166,7 @@ public class CompanionEventTests : System.IDisposable
 		HostFixture.WaitFor("label nameLabel: battle_92011", 3f);
 		Host.Run("call StageDetailPopup BattleButtonClick");
 		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-		Host.Run("call Friend_1 FriendSelected");
+		Host.Run("call Friend_0 FriendSelected");
 		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		Assert.Contains("label label: 1449/1449", HostFixture.WaitFor("label turnLabel: 2", 20f));  // the answer's boss
@@ -231,7 +231,7 @@ public class CompanionEventTests : System.IDisposable
 		HostFixture.WaitFor("label messageLabel: unlockMsg", 5f);
 		Host.Run("click UIAlert-Button-Confirm");
 		HostFixture.WaitFor("label lb_petName: Helper Aki", 10f);
-		Host.Run("call Friend_1 FriendSelected");
+		Host.Run("call Friend_0 FriendSelected");
 		HostFixture.WaitFor("label lb_battle: team_battle", 10f);
 		Host.Run("call prefabTeamEditor(Clone) btnBattleClicked");
 		HostFixture.WaitFor("label turnLabel: 2", 20f);
