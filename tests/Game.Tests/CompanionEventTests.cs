@@ -304,6 +304,10 @@ public class CompanionEventTests : System.IDisposable
 		WithoutOffer(Host.Show());
 		Host.Run("call CompanionUpgradeSkillPopup OnClose");
 		Host.Run("wait 1");
+		// The locked tab: none, Luna owned and Rook's criteria met.
+		Host.Run("click btnLocked");
+		string locked = HostFixture.WaitFor("button btnLocked (disabled)", 3f);
+		Assert.Contains("button RightBarBtn\nbutton btnCollected\nbutton btnLocked (disabled)\n", locked);
 		// The player's companions and tutorial record as the server keeps them.
 		MainGameController.GetUserCompanionList();
 		lock (GameServerStandIn.Meta) GameServerStandIn.Meta["tutorial_step"] = steps;
