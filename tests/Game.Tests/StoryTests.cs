@@ -100,6 +100,25 @@ namespace Game.Tests
 			Assert.Contains("label StageNameLabel: Gold cavern", HostFixture.WaitFor("label StageNameLabel: Experience garden", 10f));
 			Assert.True(Requested("/api/battle/chapter/997"));
 		}
+
+		[Fact]
+		public void A_stage_s_battles_show_their_battle_button_again_after_the_views_come_round()
+		{
+			host.MainPage();
+			Host.Run("wait 2");
+			Host.Run("call pageMain ClockTower_OnClick");
+			HostFixture.WaitFor("label StageNameLabel: Hourglass", 5f);
+			Host.Run("call 2.Hourglass OnSelected");
+			HostFixture.WaitFor("label NameLabel: Hourglass gate", 5f);
+			// The layer's switch (what its button calls): the missions, without a battle button; the
+			// restriction (none here: the missions stay); the details again, with it.
+			Host.Run("call StageSelectionLayer(Clone) SwitchDisplayMode");
+			Assert.DoesNotContain("button battleButton", HostFixture.WaitFor("label missionDesc1: mission_win", 3f));
+			Host.Run("call StageSelectionLayer(Clone) SwitchDisplayMode");
+			Host.Run("call StageSelectionLayer(Clone) SwitchDisplayMode");
+			Host.Run("wait 1");
+			Assert.Equal(2, Host.Show().Split("button battleButton\n").Length - 1);
+		}
 	
 
 		[Fact]
