@@ -116,9 +116,9 @@ public static class NM
 		long past = now - playerData.APLastTime;
 		int del = playerData.APMaxLimit - playerData.APAmount;
 		// Seconds until full, minus time already elapsed since the last regen tick. Example: 10
-		// missing, unit 1, regen time 300 gives 3000, minus 120 past gives 2880. The division runs
-		// before the multiply.
-		int time = Mathf.CeilToInt (del / ServerSettingManager.Instance.APRegenUnit * ServerSettingManager.Instance.APRegenTime);
+		// missing, unit 1, regen time 300 gives 3000, minus 120 past gives 2880. The division is
+		// rounded up before the multiply, so a partial regen unit counts as a full one.
+		int time = Mathf.CeilToInt ((float)del / ServerSettingManager.Instance.APRegenUnit) * ServerSettingManager.Instance.APRegenTime;
 		time -= (int)past;
 
 		var mgr = NotificationManager.Instance;
