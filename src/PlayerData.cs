@@ -1141,7 +1141,7 @@ public class PlayerData : PlayerBasicInfo
             // The server login time is local to the server zone. Subtracting serverTimezone hours
             // turns it into UTC; for example, 20:00 at +8 becomes 12:00 UTC.
             _lastLoginTime = DateTime.ParseExact(
-                dataNode["last_login_time"].Value, "yyyy-MM-dd HH:mm:ss", null).AddHours(-GameTime.Instance.serverTimezone);
+                dataNode["last_login_time"].Value, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture).AddHours(-GameTime.Instance.serverTimezone);
 
             _lastLoginTime = DateTime.SpecifyKind(_lastLoginTime, DateTimeKind.Utc);
         }
