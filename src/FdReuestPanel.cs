@@ -90,7 +90,7 @@ public class FdReuestPanel : FdListBase
 							{
 								// Parsed as local time in the form "2024-01-31 18:05:00". Any
 								// other form makes ParseExact throw inside the callback.
-								lastRequestTime = DateTime.SpecifyKind(DateTime.ParseExact(userNode ["leader_pet"]["create_time"].Value, format, null), DateTimeKind.Local);
+								lastRequestTime = DateTime.SpecifyKind(DateTime.ParseExact(userNode ["leader_pet"]["create_time"].Value, format, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Local);
 							}
 							MainGameController.RunningGame.playerInfo.lastFdRequestTime = lastRequestTime;
 							PlayerPrefs.SetString("lastFdRequestTime", userNode ["leader_pet"]["create_time"].Value);
