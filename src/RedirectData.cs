@@ -264,11 +264,11 @@ public class RedirectTimeSlot
             // ParseExact throws on any text other than this exact format or the all-zero value.
             if ("0000-00-00 00:00:00" != node["start_datetime"].Value)
             {
-                startDateTime = DateTime.SpecifyKind(DateTime.ParseExact(node["start_datetime"].Value, dataTimeFormat, null), DateTimeKind.Local);
+                startDateTime = DateTime.SpecifyKind(DateTime.ParseExact(node["start_datetime"].Value, dataTimeFormat, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Local);
             }
             if ("0000-00-00 00:00:00" != node["end_datetime"].Value)
             {
-                endDateTime = DateTime.SpecifyKind(DateTime.ParseExact(node["end_datetime"].Value, dataTimeFormat, null), DateTimeKind.Local);
+                endDateTime = DateTime.SpecifyKind(DateTime.ParseExact(node["end_datetime"].Value, dataTimeFormat, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Local);
 
                 //因為有些event只會填開始與結束日期，開始時間與結束時間都是空的，所以需要讓結束時間有一個offset，程式才會認定event存在
                 if (endTimeOffSet > 0)
