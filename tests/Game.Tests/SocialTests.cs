@@ -56,10 +56,17 @@ public class SocialTests : System.IDisposable
 		Assert.Equal(new[] { "Event calendar", "Welcome gift", "Maintenance notice", "Compensation" }, titles.Select(l => l.Substring(20)));
 		Assert.Contains("label m_LabelSender: mailSender: GameSystem_GM", box);
 
-		// A plain mail opened is marked read; deleted, it leaves the list.
+		// The pinned mail's delete button is greyed and takes no click.
+		Host.Run("call MailSelect(Clone)#1 onMailClick");
+		HostFixture.WaitFor("label m_Title: Event calendar", 2f);
+		Assert.Equal("collider off: m_BtnDelete takes no click\n", Host.Run("click m_BtnDelete"));
+
+		// A plain mail opened next (the same popup) is marked read; its delete button takes the
+		// click again, and the mail leaves the list.
 		Host.Run("call MailSelect(Clone)#3 onMailClick");
 		Assert.Contains("label m_Content: The server rests", HostFixture.WaitFor("label m_Title: Maintenance notice", 2f));
 		Host.Run("wait 1");
+		Assert.Equal("", Host.Run("click m_BtnDelete"));
 		Host.Run("call MailPopupPage OnDeleteClick");
 		Host.Run("wait 2");
 		Assert.DoesNotContain("Maintenance notice", Host.Show());
