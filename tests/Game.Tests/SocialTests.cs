@@ -356,6 +356,20 @@ public class SocialTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Leaderboard_rank_tab_picked_before_the_pvp_board_answers_shows_the_rank_board_only()
+	{
+		MainPage();
+		Host.Run("call pageMain OnClick_LeaderBoard");
+		// The rank tab at once: the PvP board's answers (current, then previous) come after it and
+		// leave the rank board as its own answer made it.
+		Host.Run("click tabRank");
+		HostFixture.WaitFor("label PlayerName: Tester", 4f);
+		Host.Run("wait 2");
+		string[] names = Host.Show().Split('\n').Where(l => l.StartsWith("label PlayerName: ")).ToArray();
+		Assert.Equal(new[] { "Ivy", "Leo", "Tester" }, names.Select(l => l.Substring(18)));
+	}
+
+	[Fact]
 	public void Messages_step_a_conversation_through_a_reply_and_a_dear_reply_opens_the_shop()
 	{
 		MainPage();
