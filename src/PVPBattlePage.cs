@@ -198,7 +198,7 @@ public class PVPBattlePage : MonoBehaviour
 		
 		if(lastTime != null && lastTime != string.Empty)
 		{
-			MainGameController.RunningGame.playerInfo.PvPInfo.lastDefBattleTime = DateTime.SpecifyKind(DateTime.ParseExact(lastTime, format, null),DateTimeKind.Local);
+			MainGameController.RunningGame.playerInfo.PvPInfo.lastDefBattleTime = DateTime.SpecifyKind(DateTime.ParseExact(lastTime, format, System.Globalization.CultureInfo.InvariantCulture),DateTimeKind.Local);
 		}else
 		{
 			MainGameController.RunningGame.playerInfo.PvPInfo.lastDefBattleTime = new DateTime(1970,1,1,0,0,0);
