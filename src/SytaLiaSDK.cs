@@ -102,11 +102,16 @@ public class SytaLiaSDK : MonoBehaviour {
 
 	public void Awake(){
 
-		// Only the first instance is stored. Any later one still runs the bridge Init and Facebook
-		// init below.
+		// Only the first instance is stored. Any later one is destroyed before the bridge Init and
+		// Facebook init below.
 		if(_instance == null) 
 		{
 			_instance = this;
+		}
+		else if(_instance != this)
+		{
+			Destroy(gameObject);
+			return;
 		}
 
         // The object name is fixed so that messages sent to this object by name reach it whatever
@@ -114,14 +119,14 @@ public class SytaLiaSDK : MonoBehaviour {
         name = "SytaLiaSDK";
         jc_R2SDKBridge = new AndroidJavaClass("r2sdkbridge.com.symenia.megami.r2sdkbridge.R2SDKBridge");
         jc_R2SDKBridge.CallStatic("Init");
-        // This flag is per instance and starts false, so every instance that wakes calls
+        // This flag is per instance and starts false, so the stored instance calls
         // FacebookInit once.
         if(!isFacebookInit)
         {
             jc_R2SDKBridge.CallStatic("FacebookInit");
             isFacebookInit = true;
         }
-        // The open-game event is sent on every Awake, after the bridge has been initialised.
+        // The open-game event is sent on the stored instance's Awake, after the bridge has been initialised.
         AddAdjustEvent(eventToken_OpenGame);
         // Kept across scene loads so replies that arrive after a scene change still find this
         // object.
