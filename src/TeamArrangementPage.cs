@@ -84,6 +84,7 @@ public class TeamArrangementPage : PageControllerBase
     }
 
     private bool _petGodTutorialChecked = false;
+    private bool teamUpdateFailed = false;
     private static bool noShowRemovePetPopup = false;
 
     public override void pageSignature()
@@ -786,9 +787,14 @@ public class TeamArrangementPage : PageControllerBase
         {
             isGoingBattle = true;
 
-            this.StartCoroutine(this.GoBattle());
+            this.StartCoroutine(this.GoBattleGuarded());
 
         }
+    }
+
+    private IEnumerator GoBattleGuarded()
+    {
+        yield return this.StartCoroutine(this.GoBattle());
         isGoingBattle = false;
     }
 
@@ -827,6 +833,7 @@ public class TeamArrangementPage : PageControllerBase
 
 					//  change team data
 					yield return this.StartCoroutine(this.UpdateTeam());
+					canDoNetwork = !teamUpdateFailed;
 
 					//   start battle
 					if (canDoNetwork)
@@ -850,6 +857,10 @@ public class TeamArrangementPage : PageControllerBase
             if (atkTeam.PetList.Count > 0)
             {
                 yield return this.StartCoroutine(this.UpdateTeam());
+                if (teamUpdateFailed)
+                {
+                    yield break;
+                }
                 //	go battle
                 GameEngine_Battle.BattleObject currentChallengingBattle = GameEngine_Battle.BattleManager.GetCurrentBattle();
                 UserActivityStream.Instance.StartBattle(currentChallengingBattle);
@@ -891,16 +902,18 @@ public class TeamArrangementPage : PageControllerBase
     }
 
     /// <summary>
-    /// Sends every swapped team to the server and yields until a response flag is cleared.
+    /// Sends every swapped team to the server and yields until every reply is in; a failed reply
+    /// sets teamUpdateFailed.
     /// </summary>
     private IEnumerator UpdateTeam()
     {
         PlayerData player = MainGameController.RunningGame.playerInfo;
+        teamUpdateFailed = false;
 
         if (teamController.IsSwaped)
         {
             Utility.showLoadingIndicator(false);
-            bool wait = true;
+            int pending = 0;
 
             foreach (var team in teamController.swapedTeamList)
             {
@@ -918,17 +931,19 @@ public class TeamArrangementPage : PageControllerBase
                 }
                 parameters.Add("pet_team", petIdList);
                 APIRequest apiRequest = new APIRequest(APIPath.UpdateTeam, NetworkHandler.HTTP_METHOD_POST, parameters);
+                pending++;
                 APIRequester.Instance.SendAPIRequestWithResponse(apiRequest, (responseJSONNode) =>
                 {
-                    wait = false;
+                    pending--;
                 }, 
                 (www, apiError) => {
                     Utility.Trace("Update team fail!!!!!");
-                    wait = false;
+                    teamUpdateFailed = true;
+                    pending--;
                 });
             }
 
-            while (wait)
+            while (pending > 0)
             {
                 yield return null;
             }
@@ -1076,10 +1091,8 @@ public class TeamArrangementPage : PageControllerBase
 		}
 
         // Reloads the team from player data so the view reflects what was saved.
+        // BackToSetTeam ends with onChangeTeam, which sets the battle button from the saved team.
         yield return StartCoroutine(BackToSetTeam());
-        
-        this.btn_battle.GetComponent<UIButton>().isEnabled = true;
-        this.lb_battle.text = Localization.Get("team_battle");
 
         Utility.hideHalfLoadingIndicator();
 	}
