@@ -137,7 +137,7 @@ public class TeamDragDropItem : MonoBehaviour
 
 				mPressed = false;
 				// The clone is created before OnTeamItemDragStart is asked. If that callback
-				// refuses, the clone stays in place with its collider disabled.
+				// refuses or is not set, the clone is destroyed again.
 				clone = NGUITools.AddChild(this.transform.parent.gameObject, gameObject);
 				clone.GetComponent<BoxCollider>().enabled = false;
 	
@@ -190,6 +190,16 @@ public class TeamDragDropItem : MonoBehaviour
 						// to the rest of the gesture.
 						OnPress(false);
 					}
+					else
+					{
+						Destroy(clone);
+						clone = null;
+					}
+				}
+				else
+				{
+					Destroy(clone);
+					clone = null;
 				}
 
 			}else
@@ -235,7 +245,7 @@ public class TeamDragDropItem : MonoBehaviour
 	{
 		if (!interactable) return;
 
-		if ((this.enabled == true) && 
+		if ((mDragging == true) && (this.enabled == true) && 
 		    (this.mTouch == UICamera.currentTouch))
 		{
 			// When no clone exists, the icon itself is passed as the drop surface.
