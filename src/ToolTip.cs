@@ -144,6 +144,8 @@ public class ToolTip : MonoBehaviour
         // Never auto-hides until AutoHidden sets a finite time.
         sharedToolTip.autoHide = Mathf.Infinity;
 
+        // Stops a pending close so it cannot clear or destroy the tip being shown again.
+        sharedToolTip.StopAllCoroutines();
         sharedToolTip.StartCoroutine(sharedToolTip.resetTip(delaytime));
         return sharedToolTip;
     }
