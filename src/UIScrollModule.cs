@@ -447,7 +447,7 @@ public class UIScrollModule : MonoBehaviour
 		if (_listGrid == null || _elementPool == null)	
 			return;
 
-		_dataList.Add(dataList);
+		_dataList.AddRange(dataList);
 
 		if (_dataList != null)
 		{
