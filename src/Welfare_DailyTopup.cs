@@ -93,16 +93,16 @@ public class Welfare_DailyTopup : WelfareSub
         }
     }
     /// <summary>
-    /// Boxes beyond today's progress cannot be selected; an index past the last box is clamped to
-    /// it.
+    /// Boxes beyond today's progress cannot be selected; an index past the last box with a daily
+    /// quest is clamped to it.
     /// </summary>
     private void OnRewardBoxClick(int boxId)
     {
         int i = ConsecutiveEventManager.getDailyTopupQuestProgress(currentEvent);
         if (boxId > i)
             return;
-        if (boxId >= rewardBoxes.Length)
-            boxId = rewardBoxes.Length - 1;
+        if (boxId >= Mathf.Min(rewardBoxes.Length, dailyQuests.Length))
+            boxId = Mathf.Min(rewardBoxes.Length, dailyQuests.Length) - 1;
         rewardGrid.RemoveAllChild();
 
         ConsecutiveEventQuestSetting quest = dailyQuests[boxId];
