@@ -147,6 +147,7 @@ public class Welfare_ExchangeItem : WelfareSub
         // EventId.
         isAvail = false;
         EventId = string.Empty;
+        currnetExchangeItemSettings = null;
         // Takes the first setting whose time slot is open in dictionary order; later open settings
         // are ignored.
         foreach (KeyValuePair<int, ExchangeItemSetting> kpExchange in ServerSettingManager.Instance.dict_AllExchangeItemSettings)
