@@ -59,6 +59,7 @@ public class Welfare_MonthlyCard : WelfareSub
     public override IEnumerator PageOut()
     {
         grid.SetActive(false);
+        bgTex.SetActive(false);
 
         page.bgLoader.gameObject.SetActive(true);
         page.ContentPanel.gameObject.SetActive(true);
