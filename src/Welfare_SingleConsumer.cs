@@ -45,9 +45,9 @@ public class Welfare_SingleConsumer : WelfareSub {
             timeslot = eventData.timeslot;
         }
         
-        // The second assignment drops the eventData.eventId check, so a blank event record still
-        // counts as available here; timeslot then keeps its previous contents.
-        isAvail = !string.IsNullOrEmpty(this.EventId);
+        // The second check keeps the eventData.eventId result, so a blank event record does not
+        // count as available here and its timeslot is not used.
+        isAvail &= !string.IsNullOrEmpty(this.EventId);
         if (isAvail && timeslot.Count > 0) {
             // Seed from/to with the opposite extremes so the loop below widens them to the
             // earliest start and latest end across all slots.
