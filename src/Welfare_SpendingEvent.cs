@@ -242,6 +242,9 @@ public class Welfare_SpendingEvent : WelfareSub
       }
       table.enabled = true;
       table.Reposition();
+      // Each row is taken as 177 units tall, e.g. 4 rows give a height of 708.
+      table.GetComponent<UIWidget>().height = table.transform.childCount * 177;
+      descArea.UpdateAnchors();
    }
 
    /// <summary>
@@ -340,9 +343,6 @@ public class Welfare_SpendingEvent : WelfareSub
       }).AddTo(this);
 
       table.repositionNow = true;
-      // Each row is taken as 177 units tall, e.g. 4 rows give a height of 708.
-      table.GetComponent<UIWidget>().height = table.transform.childCount * 177;
-      descArea.UpdateAnchors();
    }
 
    public override IEnumerator PageIn()
