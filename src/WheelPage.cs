@@ -242,11 +242,11 @@ public class WheelPage : PageControllerBase
 		}
 		SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
 		Utility.showHalfLoadingIndicatorNow(false);
-		// Stays set until the result popup shows, and is reset only on success; the error path
-		// leaves it set.
+		// Stays set until the result popup shows, or until the request fails.
 		MainGameController.RunningGame.playerInfo.delayUpdate = true;
 		WheelService.instance.Spin(true, int.Parse(showingEvent.id), multiSpinCost).DoOnError(delegate(Exception ex)
 		{
+			MainGameController.RunningGame.playerInfo.delayUpdate = false;
 			Utility.hideHalfLoadingIndicator();
 			Utility.ShowAlertMessageBox(Localization.Get("notice"), ex.ToString());
 		}).CatchIgnore().Subscribe(delegate(SpinResult r)
@@ -327,6 +327,7 @@ public class WheelPage : PageControllerBase
 		bool isFreeDraw = spinCost == 0;
 		WheelService.instance.Spin(false, int.Parse(showingEvent.id), spinCost).DoOnError(delegate(Exception ex)
 		{
+			MainGameController.RunningGame.playerInfo.delayUpdate = false;
 			Utility.hideHalfLoadingIndicator();
 			Utility.ShowAlertMessageBox(Localization.Get("notice"), ex.ToString());
 		}).CatchIgnore().Subscribe(delegate(SpinResult r)
