@@ -82,6 +82,7 @@ public class WorldMap : PageControllerBase
         TweenAlpha.Begin(world1.gameObject, 0.25f, 1);
 
         isZooming = false;
+        scrollView.enabled = true;
 
         EnableMapButton(true);
 
@@ -94,7 +95,7 @@ public class WorldMap : PageControllerBase
 
     public override void willDisappear(bool isPageIn = false, PageControllerBase nextPage = null)
     {
-        base.willDisappear(nextPage, null);
+        base.willDisappear(isPageIn, nextPage);
 
         HideCursor();
         // Cancels a pending ShowCursor so the cursor does not show up again after the page has
