@@ -89,9 +89,9 @@ public class bgPan : StoryMoveInOut
 		{
 			base.EndTween(forward);
 		}
-		for (int i = 0; i < base.transform.childCount; i++)
+		while (base.transform.childCount > 0)
 		{
-			base.transform.GetChild(i).SetParent(base.transform.parent, true);
+			base.transform.GetChild(0).SetParent(base.transform.parent, true);
 		}
 		// Cleared so a later EndTween without a new start skips the base end step.
 		ride = false;
