@@ -51,6 +51,7 @@ public class ExploreTeamArrangementPage : PageControllerBase
     public UIButton boostBtn;
     public UIButton getResultBtn;
     public bool isGoingBattle = false;
+    private bool teamUpdateFailed = false;
 
     public UIPanel bgPanel;
     public UIWidget Container;
@@ -380,15 +381,20 @@ public class ExploreTeamArrangementPage : PageControllerBase
         }
     }
     /// <summary>
-    /// The flag is cleared as soon as the coroutine starts, not when it ends.
+    /// The flag stays set until the GoBattle coroutine ends.
     /// </summary>
     public void btnBattleClicked()
     {
         if (!isGoingBattle)
         {
             isGoingBattle = true;
-            StartCoroutine(GoBattle());
+            StartCoroutine(GoBattleGuarded());
         }
+    }
+
+    private IEnumerator GoBattleGuarded()
+    {
+        yield return StartCoroutine(GoBattle());
         isGoingBattle = false;
     }
 
@@ -417,7 +423,8 @@ public class ExploreTeamArrangementPage : PageControllerBase
                 playerInfo.SelectedTeamIndex = teamController.CurrentTeamID;
                 playerInfo.localSetting.NormalTeamID = teamController.CurrentTeamID;
                 yield return StartCoroutine(UpdateTeam());
-                MainGameController.StartBattle();
+                if (!teamUpdateFailed)
+                    MainGameController.StartBattle();
             }
             else
             {
@@ -427,16 +434,17 @@ public class ExploreTeamArrangementPage : PageControllerBase
     }
 
     /// <summary>
-    /// Sends one update for each swapped team. The server team id is one-based. wait clears on the
-    /// first reply, success or failure, so later replies may arrive after the indicator is hidden.
+    /// Sends one update for each swapped team. The server team id is one-based. Yields until every
+    /// reply is in; a failed reply sets teamUpdateFailed.
     /// </summary>
     private IEnumerator UpdateTeam()
     {
         PlayerData playerInfo = MainGameController.RunningGame.playerInfo;
+        teamUpdateFailed = false;
         if (teamController.IsSwaped)
         {
             Utility.showLoadingIndicator(false, 0f);
-            bool wait = true;
+            int pending = 0;
             foreach (int teamId in teamController.swapedTeamList)
             {
                 var param = new Hashtable();
@@ -449,17 +457,19 @@ public class ExploreTeamArrangementPage : PageControllerBase
                 }
                 param.Add("pet_team", pet_team);
                 APIRequest request = new APIRequest(APIPath.UpdateTeam, NetworkHandler.HTTP_METHOD_POST, param);
+                pending++;
                 APIRequester.Instance.SendAPIRequestWithResponse(request,
                     delegate(JSONNode responseJSONNode)
                     {
-                        wait = false;
+                        pending--;
                     }, delegate(WWW www, APIError apiError)
                     {
                         Utility.Trace("Update team fail!!!!!");
-                        wait = false;
+                        teamUpdateFailed = true;
+                        pending--;
                     }, null, 10f, true);
             }
-            while (wait)
+            while (pending > 0)
                 yield return null;
             Utility.hideHalfLoadingIndicator();
         }
