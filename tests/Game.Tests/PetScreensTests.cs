@@ -198,6 +198,9 @@ public class PetScreensTests : System.IDisposable
 		string held = Host.Show();
 		Assert.Contains("label lb_title: AP potion\nlabel lb_message: Restores 30 AP\n", held);
 		Assert.DoesNotContain("itemUse", held);
+		// Held again while the tip still closes: the same tip shows again and is not destroyed by that close.
+		Host.Run("press ItemIcon(Clone)#1 1");
+		Assert.Contains("label lb_title: AP potion\n", Host.Show());
 		Host.Run("wait 1");
 		Assert.DoesNotContain("lb_message", Host.Show());
 		Host.Run("call MainSceneController OnClick_PageMain");
