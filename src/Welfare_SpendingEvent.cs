@@ -67,10 +67,6 @@ public class Welfare_SpendingEvent : WelfareSub
          timeslot = eventData.timeslot;
       }
 
-      // Availability is recomputed from the id alone, so a missing eventData id only skips the
-      // timeslot copy; the old timeslot list is then used.
-      isAvail = !String.IsNullOrEmpty(EventId);
-
       if (isAvail && timeslot.Count > 0) {
          // Start inverted so the loop widens to the earliest start and latest end across all
          // slots.
