@@ -518,6 +518,15 @@ public class ShopTests : System.IDisposable
 		Host.Run("wait 2");
 		Assert.Empty(HostFixture.Sent(mark, "/api/iap/collect_transaction"));
 		Assert.Empty(HostFixture.Sent(mark, "/api/store/get_subscription_record"));  // no record asked again: nothing bought
+
+		// Its own background leaves with it (else it covers the next tab) and comes back with it.
+		Welfare_MonthlyCard tab = UnityEngine.Object.FindObjectOfType<Welfare_MonthlyCard>();
+		Host.Run("click EBtn");
+		HostFixture.WaitFor("label title: welfare_payrush", 10f);
+		Assert.False(tab.bgTex.activeSelf);
+		Host.Run("click DBtn");
+		HostFixture.WaitFor("label title: welfare_monthlycard", 10f);
+		Assert.True(tab.bgTex.activeSelf);
 	}
 
 	static string[] Amounts(string screen)
