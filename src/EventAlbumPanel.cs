@@ -445,8 +445,7 @@ public class EventAlbumPanel : PageControllerBase
 
     public override void willDisappear(bool isPageIn = false, PageControllerBase nextPage = null)
     {
-        // The next page is passed as the first argument and null as the second.
-        base.willDisappear(nextPage, null);
+        base.willDisappear(isPageIn, nextPage);
         EventAlbumStoryPlayer player = GetComponent<EventAlbumStoryPlayer>();
         if (player != null)
         {
