@@ -586,8 +586,7 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer
     //////////////////////
     public override void willDisappear(bool isPageIn = false, PageControllerBase nextPage = null)
     {
-        // isPageIn is not passed on; nextPage is handed to the base as its first argument.
-        base.willDisappear(nextPage);
+        base.willDisappear(isPageIn, nextPage);
 
         // The selection is committed only when this page is leaving, not when another page is
         // pushed over it.
