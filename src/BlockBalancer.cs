@@ -172,7 +172,7 @@ public class BlockBalancer : MonoBehaviour {
             float r = (float)total / (float)n * 2.0f;
             // The chance rises while heals drop behind the expected count and falls once they get
             // ahead.
-            pcent += ((float)r - dropHeal) * ((float)healChance / 100.0f);
+            pcent += (r - dropHeal) * (healChance / 100.0f);
 
             //額外增加
             if (healExtraChance.CompareTo(1f) > 0) {
