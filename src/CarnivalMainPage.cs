@@ -127,7 +127,7 @@ public class CarnivalMainPage : PageControllerBase
         var remainTime = CarnivalManager.instance.IsOpen() == false ? 0 : (long)CarnivalManager.instance.setting.timeSlot.GetRemainTime().TotalSeconds;
         if(remainTime > 0)
         {
-            remainTimeLabel.text = Localization.Format("remainTime", " " + Utility.TimeLeftString((long)remainTime));
+            remainTimeLabel.text = Localization.Format("remainTime", " " + Utility.TimeLeftString(remainTime));
         }
         else{
             remainTimeLabel.text = Localization.Get("Timeup");
