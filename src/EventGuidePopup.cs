@@ -42,7 +42,7 @@ public class EventGuidePopup : PopupPageContainer
                 GameObject dotNav = GameObject.Instantiate(dotPrefab) as GameObject;
                 // Names come from a character code rather than a digit, so they differ for each
                 // dot but are not readable numbers.
-                dotNav.name = "Dot" + (char)((int)i+1);
+                dotNav.name = "Dot" + (char)(i+1);
                 dotNav.transform.parent = dotsGrid.transform;
                 dotNav.transform.localScale = new Vector3(1f, 1f, 1f);
                 dotNav.SetActive(true);
