@@ -51,7 +51,7 @@ public class DeathMatchWinRewardPopup : PopupPageContainer {
 
 			// Icons are appended each call, so the popup expects SetupPageDetail only once.
 			for (int i = 0; i < rewardSetting.rewards.Count; i++) {
-				RewardIconController controller = ((GameObject)(GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab")) as GameObject)).GetComponent<RewardIconController>();
+				RewardIconController controller = (GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab")) as GameObject).GetComponent<RewardIconController>();
 				controller.SetupRewardData (rewardSetting.rewards [i]);
 				controller.transform.parent = rewardGird.transform;
 				controller.transform.localScale = new Vector3 (0.9f, 0.9f, 0.9f);
