@@ -68,7 +68,7 @@ public class DeathMatchMainPage : PageControllerBase {
 	{
 		// Only the stage panel is initialised during loading, and only when the page opens on tab
 		// 0; opening on another tab skips this wait.
-		if(m_TabBar.defaultClickIndex == 0) {
+		if(m_TabBar.defaultClickIndex == TAB_STAGE) {
 			yield return StartCoroutine(m_BattlePanel.Init());
 		}
 		yield return base.loading();
@@ -78,8 +78,8 @@ public class DeathMatchMainPage : PageControllerBase {
 	{
 		base.Start();
 
-		m_TabBar.TabBtns[1].TitleLabel.text = Localization.Get("leaderBoard");
-		m_TabBar.TabBtns[2].TitleLabel.text = Localization.Get("exchangeReward");
+		m_TabBar.TabBtns[TAB_LEADERBOARD].TitleLabel.text = Localization.Get("leaderBoard");
+		m_TabBar.TabBtns[TAB_EXCHANGE_REWARD].TitleLabel.text = Localization.Get("exchangeReward");
 		m_TabBar.OnTabBarSelected = OnTabClicked;
 
 		// Order of Add calls defines the index-to-panel mapping used by tabPageControl, so it must
@@ -127,7 +127,7 @@ public class DeathMatchMainPage : PageControllerBase {
 		if(MainGameController.RunningGame.RestorePageAction.PageId == RestorePageId.DeathMatch) {
 			MainGameController.RunningGame.RestorePageActionEnd();
 		} else if(MainGameController.RunningGame.RestorePageAction.PageId == RestorePageId.DeathMatch_Shop) {
-			m_TabBar.ButtonDidClick(m_TabBar.TabBtns[2]);
+			m_TabBar.ButtonDidClick(m_TabBar.TabBtns[TAB_EXCHANGE_REWARD]);
 		}
 	}
 
