@@ -827,18 +827,18 @@ public struct CompanionCriteriaSetting : IStructWithKey
 						progressParam = param1;
 						// Progress is the highest level among the companion's skills, compared
 						// with param1.
-						foreach ( var sroer in record.skillLevels.Value )
+						foreach ( var skillLevel in record.skillLevels.Value )
 						{
-							completeNum = Mathf.Max( completeNum, sroer.Value );
+							completeNum = Mathf.Max( completeNum, skillLevel.Value );
 						}
 						break;
 					case 2: // param1 count
 						// The target is the number of skills this companion has. A skill counts
 						// once its level reaches param1.
 						progressParam = record.skillLevels.Value.Count();
-						foreach ( var sroer in record.skillLevels.Value )
+						foreach ( var skillLevel in record.skillLevels.Value )
 						{
-							if ( sroer.Value >= param1 )
+							if ( skillLevel.Value >= param1 )
 							{
 								++completeNum;
 							}
