@@ -310,7 +310,7 @@ public class Config
     public static bool targetFPS60 = true;
     #endregion DEFINE VALUES
 
-    static Action<string> eau;
+    static Action<string> removeSettingKey;
 
     #region login / user data
 
@@ -517,8 +517,8 @@ public class Config
         _currentUserData = null;
 
         // system
-        if (eau == null) {
-            eau = (key) => { 
+        if (removeSettingKey == null) {
+            removeSettingKey = (key) => { 
                 // Only changes the cached node. If settings were never loaded, nothing is removed
                 // here, and saveCurrentSetting then loads the file with those keys still in it.
                 if(_currentSetting != null && _currentSetting[key] != null)
@@ -527,27 +527,27 @@ public class Config
                 }
             };
         }
-        eau(ConfigKey.kUsername);
-        eau(ConfigKey.kPassword);
-        eau(ConfigKey.kAccountType);
+        removeSettingKey(ConfigKey.kUsername);
+        removeSettingKey(ConfigKey.kPassword);
+        removeSettingKey(ConfigKey.kAccountType);
 
         #region Guide key list
-        eau(ConfigKey.kEditedGuide);
-        eau(ConfigKey.kLevelUpedGuide);
-        eau(ConfigKey.kMainGodPetTeamUpGuide);
-        eau(ConfigKey.kGodPetSkillPlayGuide);
-        eau(ConfigKey.kSecondaryGodPetTeamUpGuide);
-        eau(ConfigKey.kResonanceSkillPlayGuide);
-        eau(ConfigKey.kPetGodSkillUpGuide);
-        eau(ConfigKey.kChangeChapterGuide);
-        eau(ConfigKey.kGuildIntroduceGuide);
-        eau(ConfigKey.kNormalCoopGuide);
-        eau(ConfigKey.kCoopRewardGuide);
-        eau(ConfigKey.kPVPGuide);
-        eau(ConfigKey.kMaterialStagesGuide);
-        eau(ConfigKey.kBossRaidGuide);
-        eau(ConfigKey.kShowTipsLog);
-        eau(ConfigKey.kTutorialStoryStage);
+        removeSettingKey(ConfigKey.kEditedGuide);
+        removeSettingKey(ConfigKey.kLevelUpedGuide);
+        removeSettingKey(ConfigKey.kMainGodPetTeamUpGuide);
+        removeSettingKey(ConfigKey.kGodPetSkillPlayGuide);
+        removeSettingKey(ConfigKey.kSecondaryGodPetTeamUpGuide);
+        removeSettingKey(ConfigKey.kResonanceSkillPlayGuide);
+        removeSettingKey(ConfigKey.kPetGodSkillUpGuide);
+        removeSettingKey(ConfigKey.kChangeChapterGuide);
+        removeSettingKey(ConfigKey.kGuildIntroduceGuide);
+        removeSettingKey(ConfigKey.kNormalCoopGuide);
+        removeSettingKey(ConfigKey.kCoopRewardGuide);
+        removeSettingKey(ConfigKey.kPVPGuide);
+        removeSettingKey(ConfigKey.kMaterialStagesGuide);
+        removeSettingKey(ConfigKey.kBossRaidGuide);
+        removeSettingKey(ConfigKey.kShowTipsLog);
+        removeSettingKey(ConfigKey.kTutorialStoryStage);
         #endregion
 
         ResetVolumn();
