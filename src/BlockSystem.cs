@@ -272,8 +272,8 @@ public class BlockSystem : MonoBehaviour
         Block block = null;
         int idx = 0;
         long rr = 0;
+        long bb = 0;
         long gg = 0;
-        long rg = 0;
         long yy = 0;
         for (int y = 0; y < 5; y++)
         {
@@ -291,12 +291,12 @@ public class BlockSystem : MonoBehaviour
                     else
                         if (block.isBlue())
                         {
-                            gg |= 1L << idx;
+                            bb |= 1L << idx;
                         }
                         else
                             if (block.isGreen())
                             {
-                                rg |= 1L << idx;
+                                gg |= 1L << idx;
                             }
                             else
                                 if (block.isYellow())
@@ -306,10 +306,10 @@ public class BlockSystem : MonoBehaviour
                 }
             }
         }
-        bool ret = codeR != rr || codeB != gg || codeG != rg || codeY != yy;
+        bool ret = codeR != rr || codeB != bb || codeG != gg || codeY != yy;
         codeR = rr;
-        codeB = gg;
-        codeG = rg;
+        codeB = bb;
+        codeG = gg;
         codeY = yy;
         return ret;
     }
