@@ -233,8 +233,7 @@ public class AssetsDownloader : MonoBehaviour
 	{
 		string str = AssetsManager.LoadJson(path);
 		if(str != null){
-			var assetJson = SimpleJSON.JSON.Parse(str);
-			return assetJson;
+			return SimpleJSON.JSON.Parse(str);
 		}
 		return null;
 	}
