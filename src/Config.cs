@@ -1196,8 +1196,7 @@ public class Config
         // \p{Cs} matches each UTF-16 surrogate code unit, so every character outside the BMP is
         // removed, not only emoji. Characters inside the BMP, such as some symbols, are not
         // affected.
-        string strByUnicodeRegex = Regex.Replace(message, "\\p{Cs}", "");
-        return strByUnicodeRegex;
+        return Regex.Replace(message, "\\p{Cs}", "");
     }
 
     protected static Dictionary<string, string> banRule = new Dictionary<string, string>();
