@@ -207,7 +207,7 @@ public class BlockBalancer : MonoBehaviour {
         var other = new int[weights.Length];
         for (int i = 0; i < weights.Length; ++i) {
             other[i] = dropped - weights[i];
-            sum += (int)other[i] + 1;
+            sum += other[i] + 1;
             other[i] = sum;
         }
         return other;
