@@ -59,8 +59,8 @@ public class BattleValidation
 	/// Yields the given code when the condition is true and Passed when it is false, despite the
 	/// name.
 	/// </summary>
-	private static ErrorCode OR(bool vaild, ErrorCode code) {
-		return (vaild) ? code : ErrorCode.Passed;
+	private static ErrorCode OR(bool failed, ErrorCode code) {
+		return (failed) ? code : ErrorCode.Passed;
 	}
 	
 	internal int wave;
