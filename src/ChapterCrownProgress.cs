@@ -104,10 +104,10 @@ public class ChapterCrownProgress : MonoBehaviour
 		{
 			this.gameObject.SetActive(true);
 
-			ChapterRewardDataSetting tmpSitting;
+			ChapterRewardDataSetting topStageSetting;
 			// When the server has no setting for the top stage, one fewer stage is shown and the
 			// surplus box is destroyed and removed so indices stay aligned with stages.
-			if(!ServerSettingManager.Instance.dict_AllChapterRewardSetting[chapterID].TryGetValue(MAX_Chapter_REWARD_STAGE, out tmpSitting))
+			if(!ServerSettingManager.Instance.dict_AllChapterRewardSetting[chapterID].TryGetValue(MAX_Chapter_REWARD_STAGE, out topStageSetting))
 			{
 				MAX_Chapter_REWARD_STAGE--;
 
