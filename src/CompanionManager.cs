@@ -627,14 +627,14 @@ public class CompanionManager
 
         // Color and clan bonuses stack, so a red pet of PetClan2 gets the COLOR_RED entry plus the
         // PetClan2 entry.
-        if (effect.ContainsKey(colorKey.ToString()))
+        if (effect.ContainsKey(colorKey))
         {
-            ab += effect[colorKey.ToString()];
+            ab += effect[colorKey];
         }
 
-        if (effect.ContainsKey(clanKey.ToString()))
+        if (effect.ContainsKey(clanKey))
         {
-            ab += effect[clanKey.ToString()];
+            ab += effect[clanKey];
         }
 
         return ab;
