@@ -3075,11 +3075,11 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 				needBack |= (deadWave < (int)Mode.wave - 1);
 				if(!needBack && (int)Mode.wave > 0){
 					var wave = _waves[(int)Mode.wave - 1];
-					var ggs = new List<Pet>(GetEnemyTeam());
+					var enemyTeam = new List<Pet>(GetEnemyTeam());
 					foreach (var pe in wave.Enemies)
 					{
 						bool hasPet = false;
-						foreach (var item in ggs)
+						foreach (var item in enemyTeam)
 						{
 							if (item.PetData.SerialId == pe.SerialId)
 							{
