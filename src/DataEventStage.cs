@@ -25,11 +25,11 @@ public class DataEventStage : DataEventBattle
         this.ID = stageID;
         // Slot 0 is read without a length guard, as in the base class.
         this.IsLocked = (nodeData.AsArray.Count >= 0 && nodeData.AsArray[IDX_IS_LOCKED].AsInt == 0);
-        this._unlockCount = nodeData.AsArray.Count < 1 ? 0 : nodeData.AsArray[IDX_UNLOCK_COUNT].AsInt;
-        this._completeCount = nodeData.AsArray.Count < 2 ? 0 : nodeData.AsArray[IDX_COMPLETE_COUNT].AsInt;
-        this._version = nodeData.AsArray.Count < 3 ? 0 : nodeData.AsArray[IDX_VERSION].AsInt;
-        this._dailyCompleteCount = nodeData.AsArray.Count < 4 ? 0 : nodeData.AsArray[IDX_DAILY_COMPLETE_COUNT].AsInt;
-        this._resetCount = nodeData.AsArray.Count < 6 ? 0 : nodeData.AsArray[IDX_RESET_COUNT].AsInt;
+        this._unlockCount = nodeData.AsArray.Count < IDX_UNLOCK_COUNT ? 0 : nodeData.AsArray[IDX_UNLOCK_COUNT].AsInt;
+        this._completeCount = nodeData.AsArray.Count < IDX_COMPLETE_COUNT ? 0 : nodeData.AsArray[IDX_COMPLETE_COUNT].AsInt;
+        this._version = nodeData.AsArray.Count < IDX_VERSION ? 0 : nodeData.AsArray[IDX_VERSION].AsInt;
+        this._dailyCompleteCount = nodeData.AsArray.Count < IDX_DAILY_COMPLETE_COUNT ? 0 : nodeData.AsArray[IDX_DAILY_COMPLETE_COUNT].AsInt;
+        this._resetCount = nodeData.AsArray.Count < IDX_RESET_COUNT ? 0 : nodeData.AsArray[IDX_RESET_COUNT].AsInt;
     }
 
     private string _id = string.Empty;
