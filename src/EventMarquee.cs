@@ -124,7 +124,7 @@ public class EventMarquee : MonoBehaviour
                         if (GameSystemBlocker.checkSystemIsBlock(MainGameController.RunningGame.playerInfo).
                                 ContainsKey(GameSystemBlocker.BlockedSystemType.ClockTower) == false)
                         {   
-                            GameObject select = (GameObject)GameObject.Instantiate(MainPageController.instance.prefabClockTower);
+                            GameObject select = GameObject.Instantiate(MainPageController.instance.prefabClockTower);
                             ClockTowerChapter obj = select.GetComponent<ClockTowerChapter>();
                             MainGameController.RunningGame.pageManager.PushNewNavPageLayer(obj, localTransform, true);
                         }
@@ -159,7 +159,7 @@ public class EventMarquee : MonoBehaviour
                             break;
                         case 2:
                             // Package list page
-                            GameObject select = (GameObject)GameObject.Instantiate(mainCtrl.pageShop.GetComponent<ShopController>().packageListPagePrefab);
+                            GameObject select = GameObject.Instantiate(mainCtrl.pageShop.GetComponent<ShopController>().packageListPagePrefab);
                             PackageListPage obj = select.GetComponent<PackageListPage>();
                             MainGameController.RunningGame.pageManager.PushNewNavPageLayer(obj, null, true);
                             break;
@@ -172,7 +172,7 @@ public class EventMarquee : MonoBehaviour
             case GameSystem.GameEvent:
                 {
                     SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
-                    GameObject select = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Pages UI/Welfare/WelfarePage") as GameObject);
+                    GameObject select = GameObject.Instantiate(Resources.Load("Prefabs/Pages UI/Welfare/WelfarePage") as GameObject);
                     WelfarePage page = select.GetComponent<WelfarePage>();
                     if (page != null)
                     {
