@@ -1089,7 +1089,7 @@ public class EventMoraMainPage : PageControllerBase
 
 		// The gain is capped so energy plus gain never passes the level's maxEnergy, and floored
 		// at zero so a negative gap or clock skew never lowers the shown value.
-		var ShowValue = (int)Math.Max(Math.Min(enAddMins, maximumEnergyThreshold - energy), 0);
+		var ShowValue = Math.Max(Math.Min(enAddMins, maximumEnergyThreshold - energy), 0);
 
 		willpower = energy + ShowValue;
 
