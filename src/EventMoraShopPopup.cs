@@ -68,7 +68,7 @@ public class EventMoraShopPopup : PopupPageContainer
 		// The caller must fill gemPackages, goldPackages, the event item fields and playerGiftQty
 		// before Start runs.
 		foreach (object setting in gemPackages) {
-			GameObject go = Instantiate (this.shopItemCell, this.shopPoolGrid.transform) as GameObject;
+			GameObject go = Instantiate (this.shopItemCell, this.shopPoolGrid.transform);
 			this.UpdateShopCell (go, setting);
 			shopPoolGrid.Reposition ();
 			shopPool.Add (go);
@@ -76,7 +76,7 @@ public class EventMoraShopPopup : PopupPageContainer
 
 		this.packageBar = Resources.Load ("Prefabs/Event/EventPackageBar") as GameObject;
 		foreach (object setting in goldPackages) {
-			GameObject go = Instantiate (this.packageBar, this.packageGrid.transform) as GameObject;
+			GameObject go = Instantiate (this.packageBar, this.packageGrid.transform);
 			this.UpdatePackageBar (go, setting);
 			packageGrid.Reposition ();
 			packagePool.Add (go);
