@@ -147,7 +147,7 @@ public class EventStageCell : MonoBehaviour {
 					
 			}
 		}
-		((BoxCollider)board.GetComponent<BoxCollider> ()).enabled = !isOutOfDate;
+		board.GetComponent<BoxCollider> ().enabled = !isOutOfDate;
 
 		BannerImage.color = !isOutOfTime ? Color.white : grey;
 
