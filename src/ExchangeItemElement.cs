@@ -214,7 +214,7 @@ public class ExchangeItemElement : MonoBehaviour
 			int tmpPlayerItemCnt = 0;
 			for (int i = 0; i < m_exchangeItemData.ExchangeDataList.Count; ++i)
 			{
-				GameObject tmpItemObj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab")) as GameObject;
+				GameObject tmpItemObj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab"));
 				var tmpItem = tmpItemObj.GetComponent<RewardIconController>();
 				// A single unaffordable cost greys out that icon and disables the exchange button.
 				bool resAvail = CheckExchangeitemAvailable (i, ref tmpPlayerItemCnt);
@@ -235,7 +235,7 @@ public class ExchangeItemElement : MonoBehaviour
 			RewardIconController first = null;
 			for (int i = 0; i < m_exchangeItemData.RewardDataList.Count; i++)
 			{
-				GameObject tmpItemObj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab")) as GameObject;
+				GameObject tmpItemObj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab"));
 				var tmpItem = tmpItemObj.GetComponent<RewardIconController>();
 				tmpItem.SetupRewardData(m_exchangeItemData.RewardDataList[i]);
 				tmpItem.transform.parent = rewardGrid.transform;
