@@ -222,7 +222,7 @@ public class ExpeditionCell : MonoBehaviour
                 foreach (RewardData reward in rewards)
                 {
                     if (reward == null) continue;
-                    GameObject RewardIcon = (GameObject)Instantiate(RewardObj);
+                    GameObject RewardIcon = Instantiate(RewardObj);
                     RewardIconController controller = RewardIcon.GetComponent<RewardIconController>();
                     if (controller != null)
                     {
