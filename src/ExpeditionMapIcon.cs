@@ -103,7 +103,7 @@ public class ExpeditionMapIcon : MonoBehaviour
                         return;
                     }
 
-					GameObject statusContainer = (((GameObject)Resources.Load("Prefabs/Pages UI/Expedition/ExpeditionStatusPopupPage")) as GameObject).ShowPopUpPage();
+					GameObject statusContainer = ((GameObject)Resources.Load("Prefabs/Pages UI/Expedition/ExpeditionStatusPopupPage")).ShowPopUpPage();
 					if (statusContainer.GetComponent<ExpeditionStatusPopupPage>() != null)
 					{
 						ExpeditionStatusPopupPage controller = statusContainer.GetComponent<ExpeditionStatusPopupPage>();
