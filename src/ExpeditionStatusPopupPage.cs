@@ -168,7 +168,7 @@ public class ExpeditionStatusPopupPage : PopupPageContainer {
         this.battleObj = battleObj;
         GameObject battleCard = null;
 
-        battleCard = GameObject.Instantiate(BattleCellPrefab) as GameObject;
+        battleCard = GameObject.Instantiate(BattleCellPrefab);
         battleCard.transform.SetParent(ContentContainer.transform);
         battleCard.transform.Reset();
         battleCard.transform.localPosition = new Vector3(0, 300f, 0);
@@ -355,7 +355,7 @@ public class ExpeditionStatusPopupPage : PopupPageContainer {
             // The first cell keeps currentY at 0 because lastOffset starts at 0. Each later cell
             // sits 115 units below the one before it.
             currentY = currentY + lastOffset;
-            expeditionCard = GameObject.Instantiate(ExpeditionCellPrefab) as GameObject;
+            expeditionCard = GameObject.Instantiate(ExpeditionCellPrefab);
             lastOffset = -115;
             expeditionCard.name = "Expedition" + Expeditionlist.Count;
             expeditionCard.transform.parent = ExpeditionGrid.gameObject.transform;
@@ -618,7 +618,7 @@ public class ExpeditionStatusPopupPage : PopupPageContainer {
     public void ShowExpeditonResult(SimpleJSON.JSONNode responseObject)
     {
         MainSceneController.Instance.blockBackButton = true;
-        GameObject expeditionResultObj = GameObject.Instantiate(ExpeditionResultPrefab) as GameObject;
+        GameObject expeditionResultObj = GameObject.Instantiate(ExpeditionResultPrefab);
         expeditionResultObj.transform.parent = MainSceneController.Instance._controllerContainer.transform.parent;
         expeditionResultObj.transform.localScale = Vector3.one;
         // The result page's z is pushed back by CostTime, so its depth depends on that server
