@@ -124,7 +124,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_petDetailMenu == null)
             {
-                _petDetailMenu               = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _petDetailMenu               = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction  = _petDetailMenu.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text  = Localization.Get("petdetail");
                 detailAction.OnClicked   = (FdDetailAction sender) =>
@@ -161,7 +161,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_messageObj == null)
             {
-                _messageObj = GameObject.Instantiate(_messagePrefab) as GameObject;
+                _messageObj = GameObject.Instantiate(_messagePrefab);
             }
 
             return _messageObj.GetComponent<UILabel>();
@@ -174,7 +174,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_closeBtn == null)
             {
-                _closeBtn = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _closeBtn = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction = _closeBtn.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text = Localization.Get("close");
                 detailAction.ActionType     = FdDetailAction.FdActionType.Close;
@@ -201,7 +201,7 @@ public class FdDetailPage : PopupPageContainer
             {
                 if (_addFdMenu == null)
                 {
-                    _addFdMenu                 = GameObject.Instantiate(_guildActionPrefab) as GameObject;
+                    _addFdMenu                 = GameObject.Instantiate(_guildActionPrefab);
                     FdDetailAction detailAction = _addFdMenu.GetComponent<FdDetailAction>();
                     detailAction.TextLabel.text = Localization.Get("addFrd");
                     detailAction.OnClicked     = (FdDetailAction sender) =>
@@ -279,7 +279,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_accpetMenu == null)
             {
-                _accpetMenu                 = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _accpetMenu                 = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction = _accpetMenu.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text = Localization.Get("acceptFrd");
                 detailAction.ActionType     = FdDetailAction.FdActionType.Request;
@@ -323,7 +323,7 @@ public class FdDetailPage : PopupPageContainer
                 Hashtable param                   = new Hashtable();
                 param.Add("guild_id", guildId);
                 param.Add("request_user_id", userId);
-                _kickMember                       = GameObject.Instantiate(_guildActionPrefab) as GameObject;
+                _kickMember                       = GameObject.Instantiate(_guildActionPrefab);
                 FdDetailAction detailAction       = _kickMember.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text       = Localization.Get("removeMember");
                 detailAction.ActionType           = FdDetailAction.FdActionType.GuildReject;
@@ -356,7 +356,7 @@ public class FdDetailPage : PopupPageContainer
                 Hashtable param                     = new Hashtable();
                 param.Add("guild_id", guildId);
                 param.Add("request_user_id", userId);
-                _acceptGuildRequest                 = GameObject.Instantiate(_guildActionPrefab) as GameObject;
+                _acceptGuildRequest                 = GameObject.Instantiate(_guildActionPrefab);
                 FdDetailAction detailAction         = _acceptGuildRequest.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text         = Localization.Get("accept");
                 detailAction.ActionType             = FdDetailAction.FdActionType.GuildRequest;
@@ -396,7 +396,7 @@ public class FdDetailPage : PopupPageContainer
                 Hashtable param               = new Hashtable();
                 param.Add("guild_id", MainGameController.RunningGame.playerInfo.GuildId);
                 param.Add("request_user_id", _teamateData.UserID);
-                _rejectGuildRequest           = GameObject.Instantiate(_guildActionPrefab) as GameObject;
+                _rejectGuildRequest           = GameObject.Instantiate(_guildActionPrefab);
                 FdDetailAction detailAction   = _rejectGuildRequest.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text   = Localization.Get("reject");
                 detailAction.ActionType       = FdDetailAction.FdActionType.GuildReject;
@@ -426,7 +426,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_demoteMember == null)
             {
-                _demoteMember                 = GameObject.Instantiate(_guildActionPrefab) as GameObject;
+                _demoteMember                 = GameObject.Instantiate(_guildActionPrefab);
                 FdDetailAction detailAction   = _demoteMember.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text   = Localization.Get("demote");
                 detailAction.ActionType       = FdDetailAction.FdActionType.GuildRequest;
@@ -468,7 +468,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_promoteMember == null)
             {
-                _promoteMember = GameObject.Instantiate(_guildActionPrefab) as GameObject;
+                _promoteMember = GameObject.Instantiate(_guildActionPrefab);
                 FdDetailAction detailAction = _promoteMember.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text = _teamateData.DataGuildMember.Position != GuildMemberData.GuildPos.CoLeader ? 
                     Localization.Get("promote") : Localization.Get("giveAwayLeader");
@@ -548,7 +548,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_msgMenu == null)
             {
-                _msgMenu                      = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _msgMenu                      = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction   = _msgMenu.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text   = Localization.Get("leaveMessage");
                 detailAction.OnClicked        = (FdDetailAction sender) =>
@@ -566,7 +566,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_delFdMenu == null)
             {
-                _delFdMenu                    = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _delFdMenu                    = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction   = _delFdMenu.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text   = Localization.Get("deleteFrd");
                 detailAction.ActionType       = FdDetailAction.FdActionType.Desctruction;
@@ -585,7 +585,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_chatTopBtn == null)
             {
-                _chatTopBtn = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _chatTopBtn = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction = _chatTopBtn.GetComponent<FdDetailAction>();
                 // The label follows the pin state at creation. The popup hides itself after a
                 // toggle, so the label never needs to change.
@@ -617,7 +617,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_denyMenu == null)
             {
-                _denyMenu                     = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _denyMenu                     = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction   = _denyMenu.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text   = Localization.Get("rejectRequest");
                 detailAction.ActionType       = FdDetailAction.FdActionType.Desctruction;
@@ -642,7 +642,7 @@ public class FdDetailPage : PopupPageContainer
         {
             if (_cancelRequestMenu == null)
             {
-                _cancelRequestMenu            = GameObject.Instantiate(_fdActionPrefab) as GameObject;
+                _cancelRequestMenu            = GameObject.Instantiate(_fdActionPrefab);
                 FdDetailAction detailAction   = _cancelRequestMenu.GetComponent<FdDetailAction>();
                 detailAction.TextLabel.text   = Localization.Get("cancelRequest");
                 detailAction.ActionType       = FdDetailAction.FdActionType.Desctruction;
