@@ -162,7 +162,7 @@ public class FdListPanel : FdListBase
 
 				foreach (SimpleJSON.JSONNode node in responseJSONNode["fd_list"].AsArray)
 				{
-					var _Data = PlayerDataManager.Manager.AddPlayer(node) as TeamateData;
+					var _Data = PlayerDataManager.Manager.AddPlayer(node);
 					// Friends without LeaderPetData are not displayed but still count in
 					// FriendIDList.
 					if(_Data.LeaderPetData!=null)
