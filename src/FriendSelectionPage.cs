@@ -539,8 +539,8 @@ public class FriendSelectionPage : PageControllerBase
 
         foreach (TeamateData teammate in FDlist)
         {
-            UnityEngine.GameObject pykDex = UnityEngine.Object.Instantiate(fdSelecionBasePerfab, Vector3.zero, Quaternion.identity) as UnityEngine.GameObject;
-            FriendSelectionBase fd = pykDex.GetComponent<FriendSelectionBase>();
+            UnityEngine.GameObject friendCellObject = UnityEngine.Object.Instantiate(fdSelecionBasePerfab, Vector3.zero, Quaternion.identity);
+            FriendSelectionBase fd = friendCellObject.GetComponent<FriendSelectionBase>();
             fd.init(fdSpriteAtlasPerfab, fdListTable.gameObject);
             fd.mainPage = this;
             // A bot teammate takes the JSON entry whose integer value equals its playerID; only
@@ -558,8 +558,8 @@ public class FriendSelectionPage : PageControllerBase
             }
             fd.importTeamateData(teammate);
 
-            (pykDex.transform as RectTransform).localPosition = new Vector3(0f, 0f, 0f);
-            (pykDex.transform as RectTransform).localScale = new Vector3(1f, 1f, 1f);
+            (friendCellObject.transform as RectTransform).localPosition = new Vector3(0f, 0f, 0f);
+            (friendCellObject.transform as RectTransform).localScale = new Vector3(1f, 1f, 1f);
             friendList.Add(fd);
 
             // One cell is built per frame to spread instantiation cost.
