@@ -312,7 +312,7 @@ public class GachaResultPage : PageControllerBase
         // every call would stack the End and Event handlers.
         if (gachaAnimationInstance == null)
         {
-            gachaAnimationInstance = Instantiate(gachaAnimationPrefab, this.transform) as SkeletonAnimation;
+            gachaAnimationInstance = Instantiate(gachaAnimationPrefab, this.transform);
             // When the draw animation ends, the page switches to the character background and
             // starts the per-character presentations.
             gachaAnimationInstance.state.End += delegate (Spine.AnimationState state1, int trackIndex1)
@@ -382,7 +382,7 @@ public class GachaResultPage : PageControllerBase
 
         foreach (var reward in data)
         {
-            RewardIconController icon = Instantiate(rewardIconPrefab, rewardIconGrid.transform) as RewardIconController;
+            RewardIconController icon = Instantiate(rewardIconPrefab, rewardIconGrid.transform);
             icon.SetupRewardData(reward);
 
             UI2DSprite sprite = icon.GetComponent<UI2DSprite>();
@@ -395,7 +395,7 @@ public class GachaResultPage : PageControllerBase
             // so it moves with the grid.
             if (rarity > GameEngine_Pet.Rarity.N)
             {
-                GameObject obj = Instantiate(ssr_summon_effect) as UnityEngine.GameObject;
+                GameObject obj = Instantiate(ssr_summon_effect);
 
                 obj.transform.parent = icon.petIcon.transform;
                 // This scale matches the effect to the icon's pixel size under NGUI units.
