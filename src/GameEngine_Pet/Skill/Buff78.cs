@@ -70,7 +70,7 @@ namespace GameEngine_Pet.Skill
 			if (pointLabel == null) {
 				// Reuses the damage label prefab but removes its fly animation so the number stays
 				// put.
-				var remain = GameObject.Instantiate(core.prefabDamageLabel) as GameObject;
+				var remain = GameObject.Instantiate(core.prefabDamageLabel);
 				remain.transform.parent = pet.transform;
 				remain.name = "DivineShieldPoint";
 				remain.transform.localPosition = new Vector3(0, -50, 0);
