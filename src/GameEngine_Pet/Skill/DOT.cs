@@ -23,7 +23,7 @@ namespace GameEngine_Pet.Skill
 			float reduce = AnyReduce();
 			// Resistance is clamped to 0..1 and floored, so 100 damage with 0.35 reduce deals 100
 			// - 35 = 65.
-			int dmg = (int)damage - (int)Mathf.FloorToInt((float)((int)damage) * Mathf.Clamp01(reduce));
+			int dmg = (int)damage - Mathf.FloorToInt((float)((int)damage) * Mathf.Clamp01(reduce));
 			// Flat reducers apply after the percentage reduction, and additive buffs come after
 			// both, so order changes the result.
 			foreach (Buff413 buffDOTReduce0 in pet.GetAllBuffs<Buff413>(true, true, true))
