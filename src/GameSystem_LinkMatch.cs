@@ -124,7 +124,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                         // to 8 to match the srcPool values hard-coded in specialBlockObject.
                         int filloutCounter = (counter < _blocksPrefab.Length) ? 20 : 4;
                         for (int iFillBlocks = 0; iFillBlocks < filloutCounter; iFillBlocks++) {
-                            prefab = UnityEngine.Object.Instantiate(allTheBlocks[counter]) as GameObject;
+                            prefab = UnityEngine.Object.Instantiate(allTheBlocks[counter]);
                             prefab.name = prefab.name + counter;
                             prefab.transform.parent = transBlocks;
                             Block b = prefab.AddMissingComponent<Block>();
@@ -148,7 +148,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
             // grid. Other code assumes 35 tiles.
             for (int c = 0; c < 7; c++) {
                 for (int r = 0; r < 5; r++) {
-                    GameObject line = GameObject.Instantiate(prefabDot) as GameObject;
+                    GameObject line = GameObject.Instantiate(prefabDot);
                     line.name = c.ToString() + r.ToString();
                     line.SetActive(false);
                     line.transform.parent = groupDots.transform;
@@ -159,7 +159,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
             }
             for (int c = 0; c < 7; c++) {
                 for (int r = 0; r < 5; r++) {
-                    GameObject line = GameObject.Instantiate(prefabConnect) as GameObject;
+                    GameObject line = GameObject.Instantiate(prefabConnect);
                     line.name = c.ToString() + r.ToString();
                     line.transform.parent = groupConnects.transform;
                     line.transform.localScale = Vector3.one;
@@ -257,11 +257,11 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                 // all the state reset below. Other unknown types return null.
                 if (type == BlockType.DEATH_BLOCK)
                 {
-                    return GameObject.Instantiate(Resources.Load("Prefabs/PuzzleGame/Blocks/Death") as GameObject) as GameObject;
+                    return GameObject.Instantiate(Resources.Load("Prefabs/PuzzleGame/Blocks/Death") as GameObject);
                 }
                 else if (type == BlockType.ICE_BLOCK)
                 {
-                    return GameObject.Instantiate(Resources.Load("Prefabs/PuzzleGame/Blocks/IceBlockLv1") as GameObject) as GameObject;
+                    return GameObject.Instantiate(Resources.Load("Prefabs/PuzzleGame/Blocks/IceBlockLv1") as GameObject);
                 }
                 return null;
         }
@@ -269,9 +269,9 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
         // forceNew bypasses the pool. When the pool for srcPool is empty, a fresh instance is made
         // from the prefab instead.
         if (poolBlocks.ContainsKey(srcPool) && poolBlocks[srcPool].Count > 0 && !forceNew)
-            obj = poolBlocks[srcPool].Dequeue() as GameObject;
+            obj = poolBlocks[srcPool].Dequeue();
         else if (prefab != null)
-            obj = UnityEngine.Object.Instantiate(prefab) as GameObject;
+            obj = UnityEngine.Object.Instantiate(prefab);
         
         if (obj != null)
         {
@@ -968,7 +968,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                                     // A basic tile extends the link only when nothing has fixed a
                                     // colour yet (DisplayAll) or when it matches the colour
                                     // already linked.
-                                    doSelectNext = ((BlockAvailableMode)selectedBlockMode == BlockAvailableMode.DisplayAll || selectedBlockType == (BlockType)target._type);
+                                    doSelectNext = (selectedBlockMode == BlockAvailableMode.DisplayAll || selectedBlockType == (BlockType)target._type);
                                 } else {
                                     // When the config allows it, heal tiles join any link. Other
                                     // specials must match the first special group in the link.
@@ -1136,7 +1136,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                         }
                     }
 
-                    if ((BlockAvailableMode)selectedBlockMode != BlockAvailableMode.DisplayAll) {
+                    if (selectedBlockMode != BlockAvailableMode.DisplayAll) {
                         FindLinkingType();
                         displayAvailableBlocks();
                     }
@@ -1712,7 +1712,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
         if (_petBattleDetailPopup == null)
         {
             GameObject ggg;
-            ggg = Instantiate(Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailPopup") as GameObject) as GameObject;
+            ggg = Instantiate(Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailPopup") as GameObject);
             ggg.transform.parent = _top_UI.transform;
             ggg.transform.localPosition = new Vector3(0, 343f, 0);
             ggg.transform.localScale = Vector3.one;
@@ -2106,7 +2106,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                                         f = false;
                                 }
                             }
-                            else if ((BlockAvailableMode)selectedBlockMode != BlockAvailableMode.DisplayAll)
+                            else if (selectedBlockMode != BlockAvailableMode.DisplayAll)
                             {
                                 f &= item._type == (int)selectedBlockType;
                             }
@@ -3168,7 +3168,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     }
 
     GameObject CreatelineDestroyEffect() {
-        GameObject scratching = UnityEngine.Object.Instantiate(_lineDestroyEffectPrefab) as GameObject;
+        GameObject scratching = UnityEngine.Object.Instantiate(_lineDestroyEffectPrefab);
         scratching.transform.parent = storageEffect;
         return scratching;
     }
@@ -3181,7 +3181,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
             GameObject scratching = null;
             if (poolLineEffs.Count > 0)
             {
-                scratching = poolLineEffs.Pop() as GameObject;
+                scratching = poolLineEffs.Pop();
             }
             else
             {
@@ -3228,7 +3228,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
         GameObject scratching = null;
         if (poolLineEffs.Count > 0)
         {
-            scratching = poolLineEffs.Pop() as GameObject;
+            scratching = poolLineEffs.Pop();
         }
         else
         {
@@ -3293,7 +3293,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
         int count = 2;
         foreach (Block block in blocks) {
             {
-                GameObject obj = UnityEngine.Object.Instantiate(_bombDestroyEffectPrefab_lv2) as GameObject;
+                GameObject obj = UnityEngine.Object.Instantiate(_bombDestroyEffectPrefab_lv2);
                 obj.transform.parent = _panel.transform;
                 obj.transform.localScale = Vector3.one;
                 obj.transform.localPosition = new Vector3(block.transform.localPosition.x, block.transform.localPosition.y, -1000);
@@ -3314,7 +3314,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
             count++;
         }
         {
-            GameObject obj = UnityEngine.Object.Instantiate(_bombDestroyEffectPrefab_lv2) as GameObject;
+            GameObject obj = UnityEngine.Object.Instantiate(_bombDestroyEffectPrefab_lv2);
             obj.transform.parent = _panel.transform;
             obj.transform.localScale = Vector3.one;
             obj.transform.localPosition = new Vector3(triggerredSpecialBlock.transform.localPosition.x, triggerredSpecialBlock.transform.localPosition.y, -1000);
@@ -3338,7 +3338,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     IEnumerator bombDestroyEffect(int level, Block triggerredSpecialBlock = null) {
         yield return new WaitForSeconds(0.05f);
         _fShakeRange = 20;
-        GameObject obj = UnityEngine.Object.Instantiate(level == 3 ? _bombDestroyEffectPrefab_lv3 : _bombDestroyEffectPrefab) as GameObject;
+        GameObject obj = UnityEngine.Object.Instantiate(level == 3 ? _bombDestroyEffectPrefab_lv3 : _bombDestroyEffectPrefab);
         obj.transform.parent = _panel.transform;
         obj.transform.localScale = Vector3.one;
         obj.transform.localPosition = new Vector3(triggerredSpecialBlock.transform.localPosition.x, triggerredSpecialBlock.transform.localPosition.y, -20f);
@@ -3353,7 +3353,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     IEnumerator thunderDestroyEffect(List<Block> randomedBlocks, Block triggerredSpecialBlock = null) {
         yield return new WaitForEndOfFrame();
         addNonDuplicatedBlockListToList(_stackBlock, randomedBlocks);
-        for (int i = 0; i < randomedBlocks.Count; i++) {            LightningBoltScript c = UnityEngine.Object.Instantiate(lightningBoltPrefab) as LightningBoltScript;
+        for (int i = 0; i < randomedBlocks.Count; i++) {            LightningBoltScript c = UnityEngine.Object.Instantiate(lightningBoltPrefab);
             c.gameObject.transform.parent = _panel.transform;
             c.gameObject.transform.localScale = new Vector3(1f 
                                                             , 1f, 1f);
