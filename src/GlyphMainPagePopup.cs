@@ -127,7 +127,7 @@ public class GlyphMainPagePopup : PopupPageContainer {
 			specialSprite.spriteName = "Icon_Speed";
 			specialLabel.text = "+" + battleAbility.speed;
 			if (petData.pvp_glyph_set_lv > 0 && petGlyphSetting.pvp_skills.Length >= petData.pvp_glyph_set_lv) {
-				var config_data = GameEngine_Pet.PetSerializedData_v2.SkillFromFile (petGlyphSetting.pvp_skills [(int)(petData.pvp_glyph_set_lv - 1)]);
+				var config_data = GameEngine_Pet.PetSerializedData_v2.SkillFromFile (petGlyphSetting.pvp_skills [petData.pvp_glyph_set_lv - 1]);
 				if (config_data != null) {
 					skillNameLabel.text = new GameEngine_Pet.Skill.SkillInfo_v2 (config_data).Name;
 				}
@@ -141,7 +141,7 @@ public class GlyphMainPagePopup : PopupPageContainer {
 			specialSprite.gameObject.SetActive (false);
 			specialLabel.text = string.Empty;
 			if (petData.pve_glyph_set_lv > 0 && petGlyphSetting.pve_skills.Length >= petData.pve_glyph_set_lv) {
-				var config_data = GameEngine_Pet.PetSerializedData_v2.SkillFromFile (petGlyphSetting.pve_skills [(int)(petData.pve_glyph_set_lv - 1)]);
+				var config_data = GameEngine_Pet.PetSerializedData_v2.SkillFromFile (petGlyphSetting.pve_skills [petData.pve_glyph_set_lv - 1]);
 				if (config_data != null) {
 					skillNameLabel.text = new GameEngine_Pet.Skill.SkillInfo_v2 (config_data).Name;
 				}
