@@ -31,7 +31,7 @@ public class GodDetailBottomUI : DetailBottomUI {
 				godstar = god.SerialGodData.starData.Id;
             
             Utility.DestroyChildren(iconPlace.transform);
-            var iconGo = GameObject.Instantiate(detail.prefabIcon) as GameObject;
+            var iconGo = GameObject.Instantiate(detail.prefabIcon);
             iconGo.transform.parent = iconPlace.transform;
             iconGo.transform.Reset();
             var icon = iconGo.GetComponent<GodIcon>();
