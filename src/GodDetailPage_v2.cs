@@ -261,7 +261,7 @@ public class GodDetailPage_v2 : PageControllerBase
     #region Static Factory Method
     public static GodDetailPage_v2 createGodDetail()
     {
-        GameObject page = Instantiate(Resources.Load("Prefabs/Pages UI/GodDetail/GodDetailControlPanel") as GameObject) as GameObject;
+        GameObject page = Instantiate(Resources.Load("Prefabs/Pages UI/GodDetail/GodDetailControlPanel") as GameObject);
         GodDetailPage_v2 godDetail = page.GetComponent<GodDetailPage_v2>();
         return godDetail;
     }
@@ -755,7 +755,7 @@ public class GodDetailPage_v2 : PageControllerBase
             // At max level, a notice is shown instead of opening the page.
             if (myGod.SerialGodData.currentLv < myGod.SerialGodData.maxLv)
             {
-                GameObject page = Instantiate(menuBtn.connectPagePrefab) as GameObject;
+                GameObject page = Instantiate(menuBtn.connectPagePrefab);
 
                 GodLevelUpPage scrip = page.GetComponent<GodLevelUpPage>();
                 scrip.importGodData(myGod.SerialGodData);
@@ -908,7 +908,7 @@ public class GodDetailPage_v2 : PageControllerBase
 
         SoundManger.PlaySound(SoundManger.SoundEffectType.func_god_starUp);
 
-        JSONNode godUpdateJson = updateObj as JSONNode;
+        JSONNode godUpdateJson = updateObj;
         if (godUpdateJson != null)
         {
             // Responses for any other character are ignored, so a late reply cannot change the
