@@ -15,7 +15,7 @@ public class GodSkillPopupPage : PopupPageContainer
 
     private SkillElement createElement()
     {
-        GameObject pageObj = Instantiate(m_SkillElePref) as GameObject;
+        GameObject pageObj = Instantiate(m_SkillElePref);
         return pageObj.GetComponent<SkillElement>();
     }
 
