@@ -173,7 +173,7 @@ public class GuildBossNavPage : PageControllerBase
         int rankingNumber = _membersData.IndexOf(_myData) + 1;
         foreach (TeamateData item in _membersData)
         {
-            GameObject gObj = Instantiate(_rankingCellPrefab) as GameObject;
+            GameObject gObj = Instantiate(_rankingCellPrefab);
             FriendSelectionBase selection = gObj.GetComponent<FriendSelectionBase>();
 
             // The top three get medal icons; later places show their number.
@@ -261,7 +261,7 @@ public class GuildBossNavPage : PageControllerBase
     {
         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
 
-        GameObject gObj = Instantiate(_rewardPopupPrefab) as GameObject;
+        GameObject gObj = Instantiate(_rewardPopupPrefab);
         gObj.transform.parent = gameObject.transform.parent;
         gObj.transform.localScale = Vector3.one;
         gObj.transform.localPosition = Vector3.zero;
