@@ -924,7 +924,7 @@ public class GuildBossStagePage : MonoBehaviour
 
         if (_petBattleDetailPopup == null)
         {
-            GameObject popupObject = (GameObject)Instantiate(Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailMenuPopup") as GameObject);
+            GameObject popupObject = Instantiate(Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailMenuPopup") as GameObject);
             _petBattleDetailPopup = popupObject.GetComponent<PetBattleDetailPopup>();
         }
 
