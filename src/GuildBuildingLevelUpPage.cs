@@ -52,7 +52,7 @@ public class GuildBuildingLevelUpPage : PopupPageContainer
         PlayerData playerData = MainGameController.RunningGame.playerInfo;
         if (need_material == null)
         {
-            need_material = ((GameObject)Instantiate(materialPrefab)).GetComponent<GuildBuildingMaterialCell>();
+            need_material = Instantiate(materialPrefab).GetComponent<GuildBuildingMaterialCell>();
             need_material.transform.parent = ContentContainer.transform;
             need_material.transform.localPosition = Vector3.zero;
             need_material.transform.localScale = Vector3.one;
