@@ -114,7 +114,7 @@ public class GuildBuildingNavPage : GuildSubPage
                     // include buildings the response left out.
                     foreach (var item in ServerSettingManager.Instance.dict_GuildBuildingsInfo)
                     {
-                        GameObject cellObject = Instantiate(_buildingCellPrefab) as GameObject;
+                        GameObject cellObject = Instantiate(_buildingCellPrefab);
                         GuildBuildingCell guildBuildingCell = cellObject.GetComponent<GuildBuildingCell>();
                         guildBuildingCell.ImportData(item.Value);
                         guildBuildingCell.OnClicked = ItemSelected;
