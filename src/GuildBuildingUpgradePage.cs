@@ -81,7 +81,7 @@ public class GuildBuildingUpgradePage : PopupPageContainer
 			_listGrid.gameObject.SetActive(true);
 			for (int i = 0; i < buildingData.MaterialList.Count; i++)
 			{
-				GameObject newItem = Instantiate(_listCellPrefab) as GameObject;
+				GameObject newItem = Instantiate(_listCellPrefab);
 				newItem.transform.parent = _listGrid.gameObject.transform;
 				newItem.transform.localPosition = Vector3.zero;
 				newItem.transform.localScale = Vector3.one;
