@@ -184,7 +184,7 @@ public class GuildChatRoomPage : PageControllerBase
 			}
 			else
 			{
-				bubbleObject = UnityEngine.MonoBehaviour.Instantiate(chatBubblePrefab) as GameObject;
+				bubbleObject = UnityEngine.MonoBehaviour.Instantiate(chatBubblePrefab);
 				bubble = bubbleObject.GetComponent<ChatBubble_Room>();
 
 				bubbleObject.transform.parent = table.transform;
