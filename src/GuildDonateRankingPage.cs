@@ -82,7 +82,7 @@ public class GuildDonateRankingPage : MonoBehaviour
                 // from a longer earlier list are not removed.
                 if (i >= this.rankCellList.Count)
                 {
-                    GameObject rankingCell = GameObject.Instantiate(rankingCellPrefab) as GameObject;
+                    GameObject rankingCell = GameObject.Instantiate(rankingCellPrefab);
                     arenaRankingCell = rankingCell.GetComponent<GuildDonateRankingCell>();
                     this.rankCellList.Add(arenaRankingCell);
                 }
