@@ -58,7 +58,7 @@ public class GuildDonateRewardPopup : PopupPageContainer
             GameObject rewardIconPrefab = Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject;
             for (int i = 0; i < rewardList.Count; ++i)
             {
-                RewardIconController rewardIcon = (Instantiate(rewardIconPrefab) as GameObject).GetComponent<RewardIconController>();
+                RewardIconController rewardIcon = Instantiate(rewardIconPrefab).GetComponent<RewardIconController>();
                 rewardIcon.SetupRewardData(rewardList[i]);
                 rewardIcon.transform.parent = this.rewardGird.transform;
                 rewardIcon.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
