@@ -39,7 +39,7 @@ public class GuildIconSeletionPopupPage : PopupPageContainer
         {
             foreach(SimpleJSON.JSONNode valueItem in IconIds.AsArray)
             {
-                GameObject obj = GameObject.Instantiate(_iconCellPrefab) as GameObject;
+                GameObject obj = GameObject.Instantiate(_iconCellPrefab);
                 // The object name holds the icon id; IconDidSelect reads it back from there.
                 obj.name = valueItem["icon_id"].Value;
                 obj.transform.parent = _gridList.gameObject.transform;
