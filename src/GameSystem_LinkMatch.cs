@@ -1711,12 +1711,12 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
         ShowSkillAlert(pet);
         if (_petBattleDetailPopup == null)
         {
-            GameObject ggg;
-            ggg = Instantiate(Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailPopup") as GameObject);
-            ggg.transform.parent = _top_UI.transform;
-            ggg.transform.localPosition = new Vector3(0, 343f, 0);
-            ggg.transform.localScale = Vector3.one;
-            this._petBattleDetailPopup = ggg.GetComponent<PetBattleDetailPopup>();
+            GameObject popupObject;
+            popupObject = Instantiate(Resources.Load("Prefabs/PuzzleGame/UI/NGUI Pro/PetBattleDetail/PetBattleDetailPopup") as GameObject);
+            popupObject.transform.parent = _top_UI.transform;
+            popupObject.transform.localPosition = new Vector3(0, 343f, 0);
+            popupObject.transform.localScale = Vector3.one;
+            this._petBattleDetailPopup = popupObject.GetComponent<PetBattleDetailPopup>();
             this._petBattleDetailPopup.core = this;
             infoPopupTouched = true;
         }
