@@ -83,10 +83,10 @@ public class EventRewardPopup : PopupPageContainer
                         scenesNewTips[j].SetActive(true);
                     }
                 }
-                int offsetar = (510 / (eventLevelSettings.Count - 1)) * i;
-                scenesUnlockArrow[j].localPosition = new Vector3(offsetar - 255, 12, 0);
-                EventLevelSetting settinga = eventLevelSettings[i];
-                scenesUnlockLevel[j].text = settinga.level.ToString();
+                int arrowOffset = (510 / (eventLevelSettings.Count - 1)) * i;
+                scenesUnlockArrow[j].localPosition = new Vector3(arrowOffset - 255, 12, 0);
+                EventLevelSetting levelSetting = eventLevelSettings[i];
+                scenesUnlockLevel[j].text = levelSetting.level.ToString();
                 j++;
             }
         }
