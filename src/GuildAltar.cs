@@ -150,8 +150,8 @@ public class GuildAltar : GuildSubPage
                 case (int)RewardType.GuildExp:
                     // Adds guild experience to the locally cached lobby building so other screens
                     // see it at once.
-                    var migdi = ServerSettingManager.Instance.dict_GuildBuildingsInfo[GuildBuildingItem.GUILD_BUILDING_LOBBY_ID];
-                    migdi.EXP += reward["value"].AsInt;                    
+                    var lobbyBuilding = ServerSettingManager.Instance.dict_GuildBuildingsInfo[GuildBuildingItem.GUILD_BUILDING_LOBBY_ID];
+                    lobbyBuilding.EXP += reward["value"].AsInt;                    
                     break;
             }
         }
