@@ -1085,8 +1085,8 @@ public class GuildBossStagePage : MonoBehaviour
     public void ShowGuildRaidSkillList()
     {
         var go = CommonMethod.ShowPopUpPage(skillListPopupPrefab);
-        var popop = go.GetComponent<GuildRaidSkillsPopup>();
-        popop.SetupPopup(currentDifficulty);
+        var skillsPopup = go.GetComponent<GuildRaidSkillsPopup>();
+        skillsPopup.SetupPopup(currentDifficulty);
     }
 
     void OnDestroy()
