@@ -247,9 +247,9 @@ public class FriendSelectionPage : PageControllerBase
     }
 
     protected void OpenSortFilterPopup(PopupPageContainer popup) {
-		SummonedPetFilterPopup spop = popup as SummonedPetFilterPopup;
-		spop.importSortFilterData(current_filterList, current_sortList);
-		spop.OnSortingFilterColsed = setupPetListWithSortFilter;
+		SummonedPetFilterPopup filterPopup = popup as SummonedPetFilterPopup;
+		filterPopup.importSortFilterData(current_filterList, current_sortList);
+		filterPopup.OnSortingFilterColsed = setupPetListWithSortFilter;
     }
 
 	protected void setupPetListWithSortFilter(List<SummonedPetFilterPopup.FilterEnum> filterList, List<SummonedPetFilterPopup.SortingEnum> sortList) {
