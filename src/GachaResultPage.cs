@@ -91,9 +91,9 @@ public class GachaResultPage : PageControllerBase
 
         descriptionLabel.transform.localScale = new Vector3(progress, 1f);
 
-        var desto = descriptionLabel.GetComponent<UILabel>().color;
-        desto.a = progress;
-        descriptionLabel.GetComponent<UILabel>().color = desto;
+        var labelColor = descriptionLabel.GetComponent<UILabel>().color;
+        labelColor.a = progress;
+        descriptionLabel.GetComponent<UILabel>().color = labelColor;
     }
 
     void OnFadeInFinish(GameObject go)
