@@ -757,17 +757,17 @@ public class GodDetailPage_v2 : PageControllerBase
             {
                 GameObject page = Instantiate(menuBtn.connectPagePrefab);
 
-                GodLevelUpPage scrip = page.GetComponent<GodLevelUpPage>();
-                scrip.importGodData(myGod.SerialGodData);
+                GodLevelUpPage levelUpPage = page.GetComponent<GodLevelUpPage>();
+                levelUpPage.importGodData(myGod.SerialGodData);
                 // Runs when the level-up page closes. hadUpdate is ORed so an earlier change is
                 // not lost, and importData refreshes the page with the returned data.
-                scrip.pageIsClosed = (_godData, hadLevelUp) =>
+                levelUpPage.pageIsClosed = (_godData, hadLevelUp) =>
                     {
                         moveBackButton = false;
                         hadUpdate |= hadLevelUp;
                         importData(_godData);
                     };
-                MainGameController.RunningGame.pageManager.PushNewNavPageLayer(scrip, null, true);
+                MainGameController.RunningGame.pageManager.PushNewNavPageLayer(levelUpPage, null, true);
             }
             else
             {
