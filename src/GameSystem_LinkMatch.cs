@@ -2970,12 +2970,12 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     }
 
     List<Block> findSpecialBlocksInExpostionSize(Block centerBlock, int size, BlockItemGroup exclusiveGroup = BlockItemGroup.SBG_UNKNOWN) {
-        Vector2 ppp = centerBlock._posInBoard;
+        Vector2 posInBoard = centerBlock._posInBoard;
         List<Block> blocks = new List<Block>();
         List<Block> retBlocks = new List<Block>();
         if (size >= 1) {
-            if (ppp.x + 1 < 7) {
-                Block found = _tiles[(int)ppp.x + 1, (int)ppp.y];
+            if (posInBoard.x + 1 < 7) {
+                Block found = _tiles[(int)posInBoard.x + 1, (int)posInBoard.y];
                 if (found != null) {
                     blocks.Add(found);
                     if (found.isSpecialBlock())
@@ -2986,8 +2986,8 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                 }
             }
 
-            if (ppp.y + 1 < 5) {
-                Block found = _tiles[(int)ppp.x, (int)ppp.y + 1];
+            if (posInBoard.y + 1 < 5) {
+                Block found = _tiles[(int)posInBoard.x, (int)posInBoard.y + 1];
                 if (found != null) {
                     blocks.Add(found);
                     if (found.isSpecialBlock())
@@ -2998,8 +2998,8 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                 }
             }
 
-            if (ppp.x - 1 >= 0) {
-                Block found = _tiles[(int)ppp.x - 1, (int)ppp.y];
+            if (posInBoard.x - 1 >= 0) {
+                Block found = _tiles[(int)posInBoard.x - 1, (int)posInBoard.y];
                 if (found != null) {
                     blocks.Add(found);
                     if (found.isSpecialBlock())
@@ -3010,8 +3010,8 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                 }
             }
 
-            if (ppp.y - 1 >= 0) {
-                Block found = _tiles[(int)ppp.x, (int)ppp.y - 1];
+            if (posInBoard.y - 1 >= 0) {
+                Block found = _tiles[(int)posInBoard.x, (int)posInBoard.y - 1];
                 if (found != null) {
                     blocks.Add(found);
                     if (found.isSpecialBlock())
@@ -3025,16 +3025,16 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
             int y = 0;
             // Hex parity decides which of the two rows the diagonal neighbours fall on. Even
             // columns use y+1 and odd columns use y-1.
-            if (ppp.x % 2 == 0) {
-                y = (int)ppp.y + 1;
+            if (posInBoard.x % 2 == 0) {
+                y = (int)posInBoard.y + 1;
             }
             else {
-                y = (int)ppp.y - 1;
+                y = (int)posInBoard.y - 1;
             }
 
             if (y >= 0 && y < 5) {
-                if (ppp.x + 1 < 7) {
-                    Block found = _tiles[(int)ppp.x + 1, y];
+                if (posInBoard.x + 1 < 7) {
+                    Block found = _tiles[(int)posInBoard.x + 1, y];
                     if (found != null) {
                         blocks.Add(found);
                         if (found.isSpecialBlock())
@@ -3045,8 +3045,8 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
                     }
                 }
 
-                if (ppp.x - 1 >= 0) {
-                    Block found = _tiles[(int)ppp.x - 1, y];
+                if (posInBoard.x - 1 >= 0) {
+                    Block found = _tiles[(int)posInBoard.x - 1, y];
                     if (found != null) {
                         blocks.Add(found);
                         if (found.isSpecialBlock())
@@ -3069,50 +3069,50 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     }
 
     void findAndAddBlocksInExpostionSize(Block speicalBlock, int size) {
-        Vector2 ppp = speicalBlock._posInBoard;
+        Vector2 posInBoard = speicalBlock._posInBoard;
         List<Block> blocks = new List<Block>();
         if (size >= 1) {
-            if (ppp.x + 1 < 7) {
-                Block found = _tiles[(int)ppp.x + 1, (int)ppp.y];
+            if (posInBoard.x + 1 < 7) {
+                Block found = _tiles[(int)posInBoard.x + 1, (int)posInBoard.y];
                 blocks.Add(found);
                 addNonDuplicatedBlockToList(ref _stackBlock, found);
             }
 
-            if (ppp.y + 1 < 5) {
-                Block found = _tiles[(int)ppp.x, (int)ppp.y + 1];
+            if (posInBoard.y + 1 < 5) {
+                Block found = _tiles[(int)posInBoard.x, (int)posInBoard.y + 1];
                 blocks.Add(found);
                 addNonDuplicatedBlockToList(ref _stackBlock, found);
             }
 
-            if (ppp.x - 1 >= 0) {
-                Block found = _tiles[(int)ppp.x - 1, (int)ppp.y];
+            if (posInBoard.x - 1 >= 0) {
+                Block found = _tiles[(int)posInBoard.x - 1, (int)posInBoard.y];
                 blocks.Add(found);
                 addNonDuplicatedBlockToList(ref _stackBlock, found);
             }
 
-            if (ppp.y - 1 >= 0) {
-                Block found = _tiles[(int)ppp.x, (int)ppp.y - 1];
+            if (posInBoard.y - 1 >= 0) {
+                Block found = _tiles[(int)posInBoard.x, (int)posInBoard.y - 1];
                 blocks.Add(found);
                 addNonDuplicatedBlockToList(ref _stackBlock, found);
             }
 
             int y = 0;
-            if (ppp.x % 2 == 0) {
-                y = (int)ppp.y + 1;
+            if (posInBoard.x % 2 == 0) {
+                y = (int)posInBoard.y + 1;
             }
             else {
-                y = (int)ppp.y - 1;
+                y = (int)posInBoard.y - 1;
             }
 
             if (y >= 0 && y < 5) {
-                if (ppp.x + 1 < 7) {
-                    Block found = _tiles[(int)ppp.x + 1, y];
+                if (posInBoard.x + 1 < 7) {
+                    Block found = _tiles[(int)posInBoard.x + 1, y];
                     blocks.Add(found);
                     addNonDuplicatedBlockToList(ref _stackBlock, found);
                 }
 
-                if (ppp.x - 1 >= 0) {
-                    Block found = _tiles[(int)ppp.x - 1, y];
+                if (posInBoard.x - 1 >= 0) {
+                    Block found = _tiles[(int)posInBoard.x - 1, y];
                     blocks.Add(found);
                     addNonDuplicatedBlockToList(ref _stackBlock, found);
                 }
