@@ -183,8 +183,7 @@ public class ExchangeItemElement : MonoBehaviour
 		PlayerData _tmpPlayerData = MainGameController.RunningGame.playerInfo;
 		playerItemCnt = _tmpPlayerData.GetAssetCount(m_exchangeItemData.ExchangeDataList[item].RewardType, 
 			m_exchangeItemData.ExchangeDataList[item].AssetId);
-		bool available = playerItemCnt >= m_exchangeItemData.ExchangeDataList[item].Value;
-		return available;
+		return playerItemCnt >= m_exchangeItemData.ExchangeDataList[item].Value;
 	}
 
 	/// <summary>
