@@ -617,8 +617,7 @@ public class ExploreTeamArrangementPage : PageControllerBase
         ExploreQuestSetting setting = _questData.questSetting;
         // This is the distance between the pet's rarity and the required rarity. 0 is an exact
         // match, and smaller is better.
-        int value = Mathf.Abs((int)petData.rarity - setting.requirement);
-        return value;
+        return Mathf.Abs((int)petData.rarity - setting.requirement);
     }
 
     public void SetSuccessPercentLabelText()
