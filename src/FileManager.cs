@@ -170,8 +170,7 @@ public class FileManager : MonoBehaviour
         int index = path.IndexOf(domain);
         if (index != -1)
         {
-            string key = path.Remove(index, domain.Length);
-            return key;
+            return path.Remove(index, domain.Length);
         }
         else
         {
