@@ -331,8 +331,7 @@ public partial class GameSystem_LinkMatch : CoreGameSystem {
     public static PlayMode GetNextPlayMode(PlayMode currentMode) {
         // The mode cycles manual, auto, semi-auto and back to manual. playerModeCnt must stay last
         // in the enum, because it is used as the wrap count.
-        PlayMode target = (PlayMode)(((int)currentMode + 1) % (int)PlayMode.playerModeCnt);
-        return target;
+        return (PlayMode)(((int)currentMode + 1) % (int)PlayMode.playerModeCnt);
     }
 
     public void OnClick_AutoBattle() {
