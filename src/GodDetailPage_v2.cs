@@ -262,8 +262,7 @@ public class GodDetailPage_v2 : PageControllerBase
     public static GodDetailPage_v2 createGodDetail()
     {
         GameObject page = Instantiate(Resources.Load("Prefabs/Pages UI/GodDetail/GodDetailControlPanel") as GameObject);
-        GodDetailPage_v2 godDetail = page.GetComponent<GodDetailPage_v2>();
-        return godDetail;
+        return page.GetComponent<GodDetailPage_v2>();
     }
     #endregion
 
