@@ -21,11 +21,9 @@ public class GuildHelper
     /// </summary>
     public static bool CanInviteMember(GuildMemberData.GuildPos Position)
     {
-        var joinGuild = JoinedGuild;
-        if (joinGuild)
+        if (JoinedGuild)
         {
-            var allowPos = Position == GuildMemberData.GuildPos.Leader || Position == GuildMemberData.GuildPos.CoLeader;
-            return allowPos;
+            return Position == GuildMemberData.GuildPos.Leader || Position == GuildMemberData.GuildPos.CoLeader;
         }
         return false;
     }
@@ -35,11 +33,9 @@ public class GuildHelper
     /// </summary>
     public static bool CanInviteMember(GuildMemberData mData)
     {
-        var joinGuild = JoinedGuild;
-        if (joinGuild && mData != null)
+        if (JoinedGuild && mData != null)
         {
-            var allowPos = mData.Position == GuildMemberData.GuildPos.Leader || mData.Position == GuildMemberData.GuildPos.CoLeader;
-            return allowPos;
+            return mData.Position == GuildMemberData.GuildPos.Leader || mData.Position == GuildMemberData.GuildPos.CoLeader;
         }
         return false;
     }
@@ -49,11 +45,9 @@ public class GuildHelper
     /// </summary>
     public static bool HasGuildControl(GuildMemberData.GuildPos Position)
     {
-        var joinGuild = JoinedGuild;
-        if (joinGuild)
+        if (JoinedGuild)
         {
-            var cotrol = Position == GuildMemberData.GuildPos.Leader || Position == GuildMemberData.GuildPos.CoLeader;
-            return cotrol;
+            return Position == GuildMemberData.GuildPos.Leader || Position == GuildMemberData.GuildPos.CoLeader;
         }
         return false;
     }
