@@ -116,8 +116,8 @@ public class FlyDamage : DamageDisplayer
 			{
 				// Pushes the forced-destroy time out by the same 0.2 s delay so the popup is not
 				// removed mid-animation.
-				timeForceDestroy = Time.time + destroyAfter + 0.2f;
-				yield return new WaitForSeconds(0.2f);
+				timeForceDestroy = Time.time + destroyAfter + delayOnTotal;
+				yield return new WaitForSeconds(delayOnTotal);
 			}
 		}
 		// The Vector2 cast drops z, so the move happens in the label's plane.
@@ -132,7 +132,7 @@ public class FlyDamage : DamageDisplayer
 		}
 		moveTo += moveExtra;
 		yield return StartCoroutine(step1(label));
-		yield return new WaitForSeconds(0.3f);
+		yield return new WaitForSeconds(durWait);
 	}
 
 	private IEnumerator step1(UILabel label)
@@ -142,7 +142,7 @@ public class FlyDamage : DamageDisplayer
 		Vector3 to = moveTo;
 		trans.localPosition = from;
 		float time = Time.time;
-		float wholetime = time + 0.5f;
+		float wholetime = time + durIn;
 		while (Time.time.CompareTo(wholetime) < 0)
 		{
 			float t = Mathf.InverseLerp(time, wholetime, Time.time);
@@ -159,7 +159,7 @@ public class FlyDamage : DamageDisplayer
 	private IEnumerator step2(UILabel label)
 	{
 		float time = Time.time;
-		float wholetime = time + 0.5f;
+		float wholetime = time + durOut;
 		while (Time.time.CompareTo(wholetime) < 0)
 		{
 			float t = Mathf.InverseLerp(time, wholetime, Time.time);
