@@ -46,13 +46,11 @@ public class FeverDamage : DamageDisplayer
 
 	private IEnumerator step1(Transform trans)
 	{
-		Vector3 from = new Vector3(0.5f, 0.5f, 1f);
-		Vector3 to = new Vector3(0.65f, 0.65f, 1f);
+		Vector3 from = new Vector3(scaleFrom, scaleFrom, 1f);
+		Vector3 to = new Vector3(scaleTo, scaleTo, 1f);
 		trans.localScale = from;
 		float time = Time.time;
-		float wholetime = time + 0.5f;
-		// Values are hardcoded and match scaleFrom, scaleTo and scaleDur; changing the constants
-		// alone has no effect.
+		float wholetime = time + scaleDur;
 		while (Time.time.CompareTo(wholetime) < 0)
 		{
 			float t = Mathf.InverseLerp(time, wholetime, Time.time);
@@ -65,7 +63,7 @@ public class FeverDamage : DamageDisplayer
 
 	private IEnumerator step2()
 	{
-		yield return new WaitForSeconds(0.75f);
+		yield return new WaitForSeconds(holdDur);
 	}
 
 	private IEnumerator step3(UILabel label)
