@@ -595,8 +595,8 @@ public class ExploreTeamArrangementPage : PageControllerBase
         ExploreQuestSetting setting = _questData.questSetting;
         int value = 0;
         // Only the first clan counts. ClanList must have at least one entry, or indexing throws.
-        PetClan clam = petData.ClanList[0];
-        if (clam.ID == setting.requirement)
+        PetClan clan = petData.ClanList[0];
+        if (clan.ID == setting.requirement)
             value++;
         return value;
     }
@@ -606,8 +606,8 @@ public class ExploreTeamArrangementPage : PageControllerBase
         ExploreQuestSetting setting = _questData.questSetting;
         int value = 0;
         // Only the first property counts. PropertyList must have at least one entry.
-        CharacterProperty clam = petData.PropertyList[0];
-        if (clam.ID == setting.requirement)
+        CharacterProperty property = petData.PropertyList[0];
+        if (property.ID == setting.requirement)
             value++;
         return value;
     }
