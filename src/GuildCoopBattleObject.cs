@@ -63,10 +63,10 @@ public class GuildCoopBattleObject : CooperationBattleInfo
 	
 	public GuildCoopBattleObject(SimpleJSON.JSONNode battleJson) : base(battleJson)
 	{
-		JSONNode ebt = battleJson["battle_end_time"];
+		JSONNode battleEndTime = battleJson["battle_end_time"];
 		// A missing value or the literal "null" leaves raidEndDate at its default; only an
 		// unparsable string sets MinValue explicitly.
-		if (ebt != null && !ebt.Value.Equals("null") && !DateTime.TryParse(ebt.Value, out raidEndDate))
+		if (battleEndTime != null && !battleEndTime.Value.Equals("null") && !DateTime.TryParse(battleEndTime.Value, out raidEndDate))
 			raidEndDate = System.DateTime.MinValue;
 	}
 
