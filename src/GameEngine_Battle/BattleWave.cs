@@ -19,8 +19,8 @@ namespace GameEngine_Battle
 			// position, while in PVP the data order is kept.
 			foreach (JSONNode jsonnode in waveNode["pets"].AsArray)
 			{
-				PetSerializedData_v2 petSerializedData_v = new PetSerializedData_v2(jsonnode);
-				this.Enemies.Add(petSerializedData_v);
+				PetSerializedData_v2 enemy = new PetSerializedData_v2(jsonnode);
+				this.Enemies.Add(enemy);
 			}
 			if (!pvp)
 			{
@@ -63,9 +63,9 @@ namespace GameEngine_Battle
 		internal bool IsAllDead()
 		{
 			bool flag = true;
-			foreach (PetSerializedData_v2 petSerializedData_v in this.Enemies)
+			foreach (PetSerializedData_v2 enemy in this.Enemies)
 			{
-				flag &= ((int)petSerializedData_v.CurrentHP <= 0);
+				flag &= ((int)enemy.CurrentHP <= 0);
 			}
 			return flag;
 		}
