@@ -59,14 +59,14 @@ public class GlyphSetBonusCell : MonoBehaviour
 		SimpleJSON.JSONNode jSONNode = GameEngine_Pet.PetSerializedData_v2.SkillFromFile(skillId, 0);
 		if (jSONNode != null)
 		{
-			GameEngine_Pet.Skill.SkillInfo_v2 skillInfo_v = new GameEngine_Pet.Skill.SkillInfo_v2(jSONNode);
-			if (string.IsNullOrEmpty(skillInfo_v.Description))
+			GameEngine_Pet.Skill.SkillInfo_v2 skillInfo = new GameEngine_Pet.Skill.SkillInfo_v2(jSONNode);
+			if (string.IsNullOrEmpty(skillInfo.Description))
 			{
 				descriptionLabel.text = Localization.Get("noEffect");
 			}
 			else
 			{
-				descriptionLabel.text = skillInfo_v.Description;
+				descriptionLabel.text = skillInfo.Description;
 			}
 		}
 		else
