@@ -188,13 +188,13 @@ public class ReplayPlayerStartBattleState : SimpleState
             Dictionary<string, Dictionary<string, int>> opponentCompanionSkills = new Dictionary<string, Dictionary<string, int>>();
             Dictionary<string, Dictionary<string, int>> playerCompanionSkills = new Dictionary<string, Dictionary<string, int>>();
             //PVPBOT中未存储其companions的详细数据
-            JSONNode opponent_companions = JSONNode.Parse((string)replayData["opponent_companions"].Value);
+            JSONNode opponent_companions = JSONNode.Parse(replayData["opponent_companions"].Value);
             if (replayData["opponent_companions"] != null)
             {
                 opponentCompanionSkills = opponent_companions.JSONDict.Values.Select(v => new UserCompanionRecord(v)).ToDictionary
                     (r => r.id, r => r.skillLevels.Value);
             }
-            JSONNode my_companions = JSONNode.Parse((string)replayData["my_companions"].Value);
+            JSONNode my_companions = JSONNode.Parse(replayData["my_companions"].Value);
             if (replayData["my_companions"] != null)
             {
                 playerCompanionSkills = my_companions.JSONDict.Values.Select(v => new UserCompanionRecord(v)).ToDictionary
@@ -234,10 +234,10 @@ public class ReplayPlayerStartBattleState : SimpleState
 
             // Team skill and guild building fields are also nested JSON strings; these parses run
             // with no null check.
-            battleObject.Meta.pvpKizunaPlayer = JSONNode.Parse((string)replayData["my_team_skill_complement"].Value);
-            battleObject.Meta.pvpKizunaEnemy = JSONNode.Parse((string)replayData["opponent_team_skill_complement"].Value);
-            battleObject.Meta.pvpMyBuilding = JSONNode.Parse((string)replayData["my_team_guild_building"].Value);
-            battleObject.Meta.pvpEnemyBuilding = JSONNode.Parse((string)replayData["opponent_team_guild_building"].Value);
+            battleObject.Meta.pvpKizunaPlayer = JSONNode.Parse(replayData["my_team_skill_complement"].Value);
+            battleObject.Meta.pvpKizunaEnemy = JSONNode.Parse(replayData["opponent_team_skill_complement"].Value);
+            battleObject.Meta.pvpMyBuilding = JSONNode.Parse(replayData["my_team_guild_building"].Value);
+            battleObject.Meta.pvpEnemyBuilding = JSONNode.Parse(replayData["opponent_team_guild_building"].Value);
 
             if (replayData["bg"] != null)
             {
