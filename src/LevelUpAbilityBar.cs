@@ -80,11 +80,11 @@ public class LevelUpAbilityBar : MonoBehaviour
         }
 
         // Current
-        float fillAmount = (float)(1f * currentAbility / abilityLimit);
+        float fillAmount = 1f * currentAbility / abilityLimit;
         this.currentAbilitySprite.fillAmount = fillAmount;
 
         // New
-        fillAmount = (float)(1f * newAbility / abilityLimit);
+        fillAmount = 1f * newAbility / abilityLimit;
         this.newAbilitySprite.fillAmount = fillAmount;
     }
 
