@@ -1979,8 +1979,7 @@ public class MainGameController {
             i = 1;
         // Target group = completed_chapter + 1, clamped to [1, finalGroupId]. Example: completed
         // 3, final 10 -> "4"; completed 10 -> "10".
-        int getOBj = Math.Min(Math.Max(i.ToObject<int>() + 1, 1), (int)ServerSettingManager.Instance.finalGroupId);
-        groupID = getOBj.ToString();
+        groupID = Math.Min(Math.Max(i.ToObject<int>() + 1, 1), ServerSettingManager.Instance.finalGroupId).ToString();
 
         var url = APIPath.MapGroup.Replace("%GROUP_ID%", groupID).Replace("%DIFFICULTY%", 0.ToString());
         APIRequest request = new APIRequest(url, NetworkHandler.HTTP_METHOD_GET);
