@@ -157,7 +157,7 @@ public struct PVPBattleInfo
 
         foreach (GameEngine_Pet.PetSerializedData_v2 pet in team.PetList)
         {
-            float hp = (float)pet.max_hp;
+            float hp = pet.max_hp;
             foreach (var item in guildBuildings)
             {
                 switch (item.Key)
