@@ -458,7 +458,7 @@ public class PetIconController_v2 : MonoBehaviour
                 int targetStarSoul = ServerSettingManager.Instance.dict_AllPetRaritySettings[petData.rarity][-1].PetSpiritNeeded;
                 lb_fragmentAmount.text = "[" + ((starSoul >= targetStarSoul) ? "B6FF00FF" : "FF0000FF") + "]" + (int)starSoul + "[-]/" + targetStarSoul;
 
-                fragmentBar.value = (float)starSoul / (float)targetStarSoul;
+                fragmentBar.value = starSoul / (float)targetStarSoul;
                 bound.spriteName = "CharacterIcon_Border_Lv" + (ServerSettingManager.Instance.pet_quality_limit + 1);
             }
             else if (mode == Mode.PetDetailIcon)
