@@ -190,9 +190,9 @@ public class PVPEnemyInfoPage : PageControllerBase
 					uiWidget.autoResizeBoxCollider = true;
 
 				}
-				var caltezaEventTrigger = displayedGod.gameObject.AddComponent<SymeniaEventTrigger>();
-				caltezaEventTrigger.longPressDuration = 0.8f;
-				EventDelegate.Add(caltezaEventTrigger.onLongPress, delegate
+				var eventTrigger = displayedGod.gameObject.AddComponent<SymeniaEventTrigger>();
+				eventTrigger.longPressDuration = 0.8f;
+				EventDelegate.Add(eventTrigger.onLongPress, delegate
 				{
 					Utility.Trace("God Pressed -> show detail");
 				});
