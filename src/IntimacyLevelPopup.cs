@@ -25,7 +25,7 @@ public class IntimacyLevelPopup : PopupPageContainer
         }
 
         var playerInfo = MainGameController.RunningGame.playerInfo;
-        UserEventData uesrEventData = EventManager.Instance.UserEventData;
+        UserEventData userEventData = EventManager.Instance.UserEventData;
         EventSetting currentEventSetting = EventManager.CurrentEventSetting();
         var barList = currentEventSetting.intimacyLevelSetting;
         giftQtyLabel.text = EventManager.Instance.PlayerGiftQty().ToString();
