@@ -448,8 +448,8 @@ public class MainGameController {
             hashTable.Add("sver", "1.0");
         }
 
-        APIRequest reques = new APIRequest(APIPath.InitGame, NetworkHandler.HTTP_METHOD_GET, hashTable);
-        APIRequester.Instance.SendAPIRequestWithResponse(reques, delegate(SimpleJSON.JSONNode responseJSONNode)
+        APIRequest request = new APIRequest(APIPath.InitGame, NetworkHandler.HTTP_METHOD_GET, hashTable);
+        APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(SimpleJSON.JSONNode responseJSONNode)
         {
             //Result form response
 
