@@ -549,8 +549,8 @@ public class ItemBackpackPage : PageControllerBase
 		}
 		Utility.showLoadingIndicator(false,0);
 		
-		APIRequest reqeust = new APIRequest(APIPath.UseItem,NetworkHandler.HTTP_METHOD_POST,temp);
-		APIRequester.Instance.SendAPIRequestWithResponse (reqeust, 
+		APIRequest request = new APIRequest(APIPath.UseItem,NetworkHandler.HTTP_METHOD_POST,temp);
+		APIRequester.Instance.SendAPIRequestWithResponse (request, 
 			(JSONNode responseJSONNode) =>
 		{
 			bool refreshed = false;
