@@ -1625,19 +1625,19 @@ public class PetDetailPage_v2 : PageControllerBase
 
         yield return new WaitForSeconds(0.15f);
 
-        GameObject ben = Instantiate(Resources.Load("Prefabs/Other/LvUp"))  as GameObject;
-        ben.transform.parent = transform;
-        ben.transform.localScale = new Vector3(5, 5, 1);
-        ben.transform.localPosition = Vector3.zero;
-        Utility.ResetRenderOrder(ben, 400, true);
+        GameObject lvUpObj = Instantiate(Resources.Load("Prefabs/Other/LvUp"))  as GameObject;
+        lvUpObj.transform.parent = transform;
+        lvUpObj.transform.localScale = new Vector3(5, 5, 1);
+        lvUpObj.transform.localPosition = Vector3.zero;
+        Utility.ResetRenderOrder(lvUpObj, 400, true);
 
-        SkeletonAnimation skeleton = ben.GetComponentInChildren<SkeletonAnimation>();
+        SkeletonAnimation skeleton = lvUpObj.GetComponentInChildren<SkeletonAnimation>();
         if (skeleton != null)
         {
             skeleton.state.SetAnimation(0, "play", false);
             // The effect is destroyed after 4 seconds only when it has a skeleton, so an effect
             // without one stays under this page.
-            Destroy(ben, 4);
+            Destroy(lvUpObj, 4);
         }
         yield return new WaitForSeconds(1f);
         // These before-values must be read before myPet.setupData(newPetNode) further down, or the
