@@ -2980,9 +2980,9 @@ public class MainGameController {
     {
         Utility.hideHalfLoadingIndicator();
         ServerSettingManager.Instance.dict_EventQuestSettings = new Dictionary<int, Dictionary<int, EventQuestSetting>>();
-        foreach (var queststNode in responseNode["quest_settings"].JSONDict)
+        foreach (var questNode in responseNode["quest_settings"].JSONDict)
         {
-            var append = new EventQuestSetting(queststNode.Value);
+            var append = new EventQuestSetting(questNode.Value);
             if (!ServerSettingManager.Instance.dict_EventQuestSettings.ContainsKey(append.catID))
             {
                 ServerSettingManager.Instance.dict_EventQuestSettings[append.catID] = new Dictionary<int, EventQuestSetting>();
