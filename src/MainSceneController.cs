@@ -351,11 +351,11 @@ public class MainSceneController : MonoBehaviour {
 		{
 			if (jsonNode["fd_list"] != null)
 			{
-				foreach (SimpleJSON.JSONNode frienInfoNode in jsonNode["fd_list"].AsArray)
+				foreach (SimpleJSON.JSONNode friendInfoNode in jsonNode["fd_list"].AsArray)
 				{
 					// IDs are appended without a duplicate check, so calling this more than once
 					// can add repeat entries.
-					me.FriendIDList.Add(frienInfoNode["user_id"].Value);
+					me.FriendIDList.Add(friendInfoNode["user_id"].Value);
 				}
 			}
 		}, null, 10, false, false, false, null);
