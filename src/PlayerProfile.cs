@@ -127,14 +127,14 @@ public class PlayerProfile : MonoBehaviour {
 		if (me.PetList.ContainsKey(serialId))
 		{
 			// build data
-			Hashtable cmp = new Hashtable();
+			Hashtable hashtable = new Hashtable();
 
-			cmp.Add("pet_serial_id", serialId);
+			hashtable.Add("pet_serial_id", serialId);
 
-			APIRequest cmq = new APIRequest(APIPath.SetLeader, NetworkHandler.HTTP_METHOD_POST, cmp);
+			APIRequest request = new APIRequest(APIPath.SetLeader, NetworkHandler.HTTP_METHOD_POST, hashtable);
 			bool wait = true;
 			string error = string.Empty;
-			APIRequester.Instance.SendAPIRequestWithResponse(cmq, new APIRequester.OnAPISuccessResponse((JSONNode node) => {
+			APIRequester.Instance.SendAPIRequestWithResponse(request, new APIRequester.OnAPISuccessResponse((JSONNode node) => {
 				// Local player data is updated only after the server accepts, then the nav bar and
 				// the caller refresh.
 				wait = false;
