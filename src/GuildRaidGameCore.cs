@@ -351,18 +351,18 @@ public class GuildRaidGameCore : Coop_LinkMatch
         if (sender.IsPlayer)
         {
             var damageUp = modeGuildBoss.GetRaidBuffs<RaidDamage.Up>();
-            foreach (RaidDamage.Up und in damageUp)
+            foreach (RaidDamage.Up buff in damageUp)
             {
-                float enhanced = und.GetDelta(oriDamage, blockType);
+                float enhanced = buff.GetDelta(oriDamage, blockType);
                 buffedDamage.Add(enhanced);
             }
         }
         if (target.IsPlayer)
         {
             var damageDown = modeGuildBoss.GetRaidBuffs<RaidDamage.Down>();
-            foreach (RaidDamage.Down dbn in damageDown)
+            foreach (RaidDamage.Down buff in damageDown)
             {
-                float enhanced = dbn.GetDelta(oriDamage, blockType);
+                float enhanced = buff.GetDelta(oriDamage, blockType);
                 // Damage-down deltas are added as negatives, so the summed list lowers damage
                 // taken by players.
                 buffedDamage.Add(-enhanced);
