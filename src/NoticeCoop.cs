@@ -37,9 +37,9 @@ public class NoticeCoop : NoticeBasic {
 
             if (battle["battle_id"] != null) {
                 string battleId = battle["battle_id"].Value;
-                var behav = ServerSettingManager.Instance.battleName;
-                if (behav.ContainsKey(battleId)) {
-                    name = Localization.Get(behav[battleId]);
+                var battleNames = ServerSettingManager.Instance.battleName;
+                if (battleNames.ContainsKey(battleId)) {
+                    name = Localization.Get(battleNames[battleId]);
                 }
             }
 
