@@ -1868,18 +1868,18 @@ public class MainGameController {
                     ServerSettingManager.Instance.dailyQuestActivitySettingList.Add(new DailyQuestActivitySetting(item.Value));
                 }
 
-                var responad12 = Config.CurrentSetting[ConfigKey.kRewardSetting]["chapter_crown_reward_settings"];
+                var chapterCrownRewardSettings = Config.CurrentSetting[ConfigKey.kRewardSetting]["chapter_crown_reward_settings"];
                 ServerSettingManager.Instance.dict_AllChapterRewardSetting = new Dictionary<string, Dictionary<int, ChapterRewardDataSetting>>();
-                foreach (var item in responad12.JSONDict)
+                foreach (var item in chapterCrownRewardSettings.JSONDict)
                 {
                     var chapter_id = item.Value["chapter_id"].Value;
                     if (!ServerSettingManager.Instance.dict_AllChapterRewardSetting.ContainsKey(chapter_id))
                         ServerSettingManager.Instance.dict_AllChapterRewardSetting.Add(chapter_id, new Dictionary<int, ChapterRewardDataSetting>());
                     ServerSettingManager.Instance.dict_AllChapterRewardSetting[chapter_id].Add(item.Value["crown_reward"].AsInt, new ChapterRewardDataSetting(item.Key, item.Value));
                 }
-                var response13 = Config.CurrentSetting[ConfigKey.kRewardSetting]["pvp_daily_reward_settings"];
+                var pvpDailyRewardSettings = Config.CurrentSetting[ConfigKey.kRewardSetting]["pvp_daily_reward_settings"];
                 ServerSettingManager.Instance.dict_PVPRewardPersonalRewardSetting = new Dictionary<string, PvPPersonalRewardSetting>();
-                foreach (var item in response13.JSONDict)
+                foreach (var item in pvpDailyRewardSettings.JSONDict)
                 {
                     ServerSettingManager.Instance.dict_PVPRewardPersonalRewardSetting.Add(item.Key, new PvPPersonalRewardSetting(item.Value));
                 }
@@ -1906,8 +1906,7 @@ public class MainGameController {
                         LoadUserQuestEventList, Utility.hideHalfLoadingIndicator, 10f, false, false, false, null);
                 }
 
-                var response14 = Config.CurrentSetting[ConfigKey.kRewardSetting]["carnival_store_items"];
-                CarnivalManager.instance.SetupShopSetting(response14);
+                CarnivalManager.instance.SetupShopSetting(Config.CurrentSetting[ConfigKey.kRewardSetting]["carnival_store_items"]);
 
                 {
                     var node = Config.CurrentSetting[ConfigKey.kRewardSetting]["online_bonus_settings"];
