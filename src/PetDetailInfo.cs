@@ -51,14 +51,14 @@ public class PetDetailInfo : MonoBehaviour
 		bool owned = serialPetData != null && serialPetData.starData.ID >= 0;
 		int starLimit = ServerSettingManager.Instance.pet_star_limit;
 		PetStarData starData = null;
-		bool flag2 = false;
+		bool canStarUp = false;
 		if (owned)
 		{
 			levelCur.text = serialPetData.currentLv.ToString();
 			levelMax.text = serialPetData.maxLv.ToString();
-			float num = (int)serialPetData.Attack;
-			float num2 = (int)serialPetData.FullHP;
-			float num3 = (int)serialPetData.RecoveryHP;
+			float attack = (int)serialPetData.Attack;
+			float fullHP = (int)serialPetData.FullHP;
+			float recoveryHP = (int)serialPetData.RecoveryHP;
 			// Guild building keys "3", "4" and "5" add a percentage of the base HP, recovery and
 			// attack; for example, 1000 HP with Addition 10 adds 100.
 			foreach (KeyValuePair<string, GuildBuildingItem> item in ServerSettingManager.Instance.dict_GuildBuildingsInfo)
@@ -66,13 +66,13 @@ public class PetDetailInfo : MonoBehaviour
 				switch (item.Key)
 				{
 				case "3":
-					num2 += (float)(int)serialPetData.FullHP * (float)item.Value.Addition / 100f;
+					fullHP += (float)(int)serialPetData.FullHP * (float)item.Value.Addition / 100f;
 					break;
 				case "4":
-					num3 += (float)(int)serialPetData.RecoveryHP * (float)item.Value.Addition / 100f;
+					recoveryHP += (float)(int)serialPetData.RecoveryHP * (float)item.Value.Addition / 100f;
 					break;
 				case "5":
-					num += (float)(int)serialPetData.Attack * (float)item.Value.Addition / 100f;
+					attack += (float)(int)serialPetData.Attack * (float)item.Value.Addition / 100f;
 					break;
 				}
 			}
@@ -84,50 +84,50 @@ public class PetDetailInfo : MonoBehaviour
 				{
 					if (item2.affect is KizunaAffect.AffectATK)
 					{
-						num += KizunaAffect.AffectATK.GetAffect((int)serialPetData.Attack, item2.value);
+						attack += KizunaAffect.AffectATK.GetAffect((int)serialPetData.Attack, item2.value);
 					}
 					else if (item2.affect is KizunaAffect.AffectHP)
 					{
-						num2 += KizunaAffect.AffectHP.GetAffect((int)serialPetData.FullHP, item2.value);
+						fullHP += KizunaAffect.AffectHP.GetAffect((int)serialPetData.FullHP, item2.value);
 					}
 					else if (item2.affect is KizunaAffect.AffectRHP)
 					{
-						num3 += KizunaAffect.AffectRHP.GetAffect((int)serialPetData.RecoveryHP, item2.value);
+						recoveryHP += KizunaAffect.AffectRHP.GetAffect((int)serialPetData.RecoveryHP, item2.value);
 					}
 					else if (item2.affect is KizunaAffect.Affect3Wei)
 					{
-						num2 += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.FullHP, item2.value);
-						num += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.Attack, item2.value);
-						num3 += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.RecoveryHP, item2.value);
+						fullHP += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.FullHP, item2.value);
+						attack += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.Attack, item2.value);
+						recoveryHP += KizunaAffect.Affect3Wei.GetAffect((int)serialPetData.RecoveryHP, item2.value);
 					}
 				}
 			}
 			// Stats are rounded down only for display.
-			atk.text = Mathf.FloorToInt(num).ToString();
-			hp.text = Mathf.FloorToInt(num2).ToString();
-			rhp.text = Mathf.FloorToInt(num3).ToString();
+			atk.text = Mathf.FloorToInt(attack).ToString();
+			hp.text = Mathf.FloorToInt(fullHP).ToString();
+			rhp.text = Mathf.FloorToInt(recoveryHP).ToString();
 			starData = serialPetData.starData;
 			if (starData.ID >= starLimit)
 			{
 				fragmentCount.text = Localization.Get("pet_starmax_tips");
 				fragmentBar.value = 1f;
-				flag2 = false;
+				canStarUp = false;
 			}
 			else
 			{
 				// The fragments needed are looked up by rarity and by the current star ID.
-				int num4 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][starData.ID].PetSpiritNeeded;
+				int spiritNeeded = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][starData.ID].PetSpiritNeeded;
 				// During a multi draw the counts show as 0, so the ratio is 0/needed.
-				int num5 = ((!detail.isMultiDraw) ? pet.starSoul : 0);
-				int num6 = ((!detail.isMultiDraw) ? detail._addedFragments : 0);
-				string text = $"{num5}/{num4}";
-				if (num6 > 0)
+				int fragments = ((!detail.isMultiDraw) ? pet.starSoul : 0);
+				int addedFragments = ((!detail.isMultiDraw) ? detail._addedFragments : 0);
+				string text = $"{fragments}/{spiritNeeded}";
+				if (addedFragments > 0)
 				{
-					text += $"(+[AEFF00]{num6}[-])";
+					text += $"(+[AEFF00]{addedFragments}[-])";
 				}
 				fragmentCount.text = text;
-				fragmentBar.value = Mathf.Clamp01((float)num5 / (float)num4);
-				flag2 = true;
+				fragmentBar.value = Mathf.Clamp01((float)fragments / (float)spiritNeeded);
+				canStarUp = true;
 			}
 		}
 		else
@@ -138,11 +138,11 @@ public class PetDetailInfo : MonoBehaviour
 			hp.text = "???";
 			rhp.text = "???";
 			// An unowned pet reads its requirement from the entry keyed -1.
-			int num7 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][-1].PetSpiritNeeded;
+			int spiritNeeded = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][-1].PetSpiritNeeded;
 			int starSoul = pet.starSoul;
-			string text2 = $"{starSoul}/{num7}";
-			fragmentCount.text = text2;
-			fragmentBar.value = Mathf.Clamp01((float)starSoul / (float)num7);
+			string text = $"{starSoul}/{spiritNeeded}";
+			fragmentCount.text = text;
+			fragmentBar.value = Mathf.Clamp01((float)starSoul / (float)spiritNeeded);
 		}
 		// Refreshes only the fragment text when pet info changes; the bar and stars are not
 		// updated. The subscription is tied to this component's lifetime.
@@ -156,23 +156,23 @@ public class PetDetailInfo : MonoBehaviour
 				}
 				else
 				{
-					int num8 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][starData.ID].PetSpiritNeeded;
-					int num9 = ((!detail.isMultiDraw) ? pet.starSoul : 0);
-					int num10 = ((!detail.isMultiDraw) ? detail._addedFragments : 0);
-					string text3 = $"{num9}/{num8}";
-					if (num10 > 0)
+					int spiritNeeded = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][starData.ID].PetSpiritNeeded;
+					int fragments = ((!detail.isMultiDraw) ? pet.starSoul : 0);
+					int addedFragments = ((!detail.isMultiDraw) ? detail._addedFragments : 0);
+					string text = $"{fragments}/{spiritNeeded}";
+					if (addedFragments > 0)
 					{
-						text3 += $"(+[AEFF00]{num10}[-])";
+						text += $"(+[AEFF00]{addedFragments}[-])";
 					}
-					fragmentCount.text = text3;
+					fragmentCount.text = text;
 				}
 			}
 			else
 			{
-				int num11 = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][-1].PetSpiritNeeded;
-				int starSoul2 = pet.starSoul;
-				string text4 = $"{starSoul2}/{num11}";
-				fragmentCount.text = text4;
+				int spiritNeeded = ServerSettingManager.Instance.dict_AllPetRaritySettings[pet.rarity][-1].PetSpiritNeeded;
+				int starSoul = pet.starSoul;
+				string text = $"{starSoul}/{spiritNeeded}";
+				fragmentCount.text = text;
 			}
 		}).AddTo(this);
 		// A pet without a clan falls back to clan 0.
@@ -194,7 +194,7 @@ public class PetDetailInfo : MonoBehaviour
 		starsGrid.repositionNow = true;
 		// Star up is offered only for an owned pet below the limit that is also in the player's
 		// own pet list.
-		btnStarUp.gameObject.SetActive(owned && flag2 && MainGameController.RunningGame.playerInfo.PetList.ContainsKey(pet.SerialPetData.SerialId));
+		btnStarUp.gameObject.SetActive(owned && canStarUp && MainGameController.RunningGame.playerInfo.PetList.ContainsKey(pet.SerialPetData.SerialId));
 		Utility.DestroyChildren(icon.transform);
 		// The icon is rebuilt on every call, and its rarity, in-use, prompt, level and star parts
 		// are hidden.
