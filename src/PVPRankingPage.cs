@@ -87,8 +87,7 @@ public partial class PVPRankingPage : MonoBehaviour
 				// Positions are 1-based and follow the array order, so the server must send the
 				// ranking already sorted.
 				teamateData.PvPInfo.Position = position++;
-				object item2 = teamateData;
-				_globalRankingDataList.Add(item2);
+				_globalRankingDataList.Add(teamateData);
 			}
 			if (userListNode["previous_ranking"] != null)
 			{
@@ -96,18 +95,17 @@ public partial class PVPRankingPage : MonoBehaviour
 			}
 			_friendRankingDataList = new List<object>();
 			position = 1;
-			foreach (JSONNode item3 in userListNode["friends_ranking"].AsArray)
+			foreach (JSONNode item in userListNode["friends_ranking"].AsArray)
 			{
-				TeamateData teamateData2 = new TeamateData(null);
-				teamateData2.SetPlayerInfo(item3);
-				teamateData2.SetPetList(item3["pets"].AsArray);
-				teamateData2.SetGodPetList(item3["pet_gods"].AsArray);
-				teamateData2.PvPInfo.Position = position++;
-				object item4 = teamateData2;
-				_friendRankingDataList.Add(item4);
+				TeamateData teamateData = new TeamateData(null);
+				teamateData.SetPlayerInfo(item);
+				teamateData.SetPetList(item["pets"].AsArray);
+				teamateData.SetGodPetList(item["pet_gods"].AsArray);
+				teamateData.PvPInfo.Position = position++;
+				_friendRankingDataList.Add(teamateData);
 				// myFDRank keeps its old value when the player is missing from this response, and
 				// it is only reset when the page is recreated.
-				if (teamateData2.UserID == MainGameController.RunningGame.playerInfo.UserID)
+				if (teamateData.UserID == MainGameController.RunningGame.playerInfo.UserID)
 				{
 					myFDRank = _friendRankingDataList.Count;
 				}
