@@ -148,11 +148,11 @@ public class PetDetailGlyphEffect : MonoBehaviour
 			// the list shows dashes.
 			if (petData.pve_glyph_set_lv > 0 && petGlyphSetting.pve_skills.Length >= petData.pve_glyph_set_lv)
 			{
-				JSONNode jSONNode = PetSerializedData_v2.SkillFromFile(petGlyphSetting.pve_skills[petData.pve_glyph_set_lv - 1]);
-				if (jSONNode != null)
+				JSONNode skillNode = PetSerializedData_v2.SkillFromFile(petGlyphSetting.pve_skills[petData.pve_glyph_set_lv - 1]);
+				if (skillNode != null)
 				{
-					Skill.SkillInfo_v2 skillInfo_v = new Skill.SkillInfo_v2(jSONNode);
-					skillNameLabel.text = skillInfo_v.Name;
+					Skill.SkillInfo_v2 skillInfo = new Skill.SkillInfo_v2(skillNode);
+					skillNameLabel.text = skillInfo.Name;
 					skillLevelLabel.text = Localization.Format("GlyphEffect_Lv", petData.pve_glyph_set_lv);
 				}
 				else
@@ -179,11 +179,11 @@ public class PetDetailGlyphEffect : MonoBehaviour
 			}
 			if (petData.pvp_glyph_set_lv > 0 && petGlyphSetting.pvp_skills.Length >= petData.pvp_glyph_set_lv)
 			{
-				JSONNode jSONNode2 = PetSerializedData_v2.SkillFromFile(petGlyphSetting.pvp_skills[petData.pvp_glyph_set_lv - 1]);
-				if (jSONNode2 != null)
+				JSONNode skillNode = PetSerializedData_v2.SkillFromFile(petGlyphSetting.pvp_skills[petData.pvp_glyph_set_lv - 1]);
+				if (skillNode != null)
 				{
-					Skill.SkillInfo_v2 skillInfo_v2 = new Skill.SkillInfo_v2(jSONNode2);
-					skillNameLabel.text = skillInfo_v2.Name;
+					Skill.SkillInfo_v2 skillInfo = new Skill.SkillInfo_v2(skillNode);
+					skillNameLabel.text = skillInfo.Name;
 					skillLevelLabel.text = Localization.Format("GlyphEffect_Lv", petData.pvp_glyph_set_lv);
 				}
 				else
