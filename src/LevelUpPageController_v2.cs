@@ -218,8 +218,8 @@ public class LevelUpPageController_v2 : PopupPageContainer
 			}
 			else
 			{
-				PagesManager pageMgr2 = MainGameController.RunningGame.pageManager;
-				pageMgr2.TutorialControl.ShowFingerOnTarget(btn_add.GetComponent<UIWidget>(), TutorialManager.TutorialMode.Forcibly, null, false, ignoreList);
+				PagesManager pageMgr = MainGameController.RunningGame.pageManager;
+				pageMgr.TutorialControl.ShowFingerOnTarget(btn_add.GetComponent<UIWidget>(), TutorialManager.TutorialMode.Forcibly, null, false, ignoreList);
 			}
 		}
 	}
