@@ -41,7 +41,7 @@ public class LevelRewardElement : MonoBehaviour
 			// Assumes RewardList is not null, which requires a known setting for this id.
 			for (int i = 0; i < m_LevelRewardData.RewardList.Count; i++)
 			{
-				GameObject tmpItemObj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab")) as GameObject;
+				GameObject tmpItemObj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab"));
 				var tmpItem = tmpItemObj.GetComponent<RewardIconController>();
 				tmpItem.SetupRewardData(m_LevelRewardData.RewardList[i]);
 				tmpItem.transform.parent = rewardGrid.transform;
