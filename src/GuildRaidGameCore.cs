@@ -217,8 +217,7 @@ public class GuildRaidGameCore : Coop_LinkMatch
         // At least 1 even when no human uids were collected.
         postNode["player_count"] = Mathf.Max(1, uids.Count).ToString();
         postNode.Add("is_guild_battle", "1");
-        string api = APIPath.CoopBattleEnd.Replace("%BATTLE_COOP_ID%", _currentBattle.Meta.BattleCoopId);
-        return api;
+        return APIPath.CoopBattleEnd.Replace("%BATTLE_COOP_ID%", _currentBattle.Meta.BattleCoopId);
     }
 
     protected override IEnumerator NextWave()
