@@ -41,8 +41,7 @@ public class JSONNodeHash {
 		// Hash of the node's serialized text, so different formatting of equal data gives
 		// different hashes.
 		byte[] bytes = encoder.ComputeHash(Encoding.UTF8.GetBytes(value.ToString()));
-		var hashCode = Convert.ToBase64String(bytes);
-		return hashCode;
+		return Convert.ToBase64String(bytes);
 	}
 
 }
