@@ -67,24 +67,24 @@ public class PetDetailBottomUI : DetailBottomUI
 	public void OnClick_Left()
 	{
 		// The left arrow steps to the next higher page index, the right arrow to the lower one.
-		int num = (int)(showing + 1);
-		if (System.Enum.IsDefined(typeBox, (object)num))
+		int index = (int)(showing + 1);
+		if (System.Enum.IsDefined(typeBox, (object)index))
 		{
-			StartCoroutine(SlideTo((DetailBox)num));
+			StartCoroutine(SlideTo((DetailBox)index));
 			// Each arrow is disabled once no page exists beyond it in its direction.
-			arrowLeft.SetState((!System.Enum.IsDefined(typeBox, (object)(num + 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
-			arrowRight.SetState((!System.Enum.IsDefined(typeBox, (object)(num - 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
+			arrowLeft.SetState((!System.Enum.IsDefined(typeBox, (object)(index + 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
+			arrowRight.SetState((!System.Enum.IsDefined(typeBox, (object)(index - 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
 		}
 	}
 
 	public void OnClick_Right()
 	{
-		int num = (int)(showing - 1);
-		if (System.Enum.IsDefined(typeBox, (object)num))
+		int index = (int)(showing - 1);
+		if (System.Enum.IsDefined(typeBox, (object)index))
 		{
-			StartCoroutine(SlideTo((DetailBox)num));
-			arrowLeft.SetState((!System.Enum.IsDefined(typeBox, (object)(num + 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
-			arrowRight.SetState((!System.Enum.IsDefined(typeBox, (object)(num - 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
+			StartCoroutine(SlideTo((DetailBox)index));
+			arrowLeft.SetState((!System.Enum.IsDefined(typeBox, (object)(index + 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
+			arrowRight.SetState((!System.Enum.IsDefined(typeBox, (object)(index - 1))) ? UIButtonColor.State.Disabled : UIButtonColor.State.Normal, true);
 		}
 	}
 
@@ -108,10 +108,10 @@ public class PetDetailBottomUI : DetailBottomUI
 			viewer.panel.sortingOrder = 8;
 			while (Time.time.CompareTo(t2) < 0)
 			{
-				float num = Mathf.InverseLerp(t1, t2, Time.time);
-				num = curve.Evaluate(num);
-				float num2 = Mathf.LerpUnclamped(f1, f2, num);
-				group.transform.localPosition = new Vector3(num2, 285f, 0f);
+				float progress = Mathf.InverseLerp(t1, t2, Time.time);
+				progress = curve.Evaluate(progress);
+				float x = Mathf.LerpUnclamped(f1, f2, progress);
+				group.transform.localPosition = new Vector3(x, 285f, 0f);
 				yield return wait;
 			}
 			// The final position is set outright because the last eased frame can stop short of
