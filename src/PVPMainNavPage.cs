@@ -182,12 +182,12 @@ public class PVPMainNavPage : PageControllerBase {
 		tabPageControl(_currentTabIdx);
 		MainGameController.RunningGame.pageManager.disableBackButton = false;
 		// Battle and leaderboard refetch data on every switch to them; the exchange tab does not.
-		if (_currentTabIdx == 0)
+		if (_currentTabIdx == TAB_STAGE)
 		{
 			m_BattlePanel.refreshMyPVPInfo();
 			m_BattlePanel.GetOpponentList();
 		}
-		else if (_currentTabIdx == 1)
+		else if (_currentTabIdx == TAB_LEADERBOARD)
 		{
 			StartCoroutine(m_LeaderboardPanel.GetPlayerList());
 		}
