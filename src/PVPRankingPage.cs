@@ -221,7 +221,7 @@ public partial class PVPRankingPage : MonoBehaviour
 			isSwitch = true;
 			SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
 			// The mode toggles between RANK_LIST_GLOBAL (0) and RANK_LIST_FRIEND (1).
-			_currentMode = ((_currentMode != 1) ? 1 : 0);
+			_currentMode = ((_currentMode != RANK_LIST_FRIEND) ? RANK_LIST_FRIEND : RANK_LIST_GLOBAL);
 			StartCoroutine(EndOfFrameAction(SwitchDataList));
 		}
 	}
@@ -234,7 +234,7 @@ public partial class PVPRankingPage : MonoBehaviour
 
 	public void SwitchDataList()
 	{
-		if (_currentMode == 1)
+		if (_currentMode == RANK_LIST_FRIEND)
 		{
 			_scrollModule.SetDataList(_friendRankingDataList);
 			m_IndicatorLabel.text = Localization.Get("frdRanking");
