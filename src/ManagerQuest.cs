@@ -376,7 +376,7 @@ public class ManagerQuest
 	{
 		SoundManger.PlaySound (SoundManger.SoundEffectType.func_achievement_reach);
 
-		PopupAlert.ShowAlertMessage (Localization.Get("popup_collect_success"), 1.5f, "FFFFFFFF", 10002, false);
+		PopupAlert.ShowAlertMessage (Localization.Get("popup_collect_success"), 1.5f, "FFFFFFFF", PopupAlertType.GET_ITEM, false);
 
 		UserActivityStream.Instance.GetMissionReward (quest);
 		
@@ -451,7 +451,7 @@ public class ManagerQuest
 	private  void ClaimQuestCallback (QuestData quest, SimpleJSON.JSONNode responseNode)
 	{
 		SoundManger.PlaySound (SoundManger.SoundEffectType.func_achievement_reach);
-		PopupAlert.ShowAlertMessage (Localization.Get("popup_collect_success"), 1.5f, "FFFFFFFF", 10002, false);
+		PopupAlert.ShowAlertMessage (Localization.Get("popup_collect_success"), 1.5f, "FFFFFFFF", PopupAlertType.GET_ITEM, false);
 
 		//重新抓取玩家資料
 		RefreshQuestDataCallback (responseNode);
