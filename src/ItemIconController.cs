@@ -248,8 +248,8 @@ public class ItemIconController : MonoBehaviour
         // popup already open and canRedirect.
         if (this.itemIconRestorePageID != RestorePageId.None && this.redirectNode != null && this.redirectNode.gameObject.activeSelf)
         {
-            RedirectData redirectDataBy = RedirectSetting.Instance.getRedirectDataBy(RewardType.Item, this.MyItemData.Item_id);
-            if (redirectDataBy != null && ItemIconController.redirectPopupObj == null && this.canRedirect)
+            RedirectData redirectData = RedirectSetting.Instance.getRedirectDataBy(RewardType.Item, this.MyItemData.Item_id);
+            if (redirectData != null && ItemIconController.redirectPopupObj == null && this.canRedirect)
             {
                 if (this.amountRequest)
                 {
@@ -268,7 +268,7 @@ public class ItemIconController : MonoBehaviour
                         ItemIconController.redirectPopupObj = null;
                         this.updateQty();
                     };
-                    string text = string.Empty;
+                    string idKey = string.Empty;
                     // Page ids not listed leave the key as an empty string, so the asset id is
                     // still added under that key.
                     switch (this.itemIconRestorePageID)
@@ -277,22 +277,22 @@ public class ItemIconController : MonoBehaviour
                         case RestorePageId.PetDetail_nonSummoned:
                         case RestorePageId.Pet_QualityUp:
                         case RestorePageId.Pet_QualityUp_RedirectPopup:
-                            text = "pet_id";
+                            idKey = "pet_id";
                             break;
                         case RestorePageId.GodLevelUp:
                         case RestorePageId.GodDetail:
-                            text = "god_id";
+                            idKey = "god_id";
                             break;
                     }
                     Hashtable hashtable = new Hashtable();
-                    hashtable.Add(text, this.restoreAssetID);
+                    hashtable.Add(idKey, this.restoreAssetID);
                     hashtable.Add("page_id", this.itemIconRestorePageID);
                     hashtable.Add("item_data", this.itemData);
                     if (this.amountRequest)
                     {
                         hashtable.Add("item_request_Amount", this.requestAmount);
                     }
-                    component.setupPopup(redirectDataBy, hashtable);
+                    component.setupPopup(redirectData, hashtable);
                 }
             }
         }
