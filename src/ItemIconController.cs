@@ -76,17 +76,17 @@ public class ItemIconController : MonoBehaviour
         this.scrollView = base.GetComponentInParent<UIScrollView>();
         base.enabled = false;
         PagesManager pageManager = MainGameController.RunningGame.pageManager;
-        int num = 0;
+        int count = 0;
         // Redirect is allowed only while fewer than two team-arrangement or stage-selection pages
         // are in the navigation stack.
         foreach (PageControllerBase current in pageManager.navPagesList)
         {
             if (current is TeamArrangementPage || current is StageSelectionLayer)
             {
-                num++;
+                count++;
             }
         }
-        this.canRedirect = (num < 2);
+        this.canRedirect = (count < 2);
     }
 
     private void Update()
@@ -208,15 +208,15 @@ public class ItemIconController : MonoBehaviour
         }
         ToolTip.hiddenToolTip();
         this.currentInputPos = Input.mousePosition;
-        bool flag = RealTime.time - this.pressTime <= 0.35f;
-        flag &= (Vector2.Distance(this.mousePosition, this.currentInputPos) <= 30f);
+        bool isTap = RealTime.time - this.pressTime <= 0.35f;
+        isTap &= (Vector2.Distance(this.mousePosition, this.currentInputPos) <= 30f);
         // A scroll view drag beyond the 0.08 range cancels the tap so scrolling never opens the
         // popup.
         if (this.scrollView != null && this.scrollView.isDragging && this.scrollView.maxDragRange > 0.08f)
         {
-            flag = false;
+            isTap = false;
         }
-        if (flag)
+        if (isTap)
         {
             this.iconClicked();
         }
@@ -227,15 +227,15 @@ public class ItemIconController : MonoBehaviour
         // Waits a frame, so a very quick release can stop the coroutine before the tooltip shows.
         yield return new WaitForSeconds(0f);
         base.enabled = true;
-        bool flag = Input.GetMouseButton(0);
+        bool isHeld = Input.GetMouseButton(0);
         // With no button held, the far-off point makes the distance test fail.
-        this.currentInputPos = (flag ? (Vector2)Input.mousePosition : new Vector2(10000f, 10000f));
-        flag &= (Vector2.Distance(this.mousePosition, this.currentInputPos) <= 30f);
+        this.currentInputPos = (isHeld ? (Vector2)Input.mousePosition : new Vector2(10000f, 10000f));
+        isHeld &= (Vector2.Distance(this.mousePosition, this.currentInputPos) <= 30f);
         if (this.scrollView != null && this.scrollView.isDragging && this.scrollView.maxDragRange > 0.08f)
         {
-            flag = false;
+            isHeld = false;
         }
-        if (flag)
+        if (isHeld)
         {
             // The description holds literal "\n" sequences that are turned into real line breaks.
             ToolTip.showToolTip(base.GetComponent<UIWidget>(), UICamera.currentTouch, this.itemData.ItemName, -1, this.itemData.Description.Replace("\\n", "\n"), 410, NGUIText.Alignment.Left, 0.4f);
