@@ -128,8 +128,8 @@ public class GuildRaidGameCore : Coop_LinkMatch
             {
                 // The log is keyed by the victim's index in the enemy list, so the list order must
                 // match the order other players use.
-                int num = this._enemyPets.IndexOf(victim);
-                insertLog("damage", num, damage);
+                int index = this._enemyPets.IndexOf(victim);
+                insertLog("damage", index, damage);
             }
         }
         return damage;
@@ -142,8 +142,8 @@ public class GuildRaidGameCore : Coop_LinkMatch
         {
             if (log)
             {
-                int num = this._enemyPets.IndexOf(pet);
-                insertLog("heal", num, heal);
+                int index = this._enemyPets.IndexOf(pet);
+                insertLog("heal", index, heal);
             }
         }
     }
