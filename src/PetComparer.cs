@@ -18,28 +18,28 @@ public class PetComparer : IComparer<CharacterBaseInfo_v2>
 
 	public int Compare(CharacterBaseInfo_v2 x, CharacterBaseInfo_v2 y)
 	{
-		int num = 0;
+		int result = 0;
 		foreach (var sort in sorts)
 		{
 			switch (sort)
 			{
-				case SummonedPetFilterPopup.SortingEnum.CreateTime: num = CompareCreateTime(x, y); break;
-				case SummonedPetFilterPopup.SortingEnum.Property: num = CompareProperty(x, y); break;
-				case SummonedPetFilterPopup.SortingEnum.Level: num = CompareLevel(x, y); break;
-				case SummonedPetFilterPopup.SortingEnum.HP: num = CompareHP(x, y, false); break;
-				case SummonedPetFilterPopup.SortingEnum.ATK: num = CompareATK(x, y, false); break;
-				case SummonedPetFilterPopup.SortingEnum.RHP: num = CompareRHP(x, y, false); break;
-				case SummonedPetFilterPopup.SortingEnum.Star: num = CompareStar(x, y); break;
-				case SummonedPetFilterPopup.SortingEnum.Quality: num = CompareQuality(x, y); break;
-				case SummonedPetFilterPopup.SortingEnum.CharacterRanking: num = CompareRare(x, y); break;
-				case SummonedPetFilterPopup.SortingEnum.Soul: num = y.starSoul.CompareTo(x.starSoul); break;
-				default: num = CompareID(x, y); break;
+				case SummonedPetFilterPopup.SortingEnum.CreateTime: result = CompareCreateTime(x, y); break;
+				case SummonedPetFilterPopup.SortingEnum.Property: result = CompareProperty(x, y); break;
+				case SummonedPetFilterPopup.SortingEnum.Level: result = CompareLevel(x, y); break;
+				case SummonedPetFilterPopup.SortingEnum.HP: result = CompareHP(x, y, false); break;
+				case SummonedPetFilterPopup.SortingEnum.ATK: result = CompareATK(x, y, false); break;
+				case SummonedPetFilterPopup.SortingEnum.RHP: result = CompareRHP(x, y, false); break;
+				case SummonedPetFilterPopup.SortingEnum.Star: result = CompareStar(x, y); break;
+				case SummonedPetFilterPopup.SortingEnum.Quality: result = CompareQuality(x, y); break;
+				case SummonedPetFilterPopup.SortingEnum.CharacterRanking: result = CompareRare(x, y); break;
+				case SummonedPetFilterPopup.SortingEnum.Soul: result = y.starSoul.CompareTo(x.starSoul); break;
+				default: result = CompareID(x, y); break;
 			}
 			// A tie on this key moves on to the next one.
-			if (num != 0)
+			if (result != 0)
 				break;
 		}
-		return num;
+		return result;
 	}
 
 	// Highest first; a character without pet data counts as lowest.
@@ -52,8 +52,8 @@ public class PetComparer : IComparer<CharacterBaseInfo_v2>
 
 	static int Order(PetSerializedData_v2 x, PetSerializedData_v2 y, System.Func<PetSerializedData_v2, int> value, bool ascending)
 	{
-		int num = Descending(x, y, value);
-		return ascending ? -num : num;
+		int result = Descending(x, y, value);
+		return ascending ? -result : result;
 	}
 
 	/// <summary>Oldest first.</summary>
