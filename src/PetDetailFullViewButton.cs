@@ -15,10 +15,10 @@ public class PetDetailFullViewButton : MonoBehaviour
 		star = 4;
 		for (int i = 0; i < button.Length; i++)
 		{
-			bool flag = i > star;
-			button[i].isEnabled = !flag;
+			bool isLocked = i > star;
+			button[i].isEnabled = !isLocked;
 			button[i].normalSprite = "Common Button_Square_Big2";
-			lockSprite[i].gameObject.SetActive(flag);
+			lockSprite[i].gameObject.SetActive(isLocked);
 		}
 		// The saved background choice is stored per server and per pet as a 1-based string, so "1"
 		// selects button 0.
@@ -26,9 +26,9 @@ public class PetDetailFullViewButton : MonoBehaviour
 		if (PlayerPrefs.HasKey(key))
 		{
 			// A stored value that is not a number, or falls outside the button range, throws here.
-			int num = int.Parse(PlayerPrefs.GetString(key)) - 1;
-			selectedBtn = button[num];
-			button[num].normalSprite = "Common Button_Square_Big3";
+			int index = int.Parse(PlayerPrefs.GetString(key)) - 1;
+			selectedBtn = button[index];
+			button[index].normalSprite = "Common Button_Square_Big3";
 		}
 		else
 		{
