@@ -172,7 +172,7 @@ public class MissionMainPage : PageControllerBase
 			// the quest flagged begin == 1 so the chain's first step still shows. Only quests with
 			// eventId 0 are considered.
 			foreach (var valueIter in ServerSettingManager.Instance.dict_EventQuestSettings.Values.ToArray ()) {
-				bool flag = false;
+				bool hasProgress = false;
 				EventQuestSetting begin = null;
 				foreach (var questIter in valueIter.Values.Where (x => x.eventId == 0).ToArray ()) {
 					if (questIter.begin == 1) {
@@ -180,11 +180,11 @@ public class MissionMainPage : PageControllerBase
 					}
 					if (questIter.Data != null) {
 						result.Add (questIter);
-						flag = true;
+						hasProgress = true;
 					}
 				}
 				// Add First In Row Quest If No Data
-				if (!flag && begin != null) {
+				if (!hasProgress && begin != null) {
 					result.Add (begin);
 				}
 			}
