@@ -181,13 +181,13 @@ public class PetDetailInfo : MonoBehaviour
 		raceLabel.text = petClan.Clan;
 		for (int i = 0; i < stars.Count; i++)
 		{
-			UISprite uISprite = stars[i];
-			if (uISprite != null)
+			UISprite starSprite = stars[i];
+			if (starSprite != null)
 			{
 				// Stars 0 to starLimit are shown, which is starLimit + 1 in total, and those up to
 				// the current star ID are lit.
-				uISprite.gameObject.SetActive(i < starLimit + 1);
-				uISprite.spriteName = ((starData != null && i <= starData.ID) ? "Star" : "Star_Off");
+				starSprite.gameObject.SetActive(i < starLimit + 1);
+				starSprite.spriteName = ((starData != null && i <= starData.ID) ? "Star" : "Star_Off");
 			}
 		}
 		starsGrid.Reposition();
@@ -198,20 +198,20 @@ public class PetDetailInfo : MonoBehaviour
 		Utility.DestroyChildren(icon.transform);
 		// The icon is rebuilt on every call, and its rarity, in-use, prompt, level and star parts
 		// are hidden.
-		GameObject gameObject = Object.Instantiate(detail.prefabIcon);
-		gameObject.transform.parent = icon.transform;
-		gameObject.transform.Reset();
-		PetIconController_v2 component = gameObject.GetComponent<PetIconController_v2>();
-		component.setupIcon(pet, PetIconController_v2.Mode.Normal, false, true, false);
-		component.rarity.gameObject.SetActive(false);
-		component._isInUseLabel.gameObject.SetActive(false);
-		component.promptRoot.gameObject.SetActive(false);
-		component.lb_level.gameObject.SetActive(false);
-		foreach (UISprite star in component.starList)
+		GameObject iconObj = Object.Instantiate(detail.prefabIcon);
+		iconObj.transform.parent = icon.transform;
+		iconObj.transform.Reset();
+		PetIconController_v2 iconController = iconObj.GetComponent<PetIconController_v2>();
+		iconController.setupIcon(pet, PetIconController_v2.Mode.Normal, false, true, false);
+		iconController.rarity.gameObject.SetActive(false);
+		iconController._isInUseLabel.gameObject.SetActive(false);
+		iconController.promptRoot.gameObject.SetActive(false);
+		iconController.lb_level.gameObject.SetActive(false);
+		foreach (UISprite star in iconController.starList)
 		{
 			star.gameObject.SetActive(false);
 		}
-		Utility.AddRenderOrder(gameObject, 20);
+		Utility.AddRenderOrder(iconObj, 20);
 	}
 
 	public void OnClick_StarUp()
