@@ -1268,7 +1268,7 @@ public partial class Pet : MonoBehaviour {
 
             this._isTackling = true;
             float upy = 2f;
-            float xx = 0f;
+            float dx = 0f;
             float common_time = 0.3f;
             this._fallDownPlayDelay = common_time;
             if (tackleEvent != null) {
@@ -1276,23 +1276,23 @@ public partial class Pet : MonoBehaviour {
                 switch (tackleEvent.Int) {
                 case 0: //far
                     upy = 45f;
-                    xx = 20f;
+                    dx = 20f;
                     break;
                 case 1: //middle
                     upy = 60f;
-                    xx = 25f;
+                    dx = 25f;
                     break;
                 case 2: //near
                     upy = 75f;
-                    xx = 30f;
+                    dx = 30f;
                     break;
                 case 3: //horizontal
                     upy = 25f;
-                    xx = 60f;
+                    dx = 60f;
                     break;
                 case 4:
                     upy = 600f;
-                    xx = 20f;
+                    dx = 20f;
                     common_time = 0.3f;
                     this._fallDownPlayDelay = 1f;
                     break;
@@ -1301,9 +1301,9 @@ public partial class Pet : MonoBehaviour {
 
             // Player units are pushed toward negative x, away from the enemies.
             if (!IsEnemy) {
-                xx = - 1f * xx;
+                dx = - 1f * dx;
             }
-			this._tackleToPos = new Vector3 (gameObject.transform.localPosition.x + xx, gameObject.transform.localPosition.y + upy,
+			this._tackleToPos = new Vector3 (gameObject.transform.localPosition.x + dx, gameObject.transform.localPosition.y + upy,
 				gameObject.transform.localPosition.z);
 
 			this.RiseTo(this._tackleToPos, new EventDelegate(() => { }));
