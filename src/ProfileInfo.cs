@@ -240,10 +240,10 @@ public class ProfileInfo : MonoBehaviour {
 		}
 
 		var allPetDict = ServerSettingManager.Instance.dict_AllPetBaseInfo;
-		int max = 0;
-		int current = 0;
+		int petCount = 0;
+		int petTotal = 0;
 
-		// The counts exclude enemy entries. current counts every non-enemy entry, and max counts
+		// The counts exclude enemy entries. petTotal counts every non-enemy entry, and petCount counts
 		// those whose starData ID is not -1. Example: 120 non-enemy pets of which 45 qualify gives
 		// 45/120.
 		foreach(var keyvalue in allPetDict)
@@ -251,10 +251,10 @@ public class ProfileInfo : MonoBehaviour {
 			var val = keyvalue.Value;
 			if(val != null && val.is_enemy == false)
 			{
-				current++;
+				petTotal++;
 				if(val.SerialPetData != null && val.SerialPetData.starData.ID != -1)
 				{
-					max++;
+					petCount++;
 				}
 			}
 		}
@@ -277,8 +277,8 @@ public class ProfileInfo : MonoBehaviour {
 
 			
 			// 收集
-			float petCollectRatio = Mathf.Clamp01((float)max / (float)current);
-			collectPetsCount.text = string.Format("[B3FF00FF]{0}[-]/{1}", max, current);
+			float petCollectRatio = Mathf.Clamp01((float)petCount / (float)petTotal);
+			collectPetsCount.text = string.Format("[B3FF00FF]{0}[-]/{1}", petCount, petTotal);
 			collectPetsBar.fillAmount = petCollectRatio;
 			
 			int companionCount = CompanionManager.Instance.UserCompanions.Count;
