@@ -280,11 +280,11 @@ public class ItemBackpackPage : PageControllerBase
 	{
 		ItemData dataItem = (ItemData) data;
 		
-		ItemIconController temp_iconController_cs = go.GetComponent<ItemIconController>();
+		ItemIconController iconController = go.GetComponent<ItemIconController>();
 
-        temp_iconController_cs.setupItemData(dataItem,RestorePageId.ItemBackpack);
+        iconController.setupItemData(dataItem,RestorePageId.ItemBackpack);
 		
-		temp_iconController_cs._iconClicked = this.itemClicked;
+		iconController._iconClicked = this.itemClicked;
 	}
 
 	protected void scrollingUpdate_GlyphCell(GameObject go, object data)
