@@ -34,7 +34,7 @@ public class ProgressionBar : MonoBehaviour
         else
         {
             ProgressionRankSetting nextSetting = ServerSettingManager.Instance.dict_ProgressionRankSetting[currentLevel + 1];
-            int playerExp = (int)node["total_vip_exp"].AsInt;
+            int playerExp = node["total_vip_exp"].AsInt;
             int levelLimit = nextSetting.vipExp;
 
             // A zero requirement is replaced by a large cap to avoid dividing by zero in the fill
