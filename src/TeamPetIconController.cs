@@ -476,9 +476,9 @@ public class TeamPetIconController : MonoBehaviour
 		// skill level map.
 		Dictionary<string, BattleAbility> allSkillEffect = instance.GetAllSkillEffect(System.Linq.Enumerable.ToDictionary(userCompanions, keySelector, elementSelector));
 		BattleAbility companionBonus = CompanionManager.Instance.GetCompanionBonus(data, allSkillEffect);
-		num3 += (float)companionBonus.atk;
-		num2 += (float)companionBonus.hpMax;
-		num4 += (float)companionBonus.rhp;
+		num3 += companionBonus.atk;
+		num2 += companionBonus.hpMax;
+		num4 += companionBonus.rhp;
 		// Labels are cleared and recolored before restrictions are reapplied, so repeated updates
 		// never stack old restriction labels or debuff colors.
 		this.clearRestrictions();
