@@ -407,9 +407,9 @@ public class TeamPetIconController : MonoBehaviour
 		// dropped. The bonuses below stack in order: guild, bond, companion, restriction, god,
 		// then PvP and subspace. Changing the order changes the totals, because later percentage
 		// steps scale what earlier steps added.
-		float num2 = (float)((int)data.CurrentHP);
-		float num3 = (float)((int)data.Attack);
-		float num4 = (float)((int)data.RecoveryHP);
+		float hp = (float)((int)data.CurrentHP);
+		float atk = (float)((int)data.Attack);
+		float rhp = (float)((int)data.RecoveryHP);
 		this.finalSpeed = 0f;
 		// Guild bonuses compound on the running total. For example, HP 1000 with key "3" at 10
 		// becomes 1100.
@@ -423,17 +423,17 @@ public class TeamPetIconController : MonoBehaviour
 				{
 					if (text == "3")
 					{
-						num2 += num2 * guild[text].AsFloat / 100f;
+						hp += hp * guild[text].AsFloat / 100f;
 						continue;
 					}
 					if (text == "4")
 					{
-						num4 += num4 * guild[text].AsFloat / 100f;
+						rhp += rhp * guild[text].AsFloat / 100f;
 						continue;
 					}
 					if (text == "5")
 					{
-						num3 += num3 * guild[text].AsFloat / 100f;
+						atk += atk * guild[text].AsFloat / 100f;
 						continue;
 					}
 				}
@@ -450,21 +450,21 @@ public class TeamPetIconController : MonoBehaviour
 		{
 			if (battle.affect is KizunaAffect.AffectATK)
 			{
-				num3 += KizunaAffect.AffectATK.GetAffect((int)data.Attack, battle.value, false);
+				atk += KizunaAffect.AffectATK.GetAffect((int)data.Attack, battle.value, false);
 			}
 			else if (battle.affect is KizunaAffect.AffectHP)
 			{
-				num2 += KizunaAffect.AffectHP.GetAffect((int)data.CurrentHP, battle.value, false);
+				hp += KizunaAffect.AffectHP.GetAffect((int)data.CurrentHP, battle.value, false);
 			}
 			else if (battle.affect is KizunaAffect.AffectRHP)
 			{
-				num4 += KizunaAffect.AffectRHP.GetAffect((int)data.RecoveryHP, battle.value, false);
+				rhp += KizunaAffect.AffectRHP.GetAffect((int)data.RecoveryHP, battle.value, false);
 			}
 			else if (battle.affect is KizunaAffect.Affect3Wei)
 			{
-				num2 += KizunaAffect.Affect3Wei.GetAffect((int)data.CurrentHP, battle.value, false);
-				num3 += KizunaAffect.Affect3Wei.GetAffect((int)data.Attack, battle.value, false);
-				num4 += KizunaAffect.Affect3Wei.GetAffect((int)data.RecoveryHP, battle.value, false);
+				hp += KizunaAffect.Affect3Wei.GetAffect((int)data.CurrentHP, battle.value, false);
+				atk += KizunaAffect.Affect3Wei.GetAffect((int)data.Attack, battle.value, false);
+				rhp += KizunaAffect.Affect3Wei.GetAffect((int)data.RecoveryHP, battle.value, false);
 			}
 		}
 		CompanionManager instance = CompanionManager.Instance;
@@ -476,9 +476,9 @@ public class TeamPetIconController : MonoBehaviour
 		// skill level map.
 		Dictionary<string, BattleAbility> allSkillEffect = instance.GetAllSkillEffect(System.Linq.Enumerable.ToDictionary(userCompanions, keySelector, elementSelector));
 		BattleAbility companionBonus = CompanionManager.Instance.GetCompanionBonus(data, allSkillEffect);
-		num3 += companionBonus.atk;
-		num2 += companionBonus.hpMax;
-		num4 += companionBonus.rhp;
+		atk += companionBonus.atk;
+		hp += companionBonus.hpMax;
+		rhp += companionBonus.rhp;
 		// Labels are cleared and recolored before restrictions are reapplied, so repeated updates
 		// never stack old restriction labels or debuff colors.
 		this.clearRestrictions();
@@ -518,9 +518,9 @@ public class TeamPetIconController : MonoBehaviour
 							this.AddRestrictionLabel(petRestriction);
 							// A stat restriction with param 20 multiplies each stat by 0.8, so
 							// 1100 becomes 880. Several matching restrictions multiply together.
-							num2 *= 1f - petRestriction.param / 100f;
-							num3 *= 1f - petRestriction.param / 100f;
-							num4 *= 1f - petRestriction.param / 100f;
+							hp *= 1f - petRestriction.param / 100f;
+							atk *= 1f - petRestriction.param / 100f;
+							rhp *= 1f - petRestriction.param / 100f;
 							this.lb_RHP.color = (this.lb_HP.color = (this.lb_ATK.color = this.debuffTextColor));
 							continue;
 						}
@@ -554,16 +554,16 @@ public class TeamPetIconController : MonoBehaviour
 			num6 *= num8;
 			num7 *= num8;
 		}
-		num2 += num5;
-		num3 += num6;
-		num4 += num7;
+		hp += num5;
+		atk += num6;
+		rhp += num7;
 		// The PvP multiplier scales the god share too, because it is applied after the god is
 		// added.
 		if (this.InPvPMode)
 		{
-			num2 *= Config.pvpHpMultiple;
-			num3 *= Config.pvpAtkMultiple;
-			num4 *= Config.pvpRhpMultiple;
+			hp *= Config.pvpHpMultiple;
+			atk *= Config.pvpAtkMultiple;
+			rhp *= Config.pvpRhpMultiple;
 		}
 		// The old totals are read back from the label text so the count animation can start from
 		// what is on screen. Non-numeric text counts as 0.
@@ -595,17 +595,17 @@ public class TeamPetIconController : MonoBehaviour
 					// A change popup appears only when a previous value was shown (greater than 0)
 					// and the floored total differs. Both branches do the same thing: one handles
 					// a god being added or replaced, the other a god being removed.
-					if (num9 > 0 && num9 != Mathf.FloorToInt(num2))
+					if (num9 > 0 && num9 != Mathf.FloorToInt(hp))
 					{
-						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(num2) - num9);
+						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(hp) - num9);
 					}
-					if (num10 > 0 && num10 != Mathf.FloorToInt(num3))
+					if (num10 > 0 && num10 != Mathf.FloorToInt(atk))
 					{
-						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(num3) - num10);
+						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(atk) - num10);
 					}
-					if (num11 > 0 && num11 != Mathf.FloorToInt(num4))
+					if (num11 > 0 && num11 != Mathf.FloorToInt(rhp))
 					{
-						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(num4) - num11);
+						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(rhp) - num11);
 					}
 				}
 			}
@@ -617,17 +617,17 @@ public class TeamPetIconController : MonoBehaviour
 				}
 				if (this.prefabAddByGod != null)
 				{
-					if (num9 > 0 && num9 != Mathf.FloorToInt(num2))
+					if (num9 > 0 && num9 != Mathf.FloorToInt(hp))
 					{
-						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(num2) - num9);
+						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(hp) - num9);
 					}
-					if (num10 > 0 && num10 != Mathf.FloorToInt(num3))
+					if (num10 > 0 && num10 != Mathf.FloorToInt(atk))
 					{
-						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(num3) - num10);
+						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(atk) - num10);
 					}
-					if (num11 > 0 && num11 != Mathf.FloorToInt(num4))
+					if (num11 > 0 && num11 != Mathf.FloorToInt(rhp))
 					{
-						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(num4) - num11);
+						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(rhp) - num11);
 					}
 				}
 			}
@@ -651,9 +651,9 @@ public class TeamPetIconController : MonoBehaviour
 				int petBonusValue = SubspaceManager.GetPetBonusValue(data.pet_id, 0, data.starId + 1);
 				if (petBonusValue != 0)
 				{
-					num2 += (float)((int)data.CurrentHP) * (float)petBonusValue / 100f;
-					num3 += (float)((int)data.Attack) * (float)petBonusValue / 100f;
-					num4 += (float)((int)data.RecoveryHP) * (float)petBonusValue / 100f;
+					hp += (float)((int)data.CurrentHP) * (float)petBonusValue / 100f;
+					atk += (float)((int)data.Attack) * (float)petBonusValue / 100f;
+					rhp += (float)((int)data.RecoveryHP) * (float)petBonusValue / 100f;
 					this.lb_HP.color = (this.lb_ATK.color = (this.lb_RHP.color = Color.green));
 				}
 				if (subSpace.IsSubspaceBoss)
@@ -670,20 +670,20 @@ public class TeamPetIconController : MonoBehaviour
 					}
 				}
 			}
-			this.lb_HP.NumberTo(num9, Mathf.FloorToInt(num2), 0.5f, null);
-			this.lb_ATK.NumberTo(num10, Mathf.FloorToInt(num3), 0.5f, null);
-			this.lb_RHP.NumberTo(num11, Mathf.FloorToInt(num4), 0.5f, null);
+			this.lb_HP.NumberTo(num9, Mathf.FloorToInt(hp), 0.5f, null);
+			this.lb_ATK.NumberTo(num10, Mathf.FloorToInt(atk), 0.5f, null);
+			this.lb_RHP.NumberTo(num11, Mathf.FloorToInt(rhp), 0.5f, null);
 		}
 		else
 		{
-			this.lb_HP.text = Mathf.FloorToInt(num2).ToString();
-			this.lb_ATK.text = Mathf.FloorToInt(num3).ToString();
-			this.lb_RHP.text = Mathf.FloorToInt(num4).ToString();
+			this.lb_HP.text = Mathf.FloorToInt(hp).ToString();
+			this.lb_ATK.text = Mathf.FloorToInt(atk).ToString();
+			this.lb_RHP.text = Mathf.FloorToInt(rhp).ToString();
 		}
 		// The final stats keep their fractional part, while the labels show floored values.
-		this.finalMHP = num2;
-		this.finalATK = num3;
-		this.finalRHP = num4;
+		this.finalMHP = hp;
+		this.finalATK = atk;
+		this.finalRHP = rhp;
 		// Clearing the pending flag here stops OnEnable from replaying an update that has already
 		// been applied.
 		this._updatePetBanner = false;
