@@ -530,33 +530,33 @@ public class TeamPetIconController : MonoBehaviour
 				}
 			}
 		}
-		float num5 = 0f;
-		float num6 = 0f;
-		float num7 = 0f;
+		float godHp = 0f;
+		float godAtk = 0f;
+		float godRhp = 0f;
 		// The god's contribution is added after restrictions, so a stat debuff never reduces the
 		// god share. With 2000 god HP and a percent of 0.1, HP gains 200.
 		if (god != null)
 		{
 			if (Config.godHPInTeam)
 			{
-				num5 += (float)((int)god.CurrentHP);
+				godHp += (float)((int)god.CurrentHP);
 			}
 			if (Config.godATKInTeam)
 			{
-				num6 += (float)((int)god.Attack);
+				godAtk += (float)((int)god.Attack);
 			}
 			if (Config.godRecoverInTeam)
 			{
-				num7 += (float)((int)god.RecoveryHP);
+				godRhp += (float)((int)god.RecoveryHP);
 			}
-			float num8 = Config.godInTeamPercent((int)god.currentLv);
-			num5 *= num8;
-			num6 *= num8;
-			num7 *= num8;
+			float godPercent = Config.godInTeamPercent((int)god.currentLv);
+			godHp *= godPercent;
+			godAtk *= godPercent;
+			godRhp *= godPercent;
 		}
-		hp += num5;
-		atk += num6;
-		rhp += num7;
+		hp += godHp;
+		atk += godAtk;
+		rhp += godRhp;
 		// The PvP multiplier scales the god share too, because it is applied after the god is
 		// added.
 		if (this.InPvPMode)
