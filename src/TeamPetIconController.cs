@@ -569,20 +569,20 @@ public class TeamPetIconController : MonoBehaviour
 		// what is on screen. Non-numeric text counts as 0.
 		if (withEffect)
 		{
-			int num9 = 0;
-			int num10 = 0;
-			int num11 = 0;
-			if (!int.TryParse(this.lb_HP.text, out num9))
+			int shownHp = 0;
+			int shownAtk = 0;
+			int shownRhp = 0;
+			if (!int.TryParse(this.lb_HP.text, out shownHp))
 			{
-				num9 = 0;
+				shownHp = 0;
 			}
-			if (!int.TryParse(this.lb_ATK.text, out num10))
+			if (!int.TryParse(this.lb_ATK.text, out shownAtk))
 			{
-				num10 = 0;
+				shownAtk = 0;
 			}
-			if (!int.TryParse(this.lb_RHP.text, out num11))
+			if (!int.TryParse(this.lb_RHP.text, out shownRhp))
 			{
-				num11 = 0;
+				shownRhp = 0;
 			}
 			if (god != null)
 			{
@@ -595,17 +595,17 @@ public class TeamPetIconController : MonoBehaviour
 					// A change popup appears only when a previous value was shown (greater than 0)
 					// and the floored total differs. Both branches do the same thing: one handles
 					// a god being added or replaced, the other a god being removed.
-					if (num9 > 0 && num9 != Mathf.FloorToInt(hp))
+					if (shownHp > 0 && shownHp != Mathf.FloorToInt(hp))
 					{
-						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(hp) - num9);
+						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(hp) - shownHp);
 					}
-					if (num10 > 0 && num10 != Mathf.FloorToInt(atk))
+					if (shownAtk > 0 && shownAtk != Mathf.FloorToInt(atk))
 					{
-						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(atk) - num10);
+						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(atk) - shownAtk);
 					}
-					if (num11 > 0 && num11 != Mathf.FloorToInt(rhp))
+					if (shownRhp > 0 && shownRhp != Mathf.FloorToInt(rhp))
 					{
-						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(rhp) - num11);
+						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(rhp) - shownRhp);
 					}
 				}
 			}
@@ -617,17 +617,17 @@ public class TeamPetIconController : MonoBehaviour
 				}
 				if (this.prefabAddByGod != null)
 				{
-					if (num9 > 0 && num9 != Mathf.FloorToInt(hp))
+					if (shownHp > 0 && shownHp != Mathf.FloorToInt(hp))
 					{
-						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(hp) - num9);
+						this.ShowAddByGod(this.lb_HP.transform, Mathf.FloorToInt(hp) - shownHp);
 					}
-					if (num10 > 0 && num10 != Mathf.FloorToInt(atk))
+					if (shownAtk > 0 && shownAtk != Mathf.FloorToInt(atk))
 					{
-						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(atk) - num10);
+						this.ShowAddByGod(this.lb_ATK.transform, Mathf.FloorToInt(atk) - shownAtk);
 					}
-					if (num11 > 0 && num11 != Mathf.FloorToInt(rhp))
+					if (shownRhp > 0 && shownRhp != Mathf.FloorToInt(rhp))
 					{
-						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(rhp) - num11);
+						this.ShowAddByGod(this.lb_RHP.transform, Mathf.FloorToInt(rhp) - shownRhp);
 					}
 				}
 			}
@@ -670,9 +670,9 @@ public class TeamPetIconController : MonoBehaviour
 					}
 				}
 			}
-			this.lb_HP.NumberTo(num9, Mathf.FloorToInt(hp), 0.5f, null);
-			this.lb_ATK.NumberTo(num10, Mathf.FloorToInt(atk), 0.5f, null);
-			this.lb_RHP.NumberTo(num11, Mathf.FloorToInt(rhp), 0.5f, null);
+			this.lb_HP.NumberTo(shownHp, Mathf.FloorToInt(hp), 0.5f, null);
+			this.lb_ATK.NumberTo(shownAtk, Mathf.FloorToInt(atk), 0.5f, null);
+			this.lb_RHP.NumberTo(shownRhp, Mathf.FloorToInt(rhp), 0.5f, null);
 		}
 		else
 		{
