@@ -42,40 +42,40 @@ public class StoryActor : StoryElement
 		if (!(body.mainTexture == null))
 		{
 			int width = body.mainTexture.width;
-			int num = body.mainTexture.height;
-			float num2 = 0f;
+			int height = body.mainTexture.height;
+			float offsetY = 0f;
 			if (stand == StoryPlayer.Stand.MIDDLE)
 			{
 				// Wide middle portraits are scaled to 700 wide and shifted down by half the height
 				// lost, e.g. 800x1000 becomes 700x875 with a -62.5 offset.
 				if (width >= 640)
 				{
-					int num3 = num;
-					num = Mathf.RoundToInt((float)num / (float)width * 700f);
+					int oldHeight = height;
+					height = Mathf.RoundToInt((float)height / (float)width * 700f);
 					width = 700;
-					num2 = (float)(num3 - num) / 2f * -1f;
+					offsetY = (float)(oldHeight - height) / 2f * -1f;
 				}
 				// A middle portrait shorter than 550 is scaled up to 550 high, keeping its aspect
 				// ratio.
-				if (num < 550)
+				if (height < 550)
 				{
-					width = Mathf.RoundToInt((float)width / (float)num * 550f);
-					num = 550;
+					width = Mathf.RoundToInt((float)width / (float)height * 550f);
+					height = 550;
 				}
 			}
-			else if (num < 512)
+			else if (height < 512)
 			{
-				num = Mathf.RoundToInt((float)num / (float)width * 550f);
+				height = Mathf.RoundToInt((float)height / (float)width * 550f);
 				width = 550;
 			}
 			else
 			{
-				width = Mathf.RoundToInt((float)width / (float)num * 550f);
-				num = 550;
+				width = Mathf.RoundToInt((float)width / (float)height * 550f);
+				height = 550;
 			}
 			body.width = width;
-			body.height = num;
-			body.transform.localPosition = Vector3.up * num2;
+			body.height = height;
+			body.transform.localPosition = Vector3.up * offsetY;
 			// The white overlay is re-anchored so it follows the new body size.
 			white.UpdateAnchors();
 		}
