@@ -68,38 +68,38 @@ public class Shaker : MonoBehaviour
 				animator.enabled = false;
 			}
 			Vector3 localPosition = target.localPosition;
-			float num = localPosition.x;
-			float num2 = localPosition.y;
+			float x = localPosition.x;
+			float y = localPosition.y;
 			if (Horizontal)
 			{
 				// Keeps the sign of the last offset, then flips one axis, so successive shakes
 				// alternate sides; a zero start gives no move on that axis.
-				num = Mathf.Sign(num) * Random.value * offset;
+				x = Mathf.Sign(x) * Random.value * offset;
 			}
 			if (Vertical)
 			{
-				num2 = Mathf.Sign(num2) * Random.value * offset;
+				y = Mathf.Sign(y) * Random.value * offset;
 			}
 			if (Horizontal && Vertical)
 			{
 				if (Random.Range(0, 2) == 0)
 				{
-					num *= -1f;
+					x *= -1f;
 				}
 				else
 				{
-					num2 *= -1f;
+					y *= -1f;
 				}
 			}
 			else if (Horizontal)
 			{
-				num *= -1f;
+				x *= -1f;
 			}
 			else if (Vertical)
 			{
-				num2 *= -1f;
+				y *= -1f;
 			}
-			target.localPosition = new Vector3(num, num2, localPosition.z) + originalPositon;
+			target.localPosition = new Vector3(x, y, localPosition.z) + originalPositon;
 		}
 	}
 
