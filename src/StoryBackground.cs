@@ -43,15 +43,15 @@ public class StoryBackground : StoryElement
 		while (!done)
 		{
 			int finished = 0;
-			foreach (bgTransition item2 in list)
+			foreach (bgTransition item in list)
 			{
 				// Every transition that has reached the end is switched to its second mask each
 				// frame until all are done.
-				if (item2.LerpValue.CompareTo(1f) >= 0)
+				if (item.LerpValue.CompareTo(1f) >= 0)
 				{
 					finished++;
-					item2.QuickFinish();
-					item2.Step2();
+					item.QuickFinish();
+					item.Step2();
 				}
 			}
 			done = finished >= list.Count;
