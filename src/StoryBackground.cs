@@ -153,10 +153,10 @@ public class StoryBackground : StoryElement
 			ab = AssetsManager.LoadBundle(path);
 			if (ab != null)
 			{
-				string text2 = FindMovieAsset(ab);
-				if (!string.IsNullOrEmpty(text2))
+				string movieAsset = FindMovieAsset(ab);
+				if (!string.IsNullOrEmpty(movieAsset))
 				{
-					spine = Object.Instantiate(ab.LoadAsset<GameObject>(text2));
+					spine = Object.Instantiate(ab.LoadAsset<GameObject>(movieAsset));
 					spine.transform.parent = background.transform.parent;
 					spine.transform.Reset();
 					Utility.ResetSpineShader(spine, "Spine/Skeleton");
