@@ -163,28 +163,28 @@ public class SettingPage : PageControllerBase
 	{
 		// The value is clamped to 0..1 because it goes straight to AudioSource.volume and into the
 		// saved settings.
-		float num = Mathf.Clamp01(MusicVolumeSlider.value);
-		Config.CurrentSetting[ConfigKey.kLocalSettingBGM] = new JSONData(num);
-		Utility.Log("BGM: " + num);
-		SoundManger.Instance._bgmAudioSource.volume = num;
+		float volume = Mathf.Clamp01(MusicVolumeSlider.value);
+		Config.CurrentSetting[ConfigKey.kLocalSettingBGM] = new JSONData(volume);
+		Utility.Log("BGM: " + volume);
+		SoundManger.Instance._bgmAudioSource.volume = volume;
 		saveSetting();
 	}
 
 	public void OnSFXChanged()
 	{
-		float num = Mathf.Clamp01(SoundVolumeSlider.value);
-		Config.CurrentSetting[ConfigKey.kLocalSettingSFX] = new JSONData(num);
-		Utility.Log("SFX: " + num);
-		SoundManger.Instance._sfxAudioSource.volume = num;
+		float volume = Mathf.Clamp01(SoundVolumeSlider.value);
+		Config.CurrentSetting[ConfigKey.kLocalSettingSFX] = new JSONData(volume);
+		Utility.Log("SFX: " + volume);
+		SoundManger.Instance._sfxAudioSource.volume = volume;
 		saveSetting();
 	}
 
 	public void OnChange_Voice()
 	{
-		float num = Mathf.Clamp01(voiceVolumeSlider.value);
-		Config.CurrentSetting[ConfigKey.kLocalSettingVoice] = new JSONData(num);
-		Utility.Log("Voice: " + num);
-		SoundManger.Instance.voiceSource.volume = num;
+		float volume = Mathf.Clamp01(voiceVolumeSlider.value);
+		Config.CurrentSetting[ConfigKey.kLocalSettingVoice] = new JSONData(volume);
+		Utility.Log("Voice: " + volume);
+		SoundManger.Instance.voiceSource.volume = volume;
 		saveSetting();
 	}
 
