@@ -378,14 +378,14 @@ public class SummonPageController : PageControllerBase
 
     public void UpdateDrawTips()
     {
-        int num = 0;
+        int tenDrawCount = 0;
         if (MainGameController.RunningGame.playerInfo.MetaNode["gachapon_10_draw_count"] != null)
         {
-            num = MainGameController.RunningGame.playerInfo.MetaNode["gachapon_10_draw_count"].ToObject<int>();
+            tenDrawCount = MainGameController.RunningGame.playerInfo.MetaNode["gachapon_10_draw_count"].ToObject<int>();
         }
         // The multi-draw tip shows only until the player's first ten-draw has been recorded in the
         // metadata.
-        multiDrawTips.SetActive(num == 0);
+        multiDrawTips.SetActive(tenDrawCount == 0);
     }
 
     public void UpdateTicketCount()
@@ -520,10 +520,10 @@ public class SummonPageController : PageControllerBase
         backButtonHandler = null;
         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_confirm);
         Utility.showLoadingIndicator(false, 0.5f);
-        int num = 0;
+        int tenDrawCount = 0;
         if (MainGameController.RunningGame.playerInfo.MetaNode["gachapon_10_draw_count"] != null)
         {
-            num = MainGameController.RunningGame.playerInfo.MetaNode["gachapon_10_draw_count"].ToObject<int>();
+            tenDrawCount = MainGameController.RunningGame.playerInfo.MetaNode["gachapon_10_draw_count"].ToObject<int>();
         }
         APIRequest request = new APIRequest(APIPath.SummonPet, NetworkHandler.HTTP_METHOD_POST, GetSummonParam())
         {
