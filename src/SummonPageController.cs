@@ -574,32 +574,32 @@ public class SummonPageController : PageControllerBase
             MainSceneController.Instance.CountDownFreeDraw();
         }
         m_CarouselSlider.ActivateAddons(false);
-        int value = 0;
-        int value2 = 0;
+        int gemCost = 0;
+        int ticketCost = 0;
         // Only the first cost entry is read. Gems are just recorded, while tickets are also
         // deducted locally from item 4001006.
         RewardType rewardType = (RewardType)node["cost"].AsArray[0]["asset_type"].AsInt;
         int asInt = node["cost"].AsArray[0]["value"].AsInt;
         if (rewardType == RewardType.Gem)
         {
-            value = asInt;
+            gemCost = asInt;
         }
         else if (rewardType == RewardType.Item)
         {
             MainGameController.RunningGame.playerInfo.itemDict["4001006"].ItemQTY -= asInt;
             UpdateTicketCount();
-            value2 = asInt;
+            ticketCost = asInt;
         }
         hadSummon = true;
         NM.ScheduleFreeDraw();
         Utility.hideHalfLoadingIndicator();
         _nodeData = node;
         JSONArray asArray = node["rewards"].AsArray;
-        string[] value3 = new string[asArray.Count];
+        string[] rewardIds = new string[asArray.Count];
         for (int i = 0; i < asArray.Count; i++)
         {
             RewardData rewardData = new RewardData(asArray[i]);
-            value3[i] = rewardData.AssetId;
+            rewardIds[i] = rewardData.AssetId;
         }
         PlayResultAnimation(asArray);
     }
