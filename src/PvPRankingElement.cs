@@ -147,7 +147,7 @@ public class PvPRankingElement : ListEleBase
 		m_NoGodSprite.gameObject.SetActive(playerData.GodPetList.Count == 0);
 		if (_playerData.PetList != null)
 		{
-			int num = 0;
+			int iconIndex = 0;
 			using (Dictionary<string, PetSerializedData_v2>.Enumerator enumerator2 = _playerData.PetList.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
@@ -155,11 +155,11 @@ public class PvPRankingElement : ListEleBase
 					KeyValuePair<string, PetSerializedData_v2> current = enumerator2.Current;
 					// Each pet takes the next icon slot, so the number of pets must not be more
 					// than the number of icons.
-					m_PetIconList[num].setupIcon(current.Value, PetIconController_v2.Mode.Normal, false);
-					m_PetIconList[num]._isInUseLabel.gameObject.SetActive(false);
-					m_PetIconList[num].IsEnabled = true;
-					m_PetIconList[num].gameObject.SetActive(true);
-					num++;
+					m_PetIconList[iconIndex].setupIcon(current.Value, PetIconController_v2.Mode.Normal, false);
+					m_PetIconList[iconIndex]._isInUseLabel.gameObject.SetActive(false);
+					m_PetIconList[iconIndex].IsEnabled = true;
+					m_PetIconList[iconIndex].gameObject.SetActive(true);
+					iconIndex++;
 				}
 			}
 		}
