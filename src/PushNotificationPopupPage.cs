@@ -57,16 +57,16 @@ public class PushNotificationPopupPage : PopupPageContainer
 
 	public void OnCloseCallBack()
 	{
-		bool flag = false;
+		bool changed = false;
 		for (int i = 0; i < oldSetting.Length; i++)
 		{
 			if (oldSetting[i] != switchButtonList[i].On)
 			{
-				flag = true;
+				changed = true;
 				break;
 			}
 		}
-		if (flag)
+		if (changed)
 		{
 			Config.Notification_FULL_AP = _apSwitch.On;
 			Config.Notification_DAILY_LOGIN = _dailyLoginSwitch.On;
