@@ -127,7 +127,7 @@ public class SkillAlert : MonoBehaviour {
 			}
 		}
 		if (!isShowcase) {
-			bool flag = true;
+			bool canLaunch = true;
 			group1Button.SetActive(false);
 			group2Buttons.SetActive(true);
 			// The button references are fetched again on each update because the showcase branch
@@ -138,20 +138,20 @@ public class SkillAlert : MonoBehaviour {
 				// Launch stays enabled only when a skill exists, launch is not disabled, cd is 0
 				// and none of silence, paralysis, sleep or restrict is on the pet.
 				if (skillInfo == null || disableLaunch) { 
-					flag = false; 
+					canLaunch = false; 
 				} else {
 					if (cd > 0) {
-						flag = false;
+						canLaunch = false;
 						_cdCount.color = Color.red;
 					} else {
 						_cdCount.color = new Color(0f, 255f, 0f);
 					}
 					if (_pet.negative.Silenced || _pet.negative.Paralysis 
 					    || _pet.negative.Sleep || _pet.negative.Restrict) {
-						flag = false;
+						canLaunch = false;
 					}
 				}
-				if (flag) {
+				if (canLaunch) {
 					// The collider is toggled along with the visual state so that a disabled
 					// button also stops receiving clicks.
 					_launchBtn.GetComponent<BoxCollider>().enabled = true;
