@@ -662,7 +662,7 @@ public class RedirectCell : MonoBehaviour {
     public bool IsOpenTime()
     {
         // A cell is open if any one of its time slots matches. Unknown slot types never match.
-        bool flag = false;
+        bool isOpen = false;
         DateTime serverTime = GameTime.Instance.ServerTime;
 
         var playerData = MainGameController.RunningGame.playerInfo;
@@ -691,7 +691,7 @@ public class RedirectCell : MonoBehaviour {
                         {
                             if (destTime.endTime == TimeSpan.Zero || serverTime.TimeOfDay < destTime.endTime)
                             {
-                                flag = true;
+                                isOpen = true;
                             }
                         }
                         break;
@@ -704,7 +704,7 @@ public class RedirectCell : MonoBehaviour {
                             {
                                 if (destTime.endTime == TimeSpan.Zero || serverTime.TimeOfDay < destTime.endTime)
                                 {
-                                    flag = true;
+                                    isOpen = true;
                                 }
                             }
                         }
@@ -714,21 +714,21 @@ public class RedirectCell : MonoBehaviour {
                         // excluded.
                         if (serverTime >= destTime.startDateTime && serverTime < destTime.endDateTime)
                         {
-                            flag = true;
+                            isOpen = true;
                         }
                         break;
                 }
 
-                if (flag)
+                if (isOpen)
                     break;
             }
         }
         else
         {
-            flag = true;
+            isOpen = true;
         }
 
-        return flag;
+        return isOpen;
     }
 
     /// <summary>
