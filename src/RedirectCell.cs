@@ -342,7 +342,7 @@ public class RedirectCell : MonoBehaviour {
                                             // The response is stored before the page is created,
                                             // so the raid page can read it.
                                             ServerSettingManager.Instance.guildRaidNode = responseJSONNode;
-                                            GameObject go = (GameObject)Instantiate(Resources.Load("Prefabs/Pages UI/Guild/GuildRaid/GuildBossNavPage_V2") as GameObject);
+                                            GameObject go = Instantiate(Resources.Load("Prefabs/Pages UI/Guild/GuildRaid/GuildBossNavPage_V2") as GameObject);
                                             GuildBossNavPage_V2 page = go.GetComponent<GuildBossNavPage_V2>();
                                             UserActivityStream.Instance.ViewPage("GuildBoss_View");
                                             MainGameController.RunningGame.pageManager.PushNewNavPageLayer(page, this.gameObject.transform.parent);
@@ -362,7 +362,7 @@ public class RedirectCell : MonoBehaviour {
                                 }
                                 break;
                             default:
-                                GameObject go2 = (GameObject)Instantiate(Resources.Load("Prefabs/Pages UI/Guild/GuildShopNavPage") as GameObject);
+                                GameObject go2 = Instantiate(Resources.Load("Prefabs/Pages UI/Guild/GuildShopNavPage") as GameObject);
                                 GuildShopNavPage pageConfig = go2.GetComponent<GuildShopNavPage>();
                                 UserActivityStream.Instance.ViewPage("GuildShop_View");
                                 MainGameController.RunningGame.pageManager.PushNewNavPageLayer(pageConfig, this.gameObject.transform.parent);
@@ -394,7 +394,7 @@ public class RedirectCell : MonoBehaviour {
                         if (MainPageController.instance != null && pageConfig != null)
                         {
                             var pvpCtnTrans = pageConfig.transform;
-                            var go = (GameObject)Instantiate(MainPageController.instance._pvpMainPanelPrefab);
+                            var go = Instantiate(MainPageController.instance._pvpMainPanelPrefab);
                             var _pvpNavPage = go.GetComponent<PVPMainNavPage>();
                             // Start index 2 makes the PVP page open on its shop tab.
                             _pvpNavPage.UpdateStartIndex(2);
@@ -541,7 +541,7 @@ public class RedirectCell : MonoBehaviour {
                             // instead of stacking a second welfare page.
                             if (MainGameController.RunningGame.pageManager._currentDisplayConetentLayer.Signature != PageSignature.WelfarePage)
                             {
-                                GameObject go = (GameObject)Instantiate(Resources.Load("Prefabs/Pages UI/Welfare/WelfarePage") as GameObject);
+                                GameObject go = Instantiate(Resources.Load("Prefabs/Pages UI/Welfare/WelfarePage") as GameObject);
                                 WelfarePage welfarePage = go.GetComponent<WelfarePage>();
                                 if (welfarePage != null)
                                 {
@@ -597,7 +597,7 @@ public class RedirectCell : MonoBehaviour {
                         hashtable.Add("eventId", eventId);
                         APIRequest.APICall(APIPath.GetUserEventData, NetworkHandler.HTTP_METHOD_GET, hashtable, delegate (SimpleJSON.JSONNode response) {
                             EventManager.Instance.UpdateUserEventData(response["pet_event_user"]);
-                            GameObject go = (GameObject)Instantiate(Resources.Load("Prefabs/Event/EventMainPage") as GameObject);
+                            GameObject go = Instantiate(Resources.Load("Prefabs/Event/EventMainPage") as GameObject);
                             EventMainPage pageConfig = go.GetComponent<EventMainPage>();
                             if(pageConfig.SetData())
                             {
