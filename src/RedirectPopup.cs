@@ -275,7 +275,7 @@ public class RedirectPopup : PopupPageContainer
     /// </summary>
     public void AddCell(GameSystem sys, System.Collections.Hashtable redirectInfo = null, RedirectBattleInfo battleInfo = null, string subSystem = "0", RedirectData.TimeSlotData timeSlotData = null)
     {
-        GameObject o_cell = (GameObject)Instantiate(redirectCellPrefab);
+        GameObject o_cell = Instantiate(redirectCellPrefab);
         if (o_cell != null)
         {
             string sysNameSortKey = string.Empty;
