@@ -48,7 +48,7 @@ public class SliderModule : MonoBehaviour
         {        
             for (var i = 0; i < imagePaths.Count; i++)
             {
-                var newChild = (GameObject)Instantiate(bannerPrefab, gridTransform);
+                var newChild = Instantiate(bannerPrefab, gridTransform);
 
                 // Names run A, B, C by creation order so SortAlphabetically keeps that order. Past
                 // 26 banners the characters leave the capital letters.
