@@ -929,7 +929,7 @@ public class WhatSexPage : PageControllerBase
     public void OnClickHelpBtn()
     {
         SoundManger.Instance._sfxAudioSource.Stop();
-        GameObject popupPage = (GameObject)CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Event/EventGuidePopup") as GameObject);
+        GameObject popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Event/EventGuidePopup") as GameObject);
         EventGuidePopup eventGuide = popupPage.GetComponent<EventGuidePopup>();
         eventGuide.eventId = "_WhatSex";
     }
@@ -937,7 +937,7 @@ public class WhatSexPage : PageControllerBase
     public void OnClickShopButton()
     {
         SoundManger.Instance._sfxAudioSource.Stop();
-        GameObject popupPage = (GameObject)CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Event/WhatSex/WhatSexShopPopup") as GameObject);
+        GameObject popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Event/WhatSex/WhatSexShopPopup") as GameObject);
         WhatSexShopPopup whatSexShopPopup = popupPage.GetComponent<WhatSexShopPopup>();
 
         whatSexShopPopup.gemPackages = WhatSexManager.GetGemPackage();
