@@ -232,7 +232,7 @@ public class RedirectCell : MonoBehaviour {
                     }
                     if (show_battle == null)
                         return;
-                    var p = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup") as GameObject) as GameObject;
+                    var p = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup") as GameObject);
                     var stageDetailPopup = p.GetComponent<StageDetailPopup>();
                     // For these stage types nowmode comes from the battle's own BattleNumber. The
                     // story path uses the difficulty name instead.
@@ -285,7 +285,7 @@ public class RedirectCell : MonoBehaviour {
                     // the popup shows it in the right mode.
                     firstBattle.difficulty = assetModel;
                     #region classic action
-                    var p = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup") as GameObject) as GameObject;
+                    var p = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup") as GameObject);
                     var stageDetailPopup = p.GetComponent<StageDetailPopup>();
                     stageDetailPopup.StageObj = stageObj;
 
@@ -1420,7 +1420,7 @@ public class RedirectCell : MonoBehaviour {
                 firstBattle.groupId = int.Parse(battleRedirectedData.group_id);
                 firstBattle.difficulty = difficulty;
                 #region classic action
-                var p = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup") as GameObject) as GameObject;
+                var p = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/StageSelection/StageDetailPopup") as GameObject);
                 var stageDetailPopup = p.GetComponent<StageDetailPopup>();
                 stageDetailPopup.StageObj = stageObj;
 
