@@ -717,7 +717,7 @@ public class ResultPage : MonoBehaviour
             {
                 if (rewardData.isExtra || !rewardIndexDic.ContainsKey(rewardData.AssetId))
                 {
-                    GameObject itemIcon = Instantiate(_itemIconPrefab) as GameObject;
+                    GameObject itemIcon = Instantiate(_itemIconPrefab);
                     itemIcon.transform.parent = _rewardGrid.transform;
                     itemIcon.transform.localPosition = new Vector3(0f, 0f, -10f);
 
@@ -913,7 +913,7 @@ public class ResultPage : MonoBehaviour
             return;
         }
 
-        GameObject fgCollectTipsObj = Instantiate(_fragmentCollectTipsPrefab) as GameObject;
+        GameObject fgCollectTipsObj = Instantiate(_fragmentCollectTipsPrefab);
         fgCollectTipsObj.transform.SetParent(this.transform);
         fgCollectTipsObj.transform.localPosition = Vector3.zero;
         fgCollectTipsObj.transform.localScale = Vector3.one;
