@@ -34,7 +34,7 @@ public class SceneLoading : MonoBehaviour {
 		SceneLoading ui = Instance;
 		if( ui == null ) {
 			GameObject prefab = Resources.Load<GameObject>("Prefabs/Pages UI/Scene Loading");
-			GameObject loading = Instantiate(prefab) as GameObject;
+			GameObject loading = Instantiate(prefab);
 			loading.transform.parent = null;
 			loading.transform.position = Vector3.zero;
 			loading.transform.rotation = Quaternion.identity;
