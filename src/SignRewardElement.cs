@@ -36,7 +36,7 @@ public class SignRewardElement : MonoBehaviour
         {
             var reward = data.rewardList[index];
             var icon = Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject;
-            var iconInGame = (Instantiate(icon) as GameObject).GetComponent<RewardIconController>();
+            var iconInGame = Instantiate(icon).GetComponent<RewardIconController>();
             iconInGame.SetupRewardData(reward);
             iconInGame.transform.parent = rewardGrid.transform;
             iconInGame.transform.localScale = new Vector3(0.7f, 0.7f, 0.7f);
