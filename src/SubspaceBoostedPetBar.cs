@@ -11,7 +11,7 @@ public class SubspaceBoostedPetBar : MonoBehaviour {
 	/// </summary>
 	public void SetData(string petId){
 		tokenIcon.SetAsset(SubspaceManager.Instance.gachaSetting.drawOnceCost.First().RewardType,SubspaceManager.Instance.gachaSetting.drawOnceCost.First().AssetId);
-		GameObject obj = Instantiate(Resources.Load("Prefabs/Common/PetIconPrefab") as GameObject) as GameObject;
+		GameObject obj = Instantiate(Resources.Load("Prefabs/Common/PetIconPrefab") as GameObject);
 		obj.transform.parent = transform;
 		obj.transform.Reset();
 		obj.transform.localPosition = new Vector3(-205,0,0);
