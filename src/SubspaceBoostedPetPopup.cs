@@ -22,7 +22,7 @@ public class SubspaceBoostedPetPopup : PopupPageContainer {
 	/// </summary>
 	public void SetData(){
 		foreach(KeyValuePair<string,SubspaceBoostedPetSetting> item in SubspaceManager.CurrentSubspaceSetting().bonusPetSettings){
-			GameObject obj = Instantiate(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceBoostedPetBar") as GameObject) as GameObject;
+			GameObject obj = Instantiate(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceBoostedPetBar") as GameObject);
 			obj.transform.parent = boostedPetGrid.transform;
 			obj.transform.Reset();
 			SubspaceBoostedPetBar bar = obj.GetComponent<SubspaceBoostedPetBar>();
