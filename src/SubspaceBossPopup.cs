@@ -121,7 +121,7 @@ public class SubspaceBossPopup : PopupPageContainer
 		{
 			// One icon per reward pool entry; amount labels are hidden so only the reward kinds
 			// are shown.
-			GameObject rewardItemObj = Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject) as GameObject;
+			GameObject rewardItemObj = Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject);
 			rewardItemObj.transform.parent = rewardGrid.transform;
 			rewardItemObj.transform.Reset();
 			rewardItemObj.transform.localScale = new Vector3(0.85F, 0.85F, 1F);
