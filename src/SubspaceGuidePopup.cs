@@ -33,7 +33,7 @@ public class SubspaceGuidePopup : PopupPageContainer {
             totalPage = dir.GetFiles("subspace_tutor_p*.png").Length;
 
             for (var i = 0; i < totalPage; i++) {
-                var dot = GameObject.Instantiate(dotPrefab) as GameObject;
+                var dot = GameObject.Instantiate(dotPrefab);
                 // Char(i + 1) gives a control character, not a digit, so the dot names are not
                 // readable text.
                 dot.name = "Dot" + (System.Char)(i + 1);
