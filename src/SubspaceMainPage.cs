@@ -161,7 +161,7 @@ public class SubspaceMainPage : PageControllerBase
             // without a notice.
             if (ServerSettingManager.Instance.dict_AllPetBaseInfo.ContainsKey(pet.Key))
             {
-                var tempObj = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Common/PetIconPrefab") as GameObject) as GameObject;
+                var tempObj = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Common/PetIconPrefab") as GameObject);
                 tempObj.transform.parent = boostedPetGrid.transform;
                 tempObj.transform.Reset();
                 tempObj.transform.localScale = new Vector3(0.65f, 0.65f, 1f);
@@ -195,7 +195,7 @@ public class SubspaceMainPage : PageControllerBase
             Utility.ShowAlertMessageBox(title, body, string.Empty, callback);
             return;
         }
-        var popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceShopPopup") as GameObject) as GameObject;
+        var popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceShopPopup") as GameObject);
         var controller = popupPage.GetComponent<SubspaceShopPopup>();
         controller.eventId = SubspaceManager.CurrentSubspaceId();
         controller.eventItemType = RewardType.Item;
@@ -216,7 +216,7 @@ public class SubspaceMainPage : PageControllerBase
             Utility.ShowAlertMessageBox(title, body, string.Empty, callback);
             return;
         }
-        var popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceGuidePopup") as GameObject) as GameObject;
+        var popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceGuidePopup") as GameObject);
     }
 
     public void OnClickBoosterInfoBtn(PetIconController_v2 petIcon)
