@@ -190,8 +190,7 @@ public class Utility : UnityEngine.MonoBehaviour
     public static int SecondsToDay(int seconds)
     {
         int oneDay = 60 * 60  * 24;
-        int day = seconds / oneDay;
-        return day;
+        return seconds / oneDay;
     }
 
 	/// <summary>
@@ -231,8 +230,7 @@ public class Utility : UnityEngine.MonoBehaviour
 	/// </summary>
 	public static long ConvertToTimestamp(DateTime value)
 	{
-		long epoch = (long)(value - Epoch).TotalSeconds;
-		return epoch;
+		return (long)(value - Epoch).TotalSeconds;
 	}
 
 	/// <summary>
@@ -243,8 +241,7 @@ public class Utility : UnityEngine.MonoBehaviour
 	public static TimeSpan GetTimePassed(System.DateTime date)
 	{ 
 		System.DateTime currentTime = GameTime.Instance.ServerTime;
-		System.TimeSpan time_dif = currentTime - System.TimeZoneInfo.ConvertTimeToUtc(date);
-		return time_dif;
+		return currentTime - System.TimeZoneInfo.ConvertTimeToUtc(date);
 	}
 
 	/// <summary>
@@ -254,8 +251,7 @@ public class Utility : UnityEngine.MonoBehaviour
 	public static TimeSpan GetTimeRemain(System.DateTime date)
 	{ 
 		System.DateTime currentTime = GameTime.Instance.ServerTime;
-		System.TimeSpan time_dif = System.TimeZoneInfo.ConvertTimeToUtc(date) - currentTime;
-		return time_dif;
+		return System.TimeZoneInfo.ConvertTimeToUtc(date) - currentTime;
 	}
 
 	/// <summary>
