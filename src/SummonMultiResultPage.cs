@@ -312,13 +312,12 @@ public class SummonMultiResultPage : PageControllerBase
     private SummonResultPageController setupResultController()
     {
         NavBar.Instance.SetUIMode(NavBar.NavBarMode._6FullScreen, false);
-        GameObject resultPageObj = Instantiate(_summonResultPrefab) as GameObject;
+        GameObject resultPageObj = Instantiate(_summonResultPrefab);
         // Parented three levels up, so the new page sits beside this page's container rather than
         // inside it.
         resultPageObj.transform.parent = gameObject.transform.parent.parent.parent;
         resultPageObj.transform.localPosition = Vector3.zero;
         resultPageObj.transform.localScale = Vector3.one;
-        SummonResultPageController resultController = resultPageObj.GetComponent<SummonResultPageController>();
-        return resultController;
+        return resultPageObj.GetComponent<SummonResultPageController>();
     }
 }
