@@ -82,7 +82,7 @@ public class SubspaceStoryMapIcon : MonoBehaviour {
 
         // mission
         if(missionProgressController == null){
-            missionProgressController = GameObject.Instantiate(Resources.Load("Prefabs/PageControllers/MainPage/MissionProgress") as GameObject) as GameObject;
+            missionProgressController = GameObject.Instantiate(Resources.Load("Prefabs/PageControllers/MainPage/MissionProgress") as GameObject);
         }
         missionProgressController.transform.parent = this.transform;
         missionProgressController.transform.Reset();
