@@ -49,7 +49,7 @@ public class SummonMultiResultPage : PageControllerBase
 	        // cards.
 	        for(int i = 0; i < MAX_ROWS * MAX_ICONS_PER_ROW; i++)
 	        {
-	            SummonMultiResultIcon icon = (GameObject.Instantiate(m_MultiResultPrefb) as GameObject).GetComponent<SummonMultiResultIcon>();
+	            SummonMultiResultIcon icon = GameObject.Instantiate(m_MultiResultPrefb).GetComponent<SummonMultiResultIcon>();
 				m_IconBufferList.Add(icon);
 				// Icons 0-3 go in the first grid, 4-7 in the second, 8-11 in the third.
 				int gridIndex = i / MAX_ICONS_PER_ROW;
