@@ -99,7 +99,7 @@ public class SummonResultPopup : PopupPageContainer {
                     m_ResultIcon.gameObject.SetActive(false);
                     foreach (JSONNode itemNode in rewards)
                     {
-                        GameObject obj = Instantiate(m_RewardIconPref) as GameObject;
+                        GameObject obj = Instantiate(m_RewardIconPref);
                         RewardIconController ric = obj.GetComponent<RewardIconController>();
                         ric.SetupRewardData(new RewardData(itemNode));
                         obj.transform.parent = m_Grid.transform;
