@@ -57,7 +57,7 @@ public class SystemUnlockedPopup : PopupPageContainer
 
         if (this.goEffect == null) 
         {
-            this.goEffect = Instantiate(this.prefabEffect) as GameObject;
+            this.goEffect = Instantiate(this.prefabEffect);
         }
 
         this.goEffect.transform.parent = this.textureLoader.transform;
