@@ -301,7 +301,7 @@ public class TeamPetIconController : MonoBehaviour
 			if (this.pvpTowerActionBar == null)
 			{
 				GameObject original = Resources.Load("Prefabs/PVPTower/PVPTowerActionBar") as GameObject;
-				GameObject gameObject = UnityEngine.Object.Instantiate(original, base.transform) as GameObject;
+				GameObject gameObject = UnityEngine.Object.Instantiate(original, base.transform);
 				this.pvpTowerActionBar = gameObject.GetComponent<PVPTowerActionBar>();
 				this.pvpTowerActionBar.transform.localPosition = new Vector3(0f, -195f, 0f);
 			}
