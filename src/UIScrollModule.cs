@@ -349,7 +349,7 @@ public class UIScrollModule : MonoBehaviour
 			{
 				GameObject marginTemplate = new GameObject();
 				UIWidget marginWidget = marginTemplate.AddComponent<UIWidget>();
-				viewMargin = GameObject.Instantiate(marginTemplate, _scrollView.transform) as GameObject;
+				viewMargin = GameObject.Instantiate(marginTemplate, _scrollView.transform);
 				viewMargin.name = "View Margin";
 				viewMargin.transform.localPosition = new Vector3(0, 100 - _listGrid.itemSize * dataList.Count - moreOffset, 0f);
 			}
