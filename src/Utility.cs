@@ -570,7 +570,7 @@ public class Utility : UnityEngine.MonoBehaviour
 		if (_touchBlockPrefab == null) _touchBlockPrefab = (Resources.Load("Prefabs/Common/TouchBlockMask") as GameObject);
 		if (_touchBlockObject == null)
 		{
-			_touchBlockObject = GameObject.Instantiate(_touchBlockPrefab) as GameObject;
+			_touchBlockObject = GameObject.Instantiate(_touchBlockPrefab);
 			TouchBlockMask mask = _touchBlockObject.GetComponent<TouchBlockMask>();
 			mask.ShowIconDelay = delay;
 			
@@ -592,7 +592,7 @@ public class Utility : UnityEngine.MonoBehaviour
 		if (_loadingIndicatorPrefab == null) _loadingIndicatorPrefab = (Resources.Load("Prefabs/Pages UI/NowLoadingPanel") as GameObject);
 		if (_loadingIndicatorObject == null)
 		{
-			_loadingIndicatorObject= GameObject.Instantiate(_loadingIndicatorPrefab) as GameObject;
+			_loadingIndicatorObject= GameObject.Instantiate(_loadingIndicatorPrefab);
 			_loadingIndicatorObject.name = FullScreenLoading.ObjectName;
 			
 			GameObject camera = GameObject.Find("Camera");
@@ -681,7 +681,7 @@ public class Utility : UnityEngine.MonoBehaviour
 	if (_socketConnectingIndicatorPrefab == null) _socketConnectingIndicatorPrefab = (Resources.Load("Prefabs/Connecting") as GameObject);
 		if (_socketConnectingIndicatorObject == null)
 		{
-			_socketConnectingIndicatorObject= GameObject.Instantiate(_socketConnectingIndicatorPrefab) as GameObject;
+			_socketConnectingIndicatorObject= GameObject.Instantiate(_socketConnectingIndicatorPrefab);
 			DontDestroyOnLoad(_socketConnectingIndicatorObject);
 			_socketConnectingIndicatorObject.name ="Connecting";
 			_socketConnectingIndicatorObject.SetActive(false);
