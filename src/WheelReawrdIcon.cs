@@ -16,7 +16,7 @@ public class WheelReawrdIcon : MonoBehaviour
     public RewardIconController GetRewardIcon {
         get { 
             if (rewardIcon == null) {
-                GameObject prefab = Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject, transform) as GameObject;
+                GameObject prefab = Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject, transform);
                 prefab.transform.localPosition = new Vector3 (0, 0, 0);
                 rewardIcon = prefab.GetComponent<RewardIconController>();
             }
