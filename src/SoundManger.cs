@@ -467,14 +467,14 @@ public class SoundManger : MonoBehaviour
             var task = Resources.LoadAsync<AudioClip>(res);
             yield return task;
 
-            var cilp = task.asset as AudioClip;
-            if (cilp == null) {
+            var loadedClip = task.asset as AudioClip;
+            if (loadedClip == null) {
                 Utility.Log(string.Format("Play clip error: clip == null!, audio = {0}", tmp));
                 yield break;
-            } else if (cilp != null && cilp.length > 0) {
+            } else if (loadedClip != null && loadedClip.length > 0) {
                 // Instantiate gives a separate copy of the Resources asset. Destroying the cached
                 // entry later then affects only that copy.
-                clip = GameObject.Instantiate<AudioClip>(cilp);
+                clip = GameObject.Instantiate<AudioClip>(loadedClip);
             }
         }
 
