@@ -151,9 +151,9 @@ public class StageDetailPopup: PopupPageContainer {
 		//pet restriction
 		if (PetRestrictionIcon != null && petRestrictionGrid != null) {
 
-			List<PetRestriction> ress = battleObj.getPetRestrictions();
+			List<PetRestriction> restrictions = battleObj.getPetRestrictions();
 
-			foreach (PetRestriction tmpRes in ress) {
+			foreach (PetRestriction tmpRes in restrictions) {
 				var tmpObj = Instantiate(PetRestrictionIcon, petRestrictionGrid.transform);
 				tmpObj.transform.localScale = Vector3.one;
 				tmpObj.setRestriction(tmpRes);
