@@ -657,8 +657,8 @@ public class WhatSexPage : PageControllerBase
                 };
             }
 
-            foreach (WhatSexChoseMessage choes in whatSexChoses)
-                choes.gameObject.SetActive(false);
+            foreach (WhatSexChoseMessage choseMessage in whatSexChoses)
+                choseMessage.gameObject.SetActive(false);
 
             // The board slides in only when the next message is type 0, which is a player choice.
             // It slides out when the thread has ended or the next message is narration.
