@@ -342,9 +342,9 @@ public class TeamPetIconController : MonoBehaviour
 		}
 		this.starGrid.Reposition();
 		this.boundPot.gameObject.SetActive(true);
-		int id2 = data.QualityData.Id;
+		int qualityId = data.QualityData.Id;
 		// Quality ids outside 0 to 13 leave the previous border sprites in place.
-		switch (id2)
+		switch (qualityId)
 		{
 		case 0:
 			this._bound.spriteName = "UI_Team_CharacterBorder_Iron";
