@@ -490,11 +490,11 @@ public class SummonResultController : MonoBehaviour
 
 		}
 
-		bool hd = false;
+		bool soundPlayed = false;
 		foreach (var star in _starArray)
 		{
 			star.SetActive(true);
-			if (!hd)
+			if (!soundPlayed)
 			{
 				if (_resultDataList.Count != 1)
 				{
@@ -512,7 +512,7 @@ public class SummonResultController : MonoBehaviour
 					SoundManger.PlaySound("Summon_One.mp3");
 				}
 			}
-			hd = true;
+			soundPlayed = true;
 			yield return new WaitForSeconds(0.1f);
 		}
 
