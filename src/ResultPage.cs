@@ -802,7 +802,7 @@ public class ResultPage : MonoBehaviour
 
     private void showLevelUp()
     {
-        GameObject rankUpObj = Instantiate(Resources.Load("Prefabs/Other/RankUp")as GameObject)as GameObject;
+        GameObject rankUpObj = Instantiate(Resources.Load("Prefabs/Other/RankUp")as GameObject);
         rankUpObj.transform.parent = this.gameObject.transform.parent;
         rankUpObj.transform.localPosition = new Vector3(0, 0, -100);
         rankUpObj.transform.localScale = Vector3.one;
@@ -825,7 +825,7 @@ public class ResultPage : MonoBehaviour
             TeamateData selectedTeammate = MainGameController.RunningGame.playerInfo.selectedTeamateData;
             if (selectedTeammate != null && selectedTeammate.playerType == PlayerData.PlayerDataType.NotFriend && selectedTeammate.FdStatus != TeamateData.FriendRequestStatus.PENDING)
             {
-                GameObject addFDPopupObj = Instantiate(Resources.Load("Prefabs/PuzzleGame/Result/AddFDConfirmPopup")as GameObject)as GameObject;
+                GameObject addFDPopupObj = Instantiate(Resources.Load("Prefabs/PuzzleGame/Result/AddFDConfirmPopup")as GameObject);
                 addFDPopupObj.transform.parent = this.gameObject.transform.parent;
                 addFDPopupObj.transform.localPosition = new Vector3(0, 0, -100);
                 addFDPopupObj.transform.localScale = Vector3.one;
