@@ -35,7 +35,7 @@ public class ServerCell : MonoBehaviour {
 	/// </summary>
 	public void SetupPetLeader(int[] values)
 	{
-		var petController = (Instantiate (petIconPrefab) as GameObject).GetComponent<PetIconController_v2>();
+		var petController = Instantiate (petIconPrefab).GetComponent<PetIconController_v2>();
 		petController.transform.parent = this.transform;
 		petController.transform.localScale = new Vector3 (0.7f, 0.7f, 0.7f);
 		// Puts the icon at x 175, scaled to 0.7, inside the cell; render order 250 keeps it drawn
