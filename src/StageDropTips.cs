@@ -29,7 +29,7 @@ public class StageDropTips : MonoBehaviour {
 			if (icon == null) {
 				// Create Prefab
 				GameObject go = null;
-				go = GameObject.Instantiate (prefabIcon) as GameObject;
+				go = GameObject.Instantiate (prefabIcon);
 				
 				// Set RewardIconController
 				icon = go.GetComponent<RewardIconController>();
