@@ -84,7 +84,7 @@ public class StrategyBall : MonoBehaviour {
 		if (flag) {
 			// A one-shot cast effect is destroyed after 0.5 s; the ready effect is created once
 			// and kept until the skill goes inactive.
-			var ins = GameObject.Instantiate (Resources.Load ("Prefabs/Other/SkillCast") as GameObject) as GameObject;
+			var ins = GameObject.Instantiate (Resources.Load ("Prefabs/Other/SkillCast") as GameObject);
 			ins.transform.parent = godIcon.transform;
 			ins.transform.localScale = Vector3.one;
 			ins.transform.localPosition = Vector3.zero;
@@ -96,7 +96,7 @@ public class StrategyBall : MonoBehaviour {
 			GameObject.Destroy (ins, 0.5f);
 
 			if (skillReady == null) {
-				skillReady = GameObject.Instantiate (prefabReady1) as GameObject;
+				skillReady = GameObject.Instantiate (prefabReady1);
 				skillReady.transform.parent = godIcon.transform;
 				skillReady.transform.localScale = Vector3.one;
 				skillReady.transform.localPosition = new Vector3 (0, -18, 0);
