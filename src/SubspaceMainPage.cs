@@ -229,7 +229,7 @@ public class SubspaceMainPage : PageControllerBase
             Utility.ShowAlertMessageBox(title, body, string.Empty, callback);
             return;
         }
-        var popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceBoostedPetPopup") as GameObject) as GameObject;
+        var popupPage = CommonMethod.ShowPopUpPage(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceBoostedPetPopup") as GameObject);
     }
 
     public void OnClickStoryBtn()
