@@ -55,7 +55,7 @@ public class SubspaceShopPopup : PopupPageContainer {
         // init panel
         shopItemCell = Resources.Load("Prefabs/Event/EventShopCell") as GameObject;
         foreach (var packageData in gemPackages) {
-            GameObject go = UnityEngine.Object.Instantiate(shopItemCell, shopPoolGrid.transform) as GameObject;
+            GameObject go = UnityEngine.Object.Instantiate(shopItemCell, shopPoolGrid.transform);
             UpdateShopCell(go, packageData);
             shopPoolGrid.Reposition();
 
@@ -64,7 +64,7 @@ public class SubspaceShopPopup : PopupPageContainer {
 
         packageBar = Resources.Load("Prefabs/Event/EventPackageBar") as GameObject;
         foreach (var packageData in goldPackages) {
-            GameObject go = UnityEngine.Object.Instantiate(packageBar, packageGrid.transform) as GameObject;
+            GameObject go = UnityEngine.Object.Instantiate(packageBar, packageGrid.transform);
             UpdatePackageBar(go, packageData);
             packageGrid.Reposition();
 
