@@ -33,7 +33,7 @@ public class SubspaceStoryMapIcon : MonoBehaviour {
         if (petIconObj == null) {
             // The icon and star objects are created once and reused when SetData is called again
             // for another stage.
-            petIconObj = GameObject.Instantiate(Resources.Load("Prefabs/Common/PetIconPrefab") as GameObject) as GameObject;
+            petIconObj = GameObject.Instantiate(Resources.Load("Prefabs/Common/PetIconPrefab") as GameObject);
         }
         PetIconController_v2 controller = petIconObj.GetComponent<PetIconController_v2>();
         controller.transform.parent = iconBorder.transform;
