@@ -36,7 +36,7 @@ public class WheelReawrdIcon : MonoBehaviour
     /// </summary>
     public void ShowRewardEffect() {
         if (reawrdEffect != null) {
-            GameObject obj = Instantiate (reawrdEffect, transform) as GameObject;
+            GameObject obj = Instantiate (reawrdEffect, transform);
             Destroy (obj, 1f);
         }
     }
