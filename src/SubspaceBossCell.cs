@@ -36,7 +36,7 @@ public class SubspaceBossCell : MonoBehaviour {
 		{
 			notificationIcon.SetActive(true);
 			// Remaining health over full health gives the bar fill; e.g. 2500 of 10000 gives 0.25.
-			hpBar.fillAmount = (float)SubspaceManager.Instance.UserSubspaceBossRecords[difficulty].bossRemainHp/(int)petData.FullHP;
+			hpBar.fillAmount = SubspaceManager.Instance.UserSubspaceBossRecords[difficulty].bossRemainHp/(int)petData.FullHP;
 			hpBar.gameObject.SetActive(true);
 			ticketQtyLabel.gameObject.SetActive(false);
 		}
