@@ -61,7 +61,7 @@ public class SubspaceBossPopup : PopupPageContainer
 			{
 				// Remaining health as a fraction of full health, e.g. 2500 of 10000 fills a
 				// quarter of the bar. A finished record or no record shows a full bar.
-				hpBar.fillAmount = (float)SubspaceManager.Instance.UserSubspaceBossRecords[difficulty].bossRemainHp / (float)bossData.FullHP;
+				hpBar.fillAmount = SubspaceManager.Instance.UserSubspaceBossRecords[difficulty].bossRemainHp / (float)bossData.FullHP;
 			}
 			else
 			{
