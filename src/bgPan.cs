@@ -35,24 +35,24 @@ public class bgPan : StoryMoveInOut
 	/// </summary>
 	protected override void StartTween(bool forward)
 	{
-		bool flag = false;
+		bool canPan = false;
 		if (bg != null && bg.mainTexture != null)
 		{
 			switch (panDirection)
 			{
 			case Movement.TopToBottom:
-				flag = bg.height > stageHeight;
+				canPan = bg.height > stageHeight;
 				offsetA = new Vector2(0f, -bg.height);
 				offsetB = Vector2.zero;
 				break;
 			case Movement.BottomToTop:
-				flag = bg.height > stageHeight;
+				canPan = bg.height > stageHeight;
 				offsetA = Vector2.zero;
 				offsetB = new Vector2(0f, -bg.height);
 				break;
 			case Movement.LeftToRight:
 			{
-				flag = bg.width > stageWidth;
+				canPan = bg.width > stageWidth;
 				// Horizontal pans run edge to edge, e.g. stage 1000 and image 1400 go from -200 to
 				// 200.
 				float num3 = (float)stageWidth / 2f;
@@ -63,7 +63,7 @@ public class bgPan : StoryMoveInOut
 			}
 			case Movement.RightToLeft:
 			{
-				flag = bg.width > stageWidth;
+				canPan = bg.width > stageWidth;
 				float num = (float)stageWidth / 2f;
 				float num2 = (float)bg.width / 2f;
 				offsetA = new Vector2(0f - num + num2, 0f);
@@ -72,7 +72,7 @@ public class bgPan : StoryMoveInOut
 			}
 			}
 		}
-		if (flag)
+		if (canPan)
 		{
 			ride = true;
 			base.StartTween(forward);
