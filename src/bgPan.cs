@@ -55,19 +55,19 @@ public class bgPan : StoryMoveInOut
 				canPan = bg.width > stageWidth;
 				// Horizontal pans run edge to edge, e.g. stage 1000 and image 1400 go from -200 to
 				// 200.
-				float num3 = (float)stageWidth / 2f;
-				float num4 = (float)bg.width / 2f;
-				offsetA = new Vector2(num3 - num4, 0f);
-				offsetB = new Vector2(0f - num3 + num4, 0f);
+				float halfStage = (float)stageWidth / 2f;
+				float halfBg = (float)bg.width / 2f;
+				offsetA = new Vector2(halfStage - halfBg, 0f);
+				offsetB = new Vector2(0f - halfStage + halfBg, 0f);
 				break;
 			}
 			case Movement.RightToLeft:
 			{
 				canPan = bg.width > stageWidth;
-				float num = (float)stageWidth / 2f;
-				float num2 = (float)bg.width / 2f;
-				offsetA = new Vector2(0f - num + num2, 0f);
-				offsetB = new Vector2(num - num2, 0f);
+				float halfStage = (float)stageWidth / 2f;
+				float halfBg = (float)bg.width / 2f;
+				offsetA = new Vector2(0f - halfStage + halfBg, 0f);
+				offsetB = new Vector2(halfStage - halfBg, 0f);
 				break;
 			}
 			}
