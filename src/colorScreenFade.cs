@@ -6,7 +6,7 @@ public class colorScreenFade : StoryFade
 
 	public Color color;
 
-	private Color c1;
+	private Color originalColor;
 
 	public bool keepActive;
 
@@ -17,7 +17,7 @@ public class colorScreenFade : StoryFade
 	protected override void StartTween(bool forward)
 	{
 		// The screen is tinted with the configured colour before the fade starts.
-		c1 = screen.color;
+		originalColor = screen.color;
 		widget = screen;
 		screen.gameObject.SetActive(true);
 		screen.color = color;
