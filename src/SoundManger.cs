@@ -400,11 +400,11 @@ public class SoundManger : MonoBehaviour
     /// Resources. The Resources check loads the clip to find out.
     /// </summary>
     public bool VoiceExists (string audio) {
-        string tmp = (Config.PersistentAssetsDirectory + audio.Trim(new char[] { '\r', '\n' })).Replace(Environment.NewLine, string.Empty);
+        string filePath = (Config.PersistentAssetsDirectory + audio.Trim(new char[] { '\r', '\n' })).Replace(Environment.NewLine, string.Empty);
         string res = (Config.ResourceAssetsDirectory + audio.Trim(new char[] { '\r', '\n' })).Replace(Environment.NewLine, string.Empty);
         res = Path.ChangeExtension(res, null);
         var clip = Resources.Load<AudioClip>(res);
-        return File.Exists(tmp) || clip != null;
+        return File.Exists(filePath) || clip != null;
     }
 
     /// <summary>
@@ -419,45 +419,45 @@ public class SoundManger : MonoBehaviour
         }
 
         string file_name = audio.Trim(new char[] { '\r', '\n' }).Replace(Environment.NewLine, string.Empty);
-        string tmp = Config.PersistentAssetsDirectory + file_name;
+        string filePath = Config.PersistentAssetsDirectory + file_name;
 
         AudioClip clip = null;
         // The cache key is the raw audio argument, not the trimmed file_name. A name with and
         // without a trailing newline is therefore cached twice.
         if (cache && sfxDict.ContainsKey(audio)) {
             clip = sfxDict[audio];
-        } else if (File.Exists(tmp)) {
+        } else if (File.Exists(filePath)) {
             // The type comes from the extension. Anything that is not .wav or .ogg is decoded as
             // MPEG.
             AudioType type = AudioType.MPEG;
-            if (Path.GetExtension(tmp).Equals(".wav")) {
+            if (Path.GetExtension(filePath).Equals(".wav")) {
                 type = AudioType.WAV;
-            } else if (Path.GetExtension(tmp).Equals(".ogg")) {
+            } else if (Path.GetExtension(filePath).Equals(".ogg")) {
                 type = AudioType.OGGVORBIS;
             }
             // The load coroutine plays and caches the clip itself, so this coroutine ends here.
-            yield return StartCoroutine(LoadSoundToAudioClip(source, audio, tmp, type, cache));
+            yield return StartCoroutine(LoadSoundToAudioClip(source, audio, filePath, type, cache));
             yield break;
         } else {
-            string wav = Path.ChangeExtension(tmp, ".wav");
-            string mp3 = Path.ChangeExtension(tmp, ".mp3");
-            string ogg = Path.ChangeExtension(tmp, ".ogg");
+            string wav = Path.ChangeExtension(filePath, ".wav");
+            string mp3 = Path.ChangeExtension(filePath, ".mp3");
+            string ogg = Path.ChangeExtension(filePath, ".ogg");
 
             if (File.Exists(ogg)) {
-                tmp = ogg;
-                yield return StartCoroutine(LoadSoundToAudioClip(source, audio, tmp, AudioType.OGGVORBIS, cache));
+                filePath = ogg;
+                yield return StartCoroutine(LoadSoundToAudioClip(source, audio, filePath, AudioType.OGGVORBIS, cache));
                 yield break;
             }
 
             if (File.Exists(wav)) {
-                tmp = wav;
-                yield return StartCoroutine(LoadSoundToAudioClip(source, audio, tmp, AudioType.WAV, cache));
+                filePath = wav;
+                yield return StartCoroutine(LoadSoundToAudioClip(source, audio, filePath, AudioType.WAV, cache));
                 yield break;
             }
 
             if (File.Exists(mp3)) {
-                tmp = mp3;
-                yield return StartCoroutine(LoadSoundToAudioClip(source, audio, tmp, AudioType.MPEG, cache));
+                filePath = mp3;
+                yield return StartCoroutine(LoadSoundToAudioClip(source, audio, filePath, AudioType.MPEG, cache));
                 yield break;
             }
 
@@ -469,7 +469,7 @@ public class SoundManger : MonoBehaviour
 
             var loadedClip = task.asset as AudioClip;
             if (loadedClip == null) {
-                Utility.Log(string.Format("Play clip error: clip == null!, audio = {0}", tmp));
+                Utility.Log(string.Format("Play clip error: clip == null!, audio = {0}", filePath));
                 yield break;
             } else if (loadedClip != null && loadedClip.length > 0) {
                 // Instantiate gives a separate copy of the Resources asset. Destroying the cached
