@@ -211,8 +211,7 @@ public class Utility : UnityEngine.MonoBehaviour
 		DateTime dt = date1970.AddSeconds(unix);
 		if (addTimezone)
 		{
-			DateTime tmp = dt.AddHours((double)GameTime.Instance.serverTimezone);
-			return DateTime.SpecifyKind(tmp, DateTimeKind.Local);
+			return DateTime.SpecifyKind(dt.AddHours((double)GameTime.Instance.serverTimezone), DateTimeKind.Local);
 		}
 
 		return dt;
