@@ -323,8 +323,8 @@ public class StoryPageController : MonoBehaviour
                     }
 
                     // A message containing this run of dots triggers the shake effect and sound.
-                    bool _b = storyNodeGameObjectList[currentStoryIndex].lb_message.text.Contains("...........");
-                    if(_b)
+                    bool isShocked = storyNodeGameObjectList[currentStoryIndex].lb_message.text.Contains("...........");
+                    if(isShocked)
                     {
 
                         // If dialogue is shocked, shift baseSprite quickly to simulate sake
