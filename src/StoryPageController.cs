@@ -519,16 +519,16 @@ public class StoryPageController : MonoBehaviour
     {
         for (int i = 0; i < this.storyNodeList.Count; i++)
         {
-            GameObject m_tmp = UnityEngine.GameObject.Instantiate(prefab);
-            StoryNodeGameObject p_tmp = m_tmp.GetComponent<StoryNodeGameObject>();
-            p_tmp.transform.parent = this.pl_dialogue.transform;
-            p_tmp.transform.localScale = new Vector3(1, 1, 1);
+            GameObject nodeGameObject = UnityEngine.GameObject.Instantiate(prefab);
+            StoryNodeGameObject storyNodeGameObject = nodeGameObject.GetComponent<StoryNodeGameObject>();
+            storyNodeGameObject.transform.parent = this.pl_dialogue.transform;
+            storyNodeGameObject.transform.localScale = new Vector3(1, 1, 1);
 
             StoryNode nodeInstance = this.storyNodeList[i];
-            p_tmp.myStoryNode = nodeInstance;
+            storyNodeGameObject.myStoryNode = nodeInstance;
 
             // Add the dialog StoryNode
-            this.storyNodeGameObjectList.Add(p_tmp);
+            this.storyNodeGameObjectList.Add(storyNodeGameObject);
         }
     }
 
@@ -542,11 +542,11 @@ public class StoryPageController : MonoBehaviour
         this.currentY = 0;
         for (int i = 0; i < this.storyNodeGameObjectList.Count; i++)
         {
-            StoryNodeGameObject n_tmp = this.storyNodeGameObjectList[i];
+            StoryNodeGameObject storyNodeGameObject = this.storyNodeGameObjectList[i];
             // Labels are 40 units narrower than the dialog panel, leaving margin on the sides.
-            n_tmp.lb_message.width = (int)(this.pl_dialogue.width - 40);
-            n_tmp.transform.localPosition = new Vector3(0, this.pl_dialogue.height / 2 - this.currentY - n_tmp.lb_message.height / 2);
-            this.currentY += n_tmp.lb_message.height + gap;
+            storyNodeGameObject.lb_message.width = (int)(this.pl_dialogue.width - 40);
+            storyNodeGameObject.transform.localPosition = new Vector3(0, this.pl_dialogue.height / 2 - this.currentY - storyNodeGameObject.lb_message.height / 2);
+            this.currentY += storyNodeGameObject.lb_message.height + gap;
         }
 
         return;
