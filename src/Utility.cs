@@ -274,8 +274,8 @@ public class Utility : UnityEngine.MonoBehaviour
 	}
 
 	public static string TimeSlotString(DateTime date){
-		string timeSolet = Localization.Get("MddHHFormat");
-		return date.ToString(timeSolet);
+		string format = Localization.Get("MddHHFormat");
+		return date.ToString(format);
 	}
 
 	/// <summary>
