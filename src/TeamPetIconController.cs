@@ -161,11 +161,11 @@ public class TeamPetIconController : MonoBehaviour
 		this.skillIconTexture.mainTexture = null;
 		this.propertySprite.enabled = false;
 		// One more star slot is shown than pet_star_limit, which suggests star ids are zero-based.
-		int num = ServerSettingManager.Instance.pet_star_limit + 1;
+		int starSlotCount = ServerSettingManager.Instance.pet_star_limit + 1;
 		for (int i = 0; i < this.starList.Count; i++)
 		{
 			UISprite uISprite = this.starList[i];
-			uISprite.gameObject.SetActive(i < num);
+			uISprite.gameObject.SetActive(i < starSlotCount);
 			uISprite.spriteName = "Star_Off";
 		}
 		if (this.propertyIcon1 != null)
@@ -329,11 +329,11 @@ public class TeamPetIconController : MonoBehaviour
 		this.lb_level.text = "Lv." + data.currentLv.ToString();
 		// Stars beyond the server limit plus one stay untouched here. Reset hides them. Star index
 		// i is lit while i is at most the star id, so id 0 lights one star.
-		int num = ServerSettingManager.Instance.pet_star_limit + 1;
+		int starSlotCount = ServerSettingManager.Instance.pet_star_limit + 1;
 		int id = data.starData.ID;
 		for (int i = 0; i < this.starList.Count; i++)
 		{
-			if (i >= num)
+			if (i >= starSlotCount)
 			{
 				break;
 			}
