@@ -779,9 +779,9 @@ public class TeamPetIconController : MonoBehaviour
 		// about 0.63 of the duration and stays flat afterward.
 		while (Time.time.CompareTo(end_time) < 0)
 		{
-			float num = Mathf.Clamp01(Mathf.InverseLerp(begin_time, end_time, Time.time));
-			num = curve.Evaluate(num);
-			star.transform.localScale = Vector3.Lerp(begin, end, num);
+			float progress = Mathf.Clamp01(Mathf.InverseLerp(begin_time, end_time, Time.time));
+			progress = curve.Evaluate(progress);
+			star.transform.localScale = Vector3.Lerp(begin, end, progress);
 			yield return wait;
 		}
 		star.transform.localScale = begin;
