@@ -164,8 +164,8 @@ public class WhatSexMessage : MonoBehaviour
         // If it is unassigned, it throws and no page opens.
         cgChangePageAction();
         SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
-        GameObject albumPanelPrefab = Instantiate(Resources.Load("Prefabs/Pages UI/Event/EventAlbum/EventAlbumPanel") as GameObject);
-        EventAlbumPanel albumPanel = albumPanelPrefab.GetComponent<EventAlbumPanel>();
+        GameObject albumPanelObject = Instantiate(Resources.Load("Prefabs/Pages UI/Event/EventAlbum/EventAlbumPanel") as GameObject);
+        EventAlbumPanel albumPanel = albumPanelObject.GetComponent<EventAlbumPanel>();
         albumPanel.importData(_messageJson.bouns_cg_setting.pet_id,_messageJson.bouns_cg_setting.cg_id,itemType);
         MainGameController.RunningGame.pageManager.PushNewNavPageLayer(albumPanel, transform, true);
     }
