@@ -16,9 +16,9 @@ public class WheelReawrdIcon : MonoBehaviour
     public RewardIconController GetRewardIcon {
         get { 
             if (rewardIcon == null) {
-                GameObject prefab = Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject, transform);
-                prefab.transform.localPosition = new Vector3 (0, 0, 0);
-                rewardIcon = prefab.GetComponent<RewardIconController>();
+                GameObject iconObject = Instantiate(Resources.Load("Prefabs/Common/RewardIconPrefab") as GameObject, transform);
+                iconObject.transform.localPosition = new Vector3 (0, 0, 0);
+                rewardIcon = iconObject.GetComponent<RewardIconController>();
             }
             return rewardIcon;
         }
