@@ -243,8 +243,8 @@ public class SubspaceMainPage : PageControllerBase
             return;
         }
 
-        var targetPrefab = Instantiate(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceStoryMapPage")) as GameObject;
-        var page = targetPrefab.GetComponent<SubspaceStoryMapPage>();
+        var pageObject = Instantiate(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceStoryMapPage")) as GameObject;
+        var page = pageObject.GetComponent<SubspaceStoryMapPage>();
         // On restore, the difficulty saved in the restore info is reopened. Otherwise Hard is
         // chosen once its normal stage can be entered, else the page keeps its own default.
         if (MainGameController.RunningGame.RestorePageAction.PageId == RestorePageId.SubspaceStage)
@@ -271,8 +271,8 @@ public class SubspaceMainPage : PageControllerBase
             Utility.ShowAlertMessageBox(title, body, string.Empty, callback);
             return;
         }
-        var targetPrefab = Instantiate(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceExchangePage")) as GameObject;
-        var page = targetPrefab.GetComponent<SubspaceExchangePage>();
+        var pageObject = Instantiate(Resources.Load("Prefabs/Pages UI/SubspaceEvent/SubspaceExchangePage")) as GameObject;
+        var page = pageObject.GetComponent<SubspaceExchangePage>();
         MainGameController.RunningGame.pageManager.PushNewNavPageLayer(page, transform, true);
     }
 
