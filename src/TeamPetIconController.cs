@@ -417,23 +417,23 @@ public class TeamPetIconController : MonoBehaviour
 		{
 			// Only keys "3" (HP), "4" (recovery) and "5" (attack) are applied. Any other key is
 			// ignored.
-			foreach (string text in guild.Keys)
+			foreach (string key in guild.Keys)
 			{
-				if (text != null)
+				if (key != null)
 				{
-					if (text == "3")
+					if (key == "3")
 					{
-						hp += hp * guild[text].AsFloat / 100f;
+						hp += hp * guild[key].AsFloat / 100f;
 						continue;
 					}
-					if (text == "4")
+					if (key == "4")
 					{
-						rhp += rhp * guild[text].AsFloat / 100f;
+						rhp += rhp * guild[key].AsFloat / 100f;
 						continue;
 					}
-					if (text == "5")
+					if (key == "5")
 					{
-						atk += atk * guild[text].AsFloat / 100f;
+						atk += atk * guild[key].AsFloat / 100f;
 						continue;
 					}
 				}
