@@ -131,8 +131,7 @@ public class SummonedPetFilterPopup : PopupPageContainer
 
         foreach (SortingEnum sortingEnum in sortingList)
         {
-            int n = (int)sortingEnum;
-            sortingDataList.Add(n);
+            sortingDataList.Add((int)sortingEnum);
         }
         
         sortingFilterController.importData(filterDataList, sortingDataList);
