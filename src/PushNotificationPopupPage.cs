@@ -90,12 +90,12 @@ public class PushNotificationPopupPage : PopupPageContainer
 		UTNotifications.Manager uINM = NotificationManager.UINM;
 		if (!Config.Notification_FULL_AP)
 		{
-			int iD = 1;
+			int iD = (int)NotificationManager.NotifyType.AP;
 			uINM.CancelNotification(iD);
 		}
 		if (!Config.Notification_DAILY_LOGIN)
 		{
-			int dailyLoginID = 11;
+			int dailyLoginID = (int)NotificationManager.NotifyType.CallLoginDay1;
 			for (int i = 0; i < 7; i++)
 			{
 				uINM.CancelNotification(dailyLoginID + i);
@@ -103,7 +103,7 @@ public class PushNotificationPopupPage : PopupPageContainer
 		}
 		if (!Config.Notification_GUILD_BOSS)
 		{
-			int guildBossID = 21;
+			int guildBossID = (int)NotificationManager.NotifyType.CallBossDay1;
 			for (int j = 0; j < 7; j++)
 			{
 				uINM.CancelNotification(guildBossID + j);
@@ -111,7 +111,7 @@ public class PushNotificationPopupPage : PopupPageContainer
 		}
 		if (!Config.Notification_FREE_GACHA)
 		{
-			int freeGachaID = 5;
+			int freeGachaID = (int)NotificationManager.NotifyType.FreeDraw;
 			for (int l = 0; l < 3; l++)
 			{
 				uINM.CancelNotification(freeGachaID + l);
@@ -119,7 +119,7 @@ public class PushNotificationPopupPage : PopupPageContainer
 		}
 		if (!Config.Notification_END_EXPEDITION)
 		{
-			int expeditionID = 28;
+			int expeditionID = (int)NotificationManager.NotifyType.ExpeditionEnd;
 			uINM.CancelNotification(expeditionID);
 		}
 	}
