@@ -80,8 +80,8 @@ public class UIAlert : EpisodeAlert
 		uiPanel.enabled = true;
 		uiPanel.name = panelName;
 		// Alerts sit above normal pages; the API panel made in CreatePanel sits above them.
-		uiPanel.depth = 10300;
-		uiPanel.sortingOrder = 10300;
+		uiPanel.depth = (int)MessageDepth.MessageBox;
+		uiPanel.sortingOrder = (int)MessageDepth.MessageBox;
 
 		UIAlert alertScreen = Instantiate(alertTemplate, uiPanel);
 		alertScreen.transform.Reset();
