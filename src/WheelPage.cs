@@ -73,16 +73,16 @@ public class WheelPage : PageControllerBase
 		TimeSpan timeSpan = showingEvent.timeSlot.to - GameTime.Instance.ServerTime;
 		if (timeSpan.TotalSeconds > 0.0)
 		{
-			string text = Localization.Get("MddHHFormat");
-			eventTimePeriod.text = showingEvent.timeSlot.from.ToString(text) + " - " + showingEvent.timeSlot.to.ToString(text);
+			string format = Localization.Get("MddHHFormat");
+			eventTimePeriod.text = showingEvent.timeSlot.from.ToString(format) + " - " + showingEvent.timeSlot.to.ToString(format);
 			eventTimeRemain.text = Localization.Format("remainTime", Utility.TimeLeftString((long)timeSpan.TotalSeconds).Replace(" ", string.Empty));
 		}
 		// Once the event end passes, the period stays shown and the remaining time turns into the
 		// ended text.
 		if (timeSpan.TotalSeconds <= 0.0)
 		{
-			string text2 = Localization.Get("MddHHFormat");
-			eventTimePeriod.text = showingEvent.timeSlot.from.ToString(text2) + " - " + showingEvent.timeSlot.to.ToString(text2);
+			string format = Localization.Get("MddHHFormat");
+			eventTimePeriod.text = showingEvent.timeSlot.from.ToString(format) + " - " + showingEvent.timeSlot.to.ToString(format);
 			eventTimeRemain.text = Localization.Get("ended");
 		}
 	}
