@@ -148,11 +148,11 @@ public class PvPRankingElement : ListEleBase
 		if (_playerData.PetList != null)
 		{
 			int iconIndex = 0;
-			using (Dictionary<string, PetSerializedData_v2>.Enumerator enumerator2 = _playerData.PetList.GetEnumerator())
+			using (Dictionary<string, PetSerializedData_v2>.Enumerator enumerator = _playerData.PetList.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					KeyValuePair<string, PetSerializedData_v2> current = enumerator2.Current;
+					KeyValuePair<string, PetSerializedData_v2> current = enumerator.Current;
 					// Each pet takes the next icon slot, so the number of pets must not be more
 					// than the number of icons.
 					m_PetIconList[iconIndex].setupIcon(current.Value, PetIconController_v2.Mode.Normal, false);
