@@ -133,13 +133,13 @@ public class StoryBackground : StoryElement
 			Object.Destroy(movie.gameObject);
 			movie = null;
 		}
-		string text = string.Format("{0}/Assets/{1}", Application.persistentDataPath, key);
+		string imagePath = string.Format("{0}/Assets/{1}", Application.persistentDataPath, key);
 		// A key without an extension is taken as a png file.
-		if (string.IsNullOrEmpty(Path.GetExtension(text)))
+		if (string.IsNullOrEmpty(Path.GetExtension(imagePath)))
 		{
-			text = Path.ChangeExtension(text, ".png");
+			imagePath = Path.ChangeExtension(imagePath, ".png");
 		}
-		FileInfo fileInfo = new FileInfo(text);
+		FileInfo fileInfo = new FileInfo(imagePath);
 		if (string.IsNullOrEmpty(fileInfo.Extension))
 		{
 			return;
