@@ -46,18 +46,18 @@ namespace UnityEngine
 			foreach (Component c in src.components)
 			{
 				if (c is Transform || c.destroyed) continue;
-				var nc = (Component)Activator.CreateInstance(c.GetType(), true);
-				go.AttachComponent(nc);
-				if (c is Behaviour b) ((Behaviour)nc).SetEnabledSilently(b.enabled);
-				if (nc is MonoBehaviour mb) EngineLoop.Register(mb);
-				map[c] = nc;
+				var componentCopy = (Component)Activator.CreateInstance(c.GetType(), true);
+				go.AttachComponent(componentCopy);
+				if (c is Behaviour b) ((Behaviour)componentCopy).SetEnabledSilently(b.enabled);
+				if (componentCopy is MonoBehaviour mb) EngineLoop.Register(mb);
+				map[c] = componentCopy;
 			}
 			foreach (Transform child in src.transform.children)
 			{
 				// A prefab that a field holds stays the one asset: the copy's field keeps pointing at it.
 				if (child.destroyed || child.gameObject.asset) continue;
-				GameObject nchild = CopyTree(child.gameObject, map);
-				nchild.transform.SetParent(go.transform, false);
+				GameObject childCopy = CopyTree(child.gameObject, map);
+				childCopy.transform.SetParent(go.transform, false);
 			}
 			return go;
 		}
