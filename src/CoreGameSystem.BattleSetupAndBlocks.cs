@@ -87,7 +87,7 @@ public partial class CoreGameSystem : MonoBehaviour
     }
 
 	#region coop commands
-    // Older version kept out of the build: the kept StartBattle is in CoreGameSystem.16.cs.
+    // Older version kept out of the build: the kept StartBattle is in CoreGameSystem.StartBattle.cs.
 #if REPEAT_KEPT_OUT
     protected virtual IEnumerator StartBattle(float delay = 0)
     {
@@ -178,7 +178,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		Utility.Trace(" Init persent timeCost = "+ (Time.realtimeSinceStartup - startTime));
     }
 
-	// Repeat kept out of the build: the kept copy of WaitNormalFPS is in CoreGameSystem.16.cs.
+	// Repeat kept out of the build: the kept copy of WaitNormalFPS is in CoreGameSystem.StartBattle.cs.
 #if REPEAT_KEPT_OUT
 	protected IEnumerator WaitNormalFPS()
 	{
@@ -190,7 +190,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	// Older version kept out of the build: it picks the battle mode by constructing new mode
 	// objects, which SetGameMode (CoreGameSystem.cs) now does at Start with the scene's modes; the
-	// kept StartBattle2 is in CoreGameSystem.16.cs.
+	// kept StartBattle2 is in CoreGameSystem.StartBattle.cs.
 #if REPEAT_KEPT_OUT
 	protected IEnumerator StartBattle2() //setting before StartBattle but for synchronized PVP session
     {
@@ -795,8 +795,8 @@ public partial class CoreGameSystem : MonoBehaviour
         return true;
     }
 
-    // Older versions kept out of the build: the kept createEnemyPets is in CoreGameSystem.17.cs,
-    // the kept createPlayerPets in CoreGameSystem.18.cs.
+    // Older versions kept out of the build: the kept createEnemyPets is in CoreGameSystem.CreateEnemyPets.cs,
+    // the kept createPlayerPets in CoreGameSystem.CreatePlayerPets.cs.
 #if REPEAT_KEPT_OUT
     protected virtual IEnumerator createEnemyPets()
     {

@@ -1045,7 +1045,7 @@ public partial class CoreGameSystem : MonoBehaviour
         StartCoroutine(GameOver(SocketReason.BossNotKilled));
     }
 
-    // Older version kept out of the build: the kept GameOver is in CoreGameSystem.21.cs. This one
+    // Older version kept out of the build: the kept GameOver is in CoreGameSystem.GameOver.cs. This one
     // talks to a result protocol and scenes the game no longer has (Server, CATracking,
     // DungeonData2, GameEngine and UILockScreen are named nowhere else).
 #if REPEAT_KEPT_OUT
@@ -1320,7 +1320,7 @@ public partial class CoreGameSystem : MonoBehaviour
         return ServerSettingManager.Instance.battleReviveCost[reviveIndex];
     }
 
-    // Repeat kept out of the build: the kept copy of AskEaster is in CoreGameSystem.21.cs.
+    // Repeat kept out of the build: the kept copy of AskEaster is in CoreGameSystem.GameOver.cs.
 #if REPEAT_KEPT_OUT
     /// <summary>
     /// Waits for input to select Okay or Cancel in Easter Modal.
@@ -1365,7 +1365,7 @@ public partial class CoreGameSystem : MonoBehaviour
 #endif
 
     // Older version kept out of the build: the revive step of the GameOver above; the kept revive
-    // is AskEaster in CoreGameSystem.21.cs with the mode's Easter routine.
+    // is AskEaster in CoreGameSystem.GameOver.cs with the mode's Easter routine.
 #if REPEAT_KEPT_OUT
     public virtual IEnumerator IamAlive(GameState beforeState)
     {
@@ -1398,7 +1398,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
     }
 
-    // Older version kept out of the build: the kept GameClear is in CoreGameSystem.22.cs.
+    // Older version kept out of the build: the kept GameClear is in CoreGameSystem.GameClearAndRefill.cs.
 #if REPEAT_KEPT_OUT
     /// <description>
     /// Sequence of actions after the game is cleared

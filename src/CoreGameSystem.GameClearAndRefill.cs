@@ -185,7 +185,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
     }
 
-    // Repeat kept out of the build: the kept copy of battleEnd is in CoreGameSystem.7.cs.
+    // Repeat kept out of the build: the kept copy of battleEnd is in CoreGameSystem.BattleEnd.cs.
 #if REPEAT_KEPT_OUT
     void battleEnd( System.Action<JSONNode> callback, string reason ){
 

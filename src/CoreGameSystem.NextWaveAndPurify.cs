@@ -323,7 +323,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		}
 	}
 
-	// Repeat kept out of the build: the kept copy of WaitNormalFPS is in CoreGameSystem.16.cs.
+	// Repeat kept out of the build: the kept copy of WaitNormalFPS is in CoreGameSystem.StartBattle.cs.
 #if REPEAT_KEPT_OUT
 	private IEnumerator WaitNormalFPS()
 	{

@@ -176,7 +176,7 @@ public partial class CoreGameSystem : MonoBehaviour
     /// refill runs at a time and none runs in PVP. A zombie count on NORMAL blocks adds a 2.7
     /// second hold after the reassign is queued.
     /// </summary>
-    // Repeat kept out of the build: the kept copy of updateEmptyFill is in CoreGameSystem.22.cs.
+    // Repeat kept out of the build: the kept copy of updateEmptyFill is in CoreGameSystem.GameClearAndRefill.cs.
 #if REPEAT_KEPT_OUT
     protected virtual IEnumerator updateEmptyFill(bool willEndMove = true) {
         if (blocks.appendage.counterZombie.ContainsKey(BlockAttribute.NORMAL)) {
@@ -226,7 +226,7 @@ public partial class CoreGameSystem : MonoBehaviour
         }
     }
 
-    // Repeat kept out of the build: the kept copy of NextWave is in CoreGameSystem.23.cs.
+    // Repeat kept out of the build: the kept copy of NextWave is in CoreGameSystem.NextWaveAndPurify.cs.
 #if REPEAT_KEPT_OUT
     protected virtual IEnumerator NextWave() { yield break; }
 #endif

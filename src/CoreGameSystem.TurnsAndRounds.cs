@@ -672,7 +672,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 		}
 	}
 
-	// Repeat kept out of the build: the kept copy of AttackEndRevive is in CoreGameSystem.20.cs.
+	// Repeat kept out of the build: the kept copy of AttackEndRevive is in CoreGameSystem.ReviveAndSkillEnd.cs.
 #if REPEAT_KEPT_OUT
 	public IEnumerator AttackEndRevive() {
 		// revive check

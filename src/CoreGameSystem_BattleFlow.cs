@@ -273,7 +273,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
     #region 敵方攻擊邏輯
 
-    // Repeat kept out of the build: the kept copy of AttackTurnEnemy is in CoreGameSystem.4.cs.
+    // Repeat kept out of the build: the kept copy of AttackTurnEnemy is in CoreGameSystem.TurnsAndRounds.cs.
 #if REPEAT_KEPT_OUT
     // 等待敵方受擊動畫結束
     public IEnumerator AttackTurnEnemy()
