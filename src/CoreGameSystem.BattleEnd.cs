@@ -486,7 +486,7 @@ public partial class CoreGameSystem : MonoBehaviour {
         if (!m_IsQuickPVPMode) {
             SoundManger.PlayBackgroundMusic(SoundManger.SoundEffectType.battle_success, false);
 
-            GameObject winObj = (GameObject)Instantiate(prefabWin);
+            GameObject winObj = Instantiate(prefabWin);
             winObj.transform.parent = _panel.transform;
             winObj.transform.localScale = Vector3.zero;
             winObj.transform.localPosition = Vector2.zero;
@@ -517,7 +517,7 @@ public partial class CoreGameSystem : MonoBehaviour {
                 SoundManger.PlayBackgroundMusic(SoundManger.SoundEffectType.battle_fail_02, false);
             }
 
-            GameObject loseObj = (GameObject)Instantiate(prefabLose);
+            GameObject loseObj = Instantiate(prefabLose);
             loseObj.transform.parent = _panel.transform;
             loseObj.transform.localScale = Vector3.zero;
             loseObj.transform.localPosition = Vector2.zero;
@@ -597,7 +597,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     protected virtual void showResultPage(SimpleJSON.JSONNode responseObject, GameObject fromObj, bool isWin) {
         ChapterMap.recordedIdList.Clear();
 
-        GameObject resultObj = (GameObject)Instantiate(prefabResultPage);
+        GameObject resultObj = Instantiate(prefabResultPage);
         resultObj.transform.parent = _panel.transform;
         resultObj.transform.localScale = Vector3.one;
         resultObj.transform.localPosition = new Vector3(0, 0, -60);
@@ -622,7 +622,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
         var battleName = ServerSettingManager.Instance.battleName;
         if (battleName.ContainsKey(_currentBattle.BattleId)) {
-            result.StageNameLabel.text = (string)Localization.Get(battleName[_currentBattle.BattleId]);
+            result.StageNameLabel.text = Localization.Get(battleName[_currentBattle.BattleId]);
         }
         else {
             result.StageNameLabel.text = _currentBattle.BattleName;
@@ -736,7 +736,7 @@ public partial class CoreGameSystem : MonoBehaviour {
         // raises failAttempts.
         result.OnRetry = delegate () {
             // Need Battle
-            var needAP = (int)_currentBattle.Meta.ApCost;
+            var needAP = _currentBattle.Meta.ApCost;
           
             var ap = NGUITools.AddMissingComponent<CheckAPBeforeBattle>(gameObject);
             ap.CheckAP(needAP, new UnityEngine.Events.UnityAction(() => {
