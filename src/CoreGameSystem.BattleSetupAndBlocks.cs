@@ -344,14 +344,12 @@ public partial class CoreGameSystem : MonoBehaviour
     #region object creation, destroy, register
     public GameObject MakeBlockDestroyParticle()
     {
-        GameObject effect = Instantiate(Resources.Load("Prefabs/PuzzleGame/particle/NGUI Pro/BlockDestroyParticle")) as GameObject;
-        return effect;
+        return Instantiate(Resources.Load("Prefabs/PuzzleGame/particle/NGUI Pro/BlockDestroyParticle")) as GameObject;
     }
 
     public GameObject MakePlayerAttackParticle()
     {
-        GameObject effect = Instantiate(Resources.Load("Prefabs/PuzzleGame/particle/NGUI Pro/PlayerAttackParticle")) as GameObject;
-        return effect;
+        return Instantiate(Resources.Load("Prefabs/PuzzleGame/particle/NGUI Pro/PlayerAttackParticle")) as GameObject;
     }
 	
     protected void PushIntoGroup(Block block, int col)
@@ -378,7 +376,7 @@ public partial class CoreGameSystem : MonoBehaviour
         if (poolBlocks.ContainsKey(r) && poolBlocks[r].Count > 0)
             obj = poolBlocks[r].Dequeue();
         if (obj == null)
-            obj = Instantiate(_blocksPrefab[r]) as GameObject;
+            obj = Instantiate(_blocksPrefab[r]);
         Block bInfo = obj.GetComponent<Block>();
         bInfo.pool = r;
         bInfo._type = r + 1;
@@ -680,8 +678,7 @@ public partial class CoreGameSystem : MonoBehaviour
         }
         Vector3 screenPos = _camera.ScreenToWorldPoint(pos);
         Matrix4x4 m = _panel.transform.worldToLocalMatrix;
-        Vector3 convertPos = m.MultiplyPoint3x4(screenPos);
-        return convertPos;
+        return m.MultiplyPoint3x4(screenPos);
     }
 
     #endregion
