@@ -50,7 +50,7 @@ public partial class CoreGameSystem : MonoBehaviour
             // runs; the wait loop below depends on this.
             createGodPanelObject(currentWave.GodPets[0], true, (PetPanel value) =>
             {
-                PetPanel petPanel = value as PetPanel;
+                PetPanel petPanel = value;
                 petPanel.gameObject.SetActive(false);
                 petPanel.setStandByPostion(new Vector3(0, 0, 0));
 
@@ -154,7 +154,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
             createPetPanelObject(petData, false, (PetPanel value) =>
             {
-                var petPanel = value as PetPanel;
+                var petPanel = value;
                 petPanel.gameObject.transform.parent = _PetHoldEnemys.transform;
 
 
@@ -340,7 +340,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
 
                 #region Pet Target
-                GameObject targetMarker = (GameObject)GameObject.Instantiate(prefabTargetMarker);
+                GameObject targetMarker = GameObject.Instantiate(prefabTargetMarker);
 
                 targetMarker.transform.SetParent(petPanel.transform);
                 targetMarker.transform.Reset();
