@@ -363,7 +363,7 @@ public partial class CoreGameSystem : MonoBehaviour
                 // controllers are not populated.
                 if (!m_IsQuickPVPMode)
                 {
-                    GameObject go = Instantiate(_petIconPrefab) as GameObject;
+                    GameObject go = Instantiate(_petIconPrefab);
                     go.name = petData.pet_id;
                     if (_playerPetsGrid != null)
                     {
