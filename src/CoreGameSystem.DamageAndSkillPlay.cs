@@ -276,7 +276,7 @@ public partial class CoreGameSystem : MonoBehaviour
             yield return 0;
         }
 
-        var effect = Instantiate(prefab) as GameObject;
+        var effect = Instantiate(prefab);
         effect.transform.parent = pet.gameObject.transform;
         effect.transform.localPosition = new Vector3(0, 0, -10);
         effect.transform.localScale = Vector3.one;
@@ -341,7 +341,7 @@ public partial class CoreGameSystem : MonoBehaviour
         GameObject damageObject = null;
         if (damageObject == null)
         {
-            damageObject = Instantiate(prefabDamageLabel) as GameObject;
+            damageObject = Instantiate(prefabDamageLabel);
             if (pet.IsPlayer == true)
             {
                 damageObject.transform.parent = playerDamageDisplay.transform;
@@ -376,7 +376,7 @@ public partial class CoreGameSystem : MonoBehaviour
         GameObject damageObject = null;
         if (damageObject == null)
         {
-            damageObject = Instantiate(prefabDamageLabel) as GameObject;
+            damageObject = Instantiate(prefabDamageLabel);
             if (pet.IsPlayer == true)
             {
                 damageObject.transform.parent = playerDamageDisplay.transform;
@@ -402,7 +402,7 @@ public partial class CoreGameSystem : MonoBehaviour
         GameObject damageObject = null;
         if (damageObject == null)
         {
-            damageObject = Instantiate(prefabDamageLabel) as GameObject;
+            damageObject = Instantiate(prefabDamageLabel);
             if (pet.IsPlayer == true)
             {
                 damageObject.transform.parent = pet.transform;
@@ -426,7 +426,7 @@ public partial class CoreGameSystem : MonoBehaviour
         GameObject effect = AssetsManager.LoadLSkillEffectAssetWithName("DivineShieldExplore");
         if (effect != null)
         {
-            GameObject obj = Instantiate(effect) as GameObject;
+            GameObject obj = Instantiate(effect);
             obj.transform.parent = pet.gameObject.transform;
             obj.transform.localPosition = new Vector3(0, 0, -10);
             obj.transform.localScale = Vector3.one;
@@ -455,7 +455,7 @@ public partial class CoreGameSystem : MonoBehaviour
         {
             parent = _panel;
         }
-        GameObject damageObject = Instantiate(prefabDamageLabel) as GameObject;
+        GameObject damageObject = Instantiate(prefabDamageLabel);
         damageObject.transform.parent = parent.transform;
         damageObject.transform.position = fromPos;
         damageObject.transform.localPosition += offset;
@@ -471,7 +471,7 @@ public partial class CoreGameSystem : MonoBehaviour
         {
             parent = _panel;
         }
-        GameObject damageObject = Instantiate(prefabDamageLabel) as GameObject;
+        GameObject damageObject = Instantiate(prefabDamageLabel);
         damageObject.transform.parent = parent.transform;
         damageObject.transform.position = fromPos;
         damageObject.transform.localPosition += offset;
