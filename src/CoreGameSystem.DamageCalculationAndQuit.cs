@@ -347,7 +347,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
         if (prefabPassivefEffect != null && pet != null)
         {
-            GameObject go = Instantiate(prefabPassivefEffect, pet.transform) as GameObject;
+            GameObject go = Instantiate(prefabPassivefEffect, pet.transform);
             go.transform.localPosition = Vector3.up;
             // The effect removes itself after one second.
             Destroy(go, 1f);
@@ -826,7 +826,7 @@ public partial class CoreGameSystem : MonoBehaviour
             // Event.
             if (b.DestructiontLevel == 1)
             {
-                var magicIceLock = GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/PuzzleGame/Blocks/IceLockLV1") as GameObject) as GameObject;
+                var magicIceLock = GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/PuzzleGame/Blocks/IceLockLV1") as GameObject);
                 magicIceLock.transform.parent = b.gameObject.transform;
                 magicIceLock.transform.localScale = Vector3.one;
                 magicIceLock.transform.localPosition = Vector3.zero;
@@ -895,19 +895,19 @@ public partial class CoreGameSystem : MonoBehaviour
 
     IEnumerator deathBlockEffect(EnemyBlock b)
     {
-        var dk = (GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/Rival/DarknessMagicCirCle") as GameObject) as GameObject)
+        var dk = GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/Rival/DarknessMagicCirCle") as GameObject)
             .GetComponent<SkeletonAnimation>();
         dk.transform.parent = b.transform;
         dk.transform.localPosition = Vector3.zero;
         dk.transform.localScale = Vector3.one;
 
-        var pl = (GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/Rival/DarknessMagicCirCle_P") as GameObject) as GameObject)
+        var pl = GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/Rival/DarknessMagicCirCle_P") as GameObject)
             .GetComponent<SkeletonAnimation>();
         pl.transform.parent = SummonPositionPlayer;
         pl.transform.localPosition = Vector3.zero;
         pl.transform.localScale = Vector3.one;
 
-        var en = (GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/Rival/DarknessMagicCirCle_P") as GameObject) as GameObject)
+        var en = GameObject.Instantiate(UnityEngine.Resources.Load("Prefabs/Rival/DarknessMagicCirCle_P") as GameObject)
             .GetComponent<SkeletonAnimation>();
         en.transform.parent = _currentBattle.mainEnemy.MonsterMainPosition;
         en.transform.localPosition = Vector3.zero;
