@@ -19,7 +19,7 @@ public partial class CoreGameSystem : MonoBehaviour
             GameEngine_Battle.BattleManager.EndCurrentBattle();
             GameEngine_Battle.BattleManager.PrepareBattle(coopBattle, MainGameController.RunningGame.RestorePageAction.Info);
 
-            var obj_ = Instantiate(Resources.Load("Prefabs/Pages UI/Event/Cooperation/CoopTriggerPanel") as GameObject) as GameObject;
+            var obj_ = Instantiate(Resources.Load("Prefabs/Pages UI/Event/Cooperation/CoopTriggerPanel") as GameObject);
             // The panel is parented next to _panel, which is destroyed below.
             obj_.transform.parent = _panel.transform.parent;
             obj_.transform.localScale = Vector3.one;
@@ -339,7 +339,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
         SoundManger.PlaySound(SoundManger.SoundEffectType.battle_turn_end);
 
-        var obj = Instantiate(prefabTapEffect) as GameObject;
+        var obj = Instantiate(prefabTapEffect);
         obj.transform.parent = _panel.transform;
         obj.transform.localScale = Vector3.one;
         obj.transform.localPosition = Vector3.zero;
@@ -526,8 +526,7 @@ public partial class CoreGameSystem : MonoBehaviour
     }
 
     protected virtual int WillDamageInThisRound() {
-        var damage = 0;
-        return damage;
+        return 0;
     }
 
     public virtual void BossEntryFinished() {
@@ -1076,7 +1075,7 @@ public partial class CoreGameSystem : MonoBehaviour
     }
 
     public void displayMiniDamage(string value, Vector3 fromPos) {
-        var miniDamageObj = Instantiate(prefabMiniDamage) as GameObject;
+        var miniDamageObj = Instantiate(prefabMiniDamage);
         miniDamageObj.transform.parent = _panel.transform;
         // The font is set to 25 before Pop so the label has that size from the start.
         miniDamageObj.GetComponent<UILabel>().fontSize = 25;
