@@ -10,7 +10,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		int iEffect = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		int num2 = Mathf.FloorToInt(pp.AffectValues[1].Value);
 		int num3 = (int)this.Mode.moveTotal;
-		int ePlayerHP = (int)this.Mode.PlayerHP;
+		int ePlayerHP = this.Mode.PlayerHP;
 		// The roll is derived from move count and player HP, not the random table, so replaying
 		// the same state gives the same outcome. Example: 12 moves, 50 HP gives 12*50*7 = 4200,
 		// 4200 % 100 = 0, which passes when the chance is above 0. No buffs are removed when the
