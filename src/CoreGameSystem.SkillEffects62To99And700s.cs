@@ -848,8 +848,7 @@ public partial class CoreGameSystem : MonoBehaviour
         int affectClans = pp.AffectClans[0].ID;
         // The reduction is only used by the three-argument overload; here it is read but unused.
         int reduce = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
-        var list = SC_FindTargets(pet, 1, 2, affectPropertys, affectClans, true, false, false, false, null);
-        return list;
+        return SC_FindTargets(pet, 1, 2, affectPropertys, affectClans, true, false, false, false, null);
     }
     
     protected GameEngine_Pet.Skill.Buff208 SAC208(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
@@ -991,7 +990,7 @@ public partial class CoreGameSystem : MonoBehaviour
     protected GameEngine_Pet.Skill.Buff215 SAC215(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
     {
         int timer = (int)PP_WhereV(pp, 3, 1f);
-        int unit = (int)PP_WhereU(pp, 2, 4);
+        int unit = PP_WhereU(pp, 2, 4);
         GameEngine_Pet.Skill.Buff215 buff = new GameEngine_Pet.Skill.Buff215
         {
             need = (int)PP_WhereV(pp, 0, 1f),
