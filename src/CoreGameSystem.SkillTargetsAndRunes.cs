@@ -72,7 +72,7 @@ public partial class CoreGameSystem : MonoBehaviour {
             var blew = AssetsManager.LoadLSkillEffectAssetWithName("blew");
 
             if (blew != null) {
-                var blewObject = Instantiate(blew) as GameObject;
+                var blewObject = Instantiate(blew);
 
                 blewObject.transform.parent = parent;
                 blewObject.transform.Reset();
@@ -93,7 +93,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
     public void Effect_DarkAttack(bool isPlayer, Action fn) {
         var effectObject = AssetsManager.LoadLSkillEffectAssetWithName("darkattack");
-        var effect = Instantiate(effectObject) as GameObject;
+        var effect = Instantiate(effectObject);
 
         effect.transform.parent = _PetHoldPanel.transform;
         effect.transform.Reset();
