@@ -50,7 +50,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
         Pet pet = objPet.AddComponent<Pet>();
         pet.IsPlayer = isPlayer;
-        pet.core = this as CoreGameSystem;
+        pet.core = this;
         pet.PetData = petData;
         pet.SetupSkill();
         pet.Finish = OnFinishedPetAnim;
@@ -83,7 +83,7 @@ public partial class CoreGameSystem : MonoBehaviour
             PetPanel petPanel = value;
             petPanel.setIsPlayer(isPlayer);
             Pet pet = petPanel._petObject.GetComponent<Pet>();
-            pet.core = this as CoreGameSystem;
+            pet.core = this;
             pet.PetData = petData;
             pet.SetupSkill();
             pet.Finish = OnFinishedPetAnim;
@@ -714,7 +714,7 @@ public partial class CoreGameSystem : MonoBehaviour
         }
         else
         {
-            blockObj = Instantiate(_blocksPrefab[pool_idx]) as GameObject;
+            blockObj = Instantiate(_blocksPrefab[pool_idx]);
         }
         blockObj.transform.parent = groupBlocks.transform;
         blockObj.transform.localScale = new Vector2(1, 1);
