@@ -114,7 +114,7 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer {
                         petIndex = currentTeamData.IndexOf(petData);
                     }
 
-                    PetIconController_v2 petIconController = (Instantiate(petIconControllerPerfab) as GameObject).GetComponent<PetIconController_v2>();
+                    PetIconController_v2 petIconController = Instantiate(petIconControllerPerfab).GetComponent<PetIconController_v2>();
                     petIconController.name = "TeamSelectionPetIcon " + selectedPetList.Count;
                     petIconController.transform.parent = selectedGrid.transform;
                     // Starts far outside the visible area so the new icon does not flash at the
