@@ -8,8 +8,7 @@ public static partial class Extensions
     {
         // Removes every bracketed run such as "[b]" or "[color=red]"; an unmatched "[" is left in
         // place.
-        string result = Regex.Replace(s, @"\[[^]]+\]", string.Empty);
-        return result;
+        return Regex.Replace(s, @"\[[^]]+\]", string.Empty);
     }
 
     public static string Replace(this string s, string to, params string[] finds)
