@@ -715,11 +715,11 @@ public partial class CoreGameSystem : MonoBehaviour {
     /// the limit can stay over it. The return value is the value that was actually stored.
     /// </summary>
     public int MoveSetRemain(int step, bool couldOver = false) {
-        var llast = MoveGetRemain();
+        var oldRemain = MoveGetRemain();
         if(step < 0) {
             step = 0;
         }
-        if (!couldOver && step > llast) {
+        if (!couldOver && step > oldRemain) {
             step = Mathf.Min(step, MoveGetLimit());
         }
         Mode.moveRemain.Value = step;
@@ -730,9 +730,9 @@ public partial class CoreGameSystem : MonoBehaviour {
         // A TextUpdater component is added to this GameObject for every change, so each change
         // animates the label from the old count to the new one. Repeated calls add one component
         // per change.
-        if(step != llast && step >= 0) {
+        if(step != oldRemain && step >= 0) {
             var ut = this.gameObject.AddComponent<TextUpdater>();
-            ut.Set(_moveCountLabel, llast, step);
+            ut.Set(_moveCountLabel, oldRemain, step);
         }
         return step;
     }
