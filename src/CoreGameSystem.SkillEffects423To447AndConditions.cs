@@ -377,8 +377,8 @@ public partial class CoreGameSystem : MonoBehaviour {
     int element_water = 0;
     int element_grass = 0;
     int element_light = 0;
-    foreach (var sert in this._myTeam.PetList) {
-      foreach (var status in sert.PropertyList) {
+    foreach (var petData in this._myTeam.PetList) {
+      foreach (var status in petData.PropertyList) {
         if (status.ID == 1)
           element_fire++;
         else if (status.ID == 2)
