@@ -1041,9 +1041,9 @@ public partial class CoreGameSystem : MonoBehaviour
         if (bossDamageCache.Count > 0) {
             // The cache is copied and cleared before replay, so entries added during replay are
             // kept for the next call.
-            var cacl_ = new List<JSONObject>(bossDamageCache);
+            var cached = new List<JSONObject>(bossDamageCache);
             bossDamageCache.Clear();
-            foreach (var data in cacl_) {
+            foreach (var data in cached) {
                 OnBossDamageBroadcast(data, true, true);
             }
         }
