@@ -1291,11 +1291,11 @@ public partial class CoreGameSystem : MonoBehaviour
             yield break;
         }
         // order attack 04. 反擊技
-        while (_T1 != null)
+        while (_counterAttack != null)
         {
-            yield return StartCoroutine(_T1);
+            yield return StartCoroutine(_counterAttack);
         }
-        _T1 = null;
+        _counterAttack = null;
         // order attack 05. 回復技
         yield return StartCoroutine(PerformPassiveSkillAfterEachPet());
         yield return StartCoroutine(PerformTeamTypeRoundEnd());
@@ -1468,11 +1468,11 @@ public partial class CoreGameSystem : MonoBehaviour
         }
 
         // order attack 04. 反擊技
-        while (_T1 != null)
+        while (_counterAttack != null)
         {
-            yield return StartCoroutine(_T1);
+            yield return StartCoroutine(_counterAttack);
         }
-        _T1 = null;
+        _counterAttack = null;
         // order attack 05. 回復技
         yield return StartCoroutine(PerformPassiveSkillAfterEachPet());
         yield return StartCoroutine(PerformTeamTypeRoundEnd());
@@ -1501,7 +1501,7 @@ public partial class CoreGameSystem : MonoBehaviour
     protected bool isEnemyBuffed;
 
     // A counter attack queued during the attacks (order 04), run before the recovery step.
-    protected IEnumerator _T1;
+    protected IEnumerator _counterAttack;
 
     /// <summary>
     /// A pet asks whether it may go back to idle after a hit or a move: only while it is alive and
