@@ -310,26 +310,26 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer {
                 }
             }
 
-            List<KeyValuePair<string, CharacterBaseInfo_v2>> temp1 = dict_in_use.ToList();
-            temp1.Sort((KeyValuePair<string, CharacterBaseInfo_v2> x, KeyValuePair<string, CharacterBaseInfo_v2> y)
+            List<KeyValuePair<string, CharacterBaseInfo_v2>> inUseList = dict_in_use.ToList();
+            inUseList.Sort((KeyValuePair<string, CharacterBaseInfo_v2> x, KeyValuePair<string, CharacterBaseInfo_v2> y)
                 => x.Value.SerialPetData.create_time.CompareTo(y.Value.SerialPetData.create_time));
-            dict_in_use = temp1.ToDictionary(data => data.Key, data => data.Value);
+            dict_in_use = inUseList.ToDictionary(data => data.Key, data => data.Value);
 
-            List<KeyValuePair<string, CharacterBaseInfo_v2>> temp2 = dict_normal_pet.ToList();
+            List<KeyValuePair<string, CharacterBaseInfo_v2>> normalPetList = dict_normal_pet.ToList();
             // CompareTo returns -1, 0 or 1 here, so multiplying the time result by 10 lets
             // creation time decide, and pet_id only breaks ties. For example, an older pet with a
             // larger ID gives -1*10 + 1 = -9, which still sorts it first.
-            temp2.Sort((KeyValuePair<string, CharacterBaseInfo_v2> x, KeyValuePair<string, CharacterBaseInfo_v2> y)
+            normalPetList.Sort((KeyValuePair<string, CharacterBaseInfo_v2> x, KeyValuePair<string, CharacterBaseInfo_v2> y)
                 => (x.Value.SerialPetData.create_time.CompareTo(y.Value.SerialPetData.create_time) * 10 + x.Value.pet_id.CompareTo(y.Value.pet_id)));
-            dict_normal_pet = temp2.ToDictionary(data => data.Key, data => data.Value);
+            dict_normal_pet = normalPetList.ToDictionary(data => data.Key, data => data.Value);
 
-            List<Dictionary<string, CharacterBaseInfo_v2>> temp3 = new List<Dictionary<string, CharacterBaseInfo_v2>>();
-            temp3.Add(dict_godSelfPet_canComposite);
-            temp3.Add(dict_sacrifice_self_inUse);
-            temp3.Add(dict_in_use);
-            temp3.Add(dict_normal_pet);
+            List<Dictionary<string, CharacterBaseInfo_v2>> dictsToMerge = new List<Dictionary<string, CharacterBaseInfo_v2>>();
+            dictsToMerge.Add(dict_godSelfPet_canComposite);
+            dictsToMerge.Add(dict_sacrifice_self_inUse);
+            dictsToMerge.Add(dict_in_use);
+            dictsToMerge.Add(dict_normal_pet);
 
-            result = MergeChatDictionary(temp3);
+            result = MergeChatDictionary(dictsToMerge);
         }
         else if (mode == CharacterBackpackMode.PetBackpack_nonSummoned)
         {
