@@ -638,20 +638,20 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer
                         }
                         else
                         {
-                            List<string> tempList = new List<string>();
+                            List<string> selectedIds = new List<string>();
                             foreach (PetIconController_v2 selectedIcon in selectedPetList)
                             {
-                                tempList.Add(selectedIcon.SerializedPetData.SerialId);
+                                selectedIds.Add(selectedIcon.SerializedPetData.SerialId);
                             }
 
                             // The comparison is by position, so the same pets in a new order count
                             // as a change and are sent to the server.
-                            bool isChanged = !(initialPets.Count == tempList.Count);
+                            bool isChanged = !(initialPets.Count == selectedIds.Count);
                             if (!isChanged)
                             {
                                 for (int i = 0; i < initialPets.Count; i++)
                                 {
-                                    isChanged |= !initialPets[i].Equals(tempList[i]);
+                                    isChanged |= !initialPets[i].Equals(selectedIds[i]);
                                 }
                             }
 
@@ -667,15 +667,15 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer
                             // from 0; teamID 0 is sent as team_id 1.
                             passData.Add("team_id", teamID + 1);                            
 
-                            List<string> tempList2 = new List<string>();
+                            List<string> petTeamIds = new List<string>();
                             foreach (PetIconController_v2 selectedIcon in selectedPetList)
                             {
                                 if (selectedIcon.SerializedPetData != null)
                                 {
-                                    tempList2.Add(selectedIcon.SerializedPetData.SerialId);
+                                    petTeamIds.Add(selectedIcon.SerializedPetData.SerialId);
                                 }
                             }
-                            passData.Add("pet_team", tempList2);
+                            passData.Add("pet_team", petTeamIds);
 
                             APIRequest request = new APIRequest(APIPath.UpdateTeam, NetworkHandler.HTTP_METHOD_POST, passData);
                             Utility.showLoadingIndicator(false, 0f);                            
