@@ -755,7 +755,7 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected Status_Buff SAC11(Pet pet, EffectProperty_v2 pp, Pet target)
     {
-        var num = Mathf.FloorToInt((float) pp.AffectValues[1].Value);
+        var num = Mathf.FloorToInt(pp.AffectValues[1].Value);
         var iD = pp.AffectUnits[1].ID;
         var iD2 = pp.AffectBuffs[0].ID;
         // This calls the three-argument overload directly, skipping the explicit code list in the
