@@ -418,7 +418,7 @@ public partial class CoreGameSystem : MonoBehaviour
                 {
                     // The percent is turned into a 0..1 fraction and clamped. 40 gives 0.4, 150
                     // gives 1 and -10 gives 0.
-                    float value = Mathf.Clamp01((float)pp.AffectValues[0].Value / 100f);
+                    float value = Mathf.Clamp01(pp.AffectValues[0].Value / 100f);
                     bool chk = true;
                     if (sender.IsPlayer)
                     {
@@ -683,7 +683,7 @@ public partial class CoreGameSystem : MonoBehaviour
             case "115":
                 {
                     // The value is floored, so 2.9 adds 2 and -1.5 adds -2.
-                    int add = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+                    int add = Mathf.FloorToInt(pp.AffectValues[0].Value);
 
                     foreach (Pet pet in SAC115(sender, pp))
                     {
@@ -726,7 +726,7 @@ public partial class CoreGameSystem : MonoBehaviour
                 {
                     // The value is floored and then made positive, so the configured sign never
                     // matters. 2.5 lowers cooldowns by 2, and -2.5 lowers them by 3.
-                    int dec = Mathf.Abs(Mathf.FloorToInt((float)pp.AffectValues[0].Value));
+                    int dec = Mathf.Abs(Mathf.FloorToInt(pp.AffectValues[0].Value));
 
                     foreach (Pet pet in SAC118(sender, pp))
                     {
@@ -1628,7 +1628,7 @@ public partial class CoreGameSystem : MonoBehaviour
                     Buff811 ba = new Buff811();
                     // The first value is truncated toward zero, so 7.9 becomes 7 and -7.9 becomes
                     // -7.
-                    ba.deadAttack.Value = (int)(float)pp.AffectValues[0].Value;
+                    ba.deadAttack.Value = (int)pp.AffectValues[0].Value;
                     addBuffAction(sender, ba);
                 }
                 break;
@@ -1636,7 +1636,7 @@ public partial class CoreGameSystem : MonoBehaviour
             case "812":
                 {
                     Buff812 ba = new Buff812();
-                    ba.each.Value = (int)(float)pp.AffectValues[0].Value;
+                    ba.each.Value = (int)pp.AffectValues[0].Value;
                     addBuffAction(sender, ba);
                 }
                 break;
