@@ -169,7 +169,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 
     protected int SDC3_Devote( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
         int r = pp.AffectRunes[0].ID;
-        int v = (int)(float)pp.AffectValues[0].Value;
+        int v = (int)pp.AffectValues[0].Value;
         return this.SC_Devote( pet, r, v );
     }
 
@@ -180,10 +180,10 @@ public partial class CoreGameSystem : MonoBehaviour {
         // The second entry applies when runes were consumed and the third when none were. This
         // result is not floored.
         if (devote > 0) {
-            num3 = (float)pp.AffectValues[1].Value;
+            num3 = pp.AffectValues[1].Value;
             num2 = pp.AffectUnits[1].ID;
         } else {
-            num3 = (float)pp.AffectValues[2].Value;
+            num3 = pp.AffectValues[2].Value;
             num2 = pp.AffectUnits[2].ID;
         }
         if (num2 == 1) {
@@ -208,7 +208,7 @@ public partial class CoreGameSystem : MonoBehaviour {
         // second value is given.
         float num = 2.14748365E+09f;
         if (pp.AffectValues.Count > 1) {
-            num = (float)pp.AffectValues[1].Value;
+            num = pp.AffectValues[1].Value;
         }
         float num2 = 0f;
         // Faction 1 scales from the player's current HP. Otherwise PVP uses the enemy side's HP
@@ -282,7 +282,7 @@ public partial class CoreGameSystem : MonoBehaviour {
         int id = pp.AffectUnits[0].ID;
         float num = 2.14748365E+09f;
         if (pp.AffectValues.Count > 1) {
-            num = (float)pp.AffectValues[1].Value;
+            num = pp.AffectValues[1].Value;
         }
         float num2 = 0f;
         // Like SDC4_Damage, but this scales from max HP, and the optional second value caps the
@@ -352,7 +352,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     /// devote=12 give 2 groups, so the damage is 2 × value.
     /// </summary>
     protected float SDC200_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
-        int num = Mathf.FloorToInt( (float)pp.AffectValues[0].Value );
+        int num = Mathf.FloorToInt( pp.AffectValues[0].Value );
         SecretFloat value = pp.AffectValues[1].Value;
         float num2 = (float)value;
         devote /= num;
@@ -397,7 +397,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected int SDC203_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
-        int num = Mathf.FloorToInt( (float)pp.AffectValues[0].Value );
+        int num = Mathf.FloorToInt( pp.AffectValues[0].Value );
         SecretFloat value = pp.AffectValues[1].Value;
         SecretFloat value2 = pp.AffectValues[2].Value;
 
