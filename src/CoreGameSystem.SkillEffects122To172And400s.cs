@@ -528,8 +528,8 @@ public partial class CoreGameSystem
     {
         // These raw values are read straight from the first two AffectValues entries, so both must
         // exist. The raw first value is only the fallback for PP_WhereV slot 0.
-        int activePercent = (int)((float)pp.AffectValues[0].Value);
-        int duration = (int)((float)pp.AffectValues[1].Value);
+        int activePercent = (int)(pp.AffectValues[0].Value);
+        int duration = (int)(pp.AffectValues[1].Value);
         
         var buff = new Buff423();
         buff.activePercent = PP_WhereV(pp, 0, activePercent);
