@@ -102,7 +102,7 @@ partial class CoreGameSystem : MonoBehaviour
 	protected Skill.BuffTargeting SAC12(Pet pet, Skill.EffectProperty_v2 pp)
 	{
 		// Duration comes from the first value, rounded down, so 2.9 gives 2 turns.
-		var ct	= Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+		var ct	= Mathf.FloorToInt(pp.AffectValues[0].Value);
 		var buff = pp.AffectUnits[0].ID;
 
 		var item = new Skill.BuffTargeting.ForceTargetBuff();
@@ -122,7 +122,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.BuffTargeting SAC13(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct	= Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+		var ct	= Mathf.FloorToInt(pp.AffectValues[0].Value);
 		var buff = pp.AffectUnits[0].ID;
 
 		var item = new Skill.BuffTargeting.ForceTargetBuff();
@@ -161,10 +161,10 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.StatusLimit SAC14(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct	= Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+		var ct	= Mathf.FloorToInt(pp.AffectValues[1].Value);
 		var cti	= pp.AffectUnits[1].ID;
 		var buff = pp.AffectBuffs[0].ID;
-		var bscope	= (float)pp.AffectValues[0].Value;
+		var bscope	= pp.AffectValues[0].Value;
 		var biu = pp.AffectUnits[0].ID;
 
 		// Calls a five-argument BuffFromID overload; the three-argument one above takes no scope
@@ -185,7 +185,7 @@ partial class CoreGameSystem : MonoBehaviour
 	#region ապետ摧攻
 	protected Skill.BuffDropBlocks SAC17(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct		= Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+		var ct		= Mathf.FloorToInt(pp.AffectValues[1].Value);
 		var ctu		= pp.AffectUnits[1].ID;
 		var ctpa	= pp.AffectRunes[0].ID;
 		var ctpw	= pp.AffectRunes[1].ID;
@@ -213,7 +213,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.TransAbility SAC18(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct		= Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+		var ct		= Mathf.FloorToInt(pp.AffectValues[1].Value);
 		var ctu		= pp.AffectUnits[1].ID;
 		var ctpa	= pp.AffectAbilityValues[0].ID;
 		var ctpw	= pp.AffectAbilityValues[1].ID;
@@ -229,7 +229,7 @@ partial class CoreGameSystem : MonoBehaviour
 	#region IceBear
 	protected Skill.BuffBlockExchange.Buff19 SAC19(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct		= Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+		var ct		= Mathf.FloorToInt(pp.AffectValues[0].Value);
 		var ctpa	= pp.AffectRunes[0].ID;
 		var ctpw	= pp.AffectRunes[1].ID;
 
@@ -249,7 +249,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected BuffExtraAccept SAC20(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct		= Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+		var ct		= Mathf.FloorToInt(pp.AffectValues[0].Value);
 		var blockA	= pp.AffectPropertys[1].ID;
 		var blockB	= pp.AffectPropertys[2].ID;
 
@@ -284,7 +284,7 @@ partial class CoreGameSystem : MonoBehaviour
 	{
 		// The duration is the second value and the unit the first, and the chase damage is the
 		// first value, so the value and unit lists are read in crossed order.
-		var ct		= (int)((float)pp.AffectValues[1].Value);
+		var ct		= (int)(pp.AffectValues[1].Value);
 		var ctu		= pp.AffectUnits[0].ID;
 
 		var item = new Skill.Buff21();
@@ -298,7 +298,7 @@ partial class CoreGameSystem : MonoBehaviour
 	#region GoldBear
 	protected Skill.BuffBlockExtra SAC22(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
 
 		var item = new BuffBlockExtra();
@@ -328,7 +328,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.TransAbility SAC23(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
 
 		var item = new Skill.TransAbility.Transfer();
@@ -352,7 +352,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.TransAbility SAC24(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
 
 		var item = new Skill.TransAbility.Transfer();
@@ -376,7 +376,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.TransAbility SAC25(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
 
 		// Stacked is used here where CrownPrincess and RainbowSnail use Transfer for the same
@@ -402,7 +402,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.TransAbility SAC26(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
 
 		var item = new Skill.TransAbility.Stacked();
@@ -416,7 +416,7 @@ partial class CoreGameSystem : MonoBehaviour
 	#region MoonBunny
 	protected Skill.BuffDropBlocks SAC27(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
 
 		var item = new BuffDropBlocks.Chance();
@@ -430,9 +430,9 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.Buff29 SAC29(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
-		var extra = (int)(float)pp.AffectValues[1].Value;
+		var extra = (int)pp.AffectValues[1].Value;
 
 		var item = new Skill.Buff29();
 		item.SetTiming(ct, ctu);
@@ -445,7 +445,7 @@ partial class CoreGameSystem : MonoBehaviour
 	protected bool SAC30(Pet pet, Skill.EffectProperty_v2 pp)
 	{
 		var wwh = pp.AffectPlayerActions[0].ID;
-		var ct = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+		var ct = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		var ctu = pp.AffectUnits[0].ID;
 		var ctpa = pp.AffectRunes[0].ID;
 		var ctpw = pp.AffectRunes[1].ID;
@@ -476,10 +476,10 @@ partial class CoreGameSystem : MonoBehaviour
 	protected Skill.BuffBlockExchange.Round SAC31(Pet pet, Skill.EffectProperty_v2 pp)
 	{
 		var wwh = pp.AffectPlayerActions[0].ID;
-		var ct = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+		var ct = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		var ctpa = pp.AffectRunes[0].ID;
 		var ctpw = pp.AffectRunes[1].ID;
-		var ety = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+		var ety = Mathf.FloorToInt(pp.AffectValues[1].Value);
 		var eti = pp.AffectUnits[1].ID;
 		var item = new BuffBlockExchange.Round();
 		// The duration comes from the second value and unit, while the first value is the number
@@ -495,7 +495,7 @@ partial class CoreGameSystem : MonoBehaviour
 	#region Dodo
 	protected bool SAC32(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value) - 1;
+		var ct = (int)(pp.AffectValues[0].Value) - 1;
 		var ctpa = pp.AffectRunes[0].ID;
       	var targetType = SC_RuneSR(ctpa);
 		if(targetType == BlockType.NONE) return false;
@@ -530,7 +530,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected bool SAC33(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value) - 1;
+		var ct = (int)(pp.AffectValues[0].Value) - 1;
 		var ctpa = pp.AffectRunes[0].ID;
 		var targetType = SC_RuneSR(ctpa);
 		if(targetType == BlockType.NONE) return false;
@@ -540,7 +540,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected bool SAC34(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value) - 1;
+		var ct = (int)(pp.AffectValues[0].Value) - 1;
 		var ctpa = pp.AffectRunes[0].ID;
 		var targetType = SC_RuneSR(ctpa);
 		if(targetType == BlockType.NONE) return false;
@@ -555,7 +555,7 @@ partial class CoreGameSystem : MonoBehaviour
 	#region WitchCat
 	protected Skill.Buff35 SAC35(Pet pet, Skill.EffectProperty_v2 pp)
 	{
-		var ct = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+		var ct = Mathf.FloorToInt(pp.AffectValues[1].Value);
 		var cti = pp.AffectUnits[0].ID;
 
 		var item = new Skill.Buff35();
@@ -587,7 +587,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.Buff36 SAC36(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 
 		var item = new Skill.Buff36();
 		// The timing unit is fixed at 4, and the same count also sets the delay.
@@ -616,7 +616,7 @@ partial class CoreGameSystem : MonoBehaviour
 
 	protected Skill.Buff37 SAC37(Pet pet, Skill.EffectProperty_v2 pp, Pet target)
 	{
-		var ct = (int)((float)pp.AffectValues[0].Value);
+		var ct = (int)(pp.AffectValues[0].Value);
 		var item = new Skill.Buff37();
 		// The buff lasts one unit of type 4, while the skill value becomes its round counter.
 		item.SetTiming(1, 4);
