@@ -130,7 +130,7 @@ public partial class CoreGameSystem : MonoBehaviour {
   }
 
   protected int SAC443(Pet pet, EffectProperty_v2 pp, Pet target) {
-    var rm = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+    var rm = Mathf.FloorToInt(pp.AffectValues[0].Value);
 
     int rmd = 0;
     // Ends positive buffs that skills may remove, up to rm of them. The limit is checked after
@@ -154,8 +154,8 @@ public partial class CoreGameSystem : MonoBehaviour {
   /// positive only, 2 negative only. Any other tag changes nothing and returns false.
   /// </summary>
   protected bool SAC444(Pet pet, EffectProperty_v2 pp, Pet target) {
-    var tag = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
-    var val = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+    var tag = Mathf.FloorToInt(pp.AffectValues[0].Value);
+    var val = Mathf.FloorToInt(pp.AffectValues[1].Value);
     bool result_done = false;
     foreach (var bf in target.GetAllBuffs<StatusLimit>(ignoreBuff: true)) {
       // Buffs with JustAdd set are skipped, so a buff applied in the same step is not stretched.
@@ -195,8 +195,8 @@ public partial class CoreGameSystem : MonoBehaviour {
   /// so ones reaching zero drop off at once.
   /// </summary>
   protected bool SAC445(Pet pet, EffectProperty_v2 pp, Pet target) {
-    var tag = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
-    var val = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+    var tag = Mathf.FloorToInt(pp.AffectValues[0].Value);
+    var val = Mathf.FloorToInt(pp.AffectValues[1].Value);
     bool result_done = false;
     foreach (var bf in target.GetAllBuffs<StatusLimit>(ignoreBuff: true)) {
       if (bf.JustAdd == false) {
@@ -236,8 +236,8 @@ public partial class CoreGameSystem : MonoBehaviour {
   protected Buff447 SAC447(Pet pet, EffectProperty_v2 pp, Pet target) {
     // Needs at least two affect values and two affect units. The chance defaults to the same value
     // 0 that PP_WhereV reads.
-    var prob = (int)(float)pp.AffectValues[0].Value;
-    var time = (int)(float)pp.AffectValues[1].Value;
+    var prob = (int)pp.AffectValues[0].Value;
+    var time = (int)pp.AffectValues[1].Value;
     var tm = pp.AffectUnits[1].ID;
     var skill = new Buff447();
     skill.isPositive = true;
@@ -286,7 +286,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     string _id = codi.Type.ID;
     switch (_id) {
     case "101": //SCC101,
-      return Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+      return Mathf.FloorToInt(codi.AffectValues[0].Value);
     case "105": //SCC105,
       return 1;
     case "109": //SCC109,
@@ -315,9 +315,9 @@ public partial class CoreGameSystem : MonoBehaviour {
     if (codi == null)
       return false;
 
-    var before = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var before = Mathf.FloorToInt(codi.AffectValues[0].Value);
     var tm = codi.AffectUnits[0].ID;
-    var amount = Mathf.FloorToInt((float)codi.AffectValues[1].Value);
+    var amount = Mathf.FloorToInt(codi.AffectValues[1].Value);
     var count = codi.AffectPropertys[0].ID;
     if (before <= 0)
       return false;
@@ -367,7 +367,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     if (codi == null)
       return false;
 
-    var before = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var before = Mathf.FloorToInt(codi.AffectValues[0].Value);
     var tm = codi.AffectUnits[0].ID;
     var count = codi.AffectPropertys[0].ID;
     if (before <= 0)
@@ -451,7 +451,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     // The combo check runs only at Move timing and compares the highest combo in the round against
     // the value. Other timings give false.
     if (when == SkillConditionUnit.Move) {
-      var v = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+      var v = Mathf.FloorToInt(codi.AffectValues[0].Value);
       var maxcbt = Mode.MaxComboInRound();
       return maxcbt >= v;
     }
@@ -500,10 +500,10 @@ public partial class CoreGameSystem : MonoBehaviour {
     if (codi == null)
       return false;
 
-    var before = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var before = Mathf.FloorToInt(codi.AffectValues[0].Value);
     var tm = codi.AffectUnits[0].ID;
     var _block = codi.AffectRunes[0].ID;
-    var amount = Mathf.FloorToInt((float)codi.AffectValues[1].Value);
+    var amount = Mathf.FloorToInt(codi.AffectValues[1].Value);
 
     if ((int)when == tm) {
       BlockCounter counter = null;
@@ -609,7 +609,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     if (codi == null)
       return 0;
 
-    var plus = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var plus = Mathf.FloorToInt(codi.AffectValues[0].Value);
     var tm = codi.AffectUnits[0].ID;
     var _block = codi.AffectRunes[0].ID;
 
@@ -697,7 +697,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     if (codi == null)
       return false;
 
-    var plus = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var plus = Mathf.FloorToInt(codi.AffectValues[0].Value);
     var tm = codi.AffectUnits[0].ID;
     var _block = codi.AffectRunes[0].ID;
 
@@ -781,11 +781,11 @@ public partial class CoreGameSystem : MonoBehaviour {
     if (codi == null)
       return false;
 
-    var before = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var before = Mathf.FloorToInt(codi.AffectValues[0].Value);
     var tm = codi.AffectUnits[0].ID;
     var _block1 = codi.AffectRunes[0].ID;
     var _block2 = codi.AffectRunes[1].ID;
-    var amount = Mathf.FloorToInt((float)codi.AffectValues[1].Value);
+    var amount = Mathf.FloorToInt(codi.AffectValues[1].Value);
 
     if ((int)when == tm) {
       BlockCounter counter = null;
@@ -992,9 +992,9 @@ public partial class CoreGameSystem : MonoBehaviour {
     if (codi == null)
       return false;
 
-    var before = Mathf.FloorToInt((float)codi.AffectValues[0].Value);
+    var before = Mathf.FloorToInt(codi.AffectValues[0].Value);
     var tm = codi.AffectUnits[0].ID;
-    var amount = Mathf.FloorToInt((float)codi.AffectValues[1].Value);
+    var amount = Mathf.FloorToInt(codi.AffectValues[1].Value);
 
     if ((int)when != tm)
       return false;
