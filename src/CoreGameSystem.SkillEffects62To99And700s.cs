@@ -384,7 +384,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var buff = new Buff87();
         if (pp.AffectValues.Count > 0)
         {
-            buff.SetTiming(Mathf.FloorToInt((float)pp.AffectValues[0].Value), SkillConditionUnit.Round);
+            buff.SetTiming(Mathf.FloorToInt(pp.AffectValues[0].Value), SkillConditionUnit.Round);
         }
         else
         {
@@ -414,7 +414,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var buff = new Buff92();
         if (pp.AffectValues.Count > 0)
         {
-            buff.SetTiming(Mathf.FloorToInt((float)pp.AffectValues[0].Value), SkillConditionUnit.Round);
+            buff.SetTiming(Mathf.FloorToInt(pp.AffectValues[0].Value), SkillConditionUnit.Round);
         }
         else
         {
@@ -507,8 +507,8 @@ public partial class CoreGameSystem : MonoBehaviour
         {
             return null;
         }
-        int everyValue = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
-        int value = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int everyValue = Mathf.FloorToInt(pp.AffectValues[0].Value);
+        int value = Mathf.FloorToInt(pp.AffectValues[1].Value);
         var buff = new GameEngine_Pet.Skill.Buff700
         {
             everyV = everyValue,
@@ -519,8 +519,8 @@ public partial class CoreGameSystem : MonoBehaviour
     }
     public GameEngine_Pet.Skill.Status_Buff SAC701(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int value = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
-        int rounds = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int value = Mathf.FloorToInt(pp.AffectValues[0].Value);
+        int rounds = Mathf.FloorToInt(pp.AffectValues[1].Value);
         // Applies only while the current round total is at or below the configured round count;
         // from the next round on this returns null and no buff is made.
         if ((int)Mode.roundTotal <= rounds)
@@ -552,7 +552,7 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     public System.Collections.Generic.List<Pet> SAC703(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int maxTargets = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int maxTargets = Mathf.FloorToInt(pp.AffectValues[0].Value);
         var list = new System.Collections.Generic.List<Pet>();
         foreach (Pet current in GetTeam(pet.IsEnemy, pet.IsPlayer, true))
         {
@@ -577,7 +577,7 @@ public partial class CoreGameSystem : MonoBehaviour
         {
             return null;
         }
-        int rounds = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int rounds = Mathf.FloorToInt(pp.AffectValues[1].Value);
         var paralysis = new GameEngine_Pet.Skill.BuffNegative.Paralysis();
         paralysis.SetTiming(rounds, SkillConditionUnit.Round);
         return paralysis;
@@ -586,8 +586,8 @@ public partial class CoreGameSystem : MonoBehaviour
     {
         var buff = new GameEngine_Pet.Skill.Buff704
         {
-            each = Mathf.FloorToInt((float)pp.AffectValues[0].Value),
-            howMany = Mathf.FloorToInt((float)pp.AffectValues[1].Value)
+            each = Mathf.FloorToInt(pp.AffectValues[0].Value),
+            howMany = Mathf.FloorToInt(pp.AffectValues[1].Value)
         };
         buff.SetTiming(1, SkillConditionUnit.Battle);
         return buff;
@@ -601,7 +601,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var result = new GameEngine_Pet.Skill.BuffPositive.NoDamage.Both();
         if (pp.AffectValues.Count > 0)
         {
-            result.SetTiming(Mathf.FloorToInt((float)pp.AffectValues[0].Value), SkillConditionUnit.Round);
+            result.SetTiming(Mathf.FloorToInt(pp.AffectValues[0].Value), SkillConditionUnit.Round);
         }
         else
         {
@@ -614,7 +614,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var result = new GameEngine_Pet.Skill.BuffPositive.NoDamage.NormalOnly();
         if (pp.AffectValues.Count > 0)
         {
-            result.SetTiming(Mathf.FloorToInt((float)pp.AffectValues[0].Value), SkillConditionUnit.Round);
+            result.SetTiming(Mathf.FloorToInt(pp.AffectValues[0].Value), SkillConditionUnit.Round);
         }
         else
         {
@@ -627,7 +627,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var result = new GameEngine_Pet.Skill.BuffPositive.NoDamage.SkillOnly();
         if (pp.AffectValues.Count > 0)
         {
-            result.SetTiming(Mathf.FloorToInt((float)pp.AffectValues[0].Value), SkillConditionUnit.Round);
+            result.SetTiming(Mathf.FloorToInt(pp.AffectValues[0].Value), SkillConditionUnit.Round);
         }
         else
         {
@@ -680,7 +680,7 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected GameEngine_Pet.Skill.BuffExtraAccept SAC113(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int id = pp.AffectUnits[0].ID;
         int runeId = pp.AffectRunes[0].ID;
         string runeText = string.Empty;
@@ -717,15 +717,15 @@ public partial class CoreGameSystem : MonoBehaviour
         int selfFaction = pp.AffectFactions[0].ID;
         int selfMovement = pp.AffectCharacteristics[0].ID;
         // The count is computed (absolute value, floored) but not used for target selection.
-        int count = Mathf.Abs(Mathf.FloorToInt((float)pp.AffectValues[0].Value));
+        int count = Mathf.Abs(Mathf.FloorToInt(pp.AffectValues[0].Value));
         return SC_FindTargets(pet, selfFaction, selfMovement, 0, 0, true, false, false, false, null);
     }
     
     protected GameEngine_Pet.Skill.Status_Move SAC116(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[1].Value);
         int id = pp.AffectUnits[0].ID;
-        int extraMove = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int extraMove = Mathf.FloorToInt(pp.AffectValues[0].Value);
         // When kizuna is open, the extra move count gets the ExtraMove boost computed from the
         // base amount, added on top of it.
         if (pet.kizunaOpen)
@@ -742,7 +742,7 @@ public partial class CoreGameSystem : MonoBehaviour
     
     protected GameEngine_Pet.Skill.BuffTargeting.SelectTargets SAC121(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int id = pp.AffectUnits[0].ID;
         GameEngine_Pet.Skill.BuffTargeting.SelectTargets selectTargets = new GameEngine_Pet.Skill.BuffTargeting.SelectTargets();
         selectTargets.SetTiming(timer, id);
@@ -769,15 +769,15 @@ public partial class CoreGameSystem : MonoBehaviour
     {
         // Index contract for Buff202: values 1..4 are eachCombo, v, upper and timer; units 1 and 3
         // are value unit and timing unit. Values[0] and Units[0], Units[2] are not read here.
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[4].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[4].Value);
         int id = pp.AffectUnits[3].ID;
         GameEngine_Pet.Skill.Buff202 buff = new GameEngine_Pet.Skill.Buff202();
         buff.SetTiming(timer, id);
-        buff.eachCombo = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        buff.eachCombo = Mathf.FloorToInt(pp.AffectValues[1].Value);
         // v is floored to a whole number before storing as float.
-        buff.v = (float)Mathf.FloorToInt((float)pp.AffectValues[2].Value);
+        buff.v = (float)Mathf.FloorToInt(pp.AffectValues[2].Value);
         buff.u = pp.AffectUnits[1].ID;
-        buff.upper = Mathf.FloorToInt((float)pp.AffectValues[3].Value);
+        buff.upper = Mathf.FloorToInt(pp.AffectValues[3].Value);
         buff.isEffect = true;
         return buff;
     }
@@ -793,12 +793,12 @@ public partial class CoreGameSystem : MonoBehaviour
     {
         // Index contract: values 0..2 are each, v, timer; units 1 and 2 are value unit and timing
         // unit; AffectAbilityValues[0] picks the base ability.
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[2].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[2].Value);
         int id = pp.AffectUnits[2].ID;
         GameEngine_Pet.Skill.Buff205 buff = new GameEngine_Pet.Skill.Buff205();
         buff.SetTiming(timer, id);
         buff.baseAbility = (GameEngine_Pet.Skill.BuffAbility.Which)pp.AffectAbilityValues[0].ID;
-        buff.each = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        buff.each = Mathf.FloorToInt(pp.AffectValues[0].Value);
         buff.v = pp.AffectValues[1].Value;
         buff.u = pp.AffectUnits[1].ID;
         buff.isEffect = true;
@@ -810,11 +810,11 @@ public partial class CoreGameSystem : MonoBehaviour
         int affectFactions = pp.AffectFactions[0].ID;
         int affectPropertys = pp.AffectPropertys[0].ID;
         int affectClans = pp.AffectClans[0].ID;
-        float factor = (float)pp.AffectValues[0].Value;
+        float factor = pp.AffectValues[0].Value;
         // The factor and max units are read from the definition but do not enter the calculation
         // below; values are always treated as percentages.
         int factorUnit = pp.AffectUnits[0].ID;
-        float max = (float)pp.AffectValues[1].Value;
+        float max = pp.AffectValues[1].Value;
         int maxUnit = pp.AffectUnits[1].ID;
         // Healing is a percentage of the player's max HP: matching-pet count times factor, clamped
         // to 0..max, then divided by 100. Example: 3 targets, factor 5, max 12 gives
@@ -847,13 +847,13 @@ public partial class CoreGameSystem : MonoBehaviour
         int affectPropertys = pp.AffectPropertys[0].ID;
         int affectClans = pp.AffectClans[0].ID;
         // The reduction is only used by the three-argument overload; here it is read but unused.
-        int reduce = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int reduce = Mathf.FloorToInt(pp.AffectValues[0].Value);
         return SC_FindTargets(pet, 1, 2, affectPropertys, affectClans, true, false, false, false, null);
     }
     
     protected GameEngine_Pet.Skill.Buff208 SAC208(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
     {
-        int reduce = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int reduce = Mathf.FloorToInt(pp.AffectValues[0].Value);
         return new GameEngine_Pet.Skill.Buff208
         {
             incCD = -reduce,
@@ -863,11 +863,11 @@ public partial class CoreGameSystem : MonoBehaviour
     
     protected GameEngine_Pet.Skill.Buff209 SAC209(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
     {
-        int v = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int v = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int id = pp.AffectUnits[0].ID;
         var buff = new GameEngine_Pet.Skill.Buff209
         {
-            v = (float)Mathf.FloorToInt((float)pp.AffectValues[0].Value),
+            v = (float)Mathf.FloorToInt(pp.AffectValues[0].Value),
             u = pp.AffectUnits[0].ID
         };
         // Clan and property filters are optional.
@@ -888,7 +888,7 @@ public partial class CoreGameSystem : MonoBehaviour
     protected BlockComboMultiple SAC210(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
         // Definition values are floored to whole numbers.
-        int affectValues = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int affectValues = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int affectUnits = pp.AffectUnits[0].ID;
         var result = new BlockComboMultiple
         {
@@ -907,12 +907,12 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected GameEngine_Pet.Skill.BuffBlockExchange.Attack SAC211(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[2].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[2].Value);
         int id = pp.AffectUnits[0].ID;
         GameEngine_Pet.Skill.BuffBlockExchange.Attack attack = new GameEngine_Pet.Skill.BuffBlockExchange.Attack();
         attack.SetTiming(timer, id);
-        attack.eachAttack = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
-        attack.howMany = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        attack.eachAttack = Mathf.FloorToInt(pp.AffectValues[0].Value);
+        attack.howMany = Mathf.FloorToInt(pp.AffectValues[1].Value);
         attack.blockFrom = pp.AffectRunes[0].ID;
         attack.blockTo = pp.AffectRunes[1].ID;
         attack.isEffect = true;
@@ -921,7 +921,7 @@ public partial class CoreGameSystem : MonoBehaviour
     
     protected GameEngine_Pet.Skill.Buff212 SAC212(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[1].Value);
         int id = pp.AffectUnits[1].ID;
         int selfFaction = pp.AffectFactions[0].ID;
         int selfMovement = pp.AffectCharacteristics[0].ID;
@@ -951,7 +951,7 @@ public partial class CoreGameSystem : MonoBehaviour
     {
         // Every positive timed status on the target that was not just added is extended by this
         // many units; result is true if at least one was changed.
-        int extend = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int extend = Mathf.FloorToInt(pp.AffectValues[0].Value);
         bool result = false;
         foreach (GameEngine_Pet.Skill.StatusLimit status in target.GetAllBuffs<GameEngine_Pet.Skill.StatusLimit>(false, true, false))
         {
@@ -976,13 +976,13 @@ public partial class CoreGameSystem : MonoBehaviour
     
     protected GameEngine_Pet.Skill.Buff214 SAC214(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int id = pp.AffectUnits[0].ID;
         var buff = new GameEngine_Pet.Skill.Buff214();
         buff.SetTiming(timer, id);
-        buff.needTimes = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
-        buff.needCombo = Mathf.FloorToInt((float)pp.AffectValues[2].Value);
-        buff.v = (float)Mathf.FloorToInt((float)pp.AffectValues[3].Value);
+        buff.needTimes = Mathf.FloorToInt(pp.AffectValues[1].Value);
+        buff.needCombo = Mathf.FloorToInt(pp.AffectValues[2].Value);
+        buff.v = (float)Mathf.FloorToInt(pp.AffectValues[3].Value);
         buff.u = pp.AffectUnits[1].ID;
         return buff;
     }
@@ -1015,7 +1015,7 @@ public partial class CoreGameSystem : MonoBehaviour
     {
         // Like SAC213 but shortens, and also skips glyph effects. The remaining time can go below
         // zero if reduce exceeds it; SetRemain decides how that is handled.
-        int reduce = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int reduce = Mathf.FloorToInt(pp.AffectValues[0].Value);
         bool result = false;
         foreach (GameEngine_Pet.Skill.StatusLimit status in target.GetAllBuffs<GameEngine_Pet.Skill.StatusLimit>(false, true, false))
         {
@@ -1047,7 +1047,7 @@ public partial class CoreGameSystem : MonoBehaviour
     protected float SAC437Heal(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
         int ability = pp.AffectAbilityValues[0].ID;
-        float value = (float)pp.AffectValues[0].Value;
+        float value = pp.AffectValues[0].Value;
         int unit = pp.AffectUnits[0].ID;
         int selfMovement = pp.AffectCharacteristics[1].ID;
         float total = 0f;
@@ -1077,10 +1077,10 @@ public partial class CoreGameSystem : MonoBehaviour
     }
     protected StatusLimit SAC437Buff(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
     {
-        float value = (float)pp.AffectValues[1].Value;
+        float value = pp.AffectValues[1].Value;
         int id = pp.AffectUnits[2].ID;
         int buffId = pp.AffectBuffs[0].ID;
-        int timer = (int)(float)pp.AffectValues[2].Value;
+        int timer = (int)pp.AffectValues[2].Value;
         int valueUnit = pp.AffectUnits[1].ID;
         // BuffFromID may return null for an unknown buff id; timing and flags are only set on a
         // built status, and null is passed back to the caller.
@@ -1097,7 +1097,7 @@ public partial class CoreGameSystem : MonoBehaviour
     
     protected GameEngine_Pet.Skill.BuffTargeting SAC438(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int id = pp.AffectUnits[0].ID;
         GameEngine_Pet.Skill.BuffTargeting.NewTargetBuff newTargetBuff = new GameEngine_Pet.Skill.BuffTargeting.NewTargetBuff();
         newTargetBuff.p1 = pp.AffectPropertys[0].ID;
@@ -1118,12 +1118,12 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected BlockSwapTrigger SAC2021(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int acceptCount = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int acceptCount = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int acceptRune = pp.AffectRunes[0].ID;
-        int changeCount = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int changeCount = Mathf.FloorToInt(pp.AffectValues[1].Value);
         int changeFrom = pp.AffectRunes[1].ID;
         int changeTo = pp.AffectRunes[2].ID;
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[2].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[2].Value);
         int timingUnit = pp.AffectUnits[2].ID;
         BlockSwapTrigger blockSwapTrigger = new BlockSwapTrigger();
         // core is null when this instance is not a GameSystem_LinkMatch, because the as cast
@@ -1141,12 +1141,12 @@ public partial class CoreGameSystem : MonoBehaviour
     #region SAC2022
     protected BlockSwapTrigger SAC2022(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int acceptCount = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int acceptCount = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int acceptRune = pp.AffectRunes[0].ID;
-        int changeCount = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int changeCount = Mathf.FloorToInt(pp.AffectValues[1].Value);
         int changeFrom = pp.AffectRunes[1].ID;
         int changeTo = pp.AffectRunes[2].ID;
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[2].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[2].Value);
         int timingUnit = pp.AffectUnits[2].ID;
         BlockSwapTrigger blockSwapTrigger = new BlockSwapTrigger();
         blockSwapTrigger.core = (this as GameSystem_LinkMatch);
@@ -1163,9 +1163,9 @@ public partial class CoreGameSystem : MonoBehaviour
     #region SAC2023
     protected BlockSwapTrigger SAC2023(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int acceptCount = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
+        int acceptCount = Mathf.FloorToInt(pp.AffectValues[0].Value);
         int acceptRune = pp.AffectRunes[0].ID;
-        int changeCount = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int changeCount = Mathf.FloorToInt(pp.AffectValues[1].Value);
         int changeFrom = pp.AffectRunes[1].ID;
         int changeTo = pp.AffectRunes[2].ID;
         BlockSwapTrigger blockSwapTrigger = new BlockSwapTrigger();
@@ -1190,7 +1190,7 @@ public partial class CoreGameSystem : MonoBehaviour
     }
     protected Status_Buff SAC9999(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target, bool isPassive)
     {
-        int timer = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int timer = Mathf.FloorToInt(pp.AffectValues[1].Value);
         int id = pp.AffectUnits[1].ID;
         int affectId = pp.AffectBuffs[0].ID;
         // Unlike SAC437Buff, no value or unit is passed, so BuffFromID builds the status with its
@@ -1210,8 +1210,8 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected BlockBonusTrigger SAC98009201(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
-        int comboN = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
-        int bonus = Mathf.FloorToInt((float)pp.AffectValues[1].Value);
+        int comboN = Mathf.FloorToInt(pp.AffectValues[0].Value);
+        int bonus = Mathf.FloorToInt(pp.AffectValues[1].Value);
         int id = pp.AffectRunes[0].ID;
         var bonusTrigger = new BlockBonusTrigger
         {
