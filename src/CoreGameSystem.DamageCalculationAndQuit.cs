@@ -251,16 +251,16 @@ public partial class CoreGameSystem : MonoBehaviour
 
                 // Buffs are computed on the raw damage value, not on the percent-converted one,
                 // and are added to damageFactor afterwards.
-                PetBuffDamageCalculate(ref petBuffDamageList, sender, targetPet, (float)damage, currentRoundAttack);
-                GuildBuffDamageCalculate(ref petBuffDamageList, sender, targetPet, (float)damage, attackContainerType);
+                PetBuffDamageCalculate(ref petBuffDamageList, sender, targetPet, damage, currentRoundAttack);
+                GuildBuffDamageCalculate(ref petBuffDamageList, sender, targetPet, damage, attackContainerType);
 
                 // Calculate Extra Damage Buff
                 if (extraType169Damage > 0)
                 {
                     // The 169 extra gets its own buff share, which goes into extraType169Damage
                     // only, not into damageFactor.
-                    PetBuffDamageCalculate(ref extraBuffDamageList, sender, targetPet, (float)extraType169Damage, currentRoundAttack);
-                    GuildBuffDamageCalculate(ref extraBuffDamageList, sender, targetPet, (float)extraType169Damage, attackContainerType);
+                    PetBuffDamageCalculate(ref extraBuffDamageList, sender, targetPet, extraType169Damage, currentRoundAttack);
+                    GuildBuffDamageCalculate(ref extraBuffDamageList, sender, targetPet, extraType169Damage, attackContainerType);
                     extraType169Damage += extraBuffDamageList.Sum();
                 }
 
