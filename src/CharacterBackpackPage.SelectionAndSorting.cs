@@ -99,7 +99,7 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer {
                 switch (mode)
                 {
                     case CharacterBackpackMode.BattleTeamSelection:
-                        selectedPetLimit = 4;
+                        selectedPetLimit = teamSelectedLimit;
                         break;
                     case CharacterBackpackMode.PVPTowerPetPoolSelection:
                         selectedPetLimit = pvpTowerPetPoolSelectedLimit;
