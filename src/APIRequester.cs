@@ -514,8 +514,8 @@ public class APIRequester : NetworkHandler
                                     }, NGUIText.Alignment.Center, 5);
                                 }
 
-                                alert.panel.depth = 10300;
-                                alert.panel.sortingOrder = 10300;
+                                alert.panel.depth = (int)MessageDepth.MessageBox;
+                                alert.panel.sortingOrder = (int)MessageDepth.MessageBox;
                             }
                             else if (apiError.code == APIErrorCode._UNDER_MAINTENANCE)
                             {
@@ -541,8 +541,8 @@ public class APIRequester : NetworkHandler
                                         letBackLanding = false;
                                     }, NGUIText.Alignment.Center, 0);
 
-                                    alert.panel.depth = 10300;
-                                    alert.panel.sortingOrder = 10300;
+                                    alert.panel.depth = (int)MessageDepth.MessageBox;
+                                    alert.panel.sortingOrder = (int)MessageDepth.MessageBox;
                                 }
                                 else
                                 {
@@ -556,8 +556,8 @@ public class APIRequester : NetworkHandler
                                         letBackLanding = false;
                                     }, NGUIText.Alignment.Center, 0);
 
-                                    alert.panel.depth = 10300;
-                                    alert.panel.sortingOrder = 10300;
+                                    alert.panel.depth = (int)MessageDepth.MessageBox;
+                                    alert.panel.sortingOrder = (int)MessageDepth.MessageBox;
                                 }
                             }
                             else if (apiError.code == APIErrorCode._USER_NOT_IN_GUILD)
