@@ -124,10 +124,10 @@ public class EpisodeAlert : MonoBehaviour
                 uiPanel.name = EpisodeAlert.panelName;
 
                 // set on top layers
-                uiPanel.depth = 10300;
+                uiPanel.depth = (int)MessageDepth.MessageBox;
                 // Depth 10300 keeps alerts above normal pages, while the API panel created in
                 // CreatePanel sits above them at 11000.
-                uiPanel.sortingOrder = 10300;
+                uiPanel.sortingOrder = (int)MessageDepth.MessageBox;
 
                 EpisodeAlert alertScreen = EpisodeAlert.Instantiate(alertTemplate, uiPanel);
                 alertScreen.transform.Reset();
@@ -192,8 +192,8 @@ public class EpisodeAlert : MonoBehaviour
                 uiPanel.name = EpisodeAlert.panelName;
 
                 // set on top layers
-                uiPanel.depth = 10300;
-                uiPanel.sortingOrder = 10300;
+                uiPanel.depth = (int)MessageDepth.MessageBox;
+                uiPanel.sortingOrder = (int)MessageDepth.MessageBox;
 
                 EpisodeAlert alertScreen = EpisodeAlert.Instantiate(alertTemplate, uiPanel);
                 alertScreen.transform.Reset();
