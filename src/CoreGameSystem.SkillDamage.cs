@@ -65,18 +65,18 @@ public partial class CoreGameSystem : MonoBehaviour {
 	/// u=1 gives 300. The result is floored.
 	/// </summary>
 	private float SDC_Damage( Pet pet, float v, int u, GameEngine_Pet.Skill.BuffAbility.Which which = GameEngine_Pet.Skill.BuffAbility.Which.Attack ) {
-		float num = 0f;
+		float damage = 0f;
 		if ( u == 3 ) {
-			num = v;
+			damage = v;
 		} else {
-			num = SC_PetAbility( pet, (int)which, true );
+			damage = SC_PetAbility( pet, (int)which, true );
 			if ( u == 1 ) {
-				num *= v / 100f;
+				damage *= v / 100f;
 			} else if ( u == 2 ) {
-				num *= v;
+				damage *= v;
 			}
 		}
-		return Mathf.Floor( num );
+		return Mathf.Floor( damage );
 	}
 
     protected int SC_Devote( Pet pet, int r, int v ) {
