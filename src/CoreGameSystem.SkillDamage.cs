@@ -81,27 +81,27 @@ public partial class CoreGameSystem : MonoBehaviour {
 
     protected int SC_Devote( Pet pet, int r, int v ) {
         List<Block> list = this.SC_RunesInBoard( r, false );
-        List<Block> list2 = new List<Block>();
+        List<Block> picked = new List<Block>();
         // When at least as many runes are asked for as lie on the board, every one of them is
         // taken and no selection is needed.
         if ( v >= list.Count ) {
-            list2.AddRange( list );
+            picked.AddRange( list );
         } else {
             // The picks are deterministic rather than random. The seed is roundTotal + moveRound,
             // and each pick takes seed % remaining count, then the seed steps by 7. For example,
             // with 10 runes and a seed of 12, index 2 is taken first; the seed becomes 19 and 19 %
             // 9 takes index 1 next.
-            int num = (int)Mode.roundTotal + (int)Mode.moveRound;
+            int seed = (int)Mode.roundTotal + (int)Mode.moveRound;
             // The loop also stops when the list runs out, so the result never holds more than v
             // blocks and never holds the same block twice.
             for ( int i = 0; i < v && list.Count > 0; i++ ) {
-                int num2 = num % list.Count;
-                list2.Add( list[num2] );
-                list.RemoveAt( num2 );
-                num += 7;
+                int index = seed % list.Count;
+                picked.Add( list[index] );
+                list.RemoveAt( index );
+                seed += 7;
             }
         }
-        return SC_Devote( pet, list2 );
+        return SC_Devote( pet, picked );
     }
 
     protected int SC_Devote( Pet pet, List<Block> list ) {
