@@ -105,17 +105,17 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected int SC_Devote( Pet pet, List<Block> list ) {
-        List<int> list2 = new List<int>();
+        List<int> rejectedTypes = new List<int>();
         // Rune types rejected by any active BuffBlockReject are gathered first. Blocks of those
         // types are left on the board and not counted.
         foreach (BuffBlockReject current in this.GetAllBuffs<BuffBlockReject>( true, true, true, true, true, true )) {
             foreach (BlockType current2 in current.RejectsDevote( true )) {
-                list2.AddUnqiue( (int)current2 );
+                rejectedTypes.AddUnqiue( (int)current2 );
             }
         }
-        int num = 0;
+        int consumed = 0;
         foreach (Block current3 in list) {
-            if (current3 != null && !list2.Contains( current3._type )) {
+            if (current3 != null && !rejectedTypes.Contains( current3._type )) {
                 BlockLock locker = this.blocks.appendage.GetLocker( current3 );
                 // A locked block is consumed only if its lock allows devotion, and that breaks the
                 // lock. Otherwise the block is skipped and does not add to the count.
@@ -134,12 +134,12 @@ public partial class CoreGameSystem : MonoBehaviour {
                     this.godball.SetPrimarySkillActive( true );
                 }
                 this.RecycleBlock( current3 );
-                num++;
+                consumed++;
             }
         }
         // This is the number of blocks actually consumed. It can be lower than the list size, and
         // it is 0 for an empty list.
-        return num;
+        return consumed;
     }
 
     protected List<Pet> SDC1_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
