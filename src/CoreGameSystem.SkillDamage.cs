@@ -174,24 +174,24 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected float SDC3_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
-        float num = this.SC_PetAbility( pet, 1, true );
-        int num2 = 2;
-        float num3 = 1f;
+        float damage = this.SC_PetAbility( pet, 1, true );
+        int unit = 2;
+        float value = 1f;
         // The second entry applies when runes were consumed and the third when none were. This
         // result is not floored.
         if (devote > 0) {
-            num3 = pp.AffectValues[1].Value;
-            num2 = pp.AffectUnits[1].ID;
+            value = pp.AffectValues[1].Value;
+            unit = pp.AffectUnits[1].ID;
         } else {
-            num3 = pp.AffectValues[2].Value;
-            num2 = pp.AffectUnits[2].ID;
+            value = pp.AffectValues[2].Value;
+            unit = pp.AffectUnits[2].ID;
         }
-        if (num2 == 1) {
-            num *= num3 / 100f;
-        } else if (num2 == 2) {
-            num *= num3;
+        if (unit == 1) {
+            damage *= value / 100f;
+        } else if (unit == 2) {
+            damage *= value;
         }
-        return num;
+        return damage;
     }
 
     protected List<Pet> SDC4_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
