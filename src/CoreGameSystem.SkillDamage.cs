@@ -206,29 +206,29 @@ public partial class CoreGameSystem : MonoBehaviour {
         int id2 = pp.AffectUnits[0].ID;
         // The default cap is about int.MaxValue, so the damage is in effect uncapped unless a
         // second value is given.
-        float num = 2.14748365E+09f;
+        float cap = 2.14748365E+09f;
         if (pp.AffectValues.Count > 1) {
-            num = pp.AffectValues[1].Value;
+            cap = pp.AffectValues[1].Value;
         }
-        float num2 = 0f;
+        float damage = 0f;
         // Faction 1 scales from the player's current HP. Otherwise PVP uses the enemy side's HP
         // and PVE uses the target's own HP.
         if (id == 1) {
-            num2 = this.currentMode.GetPlayerHP( false );
+            damage = this.currentMode.GetPlayerHP( false );
         } else if (this.IsPVP) {
-            num2 = this.currentMode.GetEnemyHP();
+            damage = this.currentMode.GetEnemyHP();
         } else {
-            num2 = (float)target.GetHP();
+            damage = (float)target.GetHP();
         }
         if (id2 == 1) {
-            num2 *= (float)value / 100f;
+            damage *= (float)value / 100f;
         } else if (id2 == 2) {
-            num2 *= (float)value;
+            damage *= (float)value;
         }
-        if (( num2 ).CompareTo( num ) > 0) {
-            num2 = num;
+        if (( damage ).CompareTo( cap ) > 0) {
+            damage = cap;
         }
-        return num2;
+        return damage;
     }
 
     protected List<Pet> SDC5_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
