@@ -245,18 +245,18 @@ public partial class CoreGameSystem : MonoBehaviour {
         SecretFloat value = pp.AffectValues[0].Value;
         int id = pp.AffectUnits[0].ID;
         List<Pet> list = this.SC_FindTargets( pet, which, which2, which3, 0, false, false, false, false, null );
-        float num = 0f;
+        float damage = 0f;
         // Sums the chosen stat over every pet that matches the second faction/characteristic pair.
         // If no pet matches, the damage is 0.
         foreach (Pet current in list) {
-            num += (float)this.SC_PetAbility( current, aBID, true );
+            damage += (float)this.SC_PetAbility( current, aBID, true );
         }
         if (id == 1) {
-            num *= (float)value / 100f;
+            damage *= (float)value / 100f;
         } else if (id == 2) {
-            num *= (float)value;
+            damage *= (float)value;
         }
-        return num;
+        return damage;
     }
 
     protected BlockType SDC_Rune( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int index = 0 ) {
