@@ -280,29 +280,29 @@ public partial class CoreGameSystem : MonoBehaviour {
     protected float SDC15_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
         SecretFloat value = pp.AffectValues[0].Value;
         int id = pp.AffectUnits[0].ID;
-        float num = 2.14748365E+09f;
+        float cap = 2.14748365E+09f;
         if (pp.AffectValues.Count > 1) {
-            num = pp.AffectValues[1].Value;
+            cap = pp.AffectValues[1].Value;
         }
-        float num2 = 0f;
+        float damage = 0f;
         // Like SDC4_Damage, but this scales from max HP, and the optional second value caps the
         // result.
         if (target.IsPlayer) {
-            num2 = this.currentMode.GetPlayerHPMax( true );
+            damage = this.currentMode.GetPlayerHPMax( true );
         } else if (this.IsPVP) {
-            num2 = this.currentMode.GetEnemyHPMax( true );
+            damage = this.currentMode.GetEnemyHPMax( true );
         } else {
-            num2 = target.GetMaxHP( true );
+            damage = target.GetMaxHP( true );
         }
         if (id == 1) {
-            num2 *= (float)value / 100f;
+            damage *= (float)value / 100f;
         } else if (id == 2) {
-            num2 *= (float)value;
+            damage *= (float)value;
         }
-        if (( num2 ).CompareTo( num ) > 0) {
-            num2 = num;
+        if (( damage ).CompareTo( cap ) > 0) {
+            damage = cap;
         }
-        return num2;
+        return damage;
     }
 
     protected List<Pet> SDC150_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
