@@ -319,12 +319,12 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected void SDC150_Heal( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
-        float num = this.PP_WhereV( pp, 1, 5f );
-        int num1, num2;
-        this.GetHP( target, out num1, out num2 );
+        float percent = this.PP_WhereV( pp, 1, 5f );
+        int hp, maxHp;
+        this.GetHP( target, out hp, out maxHp );
         // The heal is a percent of the second value returned by GetHP. For example, 1000 with
-        // num=5 heals 50, floored.
-        int v = Mathf.FloorToInt( (float)num2 * num / 100f );
+        // percent=5 heals 50, floored.
+        int v = Mathf.FloorToInt( (float)maxHp * percent / 100f );
         if (target.IsPlayer) {
             healOnPlayer( v, target );
         } else {
