@@ -348,16 +348,16 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     /// <summary>
-    /// Integer division: only whole groups of num consumed runes count. For example, num=5 and
+    /// Integer division: only whole groups of groupSize consumed runes count. For example, groupSize=5 and
     /// devote=12 give 2 groups, so the damage is 2 × value.
     /// </summary>
     protected float SDC200_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
-        int num = Mathf.FloorToInt( pp.AffectValues[0].Value );
+        int groupSize = Mathf.FloorToInt( pp.AffectValues[0].Value );
         SecretFloat value = pp.AffectValues[1].Value;
-        float num2 = (float)value;
-        devote /= num;
-        num2 *= (float)devote;
-        return Mathf.FloorToInt( num2 );
+        float damage = (float)value;
+        devote /= groupSize;
+        damage *= (float)devote;
+        return Mathf.FloorToInt( damage );
     }
 
     protected List<Pet> SDC201_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
