@@ -397,7 +397,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected int SDC203_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, int devote ) {
-        int num = Mathf.FloorToInt( pp.AffectValues[0].Value );
+        int groupSize = Mathf.FloorToInt( pp.AffectValues[0].Value );
         SecretFloat value = pp.AffectValues[1].Value;
         SecretFloat value2 = pp.AffectValues[2].Value;
 
@@ -405,20 +405,20 @@ public partial class CoreGameSystem : MonoBehaviour {
         // open.
         if (pet.kizunaOpen) value2 = (SecretFloat)((float)value2 + KizunaAffect.AffectSkill.GetBoost<KizunaAffect.AffectSkill.DamageLimit>(pet, (float)value2));
 
-        float num2 = (float)value;
+        float damage = (float)value;
         // A divisor of zero or less counts as a single group instead of dividing by it.
-        if (num > 0) {
-            devote /= num;
+        if (groupSize > 0) {
+            devote /= groupSize;
         } else {
             devote = 1;
         }
-        num2 *= (float)devote;
-        // The grouped damage is capped at value2. For example, devote=9 with num=3 and value=100
+        damage *= (float)devote;
+        // The grouped damage is capped at value2. For example, devote=9 with groupSize=3 and value=100
         // gives 300, and a cap of 250 returns 250.
-        if (num2.CompareTo( (float)value2 ) > 0) {
-            num2 = (float)value2;
+        if (damage.CompareTo( (float)value2 ) > 0) {
+            damage = (float)value2;
         }
-        return Mathf.FloorToInt( num2 );
+        return Mathf.FloorToInt( damage );
     }
 
     protected List<Pet> SDC204_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
