@@ -444,20 +444,20 @@ public partial class CoreGameSystem : MonoBehaviour {
 
         if (pet.kizunaOpen) value3 = (SecretFloat)((float)value3 + KizunaAffect.AffectSkill.GetBoost<KizunaAffect.AffectSkill.DamageLimit>(pet, (float)value3));
 
-        float num = this.SC_PetAbility( pet, aBID, true );
+        float damage = this.SC_PetAbility( pet, aBID, true );
         // The multiplier starts at value, is scaled by devote × value2 when any runes were
         // consumed, is capped at value3, and then multiplies the stat. For example, value=1,
         // devote=4 and value2=0.5 give 2, and a cap of 1.5 makes the damage stat × 1.5. The unit
         // ids read above do not change the result.
-        float num2 = (float)value;
+        float multiplier = (float)value;
         if (devote > 0) {
-            num2 *= devote * (float)value2;
+            multiplier *= devote * (float)value2;
         }
-        if (num2.CompareTo( (float)value3 ) > 0) {
-            num2 = (float)value3;
+        if (multiplier.CompareTo( (float)value3 ) > 0) {
+            multiplier = (float)value3;
         }
-        num *= num2;
-        return Mathf.FloorToInt( num );
+        damage *= multiplier;
+        return Mathf.FloorToInt( damage );
     }
 
     protected List<Pet> SDC217_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
