@@ -472,16 +472,16 @@ public partial class CoreGameSystem : MonoBehaviour {
         int aBID = pp.AffectAbilityValues[0].ID;
         SecretFloat value = pp.AffectValues[0].Value;
         int id = pp.AffectUnits[0].ID;
-        float num = 0f;
+        float damage = 0f;
         foreach (Pet current in this.SC_FindTargets( pet, which, which2, 0, 0, false, false, false, false, null )) {
-            num += this.SC_PetAbility( current, aBID, true );
+            damage += this.SC_PetAbility( current, aBID, true );
         }
         if (id == 1) {
-            num *= (float)value / 100f;
+            damage *= (float)value / 100f;
         } else if (id == 2) {
-            num *= (float)value;
+            damage *= (float)value;
         }
-        return Mathf.FloorToInt( num );
+        return Mathf.FloorToInt( damage );
     }
 
     protected List<Pet> SDC71_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
