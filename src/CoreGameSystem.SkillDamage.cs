@@ -485,25 +485,25 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected List<Pet> SDC71_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
-        int num = this.PP_WhereM( pp, 0, 1 );
+        int characteristic = this.PP_WhereM( pp, 0, 1 );
         int iD = this.PP_WhereP( pp, 0, 0 );
         int iD2 = this.PP_WhereC( pp, 0, 0 );
-        List<Pet> list = this.SC_FindTargets( pet, 2, num, iD, iD2, true, true, true, false, null );
+        List<Pet> list = this.SC_FindTargets( pet, 2, characteristic, iD, iD2, true, true, true, false, null );
         // Falls back to an unfiltered search when the filtered one finds nothing, and always when
-        // num is 2.
-        if (list.Count <= 0 || num == 2) {
-            return this.SC_FindTargets( pet, 2, num, 0, 0, true, false, false, false, null );
+        // characteristic is 2.
+        if (list.Count <= 0 || characteristic == 2) {
+            return this.SC_FindTargets( pet, 2, characteristic, 0, 0, true, false, false, false, null );
         }
-        List<Pet> list2 = new List<Pet>();
-        // Only num values 1, 3 and 4 add targets. Any other num returns an empty list.
-        if (num == 1) {
-            list2.Add( list[0] );
-        } else if (num == 3) {
-            list2.AddRange( list, 2, 0 );
-        } else if (num == 4) {
-            list2.AddRange( list, 3, 0 );
+        List<Pet> targets = new List<Pet>();
+        // Only characteristic values 1, 3 and 4 add targets. Any other characteristic returns an empty list.
+        if (characteristic == 1) {
+            targets.Add( list[0] );
+        } else if (characteristic == 3) {
+            targets.AddRange( list, 2, 0 );
+        } else if (characteristic == 4) {
+            targets.AddRange( list, 3, 0 );
         }
-        return list2;
+        return targets;
     }
 
     protected float SDC71_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
