@@ -510,13 +510,13 @@ public partial class CoreGameSystem : MonoBehaviour {
         int aBID = this.PP_WhereB( pp, 1, 1 );
         float v = this.PP_WhereV( pp, 0, 1f );
         int u = this.PP_WhereU( pp, 0, 2 );
-        float num = this.SC_PetAbility( pet, aBID, true );
+        float damage = this.SC_PetAbility( pet, aBID, true );
         if (u == 1) {
-            num *= v / 100f;
+            damage *= v / 100f;
         } else if (u == 2) {
-            num *= v;
+            damage *= v;
         }
-        return Mathf.FloorToInt( num );
+        return Mathf.FloorToInt( damage );
     }
 
     protected List<Pet> SDC123_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
