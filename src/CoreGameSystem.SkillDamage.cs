@@ -520,10 +520,10 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected List<Pet> SDC123_Target( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
-        int num = this.PP_WhereM( pp, 0, 1 );
+        int characteristic = this.PP_WhereM( pp, 0, 1 );
         int iD = this.PP_WhereP( pp, 0, 0 );
         int iD2 = this.PP_WhereC( pp, 0, 0 );
-        return this.SC_FindTargets( pet, 2, num, iD, iD2, true, false, false, false, null );
+        return this.SC_FindTargets( pet, 2, characteristic, iD, iD2, true, false, false, false, null );
     }
 
     protected float SDC123_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
