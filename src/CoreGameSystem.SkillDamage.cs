@@ -544,7 +544,7 @@ public partial class CoreGameSystem : MonoBehaviour {
     }
 
     protected float SDC124_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target ) {
-        float num = 0f;
+        float bonus = 0f;
         int iD = this.PP_WhereP( pp, 1, 0 );
         int iD2 = this.PP_WhereC( pp, 0, 0 );
         // The bonus applies only when the target matches the type and clan filters, where an id of
@@ -554,10 +554,10 @@ public partial class CoreGameSystem : MonoBehaviour {
                 float v = this.PP_WhereV( pp, 2, 1f );
                 int u = this.PP_WhereU( pp, 1, 2 );
                 int iD3 = this.PP_WhereP( pp, 2, 0 );
-                num += this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
+                bonus += this.SDC_Damage( pet, v, u, BuffAbility.Which.Attack );
             }
         }
-        return num;
+        return bonus;
     }
 
     protected float SDC128_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
