@@ -570,58 +570,58 @@ public partial class CoreGameSystem : MonoBehaviour {
     protected void SDC152_Damage( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, out List<Pet> targets, out float damage ) {
         targets = this.SC_FindTargets( pet, pp, true, false, false );
         damage = 0f;
-        int num = 0;
-        int num2 = 0;
+        int hp = 0;
+        int maxHp = 0;
         // Lost HP is summed as a long so that adding several sides' missing HP cannot overflow an
         // int.
-        long num3 = 0L;
-        int num4 = this.PP_WhereF( pp, 1, 1 );
-        int num5 = this.PP_WhereM( pp, 1, 2 );
+        long lostHp = 0L;
+        int faction = this.PP_WhereF( pp, 1, 1 );
+        int characteristic = this.PP_WhereM( pp, 1, 2 );
         float v = this.PP_WhereV( pp, 0, 25f );
         int u = this.PP_WhereU( pp, 0, 1 );
         // Faction 1 counts the acting pet's own side, 2 the opposing side, and 3 both. Faction 4
         // counts only the acting pet's own lost HP.
-        bool flag = num4 == 1 || num4 == 3;
-        bool flag2 = num4 == 2 || num4 == 3;
-        if (num4 == 4) {
-            this.GetHP( pet, out num, out num2 );
-            num3 += (long)( num2 - num );
+        bool countOwnSide = faction == 1 || faction == 3;
+        bool countOtherSide = faction == 2 || faction == 3;
+        if (faction == 4) {
+            this.GetHP( pet, out hp, out maxHp );
+            lostHp += (long)( maxHp - hp );
         } else if (this.IsPVP) {
             if (pet.IsPlayer) {
-                if (flag) {
-                    num3 += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
+                if (countOwnSide) {
+                    lostHp += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
                 }
-                if (flag2) {
-                    num3 += (long)( this.Mode.GetEnemyHPMax( true ) - this.Mode.GetEnemyHP() );
+                if (countOtherSide) {
+                    lostHp += (long)( this.Mode.GetEnemyHPMax( true ) - this.Mode.GetEnemyHP() );
                 }
             } else {
-                if (flag2) {
-                    num3 += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
+                if (countOtherSide) {
+                    lostHp += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
                 }
-                if (flag) {
-                    num3 += (long)( this.Mode.GetEnemyHPMax( true ) - this.Mode.GetEnemyHP() );
+                if (countOwnSide) {
+                    lostHp += (long)( this.Mode.GetEnemyHPMax( true ) - this.Mode.GetEnemyHP() );
                 }
             }
         } else {
-            if ((pet.IsPlayer && flag) || (!pet.IsPlayer && flag2)) {
-                num3 += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
+            if ((pet.IsPlayer && countOwnSide) || (!pet.IsPlayer && countOtherSide)) {
+                lostHp += (long)( this.Mode.GetPlayerHPMax( true ) - this.Mode.GetPlayerHP( false ) );
             }
-            // In PVE the opposing side is summed per pet found with the num4/num5 filter.
-            if ((pet.IsPlayer && flag2) || (!pet.IsPlayer && flag)) {
-                foreach (Pet current in this.SC_FindTargets( pet, num4, num5, 0, 0, true, false, false, false, null )) {
-                    this.GetHP( current, out num, out num2 );
-                    num3 += (long)( num2 - num );
+            // In PVE the opposing side is summed per pet found with the faction/characteristic filter.
+            if ((pet.IsPlayer && countOtherSide) || (!pet.IsPlayer && countOwnSide)) {
+                foreach (Pet current in this.SC_FindTargets( pet, faction, characteristic, 0, 0, true, false, false, false, null )) {
+                    this.GetHP( current, out hp, out maxHp );
+                    lostHp += (long)( maxHp - hp );
                 }
             }
         }
         // Any unit other than 1–3 leaves the damage at 0. For example, 400 lost HP with v=25 and
         // u=1 gives 100.
         if (u == 1) {
-            damage = (float)num3 * v / 100f;
+            damage = (float)lostHp * v / 100f;
         } else if (u == 2) {
-            damage = (float)num3 * v;
+            damage = (float)lostHp * v;
         } else if (u == 3) {
-            damage = (float)num3;
+            damage = (float)lostHp;
         }
     }
 
