@@ -644,9 +644,9 @@ public partial class CoreGameSystem : MonoBehaviour {
         // Entries 1 to 4 form the candidate pool. A missing entry reads as 0 and still joins the
         // pool; negative values are left out.
         for (int i = 1; i < 5; i++) {
-            float num = this.PP_WhereV( pp, i, 0f );
-            if (num >= 0f) {
-                list.Add( num );
+            float candidate = this.PP_WhereV( pp, i, 0f );
+            if (candidate >= 0f) {
+                list.Add( candidate );
             }
         }
         // _arcR picks one candidate under the "SDC168_Extra" key, and the pick is then scaled like
