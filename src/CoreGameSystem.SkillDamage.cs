@@ -659,15 +659,15 @@ public partial class CoreGameSystem : MonoBehaviour {
         int aBID = pp.AffectAbilityValues[0].ID;
         SecretFloat value = pp.AffectValues[0].Value;
         int id = pp.AffectUnits[0].ID;
-        float num = this.SC_PetAbility( pet, aBID, true );
+        float damage = this.SC_PetAbility( pet, aBID, true );
         if (id == 1) {
-            num *= (float)value / 100f;
+            damage *= (float)value / 100f;
         } else if (id == 2) {
-            num *= (float)value;
+            damage *= (float)value;
         }
         // The silence effect is built after the damage is computed, using value entries 1 and 2.
         SDC433_Effect( pet, pp );
-        return Mathf.FloorToInt( num );
+        return Mathf.FloorToInt( damage );
     }
 
     protected GameEngine_Pet.Skill.StatusLimit SDC433_Effect( Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp ) {
