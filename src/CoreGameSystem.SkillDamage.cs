@@ -109,14 +109,14 @@ public partial class CoreGameSystem : MonoBehaviour {
         // Rune types rejected by any active BuffBlockReject are gathered first. Blocks of those
         // types are left on the board and not counted.
         foreach (BuffBlockReject current in this.GetAllBuffs<BuffBlockReject>( true, true, true, true, true, true )) {
-            foreach (BlockType current2 in current.RejectsDevote( true )) {
-                rejectedTypes.AddUnqiue( (int)current2 );
+            foreach (BlockType rejectedType in current.RejectsDevote( true )) {
+                rejectedTypes.AddUnqiue( (int)rejectedType );
             }
         }
         int consumed = 0;
-        foreach (Block current3 in list) {
-            if (current3 != null && !rejectedTypes.Contains( current3._type )) {
-                BlockLock locker = this.blocks.appendage.GetLocker( current3 );
+        foreach (Block block in list) {
+            if (block != null && !rejectedTypes.Contains( block._type )) {
+                BlockLock locker = this.blocks.appendage.GetLocker( block );
                 // A locked block is consumed only if its lock allows devotion, and that breaks the
                 // lock. Otherwise the block is skipped and does not add to the count.
                 if (locker != null) {
@@ -128,12 +128,12 @@ public partial class CoreGameSystem : MonoBehaviour {
                 }
                 // Effects and particles are spawned, and the godball branch is checked, before
                 // RecycleBlock, while the block still holds its type and place.
-                this.destroyBlockEffect( current3 );
-                this.destroyBlockAttackParticle( current3, current3._type, true, pet, true );
-                if (this.godball.primaryBranch.Block( current3 )) {
+                this.destroyBlockEffect( block );
+                this.destroyBlockAttackParticle( block, block._type, true, pet, true );
+                if (this.godball.primaryBranch.Block( block )) {
                     this.godball.SetPrimarySkillActive( true );
                 }
-                this.RecycleBlock( current3 );
+                this.RecycleBlock( block );
                 consumed++;
             }
         }
