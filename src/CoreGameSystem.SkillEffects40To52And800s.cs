@@ -8,43 +8,43 @@ public partial class CoreGameSystem : MonoBehaviour
 	protected int SAC40(Pet pet, EffectProperty_v2 pp, Pet target)
 	{
 		int iEffect = Mathf.FloorToInt(pp.AffectValues[0].Value);
-		int num2 = Mathf.FloorToInt(pp.AffectValues[1].Value);
-		int num3 = (int)this.Mode.moveTotal;
+		int removeCount = Mathf.FloorToInt(pp.AffectValues[1].Value);
+		int moveCount = (int)this.Mode.moveTotal;
 		int ePlayerHP = this.Mode.PlayerHP;
 		// The roll is derived from move count and player HP, not the random table, so replaying
 		// the same state gives the same outcome. Example: 12 moves, 50 HP gives 12*50*7 = 4200,
 		// 4200 % 100 = 0, which passes when the chance is above 0. No buffs are removed when the
 		// count is zero or less.
-		if (num3 * ePlayerHP * 7 % 100 < iEffect && num2 > 0)
+		if (moveCount * ePlayerHP * 7 % 100 < iEffect && removeCount > 0)
 		{
-			List<Status_Buff> list = new List<Status_Buff>();
+			List<Status_Buff> candidateBuffs = new List<Status_Buff>();
 			// When the target holds any Buff155, only Buff155 entries are candidates; every other
 			// buff is left alone, including removable ones.
-			bool flag = target.AnyBuff<Buff155>(true, true, true, null);
+			bool onlyBuff155 = target.AnyBuff<Buff155>(true, true, true, null);
 			foreach (Status_Buff status_Buff in target.GetAllBuffs<Status_Buff>(false, true, false))
 			{
-				if (flag)
+				if (onlyBuff155)
 				{
 					if (status_Buff is Buff155)
 					{
-						list.Add(status_Buff);
+						candidateBuffs.Add(status_Buff);
 					}
 				}
 				else if (!status_Buff.couldNotRemoveBySkill)
 				{
-					list.Add(status_Buff);
+					candidateBuffs.Add(status_Buff);
 				}
 			}
-			for (int i = 0; i < num2; i++)
+			for (int i = 0; i < removeCount; i++)
 			{
-				if (list.Count <= 0)
+				if (candidateBuffs.Count <= 0)
 				{
 					break;
 				}
 				// Each removed entry is also taken out of the candidate list, so the same buff is
 				// never picked twice. The loop stops early once the list runs out.
-				int num4 = _arcR.Next(list.Count, RandomTable.RT_KEY_AFFECT);
-				Status_Buff target2 = list[num4];
+				int index = _arcR.Next(candidateBuffs.Count, RandomTable.RT_KEY_AFFECT);
+				Status_Buff target2 = candidateBuffs[index];
 				target2.isEnd = true;
 				// A StatusLimit keeps its own remaining count, so it is also set to zero, not just
 				// marked as ended.
@@ -52,14 +52,14 @@ public partial class CoreGameSystem : MonoBehaviour
 				{
 					((StatusLimit)target2).SetRemain(0);
 				}
-				list.RemoveAt(num4);
+				candidateBuffs.RemoveAt(index);
 			}
 			// Buffs are only flagged inside the loop and removed here in one pass, so the list
 			// returned by GetAllBuffs is not changed while it is being iterated.
 			target.RemoveEndedBuffs();
 		}
 		// Returns the configured count even if the roll failed or fewer buffs were removed.
-		return num2;
+		return removeCount;
 	}
 
 	protected List<Pet> SAC41(Pet pet, EffectProperty_v2 pp)
