@@ -150,13 +150,13 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected Buff45 SAC45(Pet pet, EffectProperty_v2 pp, Pet target, Pet god)
 	{
-		int num = (int)this.PP_WhereV(pp, 0, 1f);
+		int roundLimit = (int)this.PP_WhereV(pp, 0, 1f);
 		// The buff is only made while the total round count is still below the configured round,
 		// which defaults to 1. After that this returns null, and callers must handle that.
-		if ((int)this.Mode.roundTotal < num)
+		if ((int)this.Mode.roundTotal < roundLimit)
 		{
 			Buff45 buff = new Buff45();
-			buff.SetTiming(num, SkillConditionUnit.Round);
+			buff.SetTiming(roundLimit, SkillConditionUnit.Round);
 			// The base value is taken from god's HP, not from the caster or the target.
 			buff.@base = god.Ability.hp;
 			buff.v = this.PP_WhereV(pp, 1, 2f);
