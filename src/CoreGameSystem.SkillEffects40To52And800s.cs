@@ -211,21 +211,21 @@ public partial class CoreGameSystem : MonoBehaviour
 		int id2 = pp.AffectUnits[0].ID;
 		// The ally filter uses the second characteristic entry, so this skill needs at least two.
 		int id3 = pp.AffectCharacteristics[1].ID;
-		float num2 = 0f;
+		float abilitySum = 0f;
 		foreach (Pet pet2 in this.SC_FindTargets(pet, 1, id3, 0, 0, true, false, false, false, null))
 		{
-			num2 += this.SC_PetAbility(pet2, id, true);
+			abilitySum += this.SC_PetAbility(pet2, id, true);
 		}
 		// Unit 1 means a percentage of the summed ability, unit 2 a multiple of it, and unit 3 a
 		// flat value that ignores the sum. Example: allies summing 2000 with value 15 give 300 for
 		// unit 1. Any other unit gives 0.
 		if (id2 == 1)
 		{
-			return num2 * value / 100f;
+			return abilitySum * value / 100f;
 		}
 		if (id2 == 2)
 		{
-			return num2 * value;
+			return abilitySum * value;
 		}
 		if (id2 == 3)
 		{
