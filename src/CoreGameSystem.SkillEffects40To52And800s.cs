@@ -251,23 +251,23 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected int SAC51(Pet pet, EffectProperty_v2 pp, Pet target)
 	{
-		int num = Mathf.FloorToInt(pp.AffectValues[0].Value);
+		int removeCount = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		// The kizuna boost is added to the count before removal starts, so it raises how many
 		// debuffs can be cleared.
 		if (pet.kizunaOpen)
 		{
-			num += (int)KizunaAffect.AffectSkill.GetBoost<KizunaAffect.AffectSkill.RemoveNegative>(pet, (float)num);
+			removeCount += (int)KizunaAffect.AffectSkill.GetBoost<KizunaAffect.AffectSkill.RemoveNegative>(pet, (float)removeCount);
 		}
-		int num2 = 0;
+		int removed = 0;
 		foreach (Status_Buff status_Buff in target.GetAllBuffs<Status_Buff>(false, true, false))
 		{
 			if (status_Buff.isNegative && !status_Buff.couldNotRemoveBySkill)
 			{
 				status_Buff.isEnd = true;
-				num2++;
+				removed++;
 				// Stops once the boosted count is reached. A count of zero or less still removes
 				// the first removable debuff, because the check runs after the increment.
-				if (num2 >= num)
+				if (removed >= removeCount)
 				{
 					break;
 				}
@@ -275,11 +275,11 @@ public partial class CoreGameSystem : MonoBehaviour
 		}
 		// Removal only runs when something was flagged, which avoids a pass over the buffs when
 		// nothing matched.
-		if (num2 > 0)
+		if (removed > 0)
 		{
 			target.RemoveEndedBuffs();
 		}
-		return num2;
+		return removed;
 	}
 
 	protected Buff52 SAC52(Pet pet, EffectProperty_v2 pp)
