@@ -307,7 +307,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected int SAC8x(Pet pet, EffectProperty_v2 pp, Pet target)
 	{
-		int num = 0;
+		int matchCount = 0;
 		foreach (Status_Buff status_Buff in target.GetAllBuffs<Status_Buff>(false, true, false))
 		{
 			foreach (SkillAffectBuff_v2 skillAffectBuff_v in pp.AffectBuffs)
@@ -317,15 +317,15 @@ public partial class CoreGameSystem : MonoBehaviour
 				if (skillAffectBuff_v.ID == status_Buff.affectId)
 				{
 					status_Buff.isEnd = true;
-					num++;
+					matchCount++;
 				}
 			}
 		}
-		if (num > 0)
+		if (matchCount > 0)
 		{
 			target.RemoveEndedBuffs();
 		}
-		return num;
+		return matchCount;
 	}
 
 	protected List<Pet> SAC9x(Pet pet, EffectProperty_v2 pp)
