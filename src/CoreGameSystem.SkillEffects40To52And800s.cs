@@ -343,7 +343,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected int SAC9x(Pet pet, EffectProperty_v2 pp, Pet target)
 	{
-		int num = 0;
+		int addedCount = 0;
 		foreach (SkillAffectBuff_v2 skillAffectBuff_v in pp.AffectBuffs)
 		{
 			BuffPositive buffPositive = null;
@@ -403,10 +403,10 @@ public partial class CoreGameSystem : MonoBehaviour
 			if (buffPositive != null)
 			{
 				target.AddBuff(buffPositive, true, true);
-				num++;
+				addedCount++;
 			}
 		}
-		return num;
+		return addedCount;
 	}
 
 	protected BlockComboMultiple SAC106(Pet pet, EffectProperty_v2 pp)
