@@ -446,12 +446,12 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected BuffBlockExchange.Round SAC801(Pet pet, EffectProperty_v2 pp)
 	{
-		int num = Mathf.FloorToInt(pp.AffectValues[0].Value);
+		int count = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		int lockTurn = Mathf.FloorToInt(pp.AffectValues[1].Value);
 		return new BuffBlockExchange.Round
 		{
 			when = SkillConditionUnit.Battle,
-			howMany = num,
+			howMany = count,
 			isSpecial = true,
 			addRock = true,
 			lockTurn = lockTurn
@@ -460,12 +460,12 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected BuffBlockExchange.Round SAC802(Pet pet, EffectProperty_v2 pp)
 	{
-		int num = Mathf.FloorToInt(pp.AffectValues[0].Value);
+		int count = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		int lockTurn = Mathf.FloorToInt(pp.AffectValues[1].Value);
 		return new BuffBlockExchange.Round
 		{
 			when = SkillConditionUnit.Battle,
-			howMany = num,
+			howMany = count,
 			isSpecial = true,
 			addChain = true,
 			lockTurn = lockTurn
