@@ -559,11 +559,11 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected BuffBlockExchange.Round SAC815(Pet pet, EffectProperty_v2 pp)
 	{
-		int num = Mathf.FloorToInt(pp.AffectValues[0].Value);
+		int count = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		return new BuffBlockExchange.Round
 		{
 			when = SkillConditionUnit.Battle,
-			howMany = num,
+			howMany = count,
 			isSpecial = true,
 			addThorns = true
 		};
