@@ -601,10 +601,10 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected Buff818 SAC818(Pet pet, EffectProperty_v2 pp)
 	{
-		int num = Mathf.FloorToInt(pp.AffectValues[0].Value);
+		int count = Mathf.FloorToInt(pp.AffectValues[0].Value);
 		Buff818 buff = new Buff818();
 		buff.SetTiming(1, 11);
-		buff.howMany = num;
+		buff.howMany = count;
 		return buff;
 	}
 
