@@ -742,37 +742,37 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected void SAC833(Pet pet, EffectProperty_v2 pp)
 	{
-		float num = pp.AffectValues[0].Value;
+		float value = pp.AffectValues[0].Value;
 		int id = pp.AffectUnits[0].ID;
-		float num2 = 0f;
+		float ratio = 0f;
 		if (id == 1)
 		{
-			num2 = num / 100f;
+			ratio = value / 100f;
 		}
 		else if (id == 2)
 		{
-			num2 = num;
+			ratio = value;
 		}
-		int num3 = 0;
+		int hp = 0;
 		int hpMax = 1;
-		this.GetHP(pet, out num3, out hpMax);
-		int num4;
+		this.GetHP(pet, out hp, out hpMax);
+		int selfDamage;
 		if (id == 3)
 		{
-			num4 = Mathf.FloorToInt(num);
+			selfDamage = Mathf.FloorToInt(value);
 		}
 		else
 		{
-			num4 = Mathf.FloorToInt((float)hpMax * num2);
+			selfDamage = Mathf.FloorToInt((float)hpMax * ratio);
 		}
 		// The self-damage is capped so the pet always keeps at least 1 HP. Example: 40 current HP
 		// and 60 planned damage is cut to 39.
-		if (num4 >= Mathf.CeilToInt((float)num3))
+		if (selfDamage >= Mathf.CeilToInt((float)hp))
 		{
-			num4 = Mathf.FloorToInt((float)num3 - 1f);
+			selfDamage = Mathf.FloorToInt((float)hp - 1f);
 		}
-		this.damageOnPet(pet, pet, num4, true, true);
-		this.damageOnPetDisplay(num4, pet, true, false, false, false);
+		this.damageOnPet(pet, pet, selfDamage, true, true);
+		this.damageOnPetDisplay(selfDamage, pet, true, false, false, false);
 	}
 
 	protected bool SAC2010(Pet pet, EffectProperty_v2 pp)
