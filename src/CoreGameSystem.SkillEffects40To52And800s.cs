@@ -783,9 +783,9 @@ public partial class CoreGameSystem : MonoBehaviour
 		int id3 = pp.AffectRunes[0].ID;
 		int id4 = pp.AffectRunes[1].ID;
 		int id5 = pp.AffectRunes[2].ID;
-		List<Block> list = new List<Block>();
-		list.AddRange(this.SC_RunesInBoard(id3, true));
-		list.AddRange(this.SC_RunesInBoard(id4, true));
+		List<Block> runes = new List<Block>();
+		runes.AddRange(this.SC_RunesInBoard(id3, true));
+		runes.AddRange(this.SC_RunesInBoard(id4, true));
 		BlockType blockType = this.SC_RuneSR(id5);
 		// If the third rune does not resolve to a block type, the skill fails before any swap is
 		// tried.
@@ -802,11 +802,11 @@ public partial class CoreGameSystem : MonoBehaviour
 		}
 		if (id == 1)
 		{
-			result = this.SC_RuneSwap(pet, list, iEffect, blockType);
+			result = this.SC_RuneSwap(pet, runes, iEffect, blockType);
 		}
 		else if (id == 2)
 		{
-			result = this.SC_RuneSwapAuto(pet, list, iEffect, blockType, false);
+			result = this.SC_RuneSwapAuto(pet, runes, iEffect, blockType, false);
 		}
 		return result;
 	}
@@ -815,7 +815,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	{
 		int id = pp.AffectRunes[0].ID;
 		int id2 = pp.AffectRunes[1].ID;
-		List<Block> list = this.SC_RunesInBoard(id, true);
+		List<Block> runes = this.SC_RunesInBoard(id, true);
 		BlockType blockType = this.SC_RuneSR(id2);
 		if (blockType == BlockType.NONE)
 		{
@@ -823,7 +823,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		}
 		// Every matching rune on the board is swapped, because the count passed is the full list
 		// size.
-		return this.SC_RuneSwapAuto(pet, list, list.Count, blockType, true);
+		return this.SC_RuneSwapAuto(pet, runes, runes.Count, blockType, true);
 	}
 
 	protected Status_Move SAC2015(Pet pet, EffectProperty_v2 pp)
