@@ -38,28 +38,28 @@ public partial class CoreGameSystem : MonoBehaviour
 		// Cleanup only runs from wave 2 onward; the first call has no previous wave to clear.
 		if (1 < mode_wave)
 		{
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
+			List<string> playerPetIds = new List<string>();
+			List<string> enemyPetIds = new List<string>();
 			foreach (Pet pet in _playerPets)
 			{
 				if ((UnityEngine.Object)pet != null && pet.PetData != null)
 				{
-					list.Add(pet.PetData.pet_id);
+					playerPetIds.Add(pet.PetData.pet_id);
 				}
 			}
 			foreach (Pet pet2 in _enemyPets)
 			{
 				if ((UnityEngine.Object)pet2 != null && pet2.PetData != null)
 				{
-					list2.Add(pet2.PetData.pet_id);
+					enemyPetIds.Add(pet2.PetData.pet_id);
 				}
 			}
 			if (IsPVP == false)
 			{
 				foreach (Pet pet3 in GetEnemyTeam(false))
 				{
-					bool flag = (UnityEngine.Object)pet3 != null && pet3.IsAlive();
-					if (flag)
+					bool isAlive = (UnityEngine.Object)pet3 != null && pet3.IsAlive();
+					if (isAlive)
 					{
 						bool isHidden = pet3.IsHidden;
 						if (isHidden)
@@ -90,8 +90,8 @@ public partial class CoreGameSystem : MonoBehaviour
 				}
 				yield return new WaitForSeconds(1.5f);
 			}
-			bool flag2 = Mode.IsAllWaveClear();
-			if (flag2)
+			bool allWavesClear = Mode.IsAllWaveClear();
+			if (allWavesClear)
 			{
 				yield return StartCoroutine(GameClear(false));
 				yield break;
@@ -110,10 +110,10 @@ public partial class CoreGameSystem : MonoBehaviour
 			}
 			// Only enemy pet ids not also used by a player pet are unloaded; shared ids keep their
 			// assets.
-			foreach (string item in list2)
+			foreach (string item in enemyPetIds)
 			{
-				bool flag3 = !list.Contains(item) && IsGenPVPResult == false;
-				if (flag3)
+				bool shouldUnload = !playerPetIds.Contains(item) && IsGenPVPResult == false;
+				if (shouldUnload)
 				{
 					AssetsManager.UnloadPet(item);
 				}
@@ -162,8 +162,8 @@ public partial class CoreGameSystem : MonoBehaviour
 			{
 				foreach (Pet pet5 in _playerPets)
 				{
-					bool flag9 = pet5.SkeletonAnim != null;
-					if (flag9)
+					bool hasSkeleton = pet5.SkeletonAnim != null;
+					if (hasSkeleton)
 					{
 						pet5.WalkingPlay(false);
 					}
@@ -212,8 +212,8 @@ public partial class CoreGameSystem : MonoBehaviour
 		{
 			foreach (Pet pet7 in _enemyPets)
 			{
-				bool flag14 = pet7 != null && !pet7.IsHidden;
-				if (flag14)
+				bool isVisible = pet7 != null && !pet7.IsHidden;
+				if (isVisible)
 				{
 					bool isBoss = pet7.PetData.IsBoss;
 					if (isBoss)
@@ -239,8 +239,8 @@ public partial class CoreGameSystem : MonoBehaviour
 				_onFinishedBlocksDropDown = true;
 				if (IsCoopBattle)
 				{
-					bool flag17 = !_isBossWave && Mode.wave > 1;
-					if (flag17)
+					bool notifyWaveFinish = !_isBossWave && Mode.wave > 1;
+					if (notifyWaveFinish)
 					{
 						Coop_ChangeWaveFinish();
 					}
@@ -248,8 +248,8 @@ public partial class CoreGameSystem : MonoBehaviour
 				isBossEntry = false;
 				foreach (Pet pet8 in _enemyPets)
 				{
-					bool flag18 = pet8 != null && !pet8.IsHidden && pet8.PetData.IsBoss;
-					if (flag18)
+					bool isVisibleBoss = pet8 != null && !pet8.IsHidden && pet8.PetData.IsBoss;
+					if (isVisibleBoss)
 					{
 						pet8.transform.parent.localPosition = Vector3.zero;
 						pet8.EntryPlay();
