@@ -24,8 +24,8 @@ public partial class CoreGameSystem : MonoBehaviour
         // The roll uses a base of 100 against value, so a value of 100 or more should always
         // succeed and 0 should never succeed, assuming NextSuccess compares against the base as
         // its arguments suggest.
-        var flag = this._arcR.NextSuccess("Buff442", 100, value);
-        if (!flag)
+        var succeeded = this._arcR.NextSuccess("Buff442", 100, value);
+        if (!succeeded)
         {
             this.displayBuffText(Localization.Get("buff_miss"), target);
             return null;
