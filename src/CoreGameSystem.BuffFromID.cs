@@ -54,7 +54,7 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected StatusLimit SAC448(Pet pet, EffectProperty_v2 pp, Pet target)
     {
-        var num = (int) this.PP_WhereV(pp, 0, 100f);
+        var chance = (int) this.PP_WhereV(pp, 0, 100f);
         var mul = this.PP_WhereV(pp, 1, 1f);
         var unit = this.PP_WhereU(pp, 1, 4);
         var type = this.PP_WhereB(pp, 0, 1);
@@ -62,8 +62,8 @@ public partial class CoreGameSystem : MonoBehaviour
         var value2 = (int) this.PP_WhereV(pp, 2, 0f);
         // This shares the "Buff442" roll key with SAC442 and SAC449, so all three draw from the
         // same named success stream.
-        var flag = this._arcR.NextSuccess("Buff442", 100, num);
-        if (!flag)
+        var succeeded = this._arcR.NextSuccess("Buff442", 100, chance);
+        if (!succeeded)
         {
             this.displayBuffText(Localization.Get("buff_miss"), target);
             return null;
