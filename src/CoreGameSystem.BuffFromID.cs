@@ -94,14 +94,14 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected StatusLimit SAC449(Pet pet, EffectProperty_v2 pp, Pet target)
     {
-        var num = (int) this.PP_WhereV(pp, 0, 100f);
+        var chance = (int) this.PP_WhereV(pp, 0, 100f);
         var mul = this.PP_WhereV(pp, 1, 1f);
         var unit = this.PP_WhereU(pp, 1, 4);
         var type = this.PP_WhereB(pp, 0, 1);
         var value = this.PP_WhereS(pp, 0, 0);
         var value2 = (int) this.PP_WhereV(pp, 2, 0f);
-        var flag = this._arcR.NextSuccess("Buff442", 100, num);
-        if (!flag)
+        var succeeded = this._arcR.NextSuccess("Buff442", 100, chance);
+        if (!succeeded)
         {
             this.displayBuffText(Localization.Get("buff_miss"), target);
             return null;
