@@ -755,7 +755,7 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected Status_Buff SAC11(Pet pet, EffectProperty_v2 pp, Pet target)
     {
-        var num = Mathf.FloorToInt(pp.AffectValues[1].Value);
+        var duration = Mathf.FloorToInt(pp.AffectValues[1].Value);
         var iD = pp.AffectUnits[1].ID;
         var iD2 = pp.AffectBuffs[0].ID;
         // This calls the three-argument overload directly, skipping the explicit code list in the
@@ -763,7 +763,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var statusLimit = BuffFromID(pet, target, iD2);
         if (statusLimit != null)
         {
-            statusLimit.SetTiming(num, iD);
+            statusLimit.SetTiming(duration, iD);
             statusLimit.affectId = iD2;
             statusLimit.isEffect = true;
         }
