@@ -19,7 +19,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var mul = this.PP_WhereV(pp, 1, 1f);
         var buffUnit = this.PP_WhereU(pp, 1, 4);
         var buffID = this.PP_WhereS(pp, 0, 0);
-        var value2 = (int) this.PP_WhereV(pp, 2, 0f);
+        var duration = (int) this.PP_WhereV(pp, 2, 0f);
         var unit = this.PP_WhereU(pp, 2, 1);
         // The roll uses a base of 100 against value, so a value of 100 or more should always
         // succeed and 0 should never succeed, assuming NextSuccess compares against the base as
@@ -38,7 +38,7 @@ public partial class CoreGameSystem : MonoBehaviour
         var statusLimit = BuffFromID(pet, target, buffID,mul, buffUnit);
         if (statusLimit != null)
         {
-            statusLimit.SetTiming(value2, unit);
+            statusLimit.SetTiming(duration, unit);
             // affectId and isEffect are set only when a buff exists, so a null result leaves no
             // partial state behind.
             statusLimit.affectId = buffID;
