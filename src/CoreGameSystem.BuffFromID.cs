@@ -58,8 +58,8 @@ public partial class CoreGameSystem : MonoBehaviour
         var mul = this.PP_WhereV(pp, 1, 1f);
         var unit = this.PP_WhereU(pp, 1, 4);
         var type = this.PP_WhereB(pp, 0, 1);
-        var value = this.PP_WhereS(pp, 0, 0);
-        var value2 = (int) this.PP_WhereV(pp, 2, 0f);
+        var buffID = this.PP_WhereS(pp, 0, 0);
+        var duration = (int) this.PP_WhereV(pp, 2, 0f);
         // This shares the "Buff442" roll key with SAC442 and SAC449, so all three draw from the
         // same named success stream.
         var succeeded = this._arcR.NextSuccess("Buff442", 100, chance);
@@ -71,7 +71,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
         // A non-DOT ID still runs BuffFromID, including any immunity text it shows, before the
         // cast drops the result.
-        var dot = BuffFromID(pet, target, value, mul, unit) as DOT;
+        var dot = BuffFromID(pet, target, buffID, mul, unit) as DOT;
         if (dot != null)
         {
             // The caster is the damage sender here, so damage scales from the caster's stat chosen
@@ -80,8 +80,8 @@ public partial class CoreGameSystem : MonoBehaviour
             dot.whichAbility = (BuffAbility.Which) type;
             // Timing unit is fixed at 4 here, unlike SAC442 where the unit comes from the effect
             // values.
-            dot.SetTiming(value2, 4);
-            dot.affectId = value;
+            dot.SetTiming(duration, 4);
+            dot.affectId = buffID;
             dot.isEffect = true;
         }
 
