@@ -98,8 +98,8 @@ public partial class CoreGameSystem : MonoBehaviour
         var mul = this.PP_WhereV(pp, 1, 1f);
         var unit = this.PP_WhereU(pp, 1, 4);
         var type = this.PP_WhereB(pp, 0, 1);
-        var value = this.PP_WhereS(pp, 0, 0);
-        var value2 = (int) this.PP_WhereV(pp, 2, 0f);
+        var buffID = this.PP_WhereS(pp, 0, 0);
+        var duration = (int) this.PP_WhereV(pp, 2, 0f);
         var succeeded = this._arcR.NextSuccess("Buff442", 100, chance);
         if (!succeeded)
         {
@@ -107,13 +107,13 @@ public partial class CoreGameSystem : MonoBehaviour
             return null;
         }
 
-        var dot = BuffFromID(pet, target, value, mul, unit) as DOT;
+        var dot = BuffFromID(pet, target, buffID, mul, unit) as DOT;
         if (dot != null)
         {
             dot.sender = target;
             dot.whichAbility = (BuffAbility.Which) type;
-            dot.SetTiming(value2, 4);
-            dot.affectId = value;
+            dot.SetTiming(duration, 4);
+            dot.affectId = buffID;
             dot.isEffect = true;
         }
 
