@@ -18,9 +18,9 @@ public partial class CoreGameSystem : MonoBehaviour
     {
         int type = PP_WhereP(pp, 0, 0);
         int clan = PP_WhereC(pp, 0, 0);
-        var list = new System.Collections.Generic.List<Pet>(GetTeam(pet.IsEnemy, pet.IsPlayer, true));
+        var team = new System.Collections.Generic.List<Pet>(GetTeam(pet.IsEnemy, pet.IsPlayer, true));
         int matchCount = 0;
-        foreach (Pet current in list)
+        foreach (Pet current in team)
         {
             if (SC_FindTypePet(current, type) && SC_FindClanPet(current, clan))
             {
