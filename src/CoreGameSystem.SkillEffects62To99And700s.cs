@@ -98,14 +98,14 @@ public partial class CoreGameSystem : MonoBehaviour
     /// </summary>
     protected int SAC63(Pet pet, EffectProperty_v2 pp, Pet target)
     {
-        int num = (int)PP_WhereV(pp, 0, 1f);
+        int removeCount = (int)PP_WhereV(pp, 0, 1f);
         int removed = 0;
         foreach (Status_Buff buff in target.GetAllBuffs<Status_Buff>(false, true, false))
         {
             if (buff.isPositive && !buff.couldNotRemoveBySkill)
             {
                 buff.isEnd = true;
-                if (++removed >= num)
+                if (++removed >= removeCount)
                 {
                     break;
                 }
