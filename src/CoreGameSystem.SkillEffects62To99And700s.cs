@@ -553,22 +553,22 @@ public partial class CoreGameSystem : MonoBehaviour
     public System.Collections.Generic.List<Pet> SAC703(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp)
     {
         int maxTargets = Mathf.FloorToInt(pp.AffectValues[0].Value);
-        var list = new System.Collections.Generic.List<Pet>();
+        var targets = new System.Collections.Generic.List<Pet>();
         foreach (Pet current in GetTeam(pet.IsEnemy, pet.IsPlayer, true))
         {
             if (!current.negative.Paralysis)
             {
-                list.Add(current);
+                targets.Add(current);
             }
         }
-        if (list.Count > maxTargets)
+        if (targets.Count > maxTargets)
         {
-            ShuffleList(list, RandomTable.RT_KEY_AFFECT, (int)Mode.moveTotal);
+            ShuffleList(targets, RandomTable.RT_KEY_AFFECT, (int)Mode.moveTotal);
             // Trims down to maxTargets after the shuffle, so which pets survive depends on the
             // shuffle above.
-            list.RemoveExcess(maxTargets);
+            targets.RemoveExcess(maxTargets);
         }
-        return list;
+        return targets;
     }
     public GameEngine_Pet.Skill.Status_Buff SAC703(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, Pet target)
     {
