@@ -1052,8 +1052,8 @@ public partial class CoreGameSystem : MonoBehaviour
         int selfMovement = pp.AffectCharacteristics[1].ID;
         float total = 0f;
         // Faction 1 is fixed; movement comes from AffectCharacteristics[1], not [0].
-        List<Pet> list = SC_FindTargets(pet, 1, selfMovement, 0, 0, true, false, false, false, null);
-        using (List<Pet>.Enumerator enumerator = list.GetEnumerator())
+        List<Pet> allies = SC_FindTargets(pet, 1, selfMovement, 0, 0, true, false, false, false, null);
+        using (List<Pet>.Enumerator enumerator = allies.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
