@@ -484,13 +484,13 @@ public partial class CoreGameSystem
         int i = 1;
         int j = 0;
         int k = 0;
-        var list = new List<Status_Buff>();
+        var buffs = new List<Status_Buff>();
         for (var index = 0; index < 3; index++)
         {
             var status = BuffFromID(pet, target, PP_WhereS(pp, i++), PP_WhereV(pp, j++), PP_WhereU(pp, k++));
-            list.Add(status);
+            buffs.Add(status);
         }
-        return list;
+        return buffs;
     }
     #endregion
     
