@@ -497,12 +497,12 @@ public partial class CoreGameSystem
     #region 170 Blood低于一定比例后，队伍中带有指定技能的一体精灵获得N回合内武力提升效果，同时玩家队伍的攻击力提升。 
     public List<Pet> SAC170(Pet pet, EffectProperty_v2 pp)
     {
-        var list = new List<Pet>();
+        var targets = new List<Pet>();
         //队伍中带有指定技能的一体精灵获得N回合内武力提升效果
-        list.AddUnqiue(SC_FindTargets(pet, pp));
+        targets.AddUnqiue(SC_FindTargets(pet, pp));
         //玩家队伍的攻击力提升
-        list.AddUnqiue(SC_FindTargets(pet, PP_WhereF(pp, 1, 2), PP_WhereM(pp, 1, 1), PP_WhereP(pp, 1, 0), PP_WhereC(pp, 1)));
-        return list;
+        targets.AddUnqiue(SC_FindTargets(pet, PP_WhereF(pp, 1, 2), PP_WhereM(pp, 1, 1), PP_WhereP(pp, 1, 0), PP_WhereC(pp, 1)));
+        return targets;
     }
 
     public Status_Buff SAC170(Pet pet, EffectProperty_v2 pp, Pet target)
