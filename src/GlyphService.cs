@@ -50,29 +50,29 @@ public class GlyphService
 		// Asks for exactly one level above the glyph's current level, so each call upgrades by a
 		// single step.
 		hashtable.Add("target_level", userGlyph.level + 1);
-		JSONNode jSONNode = JSON.Parse("[]");
+		JSONNode costArray = JSON.Parse("[]");
 		// The cost is computed once and captured by the reply handler. The amounts deducted
 		// locally are therefore exactly the ones sent, even if userGlyph changes before the reply.
 		GlyphUpgradeCost[] costs = GlyphHelper.LevelUpCost(userGlyph);
 		for (int i = 0; i < costs.Length; i++)
 		{
-			JSONNode jSONNode2 = JSON.Parse("{}");
-			jSONNode2.Add("asset_type", ((int)costs[i].assetType).ToString());
-			jSONNode2.Add("asset_id", costs[i].itemId);
-			jSONNode2.Add("value", costs[i].amount.ToString());
-			jSONNode.Add(jSONNode2);
+			JSONNode costNode = JSON.Parse("{}");
+			costNode.Add("asset_type", ((int)costs[i].assetType).ToString());
+			costNode.Add("asset_id", costs[i].itemId);
+			costNode.Add("value", costs[i].amount.ToString());
+			costArray.Add(costNode);
 		}
-		hashtable.Add("cost", jSONNode);
+		hashtable.Add("cost", costArray);
 		// The glyph list is left out of the request entirely when no glyphs are consumed.
 		// StarUpGlyph behaves differently and always sends a list, even an empty one.
 		if (glyphCosts.Count > 0)
 		{
-			JSONNode jSONNode3 = JSON.Parse("[]");
+			JSONNode glyphCostIdArray = JSON.Parse("[]");
 			for (int j = 0; j < glyphCosts.Count; j++)
 			{
-				jSONNode3.Add(glyphCosts[j].id);
+				glyphCostIdArray.Add(glyphCosts[j].id);
 			}
-			hashtable.Add("glyph_cost_id_list", jSONNode3);
+			hashtable.Add("glyph_cost_id_list", glyphCostIdArray);
 		}
 		APIRequest aPIRequest = new APIRequest(APIPath.LevelUpGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
 		APIRequester.Instance.SendAPIRequestWithResponse(aPIRequest, delegate(JSONNode responseJSONNode)
@@ -96,14 +96,14 @@ public class GlyphService
 			}
 			if (responseJSONNode["glyph"] != null)
 			{
-				UserGlyph userGlyph3 = new UserGlyph(responseJSONNode["glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph3);
-				int num = -1;
+				UserGlyph upgradedGlyph = new UserGlyph(responseJSONNode["glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(upgradedGlyph);
+				int glyphSetLevel = -1;
 				if (responseJSONNode["glyph_set_lv"] != null)
 				{
-					num = responseJSONNode["glyph_set_lv"].AsInt;
+					glyphSetLevel = responseJSONNode["glyph_set_lv"].AsInt;
 				}
-				onUpdate(userGlyph3, true, num);
+				onUpdate(upgradedGlyph, true, glyphSetLevel);
 			}
 		}, delegate(WWW www, APIError apiError)
 		{
@@ -117,16 +117,16 @@ public class GlyphService
 			Utility.hideHalfLoadingIndicator();
 			if (modifiedDataNode["glyph"] != null)
 			{
-				UserGlyph userGlyph2 = new UserGlyph(modifiedDataNode["glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph2);
-				int num = -1;
+				UserGlyph upgradedGlyph = new UserGlyph(modifiedDataNode["glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(upgradedGlyph);
+				int glyphSetLevel = -1;
 				if (modifiedDataNode["glyph_set_lv"] != null)
 				{
-					num = modifiedDataNode["glyph_set_lv"].AsInt;
+					glyphSetLevel = modifiedDataNode["glyph_set_lv"].AsInt;
 				}
 				if (onModified != null)
 				{
-					onModified(userGlyph2, false, num);
+					onModified(upgradedGlyph, false, glyphSetLevel);
 				}
 			}
 		}, 10f, false);
