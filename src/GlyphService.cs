@@ -139,26 +139,26 @@ public class GlyphService
 		hashtable.Add("glyph_id", userGlyph.id);
 		// Asks for exactly one star above the current star.
 		hashtable.Add("target_star", userGlyph.star + 1);
-		JSONNode jSONNode = JSON.Parse("[]");
+		JSONNode costArray = JSON.Parse("[]");
 		GlyphUpgradeCost[] costs = GlyphHelper.StarUPCost(userGlyph);
 		for (int i = 0; i < costs.Length; i++)
 		{
-			JSONNode jSONNode2 = JSON.Parse("{}");
-			jSONNode2.Add("asset_type", ((int)costs[i].assetType).ToString());
-			jSONNode2.Add("asset_id", costs[i].itemId);
-			jSONNode2.Add("value", costs[i].amount.ToString());
-			jSONNode.Add(jSONNode2);
+			JSONNode costNode = JSON.Parse("{}");
+			costNode.Add("asset_type", ((int)costs[i].assetType).ToString());
+			costNode.Add("asset_id", costs[i].itemId);
+			costNode.Add("value", costs[i].amount.ToString());
+			costArray.Add(costNode);
 		}
-		hashtable.Add("cost", jSONNode);
-		JSONNode jSONNode3 = JSON.Parse("[]");
+		hashtable.Add("cost", costArray);
+		JSONNode glyphCostIdArray = JSON.Parse("[]");
 		if (glyphCosts.Count > 0)
 		{
 			for (int j = 0; j < glyphCosts.Count; j++)
 			{
-				jSONNode3.Add(glyphCosts[j].id);
+				glyphCostIdArray.Add(glyphCosts[j].id);
 			}
 		}
-		hashtable.Add("glyph_cost_id_list", jSONNode3);
+		hashtable.Add("glyph_cost_id_list", glyphCostIdArray);
 		APIRequest aPIRequest = new APIRequest(APIPath.StarUpGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
 		APIRequester.Instance.SendAPIRequestWithResponse(aPIRequest, delegate(JSONNode responseJSONNode)
 		{
@@ -176,9 +176,9 @@ public class GlyphService
 			}
 			if (responseJSONNode["glyph"] != null)
 			{
-				UserGlyph userGlyph3 = new UserGlyph(responseJSONNode["glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph3);
-				onUpdate(userGlyph3, true);
+				UserGlyph upgradedGlyph = new UserGlyph(responseJSONNode["glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(upgradedGlyph);
+				onUpdate(upgradedGlyph, true);
 			}
 			if (responseJSONNode["pet"] != null)
 			{
@@ -201,11 +201,11 @@ public class GlyphService
 			Utility.hideHalfLoadingIndicator();
 			if (modifiedDataNode["glyph"] != null)
 			{
-				UserGlyph userGlyph2 = new UserGlyph(modifiedDataNode["glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph2);
+				UserGlyph upgradedGlyph = new UserGlyph(modifiedDataNode["glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(upgradedGlyph);
 				if (onModified != null)
 				{
-					onModified(userGlyph2, false);
+					onModified(upgradedGlyph, false);
 				}
 			}
 			if (modifiedDataNode["pet"] != null && MainGameController.RunningGame.playerInfo.PetList.ContainsKey(modifiedDataNode["pet"]["pet_serial_id"]))
