@@ -234,11 +234,11 @@ public class GlyphService
 		}
 		else
 		{
-			JSONNode jSONNode = JSON.Parse("{}");
-			jSONNode.Add("asset_type", ((int)equipCost.RewardType).ToString());
-			jSONNode.Add("asset_id", equipCost.AssetId);
-			jSONNode.Add("value", equipCost.Value.ToString());
-			hashtable.Add("cost", jSONNode);
+			JSONNode costNode = JSON.Parse("{}");
+			costNode.Add("asset_type", ((int)equipCost.RewardType).ToString());
+			costNode.Add("asset_id", equipCost.AssetId);
+			costNode.Add("value", equipCost.Value.ToString());
+			hashtable.Add("cost", costNode);
 		}
 		hashtable.Add("is_equiped", (!equip) ? 0 : 1);
 		APIRequest aPIRequest = new APIRequest(APIPath.EquipGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
@@ -249,19 +249,19 @@ public class GlyphService
 			// the newly equipped glyph.
 			if (responseJSONNode["disarmed_glyph"] != null)
 			{
-				UserGlyph userGlyph2 = new UserGlyph(responseJSONNode["disarmed_glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph2);
+				UserGlyph disarmedGlyph = new UserGlyph(responseJSONNode["disarmed_glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(disarmedGlyph);
 			}
 			if (responseJSONNode["glyph"] != null)
 			{
-				UserGlyph userGlyph3 = new UserGlyph(responseJSONNode["glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph3);
-				int num = -1;
+				UserGlyph equippedGlyph = new UserGlyph(responseJSONNode["glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(equippedGlyph);
+				int glyphSetLevel = -1;
 				if (responseJSONNode["glyph_set_lv"] != null)
 				{
-					num = responseJSONNode["glyph_set_lv"].AsInt;
+					glyphSetLevel = responseJSONNode["glyph_set_lv"].AsInt;
 				}
-				onUpdate(userGlyph3, num);
+				onUpdate(equippedGlyph, glyphSetLevel);
 			}
 			if (responseJSONNode["pet"] != null)
 			{
