@@ -299,9 +299,9 @@ public class GlyphService
 			Utility.hideHalfLoadingIndicator();
 			if (responseJSONNode["glyph"] != null)
 			{
-				UserGlyph userGlyph2 = new UserGlyph(responseJSONNode["glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph2);
-				onUpdate(userGlyph2);
+				UserGlyph updatedGlyph = new UserGlyph(responseJSONNode["glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(updatedGlyph);
+				onUpdate(updatedGlyph);
 			}
 		}, delegate(WWW www, APIError apiError)
 		{
@@ -315,11 +315,11 @@ public class GlyphService
 			Utility.hideHalfLoadingIndicator();
 			if (modifiedDataNode["glyph"] != null)
 			{
-				UserGlyph userGlyph2 = new UserGlyph(modifiedDataNode["glyph"]);
-				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(userGlyph2);
+				UserGlyph updatedGlyph = new UserGlyph(modifiedDataNode["glyph"]);
+				InfoManagerOf<UserGlyph>.instance.AddOrUpdate(updatedGlyph);
 				if (onModified != null)
 				{
-					onModified(userGlyph2);
+					onModified(updatedGlyph);
 				}
 			}
 		}, 10f, false);
