@@ -329,13 +329,13 @@ public class GlyphService
 	{
 		Utility.showLoadingIndicator(false, 0.5f);
 		Hashtable hashtable = new Hashtable();
-		JSONNode jSONNode = JSON.Parse("[]");
+		JSONNode glyphIdArray = JSON.Parse("[]");
 		for (int i = 0; i < glyphList.Count; i++)
 		{
-			jSONNode.Add(glyphList[i].id);
+			glyphIdArray.Add(glyphList[i].id);
 		}
-		hashtable.Add("glyph_id", jSONNode);
-		JSONNode jSONNode2 = JSON.Parse("[]");
+		hashtable.Add("glyph_id", glyphIdArray);
+		JSONNode targetRewardArray = JSON.Parse("[]");
 		// Sorts the caller's list in place by AssetId, which reorders it for the caller too.
 		exceptRewardList.Sort((RewardData x, RewardData y) => x.AssetId.CompareTo(y.AssetId));
 		for (int j = 0; j < exceptRewardList.Count; j++)
@@ -343,28 +343,28 @@ public class GlyphService
 			// Entries with a zero or negative Value are left out of the target reward list.
 			if (exceptRewardList[j].Value > 0)
 			{
-				JSONNode jSONNode3 = JSON.Parse("{}");
-				jSONNode3.Add("asset_type", ((int)exceptRewardList[j].RewardType).ToString());
-				jSONNode3.Add("asset_id", exceptRewardList[j].AssetId);
-				jSONNode3.Add("value", exceptRewardList[j].Value.ToString());
-				jSONNode2.Add(jSONNode3);
+				JSONNode targetReward = JSON.Parse("{}");
+				targetReward.Add("asset_type", ((int)exceptRewardList[j].RewardType).ToString());
+				targetReward.Add("asset_id", exceptRewardList[j].AssetId);
+				targetReward.Add("value", exceptRewardList[j].Value.ToString());
+				targetRewardArray.Add(targetReward);
 			}
 		}
-		hashtable.Add("target_reward_list", jSONNode2);
+		hashtable.Add("target_reward_list", targetRewardArray);
 		APIRequest aPIRequest = new APIRequest(APIPath.DecomposeGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
 		APIRequester.Instance.SendAPIRequestWithResponse(aPIRequest, delegate(JSONNode responseJSONNode)
 		{
 			Utility.hideHalfLoadingIndicator();
-			foreach (JSONNode asArray in responseJSONNode["reward_list"].AsArray)
+			foreach (JSONNode rewardNode in responseJSONNode["reward_list"].AsArray)
 			{
-				string @string = (string)asArray["asset_id"];
-				int asInt = asArray["value"].AsInt;
+				string assetId = (string)rewardNode["asset_id"];
+				int amount = rewardNode["value"].AsInt;
 				// Rewards whose asset_id is not a known item are skipped locally. A fresh clone of
 				// the base item is added when the player does not yet own it.
-				if (ServerSettingManager.Instance.dict_AllItemBaseInfo.ContainsKey(@string))
+				if (ServerSettingManager.Instance.dict_AllItemBaseInfo.ContainsKey(assetId))
 				{
-					ItemData itemData = ServerSettingManager.Instance.dict_AllItemBaseInfo[@string].Clone();
-					itemData.ItemQTY = asInt;
+					ItemData itemData = ServerSettingManager.Instance.dict_AllItemBaseInfo[assetId].Clone();
+					itemData.ItemQTY = amount;
 					if (MainGameController.RunningGame.playerInfo.itemDict.ContainsKey(itemData.Item_id))
 					{
 						MainGameController.RunningGame.playerInfo.itemDict[itemData.Item_id].ItemQTY += itemData.ItemQTY;
