@@ -26,13 +26,13 @@ public class GlyphSetBonusCell : MonoBehaviour
 		{
 			// Icons are instantiated on every call and nothing here clears earlier ones, so
 			// repeated Setup calls add more children to the grid.
-			GameObject gameObject = Object.Instantiate(iconPrefab, grid.transform);
-			GlyphIcon component = gameObject.GetComponent<GlyphIcon>();
+			GameObject iconObject = Object.Instantiate(iconPrefab, grid.transform);
+			GlyphIcon icon = iconObject.GetComponent<GlyphIcon>();
 			// A z scale of 0 is harmless on flat NGUI widgets.
-			component.transform.localScale = new Vector3(0.95f, 0.95f, 0f);
-			component.Setup(shaps[i], grade, star, levelRequirement);
-			bool flag = setLevel <= activeLevel;
-			if (!flag && currentGlyph != null)
+			icon.transform.localScale = new Vector3(0.95f, 0.95f, 0f);
+			icon.Setup(shaps[i], grade, star, levelRequirement);
+			bool unmasked = setLevel <= activeLevel;
+			if (!unmasked && currentGlyph != null)
 			{
 				foreach (UserGlyph item in currentGlyph)
 				{
@@ -41,25 +41,25 @@ public class GlyphSetBonusCell : MonoBehaviour
 					{
 						if (userGlyph.star > star)
 						{
-							flag = true;
+							unmasked = true;
 						}
 						else if (userGlyph.star == star)
 						{
 							// A glyph with a lower star never counts, whatever its level. For
 							// example, star 3 at level 10 fails a requirement of star 4 at level
 							// 1.
-							flag |= (userGlyph.level >= levelRequirement);
+							unmasked |= (userGlyph.level >= levelRequirement);
 						}
 					}
 				}
 			}
-			component.blackMask.SetActive(!flag);
+			icon.blackMask.SetActive(!unmasked);
 		}
 		levelLabel.text = Localization.Format("GlyphSetBonus", setLevel);
-		SimpleJSON.JSONNode jSONNode = GameEngine_Pet.PetSerializedData_v2.SkillFromFile(skillId, 0);
-		if (jSONNode != null)
+		SimpleJSON.JSONNode skillNode = GameEngine_Pet.PetSerializedData_v2.SkillFromFile(skillId, 0);
+		if (skillNode != null)
 		{
-			GameEngine_Pet.Skill.SkillInfo_v2 skillInfo = new GameEngine_Pet.Skill.SkillInfo_v2(jSONNode);
+			GameEngine_Pet.Skill.SkillInfo_v2 skillInfo = new GameEngine_Pet.Skill.SkillInfo_v2(skillNode);
 			if (string.IsNullOrEmpty(skillInfo.Description))
 			{
 				descriptionLabel.text = Localization.Get("noEffect");
