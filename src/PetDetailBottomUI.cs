@@ -40,7 +40,7 @@ public class PetDetailBottomUI : DetailBottomUI
 	/// </summary>
 	public void SetPage(DetailBox page)
 	{
-		float num = (float)(int)page * 640f;
+		float pageX = (float)(int)page * 640f;
 		showing = page;
 		// All three page dots go off first so that exactly one is lit after GetDot.
 		dotInfo.spriteName = (dotPVP.spriteName = (dotPVE.spriteName = "Dot_Off"));
@@ -143,17 +143,17 @@ public class PetDetailBottomUI : DetailBottomUI
 			dotInfo.spriteName = (dotPVP.spriteName = (dotPVE.spriteName = "Dot_Off"));
 			// Turns the scroll offset into a page index modulo the page count: an x of -640 gives
 			// -1, and an x of 1280 gives 2, which then flips to 3 - 2 = 1.
-			int num = Mathf.RoundToInt(Mathf.Round(viewX) / 640f % Mathf.Abs(System.Enum.GetValues(typeof(DetailBox)).Length));
-			if (num > 0)
+			int pageIndex = Mathf.RoundToInt(Mathf.Round(viewX) / 640f % Mathf.Abs(System.Enum.GetValues(typeof(DetailBox)).Length));
+			if (pageIndex > 0)
 			{
-				num = System.Enum.GetValues(typeof(DetailBox)).Length - num;
+				pageIndex = System.Enum.GetValues(typeof(DetailBox)).Length - pageIndex;
 			}
-			for (; num < 0; num *= -1)
+			for (; pageIndex < 0; pageIndex *= -1)
 			{
 			}
 			// This keeps the index within 0..2 before choosing which dot to light.
-			num %= System.Enum.GetValues(typeof(DetailBox)).Length;
-			switch (num)
+			pageIndex %= System.Enum.GetValues(typeof(DetailBox)).Length;
+			switch (pageIndex)
 			{
 			case 0:
 				GetDot(DetailBox.Info).spriteName = "Dot_On";
