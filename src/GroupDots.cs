@@ -25,17 +25,17 @@ public class GroupDots : MonoBehaviour
 
 	public void Reset()
 	{
-		GameObject[,] array = map;
-		int length = array.GetLength(0);
-		int length2 = array.GetLength(1);
-		for (int i = 0; i < length; i++)
+		GameObject[,] cells = map;
+		int sizeX = cells.GetLength(0);
+		int sizeY = cells.GetLength(1);
+		for (int i = 0; i < sizeX; i++)
 		{
-			for (int j = 0; j < length2; j++)
+			for (int j = 0; j < sizeY; j++)
 			{
-				GameObject gameObject = array[i, j];
-				if (gameObject != null)
+				GameObject cell = cells[i, j];
+				if (cell != null)
 				{
-					gameObject.SetActive(false);
+					cell.SetActive(false);
 				}
 			}
 		}
@@ -60,10 +60,10 @@ public class GroupDots : MonoBehaviour
 		base.enabled = (list.Count >= 2);
 		if (base.enabled)
 		{
-			foreach (Block item2 in list)
+			foreach (Block block in list)
 			{
-				int x = (int)item2._posInBoard.x;
-				int y = (int)item2._posInBoard.y;
+				int x = (int)block._posInBoard.x;
+				int y = (int)block._posInBoard.y;
 				map[x, y].SetActive(true);
 				listOn.Add(map[x, y]);
 			}
@@ -91,12 +91,12 @@ public class GroupDots : MonoBehaviour
 
     private void Update()
     {
-        int num = HowManyFly();
+        int flyLimit = HowManyFly();
         // Every extra particle cuts the spawn interval by 5% and raises speed by 5%; with 5
         // particles the interval is about 0.077 s.
-        float num2 = flyPeriod * Mathf.Pow(0.95f, num);
-        flySpeed = flySpeedBase * Mathf.Pow(1.05f, num);
-        if (flyCount < num && (Time.time - flyTime).CompareTo(num2) >= 0)
+        float period = flyPeriod * Mathf.Pow(0.95f, flyLimit);
+        flySpeed = flySpeedBase * Mathf.Pow(1.05f, flyLimit);
+        if (flyCount < flyLimit && (Time.time - flyTime).CompareTo(period) >= 0)
         {
             PathFlyDot fly = GetFly();
             fly.group = this;
@@ -111,30 +111,30 @@ public class GroupDots : MonoBehaviour
     {
         if (listOn.Count > 0)
         {
-            int num = listOn.Count;
+            int onCount = listOn.Count;
             // Adds one particle per two pieces beyond the first; 5 pieces give 5 plus 2, so 7.
-            int num2 = Mathf.FloorToInt((float)(num - 1) / 2f);
-            return num + num2;
+            int extraFly = Mathf.FloorToInt((float)(onCount - 1) / 2f);
+            return onCount + extraFly;
         }
         return 0;
     }
 
     private PathFlyDot GetFly()
     {
-        GameObject gameObject = null;
+        GameObject flyObject = null;
         if (flyPool.Count > 0)
         {
-            gameObject = flyPool.Pop();
+            flyObject = flyPool.Pop();
         }
         // A pooled object destroyed elsewhere comes back as null and is replaced by a new
         // instance.
-        if (gameObject == null)
+        if (flyObject == null)
         {
-            gameObject = Object.Instantiate(flyPrefab);
-            gameObject.transform.parent = base.transform;
-            gameObject.transform.localScale = Vector3.one;
+            flyObject = Object.Instantiate(flyPrefab);
+            flyObject.transform.parent = base.transform;
+            flyObject.transform.localScale = Vector3.one;
         }
-        return gameObject.GetComponent<PathFlyDot>();
+        return flyObject.GetComponent<PathFlyDot>();
     }
 
     internal void PoolFly(PathFlyDot fly)
