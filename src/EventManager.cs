@@ -120,20 +120,20 @@ public class EventManager {
 
     public int PlayerGiftQty() {
 
-        int num = 0;
+        int giftQty = 0;
         PlayerData playerInfo = MainGameController.RunningGame.playerInfo;
 
         // Exp item type 1 counts gems and type 5 counts the held item with eventExpItemId; any
         // other type yields 0.
         if (CurrentEventSetting().eventExpItemType == 1) {
-            num = playerInfo.GemsAmount;
+            giftQty = playerInfo.GemsAmount;
         }
 
         if (CurrentEventSetting().eventExpItemType == 5 && playerInfo.itemDict.ContainsKey(CurrentEventSetting().eventExpItemId.ToString())) {
-            num = playerInfo.itemDict[CurrentEventSetting().eventExpItemId.ToString()].ItemQTY;
+            giftQty = playerInfo.itemDict[CurrentEventSetting().eventExpItemId.ToString()].ItemQTY;
         }
 
-        return num;
+        return giftQty;
     }
 
     public static List<object> GetGemPackage() {
@@ -180,17 +180,17 @@ public class EventManager {
 
         // Upgrading is only possible while intimacy is below the last entry in the list.
         if (CurrentIntimacyLevel() < CurrentEventSetting().intimacyLevelSetting.Count - 1) {
-            int num = 0;
+            int ownedAmount = 0;
             PlayerData playerInfo = MainGameController.RunningGame.playerInfo;
             IntimacyLevelSetting intimacyLevel = CurrentIntimacySetting();
 
             if (intimacyLevel.upgradeCost.RewardType == RewardType.Gem) {
-                num = playerInfo.GemsAmount;
+                ownedAmount = playerInfo.GemsAmount;
             } else if (intimacyLevel.upgradeCost.RewardType == RewardType.Item) {
-                num = Instance.PlayerGiftQty();
+                ownedAmount = Instance.PlayerGiftQty();
             }
 
-            return num >= intimacyLevel.upgradeCost.Value;
+            return ownedAmount >= intimacyLevel.upgradeCost.Value;
         }
 
         return false;
