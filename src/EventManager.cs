@@ -66,8 +66,8 @@ public class EventManager {
         // returned instead of indexing by intimacy level.
         if (CurrentEventLevel() >= CurrentEventSetting().levelSetting.Count)
         {
-            EventSetting fake = EventManager.Instance.EventSettings[CurrentEventId()];
-            return fake.intimacyLevelSetting.Last();
+            EventSetting currentSetting = EventManager.Instance.EventSettings[CurrentEventId()];
+            return currentSetting.intimacyLevelSetting.Last();
         }
         // Intimacy levels are 1-based here, so level 1 maps to index 0.
         return EventManager.Instance.EventSettings[CurrentEventId()].intimacyLevelSetting[CurrentIntimacyLevel() - 1];
