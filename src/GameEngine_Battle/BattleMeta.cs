@@ -332,16 +332,16 @@ namespace GameEngine_Battle
 		/// </summary>
 		public int GetEnemyExtrAattackPercentDisplay(CoreGameSystem core)
 		{
-			int num = 0;
-			int num2 = (int)core.Mode.round;
+			int totalPercent = 0;
+			int currentRound = (int)core.Mode.round;
 			foreach (ExtraAttackData extraAttackData in enemyExtraAttackDataList)
 			{
-				if (extraAttackData.startRound <= num2)
+				if (extraAttackData.startRound <= currentRound)
 				{
-					num += (Math.Min(num2, extraAttackData.endRound) - extraAttackData.startRound) / extraAttackData.roundPerAdd * extraAttackData.attackPercent;
+					totalPercent += (Math.Min(currentRound, extraAttackData.endRound) - extraAttackData.startRound) / extraAttackData.roundPerAdd * extraAttackData.attackPercent;
 				}
 			}
-			return num;
+			return totalPercent;
 		}
 		
 		public float GetEnemyExtrAattackPercent(CoreGameSystem core)
