@@ -237,12 +237,12 @@ namespace GameEngine_Pet.Skill
                         // is not 3; an attack with no current record costs nothing.
                         if (currentRoundAttack != null && (float)currentRoundAttack.x > 1f && (int)currentRoundAttack.y != 3)
 						{
-							int num;
-							int num2;
-							core.GetHP(this.pet, out num, out num2);
+							int hp;
+							int hpMax;
+							core.GetHP(this.pet, out hp, out hpMax);
 							// The loss is a fraction of the second value from GetHP: lost 0.1 of
 							// 2000 deals 200 to the attacker itself.
-							int dmg = Mathf.FloorToInt((float)num2 * (float)this.lost);
+							int dmg = Mathf.FloorToInt((float)hpMax * (float)this.lost);
 	
 							GiveDamage(this.pet, dmg);
 						}
