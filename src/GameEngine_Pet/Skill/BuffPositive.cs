@@ -508,14 +508,14 @@ namespace GameEngine_Pet.Skill
 
 			protected virtual bool CouldReduce(Pet attacker, Pet victim, int damage, int rune, bool isSkill)
 			{
-				bool flag = true;
-				flag &= (UnityEngine.Object)victim == (UnityEngine.Object)this.pet;
-				flag &= damage > 0;
-				flag &= (isSkill && this.blockSkill) || (!isSkill && this.blockNormal);
+				bool canReduce = true;
+				canReduce &= (UnityEngine.Object)victim == (UnityEngine.Object)this.pet;
+				canReduce &= damage > 0;
+				canReduce &= (isSkill && this.blockSkill) || (!isSkill && this.blockNormal);
 				// Type and clan are tested against the attacker; a value of 0 is passed to core
 				// just like any other value.
-				flag &= this.core.SC_FindTypePet(attacker, (int)this.blockPetType);
-				return flag & this.core.SC_FindClanPet(attacker, (int)this.blockPetClan);
+				canReduce &= this.core.SC_FindTypePet(attacker, (int)this.blockPetType);
+				return canReduce & this.core.SC_FindClanPet(attacker, (int)this.blockPetClan);
 			}
 
 			public override int ReduceDamage(Pet attacker, Pet victim, int damage, int rune, bool isSkill)
