@@ -698,28 +698,28 @@ namespace GameEngine_Pet.Skill
 						// The cast assumes the current mode is the link game; any other mode fails
 						// here.
 						BlockCounter blocksThisRound = ((BattleMode_LinkGame)(object)core.Mode).blocksThisRound;
-						int num = 0;
-						// A type outside the four colours leaves num at 0, so the shield blocks
+						int clearedCount = 0;
+						// A type outside the four colours leaves clearedCount at 0, so the shield blocks
 						// whenever above is at least 1.
 						switch (this.type)
 						{
 						case BlockType.COLOR_RED:
-							num = blocksThisRound.current.r;
+							clearedCount = blocksThisRound.current.r;
 							break;
 						case BlockType.COLOR_BLUE:
-							num = blocksThisRound.current.b;
+							clearedCount = blocksThisRound.current.b;
 							break;
 						case BlockType.COLOR_GREEN:
-							num = blocksThisRound.current.g;
+							clearedCount = blocksThisRound.current.g;
 							break;
 						case BlockType.COLOR_YELLOW:
-							num = blocksThisRound.current.y;
+							clearedCount = blocksThisRound.current.y;
 							break;
 						}
 
 						// The shield blocks while fewer than above tiles of the colour have been
 						// cleared this round, then stops.
-						if (num < (int)above)
+						if (clearedCount < (int)above)
 						{
 							return base.ReduceDamage(attacker, victim, damage, rune, isSkill);
 						}
