@@ -949,13 +949,13 @@ namespace GameEngine_Pet.Skill
 					if (stack != null && stack.Count > 0)
 					{
 						string text;
-						List<BlockType> list = core.SC_AcceptRunes(r, out text);
+						List<BlockType> acceptedTypes = core.SC_AcceptRunes(r, out text);
 						using (List<Block>.Enumerator enumerator = stack.GetEnumerator())
 						{
 							while (enumerator.MoveNext())
 							{
 								Block current = enumerator.Current;
-								if (!(current == null) && list.Contains((BlockType)current._type))
+								if (!(current == null) && acceptedTypes.Contains((BlockType)current._type))
 								{
 									cnt++;
 								}
