@@ -1199,14 +1199,14 @@ namespace GameEngine_Pet.Skill
 				base.WhenMoveEnd();
 				if (this.unit == SkillConditionUnit.Move)
 				{
-					int num = (int)core.Mode.moveTotal - (int)this.start;
+					int movesSinceStart = (int)core.Mode.moveTotal - (int)this.start;
 					// Per-move healing skips the move it was applied in unless includeFirst is
-					// set, because num is 0 there.
-					if (num > 0 || this.includeFirst)
+					// set, because movesSinceStart is 0 there.
+					if (movesSinceStart > 0 || this.includeFirst)
 					{
 						// every must not be 0, or this modulo throws; with every 2 and start 3,
 						// healing falls on moves 5, 7 and so on.
-						if (num % (int)this.every == 0)
+						if (movesSinceStart % (int)this.every == 0)
 						{
 							Heal();
 						}
