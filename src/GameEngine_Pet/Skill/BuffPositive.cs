@@ -1219,12 +1219,12 @@ namespace GameEngine_Pet.Skill
 				base.WhenRoundEnd();
 				if (this.unit == SkillConditionUnit.Round)
 				{
-					int num = (int)core.Mode.roundTotal - (int)this.start;
-					// Per-round healing also fires when num is 0, so it heals in the round it was
+					int roundsSinceStart = (int)core.Mode.roundTotal - (int)this.start;
+					// Per-round healing also fires when roundsSinceStart is 0, so it heals in the round it was
 					// applied even without includeFirst.
-					if (num >= 0 || this.includeFirst)
+					if (roundsSinceStart >= 0 || this.includeFirst)
 					{
-						if (num % (int)this.every == 0)
+						if (roundsSinceStart % (int)this.every == 0)
 						{
 							Heal();
 						}
