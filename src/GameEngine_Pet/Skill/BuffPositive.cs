@@ -1235,14 +1235,14 @@ namespace GameEngine_Pet.Skill
 			public virtual void Heal()
 			{
 				float rHP = pet.GetRHP(true);
-				int num = Mathf.FloorToInt(CalcVU((float)v, (int)u, rHP));
+				int healAmount = Mathf.FloorToInt(CalcVU((float)v, (int)u, rHP));
 				// When u is 2, the rHP value is added on top of the computed amount.
 				if ((int)u == 2)
 				{
-					num += (int)rHP;
+					healAmount += (int)rHP;
 				}
 				
-				GiveHeal(pet, num);
+				GiveHeal(pet, healAmount);
 			}
 
 			public override string GetDescription()
