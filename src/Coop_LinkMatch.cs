@@ -1039,9 +1039,9 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 				coopTimer -= Time.deltaTime;
 				int now = Mathf.CeilToInt(coopTimer);
 				if (coopIsMyTurn || (isHost && coopIsBotTurn) || isKickedMe || switchToSingle) {
-					int num = 0;
-					int.TryParse(coopTimeClock.text, out num);
-					if (num != now) {
+					int shownSecond = 0;
+					int.TryParse(coopTimeClock.text, out shownSecond);
+					if (shownSecond != now) {
 						Coop_Timer(now);
 					}
 					// coopHostTimer runs coopOverWait seconds longer than the turn clock. When it
