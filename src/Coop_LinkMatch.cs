@@ -1832,11 +1832,11 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	}
 
 	void AddTargetedEnemy(SimpleJSON.JSONNode node) {
-		SimpleJSON.JSONArray array = new SimpleJSON.JSONArray();
+		SimpleJSON.JSONArray targetIndexes = new SimpleJSON.JSONArray();
 		foreach (Pet p in targetedPets) {
-			array.Add(new SimpleJSON.JSONData(p.listIndex));
+			targetIndexes.Add(new SimpleJSON.JSONData(p.listIndex));
 		}
-		node["tars"] = array;
+		node["tars"] = targetIndexes;
 	}
 	
 	protected override void Coop_SkillNotice(int seat, bool isGod) {
