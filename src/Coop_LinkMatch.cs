@@ -2058,7 +2058,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	void OnLinking(JSONObject json) {
 		if (isBattleStarted) {
 			if (_gameState == GameState.GAME_PLAYING || _gameState == GameState.GAME_SELECTING_SKILL) {
-				int num0 = _stackBlock.Count;
+				int previousCount = _stackBlock.Count;
 				var blockList = json["lnk"].list;
 				isTriggerCombo = false;
 				_stackBlock.Clear();
@@ -2073,10 +2073,10 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 					}
 					CheckBlocks();
 				}
-				if (_stackBlock.Count > num0) {
+				if (_stackBlock.Count > previousCount) {
 					SoundManger.PlaySound(SoundManger.SoundEffectType.battle_connet_new_rune);
 				}
-				if (_stackBlock.Count < num0) {
+				if (_stackBlock.Count < previousCount) {
 					SoundManger.PlaySound(SoundManger.SoundEffectType.battle_roll_back_rune);
 				}
 				groupDots.Show(_stackBlock);
