@@ -2200,20 +2200,20 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 	}
 	
 	void OnSkillSwap(JSONObject json) {
-		int num = json.GetInt("num", 0);
-		OnSkillSwap(num);
+		int remain = json.GetInt("num", 0);
+		OnSkillSwap(remain);
 	}
 	
-	void OnSkillSwap(int num) {
+	void OnSkillSwap(int remain) {
 		if (isBattleStarted) {
-			swapCount = num;
+			swapCount = remain;
 			if (swapTips != null) {
 				SwapTip tip = swapTips.GetComponent<SwapTip>();
 				if (tip != null) {
-					tip.LimitCount = num;
+					tip.LimitCount = remain;
 				}
 			}
-			if (num <= 0) {
+			if (remain <= 0) {
 				isSwapBlock = false;
 				coopIsMySwap = false;
 			}
