@@ -1168,7 +1168,7 @@ public class RedirectCell : MonoBehaviour {
     /// <returns></returns>
     protected bool checkSystemOpen(GameSystem system, RedirectBattleInfo data = null, System.Collections.Hashtable redirectInfo = null)
     {
-        bool flag = false;
+        bool isOpen = false;
         PlayerData playerData = MainGameController.RunningGame.playerInfo;
 
         switch (system)
@@ -1181,9 +1181,9 @@ public class RedirectCell : MonoBehaviour {
                 {
                     // Joining a guild is required as well as the guild system being unlocked.
                     if (MainGameController.RunningGame.playerInfo.GuildId != string.Empty)
-                        flag = true;
+                        isOpen = true;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.Mall:
                 if (!MainGameController.RunningGame.dict_blockSysGuide.ContainsKey(GameSystemBlocker.BlockedSystemType.Shop))
                 {
@@ -1218,49 +1218,49 @@ public class RedirectCell : MonoBehaviour {
                                 }
                             }
                         }
-                        flag = false;
+                        isOpen = false;
                     }
                     else
                     {
-                        flag = true;
+                        isOpen = true;
                     }
                 }
-                return flag;
+                return isOpen;
             case GameSystem.Pet:
                 // The pet and god redirects are open only for their shop sub-systems.
                 if(subSystem == "9")
                 {
-                    flag = true;
+                    isOpen = true;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.God:
                 if (subSystem == "5")
                 {
-                    flag = true;
+                    isOpen = true;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.PvP:
                 if (!MainGameController.RunningGame.dict_blockSysGuide.ContainsKey(GameSystemBlocker.BlockedSystemType.PVP))
                 {
                     // The PVP intro tutorial step must be done.
                     if (TutorialManager.CurrentTutorial.GetTutorialStep(TutorialStepID.PVPIntro).AsBool())
                     {
-                        flag = true;
+                        isOpen = true;
                     }
                 }
-                return flag;
+                return isOpen;
             case GameSystem.Summon:
                 if (!MainGameController.RunningGame.dict_blockSysGuide.ContainsKey(GameSystemBlocker.BlockedSystemType.Summon))
                 {
-                    flag = true;
+                    isOpen = true;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.Achievement:
                 if (!MainGameController.RunningGame.dict_blockSysGuide.ContainsKey(GameSystemBlocker.BlockedSystemType.RewardSystem))
                 {
-                    flag = true;
+                    isOpen = true;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.ClockTower:
                 break;
             case GameSystem.Explore:
@@ -1268,58 +1268,58 @@ public class RedirectCell : MonoBehaviour {
                 {
                     if (TutorialManager.CurrentTutorial.GetTutorialStep(TutorialStepID.ExploreIntro).AsBool())
                     {
-                        flag = true;
+                        isOpen = true;
                     }
                 }
-                return flag;
+                return isOpen;
             case GameSystem.EventShop:
                 break;
             case GameSystem.DeathMatch:
                 // DeathMatch is always reported closed, so its cells are removed.
-                return flag;
+                return isOpen;
             case GameSystem.WheelOfFortune:
                 WheelEventSetting currentEvent = WheelEventManager.Instance.GetCurrentEvent();
-                flag = (string.IsNullOrEmpty(currentEvent.id) || currentEvent.timeSlot == null || !currentEvent.timeSlot.inTime()) ? false : true;
-                return flag;
+                isOpen = (string.IsNullOrEmpty(currentEvent.id) || currentEvent.timeSlot == null || !currentEvent.timeSlot.inTime()) ? false : true;
+                return isOpen;
             case GameSystem.PetEvent:
                 var eventId = EventManager.CurrentEventId();
                 if (EventManager.Instance.EventSettings.ContainsKey(eventId))
                 {
-                    flag = true;
+                    isOpen = true;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.Carnival:
-                flag = CarnivalManager.instance.IsOpen();
-                return flag;
+                isOpen = CarnivalManager.instance.IsOpen();
+                return isOpen;
             case GameSystem.EXCHANGE:
                 string result = string.Empty;
                 // Open when any exchange setting is in its time slot. No settings gives false.
                 foreach (KeyValuePair<int, ExchangeItemSetting> kvp in ServerSettingManager.Instance.dict_AllExchangeItemSettings)
                 {
                     ExchangeItemSetting exchange = kvp.Value;
-                    flag = exchange.ExchangeSettings.ExchangeSettingTimeSlot.inTime();
-                    if (flag) break;
+                    isOpen = exchange.ExchangeSettings.ExchangeSettingTimeSlot.inTime();
+                    if (isOpen) break;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.PVPTower:
                 // The tower unlocks by player level.
                 if(MainGameController.RunningGame.playerInfo.Level >= ServerSettingManager.Instance.pvpTowerNormalUnlockLevel)
                 {
-                    flag = true;
+                    isOpen = true;
                 }
-                return flag;
+                return isOpen;
             case GameSystem.WhatSexEventShop:
-                flag = true;
-                return flag;
+                isOpen = true;
+                return isOpen;
             default:
-                return flag;
+                return isOpen;
         }
 
         // The event shop is open by default, and the battle rules below can only set the flag to
         // true.
         if (system == GameSystem.EventShop)
         {
-            flag = true;
+            isOpen = true;
         }
 
         if (data != null)
@@ -1328,7 +1328,7 @@ public class RedirectCell : MonoBehaviour {
             {
                 if (TutorialManager.CurrentTutorial.GetTutorialStep(TutorialStepID.ExploreIntro).AsBool())
                 {
-                    flag = true;
+                    isOpen = true;
                 }
             }
             else if (data.pre_battle_id == "-1")//例外的狀況.
@@ -1337,13 +1337,13 @@ public class RedirectCell : MonoBehaviour {
                 {
                     if(TutorialManager.CurrentTutorial.GetTutorialStep(TutorialStepID.PortalIntro).AsBool())
                     {
-                        flag = true;
+                        isOpen = true;
                     }
                 }
                 else
                 {
                     // A missing entry and the value "0" both count as not completed.
-                    flag = (playerData.MetaNode["completed_battle_id"][data.battle_id] != null && 
+                    isOpen = (playerData.MetaNode["completed_battle_id"][data.battle_id] != null && 
                         playerData.MetaNode["completed_battle_id"][data.battle_id].ToObject<string>() != "0");
                 }
             }
@@ -1361,17 +1361,17 @@ public class RedirectCell : MonoBehaviour {
                     int.TryParse(data.group_id, out groupID);
                     if (playerData.IsUnlockedHard(groupID))
                     {
-                        flag = true;
+                        isOpen = true;
                     }
                 }
                 else
                 {
-                    flag = true;
+                    isOpen = true;
                 }
             }
         }
 
-        return flag;
+        return isOpen;
     }
     #endregion
 
