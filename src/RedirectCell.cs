@@ -191,18 +191,18 @@ public class RedirectCell : MonoBehaviour {
                 }
                 if (!error && response != null)
                 {
-                    List<StageObject> list = new List<StageObject>();
-                    SimpleJSON.JSONArray array = null;
+                    List<StageObject> stageObjects = new List<StageObject>();
+                    SimpleJSON.JSONArray stageList = null;
 
                     // A response without a "stage_list" array leaves stageObj null.
                     if (response["stage_list"] != null)
                     {
-                        array = (response["stage_list"] as SimpleJSON.JSONArray);
+                        stageList = (response["stage_list"] as SimpleJSON.JSONArray);
                     }
-                    if (array != null)
+                    if (stageList != null)
                     {
                         PlayerData playerData = MainGameController.RunningGame.playerInfo;
-                        foreach (JSONNode node in array)
+                        foreach (JSONNode node in stageList)
                         {
                             StageObject stage = new StageObject(node);
                             if (stage.StageId == battleRedirectedData.stage_id)
@@ -445,15 +445,15 @@ public class RedirectCell : MonoBehaviour {
                         APIRequester.Instance.SendAPIRequestWithResponse(request, delegate (SimpleJSON.JSONNode responseJSONNode) {
                             Utility.hideHalfLoadingIndicator();
                             StageObject stageObj = null;
-                            SimpleJSON.JSONArray array = null;
+                            SimpleJSON.JSONArray stageList = null;
 
                             if (responseJSONNode["stage_list"] != null)
                             {
-                                array = (responseJSONNode["stage_list"] as SimpleJSON.JSONArray);
+                                stageList = (responseJSONNode["stage_list"] as SimpleJSON.JSONArray);
                             }
-                            if (array != null)
+                            if (stageList != null)
                             {
-                                foreach (JSONNode node in array)
+                                foreach (JSONNode node in stageList)
                                 {
                                     StageObject stage = new StageObject(node);
                                     if (stage.StageId == this.timeSlotData.id)
