@@ -121,9 +121,9 @@ namespace GameEngine_Battle
 			ExpReard = new ExpReward(node["reward_exp"].AsInt);
 			Difficulty = node["difficulty"].AsInt;
 			iconPath = node["icon_file_path"].Value;
-			foreach (JSONNode jsonnode in node["waves"].AsArray)
+			foreach (JSONNode waveNode in node["waves"].AsArray)
 			{
-				BattleWave battleWave = new BattleWave(jsonnode, false);
+				BattleWave battleWave = new BattleWave(waveNode, false);
 				Waves.Add(battleWave);
 				foreach (RewardData rewardData in battleWave.Rewards)
 				{
@@ -144,9 +144,9 @@ namespace GameEngine_Battle
 			}
 			if (node["battle_mission"] != null)
 			{
-				foreach (JSONNode jsonnode2 in node["battle_mission"].AsArray)
+				foreach (JSONNode missionNode in node["battle_mission"].AsArray)
 				{
-					Missions.Add(new BattleMission(jsonnode2));
+					Missions.Add(new BattleMission(missionNode));
 				}
 			}
 			if (node["battle_log_id"] != null)
@@ -196,14 +196,14 @@ namespace GameEngine_Battle
 			}
 			if (node["item_stage_reward"] != null && node["item_stage_reward"].Count > 0)
 			{
-				foreach (JSONNode jsonnode3 in node["item_stage_reward"].AsArray)
+				foreach (JSONNode rewardNode in node["item_stage_reward"].AsArray)
 				{
 					try
 					{
-						RewardData rewardData2 = new RewardData(jsonnode3);
+						RewardData itemReward = new RewardData(rewardNode);
 						// Item stage rewards overwrite any wave total for the same asset instead
 						// of adding to it; entries that throw are skipped.
-						RewardsPool[rewardData2.AssetId] = rewardData2;
+						RewardsPool[itemReward.AssetId] = itemReward;
 					}
 					catch
 					{
@@ -213,13 +213,13 @@ namespace GameEngine_Battle
 			if (node["enemy_attack_increase_interval"] != null)
 			{
 				enemyExtraAttackDataList = new List<ExtraAttackData>();
-				foreach (KeyValuePair<string, JSONNode> keyValuePair in node["enemy_attack_increase_interval"].JSONDict)
+				foreach (KeyValuePair<string, JSONNode> intervalEntry in node["enemy_attack_increase_interval"].JSONDict)
 				{
 					enemyExtraAttackDataList.Add(new ExtraAttackData
 					{
-						attackPercent = keyValuePair.Value["percent"].AsInt,
-						startRound = int.Parse(keyValuePair.Key),
-						roundPerAdd = keyValuePair.Value["interval"].AsInt
+						attackPercent = intervalEntry.Value["percent"].AsInt,
+						startRound = int.Parse(intervalEntry.Key),
+						roundPerAdd = intervalEntry.Value["interval"].AsInt
 					});
 				}
 				// Sorting is required before the end rounds are chained, since each entry ends
