@@ -18,9 +18,9 @@ public class GlyphService
 	/// </summary>
 	public void RefreshUserGlyph(Action<List<UserGlyph>> onUpdate, Action<string> onError)
 	{
-		APIRequest aPIRequest = new APIRequest(APIPath.RefreshUserGlyphList, NetworkHandler.HTTP_METHOD_GET);
-		aPIRequest.isBackground = true;
-		APIRequester.Instance.SendAPIRequestWithResponse(aPIRequest, delegate(JSONNode responseJSONNode)
+		APIRequest request = new APIRequest(APIPath.RefreshUserGlyphList, NetworkHandler.HTTP_METHOD_GET);
+		request.isBackground = true;
+		APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(JSONNode responseJSONNode)
 		{
 			if (responseJSONNode["user_glyph_list"] != null)
 			{
