@@ -159,8 +159,8 @@ public class GlyphService
 			}
 		}
 		hashtable.Add("glyph_cost_id_list", glyphCostIdArray);
-		APIRequest aPIRequest = new APIRequest(APIPath.StarUpGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
-		APIRequester.Instance.SendAPIRequestWithResponse(aPIRequest, delegate(JSONNode responseJSONNode)
+		APIRequest request = new APIRequest(APIPath.StarUpGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
+		APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(JSONNode responseJSONNode)
 		{
 			Utility.hideHalfLoadingIndicator();
 			for (int k = 0; k < costs.Length; k++)
