@@ -241,8 +241,8 @@ public class GlyphService
 			hashtable.Add("cost", costNode);
 		}
 		hashtable.Add("is_equiped", (!equip) ? 0 : 1);
-		APIRequest aPIRequest = new APIRequest(APIPath.EquipGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
-		APIRequester.Instance.SendAPIRequestWithResponse(aPIRequest, delegate(JSONNode responseJSONNode)
+		APIRequest request = new APIRequest(APIPath.EquipGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
+		APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(JSONNode responseJSONNode)
 		{
 			Utility.hideHalfLoadingIndicator();
 			// A glyph displaced from the slot comes back as "disarmed_glyph" and is cached before
