@@ -351,8 +351,8 @@ public class GlyphService
 			}
 		}
 		hashtable.Add("target_reward_list", targetRewardArray);
-		APIRequest aPIRequest = new APIRequest(APIPath.DecomposeGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
-		APIRequester.Instance.SendAPIRequestWithResponse(aPIRequest, delegate(JSONNode responseJSONNode)
+		APIRequest request = new APIRequest(APIPath.DecomposeGlyph, NetworkHandler.HTTP_METHOD_POST, hashtable);
+		APIRequester.Instance.SendAPIRequestWithResponse(request, delegate(JSONNode responseJSONNode)
 		{
 			Utility.hideHalfLoadingIndicator();
 			foreach (JSONNode rewardNode in responseJSONNode["reward_list"].AsArray)
