@@ -2812,8 +2812,8 @@ public class Coop_LinkMatch : GameSystem_LinkMatch
 						
 						List<string> members = new List<string>();
 						for (int i = 0; i < json["player_list"].Count; i++) {
-							JSONObject val = json["player_list"].list[i];
-							members.AddUnqiue(val["user_id"].str);
+							JSONObject playerNode = json["player_list"].list[i];
+							members.AddUnqiue(playerNode["user_id"].str);
 						}
 
 						for (int i = 0; i < 4; i++) {
