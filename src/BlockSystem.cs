@@ -140,14 +140,14 @@ public class BlockSystem : MonoBehaviour
     /// already taken drops out of the board.
     /// </summary>
     public void ReassignTiles() {
-        List<Block> list = new List<Block>();
+        List<Block> boardBlocks = new List<Block>();
         foreach (Block b in Tiles()) {
             if (b != null) {
-                list.Add(b);
+                boardBlocks.Add(b);
             }
         }
         Array.Clear(blocks, 0, blocks.Length);
-        foreach (Block b in list) {
+        foreach (Block b in boardBlocks) {
             if (b.posGrid != null && blocks[b.posGrid.x, b.posGrid.y] == null) {
                 blocks[b.posGrid.x, b.posGrid.y] = b;
             }
