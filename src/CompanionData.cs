@@ -74,10 +74,10 @@ static public class CompanionSettingHelper
 	{
 		try
 		{
-			var list = CompanionManager.Instance.CompanionLevelSettings[ setting.id ];
+			var levelSettings = CompanionManager.Instance.CompanionLevelSettings[ setting.id ];
 			// Chat lines from every level up to and including the current one are collected, with
 			// blank slots skipped.
-			return list.Where( x => x.level <= setting.level.Value ).SelectMany( x => x.chatList.Where( s => !string.IsNullOrEmpty( s ) ) ).ToArray();
+			return levelSettings.Where( x => x.level <= setting.level.Value ).SelectMany( x => x.chatList.Where( s => !string.IsNullOrEmpty( s ) ) ).ToArray();
 		}
 		catch ( Exception )
 		{
