@@ -109,8 +109,8 @@ static public class CompanionSettingHelper
 			var settingDict = CompanionManager.Instance.CompanionAnimationSetting[ companionId ];
 			if ( settingDict.ContainsKey( episodeId ) )
 			{
-				var list = settingDict[ episodeId ];
-				foreach ( var setting in list )
+				var episodeSettings = settingDict[ episodeId ];
+				foreach ( var setting in episodeSettings )
 				{
 					if ( setting.episodeSubId == subEpisodeId )
 					{
