@@ -917,7 +917,7 @@ public class DeathMatchManager
         }, Utility.hideHalfLoadingIndicator);
     }
 
-    public void TeamEdit(Action<JSONNode> callback = null)
+    public void TeamEdit(Action<JSONNode> callback = null, Action failCallBack = null)
     {
         if (ownPlayer == null)
         {
@@ -975,7 +975,14 @@ public class DeathMatchManager
             {
                 callback(responseJSONNode);
             }
-        }, Utility.hideHalfLoadingIndicator);
+        }, () =>
+        {
+            Utility.hideHalfLoadingIndicator();
+            if (failCallBack != null)
+            {
+                failCallBack();
+            }
+        });
     }
 
 

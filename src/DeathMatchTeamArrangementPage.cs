@@ -298,8 +298,8 @@ public class DeathMatchTeamArrangementPage : PageControllerBase {
 			SwitchTeam03 ();
 			break;
 		default:
-			// isGoingBattle blocks a second request while one is in progress; it is only set once
-			// the save reply arrives.
+			// isGoingBattle blocks a second request while one is in progress; it is set before the
+			// save is sent and cleared if the save fails.
 			if (!isGoingBattle) {
 				bool hasPet = true;
 				for (int i = 0; i < DeathMatchManager.instance.ownPlayer.teams.Count; i++) {
@@ -311,10 +311,10 @@ public class DeathMatchTeamArrangementPage : PageControllerBase {
 					}
 				}
 				if (hasPet) {
+					isGoingBattle = true;
 					DeathMatchManager.instance.TeamEdit(delegate(SimpleJSON.JSONNode response) {
-						isGoingBattle = true;
 						GoBattle ();
-					});
+					}, () => isGoingBattle = false);
 				} else {
 					PopupAlert.ShowAlertMessage(Localization.Get("popup_at_least_one_pet"),2f,"eb3b1e");
 					isGoingBattle = false;
