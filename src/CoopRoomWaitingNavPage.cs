@@ -1157,6 +1157,11 @@ public class CoopRoomWaitingNavPage : PageControllerBase
 
     public void updateTeamData(PlayerBattleTeam teamData = null)
     {
+        if (teamData != null)
+        {
+            pet1 = teamData.PetList.At(0);
+            pet2 = teamData.PetList.At(1);
+        }
         // Only the host sends a guardian; guests send null so they never override it.
         CoopRoomSocket.UpdateTeam(pet1, pet2, !_isRoomOwner ? null : god);
     }

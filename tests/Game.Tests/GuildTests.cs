@@ -178,6 +178,14 @@ namespace Game.Tests
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "edit_pet" && e.Data.Contains("\"pet_serial_ids\":[\"1\",\"2\"]"));
 			}
 
+			// The team confirmed on the team page opened from the room (EditTeam's confirm) is sent:
+			// its first two pets.
+			var pets = MainGameController.RunningGame.playerInfo.PetList;
+			UnityEngine.Object.FindObjectOfType<CoopRoomWaitingNavPage>().updateTeamData(new PlayerBattleTeam { PetList = { pets["3"], pets["1"] } });
+			Host.Run("wait 1");
+			lock (SocketServerStandIn.Events)
+				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "edit_pet" && e.Data.Contains("\"pet_serial_ids\":[\"3\",\"1\"]"));
+
 			Host.Run("call CoopRoomWaitingNavPage(Clone) ReadyClient");
 			string ready = HostFixture.WaitFor("button btnCancel", 5f);
 			Assert.DoesNotContain("button btnReady", ready);
