@@ -68,12 +68,13 @@ public class NoticeCoop : NoticeBasic {
         GlobalSocket gs = GlobalSocket.Instance;
         SocketIOComponent si = gs.socket;
         // If the global socket is not registered, auto connect is turned on, then Register is
-        // retried every frame until it reports registered; this has no timeout.
+        // retried every frame until it reports registered or the response timeout runs out.
         if (!gs.isRegistered) {
             si.autoConnect = true;
             yield return new WaitForSeconds(0.5f);
 
-            while (!GlobalSocket.Instance.isRegistered) {
+            float giveUp = Time.time + CoopLobbySocket.RESPONSE_TIMEOUT;
+            while (!GlobalSocket.Instance.isRegistered && Time.time < giveUp) {
                 gs.Register();
                 yield return wfe;
             }
@@ -92,8 +93,10 @@ public class NoticeCoop : NoticeBasic {
 
         // 檢查有沒有此房間
         CoopLobbySocket.GetRooms();
-        // GetRooms runs asynchronously; callAPI stays true until roomList is refreshed.
-        while (cls.callAPI) {
+        // GetRooms runs asynchronously; callAPI stays true until roomList is refreshed or the
+        // response timeout runs out.
+        float timeout = Time.time + CoopLobbySocket.RESPONSE_TIMEOUT;
+        while (cls.callAPI && Time.time < timeout) {
             yield return wfe;
         }
 

@@ -208,6 +208,27 @@ namespace Game.Tests
 			lock (SocketServerStandIn.Events)
 				Assert.Contains(SocketServerStandIn.Events, e => e.Name == "join_lobby_room" && e.Data.Contains("\"lobby_id\":\"lobby-12\""));
 			Host.Run("click UIAlert-Button-Confirm");
+
+			// An invite's join while the co-op server cannot be reached: the code's join failure once
+			// its waits run out, not a wait for ever.
+			string server = APIPath.COOP_SERVER_DOMAIN;
+			NoticeCoop invite = new UnityEngine.GameObject("NoticeCoop").AddComponent<NoticeCoop>();
+			invite.roomId = "lobby-7";
+			try
+			{
+				GlobalSocket.Instance.socket.url = APIPath.COOP_SERVER_DOMAIN = "ws://127.0.0.1:1/socket.io/?EIO=4&transport=websocket";
+				GlobalSocket.Instance.socket.Connect();
+				Host.Run("wait 1");
+				Host.Run("call NoticeCoop OnClick_Join");
+				Assert.Contains("label titleLabel: coop_join_title\nlabel messageLabel: coop_join_fail", HostFixture.WaitFor("coop_join_fail", 40f));
+				Host.Run("click UIAlert-Button-Confirm");
+			}
+			finally
+			{
+				APIPath.COOP_SERVER_DOMAIN = server;
+				UnityEngine.Object.Destroy(invite.gameObject);
+				for (int i = 0; i < 40 && !GlobalSocket.Instance.isRegistered; i++) Host.Run("wait 0.5");
+			}
 		}
 
 		[Fact]
