@@ -256,6 +256,7 @@ public class PetTestSetup : MonoBehaviour
 	{
 		updateFinish = false;
 		Config.Language = "zh";
+		downloader = NGUITools.AddMissingComponent<AssetsDownloader> (gameObject);
 		yield return downloader.CheckDownload (false);
 		yield return downloader.StartDowload ();
 		yield return downloader.UnZip (null, false);

@@ -65,6 +65,7 @@ public class PVP_ReplayTV : MonoBehaviour
         yield return CheckServer();
 
         //Step.2 Check update
+        downloader = NGUITools.AddMissingComponent<AssetsDownloader>(gameObject);
         yield return downloader.CheckDownload();
 
         //Step.3 [Optional] Download file
