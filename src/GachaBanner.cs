@@ -9,7 +9,7 @@ using LitJson;
 
 /// <summary>
 /// One banner per draw machine. SetupBanner binds it to a machine, and its reactive subscriptions
-/// live in disposables, which are cleared on every SetupBanner call and on destroy.
+/// live in disposables, which are cleared when SetupBanner binds another machine and on destroy.
 /// </summary>
 public class GachaBanner : MonoBehaviour
 {
@@ -426,15 +426,15 @@ public class GachaBanner : MonoBehaviour
 
     public void SetupBanner(int machineId, System.Action drawCallback)
     {
-        disposables.Clear ();
-
         drawSuccessCallback = drawCallback;
 
-        // Everything past this check, including the subscriptions, runs only when the id differs
-        // from the current one. The field starts at 0. A repeat call with the same id only clears
-        // disposables and swaps the callback.
+        // Everything past this check, including clearing and renewing the subscriptions, runs only
+        // when the id differs from the current one. The field starts at 0. A repeat call with the
+        // same id keeps the subscriptions and only swaps the callback.
         if (_currentMachineID != machineId)
         {
+            disposables.Clear ();
+
             _currentMachineID = machineId;
 
             if (!ServerSettingManager.Instance.dict_GachaSettings.ContainsKey (_currentMachineID) )
