@@ -543,13 +543,13 @@ public class FriendSelectionPage : PageControllerBase
             FriendSelectionBase fd = friendCellObject.GetComponent<FriendSelectionBase>();
             fd.init(fdSpriteAtlasPerfab, fdListTable.gameObject);
             fd.mainPage = this;
-            // A bot teammate takes the JSON entry whose integer value equals its playerID; only
-            // the first match is used, and friends are never matched.
+            // A bot teammate takes the JSON entry whose player_id equals its playerID; only the
+            // first match is used, and friends are never matched.
             if (botList != null)
             {
                 foreach (JSONNode item in botList)
                 {
-                    if (teammate is BotTeamInfoData && teammate.playerID == item.AsInt)
+                    if (teammate is BotTeamInfoData && teammate.playerID == item["player_id"].AsInt)
                     {
                         teammate.teamSelectorData = (item as JSONClass);
                         break;
