@@ -73,8 +73,10 @@ public class PetPVPSimEditBtn : MonoBehaviour
 public class PetPVPSimGodEdit : PetPVPSimPetEdit
 {
 	public new UnityAction<GodSerializedData> OnPetChange;
+	GodSerializedData currentData;
 	public void setData (GameEngine_Pet.GodSerializedData data)
 	{
+		currentData = data;
 		if (data != null) {
 			petId.value = data.pet_id.ToString ();
 			// Star is stored zero-based and shown one-based, so a stored Id of 2 appears as "3";
@@ -102,7 +104,7 @@ public class PetPVPSimGodEdit : PetPVPSimPetEdit
 			{
 				Debug.LogException(e);
 				if (OnPetChange != null) {
-					OnPetChange(null);
+					OnPetChange(currentData);
 				}
 			}		
 		}));
@@ -119,6 +121,7 @@ public class PetPVPSimPetEdit : MonoBehaviour
 	public UIInput critRate,critDamage,blockRate,blockDamagePercent,
 	allDamageIncrease,allDamageReduction,regenPercent;
 	BattleAbility extraAbility;
+	PetSerializedData_v2 currentData;
 	public UIButton confimBtn;
 	DamageModification damageModification = default(DamageModification);
 	public void setData (GameEngine_Pet.PetSerializedData_v2 data, BattleAbility ability = null,DamageModification damageModification = default(DamageModification))
@@ -130,6 +133,8 @@ public class PetPVPSimPetEdit : MonoBehaviour
 			ability = new BattleAbility();
 		}
 		extraAbility = ability;
+		currentData = data;
+		this.damageModification = damageModification;
 		if (data != null) {
 			petId.value = data.pet_id.ToString ();
 			// Quality and star are zero-based in the data and one-based in the UI, so 0 is shown
@@ -175,7 +180,7 @@ public class PetPVPSimPetEdit : MonoBehaviour
 			{
 				Debug.LogException(e);
 				if (OnPetChange != null) {
-					OnPetChange(null, extraAbility,damageModification);
+					OnPetChange(currentData, extraAbility,damageModification);
 				}
 			}		
 		}));
