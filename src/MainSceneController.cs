@@ -830,9 +830,9 @@ if (needTutorialFinger && MainGameController.postBattleStory == null)
 			case TutorialStepID.LeavePetLevelUp:
 			Utility.showLoadingIndicator (false, 0.5f);
 			TutorialManager.CurrentTutorial.SetTutorialStep(TutorialStepID.LeavePetLevelUp, true.ToString (), (bool success) => {
+				Utility.hideHalfLoadingIndicator ();
 				if(currentPage != MenuPageEnum.Main)
 				{
-					Utility.hideHalfLoadingIndicator ();
 					GameObject cloneFinger = CloneForClone(MainBtn.gameObject, NavBar.Instance.navBottomBar.iconMain.gameObject);
 					pagesManager.TutorialControl.ShowFingerOnTarget(cloneFinger.GetComponent<UIWidget>(), TutorialManager.TutorialMode.Forcibly, () => {
 						cloneFinger.SetActive(false);

@@ -135,6 +135,14 @@ public class TutorialTests : System.IDisposable
 			// A second start reads the meta the server kept: straight to the main page, no guide.
 			Assert.Contains("scene MainGameScene\n", host.MainPage());
 			lock (GameServerStandIn.Requests) Assert.DoesNotContain(GameServerStandIn.Requests.Skip(from), r => r.Path == "/api/system/guide_log");
+			JObject meta = MainGameController.RunningGame.playerInfo.MetaNode;
+			// Back on the main page from the pet level-up, the step is stored and its loading indicator hidden.
+			for (int i = 0; i < 20 && Utility.IsLoading; i++) Host.Run("wait 0.5");
+			meta["tutorial_step"] = JObject.Parse("{\"LeavePetLevelUp\": \"True\", \"PortalIntro\": \"True\", \"ExploreIntro\": \"True\", \"TowerIntro\": \"True\", \"PVPIntro\": \"True\"}");
+			Host.Run("call MainSceneController RestorePageCheck");
+			Host.Run("wait 1");
+			Assert.Contains("\"LeavePetLevelUp\":\"True\"", Steps(from).Last().Parameters["value"]);
+			Assert.False(Utility.IsLoading);
 		});
 	}
 
