@@ -216,7 +216,7 @@ public class TutorialManager
             // record.
             if (step == TutorialStepID.IntroConversation)
             {
-                string key = TutorialHelper.GET_TUTORIAL_BATTLE_ID(step);
+                string key = TutorialHelper.GET_TUTORIAL_BATTLE_ID(TutorialStepID.Stage1Battle1);
 
                 if (m_playerInfo.MetaNode[PlayerMetaKey.COMPLETED_BATTLE] == null ||
                     m_playerInfo.MetaNode[PlayerMetaKey.COMPLETED_BATTLE][key] != null) // 沒做過隨便給個值讓去戰鬥

@@ -135,7 +135,10 @@ public class TutorialTests : System.IDisposable
 			// A second start reads the meta the server kept: straight to the main page, no guide.
 			Assert.Contains("scene MainGameScene\n", host.MainPage());
 			lock (GameServerStandIn.Requests) Assert.DoesNotContain(GameServerStandIn.Requests.Skip(from), r => r.Path == "/api/system/guide_log");
+			// The intro conversation reads as done once the first map's first battle is won.
 			JObject meta = MainGameController.RunningGame.playerInfo.MetaNode;
+			meta["completed_battle_id"] = JObject.Parse("{\"1\": \"3\"}");
+			Assert.True(TutorialManager.CurrentTutorial.GetTutorialStep(TutorialStepID.IntroConversation).AsBool());
 			// Back on the main page from the pet level-up, the step is stored and its loading indicator hidden.
 			for (int i = 0; i < 20 && Utility.IsLoading; i++) Host.Run("wait 0.5");
 			meta["tutorial_step"] = JObject.Parse("{\"LeavePetLevelUp\": \"True\", \"PortalIntro\": \"True\", \"ExploreIntro\": \"True\", \"TowerIntro\": \"True\", \"PVPIntro\": \"True\"}");
