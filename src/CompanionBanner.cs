@@ -124,10 +124,10 @@ public class CompanionBanner : MonoBehaviour
 
     public void OnUnlockClicked()
     {
-        // Failures are swallowed; the list is only rebuilt on success, which re-sorts the unlocked
-        // companion into place.
+        // A failure lifts the tutorial's touch blocker; the list is only rebuilt on success, which
+        // re-sorts the unlocked companion into place.
         CompanionManager.Instance.UnlockCompanion(companionSetting.id)
-        .CatchIgnore()
+        .CatchIgnore((System.Exception ex) => MainGameController.RunningGame.pageManager.setupTouchBlocker(false))
         .Subscribe(r =>
         {
             companionBossListPage.OnCollectedBtnClicked();
