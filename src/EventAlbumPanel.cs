@@ -137,7 +137,7 @@ public class EventAlbumPanel : PageControllerBase
 		// its CG assets are unloaded and it is rebuilt.
 		if (petShowing != null && petShowing.petId != petId)
 		{
-			AssetsManager.UnloadPetCGSpine(petId);
+			AssetsManager.UnloadPetCGSpine(petShowing.petId);
 			Destroy(petShowing.gameObject);
 			petShowing = null;
 		}
