@@ -100,9 +100,9 @@ public class RedirectPopup : PopupPageContainer
                 {
                     gcs = ServerSettingManager.Instance.dict_GameCurrencySetting[data.assetID];
                 }
-                // gcs stays null when the currency id is not in the settings, and reading its name
-                // then throws.
-                rewardName.text = gcs.name;
+                // gcs stays null when the currency id is not in the settings, and the name is left
+                // blank.
+                rewardName.text = gcs != null ? gcs.name : string.Empty;
                 break;
             case RewardType.GodSpiritPoint:
                 break;

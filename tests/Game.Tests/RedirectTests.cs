@@ -62,6 +62,14 @@ public class RedirectTests : System.IDisposable
 		Host.Run("call StageDetailPopup CloseButtonClick");
 		Host.Run("call ItemRedirectPopup OnClose");
 		Host.Run("wait 1");
+
+		// A currency that the currency settings lack opens its popup, its name blank.
+		Utility.ShowAssetRedirect(RewardType.GameCurrency, "summer_coin");
+		Host.Run("wait 1");
+		Assert.True(RedirectPopup.instance.gameObject.activeInHierarchy);
+		Assert.Equal(string.Empty, RedirectPopup.instance.rewardName.text);
+		Host.Run("call ItemRedirectPopup OnClose");
+		Host.Run("wait 1");
 	}
 
 	[Fact]
