@@ -125,9 +125,9 @@ public class SevenDayQuestCell : MonoBehaviour
 			mainSceneController.OnClick_PageShop ();
 			break;
 		case GameSystem.Pet:
-			// Pet opens summon only when PetLevelUp is in the block dictionary; otherwise it shows
-			// the unlock alert.
-			if (MainGameController.RunningGame.dict_blockSysGuide.ContainsKey (GameSystemBlocker.BlockedSystemType.PetLevelUp))
+			// Pet opens summon only when PetLevelUp is not in the block dictionary; otherwise it
+			// shows the unlock alert.
+			if (!MainGameController.RunningGame.dict_blockSysGuide.ContainsKey (GameSystemBlocker.BlockedSystemType.PetLevelUp))
 			{
 				mainSceneController.pageTeam.GetComponent<CharacterMenuControllerPage>().OnClick_Summon();
 			}

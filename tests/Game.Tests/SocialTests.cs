@@ -202,6 +202,19 @@ public class SocialTests : System.IDisposable
 		Assert.Contains("label gems: 370", HostFixture.WaitFor("label TitleLabel: claimAllPopupTitle", 4f));
 		Host.Run("call GachaBoxPopup OnClose");
 
+		// A seven-day cell's way to a pet quest opens the summon page: pets are open to this player.
+		// (The cell, which no page here builds, is kept inactive.)
+		UnityEngine.GameObject cellObject = new UnityEngine.GameObject("SevenDayQuestCell");
+		cellObject.SetActive(false);
+		SevenDayQuestCell cell = cellObject.AddComponent<SevenDayQuestCell>();
+		typeof(SevenDayQuestCell).GetField("questSetting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(cell, new EventQuestSetting(SimpleJSON.JSON.Parse("{\"id\": 4199, \"game_system\": " + (int)GameSystem.Pet + "}")));
+		cell.OnClick_Redirect();
+		Assert.Contains("label title: summon", HostFixture.WaitFor("label title: summon", 5f));
+		UnityEngine.Object.Destroy(cellObject);
+		Host.Run("call MainSceneController OnClick_PageMain");
+		Host.Run("wait 1");
+
 		string[] calls = Calls(from);
 		Assert.Contains("GET /api/quest/event_quest_data ", calls);
 		Assert.Contains("POST /api/quest/claim_event_quest quest_id=4111", calls);
