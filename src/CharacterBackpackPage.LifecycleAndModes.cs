@@ -361,9 +361,9 @@ public partial class CharacterBackpackPage : SharedPreloadPageLayer {
                 NGUITools.AddChild(petTable.gameObject, AssetsManager.GetNGUI("BlankPetIcon2"));
             }
         }
-        // The icons set aside earlier are destroyed only after the new ones exist.
+        // The icons set aside earlier go back into the map only after the new ones exist.
         foreach (KeyValuePair<string, PetIconController_v2> temp in tempDictTableIcons) {
-            Destroy(temp.Value.gameObject);
+            dict_tableIcons[temp.Key] = temp.Value;
         }
         tempDictTableIcons.Clear();
 
