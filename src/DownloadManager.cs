@@ -67,9 +67,8 @@ public static class DLM
 				if (go != null)
 				{
 					DownloadManager.instance = go.AddMissingComponent<DownloadManager>();
+					GameObject.DontDestroyOnLoad(go);
 				}
-
-				GameObject.DontDestroyOnLoad(go);
 			}
 
 			if (DownloadManager.instance == null)
