@@ -34,8 +34,8 @@ public class NotificationManager : MonoBehaviour
 	
 	#region Type
 	/// <summary>
-	/// These values double as notification identifiers. Login uses 11..17 and boss 21..27, so each
-	/// run of seven must stay contiguous.
+	/// These values double as notification identifiers. Login uses 11..17 at noon and 32..38 in the
+	/// evening, and boss 21..27, so each run of seven must stay contiguous.
 	/// </summary>
 	public enum NotifyType
 	{
@@ -61,6 +61,13 @@ public class NotificationManager : MonoBehaviour
 		ExploreEnd = 29,
 		DeathMatchTrial = 30,
 		DeathMatchClassic = 31,
+		CallLoginEveningDay1 = 32,
+		CallLoginEveningDay2 = 33,
+		CallLoginEveningDay3 = 34,
+		CallLoginEveningDay4 = 35,
+		CallLoginEveningDay5 = 36,
+		CallLoginEveningDay6 = 37,
+		CallLoginEveningDay7 = 38,
 	}
 
 	#endregion
@@ -149,6 +156,7 @@ public static class NM
 		// from a larger noticeDays are removed.
 		for (int i = 0; i < 7; i++) {
 			uinm.CancelNotification (identifier + i);
+			uinm.CancelNotification ((int)NotificationManager.NotifyType.CallLoginEveningDay1 + i);
 		}
 
 		if (Config.Notification_DAILY_LOGIN == false)
@@ -172,8 +180,8 @@ public static class NM
 		}
 	
 		// A second evening reminder at 18:00 (0.75 day) uses identifiers starting at
-		// CallLoginDay4. With noticeDays above 3, these overlap the noon identifiers.
-		int identifierPlus = (int)NotificationManager.NotifyType.CallLoginDay4;
+		// CallLoginEveningDay1, apart from the noon identifiers.
+		int identifierPlus = (int)NotificationManager.NotifyType.CallLoginEveningDay1;
 
 		for (int i = 0; i < Config.noticeDays; i++) {
 			string title = Localization.Get ("DailyNotificationTitle");

@@ -81,8 +81,8 @@ public class PushNotificationPopupPage : PopupPageContainer
 	}
 
 	/// <summary>
-	/// Notification IDs come in blocks: 1 for full AP, 11 to 17 for daily login, 21 to 27 for guild
-	/// boss, 5 to 7 for free draw, and 28 for expedition.
+	/// Notification IDs come in blocks: 1 for full AP, 11 to 17 and 32 to 38 for daily login, 21 to
+	/// 27 for guild boss, 5 to 7 for free draw, and 28 for expedition.
 	/// </summary>
 	public void ClearNotification()
 	{
@@ -99,6 +99,7 @@ public class PushNotificationPopupPage : PopupPageContainer
 			for (int i = 0; i < 7; i++)
 			{
 				uINM.CancelNotification(dailyLoginID + i);
+				uINM.CancelNotification((int)NotificationManager.NotifyType.CallLoginEveningDay1 + i);
 			}
 		}
 		if (!Config.Notification_GUILD_BOSS)
