@@ -791,8 +791,8 @@ public class PlayerData : PlayerBasicInfo
     #endregion
 
     /// <summary>
-    /// A null lastSignIn returns true. Otherwise the result is true only when more than one full
-    /// day separates today's server date and the last sign-in.
+    /// A null lastSignIn returns true. Otherwise the result is true only when the last sign-in is
+    /// on a day before today's server date.
     /// </summary>
     public bool HasSignInToday()
     {
@@ -801,7 +801,7 @@ public class PlayerData : PlayerBasicInfo
             return true;
         }
 
-        return (GameTime.Instance.ServerTime.Date - (DateTime)this.lastSignIn).CompareTo(TimeSpan.FromDays(1)) > 0;
+        return (GameTime.Instance.ServerTime.Date - (DateTime)this.lastSignIn).CompareTo(TimeSpan.FromDays(1)) >= 0;
     }
 
 

@@ -169,6 +169,16 @@ public class SocialTests : System.IDisposable
 		Host.Run("call DailySignInPopup OnClose");
 		Host.Run("wait 1");
 		Assert.DoesNotContain("lb_day", Host.Show());
+
+		// The game left running into the next day (the popup seen yesterday): the day's first main
+		// page opens it by itself.
+		MainGameController.RunningGame.playerInfo.lastSignIn = GameTime.Instance.ServerTime.Date.AddDays(-1);
+		MainGameController.RunningGame.RestorePageActionEnd();
+		MainPage();
+		Assert.Contains("lb_day", HostFixture.WaitFor("lb_day", 5f));
+		Host.Run("wait 1");
+		Host.Run("call DailySignInPopup OnClose");
+		Host.Run("wait 1");
 	}
 
 	[Fact]
