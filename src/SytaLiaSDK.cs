@@ -880,7 +880,7 @@ public class SytaLiaSDK : MonoBehaviour {
 		System.Action<string> finalCallback = callback;
         System.Action shareAction = () =>
         {
-            jc_R2SDKBridge.CallStatic("FacebookGetInvitableFriends");
+            jc_R2SDKBridge.CallStatic("FacebookGetAllGameFriends");
         };
         // Always goes through FacebookLogin first, which returns early when the player is already
         // logged in.
