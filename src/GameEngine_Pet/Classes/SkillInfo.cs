@@ -215,14 +215,14 @@ namespace GameEngine_Pet.Classes
 
     /// <summary>
     /// Type row. Its Description is the template whose "$x" tokens get filled from parameters. The
-    /// one-argument constructor leaves Description null, and Contains on it would throw.
+    /// one-argument constructor leaves Description empty.
     /// </summary>
     public class SkillType : SkillTypeParameter
     {
         protected string id;
         protected string name;
         protected int priority;
-        protected string description;
+        protected string description = string.Empty;
         protected string icon_url;
 
         public SkillType(string id)
