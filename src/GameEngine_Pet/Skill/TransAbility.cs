@@ -185,8 +185,8 @@ namespace GameEngine_Pet.Skill
         }
 
         /// <summary>
-        /// Orders Transfer before Swap. All other pairs compare equal, so their relative order
-        /// depends on the sort used.
+        /// Orders every Swap after the other transforms, so Transfer comes before Swap. All other
+        /// pairs compare equal, so their relative order depends on the sort used.
         /// </summary>
         public class Comparer : IComparer<TransAbility>
         {
@@ -196,11 +196,11 @@ namespace GameEngine_Pet.Skill
 
             public int Compare(TransAbility x, TransAbility y)
             {
-                if (x is TransAbility.Transfer && y is TransAbility.Swap)
+                if (!(x is TransAbility.Swap) && y is TransAbility.Swap)
                 {
                     return -1;
                 }
-                if (x is TransAbility.Swap && y is TransAbility.Transfer)
+                if (x is TransAbility.Swap && !(y is TransAbility.Swap))
                 {
                     return 1;
                 }
