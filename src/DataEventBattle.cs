@@ -33,7 +33,7 @@ public class DataEventBattle
     /// When the stored version differs from the given one, all counters drop to 0 while the lock
     /// state and version stay unchanged.
     /// </summary>
-    public void CheckVersion(int version)
+    public virtual void CheckVersion(int version)
     {
         if(this._version != version)
         {

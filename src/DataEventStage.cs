@@ -32,6 +32,19 @@ public class DataEventStage : DataEventBattle
         this._resetCount = nodeData.AsArray.Count < IDX_RESET_COUNT ? 0 : nodeData.AsArray[IDX_RESET_COUNT].AsInt;
     }
 
+    /// <summary>
+    /// Resets the hiding counters as well as the base ones, whichever declared type it is called
+    /// through.
+    /// </summary>
+    public override void CheckVersion(int version)
+    {
+        base.CheckVersion(version);
+        if(this._version != version)
+        {
+            this._unlockCount = this._completeCount = this._dailyCompleteCount = this._resetCount = 0;
+        }
+    }
+
     private string _id = string.Empty;
     public string ID { get { return this._id; } set { this._id = value; } }
 
