@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+// Repeat kept out of the build: the kept KeepMenu is in KeepMenu.cs.
+#if REPEAT_KEPT_OUT
 public class KeepMenu : BundleKeeper {
 	public static KeepMenu GetInstance()
 	{
@@ -17,3 +19,4 @@ public class KeepMenu : BundleKeeper {
 	}
 
 }
+#endif

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Collections;
 using UniRx;
 
+// Older version kept out of the build: the kept PagesManager is in PagesManager.cs.
+#if REPEAT_KEPT_OUT
 /// <summary>
 /// Navigation stack of page controllers. Only the current top and the root are stored; each page
 /// links back through previousPage.
@@ -363,3 +365,4 @@ public class PagesManager: MonoBehaviour
         }
     }
 }
+#endif
